@@ -1,0 +1,438 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+
+/// <summary>
+/// Wraps one ChangeEntry and forwards most members to it. The id, size, last-write time, hash tag
+/// and tag info are held here instead. Two wrappers are equal only when they are the same instance.
+/// </summary>
+public sealed class ArchiveEntry : ChangeEntry, RenameEntry
+{
+    private readonly ChangeEntry file = null;
+
+    private readonly uint hash;
+
+    private TrackTagInfo tagInfo = null;
+
+    private DateTime dtLowerMt;
+    private long size;
+
+    private FileHash fileHash;
+
+    public uint EntryId
+    {
+        get { return hash; }
+    }
+
+    public string EntryName
+    {
+        get { return file.EntryName; }
+        set { file.EntryName = value; }
+    }
+
+    public string Label
+    {
+        get { return file.Label; }
+    }
+
+    public string DisplayName
+    {
+        get { return file.DisplayName; }
+    }
+
+    public Category ParentDirectory
+    {
+        get { return file.ParentDirectory; }
+        set { file.ParentDirectory = value; }
+    }
+
+    public Category SourceDirectory
+    {
+        get { return file.SourceDirectory; }
+    }
+
+    public Category TargetDirectory
+    {
+        get { return file.TargetDirectory; }
+    }
+
+    public Category Container
+    {
+        get { return file.Container; }
+    }
+
+    public NativePath Path
+    {
+        get { return file.Path; }
+    }
+
+    public NativePath RelativePath
+    {
+        get { return file.RelativePath; }
+    }
+
+    public long ValidLength
+    {
+        get { return file.ValidLength; }
+        set { file.ValidLength = value; }
+    }
+
+    public long TotalLength
+    {
+        get { return file.TotalLength; }
+    }
+
+    public uint Flags
+    {
+        get { return file.Flags; }
+        set { file.Flags = value; }
+    }
+
+    public int Priority
+    {
+        get { return file.Priority; }
+        set { file.Priority = value; }
+    }
+
+    public int ReferenceCount
+    {
+        // Reads 0 and drops writes until GetOrCreateNode has created the tag info.
+        get { return tagInfo == null ? 0 : tagInfo.Priority; }
+        set
+        {
+            if (tagInfo != null)
+                tagInfo.Priority = value;
+        }
+    }
+
+    public int Depth
+    {
+        get { return 0; }
+    }
+
+    public string Extension
+    {
+        get { return string.Empty; }
+    }
+
+    public FileIdentity Key
+    {
+        get { return CreateKey(); }
+    }
+
+    public FileIdentity CreateKey()
+    {
+        // Uses this wrapper's own id, not the wrapped entry's GetEntryId, together with the
+        // container id.
+        return new FileIdentity((ulong)EntryId, Container.Id);
+    }
+
+    public DateTime LastWriteTime
+    {
+        // Held locally and filled by RefreshMetadata; SetLastWriteTime does not touch it.
+        get { return dtLowerMt; }
+        set { dtLowerMt = value; }
+    }
+
+    public bool IsEncrypted
+    {
+        get { return file.IsEncrypted; }
+        set { file.IsEncrypted = value; }
+    }
+
+    public bool IsCompressed
+    {
+        get { return file.IsCompressed; }
+        set { file.IsCompressed = value; }
+    }
+
+    public bool IsDirectory
+    {
+        get { return file.IsDirectory; }
+        set { file.IsDirectory = value; }
+    }
+
+    public bool IsLoaded
+    {
+        get { return file.IsLoaded; }
+        set { file.IsLoaded = value; }
+    }
+
+    public bool IsReadOnly
+    {
+        get { return file.IsReadOnly; }
+        set { file.IsReadOnly = value; }
+    }
+
+    public bool IsSystem
+    {
+        get { return file.IsSystem; }
+        set { file.IsSystem = value; }
+    }
+
+    public bool IsDeleted
+    {
+        get { return file.IsDeleted; }
+    }
+
+    public bool Exists
+    {
+        get { return file.Exists; }
+        set { file.Exists = value; }
+    }
+
+    public bool IsTemporary
+    {
+        get { return false; }
+        set { }
+    }
+
+    public bool IsHidden
+    {
+        get { return file.IsHidden; }
+        set { file.IsHidden = value; }
+    }
+
+    public bool IsSealed
+    {
+        get { return file.IsSealed; }
+        set { file.IsSealed = value; }
+    }
+
+    public bool IsSupported
+    {
+        get { return true; }
+        set { }
+    }
+
+    public bool IsModified
+    {
+        get { return file.IsModified; }
+        set { file.IsModified = value; }
+    }
+
+    public bool IsVirtual
+    {
+        get { return file.IsVirtual; }
+    }
+
+    public bool CanRead
+    {
+        get { return true; }
+    }
+
+    public int Revision
+    {
+        get { return file.Revision; }
+    }
+
+    public long CachedLength
+    {
+        get { return size; }
+        set { size = value; }
+    }
+
+    public FileVersionInfo VersionInfo
+    {
+        get { return file.VersionInfo; }
+    }
+
+    public string BasePath
+    {
+        get { return pathWoRoot; }
+        private set { pathWoRoot = value; }
+    }
+
+    public string Placeholder
+    {
+        // For example, a BasePath of "abc" gives "{abc}", the same braced form OpenEntry builds.
+        get { return (Braces[0].ToString() + BasePath + Braces[1].ToString()); }
+    }
+
+    public string PathPrefix
+    {
+        get { return linkPath; }
+        private set { linkPath = value; }
+    }
+
+    public bool IsValidPath
+    {
+        get { return FileCleaner.IsLinkPath(BasePath); }
+    }
+
+    public int DefaultIndex
+    {
+        get { return -1; }
+    }
+
+    public FileHash Tag
+    {
+        get { return fileHash; }
+        set { fileHash = value; }
+    }
+
+    public IHashState Node
+    {
+        get { return tagInfo; }
+    }
+
+    public bool HasNode
+    {
+        get { return tagInfo != null; }
+    }
+
+    public ArchiveEntry(BatchItem file)
+        : this(new FileEntry(file))
+    {
+    }
+
+    /// <summary>
+    /// Both stay empty unless the parent is a link. Field initializers run before the constructor
+    /// body, so InitializePaths can still overwrite them.
+    /// </summary>
+    private string pathWoRoot = string.Empty, linkPath = string.Empty;
+
+    public ArchiveEntry(ChangeEntry file)
+    {
+        this.file = file;
+        hash = FileEntry.NextUniqueId();
+        // Must come after the file is assigned, because it reads file.ParentDirectory.
+        InitializePaths();
+    }
+
+    public void InitializePaths()
+    {
+        if (file.ParentDirectory.IsLink)
+        {
+            (BasePath, PathPrefix) = SplitPaths(file.ParentDirectory);
+        }
+    }
+
+    public static (string, string) SplitPaths(Category arg0)
+    {
+        string base1 = string.Empty, base2 = string.Empty;
+        if (arg0.IsLink) {
+            // Trim strips braces from both ends of the root path, so "{root}" becomes "root".
+            base1 = arg0.GetRoot().Path.Trim(Braces);
+            base2 = arg0.Path;
+        }
+        return (base1, base2);
+    }
+
+    public static Category OpenEntry(AbsolutePathBuilder arg0, string arg1, string arg2)
+    {
+        string _key = (Braces[0].ToString() + arg1 + Braces[1].ToString());
+        return arg0.GetActivePath(_key, arg2);
+    }
+
+    public static bool IsBracedName(string arg0)
+    {
+        // Only the first character is checked. The && means arg0[0] is read only after NotEmpty
+        // has passed.
+        return StringUtil.NotEmpty(arg0) && arg0[0] == Braces[0];
+    }
+
+    public void RefreshMetadata(bool isEntireHash)
+    {
+        // A positive size doubles as the "already loaded" mark. A zero-length file or a failed
+        // stat is queried again on every call.
+        if (size > 0)
+            return;
+        // The prefix and base path are both empty when the parent is not a link.
+        string rn = PathPrefix + EntryName;
+        var stat = FileSystemHelper.GetFileStats(BasePath, rn);
+        if (null != stat)
+        {
+            System.IO.FileAttributes attrs = (FileAttributes)stat.FragmentCount;
+            // Only the ReadOnly and System bits are taken from the attributes.
+            IsReadOnly = (attrs & System.IO.FileAttributes.ReadOnly) != 0;
+            IsSystem = (attrs & System.IO.FileAttributes.System) != 0;
+            Exists = true;
+            this.size = stat.ByteLength;
+            dtLowerMt = stat.LastWriteTime.DateTime;
+        }
+    }
+
+    public bool IsParentOf(ChangeEntry arg0)
+    {
+        return file.IsParentOf(arg0);
+    }
+
+    public bool IsChildOf(ChangeEntry arg0)
+    {
+        return file.IsChildOf(arg0);
+    }
+
+    public bool CanMoveTo(ChangeEntry arg0)
+    {
+        return file.CanMoveTo(arg0);
+    }
+
+    public bool CanCopyTo(ChangeEntry arg0)
+    {
+        return file.CanCopyTo(arg0);
+    }
+
+    public bool CanLink(ChangeEntry arg0) { return false; }
+
+    public void SetPriority(int mode) { }
+
+    public void SetLastWriteTime(DateTime value) { }
+
+    public void SetRevision(int value) { }
+
+    public uint GetEntryId()
+    {
+        return file.GetEntryId();
+    }
+
+    public void Release()
+    {
+        file.Release();
+    }
+
+    public void Attach(ChangeEntry arg0)
+    {
+        file.Attach(arg0);
+    }
+
+    public IHashState GetOrCreateNode()
+    {
+        // Created on first call; later calls return the same instance.
+        return tagInfo ?? (tagInfo = new TrackTagInfo(this));
+    }
+
+    public int GetInvalidIndex()
+    {
+        return -2;
+    }
+
+    public Stream OpenStream(int minLength)
+    {
+        // Returns null when ValidLength exceeds minLength, so only files up to minLength are
+        // opened.
+        if (ValidLength > minLength)
+            return null;
+        string rn = PathPrefix + EntryName;
+        return FileSystemHelper.OpenFile(BasePath, rn, minLength);
+    }
+
+    public override int GetHashCode()
+    {
+        // Based on the id fixed in the constructor, so it never changes for an instance. Ids above
+        // int.MaxValue become negative.
+        return (int)(EntryId);
+    }
+
+    public override bool Equals(object obj)
+    {
+        return (object)this == obj;
+    }
+
+    public override string ToString()
+    {
+        return string.Format("{0}", Path);
+    }
+
+    public static readonly char[] Braces = new char[] { '{', '}' };
+}

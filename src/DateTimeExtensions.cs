@@ -1,0 +1,6 @@
+using System;
+
+public static class DateTimeExtensions
+{
+    public static bool IsDefault(this DateTime dt) => dt == default;
+}

@@ -1,0 +1,73 @@
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+
+public static class DictionaryExtensions
+{
+    public static bool TryGetValueSafe<TKey, TValue>(this Dictionary<TKey, TValue> dictionary, TKey key,
+        out TValue result)
+    {
+        if (dictionary.Count == 0)
+        {
+            result = default!;
+            return false;
+        }
+
+        return dictionary.TryGetValue(key, out result);
+    }
+
+    public static TValue GetValueOrNull<TKey, TValue>(this Dictionary<TKey, TValue> dictionary,
+        TKey key) where TValue : class
+    {
+        if (dictionary.Count == 0)
+        {
+            return default!;
+        }
+
+        dictionary.TryGetValue(key, out var localTryGet);
+        return localTryGet;
+    }
+
+    public static TValue? GetStructOrNull<TKey, TValue>(this Dictionary<TKey, TValue> dictionary,
+        TKey key) where TValue : struct
+    {
+        if (dictionary.Count == 0)
+        {
+            return default!;
+        }
+
+        dictionary.TryGetValue(key, out var localGetStruct);
+        return localGetStruct;
+    }
+
+    public static TValue GetConcurrentValueOrNull<TKey, TValue>(this ConcurrentDictionary<TKey, TValue> dictionary,
+        TKey key) where TValue : class
+    {
+        dictionary.TryGetValue(key, out var localTryGet);
+        return localTryGet;
+    }
+
+    public static TValue GetValueOrFallback<TKey, TValue>(this Dictionary<TKey, TValue> dictionary, TKey key, 
+        TValue @default = default!)
+    {
+        if (dictionary.Count == 0)
+        {
+            return @default;
+        }
+
+        if (dictionary.TryGetValue(key, out var localGetClass))
+        {
+            return localGetClass;
+        }
+
+        return @default;
+    }
+
+    public static bool ContainsKeySafe<TKey, TValue>(this Dictionary<TKey, TValue> dictionary, TKey key)
+    {
+        if (dictionary.Count == 0)
+        {
+            return false;
+        }
+        return dictionary.ContainsKey(key);
+    }
+}

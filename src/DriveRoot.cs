@@ -1,0 +1,109 @@
+using System.IO;
+using System.Text;
+
+/// <summary>
+/// 驱动器路径
+/// </summary>
+public sealed class DriveRoot : Category
+{
+	public override string VolumeLabel          => m_VolumeName;
+
+	public override FileAttributeHelper.AccessFlags Attributes => m_FileSystemFeature;
+
+	public override DriveType DriveKind    => m_DriveType;
+
+	public override string   FileSystem   => m_FileSystem;
+
+	public override bool IsReady
+	{
+		get => m_IsReadOnly;
+		set => m_IsReadOnly = value;
+	}
+
+	public override uint MaxFileNameLength => m_ClusterSize;
+
+	/// <summary>
+	/// 卷标签
+	/// </summary>
+	private readonly string             m_VolumeName;
+
+	/// <summary>
+	/// 获取有关文件系统的信息，例如文件系统的类型和支持哪种基本功能。
+	/// </summary>
+	private readonly FileAttributeHelper.AccessFlags m_FileSystemFeature;
+
+	/// <summary>
+	/// 获取驱动器类型
+	/// </summary>
+	private readonly DriveType      m_DriveType;
+
+	/// <summary>
+	/// 文件系统名称 Ex: NTFS FAT FAT32等
+	/// </summary>
+	private readonly string m_FileSystem;
+
+	private          bool             m_IsReadOnly;
+
+	/// <summary>
+	/// 簇大小 ntfs 默认4KB
+	/// </summary>
+	private readonly uint           m_ClusterSize;
+
+	/// <summary>
+	/// The base stores the name as given. The trailing backslash below is only added for the volume
+	/// queries.
+	/// </summary>
+	public DriveRoot(string name) : base(name, null)
+	{
+		m_VolumeName = string.Empty;
+
+		// Both buffers are passed with their capacity of 50 as the maximum length.
+		var lpVolumeNameBuffer     = new StringBuilder(50);
+		var lpVolumeSerialNumber   = new StringBuilder(50);
+
+		// 取卷名，卷编码，文件系统名字
+		if (StringUtil.LastChar(name) != '\\')
+		{
+			name += "\\"; // 查询磁盘卷标时，要求 盘符末尾必须增加 斜杆
+		}
+
+		if (FileAttributeHelper.GetVolumeInformation(name, lpVolumeNameBuffer, lpVolumeNameBuffer.Capacity, out _, out _,
+													 out var fs, lpVolumeSerialNumber, lpVolumeSerialNumber.Capacity))
+		{
+			m_VolumeName        = lpVolumeSerialNumber.ToString();
+			m_FileSystemFeature = fs;
+		}
+
+		m_DriveType = FileAttributeHelper.GetDriveType(name);
+
+		var deviceDosPath = FileAttributeHelper.GetDeviceDosPath(name);
+		// When a device path exists, the stored value is that device name with "\Device\" and
+		// trailing backslashes removed. Otherwise it is the drive format.
+		if (StringUtil.IsNotNullOrWhiteSpace(deviceDosPath))
+		{
+			m_FileSystem = StringUtil.TrimEnd(deviceDosPath.Replace(@"\Device\", string.Empty), '\\');
+		}
+		else
+		{
+			m_FileSystem = FileAttributeHelper.GetDriveFormat(name);
+		}
+
+		m_ClusterSize = FileAttributeHelper.GetClusterSize(name);
+	}
+
+	public override string MultilineString()
+	{
+		// The pooled builder is returned only after ToString, since the text is read from it.
+		var builder = BuildFullPath();
+		builder.AppendLine();
+		builder.AppendLine($"VolumeName:           {VolumeLabel}");
+		builder.AppendLine($"DriverType:           {DriveKind}");
+		builder.AppendLine($"FileSystem:           {FileSystem}");
+		builder.AppendLine($"IsReadOnly:           {IsReady}");
+		builder.Append("FileSystemFeatures:   ");
+		DriveInfoFormatter.AppendSystemFeatures(Attributes, builder);
+		var str = builder.ToString();
+		StringBuilderPool.BuilderPool.Returns(builder);
+		return str;
+	}
+}

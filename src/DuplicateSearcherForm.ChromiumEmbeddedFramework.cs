@@ -1,0 +1,93 @@
+using System.Drawing;
+using System.Windows.Forms;
+
+internal sealed class ImageRegionState : LogEntry
+{
+    private Rectangle outerBounds;
+    private Rectangle innerBounds;
+
+    public EntryGroup SourceImage
+    {
+        get
+        {
+            return Source as EntryGroup;
+        }
+    }
+
+    public Rectangle OuterBounds
+    {
+        get
+        {
+            return outerBounds;
+        }
+        set
+        {
+            outerBounds = value;
+        }
+    }
+
+    public Rectangle InnerBounds
+    {
+        get
+        {
+            return innerBounds;
+        }
+        set
+        {
+            innerBounds = value;
+        }
+    }
+
+
+    public ImageRegionState(EntryGroup obj)
+        : base(obj)
+    {
+    }
+}
+
+internal sealed class TextRegionState : LogEntry
+{
+    private Rectangle primaryBounds;
+    private Rectangle secondaryBounds;
+
+    public ChangeEntry SourceText
+    {
+        get
+        {
+            return Source as ChangeEntry;
+        }
+    }
+    public Rectangle PrimaryBounds
+    {
+        get
+        {
+            return primaryBounds;
+        }
+        set
+        {
+            primaryBounds = value;
+        }
+    }
+
+    public Rectangle SecondaryBounds
+    {
+        get
+        {
+            return secondaryBounds;
+        }
+        set
+        {
+            secondaryBounds = value;
+        }
+    }
+
+    public TextRegionState(ChangeEntry obj)
+        : base(obj)
+    {
+    }
+
+    public void ClearSecondaryBounds()
+    {
+        SecondaryBounds = Rectangle.Empty;
+    }
+}

@@ -1,0 +1,9 @@
+using System.Collections.Generic;
+using System.Runtime.CompilerServices;
+
+public static class HashSetExtensions
+{
+	/// <summary>HashをEnumerableで複数個登録する</summary>
+	[MethodImpl(MethodImplOptions.AggressiveInlining)]
+	public static void AddAll<T>(this HashSet<T> hs, IEnumerable<T> ih) { foreach (var item in ih) { hs.Add(item); } }
+}

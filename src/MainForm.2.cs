@@ -1,0 +1,1003 @@
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.Globalization;
+using System.Linq;
+using System.Windows.Forms;
+
+internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortcutHost
+{
+    public static void ExportToolItemTexts(ToolStripItem item, TranslationContext context)
+    {
+        // Appending string.Empty turns a missing or non-string Tag into "", so the StartsWith
+        // calls below cannot see null.
+        string key = (item.Tag as string) + string.Empty;
+        // Tag "1" skips the item and its whole submenu, because the return comes before the
+        // recursion.
+        if (key == "1") return;
+        if (key.StartsWith(StringTable.Get(1973))) return;
+        if (StringUtil.HasText(key))
+        {
+            // An existing translation wins, with the item's own text as the fallback.
+            var text = OptionalTextExtensions.OrElseText(Localizer.Translate(key, null, null), OptionalText.FromText(item.Text));
+
+            context.AddText(key, OptionalText.GetText(text));
+            // The tooltip is exported under the key plus the tooltip suffix, except for keys
+            // ending in the 1974 suffix.
+            if (StringUtil.HasText(item.ToolTipText) && !key.EndsWith(StringTable.Get(1974)))
+            {
+                context.AddText(key + StringTable.Get(1847), OptionalText.GetText(OptionalTextExtensions.OrElseText(Localizer.Translate(key, StringTable.Get(1847), OptionalText.GetText(text)), OptionalText.FromText(item.ToolTipText))));
+            }
+        }
+
+        if (item is ToolStripDropDownItem dropDown)
+        {
+            for (int i = 0, loopTo = dropDown.DropDownItems.Count - 1; i <= loopTo; i++)
+                ExportToolItemTexts(dropDown.DropDownItems[i], context);
+        }
+    }
+
+    private static void CollectShortcuts(ToolStripItem item, List<KeyBinding> bindings)
+    {
+        string key = item.Tag as string;
+        if (key == "1") return;
+        // An item whose Tag is another ToolStripItem borrows that item's string Tag as its id.
+        if (key is null)
+        {
+            if (item.Tag is ToolStripItem tagItem)
+            {
+                key = tagItem.Tag as string;
+            }
+        }
+
+        // Items that are not drop-down items are neither collected nor searched further.
+        if (item is ToolStripDropDownItem dropDown)
+        {
+            if (StringUtil.HasText(key))
+            {
+                // Only leaf menu items carry a shortcut. Parent menus are only walked through.
+                if (dropDown.DropDownItems.Count == 0)
+                {
+                    if (item is ToolStripMenuItem menuItem)
+                    {
+                        bindings.Add(new KeyBinding(key, menuItem.ShortcutKeys, item.Text));
+                    }
+                }
+            }
+
+
+            for (int i = 0, loopTo = dropDown.DropDownItems.Count - 1; i <= loopTo; i++)
+                CollectShortcuts(dropDown.DropDownItems[i], bindings);
+        }
+    }
+
+    private static void ApplyShortcuts(ToolStripItem item, Dictionary<string, Keys> shortcutsById)
+    {
+        string key = item.Tag as string;
+        if (key == "1") return;
+        if (key is null)
+        {
+            if (item.Tag is ToolStripItem tagItem)
+            {
+                key = tagItem.Tag as string;
+            }
+        }
+
+        if (item is ToolStripDropDownItem dropDown)
+        {
+            if (StringUtil.HasText(key))
+            {
+                if (dropDown.DropDownItems.Count == 0)
+                {
+                    if (item is ToolStripMenuItem menuItem && shortcutsById.ContainsKey(key))
+                    {
+                        menuItem.ShortcutKeys = shortcutsById[key];
+                    }
+                }
+            }
+
+
+            for (int i = 0, loopTo = dropDown.DropDownItems.Count - 1; i <= loopTo; i++)
+                ApplyShortcuts(dropDown.DropDownItems[i], shortcutsById);
+        }
+    }
+
+    private IList<Control> GetLocalizableControls()
+    {
+        return new Control[] { closeButton, historyTitleLabel };
+    }
+
+    public void ExportTexts(TranslationContext context)
+    {
+        foreach (var ti in new ToolStripDropDownItem[] { menuFile, menuFormat, exportAsCsv, detailsMenuGroup, detailsMenuNext, themeMenuItem, detailsSplitButton })
+            ExportToolItemTexts(ti, context);
+        for (int i = 0, loopTo = secondaryToolStrip.Items.Count - 1; i <= loopTo; i++)
+            ExportToolItemTexts(secondaryToolStrip.Items[i], context);
+        for (int i = 0, loopTo1 = contextMenu.Items.Count - 1; i <= loopTo1; i++)
+            ExportToolItemTexts(contextMenu.Items[i], context);
+        ExportToolItemTexts(toolbarButton, context);
+        for (int i = 0, loopTo2 = statusStrip.Items.Count - 1; i <= loopTo2; i++)
+            context.AddText(statusStrip.Items[i].Tag as string, statusStrip.Items[i].Text);
+        for (int i = 0, loopTo3 = dataGrid.ColumnCount - 1; i <= loopTo3; i++)
+        {
+            string tag = dataGrid.Columns[i].Tag as string;
+            if (!StringUtil.IsBlank(tag))
+            {
+                context.AddText(tag, dataGrid.Columns[i].HeaderText);
+                if (StringUtil.HasText(dataGrid.Columns[i].ToolTipText))
+                    context.AddText(tag + StringTable.Get(1847), dataGrid.Columns[i].ToolTipText);
+            }
+        }
+
+        for (int i = 0, loopTo4 = detailsContextMenu.Items.Count - 1; i <= loopTo4; i++)
+            ExportToolItemTexts(detailsContextMenu.Items[i], context);
+        foreach (var control in GetLocalizableControls())
+        {
+            // Controls whose Tag ends in the tooltip suffix are not exported as plain texts.
+            if (!StringUtil.EmptyIfNull(control.Tag as string).EndsWith(StringTable.Get(1847), StringComparison.OrdinalIgnoreCase))
+                context.AddText(control.Tag as string, control.Text);
+        }
+
+        context.AddText(allowSaveCheckBox.Tag as string, allowSaveCheckBox.Text);
+        context.AddText(showHiddenCheckBox.Tag as string, showHiddenCheckBox.Text);
+    }
+
+    public List<KeyBinding> BuildShortcutList()
+    {
+        var result = new List<KeyBinding>();
+        foreach (var ti in historyContextMenu.Items.OfType<ToolStripItem>())
+            CollectShortcuts(ti, result);
+        foreach (var ti in new ToolStripItem[] { detailsMenuGroup, detailsMenuNext, themeMenuItem, detailsSplitButton })
+            CollectShortcuts(ti, result);
+        for (int i = 0, loopTo = contextMenu.Items.Count - 1; i <= loopTo; i++)
+            CollectShortcuts(contextMenu.Items[i], result);
+        var excluded = new string[] { StringTable.Get(673) };
+        // Ids starting with "-" or "+" and the excluded names never appear in the shortcut list.
+        result = result.Where(binding => { return !binding.Id.StartsWith("-") && !binding.Id.StartsWith("+"); }).Where(binding =>
+        {
+            var filter = new ItemNameFilter();
+            filter.Item = binding;
+            return excluded.All(filter.IsDifferentName);
+        }).Distinct().ToList();
+        // Each base binding gets its alternate (base Id plus the suffix) inserted right after it,
+        // taken from the previously applied shortcuts rather than from the menus. The inserted Id
+        // ends with the suffix, so the next pass skips it and the loop cannot keep inserting.
+        for (int i = 0; i < result.Count; i++)
+        {
+            var binding = result[i];
+            if (!binding.Id.EndsWith(StringTable.Get(1975)))
+            {
+                string alternateId = binding.Id + StringTable.Get(1975);
+                if (shortcuts.FirstOrDefault(s => s.Id == alternateId) is KeyBinding alternate)
+                    result.Insert(i + 1, alternate);
+            }
+        }
+
+        var translations = Localizer.CustomTranslations ?? Localizer.Translations;
+        foreach (var binding in result)
+        {
+            if (!binding.Id.EndsWith(StringTable.Get(1975)))
+            {
+                // Ids with the 1973 prefix keep the description they were collected with.
+                if (!binding.Id.StartsWith(StringTable.Get(1973)))
+                    binding.Description = StringUtil.AsText(Localizer.TranslateWith(translations, binding.Id, null, null));
+            }
+            else
+            {
+                // An alternate's description is the base id's translation (the Id without its last
+                // two characters) plus the suffix text. It stays empty if the base has none.
+                binding.Description = StringUtil.AsText(Localizer.TranslateWith(translations, binding.Id.Substring(0, binding.Id.Length - 2), null, null));
+                if (StringUtil.HasText(binding.Description))
+                    binding.Description += StringTable.Get(1976);
+            }
+        }
+        return result;
+    }
+
+    public void ApplyShortcutList(IList<KeyBinding> bindings)
+    {
+        // Stored first so that RefreshToolTips reads the new list.
+        this.shortcuts = bindings.ToList();
+        // Ids must be unique, or ToDictionary throws before any menu is updated.
+        var d = bindings.ToDictionary(p => p.Id, s => s.Shortcut);
+        foreach (var ti in historyContextMenu.Items.OfType<ToolStripItem>())
+            ApplyShortcuts(ti, d);
+        foreach (var ti in new ToolStripItem[] { detailsMenuGroup, detailsMenuNext, themeMenuItem, detailsSplitButton })
+            ApplyShortcuts(ti, d);
+        for (int i = 0, loopTo = contextMenu.Items.Count - 1; i <= loopTo; i++)
+            ApplyShortcuts(contextMenu.Items[i], d);
+        RefreshToolTips();
+    }
+
+    private void RefreshToolTips()
+    {
+        AppendShortcutToolTips(shortcuts);
+    }
+
+    private void AppendShortcutToolTips(List<KeyBinding> bindings)
+    {
+        var translations = Localizer.CustomTranslations ?? Localizer.Translations;
+        foreach (var button in secondaryToolStrip.Items.OfType<ToolStripButton>())
+        {
+            // Runs before the append, so the shortcut goes onto the translated tooltip.
+            TranslateItem(translations, button);
+            string k = StringUtil.AsText(button.Tag);
+            if (StringUtil.HasText(button.ToolTipText))
+            {
+                var b = bindings.FirstOrDefault(s => s.Id == k);
+                if (b is not null)
+                {
+                    // A binding without keys adds nothing. A button can show both its own and its
+                    // alternate shortcut.
+                    if (b.Shortcut != Keys.None)
+                        button.ToolTipText = button.ToolTipText + StringTable.Get(988) + b.ShortcutText + ")";
+                }
+
+                string k2 = k + StringTable.Get(1975);
+                {
+                    var b2 = bindings.FirstOrDefault(t => t.Id == k2);
+                    if (b2 is not null)
+                    {
+                        if (b2.Shortcut != Keys.None)
+                            button.ToolTipText = button.ToolTipText + StringTable.Get(988) + b2.ShortcutText + ")";
+                    }
+                }
+            }
+        }
+    }
+
+    private void ResetGridState(bool refresh = true)
+    {
+        this.pendingCount = 0;
+        // Remembers which group was at the top, by its first entry's group number, so RebuildGrid
+        // can scroll back to it. Nothing is kept when already at row 0.
+        if (this.FirstVisibleRow > 0)
+        {
+            int rw = this.FindGroupRowIndex(this.FirstVisibleRow);
+            EntryGroup group = this.GetGroupAt(rw);
+            if (group?.Count > 0)
+            {
+                this.pendingCount = group[0].GroupNumber;
+            }
+        }
+
+        this.logEntries.Clear();
+        // Drops all grid rows before RefreshGrid resizes to the cleared logEntries.
+        this.dataGrid.RowCount = 0;
+        this.cachedValues.Clear();
+        this.ColumnStateProperty?.Hide();
+        DisplayCache.GetInstance().Reset();
+        columnCount = 0;
+        lastSelectedIndex = 0;
+        this.isLoaded = false;
+        if (refresh)
+        {
+            this.RefreshGrid();
+        }
+    }
+
+    private void ClearAllGridData()
+    {
+        this.ResetGridState(true);
+        pathResolver = default;
+        this.textById.Clear();
+        this.ClearIconCaches();
+        DisplayCache.GetInstance().Clear();
+    }
+
+    private IList<EntryGroup> GetGridRows()
+    {
+        return this.AppSettings.GetAllGroups();
+    }
+
+    private void RebuildGrid(bool measureColumns = true)
+    {
+        // Stays disabled during the rebuild and is enabled again only when symlinks were found.
+        allowSaveCheckBox.Enabled = false;
+        try
+        {
+            ColumnTen.Visible = false;
+            toolColumnModified.Visible = false;
+            using (var pooled = this.RecentItemList.RentList())
+            {
+                var groups = pooled.List;
+                var items = ListPool<ChangeEntry>.Shared.RentAndAddRange(EnumerableExtensions.FlattenLists<ChangeEntry>(groups));
+                var hasSymlinks = items.Select(b => b.Category).Any(b => b.ContainsSymlink);
+                var hasExtraInfo = items.Any(b => b.HasExtraInfo);
+                ListPool<ChangeEntry>.Shared.Return(ref items);
+                allowSaveCheckBox.Enabled = hasSymlinks;
+                // The fifth column shows only when some entry has a symlink and the checkbox is
+                // unchecked.
+                ColumnFive.Visible = !(allowSaveCheckBox.Checked || !hasSymlinks);
+                if (hasExtraInfo)
+                {
+                    ColumnTen.Visible = true;
+                }
+
+                toolColumnNotes.DisplayIndex = dataGrid.Columns.Count - 1;
+                groups = this.AppSettings.GetVisibleGroups();
+                // One row per visible group header plus the item rows of expanded groups. With
+                // offset 1 and groups of 2, 5 and a collapsed 4, this is 1 + 3 + 7 = 11.
+                int rowCount = this.HeaderRowOffset + groups.Count + groups.Where(s => !s.IsCollapsed).Sum(s => s.Count);
+                int selectRow = this.FirstVisibleRow;
+                // Scrolls to the first data row before RowCount changes so the first visible row
+                // stays in range. selectRow holds the old position for restoring.
+                if (dataGrid.RowCount > this.HeaderRowOffset)
+                {
+                    this.FirstVisibleRow = this.HeaderRowOffset;
+                }
+
+                if (dataGrid.RowCount > rowCount)
+                {
+                    dataGrid.RowCount = 0;
+                }
+
+                this.dataGrid.RowCount = rowCount;
+                if (rowCount > this.logEntries.Capacity)
+                    this.logEntries.Capacity = rowCount;
+                // In read-only mode row 0 is frozen and gets its LogEntry here, before the group
+                // rows are added from HeaderRowOffset.
+                if (this.IsReadOnlyMode)
+                {
+                    dataGrid.Rows[0].Frozen = true;
+                    dataGrid.Rows[0].Height = this.RowHeight;
+                    this.logEntries.Add(new LogEntry(this.columnSet));
+                }
+                else if (this.dataGrid.RowCount > 0)
+                {
+                    dataGrid.Rows[0].Frozen = false;
+                    dataGrid.Rows[0].Height = dataGrid.RowTemplate.Height;
+                }
+
+                // Returning still runs the finally block, so the grid refresh, status bar and
+                // isLoaded happen even for an empty result.
+                if (rowCount == 0)
+                {
+                    return;
+                }
+
+                if (measureColumns)
+                {
+                    // Both arrays index by column Index. Initial widths come from the last row's
+                    // preferred sizes.
+                    columnOrder = new int[dataGrid.ColumnCount + 2];
+                    columnWidths = new int[dataGrid.ColumnCount + 2];
+                    var lastRow = dataGrid.Rows[dataGrid.RowCount - 1];
+                    columnOrder[ColumnTwo.Index] = lastRow.Cells[ColumnTwo.Index].PreferredSize.Width;
+                    columnOrder[ColumnThree.Index] = lastRow.Cells[ColumnThree.Index].PreferredSize.Width;
+                    columnOrder[ColumnFour.Index] = lastRow.Cells[ColumnFour.Index].PreferredSize.Width;
+                    columnOrder[ColumnFive.Index] = lastRow.Cells[ColumnFive.Index].PreferredSize.Width;
+                    columnOrder[ColumnSeven.Index] = lastRow.Cells[ColumnSeven.Index].PreferredSize.Width;
+                    columnOrder[ColumnEight.Index] = lastRow.Cells[ColumnEight.Index].PreferredSize.Width;
+                    columnOrder[ColumnSix.Index] = lastRow.Cells[ColumnSix.Index].PreferredSize.Width;
+                }
+
+                int rowIndex = this.HeaderRowOffset;
+                // columnCount counts the groups already laid out. ResetGridState sets it to 0, so
+                // a full rebuild starts at the first group.
+                for (int i = columnCount; i < groups.Count; i++)
+                {
+                    var group = groups[i];
+                    if (group.Count > 0)
+                    {
+                        // pendingCount is the group number saved by ResetGridState for the group
+                        // that was at the top. The first match becomes the scroll target and
+                        // clears it.
+                        if (pendingCount > 0 && group.Number == pendingCount)
+                        {
+                            selectRow = rowIndex;
+                            pendingCount = 0;
+                        }
+
+                        rowIndex = this.AddGroupRows(rowIndex, group, false);
+                        columnCount += 1;
+                    }
+                }
+
+                // rowCount also counted a header for empty groups, but AddGroupRows adds nothing
+                // for them, so the surplus rows are cut here.
+                if (rowIndex < this.dataGrid.RowCount)
+                {
+                    this.dataGrid.RowCount = rowIndex;
+                }
+
+                if (this.dataGrid.RowCount > this.HeaderRowOffset)
+                {
+                    // Clamps the saved position to the last row when the grid has shrunk.
+                    if (dataGrid.RowCount <= selectRow)
+                    {
+                        selectRow = this.dataGrid.RowCount - 1;
+                    }
+
+                    if (selectRow >= 0)
+                    {
+                        this.FirstVisibleRow = selectRow;
+                    }
+                }
+
+                if (measureColumns && dataGrid.RowCount > this.HeaderRowOffset)
+                {
+                    // For ColumnSeven, columnWidths holds the row index of the widest entry (set
+                    // in AddGroupRows), not a text length. Only that one cell is measured here.
+                    columnOrder[this.ColumnSeven.Index] = this.dataGrid[this.ColumnSeven.Index, columnWidths[this.ColumnSeven.Index]].PreferredSize.Width;
+                    // Columns from index 1 on are only ever widened, never narrowed.
+                    for (int count = 1, loopTo = dataGrid.ColumnCount - 1; count <= loopTo; count++)
+                    {
+                        if (columnOrder[count] > dataGrid.Columns[count].Width)
+                            dataGrid.Columns[count].Width = columnOrder[count];
+                    }
+                }
+
+                // With no symlinks the checkbox cannot stay checked.
+                if (!hasSymlinks)
+                {
+                    this.allowSaveCheckBox.Checked = false;
+                }
+
+                LayoutEditor();
+                this.AssignRowLabels();
+            }
+        }
+        catch (Exception ex)
+        {
+            // Errors are logged, not rethrown, and the finally block still restores the grid.
+            ErrorLogger.Log(ex, StringTable.Get(1977));
+        }
+        finally
+        {
+            // Emptying the arrays turns off the width measuring in AddGroupRows for any call made
+            // outside a rebuild.
+            columnOrder = columnWidths = Array.Empty<int>();
+            RefreshGrid();
+            UpdateStatusBar();
+            this.isLoaded = true;
+            RefreshSelectionState(true);
+        }
+    }
+
+    /// <summary>
+    /// Numbers the item rows 1, 2, … within each group and restarts after every non-item row.
+    /// Header, item, item, header, item gives -, 1, 2, -, 1.
+    /// </summary>
+    private void AssignRowLabels()
+    {
+        int counter = 0;
+        for (int i = 0, loopTo = this.logEntries.Count - 1; i <= loopTo; i++)
+        {
+            if (this.IsItemRow(i))
+            {
+                counter += 1;
+                this.logEntries[i].Label = this.FormatInt(counter);
+            }
+            else
+            {
+                counter = 0;
+            }
+        }
+    }
+
+    /// <summary>
+    /// Records the top row and the selected row as a group or item, rebuilds, then finds them again
+    /// through the filter. A group match takes priority over an item match.
+    /// </summary>
+    private void PreserveSelection(bool measureColumns = false)
+    {
+        var scrollOffset = dataGrid.HorizontalScrollingOffset;
+        int targetRow = this.FirstVisibleRow;
+        var filter = new RangeFilter();
+        filter.SecondLine = null;
+        filter.SecondRecord = null;
+        filter.FirstLine = null;
+        filter.FirstRecord = null;
+        var selected = this.SelectedRow;
+        if (selected is not null)
+        {
+            filter.SecondLine = this.GetGroupOfRow(selected);
+            filter.SecondRecord = this.GetItemOfRow(selected);
+        }
+
+        // FirstVisibleRow can be negative when the grid is empty.
+        if (targetRow >= 0)
+        {
+            var firstRow = dataGrid.Rows[targetRow];
+            filter.FirstLine = this.GetGroupOfRow(firstRow);
+            filter.FirstRecord = this.GetItemOfRow(firstRow);
+        }
+
+        this.ResetGridState(false);
+        this.RebuildGrid(measureColumns);
+        var groups = this.GetDisplayedGroups();
+        if (dataGrid.RowCount > 0)
+        {
+            targetRow = -1;
+            if (filter.FirstLine is not null)
+            {
+                var firstGroup = groups.FirstOrDefault(filter.MatchesFirstLine);
+                if (firstGroup is not null)
+                {
+                    int index = this.IndexOfGroup(firstGroup);
+                    if (index >= 0)
+                    {
+                        targetRow = index;
+                    }
+                }
+            }
+            else if (filter.FirstRecord is not null)
+            {
+                var firstItem = EnumerableExtensions.FlattenLists<ChangeEntry>(groups).FirstOrDefault(filter.MatchesFirstRecord);
+                if (firstItem is not null)
+                {
+                    int index = this.IndexOfItem(firstItem);
+                    if (index >= 0)
+                    {
+                        var owner = this.FindGroupOf(firstItem);
+                        // An item becomes the scroll target only while its owning group is
+                        // displayed.
+                        if (owner is not null && this.IndexOfGroup(owner) >= 0)
+                        {
+                            targetRow = index;
+                        }
+                    }
+                }
+            }
+
+            if (filter.SecondLine is not null)
+            {
+                var selectedGroup = groups.FirstOrDefault(filter.MatchesSecondLine);
+                if (selectedGroup is not null)
+                {
+                    int index = this.IndexOfGroup(selectedGroup);
+                    if (index >= 0)
+                    {
+                        if (targetRow < 0)
+                        {
+                            targetRow = index;
+                        }
+
+                        dataGrid.Rows[index].Selected = true;
+                    }
+                }
+            }
+            else if (filter.SecondRecord is not null)
+            {
+                var selectedItem = EnumerableExtensions.FlattenLists<ChangeEntry>(groups).FirstOrDefault(filter.MatchesSecondRecord);
+                if (selectedItem is not null)
+                {
+                    int index = this.IndexOfItem(selectedItem);
+                    if (index >= 0)
+                    {
+                        dataGrid.Rows[index].Selected = true;
+                        if (targetRow < 0)
+                        {
+                            var owner = this.FindGroupOf(selectedItem);
+                            if (owner is not null && this.IndexOfGroup(owner) >= 0)
+                            {
+                                targetRow = index;
+                            }
+                        }
+                    }
+                }
+            }
+
+            if (targetRow > 0)
+            {
+                if (dataGrid.RowCount <= targetRow)
+                {
+                    targetRow = dataGrid.RowCount - 1;
+                }
+
+                this.FirstVisibleRow = targetRow;
+            }
+
+            // The horizontal scroll position is restored after the rebuild has reset it.
+            dataGrid.HorizontalScrollingOffset = scrollOffset;
+        }
+    }
+
+    private int AddGroupRows(int rowIndex, EntryGroup group, bool replace)
+    {
+        // Empty groups get no rows at all, not even a header.
+        if (group.Count == 0)
+        {
+            return rowIndex;
+        }
+
+        int itemRows = !group.IsCollapsed ? group.Count : 0;
+        if (rowIndex + itemRows + 1 > this.dataGrid.RowCount)
+        {
+            this.dataGrid.RowCount = rowIndex + itemRows + 1;
+        }
+
+        bool marked = group[0].IsMarked;
+        var header = new ImageRegionState(group);
+        if (this.logEntries.Count <= rowIndex)
+        {
+            this.logEntries.Add(header);
+        }
+        else
+        {
+            this.logEntries[rowIndex] = header;
+        }
+
+        // One IconLoader is created lazily and shared by every header row.
+        if (iconLoader is null)
+        {
+            var style = new IconLoader();
+            style.BackColor = this.gridLineColor;
+            style.Font = this.baseFont;
+            this.iconLoader = style;
+        }
+
+        this.logEntries[rowIndex].AddStyle(this.iconLoader);
+        // Marked groups add a second style with the header colour on top of the shared one.
+        if (marked)
+        {
+            var headerEntry = this.logEntries[rowIndex];
+            var markedStyle = new IconLoader();
+            markedStyle.BackColor = this.headerColor;
+            markedStyle.Font = this.baseFont;
+            headerEntry.AddStyle(markedStyle);
+        }
+
+        rowIndex += 1;
+        // A collapsed group shows only its header row.
+        if (group.IsCollapsed)
+        {
+            return rowIndex;
+        }
+
+        int groupNumber = group[0].GroupNumber;
+        var colors = gradientStart;
+        if (marked)
+        {
+            colors = gradientEnd;
+        }
+
+        // Colors come in pairs: the shade picks a pair and toggle picks one colour in it. With 6
+        // colours maxShade is 2, and colorIndex runs 0..5; toggle 1 with shade 2 gives index 5.
+        int maxShade = colors.Length / 2 - 1;
+        int toggle = 0;
+        int shade = 0;
+        for (int i = 0, loopTo = group.Count - 1; i <= loopTo; i++)
+        {
+            var entry = group[i];
+            if (i > 0)
+            {
+                if (!entry.IsSameContentAs(group[i - 1]))
+                {
+                    // The + binds before the &, so this is (toggle + 1) & 1, flipping between 0
+                    // and 1 whenever the content differs from the row above.
+                    toggle = toggle + 1 & 1;
+                }
+            }
+
+            // A change of GroupNumber inside the group moves to the next shade pair, wrapping to 0
+            // after maxShade, and starts the toggle again.
+            if (groupNumber != group[i].GroupNumber)
+            {
+                groupNumber = group[i].GroupNumber;
+                shade += 1;
+                if (shade > maxShade)
+                {
+                    shade = 0;
+                }
+
+                toggle = 0;
+            }
+
+            int colorIndex = toggle + shade * 2;
+            // Without replace, item rows are inserted and shift later entries down.
+            if (!replace || this.logEntries.Count <= rowIndex)
+            {
+                this.logEntries.Insert(rowIndex, new TextRegionState(entry));
+            }
+            else
+            {
+                this.logEntries[rowIndex] = new TextRegionState(entry);
+            }
+
+            var row = this.logEntries[rowIndex];
+            if (entry.Category.ContainsSymlink)
+            {
+                var cellStyle = row.GetCellStyle(ColumnFour.Index, true);
+                if (cellStyle is not null)
+                {
+                    cellStyle.ForeColor = Color.BlueViolet;
+                }
+
+                if (i > 0)
+                {
+                    if (entry.IsSameLinkAs(group[i - 1]))
+                    {
+                        // A symlink row with the same link as the row above is labelled "1" and
+                        // greyed out.
+                        row.Label = "1";
+                        row.GetRowStyle().ForeColor = Color.Gray;
+                    }
+                }
+            }
+
+            if (entry.IsHighlighted)
+            {
+                row.GetCellStyle(ColumnTwo.Index, true).ForeColor = this.highlightColor;
+            }
+
+            // Only a first-shade row that already matches the grid default is left without a row
+            // style of its own.
+            if (colorIndex != 0 || colors[colorIndex] != this.dataGrid.DefaultCellStyle.BackColor)
+            {
+                this.logEntries[rowIndex].GetRowStyle().BackColor = colors[colorIndex];
+            }
+
+            // Widths are gathered only while RebuildGrid has allocated the measuring arrays.
+            if (this.columnOrder.Length != 0)
+            {
+                // The character count is a cheap filter: text is measured in pixels only when it
+                // is at least as long as the longest seen so far.
+                if (entry.Name.Length >= columnWidths[ColumnTwo.Index])
+                {
+                    int nameWidth = TextRenderer.MeasureText(entry.Name, ColumnTwo.DefaultCellStyle.Font).Width + ColumnTwo.DefaultCellStyle.Padding.Horizontal;
+                    this.columnOrder[ColumnTwo.Index] = Math.Max(this.columnOrder[ColumnTwo.Index], nameWidth);
+                    this.columnWidths[ColumnTwo.Index] = entry.Name.Length;
+                }
+
+                string categoryText = entry.Category.ToString();
+                if (categoryText.Length >= columnWidths[ColumnFour.Index])
+                {
+                    int categoryWidth = TextRenderer.MeasureText(categoryText, ColumnFour.DefaultCellStyle.Font).Width + ColumnFour.DefaultCellStyle.Padding.Horizontal;
+                    this.columnOrder[ColumnFour.Index] = Math.Max(this.columnOrder[ColumnFour.Index], categoryWidth);
+                    this.columnWidths[ColumnFour.Index] = categoryText.Length;
+                }
+
+                if (entry.Category.ContainsSymlink)
+                {
+                    string linkText = entry.LinkTarget.ToString();
+                    if (linkText.Length >= columnWidths[ColumnFive.Index])
+                    {
+                        int linkWidth = TextRenderer.MeasureText(linkText, ColumnFive.DefaultCellStyle.Font).Width + ColumnFive.DefaultCellStyle.Padding.Horizontal;
+                        this.columnOrder[ColumnFive.Index] = Math.Max(this.columnOrder[ColumnFive.Index], linkWidth);
+                        this.columnWidths[ColumnFive.Index] = linkText.Length;
+                    }
+                }
+
+                if (entry.NameWidth > this.columnOrder[this.ColumnSeven.Index])
+                {
+                    this.columnOrder[this.ColumnSeven.Index] = entry.NameWidth;
+                    // Stores the row of the widest NameWidth so RebuildGrid can measure just that
+                    // cell afterwards.
+                    this.columnWidths[this.ColumnSeven.Index] = rowIndex;
+                }
+
+                string pathText = this.GetPathName(entry.PathId);
+                if (pathText.Length > columnWidths[ColumnSix.Index])
+                {
+                    int pathWidth = TextRenderer.MeasureText(pathText, ColumnSix.DefaultCellStyle.Font).Width + ColumnSix.DefaultCellStyle.Padding.Horizontal;
+                    this.columnOrder[ColumnSix.Index] = Math.Max(this.columnOrder[ColumnSix.Index], pathWidth);
+                    this.columnWidths[ColumnSix.Index] = pathText.Length;
+                }
+
+                // The size column is measured once, from the first entry that gets here.
+                if (this.columnOrder[ColumnNine.Index] == 0)
+                {
+                    int sizeWidth = TextRenderer.MeasureText(entry.Size.ToString(CultureInfo.CurrentCulture), ColumnNine.DefaultCellStyle.Font).Width + ColumnNine.DefaultCellStyle.Padding.Horizontal;
+                    this.columnOrder[ColumnNine.Index] = sizeWidth;
+                }
+            }
+
+            rowIndex += 1;
+        }
+
+        return rowIndex;
+    }
+
+    private void SetRowCollapsed(int rowIndex, bool collapsed)
+    {
+        // Rows above HeaderRowOffset, rows out of range and unchanged states are ignored. A real
+        // change rebuilds through PreserveSelection.
+        if (rowIndex < this.HeaderRowOffset || rowIndex >= dataGrid.RowCount)
+        {
+            return;
+        }
+
+        var group = GetGroupAt(rowIndex);
+        if (group is null || group.IsCollapsed == collapsed)
+        {
+            return;
+        }
+
+        group.IsCollapsed = collapsed;
+        this.PreserveSelection(false);
+    }
+
+    private bool HasGroupAt(int rowIndex)
+    {
+        return GetGroupAt(rowIndex) is not null;
+    }
+
+    private ImageRegionState GetGroupRowAt(int rowIndex)
+    {
+        if (rowIndex < 0 || rowIndex >= logEntries.Count)
+        {
+            return null;
+        }
+
+        return logEntries[rowIndex] as ImageRegionState;
+    }
+
+    private EntryGroup GetGroupAt(int rowIndex)
+    {
+        if (rowIndex < 0 || rowIndex >= logEntries.Count)
+        {
+            return null;
+        }
+
+        return logEntries[rowIndex].Item as EntryGroup;
+    }
+
+    private EntryGroup FindGroupOf(ChangeEntry item)
+    {
+        return ItemFinderExtensions.FindLink(GetDisplayedGroups(), item);
+    }
+
+    private EntryGroup GetGroupOfRow(DataGridViewRow row)
+    {
+        if (row is null)
+        {
+            return null;
+        }
+
+        return GetGroupAt(row.Index);
+    }
+
+    private ChangeEntry GetItemOfRow(DataGridViewRow row)
+    {
+        if (row is null)
+        {
+            return null;
+        }
+
+        return GetItemAt(row.Index);
+    }
+
+    private ChangeEntry GetItemAt(int rowIndex)
+    {
+        if (rowIndex < 0 || rowIndex >= logEntries.Count)
+        {
+            return null;
+        }
+
+        return logEntries[rowIndex].Item as ChangeEntry;
+    }
+
+    private int IndexOfItem(ChangeEntry item)
+    {
+        for (int i = 0, loopTo = logEntries.Count - 1; i <= loopTo; i++)
+        {
+            // Matches by reference, not by value. Linear in the number of rows.
+            if (logEntries[i].Item == (object)item)
+            {
+                return i;
+            }
+        }
+
+        return -1;
+    }
+
+    private int IndexOfGroup(EntryGroup group)
+    {
+        for (int i = 0, loopTo = logEntries.Count - 1; i <= loopTo; i++)
+        {
+            if (logEntries[i].Item == (object)group)
+            {
+                return i;
+            }
+        }
+
+        return -1;
+    }
+
+    private bool IsGroupCollapsed(int rowIndex)
+    {
+        EntryGroup group = GetGroupAt(rowIndex);
+        return group?.IsCollapsed == true;
+    }
+
+    private bool IsItemRow(int rowIndex)
+    {
+        return GetItemAt(rowIndex) is not null;
+    }
+
+    private bool HasChildren(int rowIndex)
+    {
+        ChangeEntry item = GetItemAt(rowIndex);
+        return item?.HasChildren == true;
+    }
+
+    private void SetItemChecked(int rowIndex, bool isChecked)
+    {
+        ChangeEntry item = GetItemAt(rowIndex);
+        if (item is null)
+        {
+            return;
+        }
+
+        AppSettings.SetChecked(isChecked, item);
+    }
+
+    private void SetGroupChecked(int rowIndex, bool isChecked)
+    {
+        EntryGroup group = this.GetGroupAt(rowIndex);
+        if (group is null)
+        {
+            return;
+        }
+
+        AppSettings.SetGroupChecked(group, isChecked);
+    }
+
+    private bool IsItemFlagged(int rowIndex)
+    {
+        ChangeEntry item = GetItemAt(rowIndex);
+        return item?.IsFlagged == true;
+    }
+
+    private bool IsItemPinned(int rowIndex)
+    {
+        ChangeEntry item = GetItemAt(rowIndex);
+        return item?.IsPinned == true;
+    }
+
+    private void SetItemFlagAndRefresh(int rowIndex, bool flagged)
+    {
+        ChangeEntry item = GetItemAt(rowIndex);
+        if (item is null)
+        {
+            return;
+        }
+
+        SetItemFlag(item, flagged);
+        // Walks the item rows after the group's header until the next non-item row and repaints
+        // the flag cell of each flagged one.
+        for (int i = FindGroupRowIndex(rowIndex) + 1, loopTo = dataGrid.RowCount - 1; i <= loopTo; i++)
+        {
+            var other = GetItemAt(i);
+            if (other is null)
+            {
+                break;
+            }
+
+            if (other.IsFlagged)
+            {
+                dataGrid.InvalidateCell(ColumnOne.Index, i);
+            }
+        }
+    }
+
+    private void SetItemFlag(ChangeEntry item, bool flagged)
+    {
+        AppSettings.SetFlag(item, flagged);
+    }
+
+    private void RefreshGrid()
+    {
+        this.SyncGroupState();
+        var groups = this.GetDisplayedGroups();
+        UpdateGroupDisplay(groups, false);
+        // Scrolls to the first data row before resizing, then restores the old position, clamped
+        // to the last row.
+        if (this.logEntries.Count != dataGrid.RowCount)
+        {
+            int rw = this.FirstVisibleRow;
+            if (dataGrid.RowCount > this.HeaderRowOffset)
+            {
+                this.FirstVisibleRow = this.HeaderRowOffset;
+            }
+
+            dataGrid.RowCount = this.logEntries.Count;
+            if (rw > this.HeaderRowOffset && dataGrid.RowCount > this.HeaderRowOffset)
+            {
+                this.FirstVisibleRow = rw < dataGrid.RowCount ? rw : dataGrid.RowCount - 1;
+            }
+        }
+    }
+}

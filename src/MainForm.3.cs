@@ -1,0 +1,752 @@
+internal sealed partial class MainForm : System.Windows.Forms.Form, ILocalizable, IThemeable, IShortcutHost
+{
+    #region MainForm
+
+    private void RebuildFilterMenus()
+    {
+        TrimDropDownToFirst(includeMenu); 
+        TrimDropDownToFirst(excludeMenu);
+
+        ChangeEntry? row = AppSettings.oav;
+
+        if (row != null)
+        {
+            ((System.Windows.Forms.ToolStripMenuItem)(object)includeMenu).Text = StringUtil.gbx(Labels.mmj, row.nnz);
+            ((System.Windows.Forms.ToolStripMenuItem)(object)excludeMenu).Text = StringUtil.gbx(Labels.mni, row.nnz);
+
+            ((System.Windows.Forms.ToolStripMenuItem)(object)includeOnlyItem).Text = StringUtil.gbx(Labels.mmg, row.nnz);
+            ((System.Windows.Forms.ToolStripMenuItem)(object)excludeOnlyItem).Text = StringUtil.gbx(Labels.mng, row.nnz);
+
+            System.Collections.Generic.List<Category> groups = System.Linq.Enumerable.ToList(
+                ParentChainExtensions.EnumerateChain(row.nnz)
+            );
+
+            if (AppSettings.oaw.Count > 1)
+            {
+                foreach (ChangeEntry skip in System.Linq.Enumerable.Skip(AppSettings.oaw, 1))
+                {
+                    if (Category.gkz(row.nnz, skip.nnz))
+                    {
+                        if (!groups.Contains(skip.nnz))
+                        {
+                            groups.Add(skip.nnz);
+                        }
+                    }
+                    System.Collections.Generic.List<Category> others = System.Linq.Enumerable.ToList(
+                        System.Linq.Enumerable.Except(ParentChainExtensions.EnumerateChain(skip.nnz), groups)
+                    );
+                    groups.AddRange(others);
+                }
+            }
+
+            foreach (Category group in groups)
+            {
+                try
+                {
+                    if (((System.Windows.Forms.ToolStripItem)(object)includeMenu).Enabled)
+                    {
+                        System.Windows.Forms.ToolStripMenuItem exc = (System.Windows.Forms.ToolStripMenuItem)((System.Windows.Forms.ToolStripDropDownItem)(object)includeMenu).DropDownItems.Add
+                        (
+                           StringUtil.gbx(Labels.mmj, group)
+                        );
+                        exc.Click += OnFilterItemClicked;
+
+                        System.Windows.Forms.ToolStripMenuItem taggedItem = exc;
+                        string prefix = "+";
+                        Category? category = group;
+                        string categoryText;
+                        if (group == null) 
+                        {
+                            categoryText = (string)null;
+                        }
+                        else
+                        {
+                            categoryText = category.ToString();
+                        }
+                        taggedItem.Tag = prefix + categoryText;
+                    }
+
+                    if (((System.Windows.Forms.ToolStripItem)(object)excludeMenu).Enabled)
+                    {
+                        System.Windows.Forms.ToolStripMenuItem exc = (System.Windows.Forms.ToolStripMenuItem)(((System.Windows.Forms.ToolStripDropDownItem)(object)excludeMenu).DropDownItems.Add
+                        (
+                            StringUtil.gbx(Labels.mni, group)
+                        ));
+                        exc.Click += OnFilterItemClicked;
+
+                        System.Windows.Forms.ToolStripMenuItem taggedItem = exc;
+                        string prefix = "-";
+                        Category? category = group;
+                        string categoryText;
+                        if (group == null)
+                        {
+                            categoryText = (string)null;
+                        }
+                        else
+                        {
+                            categoryText = category.ToString();
+                        }
+                        taggedItem.Tag = prefix + categoryText;
+                    }
+                }
+                catch
+                {
+                    continue;
+                }
+            }
+        }
+    }
+
+    private static void TrimDropDownToFirst(System.Windows.Forms.ToolStripMenuItem menuItem)
+    {
+        if (menuItem.DropDownItems.Count > 1)
+        {
+            System.Windows.Forms.ToolStripItem firstItem = menuItem.DropDownItems[0];
+            menuItem.DropDownItems.Clear();
+            menuItem.DropDownItems.Add(firstItem);
+        }
+    }
+
+    private void OnModeItemClicked(object sender, System.EventArgs args)
+    {
+        if (sender is System.Windows.Forms.ToolStripItem p)
+        {
+            bool isModified = ((System.Windows.Forms.ToolStripItem)(object)filterModeItem).Tag == p.Tag;
+            foreach (EntryGroup item in this.kam())
+            {
+                item.nqt = isModified;
+            }
+            this.jzo(false);
+        }
+    }
+
+    private void PositionClearButton(object sender, System.EventArgs args)
+    {
+        ((System.Windows.Forms.Control)(object)clearSearchButton).Location = new System.Drawing.Point(((System.Windows.Forms.Control)(object)searchBox).Right - 34, 2);
+    }
+
+    private void OnDisplayModeClicked(object sender, System.EventArgs args)
+    {
+        if (sender is System.Windows.Forms.ToolStripItem p)
+        {
+            bool selected = ((System.Windows.Forms.ToolStripItem)(object)modeItem).Tag == p.Tag;
+            AppSettings.hru(selected);
+        }
+    }
+
+    private void OnRefreshClicked(object sender, System.EventArgs args)
+    {
+        AppSettings.hrx();
+    }
+
+    private void OnApplyFlagClicked(object sender, System.EventArgs args)
+    {
+        ((System.Windows.Forms.Control)(object)contextMenu).Hide();
+        if (sender is System.Windows.Forms.ToolStripItem p)
+        {
+            string tagText = StringUtil.gbl(p.Tag);
+            bool enabled = tagText == "1" || tagText == StringTable.gab(508);
+
+            ChangeEntry entry = AppSettings.oav;
+            if (entry != null)
+            {
+                Category category = entry.noa;
+                AppSettings.hsc(enabled, category);
+            }
+        }
+    }
+
+    private void OnFilterItemClicked(object sender, System.EventArgs args)
+    {
+        if (sender is System.Windows.Forms.ToolStripItem p)
+        {
+            string tagText = StringUtil.gbl(p.Tag);
+            bool include = tagText == StringTable.gab(514) || tagText == "1" || tagText.StartsWith("+");
+            ChangeEntry entry = AppSettings.oav;
+            string path = System.String.Empty;
+            if (tagText.StartsWith("+") || tagText.StartsWith("-"))
+            {
+                path = NativePath.bsb(tagText.Substring(1));
+                if (StringUtil.gbh(path) && entry != null)
+                {
+                    path = NativePath.bru(entry.nnz.gkq().brq());
+                }
+            }
+            else if (entry != null)
+            {
+                path = entry.noa.gku();
+            }
+            if (!StringUtil.gbh(path))
+            {
+                AppSettings.hsd(include, path);
+            }
+        }
+    }
+
+    private void OnToggleHiddenClicked(object sender, System.EventArgs args)
+    {
+        if (sender is System.Windows.Forms.ToolStripItem p)
+        {
+            bool enabled = StringUtil.gbl(p.Tag) == "1";
+            ChangeEntry entry = AppSettings.oav;
+            if (entry != null)
+            {
+                AppSettings.hse(enabled, entry.nny);
+            }
+        }
+    }
+
+    private void OnSortOrderClicked(object sender, System.EventArgs args)
+    {
+        if (sender is System.Windows.Forms.ToolStripItem p)
+        {
+            bool flag2 = p.Tag == ((System.Windows.Forms.ToolStripItem)(object)jsb).Tag || p.Tag == ((System.Windows.Forms.ToolStripItem)(object)jsc).Tag;
+            bool flag3 = p.Tag == ((System.Windows.Forms.ToolStripItem)(object)jsb).Tag || p.Tag == ((System.Windows.Forms.ToolStripItem)(object)jok).Tag;
+            bool flag4 = !flag3 && ((p.Tag == ((System.Windows.Forms.ToolStripItem)(object)jsc).Tag) | (p.Tag == ((System.Windows.Forms.ToolStripItem)(object)jol).Tag));
+            if (flag3)
+            {
+                AppSettings.hsf(flag2);
+            }
+            else if (flag4)
+            {
+                AppSettings.hsg(flag2);
+            }
+        }
+    }
+
+    private void OnResetClicked(object sender, System.EventArgs args)
+    {
+        AppSettings.hsj();
+    }
+
+    private void OnPinClicked(object sender, System.EventArgs args)
+    {
+        if (sender is System.Windows.Forms.ToolStripItem p)
+        {
+            bool enabled = p.Tag == ((System.Windows.Forms.ToolStripItem)(object)juv).Tag;
+            AppSettings.hsk(enabled);
+        }
+    }
+
+    private void OnLockClicked(object sender, System.EventArgs args)
+    {
+        if (sender is System.Windows.Forms.ToolStripItem p)
+        {
+            bool enabled = p.Tag == ((System.Windows.Forms.ToolStripItem)(object)juw).Tag;
+            AppSettings.hsl(enabled);
+        }
+    }
+
+    private void OnGroupClicked(object sender, System.EventArgs args)
+    {
+        if (sender is System.Windows.Forms.ToolStripItem p)
+        {
+            bool selected = ((System.Windows.Forms.ToolStripItem)(object)jsg).Tag == p.Tag;
+            AppSettings.hsn(selected);
+        }
+    }
+
+    private void OnViewClicked(object sender, System.EventArgs args)
+    {
+        if (sender is System.Windows.Forms.ToolStripItem p)
+        {
+            bool enabled = p.Tag == ((System.Windows.Forms.ToolStripItem)(object)jsj).Tag;
+            AppSettings.hsq(enabled);
+        }
+    }
+
+    private void OnRemoveSelectedClicked(object sender, System.EventArgs args)
+    {
+        if (sender is System.Windows.Forms.ToolStripItem p)
+        {
+            this.kbd();
+
+            bool rememberChoice = false;
+            
+            System.Collections.Generic.List<ChangeEntry> list = new System.Collections.Generic.List<ChangeEntry>();
+            bool isRemove = p.Tag == ((System.Windows.Forms.ToolStripItem)(object)removeItem).Tag;
+            try
+            {
+                System.Windows.Forms.DialogResult choice = System.Windows.Forms.DialogResult.None;
+                foreach (EntryGroup item in kam())
+                {
+                    bool flag = false;
+                    if (item.Count > 0)
+                    {
+                        if (System.Linq.Enumerable.Count(item, (ChangeEntry ns) => ns.noo) == item.Count)
+                        {
+                            if (rememberChoice)
+                            {
+                                flag = choice == System.Windows.Forms.DialogResult.No;
+                            }
+
+                            ChangeEntry firstEntry = item[0];
+                            System.Text.StringBuilder message = new System.Text.StringBuilder(256);
+                            message.AppendLine(Labels.mfi);
+                            
+                            for (System.Int32 x = 0; x < System.Math.Min(5, item.Count); x++)
+                            {
+                                message.AppendLine(FileAttributeHelper.cfv(NativePath.bru(item[x].nod), 65));
+                            }
+
+                            if (item.Count > 5)
+                            {
+                                message.AppendLine(StringTable.gab(1996));
+                            }
+
+                            message.AppendLine();
+                            message.AppendLine(Labels.mfk);
+
+                            // подсвечиваем строку относящуюся к собщению
+                            if (false == rememberChoice)
+                            {
+                                for(System.Int32 x = 0; x < logEntries.Count; x++)
+                                {
+                                    if (CoreExtensions.IsSameReference(jzx(x), firstEntry))
+                                    {
+                                        dataGrid.ClearSelection();
+                                        // выделяем
+                                        dataGrid.Rows[x].Selected = true;
+                                        odp = x - 1;
+                                        break;
+                                    }
+                                }
+
+                                choice = sq.ixj
+                                (
+                                    message.ToString(), 
+                                    isRemove ? Labels.mko : Labels.mkm, 
+                                    Labels.mfl, 
+                                    ref rememberChoice,
+                                    null,
+                                    System.Windows.Forms.MessageBoxButtons.YesNoCancel, 
+                                    System.Windows.Forms.MessageBoxIcon.Exclamation
+                                );
+                                if (choice == System.Windows.Forms.DialogResult.Cancel)
+                                {
+                                    return;
+                                }
+                                if (choice == System.Windows.Forms.DialogResult.No)
+                                {
+                                    flag = true;
+                                }
+                            }
+                        }
+                    }
+
+                    var originBlocks = System.Linq.Enumerable.ToList(
+                        System.Linq.Enumerable.Select(
+                            System.Linq.Enumerable.ToLookup(
+                                System.Linq.Enumerable.Where(item, (ChangeEntry obj) => obj.noo),
+                                (ChangeEntry pv) => pv.noe
+                            ),
+                            (da) => System.Linq.Enumerable.First(System.Linq.Enumerable.OrderBy(da, (ChangeEntry a) => a.nnz.nrz))
+                        )
+                    );
+
+                    if (!flag && originBlocks.Count > 0)
+                    {
+                        list.AddRange(originBlocks);
+                    }
+                }
+                
+                if (list.Count == 0)
+                {
+                    return;
+                }
+
+                var config = AppMode.nve;
+                bool rememberFlag = config.nuv || isRemove;
+
+                string description = !isRemove ? Labels.mfm : System.String.Empty;
+                int max = 25;
+
+                System.Text.StringBuilder exceptMessage = new System.Text.StringBuilder(System.String.Format(System.Globalization.CultureInfo.CurrentCulture, Labels.mcl, ((System.Collections.Generic.ICollection<ChangeEntry>)list).Count));
+                exceptMessage.AppendLine(":");
+                exceptMessage.AppendLine();
+
+                foreach (var iv in System.Linq.Enumerable.Take(list, max))
+                {
+                    exceptMessage.AppendLine(NativePath.bru(iv.nod));
+                }
+
+                if (list.Count > max)
+                {
+                    exceptMessage.AppendLine(StringTable.gab(1997));
+                    exceptMessage.AppendLine($"+{list.Count - max} {Labels.mbw}");
+                } 
+                var result = sq.ixj
+                (
+                    exceptMessage.ToString(),
+                    isRemove ? Labels.mko : Labels.mkm,
+                    description,
+                    ref rememberFlag,
+                    Labels.mfn,
+                    System.Windows.Forms.MessageBoxButtons.YesNo,
+                    System.Windows.Forms.MessageBoxIcon.Exclamation
+                );
+
+                if (result != System.Windows.Forms.DialogResult.Yes)
+                {
+                    return;
+                }
+
+                config.nuv = rememberFlag;
+                AppSettings.hua(list, isRemove, rememberFlag);
+            }
+            catch (System.Exception ex)
+            {
+                ErrorLogger.gcp(ex, StringTable.gab(1998));
+                this.kao(ex.Message);
+            }
+        }
+    }
+
+    private void OnCopyClicked(object sender, System.EventArgs args)
+    {
+        if (sender is System.Windows.Forms.ToolStripItem p)
+        {
+            bool asFiles = p.Tag == ((System.Windows.Forms.ToolStripItem)(object)jor).Tag;
+            bool asPaths = p.Tag == ((System.Windows.Forms.ToolStripItem)(object)jos).Tag;
+            bool asFolders = p.Tag == ((System.Windows.Forms.ToolStripItem)(object)jti).Tag;
+            try
+            {
+                CopyRowsToClipboard(asFiles, asPaths, asFolders);
+            }
+            catch (System.Exception ex)
+            {
+                ErrorLogger.gcp(ex, StringTable.gab(1999));
+            }
+        }
+    }
+
+    private void CopyRowsToClipboard(bool asFiles, bool asPaths, bool asFolders)
+    {
+        System.Collections.Specialized.StringCollection list = new System.Collections.Specialized.StringCollection();
+        try
+        {
+            for (int i = 0; i < dataGrid.RowCount; i++)
+            {
+                ChangeEntry? entry = this.jzx(i);
+                if (entry != null && entry.noo)
+                {
+                    list.Add(NativePath.bru(entry.nod));
+                }
+            }
+        }
+        catch (System.NullReferenceException ex)
+        {
+            throw new System.Exception($"{StringTable.gab(2000)}{dataGrid?.RowCount}.", ex);
+        }
+
+        try
+        {
+            if (((System.Collections.Specialized.StringCollection)list).Count == 0)
+            {
+                foreach (ChangeEntry original in AppSettings.oaw)
+                {
+                    list.Add(NativePath.bru(original.nod));
+                }
+            }
+        }
+        catch (System.NullReferenceException ex)
+        {
+            throw new System.Exception($"{StringTable.gab(2001)}{AppSettings.oaw.Count}", ex);
+        }
+
+        if (((System.Collections.Specialized.StringCollection)list).Count > 0)
+        {
+            try
+            {
+                if (asFiles)
+                {
+                    for (int i = ((System.Collections.Specialized.StringCollection)list).Count - 1; i >= 0; i--)
+                    {
+                        if (StringUtil.gbh((string?)list[i]) || list[i].Length >= 260)
+                        {
+                            list.RemoveAt(i);
+                        }
+                    }
+
+                    if (null != list && list.Count > 0)
+                    {
+                        System.Windows.Forms.Clipboard.SetFileDropList(list);
+                    }
+                }
+                else if (asPaths)
+                {
+                    System.Windows.Forms.Clipboard.SetText(StringUtil.gbp(System.Linq.Enumerable.OfType<string>(list), odd), System.Windows.Forms.TextDataFormat.UnicodeText);
+
+                }
+                else if (asFolders)
+                {
+                    System.Windows.Forms.Clipboard.SetText(StringUtil.gbp(System.Linq.Enumerable.ToList(EnumerableExtensions.OrderByIdentity(System.Linq.Enumerable.Distinct(System.Linq.Enumerable.Select(System.Linq.Enumerable.OfType<string>(list), (string p) => NativePath.bry(p, true))))), odd), System.Windows.Forms.TextDataFormat.UnicodeText);
+                }
+            }
+            catch (System.Exception ex)
+            {
+                ErrorLogger.gcp(ex, StringTable.gab(675));
+                System.Windows.Forms.MessageBox.Show(ex.Message);
+            }
+        }
+    }
+
+    private void OnConfirmResetClicked(object sender, System.EventArgs args)
+    {
+        kbd();
+        string message = StringUtil.gbx(odw ? Labels.mcm : Labels.mcn, ((System.Windows.Forms.ToolStripItem)(object)statusLabel).Text);
+        System.Windows.Forms.DialogResult result;
+        bool flag = odg.nuw;
+        bool withDescription = FeatureFlags.IsQuaternaryEnabled(GlobalState);
+        if (!withDescription)
+        {
+            result = System.Windows.Forms.MessageBox.Show
+            (
+                text: message,
+                caption: odw ? Labels.mpj : Labels.mpk,
+                buttons: System.Windows.Forms.MessageBoxButtons.YesNo,
+                icon: System.Windows.Forms.MessageBoxIcon.Question
+            );
+        }
+        else
+        {
+            result = sq.ixj
+            (
+                message,
+                odw ? Labels.mpj : Labels.mpk,
+                Labels.mec,
+                ref flag,
+                Labels.med,
+                System.Windows.Forms.MessageBoxButtons.YesNo,
+                System.Windows.Forms.MessageBoxIcon.Question
+            );
+        }
+
+        if (result == System.Windows.Forms.DialogResult.No)
+        {
+            return;
+        }
+
+        odg.nuw = flag;
+        ApplyOverrides(null);
+    }
+
+    private void ApplyOverrides(System.Collections.Generic.Dictionary<string, ll> overrides)
+    {
+        AppSettings.hty(overrides, odg.nuw);
+    }
+
+    private void LoadFromResult(ei.el result)
+    {
+        this.cachedValues.Clear();
+        try
+        {
+            this.kap(result.ncb);
+            this.jzo(false);
+            this.ShowOverridesDialog(result);
+        }
+        catch (System.Exception ex)
+        {
+            System.Windows.Forms.MessageBox.Show(ex.Message);
+        }
+    }
+
+    private void ShowOverridesDialog(ei.el result)
+    {
+        if (result.ncj.Count > 0)
+        {
+            System.Collections.Generic.List<ff> listValues = System.Linq.Enumerable.ToList(
+                System.Linq.Enumerable.Select(
+                    System.Linq.Enumerable.Where(result.ncj, (fo<ChangeEntry, ChangeEntry> p) => p.Key != null && p.Value != null),
+                    (fo<ChangeEntry, ChangeEntry> s) => new ff(s.Key, s.Value)
+                    )
+                );
+
+            LabelTranslator dialog = new LabelTranslator(listValues);
+            System.Windows.Forms.DialogResult dialogResult = dialog.ShowDialog();
+            if (dialogResult != System.Windows.Forms.DialogResult.OK)
+            {
+                return;
+            }
+
+            bool allDefault = true;
+            System.Collections.Generic.Dictionary<string, ll> dictionary = new System.Collections.Generic.Dictionary<string, ll>(listValues.Count);
+            
+            foreach (ff kvp in listValues)
+            {
+                if (kvp.dyu != 0)
+                {
+                    allDefault = false;
+                }
+
+                dictionary[NativePath.bru(kvp.ncx.nod)] = kvp.dyu;
+            }
+
+            if (!allDefault)
+            {
+                ApplyOverrides(dictionary);
+            }
+        }
+    }
+
+    private void OnColumnsClicked(object sender, System.EventArgs args)
+    {
+        this.oeb ??= new MenuTranslator();
+        oeb.ivu(default(lf));
+        if (oeb.ivz(kam(), ColumnFive.Visible) != System.Windows.Forms.DialogResult.OK)
+        {
+            return;
+        }
+        AppSettings.hsb(oeb.iwb, oeb.ocj);
+    }
+
+    private void RebuildToolStrip()
+    {
+        var ignore = new System.Windows.Forms.ToolStripMenuItem[]
+        {
+            joh,
+            joj,
+            jua,
+            jqp,
+            jpd,
+            joe
+        };
+
+        mainToolStrip.Items.Clear();
+        mainToolStrip.Items.Add(toolbarButton);
+        foreach (System.Windows.Forms.ToolStripMenuItem item in System.Linq.Enumerable.Except(System.Linq.Enumerable.OfType<System.Windows.Forms.ToolStripMenuItem>(((System.Windows.Forms.ToolStrip)(object)contextMenu).Items), ignore))
+        {
+            mainToolStrip.Items.Add(CreateToolStripItem(item));
+        }
+    }
+
+    private System.Windows.Forms.ToolStripItem CreateToolStripItem(System.Windows.Forms.ToolStripItem source)
+    {
+        System.ComponentModel.TypeConverter keysConverter = System.ComponentModel.TypeDescriptor.GetConverter(type: typeof(System.Windows.Forms.Keys));
+
+        if (source is System.Windows.Forms.ToolStripSeparator)
+        {
+            return new System.Windows.Forms.ToolStripSeparator();
+        }
+        if (clickInvoker == null)
+        {
+            clickInvoker = typeof(System.Windows.Forms.ToolStripItem).GetMethod(StringTable.gab(2003), System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
+        }
+        if (sharedMenuClick == null)
+        {
+            sharedMenuClick = (object cb, System.EventArgs clickArgs) =>
+            {
+                System.Windows.Forms.ToolStripItem target = (cb as System.Windows.Forms.ToolStripItem)?.Tag as System.Windows.Forms.ToolStripItem;
+                if (target != null)
+                {
+                    clickInvoker?.Invoke(target, jr.fxd(clickArgs));
+                }
+            };
+        }
+        System.Windows.Forms.ToolStripMenuItem menuItem = source as System.Windows.Forms.ToolStripMenuItem;
+        System.Windows.Forms.ToolStripItem? result = null;
+        if (menuItem != null
+            && menuItem.DropDownItems.Count > 0 
+            && menuItem != includeMenu 
+            && menuItem != excludeMenu)
+        {
+            System.Windows.Forms.ToolStripDropDownButton dropDown = new System.Windows.Forms.ToolStripDropDownButton(source.Text, source.Image, sharedMenuClick);
+            dropDown.MouseHover += OnDropDownButtonHover;
+
+            for (System.Int32 i = 0; i < menuItem.DropDownItems.Count; i++)
+            {
+                System.Windows.Forms.ToolStripItem child = menuItem.DropDownItems[i];
+                System.Windows.Forms.ToolStripMenuItem childCopy = new System.Windows.Forms.ToolStripMenuItem(child.Text, child.Image, sharedMenuClick);
+                childCopy.Tag = child;
+
+                System.Windows.Forms.ToolStripMenuItem childItem = childCopy;
+                string childToolTip = StringUtil.gbl(child.Text);
+                if (child is System.Windows.Forms.ToolStripMenuItem childMenuItem && childMenuItem.ShortcutKeys != System.Windows.Forms.Keys.None)
+                {
+                    childToolTip = childToolTip + StringTable.gab(2004) + keysConverter.ConvertToString(childMenuItem.ShortcutKeys) + ")";
+                    childItem.ShortcutKeys = childMenuItem.ShortcutKeys;
+                }
+
+                childItem.ToolTipText = childToolTip.Replace("&", System.String.Empty);
+                childCopy.AutoToolTip = true;
+                childCopy.Available = child.Available;
+                dropDown.DropDownItems.Add(childCopy);
+            }
+
+            result = dropDown;
+        }
+
+
+        result ??= new System.Windows.Forms.ToolStripMenuItem(source.Text, source.Image, sharedMenuClick);
+        result.Tag = source;
+        string toolTip = source.ToolTipText ?? StringUtil.gbl(source.Text);
+        if (menuItem != null && menuItem.ShortcutKeys != System.Windows.Forms.Keys.None)
+        {
+            toolTip = toolTip + StringTable.gab(988) + keysConverter.ConvertToString(menuItem.ShortcutKeys) + ")";
+        }
+
+        result.ToolTipText = toolTip.Replace("&", System.String.Empty);
+        result.DisplayStyle = System.Windows.Forms.ToolStripItemDisplayStyle.Image;
+
+        result.Available = source.Available;
+
+        result.AutoToolTip = true;
+
+        return result;
+    }
+
+    private static void OnDropDownButtonHover(object sender, System.EventArgs args)
+    {
+        System.Windows.Forms.ToolStripDropDownButton button = sender as System.Windows.Forms.ToolStripDropDownButton;
+        if (button != null)
+        {
+            System.Windows.Forms.ToolStripItemCollection dropDownItems = button.DropDownItems;
+
+            if (dropDownItems != null && dropDownItems.Count > 0)
+            {
+                button.ShowDropDown();
+            }
+            return;
+        }
+    }
+
+    private System.Windows.Forms.ToolStripItem CloneMenuItem(System.Windows.Forms.ToolStripItem source)
+    {
+        if (source is System.Windows.Forms.ToolStripSeparator)
+        {
+            return new System.Windows.Forms.ToolStripSeparator();
+        }
+
+        System.Windows.Forms.ToolStripItem result = new System.Windows.Forms.ToolStripMenuItem(source.Text, source.Image, sharedMenuClick);
+        result.Tag = source;
+        result.ToolTipText = source.ToolTipText;
+
+        result.Available = source.Available; 
+        if (source is System.Windows.Forms.ToolStripMenuItem menuItem)
+        {
+            ((System.Windows.Forms.ToolStripMenuItem)result).ShortcutKeys = menuItem.ShortcutKeys;
+            for (System.Int32 x = 0; x < menuItem.DropDownItems.Count; x++)
+            {
+                System.Windows.Forms.ToolStripItem child = menuItem.DropDownItems[x];
+
+                System.Windows.Forms.ToolStripMenuItem childCopy = new System.Windows.Forms.ToolStripMenuItem(child.Text, child.Image, sharedMenuClick);
+                childCopy.Tag = child;
+                childCopy.ToolTipText = child.ToolTipText;
+
+                System.Windows.Forms.ToolStripMenuItem childItem = childCopy;
+                if (child is System.Windows.Forms.ToolStripMenuItem childMenuItem && childMenuItem.ShortcutKeys != System.Windows.Forms.Keys.None)
+                {
+                    childItem.ShortcutKeys = childMenuItem.ShortcutKeys;
+                }
+
+                childCopy.Available = child.Available;
+
+                ((System.Windows.Forms.ToolStripMenuItem)result).DropDownItems.Add(childCopy);
+            }
+        }
+        
+        return result;
+    }
+    #endregion
+
+}

@@ -1,0 +1,964 @@
+using System;
+using System.Collections.Generic;
+using System.Collections.Concurrent;
+using System.IO;
+using System.Linq;
+using System.Text;
+using System.Runtime.InteropServices;
+using System.Reflection;
+using System.Windows.Forms;
+using System.Globalization;
+using System.Text.Json;
+using Microsoft.Win32;
+using System.Security.Cryptography;
+
+internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortcutHost {
+
+    /// <summary>
+    /// ツールバーとメニューの有効状態を更新します。
+    /// </summary>
+    private void UpdateMenuState2() {
+        // SelectRow clears isLoaded while it deselects rows, so this early return also skips every
+        // refresh caused by those intermediate selection changes.
+        if(!isLoaded) {
+            return;
+
+        }
+        UpdateMenuState();
+        var converter = TypeDescriptor.GetConverter(typeof(Keys));
+        foreach(ToolStripItem item in mainToolStrip.Items) {
+            // Toolbar items mirror the menu item held in their Tag. Items without one keep their
+            // own state.
+            if(!(item.Tag is ToolStripItem tag)) {
+                continue;
+            }
+            // A mirrored button is enabled only while the grid has rows below the header, even
+            // when its menu item is enabled.
+            item.Enabled = tag.Enabled && dataGrid.RowCount > HeaderRowOffset && tag.Available;
+            item.Available = tag.Available;
+            item.ToolTipText = tag.ToolTipText;
+            item.Text = tag.Text;
+
+            var tag_value = StringUtil.gbl(tag.Tag);
+            if(item.Enabled) {
+                item.Text = tag.Text;
+                // Only items whose menu Tag text passes StringUtil.gbg or equals "1" get the menu
+                // text as a tooltip plus the shortcut key. When disabled, their text and tooltip
+                // are cleared.
+                if(StringUtil.gbg(tag_value) || tag_value == "1") {
+                    item.ToolTipText = tag.Text;
+                    if((tag is ToolStripMenuItem itemmenu) && itemmenu.ShortcutKeys != Keys.None) {
+                        item.ToolTipText += StringTable.gab(2004) + converter?.ConvertToString(itemmenu.ShortcutKeys) + ")";
+                    }
+                }
+            } else {
+                if(StringUtil.gbg(tag_value) || tag_value == "1") {
+                    item.Text = null;
+                    item.ToolTipText = null;
+                }
+            }
+        }
+
+        var comparer = AppSettings.oav;
+        var operatingDirStripItem = mainToolStrip.Items.OfType<ToolStripItem>().FirstOrDefault(x => x.Tag == includeMenu);
+        if(operatingDirStripItem != null) {
+            var path = string.Empty;
+            // The text stays empty while the button is disabled or AppSettings.oav is null, which
+            // clears any earlier path.
+            if(operatingDirStripItem.Enabled && comparer != null) {
+                path = StringUtil.gbx(Labels.mmj, comparer.nnz);
+            }
+            operatingDirStripItem.ToolTipText = path;
+            operatingDirStripItem.Text = path;
+            if(operatingDirStripItem is ToolStripDropDownButton x) {
+                x.DropDownItems.Clear();
+            }
+        }
+        var operatingFileStripItem = mainToolStrip.Items.OfType<ToolStripItem>().FirstOrDefault(x => x.Tag == excludeMenu);
+        if(operatingFileStripItem != null) {
+            var path = string.Empty;
+            if(operatingFileStripItem.Enabled && comparer != null) {
+                path = StringUtil.gbx(Labels.mni, comparer.nnz);
+            }
+            operatingFileStripItem.ToolTipText = path;
+            operatingFileStripItem.Text = path;
+            if(operatingFileStripItem is ToolStripDropDownButton x) {
+                x.DropDownItems.Clear();
+            }
+        }
+        var enable = dataGrid.RowCount > HeaderRowOffset;
+        detailsDropDown.Enabled = enable;
+        detailsToolButton.Enabled = enable;
+        detailsMenuGroup.Enabled = enable;
+        detailsMenuNext.Enabled = enable;
+        detailsSplitButton.Enabled = enable;
+        menuEdit.Enabled = FeatureFlagExtensions.IsTertiaryFlagSet(GlobalState) && enable;
+        if(detailsSplitButton.Enabled) {
+            foreach(ToolStripItem childitem in detailsSplitButton.DropDownItems) {
+                if(!(childitem.Tag is ToolStripItem childitemMenu)) {
+                    continue;
+                }
+                childitem.Enabled = childitemMenu.Enabled;
+            }
+        }
+        italicButton.Enabled = dataGrid.RowCount > HeaderRowOffset;
+        // The popup is hidden once the grid has only header rows left.
+        if(ToolRunnerProperty != null && dataGrid.RowCount == HeaderRowOffset) {
+            ToolRunnerProperty.Visible = false;
+        }
+        treeExpandButton.Enabled = AppSettings.oaz.nas > 0;
+        // With no TOC entries the button is forced off and AppSettings.obf is saved as false.
+        if(!TocEntries.Any()) {
+            toolbarButton.Checked = false;
+            AppSettings.obf = false;
+            toolbarButton.Enabled = false;
+        } else {
+            toolbarButton.Enabled = true;
+        }
+        // This runs after the loop above and replaces its Available values, hiding every disabled
+        // toolbar item while auto-save is on.
+        if(IsAutoSaveEnabled && enable) {
+            foreach(ToolStripItem rt in mainToolStrip.Items) {
+                rt.Available = rt.Enabled;
+            }
+        }
+        showHiddenCheckBox.Enabled = AppSettings.obp;
+    }
+
+    /// <summary>
+    /// Ctrl+Shift+Alt が押されている場合、ステータスラベルの表示を切り替えます。
+    /// </summary>
+    private void OnHiddenItemToggleKey(object arg0, EventArgs arg1) {
+        var controlKeys = ModifierKeys;
+        // All three modifiers must be held, and any other combination does nothing.
+        if((controlKeys & Keys.Control) != 0 && (controlKeys & Keys.Shift) != 0 && (controlKeys & Keys.Alt) != 0) {
+            statusLabel2.Visible = !statusLabel2.Visible;
+            return;
+        }
+
+    }
+
+    /// <summary>
+    /// 言語メニューの選択を切り替えます。
+    /// </summary>
+    private void OnRecentItemClicked(object arg0, EventArgs arg1) {
+        // Clicking the already checked language does nothing, so the dictionary is not reloaded.
+        if(!(arg0 is ToolStripMenuItem item) || item.Checked) {
+            return;
+
+        }
+
+        if(CoreExtensions.IsSameReference(item, importFromFile)) {
+            Localizer.SetLanguage(null, StringUtil.gbl(importFromFile.Text));
+
+        } else {
+            // Only the text before the first '|' names the dictionary, so "abc|def" loads "abc".
+            var dictionary = Localizer.LoadTranslationDictionary(EnumerableExtensions.FirstOrDefaultOr(StringUtil.gbl(item.Text).Split('|'), string.Empty));
+            // An empty dictionary leaves the language unchanged, yet the item is still checked
+            // below.
+            if(dictionary.Count > 0) {
+                Localizer.SetLanguage(dictionary, StringUtil.gbl(item.Text));
+                item.ToolTipText = DictionaryExtensions.GetValueOrFallback(dictionary, StringTable.gab(2005), null);
+            }
+        }
+
+        // On the first switch, importFromFile is taken to be the previously checked item.
+        if(recentMenuSeparator == null) {
+            recentMenuSeparator = importFromFile;
+        }
+        recentMenuSeparator.Checked = false;
+        item.Checked = true;
+        // The checked item is remembered so exactly one language stays checked.
+        recentMenuSeparator = item;
+    }
+
+    private bool SuppressUpdates {
+        get {
+            return isResizing;
+        }
+        set {
+            isResizing = value;
+        }
+    }
+
+    /// <summary>
+    /// データグリッドビューのキー入力
+    /// </summary>
+    private void OnGridKeyDown(object arg0, KeyEventArgs arg1) {
+        var controlKeys = ModifierKeys;
+        if(controlKeys == Keys.Control && (arg1.KeyCode == Keys.PageUp || arg1.KeyCode == Keys.Home)) {
+            FirstVisibleRow = 0;
+            SelectRow(FirstVisibleRow);
+            arg1.Handled = true;
+            return;
+        }
+        if(controlKeys == Keys.Control && (arg1.KeyCode == Keys.PageDown || arg1.KeyCode == Keys.End)) {
+            FirstVisibleRow = dataGrid.RowCount - 1;
+            SelectRow(dataGrid.RowCount - 1);
+            arg1.Handled = true;
+            return;
+        }
+
+        // ctrl+up
+        if(controlKeys == Keys.Control && arg1.KeyCode == Keys.Up) {
+            if(dataGrid.CurrentCell is not null) {
+                var row_index = dataGrid.CurrentCell.RowIndex;
+                row_index = kan(row_index);
+                // The search walks up from the row index returned by kan to the previous group row
+                // and selects the row after it. If no group row is found, the selection does not
+                // change.
+                for(var index = row_index - 1; index >= HeaderRowOffset; index--) {
+                    if(HasGroupAt(index)) {
+                        SelectRow(index + 1);
+                        break;
+
+                    }
+
+                }
+                arg1.Handled = true;
+                return;
+
+            }
+            // Ctrl+Up is consumed even without a current cell, so the grid never applies its own
+            // movement.
+            arg1.Handled = true;
+            return;
+
+        }
+
+        // ctrl+down
+        if(controlKeys == Keys.Control && arg1.KeyCode == Keys.Down) {
+            if(dataGrid.CurrentCell is not null) {
+                // If the next group row is the last row, index + 1 equals RowCount and SelectRow
+                // ignores it.
+                for(var index = dataGrid.CurrentCell.RowIndex + 1; index < dataGrid.RowCount; index++) {
+                    if(HasGroupAt(index)) {
+                        SelectRow(index + 1);
+                        break;
+
+                    }
+
+                }
+                arg1.Handled = true;
+                return;
+
+            }
+            arg1.Handled = true;
+            return;
+
+        }
+
+        // home
+        if(arg1.KeyCode == Keys.Home && controlKeys == Keys.None) {
+            // Handled stays false for Home and End, so the grid still does its own handling after
+            // the scroll.
+            dataGrid.HorizontalScrollingOffset = 0;
+            return;
+
+        } // end
+
+        if(arg1.KeyCode == Keys.End && controlKeys == Keys.None) {
+            dataGrid.HorizontalScrollingOffset = int.MaxValue;
+            return;
+
+        }
+
+        // スペース
+        if(arg1.KeyCode == Keys.Space) {
+            if(dataGrid.SelectedRows.Count == 1) {
+                var currentRow = dataGrid.CurrentRow;
+                if(currentRow is null) {
+                    return;
+
+                }
+                if(HasGroupAt(currentRow.Index)) {
+                    if((controlKeys & Keys.Control) == 0) {
+                        var fillingBoxToolStripMenuItem = GetGroupOfRow(currentRow);
+                        if(fillingBoxToolStripMenuItem is not null) {
+                            // The group toggles as a whole: if any item has noo set, the whole
+                            // group is unchecked, otherwise it is checked.
+                            var mst = fillingBoxToolStripMenuItem.Any(x => x.noo);
+                            SetGroupChecked(currentRow.Index, !mst);
+                            arg1.Handled = true;
+
+                        }
+
+                    }
+
+                } else if((controlKeys & Keys.Control) == 0) {
+                    SetItemChecked(currentRow.Index, !HasChildren(currentRow.Index));
+                    arg1.Handled = true;
+
+                } else if(IsItemFlagged(currentRow.Index)) {
+                    SetItemFlagAndRefresh(currentRow.Index, !IsItemPinned(currentRow.Index));
+                    arg1.Handled = true;
+
+                }
+
+            } else if((controlKeys & Keys.Control) == 0) {
+                // The HashSet drops rows that map to the same item before AppSettings.hrz applies
+                // le.Toggle.
+                var datas = GetSelectedItems(true).ToHashSet();
+                AppSettings.hrz(datas, le.Toggle);
+                arg1.Handled = true;
+
+            }
+
+            if(arg1.Handled) {
+                return;
+
+            }
+
+        }
+        // Any key other than + and - that does not append a letter (an Alt combination, Space,
+        // arrows, F3 and so on) empties the letter buffer.
+        var ctrlkey_offReset = true;
+        if(arg1.KeyCode == Keys.Add || arg1.KeyCode == Keys.Subtract) {
+            var currentRow = dataGrid.CurrentRow;
+            if(currentRow is not null) {
+                if(HasGroupAt(currentRow.Index)) {
+                    if(arg1.KeyCode == Keys.Subtract && !IsGroupCollapsed(currentRow.Index)) {
+                        SetRowCollapsed(currentRow.Index, true);
+                        arg1.Handled = true;
+
+                    } else if(arg1.KeyCode == Keys.Add && IsGroupCollapsed(currentRow.Index)) {
+                        SetRowCollapsed(currentRow.Index, false);
+                        arg1.Handled = true;
+
+                    }
+
+                }
+
+            }
+
+        } else {
+            if((controlKeys & Keys.Alt) == 0) {
+                var iansi = arg1.KeyValue;
+                // Key values 65 to 90 are A to Z. Only Alt stops a letter from being appended, so
+                // Ctrl+F also lands in the buffer before the Ctrl+F check below.
+                if(iansi >= 65 && iansi <= 90) {
+                    ctrlkey_offReset = false;
+                    // The letter buffer is a sliding window as long as StringTable.gab(2011). For
+                    // a length of 4, the fifth letter drops the first, and menuFile appears only
+                    // when the last letters match exactly.
+                    if(textBuilder.Length == StringTable.gab(2011).Length) {
+                        _ = textBuilder.Remove(0, 1);
+                    }
+
+                    _ = textBuilder.Append((char)arg1.KeyValue);
+                    if(textBuilder.Length == StringTable.gab(2011).Length && textBuilder.ToString() == StringTable.gab(2011)) {
+                        menuFile.Visible = true;
+                        arg1.Handled = true;
+                        return;
+                    }
+                }
+            }
+
+        }
+        if(arg1.KeyData == (Keys.Control | Keys.F)) {
+            ShowPopupPanel();
+            arg1.Handled = true;
+        }
+
+        // F3 is always consumed, even when the popup is hidden.
+        if(arg1.KeyData == Keys.F3) {
+            if(ToolRunnerProperty is not null && ToolRunnerProperty.Visible) {
+                ToolRunnerProperty.jbt();
+            }
+            arg1.Handled = true;
+        }
+
+        if(ctrlkey_offReset) {
+            _ = textBuilder.Remove(0, textBuilder.Length);
+
+        }
+
+        // コンテキストメニューのアイテムに対して、ショートカットキー処理を行う
+        foreach(ToolStripItem item in contextMenu.Items) {
+            if(!(item is ToolStripMenuItem itemMenu)) {
+                continue;
+            }
+            if(!itemMenu.Enabled || !itemMenu.Available) {
+                continue;
+            }
+            if(itemMenu.ShortcutKeys == arg1.KeyData) {
+                clickInvoker?.Invoke(itemMenu, ArgumentHelper.SharedArgs);
+                arg1.Handled = true;
+                return;
+            }
+
+            foreach(ToolStripItem sitem in itemMenu.DropDownItems) {
+                if(!(sitem is ToolStripMenuItem ritem)) {
+                    continue;
+                }
+                if(!ritem.Enabled || !ritem.Available || ritem.ShortcutKeys != arg1.KeyData) {
+                    continue;
+                }
+                clickInvoker?.Invoke(ritem, ArgumentHelper.SharedArgs);
+                arg1.Handled = true;
+                return;
+
+            }
+
+        }
+    }
+
+    private void SelectRow(int arg0) {
+        if(dataGrid.Rows.Count <= arg0) {
+            return;
+        }
+        try {
+            // isLoaded is false only while the old selection is cleared and true again before the
+            // target row is selected, so handlers run once for the final selection. The finally
+            // block restores it if selecting throws.
+            isLoaded = false;
+            foreach(DataGridViewRow item in dataGrid.SelectedRows.OfType<DataGridViewRow>()) {
+                item.Selected = false;
+            }
+
+            isLoaded = true;
+            dataGrid.Rows[arg0].Selected = true;
+            dataGrid.CurrentCell = dataGrid.Rows[arg0].Cells[0];
+
+        } finally {
+            isLoaded = true;
+        }
+    }
+
+    private void OnToggleColumnsClick(object arg0, EventArgs arg1) {
+        if(progressBar.Visible) {
+            // Width is never negative, so Math.Min(0, Width) yields 0 and the bar ends up at the
+            // label width minus 50. A 300-pixel label gives a 250-pixel bar.
+            progressBar.Width = Math.Min(0, progressBar.Width);
+            progressBar.Width += toolStripInfoLabel.Width - 50;
+        }
+
+        ToolStripItem[] mis = { encodingLabel, statusLabel, lineLabel, previewStatusOne, previewStatusTwo, };
+        foreach(var item in mis) {
+            item.Visible = !progressBar.Visible;
+        }
+
+    }
+
+    private void SortColumn(DataGridViewColumn arg0, SortOrder arg1) {
+        // ソート済み
+        var new_order = arg1;
+        // A column that is already sorted flips its direction, so arg1 applies only to an unsorted
+        // column.
+        if(arg0.HeaderCell.SortGlyphDirection != SortOrder.None) {
+            new_order = arg0.HeaderCell.SortGlyphDirection == SortOrder.Descending ? SortOrder.Ascending : SortOrder.Descending;
+        }
+
+        arg0.HeaderCell.SortGlyphDirection = new_order;
+        arg0.HeaderCell.Style.Font = xr.lut(dataGrid.Font, Drawing.FontStyle.Bold);
+        foreach(DataGridViewColumn column in dataGrid.Columns) {
+            if(column.SortMode != DataGridViewColumnSortMode.NotSortable && column != arg0) {
+                column.HeaderCell.SortGlyphDirection = SortOrder.None;
+                column.HeaderCell.Style.Font = null;
+            }
+        }
+
+        AppSettings.obl = (columnsByKind[arg0], new_order);
+    }
+
+    /// <summary>
+    /// 	保存ダイアログを開き、一覧を保存します
+    /// </summary>
+    private void OnSaveClick(object arg0, EventArgs arg1) {
+        var rti = true;
+        try {
+            // The name comes from the current time through Labels.mdf. Characters not allowed in
+            // file names become '_', so a ':' in the time turns into '_'.
+            var filename_suffix = string.Format(CultureInfo.CurrentCulture, Labels.mdf, DateTime.Now);
+            // ファイル名として使えない文字を_で置換
+            filename_suffix = Path.GetInvalidFileNameChars().Aggregate(filename_suffix, (y, z) => y.Replace(z, '_'));
+
+            saveFileDialog.FilterIndex = 1;
+            saveFileDialog.FileName = filename_suffix;
+            var ret = DialogResult.Cancel;
+            try {
+                ret = saveFileDialog.ShowDialog();
+                // rti stays true only when ShowDialog threw, and it drives the fallback below.
+                rti = false;
+            } catch(Exception em) {
+                var exception_message = em.Message;
+                // The retry with AutoUpgradeEnabled off happens only for exceptions whose message
+                // contains the StringTable.gab(2012) text.
+                if(em.Message.Contains(StringTable.gab(2012), StringComparison.Ordinal)) {
+                    try {
+                        saveFileDialog.AutoUpgradeEnabled = false;
+                        ret = saveFileDialog.ShowDialog();
+                        rti = false;
+                    } catch(Exception en) {
+                        exception_message = exception_message + "/" + en.Message;
+                    }
+                }
+
+                // If both dialog attempts fail, the list is still written to a fixed folder under
+                // the temp path, and the message tells the user that folder.
+                if(rti) {
+                    var dir = Path.Combine(Path.GetTempPath(), StringTable.gab(2013));
+                    var path = Path.Combine(dir, filename_suffix);
+                    using var dc = RecentItemList.eve();
+                    kar(path, dc.List);
+
+                    _ = MessageBox.Show(StringTable.gab(2014) + exception_message + StringTable.gab(2015) + dir + "\"");
+                    return;
+                }
+            }
+
+            if(ret == DialogResult.OK) {
+                using var dc = RecentItemList.eve();
+                kar(saveFileDialog.FileName, dc.List);
+
+            }
+        } catch(Exception ex) {
+            ErrorLogger.gcp(ex, StringTable.gab(2016));
+            _ = MessageBox.Show(ex.Message);
+        }
+
+    }
+
+    /// <summary>
+    /// 	比較対象リストをダイアログから開く
+    /// </summary>
+    private void OnOpenClick(object arg0, EventArgs arg1) {
+        try {
+            string path = null;
+            // Recent-file entries reach this handler too and pass their text as the path.
+            if(arg0 == menuView) {
+                var ret = DialogResult.Cancel;
+                try {
+                    ret = openFileDialog.ShowDialog();
+
+                } catch(Exception em) {
+                    ErrorLogger.gcp(em, StringTable.gab(2017));
+                    // The retry has no catch of its own, so a second failure is logged and shown
+                    // by the outer handler.
+                    openFileDialog.AutoUpgradeEnabled = false;
+                    ret = openFileDialog.ShowDialog();
+
+                }
+
+                if(ret == DialogResult.OK) {
+                    path = openFileDialog.FileName;
+
+                }
+
+            } else if(arg0 is ToolStripItem item) {
+                path = item.Text;
+
+            }
+
+            if(StringUtil.gbi(path)) {
+                // The current grid and list are released and collected before the new file is
+                // read, so two lists are not held at once.
+                ClearAllGridData();
+                RecentItemList.eva();
+                GC.Collect();
+                OpenFileAsync(path);
+
+            }
+
+        } catch(Exception em) {
+            ErrorLogger.gcp(em, StringTable.gab(2018));
+            _ = MessageBox.Show(em.Message);
+        }
+
+    }
+
+    /// <summary>
+    /// 	比較対象リストファイルの履歴を記憶します
+    /// </summary>
+    private void AddRecentFile(string arg0) {
+        if(StringUtil.gbg(arg0)) {
+            return;
+
+        }
+
+        try {
+            // index-- after RemoveAt keeps the next entry from being skipped. Duplicates are
+            // matched ignoring case.
+            for(var index = 0; index < pendingNames.Count; index++) {
+                if(pendingNames[index].Equals(arg0, StringComparison.CurrentCultureIgnoreCase)) {
+                    pendingNames.RemoveAt(index--);
+
+                }
+
+            }
+
+            // The newest entry goes first and the list is capped at 8, so a ninth file pushes out
+            // the oldest.
+            pendingNames.Insert(0, arg0);
+            while(pendingNames.Count > 8) {
+                pendingNames.RemoveAt(8);
+
+            }
+
+            RebuildRecentFilesMenu();
+
+        } catch(Exception exp) {
+            ErrorLogger.gcp(exp, StringTable.gab(2019));
+        }
+
+    }
+
+    /// <summary>
+    /// 	比較対象リストファイルの履歴のコントロールを作成します
+    /// </summary>
+    private void RebuildRecentFilesMenu() {
+        treeViewToggle.DropDownItems.Clear();
+        // The loop runs over a copy because entries whose file no longer exists are removed from
+        // pendingNames as it goes.
+        foreach(var item in pendingNames.ToArray()) {
+            if(File.Exists(item)) {
+                _ = treeViewToggle.DropDownItems.Add(item, null, OnOpenClick);
+
+            } else {
+                _ = pendingNames.Remove(item);
+
+            }
+
+        }
+
+        // The menu is disabled once no existing file remains.
+        treeViewToggle.Enabled = treeViewToggle.DropDownItems.Count > 0;
+    }
+
+    /// <summary>
+    /// 	列幅をデータグリッドビューの幅に合わせて調整します
+    /// </summary>
+    private void ResizeGridColumns() {
+        if(ColumnTen.Visible) {
+            dataGrid.AutoResizeColumn(ColumnTen.Index, DataGridViewAutoSizeColumnMode.ColumnHeader);
+        }
+
+        // sum is how far the visible columns overflow the grid width. A negative value widens the
+        // columns. The overflow is shared in proportion among ColumnTwo, ColumnFour and
+        // ColumnFive: widths 200 and 100 with sum 60 shrink by 40 and 20. Integer division can
+        // leave a pixel or two over.
+        var sum = VisibleColumns.Aggregate(0, (head, column) => column.Width + head) - dataGrid.Width;
+        var width = ColumnTwo.Width + ColumnFour.Width + (ColumnFive.Visible ? ColumnFive.Width : 0);
+        ColumnTwo.Width -= ColumnTwo.Width * sum / width;
+        ColumnFour.Width -= ColumnFour.Width * sum / width;
+        if(ColumnFive.Visible) {
+            ColumnFive.Width -= ColumnFive.Width * sum / width;
+        }
+
+    }
+
+    /// <summary>
+    /// 	セルのテキストを更新します。
+    /// </summary>
+    private void UpdateCellText(int arg0, string arg1) {
+        var del_col = GetItemAt(arg0);
+        var del_row = GetGroupAt(kan(arg0));
+        AppSettings.hug(del_row, del_col, arg1);
+    }
+
+    /// <summary>
+    /// 	製品サイトを開きます
+    /// </summary>
+    public void OnHelpClick(object arg0, EventArgs arg1) {
+        UpdateManager.OpenProductSite();
+
+    }
+
+    private void SubmitReport() {
+        if(dataSource.NewVersion == null) {
+            return;
+
+        }
+
+        // When an update is already downloaded, the user is asked to exit instead of seeing the
+        // release notes.
+        if(dataSource.HasDownloadedUpdate()) {
+            ConfirmExit();
+            return;
+
+        }
+
+        var path = dataSource.NewVersionName;
+        string title;
+        var message_list = dataSource.ReleaseNotes;
+        // A single note starting with StringTable.gab(1453) is used as the title unchanged.
+        if(message_list.Count == 1 && message_list[0].StartsWith(StringTable.gab(1453), StringComparison.Ordinal)) {
+            title = message_list[0];
+
+        } else {
+            var text = new StringBuilder(256);
+            // When every note is blank, the title stays empty.
+            if(message_list.Any(x => StringUtil.gbi(x.Trim()))) {
+                var count = message_list.Count;
+                _ = text.AppendLine(Labels.mdv);
+                _ = text.AppendLine();
+                for(var index = 0; index < count; index++) {
+                    _ = text.Append(StringTable.gab(2020));
+                    _ = text.AppendLine(message_list[index]);
+                }
+
+            }
+
+            title = text.ToString();
+
+        }
+
+        var message = StringUtil.gbx(Labels.mdu, path) + NewLineText + Labels.mdw;
+        if(TooltipTranslator.ShowUpdatePrompt(title, message, path, dataSource.NewVersion) == DialogResult.Yes) {
+            // isClosing is set before RunSync so the sync treats the form as closing.
+            isClosing = true;
+            RunSync(false);
+        }
+    }
+
+    private void CheckUpdateSchedule() {
+        if(!AppOptionsStore.nuf) {
+            return;
+
+        }
+
+        var df = DateTime.Now - AppOptionsStore.nul;
+        // A negative difference, as after the clock is set back, also triggers a check. Otherwise
+        // a check runs at most once every 24 hours, so a last check 30 hours ago triggers one.
+        if(df.Ticks < 0 || df.TotalHours >= 24) {
+            RunUpdateCheck(null);
+
+        }
+
+    }
+
+    /// <summary>
+    /// <para>コマンドライン引数を処理します。</para>
+    /// </summary>
+    private void ProcessCommandLineArgs() {
+        // Element 0 is the program path, so a length of 1 or less means there are no user
+        // arguments.
+        var arguments = Environment.GetCommandLineArgs().Select(x => x.Trim()).ToArray();
+        if(arguments.Length <= 1) {
+            return;
+
+        }
+
+        var output_dir = string.Empty;
+        var param = arguments[1];
+        if(new[] { "?", StringTable.gab(2021), StringTable.gab(2022), StringTable.gab(2023), StringTable.gab(2024) }.Any(x => x == param)) {
+            var dialog = new AboutDialog();
+            _ = dialog.ShowDialog();
+
+        } else if(param.EndsWith(StringTable.gab(2025), StringComparison.Ordinal) || File.Exists(param)) {
+            OpenFileAsync(param);
+
+        }
+
+        // A first argument naming a file ends processing here, so the option loop never runs for
+        // it.
+        if(arguments[1].EndsWith(StringTable.gab(2025), StringComparison.Ordinal) || File.Exists(arguments[1])) {
+            OpenFileAsync(arguments[1]);
+            return;
+        }
+
+        var path_list = new List<string>();
+        var continueAsSingleSlotPattern = false;
+        var pattern = string.Empty;
+        // The loop stops one short of the last argument, so arguments[index + 1] is always in
+        // range. An option given as the very last argument is ignored.
+        for(var index = 1; index < arguments.Length - 1; index++) {
+            var item = arguments[index];
+
+            if(item.Equals(StringTable.gab(2026), StringComparison.OrdinalIgnoreCase)) {
+                // Surrounding quotes and '*' are trimmed and the value is split on ';'. For
+                // example "C:\a;D:\b" adds two paths, and repeated options accumulate.
+                var cs = arguments[index + 1].Trim().Trim('"', '*').Split(';');
+                path_list.AddRange(cs);
+                continue;
+
+            }
+
+            if(item.Equals(StringTable.gab(2027), StringComparison.OrdinalIgnoreCase) || item.Equals(StringTable.gab(2028), StringComparison.OrdinalIgnoreCase)) {
+                pattern = arguments[index + 1];
+                var connector = AppOptionsStore.nva.nac.dhl(pattern);
+                // For an unknown pattern the user chooses. No cancels the whole comparison at the
+                // end, while Yes keeps the unknown pattern.
+                if(connector is null) {
+                    var separator = StringUtil.gbp(AppOptionsStore.nva.nac.mzw.Select(x => "'" + x.myl + "'"), StringTable.gab(1220));
+                    if(MessageBox.Show(StringUtil.gbx(Labels.mhp, pattern) + NewLineText + StringUtil.gbx(Labels.mhq, separator) + NewLineText + Labels.mhr, UpdateDialog.AssemblyProduct, MessageBoxButtons.YesNo, MessageBoxIcon.Warning) == DialogResult.No) {
+                        continueAsSingleSlotPattern = true;
+
+                    }
+
+                }
+
+                continue;
+
+            }
+
+            if(item.Equals(StringTable.gab(2029), StringComparison.OrdinalIgnoreCase) || item.Equals(StringTable.gab(2030), StringComparison.OrdinalIgnoreCase)) {
+                // The output option is read only while KeyFileLoader.oam is true. A missing file
+                // is reported through kao and the option is dropped.
+                if(KeyFileLoader.oam) {
+                    var file = arguments[index + 1];
+                    if(File.Exists(file)) {
+                        output_dir = file;
+                    } else {
+                        kao(StringTable.gab(1778) + file + StringTable.gab(2031));
+                    }
+                }
+            }
+        }
+
+        if(path_list.Count > 0 && !continueAsSingleSlotPattern) {
+            kbe(path_list.ToArray(), pattern, output_dir);
+        }
+    }
+
+    private void RunUpdateCheck(object arg0) {
+        dataSource.DownloadAndInstall(arg0, ResourceRoot, ShowUpdateStatus);
+        var token = KeyFileLoader.hvg();
+        // The GUID list is fetched only when menuFile is available and the token is not of the
+        // session kind.
+        if(menuFile.Available && token != null && !token.IsSessionKind()) {
+            dataSource.FetchGuidList(ResourceRoot);
+        }
+        dataSource.StartRequestUpdateInfo();
+
+    }
+
+    /// <summary>
+    /// <para>ファイルを読み込みます。</para>
+    /// </summary>
+    private void OpenFileAsync(string arg0) {
+        var runner = new ImportRunner();
+        runner.Owner = this;
+        runner.FileName = arg0;
+        InvokeSafely(runner.RunImport);
+
+    }
+
+    private void OnOpenPanelClick(object arg0, EventArgs arg1) {
+        ShowPopupPanel();
+    }
+
+    private void ShowPopupPanel() {
+        // italicButton is enabled only while the grid has rows, so the popup never opens on an
+        // empty list.
+        if(!italicButton.Enabled) {
+            return;
+
+        }
+
+        if(ToolRunnerProperty == null) {
+            ToolRunnerProperty = new ButtonTranslator();
+            // The popup opens aligned to the form's right edge at the top of the split container.
+            // As an owned form it stays above the main form.
+            ToolRunnerProperty.Location = new Drawing.Point(Location.X + Size.Width - ToolRunnerProperty.Size.Width, Location.Y + mainSplitContainer.Location.Y);
+            AddOwnedForm(ToolRunnerProperty);
+        } else {
+            ToolRunnerProperty.Visible = false;
+            ToolRunnerProperty.Show();
+        }
+        ToolRunnerProperty.Show();
+    }
+
+    private void OnPopupDeactivate(object arg0, EventArgs arg1) {
+        if(ToolRunnerProperty != null && ToolRunnerProperty.Visible && ActiveForm != ToolRunnerProperty) {
+            // The popup fades to 70% opacity while another window is active.
+            ToolRunnerProperty.Opacity = 0.7;
+        }
+    }
+
+    /// <summary>
+    /// ツールチップの破棄
+    /// </summary>
+    ///
+    /// <remarks>
+    /// <para>・一応ツールチップにDisposeを実装しているが、</para>      
+    /// <para>  アプリケーションを終了しても破棄されないでゾンビ状態で残っている</para>      
+    /// <para>・できる限り破棄するしか…。</para>
+    /// </remarks>
+    private void DisposeToolTips() {
+        try {
+            // Exceptions are swallowed so disposing tooltips never interrupts shutdown.
+            foreach(var tips in components.Components.OfType<ToolTip>()) {
+                tips.Dispose();
+            }
+        } catch {
+        }
+    }
+
+    /// <summary>
+    /// 親のdropdown boxの表示
+    /// </summary>
+    private void OnShowDropDown(object arg0, EventArgs arg1) {
+        (arg0 as ToolStripDropDownItem)?.ShowDropDown();
+    }
+
+    /// <summary>
+    /// ログウィンドウの表示を切り替えます。
+    /// </summary>
+    private void OnToggleSecondaryPanel(object arg0, EventArgs arg1) {
+        // The log window is recreated when it is missing or was closed by SetFontIndex.
+        if(ThemeSettingsProperty == null || ThemeSettingsProperty.Handle == IntPtr.Zero) {
+            ThemeSettingsProperty = new HeaderTranslator();
+        }
+        if(ThemeSettingsProperty.Visible) {
+            ThemeSettingsProperty.Hide();
+            return;
+        }
+        ThemeSettingsProperty.ShowLog(AppSettings.oaz);
+    }
+
+    /// <summary>
+    /// フォントサイズメニューの選択インデックスを取得
+    /// </summary>
+    public int GetFontIndex() {
+        return CoreExtensions.IndexOfItem(fontCache, Font);
+
+    }
+
+    /// <summary>
+    /// フォントサイズメニューの選択インデックス番目をチェックし、フォント設定、グリッドビュー行の調整を行う
+    /// </summary>
+    public void SetFontIndex(int arg0) {
+        // The index is clamped into range, for example -3 becomes 0 and 99 becomes the last index.
+        arg0 = Math.Min(Math.Max(arg0, 0), fontCache.Length - 1);
+        // Choosing the current size changes nothing, and the open dialogs are kept.
+        if(arg0 == GetFontIndex()) {
+            return;
+
+        }
+
+        var fontsize = recentMenuItems;
+        ContentFont = fontSizes[arg0];
+        menuStrip.Font = ContentFont;
+        secondaryToolStrip.Font = ContentFont;
+        mainToolStrip.Font = ContentFont;
+        editPanel.Visible = false;
+        Font = fontCache[arg0];
+
+        baseFont = xr.lut(dataGrid.Font, Drawing.FontStyle.Bold);
+
+        // recentMenuItems, fontSizes and fontCache are indexed with the same value, so the three
+        // must have the same length. The clamp only uses fontCache.Length.
+        for(var index = 0; index < fontsize.Length; index++) {
+            fontsize[index].Checked = false;
+            fontsize[index].Font = fontSizes[index];
+
+        }
+
+        fontsize[arg0].Checked = true;
+
+        ApplyToolbarFonts();
+
+        // 環境設定画面のフォントサイズの変更を再構築するためにクローズ
+        ToolRegistryProperty?.Close();
+        ToolRegistryProperty = null;
+        CommandRouterProperty?.Close();
+        CommandRouterProperty = null;
+        ThemeSettingsProperty?.Close();
+        ThemeSettingsProperty = null;
+
+        MeasureGrid();
+
+        return;
+    }
+}

@@ -1,0 +1,256 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Text;
+using System.Windows.Forms;
+
+internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortcutHost {
+    private void OnModeItemClicked2(object sender, EventArgs e) {
+        ToolStripMenuItem menuItem = sender as ToolStripMenuItem;
+        // Clicking the item that is already checked does nothing.
+        if (menuItem == null || menuItem.Checked) {
+            return;
+        }
+        // Math.Max turns any negative index into 0, so a menu item not found in recentMenuItems
+        // selects index 0.
+        int index = Math.Max(CoreExtensions.IndexOfItem<ToolStripMenuItem>(recentMenuItems, menuItem), 0);
+        SetFontIndex(index);
+    }
+
+    private void OnApplyToRangeClicked(object sender, EventArgs e) {
+        ToolStripItem item = sender as ToolStripItem;
+        if (item == null) {
+            return;
+        }
+        DataGridViewRow row = SelectedRow;
+        if (row == null) {
+            return;
+        }
+        bool isEdge = item.Tag == detailsMenuFirst.Tag || item.Tag == detailsMenuLast.Tag;
+        // A set, so an entry returned for several rows is passed on only once.
+        HashSet<ChangeEntry> entries = new HashSet<ChangeEntry>();
+        // The default range is the rows from index 1 up to, but not including, the selected row,
+        // so row 0 is never part of it. A Tag containing StringTable.gab(2033) switches to the
+        // rows after the selected one through the last row.
+        int start = 1;
+        int end = row.Index;
+        if (StringUtil.gbl(item.Tag).Contains(StringTable.gab(2033))) {
+            start = row.Index + 1;
+            end = dataGrid.RowCount;
+        }
+        for (int index = start; index < end; index++) {
+            ChangeEntry entry = GetItemAt(index);
+            if (entry != null) {
+                entries.Add(entry);
+            }
+        }
+        // An empty range makes no call to hry.
+        if (entries.Count > 0) {
+            AppSettings.hry(entries, isEdge);
+        }
+    }
+
+    private void OnImageToggleChanged(object sender, EventArgs e) {
+        detailsToolButton.Image = detailsToolButton.Checked ? ImageResources.nyd : ImageResources.nyc;
+        IsReadOnlyMode = detailsToolButton.Checked;
+        SaveRowHeight();
+    }
+
+    private void OnModeMenuItemClicked(object sender, EventArgs e) {
+        ToolStripMenuItem menuItem = sender as ToolStripMenuItem;
+        if (menuItem == null) {
+            return;
+        }
+        SetMode(menuItem);
+    }
+
+    private void SetMode(ToolStripMenuItem menuItem) {
+        // Any item other than detailsMenuSort selects Advanced.
+        ToggleState state = CoreExtensions.IsSameReference(menuItem, detailsMenuSort) ? ToggleState.Basic : ToggleState.Advanced;
+        bool hasKey = KeyFileLoader.hvg()?.iqm() ?? false;
+        // Without a key the message is shown, but the Advanced mode is still applied below.
+        if (state == ToggleState.Advanced && !hasKey) {
+            MessageBox.Show(Labels.mie, Text, MessageBoxButtons.OK, MessageBoxIcon.Information);
+        }
+        if (hasKey) {
+            AppMode.nve.nva.naj = long.MaxValue;
+        }
+        detailsDropDown.Text = menuItem.Text;
+        detailsDropDown.Image = menuItem.Image;
+        detailsDropDown.ToolTipText = menuItem.ToolTipText;
+        detailsDropDown.ForeColor = menuItem.ForeColor;
+        detailsDropDown.Tag = menuItem.Tag;
+        ActiveTool = state;
+        // Both check marks come from ActiveTool, so exactly one of the two is checked.
+        detailsMenuSort.Checked = ActiveTool == ToggleState.Basic;
+        detailsMenuFilter.Checked = ActiveTool == ToggleState.Advanced;
+    }
+
+    private void ApplyFlag(bool value) {
+        AppSettings.htm(value);
+    }
+
+    private void RefreshFromStore(object sender, EventArgs e) {
+        if (RecentItemList.nhq) {
+            using (PooledList<EntryGroup> pooled = RecentItemList.eve()) {
+                kbp(pooled.List, true);
+            }
+        }
+    }
+
+    private void ShowHintBalloon(int duration) {
+        // A new ToolTip is created on every call. Adding it to components ties its disposal to the
+        // form's container.
+        tooltipHelper = new ToolTip(components) { IsBalloon = false };
+        StringBuilder text = new StringBuilder();
+        string secondary = OptionsSecondary.ToString();
+        if (StringUtil.gbi(secondary)) {
+            text.AppendLine(Labels.min);
+            text.AppendLine(secondary);
+        }
+        string primary = OptionsPrimary.ToString();
+        if (StringUtil.gbi(primary)) {
+            text.AppendLine(Labels.mio);
+            text.AppendLine(primary);
+        }
+        string message = text.ToString();
+        try {
+            // Offset (0, -50) puts the hint 50 pixels above the label's top edge, and duration is
+            // in milliseconds.
+            tooltipHelper.Show(message, previewTitleLabel, 0, -50, duration);
+        } catch (Exception ex) {
+            ErrorLogger.gcp(ex, StringTable.gab(2034));
+        }
+    }
+
+    private void OnEditProfilesClicked(object sender, EventArgs e) {
+        ControlTranslator dialog = new ControlTranslator(OptionsTertiary.oak);
+        if (dialog.ShowDialog() == DialogResult.OK) {
+            // The tool list is replaced and the menus rebuilt only when the dialog returns OK.
+            OptionsTertiary.oak = dialog.isy;
+            RebuildProfileMenu();
+            OptionsTertiary.hnh();
+        }
+    }
+
+    private void RebuildProfileMenu() {
+        MenuItemResolver resolver = new MenuItemResolver();
+        resolver.Host = this;
+        resolver.MenuItem = historyMenuFilter;
+        List<ExternalTool> tools = OptionsTertiary.oak;
+        // The two extra slots are for the optional separator and historyMenuSort. For example, 3
+        // tools give 5 items.
+        List<ToolStripItem> items = new List<ToolStripItem>(2 + tools.Count);
+        resolver.MenuItem.DropDownItems.Clear();
+        foreach (ExternalTool tool in tools) {
+            MenuItemClickHandler handler = new MenuItemClickHandler();
+            handler.Menu = resolver;
+            handler.Record = tool;
+            ToolStripMenuItem toolItem = new ToolStripMenuItem(tool.oag);
+            // Spaces and '=' in the name become '_'. For example, "My Tool=1" gives the prefix
+            // followed by "My_Tool_1".
+            toolItem.Tag = StringTable.gab(1973) + tool.oag.Replace(' ', '_').Replace('=', '_');
+            toolItem.Click += handler.OnClick;
+            items.Add(toolItem);
+        }
+        if (tools.Count > 0) {
+            items.Add(new ToolStripSeparator());
+        }
+        items.Add(historyMenuSort);
+        resolver.MenuItem.DropDownItems.AddRange(items.ToArray());
+        // A ToolStripItem has a single owner, so adding the same instances here would move them
+        // out of historyMenuFilter. They go through ResolveItem instead.
+        ToolStripMenuItem match = detailsSplitButton.DropDownItems.OfType<ToolStripMenuItem>().FirstOrDefault(resolver.IsMatchingTag);
+        if (match != null) {
+            match.DropDownItems.Clear();
+            match.DropDownItems.AddRange(items.Select<ToolStripItem, ToolStripItem>(resolver.ResolveItem).ToArray());
+        }
+    }
+
+    private void ApplyProfile(ExternalTool tool) {
+        AppSettings.huh(tool);
+    }
+
+    private void RebuildColumnMenu() {
+        using (PooledList<EntryGroup> pooled = RecentItemList.eve()) {
+            List<EntryGroup> groups = pooled.List;
+            bool anyFlagged = EnumerableExtensions.FlattenLists<ChangeEntry>(groups).Any(entry => entry.npl);
+            bool anyDetail = EnumerableExtensions.FlattenLists<ChangeEntry>(groups).Any(entry => entry.nnz.nrz);
+            historyContextMenuSecondary.Items.Clear();
+            foreach (DataGridViewColumn column in dataGrid.Columns.OfType<DataGridViewColumn>()) {
+                ColumnVisibilityToggle toggle = new ColumnVisibilityToggle();
+                toggle.Column = column;
+                if (toggle.Column != toolColumnModified) {
+                    ToolStripMenuItem item = new ToolStripMenuItem();
+                    item.Text = column.HeaderText;
+                    item.Checked = column.Visible;
+                    // Columns after ColumnFour can be toggled. ColumnThree is enabled but does not
+                    // check on click. All other columns up to ColumnFour are disabled.
+                    item.Enabled = column.Index > ColumnFour.Index || column.Index == ColumnThree.Index;
+                    item.CheckOnClick = column.Index > ColumnFour.Index;
+                    item.Tag = column;
+                    toggle.Item = item;
+                    // ColumnFive and ColumnTen override that rule and are enabled only when some
+                    // entry carries the matching flag.
+                    if (column == ColumnFive) {
+                        toggle.Item.Enabled = anyDetail;
+                    } else if (column == ColumnTen) {
+                        toggle.Item.Enabled = anyFlagged;
+                    }
+                    if (toggle.Item.Enabled) {
+                        toggle.Item.Click += toggle.OnToggle;
+                    }
+                    historyContextMenuSecondary.Items.Add(toggle.Item);
+                }
+            }
+        }
+    }
+
+    private void OnSetFlagClicked(object sender, EventArgs e) {
+        HashSet<ChangeEntry> entries = GetSelectedItems(true).ToHashSet();
+        // Any sender other than the group and ungroup items toggles grouping.
+        GroupingAction action = GroupingAction.Toggle;
+        if (sender == historyMenuGroup) {
+            action = GroupingAction.Group;
+        } else if (sender == historyMenuUngroup) {
+            action = GroupingAction.Ungroup;
+        }
+        AppSettings.hrz(entries, action);
+    }
+
+    private IList<ChangeEntry> GetSelectedItems(bool includeGroups) {
+        if (dataGrid.SelectedRows.Count == 0) {
+            return new List<ChangeEntry>();
+        }
+        IList<DataGridViewRow> rows = SelectedRows;
+        List<ChangeEntry> entries = rows
+            .OrderBy(row => row.Index)
+            .Select(row => GetItemAt(row.Index))
+            .Where(entry => entry != null)
+            .ToList();
+        // Whole groups are used only when no selected row maps to a single entry. Rows are sorted
+        // by index, so entries follow grid order.
+        if (entries.Count == 0 && includeGroups) {
+            IEnumerable<ChangeEntry> groupEntries = EnumerableExtensions.FlattenLists<ChangeEntry>(rows
+                .OrderBy(row => row.Index)
+                .Select(row => GetGroupOfRow(row))
+                .Where(group => group != null));
+            entries.AddRange(groupEntries);
+        }
+        return entries;
+    }
+
+    private void OnProfilesChanged(object sender, EventArgs e) {
+        RebuildProfileMenu();
+    }
+
+    protected override void Dispose(bool disposing) {
+        if (disposing) {
+            components2?.Dispose();
+            baseFont?.Dispose();
+            separatorPen?.Dispose();
+            RecentItemList?.Dispose();
+        }
+        base.Dispose(disposing);
+    }
+}

@@ -1,0 +1,940 @@
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Diagnostics;
+using System.Diagnostics.CodeAnalysis;
+using System.Drawing;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Runtime.InteropServices;
+using System.Text;
+using System.Windows.Forms;
+
+internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortcutHost
+{
+    private readonly ConcurrentDictionary<string, Icon> iconsByName = new ConcurrentDictionary<string, Icon>(4, 50);
+
+    private readonly ConcurrentDictionary<Category, Icon> iconsByKey = new ConcurrentDictionary<Category, Icon>(4, 0);
+
+    private readonly Dictionary<FileHash, Icon> iconsByItem = new Dictionary<FileHash, Icon>(50);
+
+    private readonly Dictionary<FileHash, Icon> smallIconsByItem = new Dictionary<FileHash, Icon>(50);
+
+    private readonly Dictionary<Color, Brush> brushesByColor = new Dictionary<Color, Brush>(5);
+
+    private readonly Dictionary<int, string> textById = new Dictionary<int, string>(100);
+
+    private readonly Dictionary<string, ValueTuple<string, DateTime>> cachedValues = new Dictionary<string, ValueTuple<string, DateTime>>(500);
+
+    private readonly Bitmap folderBitmap = ImageResources.Folder;
+
+    private readonly Bitmap fileBitmap = ImageResources.File;
+
+    private readonly Bitmap saveBitmap = ImageResources.Save;
+
+    private readonly Bitmap openBitmap = ImageResources.Open;
+
+    private readonly Bitmap refreshBitmap = ImageResources.Refresh;
+
+    private readonly Bitmap helpBitmap = ImageResources.Help;
+
+    private readonly Bitmap searchBitmap = ImageResources.Search;
+
+    private readonly Bitmap settingsBitmap = ImageResources.Settings;
+
+    private readonly Bitmap exitBitmap = ImageResources.Exit;
+
+    private readonly Bitmap copyBitmap = ImageResources.Copy;
+
+    private readonly Bitmap pasteBitmap = ImageResources.Paste;
+
+    private readonly Bitmap lightIcon = ImageResources.Light;
+
+    private readonly Bitmap darkIcon = ImageResources.Dark;
+
+    private readonly HashSet<string> seenNames = new HashSet<string>();
+
+    private readonly HashSet<Category> seenKeys = new HashSet<Category>();
+
+    private Stopwatch loadTimer = new Stopwatch();
+
+    private readonly UpdateManager dataSource = new UpdateManager();
+
+    private Dictionary<DataGridViewColumn, ColumnKind> columnsByKind = new Dictionary<DataGridViewColumn, ColumnKind>();
+
+    private readonly List<string> pendingNames = new List<string>();
+
+    private readonly List<string> knownNames = new List<string>();
+
+    private readonly List<LogEntry> logEntries = new List<LogEntry>(1024);
+
+    private readonly Dictionary<uint, int> columnIndexById = new Dictionary<uint, int>();
+
+    private int[] columnOrder = Array.Empty<int>();
+
+    private int[] columnWidths = Array.Empty<int>();
+
+    private bool[] columnVisible = Array.Empty<bool>();
+
+    private readonly System.ComponentModel.Container components = new System.ComponentModel.Container();
+
+    private string configPath = string.Empty;
+
+    private List<KeyBinding> shortcuts = new List<KeyBinding>();
+
+    private int selectedRow = -1;
+
+    private readonly Dictionary<int, Rectangle> cellRects = new Dictionary<int, Rectangle>();
+
+    private int defaultRowHeight = 28;
+
+    private readonly LayoutState columnSet = new LayoutState();
+
+    private bool autoScroll = true;
+
+    private readonly StringBuilder textBuilder = new StringBuilder();
+
+    private readonly LicenseChecker2? sessionState = new LicenseChecker2();
+
+    public MainForm()
+    {
+        instance = this;
+
+        this.settings = new KeyFileLoader(this);
+
+        this.backColors = new[]
+        {
+            Color.White,
+            Color.LightSteelBlue,
+            ColorExtensions.AdjustBrightness(Color.FromArgb(150, 169, 255), 12),
+            ColorExtensions.AdjustBrightness(Color.FromArgb(150, 169, 255), 5),
+            Color.FromArgb(255, 232, 223),
+            Color.FromArgb(254, 192, 171),
+        };
+
+        this.selectedBackColors = this.backColors.ToArray();
+
+        this.selectedBackColors[1] = Color.LightSkyBlue;
+        this.selectedBackColors[0] = ColorExtensions.AdjustBrightness(this.selectedBackColors[1], 20);
+
+        this.selectedBackColors[3] = Color.FromArgb(234, 196, 251);
+        this.selectedBackColors[2] = ColorExtensions.AdjustBrightness(this.selectedBackColors[3], 10);
+        this.selectedBackColors[3] = Color.FromArgb(244, 225, 253);
+
+        this.selectedBackColors[5] = Color.FromArgb(163, 198, 255);
+        this.selectedBackColors[4] = ColorExtensions.AdjustBrightness(this.selectedBackColors[5], 15);
+
+        BuildLayout();
+        this.ApplyFonts();
+        this.InitializeMenus();
+
+        if (!this.sessionState!.HasRequiredFields())
+        {
+            this.sessionState = null;
+        }
+
+        this.initialized = true;
+        backgroundTasks.Start();
+        UpdateRecentFiles();
+        ResetListMenus();
+        this.layoutReady = true;
+    }
+
+    [MemberNotNull("_lineNumberFont", "_toolboxFonts", "_formFonts", "_boldFont")]
+    private void ApplyFonts()
+    {
+        this.ApplyToolbarFonts();
+        this.mediumFontMenuItem.Font = FontHelper.WithSize(this.mediumFontMenuItem.Font, 11f);
+        this.largeFontMenuItem.Font = FontHelper.WithSize(this.mediumFontMenuItem.Font, 14f);
+        this.okButton.Font = FontHelper.WithStyle(this.okButton.Font, FontStyle.Bold);
+        this.editLabel.Font = FontHelper.WithStyle(this.editLabel.Font, FontStyle.Bold);
+        this.formFonts = new[] { this.Font, FontHelper.WithSize(this.Font, 10f), FontHelper.WithSize(this.Font, 12f) };
+        this.toolboxFonts = new[] { this.normalFontMenuItem.Font, this.mediumFontMenuItem.Font, this.largeFontMenuItem.Font };
+        menuFont = this.normalFontMenuItem.Font;
+        this.boldFont = FontHelper.WithStyle(this.dataGrid.Font, FontStyle.Bold);
+        this.lineNumberFont = new Font(this.dataGrid.Font.FontFamily, 6f);
+    }
+
+    private void ApplyToolbarFonts()
+    {
+        this.pauseButton.Font = FontHelper.WithStyle(GetOwnerFont(this.pauseButton), FontStyle.Bold);
+        this.stopButton.Font = FontHelper.WithStyle(GetOwnerFont(this.stopButton), FontStyle.Bold);
+        this.copyButton.Font = FontHelper.WithStyle(GetOwnerFont(this.copyButton), FontStyle.Bold);
+        this.moveButton.Font = FontHelper.WithStyle(GetOwnerFont(this.moveButton), FontStyle.Bold);
+        this.okButton.Font = FontHelper.WithStyle(this.Font, FontStyle.Bold);
+        this.editLabel.Font = FontHelper.WithStyle(this.Font, FontStyle.Bold);
+    }
+
+    [MemberNotNull("_fontMenuItems")]
+    private void InitializeMenus()
+    {
+        SaveSettings();
+
+        this.ColumnOne.Tag = StringTable.Get(703);
+        this.ColumnTwo.Tag = StringTable.Get(706);
+        this.ColumnThree.Tag = StringTable.Get(708);
+        this.ColumnFour.Tag = StringTable.Get(712);
+        this.ColumnSix.Tag = StringTable.Get(717);
+        this.ColumnSeven.Tag = StringTable.Get(721);
+        this.ColumnNine.Tag = StringTable.Get(729);
+        this.ColumnEight.Tag = StringTable.Get(725);
+        this.ColumnFive.Tag = StringTable.Get(713);
+        this.ColumnTen.Tag = StringTable.Get(732);
+        this.ColumnEleven.Tag = StringTable.Get(15);
+
+        this.columnsByKind = new Dictionary<DataGridViewColumn, ColumnKind>(11)
+        {
+            [this.ColumnOne] = ColumnKind.Directory,
+            [this.ColumnTwo] = ColumnKind.Name,
+            [this.ColumnThree] = ColumnKind.Size,
+            [this.ColumnFour] = ColumnKind.Modified,
+            [this.ColumnFive] = ColumnKind.Accessed,
+            [this.ColumnSix] = ColumnKind.Created,
+            [this.ColumnSeven] = ColumnKind.Duplicates,
+            [this.ColumnNine] = ColumnKind.HashType,
+            [this.ColumnEight] = ColumnKind.Bits,
+            [this.ColumnTen] = ColumnKind.Tags,
+            [this.ColumnEleven] = ColumnKind.Duration
+        };
+
+        if (!this.Visible)
+        {
+            this.Size = new Size(800, 500);
+        }
+
+        this.splitContainer.Panel2Collapsed = true;
+        this.updateMenuItem.Visible = false;
+
+        object resource = DecryptResource();
+        this.statusIconLabel.Tag = resource;
+        this.ColumnSix.HeaderCell.SortGlyphDirection = SortOrder.Descending;
+        this.helpMenu.DropDownItems.Remove(this.aboutMenuItem);
+        this.helpMenu.DropDownItems.Remove(this.consoleHelpMenuItem);
+        this.aboutMenuItem = null;
+        this.consoleHelpMenuItem = null;
+
+        this.Icon = ImageResources.MainIcon;
+        if (this.Icon == null)
+        {
+            this.Icon = this.statusIconLabel.Tag as System.Drawing.Icon;
+        }
+
+        this.fontMenuItems = new[] { this.normalFontMenuItem, this.mediumFontMenuItem, this.largeFontMenuItem };
+
+        this.clearSelectionImage = ImageResources.ClearSelection;
+        this.addWhereImage = ImageResources.AddWhere;
+
+        RebuildToolStrip();
+        AttachCheckHandler(this.defaultViewMenuItem);
+
+        for (int i = this.contextMenu.Items.IndexOf(this.contextFirstItem), last = this.contextMenu.Items.IndexOf(this.contextLastItem); i <= last; i++)
+        {
+            this.contextCopyMenu.DropDownItems.Add(CloneMenuItem(this.contextMenu.Items[i]));
+        }
+
+        this.pendingNames.Clear();
+        this.pendingNames.AddRange(config.SearchHistory);
+
+        ReloadConfig();
+
+        this.recursiveMenuItem.Checked = config.Recursive;
+
+        string[] languages = Localizer.GetAvailableLanguages().ToArray();
+        var onClickCb = new EventHandler(OnLanguageClick);
+
+        foreach (var cn in languages)
+        {
+            string langName = cn;
+
+            string cultureName = TextUtilities.ExtractBracketed(cn);
+            if (StringUtil.HasText(cultureName) && cultureName != StringTable.Get(1851))
+            {
+                try
+                {
+                    var culture = System.Globalization.CultureInfo.GetCultureInfo(cultureName);
+                    langName = langName + StringTable.Get(1967) + culture.NativeName + ")";
+                }
+                catch
+                {
+                    // ignored
+                }
+            }
+
+            this.languageMenu.DropDownItems.Add(langName, null, onClickCb).Name = cn;
+        }
+
+        this.statusIconLabel.Visible = config.ShowStatusIcon;
+        this.gridToolbarItem.Visible = config.ShowGridToolbar;
+
+        this.dataSource.StatusChanged += new Action<string>(ReportError);
+
+        this.RestoreToolStripLayout();
+        this.SelectCulture(languages);
+
+        this.windowTitle = UpdateDialog.AssemblyTitle + " " + Bootstrapper.InformationalVersion;
+        this.windowTitle = this.windowTitle + StringTable.Get(988) + RuntimeInformation.FrameworkDescription + ")";
+
+        if (FileAttributeHelper.AutoLoad)
+        {
+            string value = StringTable.Get(1406) + Labels.Loading + "]";
+
+            this.windowTitle += value;
+        }
+
+        this.Text = this.windowTitle;
+
+        string assemblyName = Assembly.GetExecutingAssembly().GetName().ToString();
+        this.versionLabel.Text = assemblyName;
+        this.versionLabel.Tag = assemblyName;
+
+        this.dataSource.LoadGuidsFromFiles(true);
+        this.dependencyCheckMenuItem.Checked = AppMode.CheckDependencies;
+
+        this.MeasureGrid();
+
+        this.ascendingMenuItem.Checked = sortAscending;
+        this.defaultViewMenuItem.Checked = true;
+
+        this.dataGrid.MouseWheel += (_, e) =>
+        {
+            if (Control.ModifierKeys != Keys.Shift)
+            {
+                return;
+            }
+
+            var menuItems = this.fontMenuItems;
+
+            int selIndex = CoreExtensions.IndexOfItem(menuItems, menuItems.FirstOrDefault(i => i.Checked));
+
+            if (e.Delta >= 120)
+            {
+                selIndex++;
+            }
+            else if (e.Delta <= -120)
+            {
+                selIndex--;
+            }
+
+            selIndex = Math.Max(0, Math.Min(selIndex, menuItems.Length - 1));
+
+            ApplyFontMenuItem(menuItems[selIndex], e);
+        };
+
+        this.ApplyBackColors();
+        this.RestoreWindowBounds();
+        this.LoadShortcuts();
+
+        this.shortcuts = CreateShortcuts();
+
+        this.BeginInvoke(new Action(() =>
+        {
+            this.OnStartupComplete();
+        }));
+    }
+
+    private void OnStartupComplete()
+    {
+        LoadPlugin();
+
+        if (this.knownNames.Count >= 0)
+        {
+            if (Plugin is IComparable a)
+            {
+                int res = a.CompareTo(this);
+
+                this.timeLabel.Text = res.ToString();
+
+                res = a.CompareTo(AppSettings);
+                this.timeLabel.Text = res.ToString();
+            }
+        }
+    }
+
+    public static void ApplyMainStyle(System.Windows.Forms.Form arg0)
+    {
+        if (instance != null)
+        {
+            if (arg0 != null)
+            {
+                arg0.Icon = instance.Icon;
+                arg0.Font = instance.Font;
+            }
+        }
+    }
+
+    private void SelectCulture(string[] localized)
+    {
+        Localizer.Translate(string.Empty, null, null);
+
+        if (StringTable.Get(1058).Equals(config.Language, StringComparison.OrdinalIgnoreCase))
+        {
+            return;
+        }
+
+        string[] assemCulturesNames;
+        if (StringUtil.IsEmpty(config.Language))
+        {
+            assemCulturesNames = new[]
+            {
+                System.Globalization.CultureInfo.CurrentCulture.Name,
+                System.Globalization.CultureInfo.CurrentCulture.EnglishName,
+                System.Globalization.CultureInfo.CurrentCulture.NativeName,
+                System.Globalization.CultureInfo.CurrentCulture.TwoLetterISOLanguageName,
+
+                System.Globalization.CultureInfo.CurrentCulture.Parent.Name,
+                System.Globalization.CultureInfo.CurrentCulture.Parent.EnglishName,
+                System.Globalization.CultureInfo.CurrentCulture.Parent.NativeName,
+                System.Globalization.CultureInfo.CurrentCulture.Parent.TwoLetterISOLanguageName,
+            };
+        }
+        else
+        {
+            assemCulturesNames = new[] { config.Language };
+        }
+
+        var invarianLang = Array.Find(localized, (string s) => TextUtilities.ExtractBracketed(s).StartsWith(StringTable.Get(1851)));
+
+        if (invarianLang != null)
+        {
+            this.englishMenuItem.Available = false;
+            this.englishLibraryMenuItem.Available = false;
+        }
+
+        string? case0 = Array.Find(localized, (string t) =>
+        {
+            string cString = TextUtilities.ExtractBracketed(t);
+            return Array.Exists(assemCulturesNames, (string c) => cString.Equals(c, StringComparison.CurrentCultureIgnoreCase));
+        });
+
+        case0 ??= Array.Find(localized, (string v) =>
+        {
+            string cString = TextUtilities.FirstToken(v);
+
+            return Array.Exists(assemCulturesNames, (string c) => cString.Equals(c, StringComparison.CurrentCultureIgnoreCase));
+        });
+
+        case0 ??= invarianLang;
+
+        if (case0 != null)
+        {
+            int case0Idx = this.languageMenu.DropDownItems.IndexOfKey(case0);
+            OnLanguageClick(this.languageMenu.DropDownItems[Math.Max(0, case0Idx)], EventArgs.Empty);
+        }
+    }
+
+    private void RestoreToolStripLayout()
+    {
+        string[] names = config.ToolStripLayout.Split(',', StringSplitOptions.None);
+
+        if (names is not { Length: 3 })
+        {
+            return;
+        }
+
+        string toolStripName = names[0];
+        if (toolStripName == this.toolStripContainer.LeftToolStripPanel.Tag as string)
+        {
+            return;
+        }
+
+        try
+        {
+            var panels = new[]
+            {
+                this.toolStripContainer.TopToolStripPanel,
+                this.toolStripContainer.RightToolStripPanel,
+                this.toolStripContainer.BottomToolStripPanel
+            };
+
+            foreach (var panel in panels)
+            {
+                string? panelName = panel != null ? StringUtil.AsString(panel.Tag) : null;
+
+                if (panelName != toolStripName)
+                {
+                    continue;
+                }
+
+                this.toolStripContainer.LeftToolStripPanel.Controls.Remove(this.mainToolStrip);
+                panel!.Controls.Add(this.mainToolStrip);
+                break;
+            }
+
+            this.mainToolStrip.Left = int.Parse(names[1], System.Globalization.CultureInfo.InvariantCulture);
+            this.mainToolStrip.Top = int.Parse(names[2], System.Globalization.CultureInfo.InvariantCulture);
+        }
+        catch (Exception ex)
+        {
+            ErrorLogger.Log(ex, StringTable.Get(1968));
+        }
+    }
+
+    private void ApplyBackColors()
+    {
+        System.Drawing.Color dirHaspColor = System.Drawing.Color.FromArgb(203, 220, 240);
+
+        dirHaspColor = ColorExtensions.AdjustBrightness(dirHaspColor, 2);
+
+        this.toolStripContainer.LeftToolStripPanel.BackColor = dirHaspColor;
+        this.toolStripContainer.TopToolStripPanel.BackColor = dirHaspColor;
+
+        this.mainToolStrip.BackColor = dirHaspColor;
+        this.toolbarButton.BackColor = dirHaspColor;
+
+        this.jobsToolStrip.BackColor = dirHaspColor;
+        this.menuStrip.BackColor = dirHaspColor;
+        this.findPanel.BackColor = dirHaspColor;
+
+        this.BackColor = dirHaspColor;
+        this.statusStrip.BackColor = dirHaspColor;
+    }
+
+    private void LoadShortcuts()
+    {
+        try
+        {
+            var cfgFilePath = Path.Combine(NativePath.GetDirectory(AppMode.DataDirectory), StringTable.Get(1969));
+
+            if (!File.Exists(cfgFilePath))
+            {
+                cfgFilePath = AppLocations.Find(StringTable.Get(1969), false);
+            }
+
+            if (File.Exists(cfgFilePath))
+            {
+                string[] lines = File.ReadAllLines(cfgFilePath);
+
+                var converter = TypeDescriptor.GetConverter(typeof(Keys));
+
+                char[] splitTokens = { '=' };
+
+                var cfgColl = lines.Select(arg0 => arg0.Split(splitTokens))
+                                  .Where(arg0 => arg0.Length == 2)
+                                  .Select(arg0 => new KeyBinding(arg0[0].Trim(), ParseKeys(arg0[1].Trim(), converter), null)).ToList();
+
+                RegisterShortcuts(cfgColl);
+                this.configPath = cfgFilePath;
+            }
+        }
+        catch (Exception ex)
+        {
+            ErrorLogger.Log(ex, StringTable.Get(1970));
+        }
+    }
+
+    private static Keys ParseKeys(string text, TypeConverter converter)
+    {
+        try
+        {
+            var keys = converter.ConvertFromInvariantString(text) as Keys?;
+            return keys.GetValueOrDefault();
+        }
+        catch (Exception)
+        {
+            return Keys.None;
+        }
+    }
+
+    private void RestoreWindowBounds()
+    {
+        ApplyLayoutSettings(AppMode.Window.Layout);
+
+        if (AppMode.Window.Bounds.HasValue && Screen.PrimaryScreen != null)
+        {
+            var r = AppMode.Window.Bounds.Value;
+            if (Screen.PrimaryScreen.Bounds.Contains(r.X, r.Y))
+            {
+                this.Top = r.Top;
+                this.Left = r.Left;
+            }
+
+            this.Width = Math.Min(r.Width, Screen.PrimaryScreen.Bounds.Width);
+            this.Height = Math.Min(r.Height, Screen.PrimaryScreen.Bounds.Height);
+        }
+
+        if (AppMode.Window.State.HasValue)
+        {
+            this.WindowState = AppMode.Window.State.Value;
+        }
+
+        if (StringUtil.HasText(config.ColumnOrder))
+        {
+            string[] pos = config.ColumnOrder.Split(',', StringSplitOptions.None);
+            for (int i = 1; i < pos.Length && i < this.dataGrid.ColumnCount; i++)
+            {
+                if (!int.TryParse(pos[i], out int ic) || ic <= 0 || ic >= this.dataGrid.ColumnCount)
+                {
+                    continue;
+                }
+
+                this.dataGrid.Columns[i].DisplayIndex = ic;
+            }
+        }
+
+        if (StringUtil.HasText(config.ColumnWidths))
+        {
+            string[] dim = config.ColumnWidths.Split(',', StringSplitOptions.None);
+            for (int i = 1; i < dim.Length && i < this.dataGrid.ColumnCount; i++)
+            {
+                if (!int.TryParse(dim[i], out int result)
+                    || result <= 5 || result >= this.dataGrid.Width - 10)
+                {
+                    continue;
+                }
+
+                this.dataGrid.Columns[i].Width = result;
+            }
+        }
+        else
+        {
+            if (this.WindowState != FormWindowState.Maximized)
+            {
+                AutoSizeColumns();
+            }
+        }
+    }
+
+    private void InvokeSafely(Action action)
+    {
+        try
+        {
+            this.BeginInvoke(action);
+        }
+        catch (Exception ex)
+        {
+            ErrorLogger.Log(ex, StringTable.Get(1971));
+            ReportError(ex.Message);
+        }
+    }
+
+    /// <summary>
+    /// Must be called on UI thread
+    /// </summary>
+    private void MeasureGrid()
+    {
+        using (var g = this.CreateGraphics())
+        {
+            SizeF sz = g.MeasureString(StringTable.Get(1916), this.dataGrid.DefaultCellStyle.Font ?? this.Font);
+
+            int th = (int)Math.Ceiling(sz.Height);
+            this.dataGrid.ColumnHeadersHeight = Math.Max(th + 6, 22);
+            this.dataGrid.RowTemplate.Height = Math.Max(th + 4, 18);
+        }
+
+        RowHeight = this.dataGrid.RowTemplate.Height + 10 + GetBorderWidth() * 2;
+        this.editPanel.Height = RowHeight;
+
+        this.editPanel.Location = new Point(0, this.dataGrid.RowTemplate.Height + 2);
+
+        if (this.dataGrid.RowCount > rowNumberLimit)
+        {
+            ToggleRowNumbers(false);
+        }
+    }
+
+    /// <summary>
+    /// Display Update-Available status asynchronously.
+    /// May be called on worker threads.
+    /// </summary>
+    private void ShowUpdateStatus(object? arguments)
+    {
+        // If not on UI thread, get back to it (thread that owns control).
+        object? arg0 = arguments;
+        if (this.InvokeRequired)
+        {
+            this.InvokeSafely(delegate { this.ShowUpdateStatus(arg0); });
+
+            return;
+        }
+
+        if (this.dataSource.NewVersion != null)
+        {
+            this.updateMenuItem.Visible = true;
+            this.updateMenuItem.ToolTipText = StringUtil.Format(Labels.CurrentlyAvailable, CoreExtensions.VersionToString(this.dataSource.NewVersion));
+
+            var targetRect = this.updateMenuItem.Bounds;
+            var par = this.updateMenuItem.GetCurrentParent();
+
+            if (par != null)
+            {
+                var pt = par.PointToScreen(new Point(targetRect.Left, targetRect.Top));
+                pt = this.PointToClient(pt);
+                this.toolTip.Show(this.updateMenuItem.Text, this, pt, 5000);
+            }
+
+            if (arg0 != null)
+            {
+                ShowReleaseNotes();
+            }
+        }
+
+        if (arg0 != this.checkUpdatesMenuItem.Tag)
+        {
+            return;
+        }
+
+        this.checkUpdatesMenuItem.Enabled = true;
+
+        if (this.dataSource?.NewVersion is null)
+        {
+            MessageBox.Show(this, Labels.NoNewVersion, UpdateDialog.AssemblyProduct);
+        }
+    }
+
+    private void ConfirmExit()
+    {
+        if (StringUtil.IsBlank(this.dataSource.DownloadedFilePath) || this.dataSource.NewVersion is null)
+        {
+            return;
+        }
+
+        var msg = string.Format(Labels.NewVersionPrompt, UpdateDialog.AssemblyProduct,
+                                CoreExtensions.VersionToString(this.dataSource.NewVersion));
+
+        if (!this.updateConfirmed && DialogResult.Yes != MessageBox.Show(msg, UpdateDialog.AssemblyProduct,
+                                                                          MessageBoxButtons.YesNo, MessageBoxIcon.Question))
+        {
+            return;
+        }
+
+        try
+        {
+            var token = KeyFileLoader.LoadToken();
+            if (token == null || !TokenValidator.IsValid(token) || token.IsSessionKind())
+            {
+                OnStopClick(this.stopButton, null);
+            }
+        }
+        catch (Exception)
+        {
+            // Ignored
+        }
+
+        this.updateConfirmed = true;
+        this.CloseApp();
+    }
+
+    private void CloseApp()
+    {
+        try
+        {
+            if (this.dataSource.LaunchDownloadedUpdate())
+            {
+                this.Close();
+            }
+            else
+            {
+                MessageBox.Show(Labels.UpdateFileNotFound);
+            }
+        }
+        catch (Exception ex)
+        {
+            ReportError(ex.Message);
+            ErrorLogger.Log(ex, StringTable.Get(1972));
+        }
+    }
+
+    private void RunSync(bool start)
+    {
+        this.dataSource.DownloadSelfUpdate(new Action<bool>((succ) =>
+        {
+            bool success = succ;
+            this.InvokeSafely(() =>
+            {
+                this.downloadStatusItem.Text = string.Empty;
+                this.mainToolStrip.Enabled = true;
+                this.jobsToolStrip.Enabled = true;
+                EndBusyState();
+
+                if (success)
+                {
+                    this.InvokeSafely(this.ConfirmExit);
+                }
+            });
+        }));
+
+        if (start)
+        {
+            return;
+        }
+
+        this.downloadStatusItem.Text = Labels.Downloading;
+        this.mainToolStrip.Enabled = false;
+        this.jobsToolStrip.Enabled = false;
+
+        ShowProgress(0, ProgressBarStyle.Marquee);
+    }
+
+    public static void TranslateItem(Dictionary<string, string> localized, ToolStripItem item)
+    {
+        string? sit = item.Tag as string;
+        if (sit == null)
+        {
+            var tw = item.Tag as ToolStripItem;
+            if (tw != null)
+            {
+                sit = tw.Tag as string;
+            }
+        }
+
+        var localizedName = Localizer.TranslateWith(localized, sit, null, null);
+
+        if (OptionalTextExtensions.IsPresent(localizedName))
+        {
+            item.Text = OptionalText.ToText(localizedName);
+            var localizedTT = Localizer.TranslateWith(localized, sit, StringTable.Get(1847), string.Empty);
+            if (OptionalTextExtensions.IsPresent(localizedTT))
+            {
+                item.ToolTipText = OptionalText.ToText(localizedTT);
+            }
+            else if (item.ToolTipText != null)
+            {
+                item.ToolTipText = OptionalText.ToText(localizedName.Replace("&", string.Empty));
+            }
+        }
+
+        if (item is not ToolStripDropDownItem p)
+        {
+            return;
+        }
+
+        for (int i = 0; i < p.DropDownItems.Count; i++)
+        {
+            TranslateItem(localized, p.DropDownItems[i]);
+        }
+    }
+
+    public void ApplyTranslations(Dictionary<string, string>? translations)
+    {
+        if (translations == null)
+        {
+            return;
+        }
+
+        this.cachedCountEntry.Clear();
+        this.cachedValues.Clear();
+
+        for (int i = 0; i < this.contextMenu.Items.Count; i++)
+        {
+            TranslateItem(translations, this.contextMenu.Items[i]);
+        }
+
+        for (int i = 0; i < this.menuStrip.Items.Count; i++)
+        {
+            TranslateItem(translations, this.menuStrip.Items[i]);
+        }
+
+        for (int i = 0; i < this.jobsToolStrip.Items.Count; i++)
+        {
+            TranslateItem(translations, this.jobsToolStrip.Items[i]);
+        }
+
+        TranslateItem(translations, this.toolbarButton);
+
+        for (int i = 0; i < this.statusStrip.Items.Count; i++)
+        {
+            TranslateItem(translations, this.statusStrip.Items[i]);
+        }
+
+        TranslateItem(translations, this.topRightItem);
+
+        string localized;
+
+        for (int i = 0; i < this.dataGrid.ColumnCount; i++)
+        {
+            string? name = this.dataGrid.Columns[i].Tag as string;
+            if (!StringUtil.HasText(name))
+            {
+                continue;
+            }
+
+            localized = OptionalText.ToText(Localizer.TranslateWith(translations, name, null, null));
+
+            if (StringUtil.HasText(localized))
+            {
+                this.dataGrid.Columns[i].HeaderText = localized;
+            }
+
+            localized = OptionalText.ToText(Localizer.TranslateWith(translations, name, StringTable.Get(1847), string.Empty));
+
+            if (StringUtil.HasText(localized))
+            {
+                this.dataGrid.Columns[i].ToolTipText = localized;
+            }
+        }
+
+        foreach (Control control in GetLocalizableControls())
+        {
+            string ttText;
+            string name = (control.Tag as string) + string.Empty;
+            localized = OptionalText.ToText(Localizer.TranslateWith(translations, name, null, null));
+            if (!name.EndsWith(StringTable.Get(1847), StringComparison.OrdinalIgnoreCase))
+            {
+                if (StringUtil.HasText(localized))
+                {
+                    control.Text = localized;
+                }
+
+                ttText = OptionalText.ToText(Localizer.TranslateWith(translations, name, StringTable.Get(1847), string.Empty));
+            }
+            else
+            {
+                ttText = localized;
+            }
+
+            if (StringUtil.HasText(ttText))
+            {
+                this.toolTip.SetToolTip(control, ttText);
+            }
+        }
+
+        string lblText = OptionalText.ToText(Localizer.TranslateWith(translations, this.searchStatusLabel.Tag as string, null, null));
+
+        if (StringUtil.HasText(lblText))
+        {
+            this.searchStatusLabel.Text = lblText;
+        }
+
+        lblText = OptionalText.ToText(Localizer.TranslateWith(translations, this.mergeLabel.Tag as string, null, null));
+
+        if (StringUtil.HasText(lblText))
+        {
+            this.mergeLabel.Text = lblText;
+        }
+
+        object[] localizedPatterns =
+        {
+            Labels.UnitOption1,
+            Labels.UnitOption2,
+            Labels.UnitOption3,
+            Labels.UnitOption4,
+        };
+
+        this.unitCombo.Items.Clear();
+        this.unitCombo.Items.AddRange(localizedPatterns);
+
+        object[] localizedSelectionOptions =
+        {
+            Labels.SelectOption1,
+            Labels.SelectOption2,
+            Labels.SelectOption3,
+            Labels.SelectOption4,
+        };
+
+        this.selectCombo.Items.Clear();
+        this.selectCombo.Items.AddRange(localizedSelectionOptions);
+        this.selectCombo.SelectedIndex = 0;
+
+        this.toolTip.SetToolTip(this.textBox, Labels.PathToolTip);
+
+        // '&' is an accelerator in the main menu.
+        string txtClearAllFilters = StringUtil.AsString(Localizer.TranslateWith(translations, StringTable.Get(4), null, null)).Replace("&", string.Empty);
+        this.toolTip.SetToolTip(this.okButton, txtClearAllFilters);
+
+        UpdateItemIcons();
+        RebuildToolStrip();
+        ResetListMenus();
+    }
+}

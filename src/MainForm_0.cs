@@ -1,0 +1,832 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.Drawing;
+using System.Drawing.Drawing2D;
+using System.Linq;
+using System.Threading.Tasks;
+using System.Windows.Forms;
+
+internal sealed partial class MainForm
+{
+	private void PaintCell(DataGridViewCellPaintingEventArgs e)
+	{
+		// Set before any early return, so the default header painting is suppressed even when
+		// nothing is drawn.
+		e.Handled = true;
+
+		if (e.Graphics is null || e.CellStyle is null)
+		{
+			return;
+		}
+
+		const TextFormatFlags textFlags = TextFormatFlags.NoPrefix | TextFormatFlags.SingleLine | TextFormatFlags.VerticalCenter
+			| TextFormatFlags.NoPadding | TextFormatFlags.PreserveGraphicsClipping;
+
+		var graphics = e.Graphics;
+		IDeviceContext deviceContext = graphics;
+		var cellBounds = e.CellBounds;
+
+		GdiDraw.FillRectangle(graphics, GetSolidBrush(Color.WhiteSmoke), cellBounds);
+
+		var columnIndex = e.ColumnIndex;
+		if (columnIndex <= 0)
+		{
+			if (detailsPreviewBox.Image is not null)
+			{
+				GdiDraw.DrawImageAt(graphics, detailsPreviewBox.Image, PointExtensions.Offset(e.CellBounds.Location, detailsPreviewBox.Location));
+			}
+			return;
+		}
+
+		var columnItem = GetColumnItem(columnIndex);
+		if (columnItem is null)
+		{
+			return;
+		}
+
+		var text = string.Empty;
+		if (!RowTextFormatter.IsBlank(columnItem.Group) && !columnItem.IsActive)
+		{
+			text = RowTextFormatter.Normalize(columnItem.Group);
+		}
+
+		var header = StringUtil.FormatHeader(columnItem.Label);
+
+		// Insets 3 px at left, top and bottom. A cell at (0,0) sized 100x22 gives a layout of
+		// (3,3,97,16).
+		var left = cellBounds.X + 3;
+		var top = cellBounds.Y + 3;
+		var layoutRect = new Rectangle(left, top, cellBounds.Right - left, cellBounds.Bottom - top - 3);
+
+		var font = e.CellStyle.Font ?? dataGrid.Font;
+		var foreColor = Color.Black;
+		var baseFont = new Font(font.FontFamily, 8f, FontStyle.Bold);
+
+		text = " " + text + " ";
+		var size = TextRenderer.MeasureText(deviceContext, text, baseFont, layoutRect.Size, textFlags);
+		if (size.Width < cellBounds.Width)
+		{
+			GdiDraw.DrawText(deviceContext, text, baseFont, layoutRect, Color.DarkBlue, textFlags);
+		}
+		else
+		{
+			// Text that doesn't fit is skipped entirely, and the empty size gives the label the
+			// full width. Example: layout width 97 and text width 30 leave a label at X + 30 that
+			// is 62 wide.
+			size = Size.Empty;
+		}
+
+		// Remove the text width from the rectangle to give room to the label.
+		var rect = RectangleExtensions.WithWidthDelta(
+			RectangleExtensions.WithLocation(layoutRect, PointExtensions.OffsetX(layoutRect.Location, size.Width)),
+			-size.Width - 5);
+
+		var backgroundBrush = StringUtil.IsEmpty(header) || RowTextFormatter.IsBlank(columnItem.Group)
+			? Brushes.GhostWhite
+			: Brushes.White;
+		GdiDraw.FillRectangle(graphics, backgroundBrush, rect);
+		GdiDraw.DrawRectangle(graphics, Pens.DarkGray, rect);
+
+		GdiDraw.DrawText(deviceContext, StringTable.Get(1990) + header, font, rect, foreColor, textFlags);
+		// The label rectangle is kept per column. HandleCellClick and GetCellTooltip hit-test row
+		// 0 against it, so a column never painted has no clickable area.
+		cellRects[columnIndex] = rect;
+	}
+
+	private void DrawGroupBracket(int currentRow, Graphics graphics)
+	{
+		try
+		{
+			var filter = new ReferenceFilter();
+			filter.Reference = GetItemAt(currentRow);
+			if (filter.Reference is null || filter.Reference.GroupId == 0u)
+			{
+				return;
+			}
+
+			var actualRows = ListPool<ChangeEntry>.Shared.Rent();
+			var rowIndex = currentRow;
+			var rowData = filter.Reference;
+
+			// Collects consecutive rows from currentRow onward and ends only when IsSameGroup
+			// returns false. Null rows stay out of the list.
+			while (filter.Reference.IsSameGroup(rowData))
+			{
+				if (rowData is not null)
+				{
+					actualRows.Add(rowData);
+				}
+
+				rowIndex++;
+				rowData = GetItemAt(rowIndex);
+			}
+
+			var connectedRows = EnumerableExtensions.ToPooledList(actualRows.Where(filter.MatchesReference));
+
+			var nextRowIndex = actualRows.Count;
+			// Bracket height spans all rows of the group minus a 4 px margin. Example: 3 rows of
+			// 22 px give 62.
+			var nextRowCalcurateTopY = dataGrid.RowTemplate.Height * nextRowIndex - 4;
+
+			Rectangle cellRectangle;
+			var tempRectangle = Rectangle.Empty;
+			if (FirstVisibleRow <= currentRow)
+			{
+				cellRectangle = dataGrid.GetCellDisplayRectangle(ColumnOne.Index, currentRow, false);
+			}
+			else
+			{
+				// For a group starting above the viewport, the row rectangle is projected upward
+				// from the first visible row. tempRectangle keeps the visible one for clipping.
+				tempRectangle = cellRectangle = dataGrid.GetCellDisplayRectangle(ColumnOne.Index, FirstVisibleRow, false);
+				cellRectangle.Offset(0, (currentRow - FirstVisibleRow) * cellRectangle.Height);
+			}
+
+			// A single-row group gets no bracket. A group with connected rows gets a wider one, 10
+			// px instead of 5, to leave room for the range brackets.
+			if (nextRowIndex > 1)
+			{
+				var rectangle = 5;
+				if (connectedRows.Any())
+				{
+					rectangle = 10;
+				}
+
+				var left = cellRectangle.Top + 2;
+				var right = cellRectangle.Right - 17;
+				var rx = right - rectangle;
+				var ty = left + nextRowCalcurateTopY;
+				var my = left + (nextRowCalcurateTopY / 2);
+				Point[] points = new Point[]
+				{
+					new(right, left),
+					new(rx, left),
+					new(rx, my - 4),
+					new(rx - 4, my),
+					new(rx, my + 4),
+					new(rx, ty),
+					new(right, ty),
+				};
+
+				if (tempRectangle.Height > 0)
+				{
+					// If even the bracket's bottom end is above the first visible row, nothing of
+					// it would show.
+					if (points.Last().Y < tempRectangle.Y)
+					{
+						return;
+					}
+
+					// Walks backwards so each point above the visible top is clamped to that top
+					// edge. A point whose successor already sits on the edge copies the successor,
+					// leaving no stray segment above the grid.
+					for (var i = points.Length - 1; i >= 1; i--)
+					{
+						if (points[i - 1].Y < tempRectangle.Y)
+						{
+							points[i - 1] = points[i].Y == tempRectangle.Y
+								? points[i]
+								: new(points[i].X, tempRectangle.Y);
+						}
+					}
+				}
+
+				var linePen = Pens.Green;
+				GdiDraw.DrawLines(graphics, linePen, points);
+			}
+
+			if (filter.Reference.IsGroupHead && HasHiddenItems)
+			{
+				var arrowBitmap = filter.Reference.IsMarked ? helpBitmap : searchBitmap;
+				var any = connectedRows.Any();
+
+				// The bounds stored here are hit-tested as StateKind.Hidden by HitTestIcon.
+				var measure = (TextRegionState)(object)logEntries[currentRow];
+				if (any is false)
+				{
+					measure.SecondaryBounds = new(cellRectangle.Left, cellRectangle.Top + (nextRowCalcurateTopY / 2 + 2) - arrowBitmap.Height / 2, arrowBitmap.Width, arrowBitmap.Height);
+					GdiDraw.DrawImage(graphics, arrowBitmap, measure.SecondaryBounds);
+
+					// For an even row count the icon's centre falls on a row boundary, so it
+					// overlaps the next row too. Copying the bounds lets the hit test succeed from
+					// either row. Example: 2 rows of 22 px give a centre at Top + 20 + 2 = Top +
+					// 22.
+					if (nextRowIndex % 2 == 0)
+					{
+						((TextRegionState)(object)logEntries[currentRow + 1]).SecondaryBounds = measure.SecondaryBounds;
+					}
+				}
+				else
+				{
+					var rectangle = dataGrid.GetCellDisplayRectangle(ColumnOne.Index, currentRow, false);
+					var arrowTop = rectangle.Y + ((rectangle.Height - arrowBitmap.Height) / 2);
+					measure.SecondaryBounds = new(rectangle.X, arrowTop, arrowBitmap.Width, arrowBitmap.Height);
+					GdiDraw.DrawImage(graphics, arrowBitmap, measure.SecondaryBounds);
+				}
+			}
+
+			foreach (var connectedRow in connectedRows)
+			{
+				var related = new RelatedFilter();
+				related.Target = connectedRow;
+				var equalsRow = actualRows.FirstOrDefault(related.IsRelatedTo);
+				if (equalsRow is not null)
+				{
+					var equalsIndex = actualRows.IndexOf(equalsRow);
+					var connectedRowIndex = actualRows.IndexOf(related.Target);
+					// List positions become grid rows by adding currentRow, since the list was
+					// filled from currentRow downward.
+					DrawRangeBracket(equalsIndex + currentRow, connectedRowIndex + currentRow, graphics);
+				}
+			}
+
+			// Release to pool.
+			ListPool<ChangeEntry>.Shared.Return(ref connectedRows);
+			ListPool<ChangeEntry>.Shared.Return(ref actualRows);
+		}
+		catch (Exception ex)
+		{
+			ErrorLogger.LogException(ex, StringTable.Get(1991));
+		}
+	}
+
+	private void DrawRangeBracket(int currentRow, int targetRow, Graphics graphics)
+	{
+		try
+		{
+			var fileRow = GetItemAt(currentRow);
+			if (fileRow is null || fileRow.GroupId == 0u)
+			{
+				return;
+			}
+
+			// Rows spanned, inclusive. Rows 5 and 8 give 4, so the bracket runs 3 row heights from
+			// the middle of row 5 to the middle of row 8.
+			var relativeIndex = Math.Abs(targetRow - currentRow) + 1;
+			var selectedRow = Math.Min(currentRow, targetRow);
+			var rowHeight = dataGrid.RowTemplate.Height;
+			var verticalTopPoint = rowHeight * (relativeIndex - 1);
+			Rectangle cellRectangle;
+			if (FirstVisibleRow <= selectedRow)
+			{
+				cellRectangle = dataGrid.GetCellDisplayRectangle(ColumnOne.Index, selectedRow, false);
+			}
+			else
+			{
+				cellRectangle = dataGrid.GetCellDisplayRectangle(ColumnOne.Index, FirstVisibleRow, false);
+				cellRectangle.Offset(0, (selectedRow - FirstVisibleRow) * cellRectangle.Height);
+			}
+
+			if (relativeIndex <= 1)
+			{
+				return;
+			}
+
+			var top = cellRectangle.Top + (rowHeight / 2);
+			var bottom = top + verticalTopPoint;
+			var right = cellRectangle.Right - 16;
+			var middle = right - 6;
+			Point[] points = new Point[]
+			{
+				new(right, top),
+				new(middle, top),
+				new(middle, bottom),
+				new(right, bottom),
+			};
+
+			// Stock pens can't be modified, so the cap goes on a clone that is disposed here.
+			using var pen = (Pen)Pens.BlueViolet.Clone();
+			// The cap always marks currentRow's end. When the target is the upper row the path
+			// ends at currentRow, otherwise it starts there.
+			if (selectedRow == targetRow)
+			{
+				pen.CustomEndCap = GetArrowCap();
+			}
+			else
+			{
+				pen.CustomStartCap = GetArrowCap();
+			}
+			GdiDraw.DrawLines(graphics, pen, points);
+		}
+		catch (Exception ex)
+		{
+			ErrorLogger.LogException(ex, StringTable.Get(1992));
+		}
+	}
+
+	/// <summary>
+	/// Built once and cached. The path is a V whose tips lie 2 units either side of the line end.
+	/// </summary>
+	private CustomLineCap GetArrowCap()
+	{
+		if (arrowCap is null)
+		{
+			var arrowPath = new GraphicsPath();
+
+			const int Num = 2;
+			Point[] arrowPoints = new Point[]
+			{
+				Point.Empty,
+				new(Num, -Num),
+				new(-Num, -Num),
+				Point.Empty,
+			};
+			arrowPath.AddLines(arrowPoints);
+			arrowCap = new CustomLineCap(null, arrowPath);
+		}
+
+		return arrowCap;
+	}
+
+	private void PaintStatusIcons(ImageRegionState? measure, DataGridViewCellPaintingEventArgs e)
+	{
+		var forEach = measure?.SourceImage;
+		if (forEach is null)
+		{
+			return;
+		}
+		// Indexing the first element requires at least one entry. Mixed check states show one
+		// icon, all checked another and none checked a third.
+		var firstChecked = forEach[0].IsChecked;
+		var any = forEach.Any(s => s.IsChecked != firstChecked);
+
+		var icon = folderBitmap;
+		if (any)
+		{
+			// Mixed check states.
+			icon = saveBitmap;
+		}
+		else if (firstChecked)
+		{
+			icon = fileBitmap;
+		}
+
+		var column = dataGrid.Columns[ColumnOne.Index];
+		var verticalTop = (e.CellBounds.Height - icon.Height) / 2;
+		// These bounds are what HitTestIcon tests for CheckGroup. They sit two icon widths in from
+		// the column's right edge.
+		measure!.InnerBounds = new(column.Width - 2 * icon.Width, e.CellBounds.Y + verticalTop, icon.Width, icon.Height);
+
+		GdiDraw.DrawImage(e.Graphics, icon, measure.InnerBounds);
+	}
+
+	private StateKind HitTestIcon(DataGridViewCellMouseEventArgs e)
+	{
+		var flag = StateKind.None;
+		if (e.RowIndex < 0)
+		{
+			return flag;
+		}
+
+		if (e.ColumnIndex != ColumnOne.Index)
+		{
+			return flag;
+		}
+
+		// Icon bounds are stored in grid client coordinates, so the cursor is converted to the
+		// same space. Inner bounds are tested before outer bounds and win where they overlap.
+		var clientPoint = dataGrid.PointToClient(Cursor.Position);
+		if (HasGroupAt(e.RowIndex))
+		{
+			var item = (ImageRegionState)(object)logEntries[e.RowIndex];
+			if (item.InnerBounds.Contains(clientPoint))
+			{
+				return StateKind.CheckGroup;
+			}
+
+			if (item.OuterBounds.Contains(clientPoint))
+			{
+				return StateKind.Collapse;
+			}
+		}
+		else
+		{
+			var rowMeasure = (TextRegionState)(object)logEntries[e.RowIndex];
+			if (rowMeasure.PrimaryBounds.Contains(clientPoint))
+			{
+				return StateKind.Select;
+			}
+
+			if (rowMeasure.SecondaryBounds.Contains(clientPoint))
+			{
+				return StateKind.Hidden;
+			}
+		}
+
+		return StateKind.None;
+	}
+
+	private void HandleCellClick(object sender, DataGridViewCellMouseEventArgs e)
+	{
+		if (e.RowIndex < 0)
+		{
+			if (e.Button == MouseButtons.Right)
+			{
+				var point = Cursor.Position;
+				RebuildColumnMenu();
+				historyContextMenuSecondary.Show(point.X, point.Y);
+			}
+
+			return;
+		}
+
+		// In read-only mode row 0 holds the filter labels painted by PaintCell. A click opens the
+		// editor only inside the stored label rectangle.
+		if (IsReadOnlyMode && e.RowIndex == 0)
+		{
+			if (e.Button == MouseButtons.Right
+				|| (e.Button == MouseButtons.Left && detailsPreviewBox.ClientRectangle.Contains(Cursor.Position)))
+			{
+				detailsContextMenu.Show(Cursor.Position);
+				return;
+			}
+
+			var rectangle = DictionaryExtensions.GetValueOrFallback(cellRects, e.ColumnIndex, default(Rectangle));
+			var clientPoint = dataGrid.PointToClient(Cursor.Position);
+			if (!rectangle.Contains(clientPoint))
+			{
+				return;
+			}
+
+			var columnItem = GetColumnItem(e.ColumnIndex);
+			if (columnItem is not null)
+			{
+				ShowEditor(columnItem, dataGrid.Columns[e.ColumnIndex].HeaderText);
+			}
+
+			return;
+		}
+
+		if (e.Button != MouseButtons.Left)
+		{
+			return;
+		}
+
+		if (e.ColumnIndex == ColumnTen.Index)
+		{
+			var src = AppSettings.SelectedItems.FirstOrDefault();
+			if (src?.LinkageList is not null)
+			{
+				if (ColumnStateProperty is null)
+				{
+					ColumnStateProperty = new ColumnState();
+					ColumnStateProperty.Text = OptionalText.ToPlainText(Localizer.Translate(StringTable.Get(732), null, null));
+					AddOwnedForm(ColumnStateProperty);
+				}
+
+				if (!ColumnStateProperty.HasDisplayed)
+				{
+					ColumnStateProperty.Hide();
+					ColumnStateProperty.Location = PointExtensions.OffsetX(Cursor.Position, 20);
+					// Placed 20 px right of the cursor, then pulled up so the bottom stays within
+					// this form, but never above 0. Placement happens only until the window has
+					// been displayed.
+					if (ColumnStateProperty.Bottom > Bottom)
+					{
+						ColumnStateProperty.Top -= ColumnStateProperty.Bottom - Bottom;
+					}
+
+					if (ColumnStateProperty.Top < 0)
+					{
+						ColumnStateProperty.Top = 0;
+					}
+				}
+
+				ColumnStateProperty.Show();
+				ColumnStateProperty.FileHashAndLengthText = $"{src.Hash}{NewLineText}{NewLineText}{src.LinkageList.Length}";
+				return;
+			}
+		}
+
+		// Any other left click closes the linkage popup.
+		ColumnStateProperty?.Hide();
+		if (e.ColumnIndex == ColumnOne.Index)
+		{
+			var flag = HitTestIcon(e);
+			if (flag == StateKind.Collapse)
+			{
+				var group = GetGroupAt(e.RowIndex);
+				if (group is not null)
+				{
+					SetRowCollapsed(e.RowIndex, !group.IsCollapsed);
+				}
+			}
+			else if (flag == StateKind.CheckGroup)
+			{
+				var group = GetGroupAt(e.RowIndex);
+				if (group is not null)
+				{
+					var any = group.Any(s => s.IsChecked);
+					// Any checked entry makes the click uncheck the whole group. Only a fully
+					// unchecked group gets checked.
+					SetGroupChecked(e.RowIndex, !any);
+				}
+			}
+			else if (flag == StateKind.Hidden)
+			{
+				var isHidden = !IsItemPinned(e.RowIndex);
+				SetItemFlagAndRefresh(e.RowIndex, isHidden);
+			}
+			else if (flag == StateKind.Select)
+			{
+				// Shift extends the check only for a single selection. Multiple selected rows are
+				// each toggled on their own.
+				if (AppSettings.SelectedItems.Count == 1)
+				{
+					var fileRow = AppSettings.SelectedItems.First();
+					AppSettings.CheckMarkClicked(!fileRow.IsChecked, fileRow, null, ModifierKeys == Keys.Shift);
+				}
+				else
+				{
+					foreach (var fileRow in AppSettings.SelectedItems)
+					{
+						AppSettings.CheckMarkClicked(!fileRow.IsChecked, fileRow, null, false);
+					}
+				}
+			}
+		}
+		else if (e.ColumnIndex == ColumnTwo.Index)
+		{
+			var fileRow = GetItemAt(e.RowIndex);
+			// Double-click opens the location.
+			if (fileRow is not null && fileRow.IsGroupRootRow && e?.X > 16 && e?.Clicks == 2)
+			{   // Avoid conflict with double click edit.
+				dataGrid.CancelEdit();
+				dataGrid.EndEdit();
+				AppSettings.DoubleClicked(fileRow);
+			}
+		}
+		else if (e.ColumnIndex == ColumnFour.Index || e.ColumnIndex == ColumnFive.Index)
+		{   // Cell edit requires two clicks.
+			// Editing opens only on a double click.
+			if (e.Clicks != 2)
+			{
+				return;
+			}
+
+			var row = GetItemAt(e.RowIndex);
+			if (row is null)
+			{
+				return;
+			}
+
+			var text = e.ColumnIndex == ColumnFour.Index ? row.SourcePath.ToString() : row.TargetPath.ToString();
+			AppSettings.OpenEditWindow(row, text);
+		}
+	}
+
+	private string GetCellTooltip(DataGridViewCellMouseEventArgs e)
+	{
+		if (e.RowIndex >= HeaderRowOffset)
+		{
+			if (e.ColumnIndex == ColumnOne.Index)
+			{
+				var flag = HitTestIcon(e);
+				string str;
+				switch (flag)
+				{
+					case StateKind.Collapse:
+						str = Labels.ExpandOrCollapseGroup;
+						break;
+
+					case StateKind.CheckGroup:
+						str = Labels.SelectAllInSameGroup;
+						break;
+
+					case StateKind.Hidden:
+						str = HasHiddenItems ? Labels.DisplayCurrentRow : Labels.HideCurrentRow;
+						break;
+
+					case StateKind.Select:
+						str = Labels.SelectCurrentRow;
+						break;
+
+					default:
+						str = string.Empty;
+						break;
+				}
+				return str;
+			}
+
+			var fileRow = GetItemAt(e.RowIndex);
+			if (fileRow is null)
+			{
+				return string.Empty;
+			}
+
+			if (e.ColumnIndex == ColumnTwo.Index)
+			{
+				var clientPoint = e.X;
+				// The strip between 16 and 24 px holds the hard link hint. Positions at exactly 24
+				// or at 16 and below get no hint.
+				if (clientPoint > 16 && clientPoint < 24)
+				{
+					if (fileRow.IsMultipleHardLink)
+					{
+						return StringTable.Get(1994) + Labels.DisplayHardlinkList;
+					}
+				}
+				else if (e.X > 24)
+				{
+					return Labels.DoubleClickToOpenDirectory;
+				}
+
+				return string.Empty;
+			}
+			else if (e.ColumnIndex == ColumnFour.Index)
+			{
+				return Labels.DoubleClickToEditDateTime;
+			}
+			else if (e.ColumnIndex == ColumnFive.Index && fileRow.SourcePath.HasDateDifference)
+			{
+				return Labels.DoubleClickToEditDateTime;
+			}
+			else
+			{
+				return string.Empty;
+			}
+		}
+		else if (e.RowIndex == -1)
+		{
+			var column = dataGrid.Columns[e.ColumnIndex];
+			// Within 5 px of the left edge or 6 px of the right edge of a resizable column, the
+			// hint is about resizing rather than sorting.
+			if (column.Resizable == DataGridViewTriState.True && (e.X < 5 || column.Width - e.X < 6))
+			{
+				return Labels.ColumnResizePossible;
+			}
+
+			if (e.ColumnIndex != ColumnSix.Index)
+			{
+				return Labels.ClickToSort;
+			}
+
+			return string.Empty;
+		}
+		else if (e.RowIndex == 0 && IsReadOnlyMode)
+		{
+			var columnLocation = DictionaryExtensions.GetValueOrFallback(cellRects, e.ColumnIndex, default(Rectangle));
+			var clientPoint = dataGrid.PointToClient(Cursor.Position);
+			if (columnLocation.Contains(clientPoint))
+			{
+				return Labels.ClickToSetupFilter;
+			}
+		}
+
+		return string.Empty;
+	}
+
+	private void RefreshSelectionState(bool suppressScroll)
+	{
+		if (!suppressScroll && SelectedRow is not null && SelectedRow.Index == 0 && IsReadOnlyMode && FirstVisibleRow == 1)
+		{
+			// Row 0 in read-only mode is the filter row. When a matching caller on the stack moves
+			// the selection there, row 1 is selected again after 200 ms.
+			var frames = new StackTrace().GetFrames() ?? Array.Empty<StackFrame>();
+			if (frames.Any(s => s.GetMethod()?.Name.Contains(StringTable.Get(2274)) ?? false))
+			{
+				Task.Delay(TimeSpan.FromMilliseconds(200)).ContinueWith(t =>
+				{
+					// The delay continuation runs off the UI thread, so the selection change is
+					// marshalled back.
+					InvokeSafely(() => SelectRow(1));
+				});
+			}
+		}
+
+		if (dataGrid.SelectedRows.Count > 1)
+		{
+			// Copied to an array first, because deselecting a row changes SelectedRows during the
+			// loop.
+			var selectedRows = dataGrid.SelectedRows.OfType<DataGridViewRow>().ToArray();
+			foreach (var row in selectedRows)
+			{
+				if (HasGroupAt(row.Index))
+				{   // Group rows can't be part of a multiple selection.
+					row.Selected = false;
+				}
+			}
+		}
+
+		var firstGroupRow = GetItemOfRow(SelectedRow);
+		AppSettings.SelectedItems = GetSelectedItems(false);
+		var enabled = firstGroupRow is not null;
+
+		treeMenuCopy.Available = enabled;
+		detailsMenuBottom.Available = enabled;
+		detailsMenuTop.Available = enabled;
+		includeMenu.Available = enabled;
+		detailsMenuCollapse.Available = enabled;
+		treeMenuPaste.Available = enabled;
+		detailsMenuUnpin.Available = enabled;
+		detailsMenuPin.Available = enabled;
+		excludeMenu.Available = enabled;
+		detailsMenuClearSelection.Available = enabled;
+
+		// These commands stay available even with no item selected.
+		detailsMenuFirst.Available = true;
+		detailsMenuLast.Available = true;
+		detailsMenuExportItem.Available = true;
+		detailsMenuImportItem.Available = true;
+
+		if (firstGroupRow is not null)
+		{
+			var text = StringUtil.Format(Labels.TargetFormat, firstGroupRow.DisplayName);
+			treeMenuCopy.Text = text;
+			detailsMenuBottom.Text = text;
+
+			text = StringUtil.Format(Labels.ExcludeFormat, firstGroupRow.DisplayName);
+			treeMenuPaste.Text = text;
+			detailsMenuUnpin.Text = text;
+		}
+
+		UpdateMenuState();
+	}
+
+	private void SaveOptions(object sender, EventArgs e)
+	{
+		AppSettings.AllowSave = allowSaveCheckBox.Checked;
+		AppSettings.ShowHidden = showHiddenCheckBox.Checked;
+	}
+
+	private void UpdateMenuState()
+	{
+		var existsRow = TocEntries.Any();
+		var isRowNonEmpty = dataGrid.RowCount > 1;
+
+		IList<EntryGroup> forEach;
+		if (isRowNonEmpty is false)
+		{
+			forEach = Array.Empty<EntryGroup>();
+		}
+		else
+		{
+			forEach = GetAllGroups();
+		}
+
+		var anyMarked = existsRow && EnumerableExtensions.FlattenLists<ChangeEntry>(forEach).Any(arg0 => arg0.IsMarked);
+		fileMenuSave.Enabled = existsRow;
+
+		removeItem.Enabled = existsRow && TocEntries.Any(arg0 => !arg0.IsExcluded);
+		removeAllItem.Enabled = removeItem.Enabled;
+
+		editMenuReplace.Enabled = existsRow;
+
+		viewMenuZoom.Enabled = existsRow || dataGrid.SelectedRows.Count > 0;
+
+		viewMenuToolbar.Enabled = (anyMarked && ActiveTool == ToggleState.Off) & existsRow;
+		detailsMenuPaste.Visible = FileAttributeHelper.IsSupported;
+		detailsMenuPaste.Enabled = (anyMarked && ActiveTool == ToggleState.On && FileAttributeHelper.IsEnabled) & existsRow;
+
+		helpMenuLicense.Enabled = false;
+		editMenuUndo.Enabled = false;
+		helpMenuLicense.Enabled = TocEntries.Any(arg0 => arg0.GroupId > 0u && arg0.LinkCount > 1);
+		previewMenuClose.Available = previewMenuClose.Enabled = TocEntries.Any(arg0 => arg0.GroupId > 0u && arg0.IsPending);
+		editMenuUndo.Enabled = TocEntries.Any(arg0 => FileSecurityHelper.IsFlagSet(arg0.TargetPath) && arg0.Size > FileAttributeHelper.GetMaxFileSize(arg0.TargetPath.GetDrive().Name));
+		toolsMenuStop.Available = toolsMenuEdit.Available = AppSettings.SelectedItems.Count == 1 && dataGrid.SelectedRows.Count == 1;
+		formatMenuReset.Available = !toolsMenuStop.Available && dataGrid.SelectedRows.Count == 1;
+		treeMenuDelete.Available = toolsMenuStop.Available;
+
+		historyMenuWrap.Available = historyMenuGroup.Available = historyMenuUngroup.Available = false;
+
+		if (!toolsMenuStop.Enabled)
+		{
+			toolsMenuStop.Image = toolsMenuEdit.Image = null;
+		}
+
+		filterModeItem.Enabled = isRowNonEmpty && forEach.Any(arg0 => !arg0.IsCollapsed);
+		fileMenuOpen.Enabled = isRowNonEmpty && forEach.Any(arg0 => arg0.IsCollapsed);
+
+		detailsDropDown.Visible = FileAttributeHelper.IsSupported;
+		previewInfoLabel.Visible = detailsDropDown.Visible;
+		detailsMenuFilter.Enabled = FileAttributeHelper.IsEnabled;
+
+		themeMenuItem.Enabled = isRowNonEmpty;
+		historyToolButton.Enabled = isRowNonEmpty;
+		// Must follow the assignment of detailsMenuFilter.Enabled above, since UpdateMenuTexts
+		// reads it.
+		UpdateMenuTexts();
+		var isLoaded = KeyFileLoader.IsLoaded;
+		themeMenuItem.Visible = isLoaded;
+		historyToolButton.Visible = isLoaded;
+	}
+
+	private void UpdateMenuTexts()
+	{
+		if (ResourceRoot != StringTable.Get(1851))
+		{
+			var key = StringUtil.ToText(exportAsXml.Tag);
+			var text = Localizer.Translate(key, null, null);
+			var translated = Localizer.TranslateWith(Localizer.Translations, key, null, null);
+			exportAsXml.Text = $"{text}{StringTable.Get(988)}{translated})";
+		}
+		// A disabled filter command gets an error suffix on its label.
+		if (!detailsMenuFilter.Enabled)
+		{
+			var userCommand = Localizer.Translate(StringUtil.ToText(detailsMenuFilter.Tag), null, null);
+			var suffix = Labels.ErrorCannotUse;
+			detailsMenuFilter.Text = $"{userCommand} {suffix}";
+		}
+	}
+}

@@ -1,0 +1,486 @@
+using System.Collections.Concurrent;
+using Timer = System.Windows.Forms.Timer;
+
+public static class FileStreamTracker
+{
+    private static int activeBuffered;
+    private static int maxActiveBuffered;
+
+    public static int OpenCount => activeBuffered;
+
+    public static int PeakCount => maxActiveBuffered;
+
+    public static int Acquire(Stream? stream)
+    {
+        if (stream is not FileStream)
+        {
+            return activeBuffered;
+        }
+        int active = Interlocked.Increment(ref activeBuffered);
+        int observed = maxActiveBuffered;
+        if (active > observed)
+        {
+            Interlocked.CompareExchange(ref maxActiveBuffered, active, observed);
+        }
+        return active;
+    }
+
+    public static int Release(Stream? stream)
+    {
+        return stream is FileStream ? Interlocked.Decrement(ref activeBuffered) : activeBuffered;
+    }
+}
+
+public readonly struct PendingChange
+{
+    private readonly FileSystemEventArgs args;
+    private readonly DateTime processAfter;
+
+    public FileSystemEventArgs Args => args;
+    public DateTime ProcessAfter => processAfter;
+    public string FileName => NativePath.GetFileName(Args.Name);
+    public WatcherChangeTypes ChangeType => Args.ChangeType;
+    public string FullPath => Args.FullPath;
+
+    public PendingChange(FileSystemEventArgs args, int delayMs)
+    {
+        this.args = args;
+        processAfter = DateTime.UtcNow.AddMilliseconds(delayMs);
+    }
+
+    public override string ToString()
+    {
+        return $"FullPath: {Args.FullPath}, \n" +
+            $"ChangeType: {Args.ChangeType}, \n" +
+            $"ProcessAfter: {ProcessAfter}";
+    }
+}
+
+public sealed class DirectoryWatcher : FileSystemWatcher
+{
+
+}
+
+public sealed class DebouncedWatcher : IDisposable
+{
+    private EventWaitHandle? Resetter { get => waitHandle; set => waitHandle = value; }
+    private readonly Dictionary<string, DirectoryWatcher> TrackingFilesystemWatchers = new(200);
+
+    public bool IsEnabled { get => isIgnoering; private set => isIgnoering = value; }
+    public bool IsDisposed { get => isDisposed; private set => isDisposed = value; }
+    private AbsolutePathBuilder CurrentPathBuilder { get => currentIndexAbsolutePathBuilder; set => currentIndexAbsolutePathBuilder = value; }
+    private static readonly char[] SplittingChars = new char[] { Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar };
+    private ConcurrentQueue<PendingChange> SavingChangesEvents = new();
+    private bool isIgnoering = true;
+    private static DateTime suspendRequestedUntilUtc;
+    private static readonly TimeSpan SuspendWindow = TimeSpan.FromSeconds(3);
+    private static readonly HashSet<ChangeEntry> suspendingItems = new();
+    private static readonly object suspendLock = new();
+    public static bool disabled;
+    private EventWaitHandle? waitHandle = null;
+    private ConcurrentDictionary<Category, ChangeList> watcherEventsForTokenizer = new ConcurrentDictionary<Category, ChangeList>();
+    private AbsolutePathBuilder currentIndexAbsolutePathBuilder;
+
+    public DebouncedWatcher(AbsolutePathBuilder absolutePathBuilder)
+    {
+        CurrentPathBuilder = absolutePathBuilder;
+        Resetter = new EventWaitHandle(false, EventResetMode.ManualReset);
+        _ = Task.Run(WatcherTask);
+    }
+
+    public void Reset2()
+    {
+        lock (CoreExtensions.GetSyncRoot(TrackingFilesystemWatchers))
+        {
+            EnumerableExtensions.ForEach(TrackingFilesystemWatchers, x => { x.Value.Dispose(); });
+            TrackingFilesystemWatchers.Clear();
+        }
+        SavingChangesEvents = new();
+        watcherEventsForTokenizer = new();
+        Resetter?.Reset();
+    }
+
+    public void Signal()
+    {
+        Resetter?.Set();
+    }
+
+    private bool IsTrackingPath(string fullPath)
+    {
+        lock (CoreExtensions.GetSyncRoot(TrackingFilesystemWatchers))
+        {
+            foreach (KeyValuePair<string, DirectoryWatcher> item in TrackingFilesystemWatchers)
+            {
+                if (fullPath == item.Key)
+                {
+                    return true;
+                }
+                if (item.Value.IncludeSubdirectories && fullPath.Length > item.Key.Length
+                    && fullPath.StartsWith(item.Key, StringComparison.OrdinalIgnoreCase))
+                {
+                    char separator = fullPath[item.Key.Length];
+                    if (separator == Path.DirectorySeparatorChar || separator == Path.AltDirectorySeparatorChar)
+                    {
+                        return true;
+                    }
+                }
+            }
+        }
+        return false;
+    }
+
+    public void ProcessEvent(ChangeEntry item)
+    {
+        Register(item);
+        string fullPathString = item.AbsolutePath.ToString();
+        try
+        {
+            if (item.IsFile)
+            {
+                RenameEntry? itemFile = item as RenameEntry;
+                if (itemFile != null)
+                {
+                    fullPathString = NativePath.GetDirectoryName(itemFile.CurrentFullPath, false);
+                }
+            }
+            if (!IsTrackingPath(fullPathString))
+            {
+                string sourceFullPath = item.AbsolutePath.GetSourceAbsolutePath().ToString();
+                string newPath = GetWatchRootPath(fullPathString, sourceFullPath);
+                AddfilesystemWatcher(newPath, newPath != sourceFullPath);
+                if (newPath != sourceFullPath)
+                {
+                    AddfilesystemWatcher(sourceFullPath);
+                }
+            }
+            if (item.AbsolutePath.IsLink)
+            {
+                Category linkedPath = item.AbsolutePath;
+                while (linkedPath.LinkedPath != null)
+                {
+                    if (DirectoryCheck.IsDir(linkedPath))
+                    {
+                        AddfilesystemWatcher(linkedPath.ToString(), true);
+                    }
+                    linkedPath = linkedPath.LinkedPath;
+                }
+                string prefix = item.LinkTargetItem.GetSourceAbsolutePath().drivepath;
+                if (!prefix.StartsWith(StringTable.Get(942))
+                    && !prefix.StartsWith(StringTable.Get(997)))
+                {
+                    string linkTargetFullPath = item.LinkTargetItem.ToString();
+                    if (IsTrackingPath(linkTargetFullPath))
+                    {
+                        return;
+                    }
+                    string linkTargetDrivePath = item.LinkTargetItem.GetSourceAbsolutePath().ToString();
+                    string linkWatchRootPath = GetWatchRootPath(linkTargetFullPath, linkTargetDrivePath);
+                    AddfilesystemWatcher(linkWatchRootPath, linkWatchRootPath != linkTargetDrivePath);
+                }
+            }
+        }
+        catch (Exception ex) { ErrorLogger.CatchMethod(ex, StringTable.Get(1347)); }
+    }
+
+    private void AddfilesystemWatcher(string path, bool includeSubdirectories = false)
+    {
+        lock (CoreExtensions.GetSyncRoot(TrackingFilesystemWatchers))
+        {
+            if (DictionaryExtensions.ContainsKeySafe(TrackingFilesystemWatchers, path))
+            {
+                return;
+            }
+            if (onChangedCached == null)
+            {
+                onChangedCached = new FileSystemEventHandler(OnChanged);
+                onRenamedCached = new RenamedEventHandler(OnChanged);
+            }
+            DirectoryWatcher watcher = new()
+            {
+                Path = path,
+                NotifyFilter = NotifyFilters.FileName | NotifyFilters.DirectoryName | NotifyFilters.Size | NotifyFilters.LastWrite,
+                Filter = "*",
+                IncludeSubdirectories = includeSubdirectories
+            };
+            watcher.Changed += onChangedCached;
+            watcher.Deleted += onChangedCached;
+            watcher.Renamed += onRenamedCached;
+            watcher.Created += onChangedCached;
+            watcher.EnableRaisingEvents = true;
+            TrackingFilesystemWatchers[path] = watcher;
+        }
+    }
+
+    private static string GetWatchRootPath(string fullPath, string drivePath)
+    {
+        if (StringUtil.IsEmpty(drivePath))
+        {
+            drivePath = NativePath.BaseDrive(fullPath);
+        }
+        string sourcePath = fullPath;
+        if (fullPath != drivePath)
+        {
+            int separatorIndex = fullPath.IndexOfAny(SplittingChars, drivePath.Length);
+            if (separatorIndex == drivePath.Length)
+            {
+                separatorIndex = fullPath.IndexOfAny(SplittingChars, drivePath.Length + 1);
+            }
+            if (separatorIndex >= 0)
+            {
+                sourcePath = fullPath.Substring(0, separatorIndex);
+            }
+        }
+        return sourcePath;
+    }
+
+    private void OnChanged(object sender, FileSystemEventArgs e)
+    {
+        if (!IsEnabled)
+        {
+            return;
+        }
+        SavingChangesEvents.Enqueue(new PendingChange(e, 1000));
+        Resetter?.Set();
+    }
+
+    private void WatcherTaskResetter()
+    {
+        try
+        {
+            if (!SavingChangesEvents.Any())
+            {
+                Resetter?.Reset();
+                Resetter?.WaitOne(5 * 1000, false);
+            }
+        }
+        catch (Exception ex) { ErrorLogger.CatchMethod(ex, StringTable.Get(1348)); }
+    }
+
+    public void Unregister(ChangeEntry item)
+    {
+        if (watcherEventsForTokenizer.TryGetValue(item.AbsolutePath, out ChangeList? value))
+        {
+            value.Remove(item);
+            if (value.Count == 0)
+            {
+                watcherEventsForTokenizer.TryRemove(item.AbsolutePath, out _);
+            }
+        }
+        if (item.AbsolutePath.IsLink)
+        {
+            Category linkedPath = item.LinkTargetItem;
+            if (watcherEventsForTokenizer.TryGetValue(linkedPath, out value))
+            {
+                value.Remove(item);
+                if (value.Count == 0)
+                {
+                    watcherEventsForTokenizer.TryRemove(linkedPath, out _);
+                }
+            }
+        }
+    }
+
+    public void Register(ChangeEntry item)
+    {
+        watcherEventsForTokenizer.GetOrAdd(item.AbsolutePath, (_) => new()).Add(item);
+        if (item.AbsolutePath.IsLink)
+        {
+            watcherEventsForTokenizer.GetOrAdd(item.LinkTargetItem, (_) => new()).Add(item);
+        }
+    }
+
+    public IList<ChangeEntry> GetPendingFor(NativePath directoryInfo)
+    {
+        string pathUpper = NativePath.GetFullNameWithEndSeparator(directoryInfo.GetFullName(false));
+        Category path = currentIndexAbsolutePathBuilder.FastGetAbsolutePathCollection(pathUpper, true);
+        if (watcherEventsForTokenizer.TryGetValue(path, out ChangeList? value))
+        {
+            string patUpper2 = NativePath.GetFullNameWithEndSeparator(directoryInfo.GetFullLinkName());
+            return value.Filter(x =>
+                StringUtil.EqualsIgnoreCase(x.FullPathWithEndSeparator, patUpper2) ||
+                x.IsFile && StringUtil.EqualsIgnoreCase(EntryExtensions.GetLinkTarget(x), patUpper2));
+        }
+        else
+        {
+            return Array.Empty<ChangeEntry>();
+        }
+    }
+
+    public string GetOldFullPath(RenamedEventArgs e)
+    {
+        try
+        {
+            return e.OldFullPath;
+        }
+        catch (Exception ex)
+        {
+            ErrorLogger.CatchMethod(ex, StringTable.Get(1349));
+            string fullpath = e.FullPath[..^StringUtil.GetFileName(e.Name).Length];
+            if (fullpath.Length == 0 || StringUtil.LastChar(fullpath) == Path.DirectorySeparatorChar)
+            {
+                return fullpath + e.Name;
+            }
+            return fullpath + Path.DirectorySeparatorChar + e.OldName;
+        }
+    }
+
+    public static bool CheckLicense()
+    {
+        try
+        {
+            if (!(isAllOkWithAutoresetEvent = LicenseChecker.IsUnlimitSemaphoreAvaliable()))
+            {
+                ErrorLogger.Log.Fatal(StringTable.Get(1350));
+            }
+        }
+        catch (Exception ex)
+        {
+            ErrorLogger.DisplayError(StringTable.Get(1351) + ex.Message);
+            isAllOkWithAutoresetEvent = true;
+        }
+        return isAllOkWithAutoresetEvent;
+    }
+
+    private void WatcherTask()
+    {
+        bool isAllOk = CheckLicense();
+        while (!IsDisposed & isAllOk)
+        {
+            try
+            {
+                while (SavingChangesEvents.TryDequeue(out PendingChange item))
+                {
+                    if (item.ChangeType != WatcherChangeTypes.Created)
+                    {
+                        DateTime now = DateTime.UtcNow;
+                        if (item.ProcessAfter > now)
+                        {
+                            System.Threading.Thread.Sleep(item.ProcessAfter - now);
+                        }
+                        if (SavingChangesEvents.TryPeek(out PendingChange nextItem) && nextItem.FullPath == item.FullPath)
+                        {
+                            if (nextItem.ChangeType == item.ChangeType)
+                            {
+                                continue;
+                            }
+                        }
+                        FileSystemEventArgs args = item.Args;
+                        FileAttributes attribute = FileAttributeHelper.GetAttributes(args.FullPath, true);
+                        if (args.ChangeType != WatcherChangeTypes.Deleted && attribute.HasFlag(FileAttributes.Directory))
+                        {
+                            if (args.ChangeType == WatcherChangeTypes.Renamed)
+                            {
+                                DirectoryRenamed?.Invoke(args);
+                            }
+                            continue;
+                        }
+                        switch (args.ChangeType)
+                        {
+                            case WatcherChangeTypes.Deleted:
+                                {
+                                    PendingChange[] pending = SavingChangesEvents.ToArray();
+                                    FileSystemEventArgs? rename = pending.Where(arg0 => arg0.Args.ChangeType == WatcherChangeTypes.Renamed).Select(arg0 => arg0.Args)
+                                        .OfType<RenamedEventArgs>()
+                                        .FirstOrDefault(e => string.Equals(args.Name, e.OldName, StringComparison.OrdinalIgnoreCase) &&
+                                        args.FullPath.Equals(GetOldFullPath(e), StringComparison.OrdinalIgnoreCase));
+                                    if (rename != null)
+                                    {
+                                        continue;
+                                    }
+                                    FileSystemEventArgs? created = pending.Where(arg0 => arg0.Args.ChangeType == WatcherChangeTypes.Created &&
+                                        item.FileName.Equals(arg0.FileName, StringComparison.OrdinalIgnoreCase)).Select(arg0 => arg0.Args).FirstOrDefault();
+                                    FileMoved?.Invoke(args, created);
+                                    break;
+                                }
+                            case WatcherChangeTypes.Changed:
+                                Changed?.Invoke(args);
+                                break;
+                            case WatcherChangeTypes.Renamed:
+                                Renamed?.Invoke(args);
+                                break;
+                        }
+                    }
+                }
+                WatcherTaskResetter();
+            }
+            catch (Exception ex) { ErrorLogger.CatchMethod(ex, StringTable.Get(1352)); }
+        }
+        if (!isAllOk)
+        {
+            disabled = true;
+            Dispose();
+        }
+    }
+
+    public void Dispose()
+    {
+        IsDisposed = true;
+        if (Resetter != null)
+        {
+            Resetter.Set();
+            Resetter.Dispose();
+            Resetter = null;
+        }
+    }
+
+    public void Pause() => IsEnabled = false;
+
+    public void ResumeAfter(TimeSpan timeSpan)
+    {
+        Task.Delay(timeSpan).ContinueWith(a => IsEnabled = true);
+    }
+
+    public event Action<FileSystemEventArgs>? DirectoryRenamed;
+    public event Action<FileSystemEventArgs>? Renamed;
+    public event Action<FileSystemEventArgs>? Changed;
+    public event Action<FileSystemEventArgs, FileSystemEventArgs?>? FileMoved;
+    private bool isDisposed;
+    private static bool isAllOkWithAutoresetEvent;
+    private FileSystemEventHandler? onChangedCached;
+    private RenamedEventHandler? onRenamedCached;
+
+    public static void RemoveFromBatch(IEnumerable<ChangeEntry> items)
+    {
+        lock (suspendLock)
+        {
+            foreach (ChangeEntry item in items)
+            {
+                if (suspendingItems.Count > 0)
+                {
+                    suspendingItems.Remove(item);
+                }
+                item.IsSuspended = true;
+            }
+        }
+    }
+
+    public static void AddToBatch(IEnumerable<ChangeEntry> items)
+    {
+        lock (suspendLock)
+        {
+            suspendRequestedUntilUtc = DateTime.UtcNow.Add(SuspendWindow);
+            IEnumerable<ChangeEntry> suspended = items.Where(a => a.IsSuspended);
+            HashSetExtensions.AddAll(suspendingItems, suspended);
+            if (suspendingItems.Count == 0)
+            {
+                return;
+            }
+        }
+        Task.Run(async () =>
+        {
+            while (suspendRequestedUntilUtc > DateTime.UtcNow)
+            {
+                TimeSpan wait = suspendRequestedUntilUtc - DateTime.UtcNow;
+                await Task.Delay((int)wait.TotalMilliseconds + 5);
+            }
+            lock (suspendLock)
+            {
+                foreach (ChangeEntry item in suspendingItems)
+                {
+                    item.IsSuspended = false;
+                }
+                suspendingItems.Clear();
+            }
+        });
+    }
+}

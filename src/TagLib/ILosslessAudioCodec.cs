@@ -1,0 +1,10 @@
+namespace TagLib
+{
+    /// <summary>
+    /// Extends nothing, so it is implemented alongside IAudioCodec, not instead of it.
+    /// </summary>
+    public interface ILosslessAudioCodec
+    {
+        int BitsPerSample { get; }
+    }
+}

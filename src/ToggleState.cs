@@ -1,0 +1,8 @@
+public enum ToggleState
+{
+  /// <summary>
+  /// Off is zero, so an unset ToggleState is Off.
+  /// </summary>
+  Off,
+  On
+}

@@ -1,0 +1,1587 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.Globalization;
+using System.IO;
+using System.IO.Compression;
+using System.Linq;
+using System.Net;
+using System.Net.Http;
+using System.Reflection;
+using System.Runtime.CompilerServices;
+using System.Runtime.InteropServices;
+using System.Security.Cryptography;
+using System.Text;
+using System.Threading;
+using System.Threading.Tasks;
+using System.Windows.Forms;
+using System.Xml.Linq;
+using Microsoft.CSharp.RuntimeBinder;
+
+public sealed class UpdateManager
+{
+    private static bool licenseValid;
+    private const string TEMP_DIR_NAME = "DuplicateSameFilesSearcher";
+    private static bool? canWriteInstallFolder;
+    private static readonly string _WebHost = StringTable.Get(1522);
+
+    public static readonly string ProductSiteUrl = StringTable.Get(1525);
+    public static readonly string HomeUrl = StringTable.Get(1525);
+    public static readonly string ContactUrl = StringTable.Get(1526);
+
+    public bool RuntimeAvailable { get; private set; } = true;
+
+    private static string ServerBase => _WebHost;
+
+    private static string HistoryPath => StringTable.Get(1433);
+
+    private static string UpdateInfoPath => StringTable.Get(1434);
+
+    private static string FilePath => StringTable.Get(1435);
+
+    private static string ErrorReportPath => StringTable.Get(1436);
+
+    private string GuidFileName => StringTable.Get(1437);
+
+    private string GuidListHeader => StringTable.Get(1438);
+
+    private string GuidStreamSuffix => StringTable.Get(1439);
+
+    private Dictionary<Guid, bool> Guids { get; set; }
+
+    private string GuidSourceFile { get; set; }
+
+    private IEnumerable<string> PendingGuidTargets { get; set; }
+
+    public UpdateManifest UpdateInfo { get; private set; }
+
+    public Version NewVersion { get; private set; }
+
+    public string NewVersionName { get; private set; } = string.Empty;
+
+    public IList<string> ReleaseNotes { get; private set; } = Array.Empty<string>();
+
+    public string DownloadedFilePath { get; private set; } = string.Empty;
+
+    public event Action<string> StatusChanged;
+
+    public string ServerAddress
+    {
+        get => ServerBase;
+    }
+
+    private string GetMainVersionUrl(string resourceId, out Dictionary<string, string> parameters)
+    {
+        string language = Thread.CurrentThread.CurrentCulture.TwoLetterISOLanguageName;
+        if (Localizer.IsEnglishLanguage())
+            language = StringTable.Get(1440);
+        parameters = new Dictionary<string, string>
+            {
+                { StringTable.Get(1441), resourceId },
+                { StringTable.Get(1442), Thread.CurrentThread.CurrentCulture.TwoLetterISOLanguageName },
+                { StringTable.Get(1443), language },
+                { StringTable.Get(1444), UpdateDialog.AssemblyVersion },
+                { StringTable.Get(1445), Bootstrapper.InformationalVersion },
+                { StringTable.Get(1446), Environment.Version.ToString() },
+                { StringTable.Get(1447), Environment.OSVersion.Version.ToString() },
+                { StringTable.Get(1448), "1" },
+                { StringTable.Get(1449), RuntimeInformation.FrameworkDescription }
+            };
+        return CombineUrl(ServerAddress, HistoryPath);
+    }
+
+    public void DownloadAndInstall(object obj, string resourceId, Action<object> endAction)
+    {
+        FaultLoggingTasks.RunWithFaultLogging(async () => await RunRequestHistoryInBackgroundAsync(obj, resourceId, endAction));
+    }
+
+    private async Task RunRequestHistoryInBackgroundAsync(object obj, string resourceId, Action<object> endAction)
+    {
+        try
+        {
+            string txt = await PostRequestAsync(GetMainVersionUrl(resourceId, out Dictionary<string, string> parameters), parameters);
+            if (StringUtil.HasText(txt))
+            {
+                AnalyzeUpdateInfo(txt, obj);
+                endAction?.Invoke(obj);
+            }
+        }
+        catch (WebException webex)
+        {
+            ErrorLogger.LogError("WebExcept " + webex.Message + " in RunRequestHistoryInBackground");
+        }
+        catch (Exception ex)
+        {
+            ErrorLogger.LogError("Error " + ex.Message + " in RunRequestHistoryInBackground");
+        }
+    }
+
+    public void FetchGuidList(string resourceId)
+    {
+        FaultLoggingTasks.RunWithFaultLogging(async () => await FetchGuidListAsync(resourceId));
+    }
+
+    private async Task FetchGuidListAsync(string resourceId)
+    {
+        try
+        {
+            string url = GetMainVersionUrl(resourceId, out Dictionary<string, string> parameters);
+            parameters.Add("cs", "1");
+            string response = await PostRequestAsync(url, parameters);
+            if (StringUtil.HasText(response))
+                ParseGuidList(response);
+        }
+        catch (WebException)
+        {
+        }
+        catch (Exception)
+        {
+        }
+    }
+
+    public void StartRequestUpdateInfo()
+    {
+        FaultLoggingTasks.RunWithFaultLogging(RequestUpdateInfoAsync);
+    }
+
+    private async void RequestUpdateInfoAsync()
+    {
+        try
+        {
+            Dictionary<string, string> parameters = new()
+            {
+                ["appId"] = StringUtil.ToSafeString(GetAssemblyGuid()),
+                ["version"] = UpdateDialog.AssemblyVersion,
+                ["versionEx"] = Bootstrapper.InformationalVersion,
+                ["netversion"] = Environment.Version.ToString(),
+                ["osversion"] = Environment.OSVersion.Version.ToString(),
+                ["netcore"] = RuntimeInformation.FrameworkDescription
+            };
+            TokenRecord token = KeyFileLoader.Load();
+            if (token != null)
+                parameters["lf.id"] = token.GetGuid().ToString();
+            if (token != null && token.IsSessionKind())
+            {
+                parameters["lf.IssueDate"] = StringUtil.ToSafeString(token.GetIssuedText());
+                parameters["lf.ExpDate"] = StringUtil.ToSafeString(token.GetExpiryText());
+                parameters["lf.Nc"] = "true";
+                parameters["lf.Exp"] = token.IsExpired().ToString();
+                parameters["lf.sha1"] = StringUtil.ToSafeString(token.GetScope());
+            }
+            parameters["culture"] = CultureInfo.CurrentCulture.Name + ";" + CultureInfo.CurrentUICulture.Name;
+
+            ErrorLogger.LogInfo("RequestUpdateInfoAsync()");
+            string response = await PostRequestAsync(CombineUrl(ServerAddress, UpdateInfoPath), parameters);
+            ErrorLogger.LogInfo("RequestUpdateInfoAsync() returned:\n" + response);
+            UpdateManifest updateInfo = ParseUpdateManifest(response);
+            if (updateInfo == null) return;
+
+            UpdateInfo = updateInfo;
+            await ApplyUpdatesAsync();
+        }
+        catch (WebException webex)
+        {
+            ErrorLogger.LogError("Error " + webex.Message + " in BeginRequestUpdateInfo");
+        }
+        catch (Exception ex)
+        {
+            ErrorLogger.LogError("Error " + ex.Message + " in BeginRequestUpdateInfo");
+        }
+    }
+
+    private static UpdateManifest ParseUpdateManifest(string response)
+    {
+        if (StringUtil.IsNullOrWhiteSpace(response))
+            return null;
+        try
+        {
+            return UpdateManifest.FromXml(XDocument.Parse(response).Root);
+        }
+        catch (Exception ex)
+        {
+            ErrorLogger.LogError(StringTable.Get(939) + ex.Message + StringTable.Get(1450));
+            return null;
+        }
+    }
+
+    private async Task ApplyUpdatesAsync()
+    {
+        UpdateManifest info = UpdateInfo;
+        if (info == null)
+            return;
+        DeleteObsoleteFiles(info);
+        await ProcessKeyfileUpdatesAsync(info);
+        await ProcessLanguageUpdatesAsync(info);
+        await UpdateFilesAsync(info);
+        await ProcessForcedZipPackageUpdatesAsync(info);
+    }
+
+    private static void DeleteObsoleteFiles(UpdateManifest info)
+    {
+        PathKindPair<NativePath, PackageRecord.RecordKind>[] locations = new PathKindPair<NativePath, PackageRecord.RecordKind>[]
+        {
+            new PathKindPair<NativePath, PackageRecord.RecordKind>(AppMode.DataFolder, PackageRecord.RecordKind.Data),
+            new PathKindPair<NativePath, PackageRecord.RecordKind>(AppLocations.ProgramFolder, PackageRecord.RecordKind.App),
+            new PathKindPair<NativePath, PackageRecord.RecordKind>(AppLocations.UserDataFolder, PackageRecord.RecordKind.App)
+        };
+        PackageRecord.RecordKind anyKind = PackageRecord.RecordKind.Auto;
+        foreach (PackageRecord file in info.Records.Where(arg0 => arg0.IsRequired).ToArray())
+        {
+            foreach (PathKindPair<NativePath, PackageRecord.RecordKind> location in locations)
+            {
+                try
+                {
+                    NativePath path = location.Path.Combine(file.Label);
+                    if (file.Category == anyKind || file.Category == location.Type)
+                    {
+                        if (File.Exists(NativePath.GetPath(path)))
+                        {
+                            if (StringUtil.IsNullOrEmpty(file.Sha1) || file.Sha1.Equals(ComputeFileHash(NativePath.GetPath(path)), StringComparison.OrdinalIgnoreCase))
+                                File.Delete(NativePath.GetPath(path));
+                        }
+                    }
+                }
+                catch (Exception ex)
+                {
+                    ErrorLogger.LogError(StringTable.Get(939) + ex.Message + StringTable.Get(1451));
+                }
+            }
+        }
+    }
+
+    private async Task ProcessKeyfileUpdatesAsync(UpdateManifest info)
+    {
+        PackageRecord file = info.Records.FirstOrDefault(arg0 => !arg0.IsRequired && arg0.Label.EndsWith(StringTable.Get(1912), StringComparison.OrdinalIgnoreCase));
+        if (file == null)
+            return;
+        TokenRecord token = KeyFileLoader.Load();
+        if (token != null && StringUtil.EqualsIgnoreCase(token.GetScope(), file.Sha1))
+            return;
+        NativePath target = AppMode.DataFolder;
+        if (ShouldSkipFile(file, target))
+            return;
+        bool update = token == null || token.IsExpired() || !token.HasRequiredKeys();
+        if (!update)
+            update = token.IsSessionKind() && token.GetIssued() < file.Timestamp;
+        if (!update)
+            return;
+        try
+        {
+            await DownloadAndSaveUpdateFileAsync(file, target);
+        }
+        catch (Exception ex)
+        { ErrorLogger.LogError("Error " + ex.Message + " by downloading or applying keyfile update"); }
+    }
+
+    private static bool ShouldSkipFile(PackageRecord file, NativePath folder)
+    {
+        try
+        {
+            NativePath path = folder.Combine(file.DisplayName);
+            FileInfo info = new FileInfo(NativePath.GetPath(path));
+            if (!info.Exists)
+                return file.IsExcluded;
+            if (file.FileSize >= 0L && file.FileSize != info.Length)
+                return true;
+            string hash = ComputeFileHash(NativePath.GetPath(path));
+            if (StringUtil.IsNullOrEmpty(hash))
+                return false;
+            if (StringUtil.HasText(file.Sha1) && hash.Equals(file.Sha1, StringComparison.OrdinalIgnoreCase))
+                return true;
+            if (StringUtil.HasText(file.Url) && !hash.Equals(file.Url, StringComparison.OrdinalIgnoreCase))
+                return true;
+            return false;
+        }
+        catch (Exception ex)
+        {
+            ErrorLogger.LogException(ex, StringTable.Get(1452));
+            return false;
+        }
+    }
+
+    private async Task<string> DownloadAndSaveUpdateFileAsync(PackageRecord file, NativePath Into)
+    {
+        if (ShouldSkipFile(file, Into))
+        {
+            ErrorLogger.LogInfo($"Update skipped for file {file}");
+            return NativePath.GetPath(Into.Combine(file.Label));
+        }
+        try
+        {
+            DownloadResult tempFile = await GetFileAsync(file);
+            if (tempFile?.Data != null)
+            {
+                ErrorLogger.LogInfo($"loaded file {file}");
+                string path = NativePath.GetPath(Into.Combine(file.DisplayName));
+                ErrorLogger.LogInfo("saving file into '" + path + "'");
+                File.WriteAllBytes(path, tempFile.Data);
+                return path;
+            }
+        }
+        catch (Exception ex)
+        {
+            ErrorLogger.LogException(ex, "DownloadAndSaveUpdateFileAsync");
+        }
+        return null;
+    }
+
+    private async Task ProcessLanguageUpdatesAsync(UpdateManifest info)
+    {
+        ErrorLogger.LogInfo("ProcessLangUpdatesAsync()");
+        PackageRecord[] languageFiles = info.Records.Where(arg0 => !arg0.IsRequired && arg0.Label.EndsWith(StringTable.Get(2253), StringComparison.OrdinalIgnoreCase)).ToArray();
+        if (languageFiles.Length > 0)
+        {
+            HashSet<string> cultures = new HashSet<string>
+            {
+                Localizer.RequestedLanguage
+            };
+            CultureInfo CI = CultureInfo.CurrentCulture;
+            CultureInfo CI2 = CultureInfo.CurrentUICulture;
+            int n = 10;
+            do
+            {
+                cultures.Add(CI.EnglishName);
+                cultures.Add(CI.ThreeLetterISOLanguageName);
+                cultures.Add(CI.ThreeLetterWindowsLanguageName);
+                cultures.Add(CI.Name);
+                cultures.Add(CI.NativeName);
+                cultures.Add(CI.TwoLetterISOLanguageName);
+                cultures.Add(CI2.EnglishName);
+                cultures.Add(CI2.ThreeLetterISOLanguageName);
+                cultures.Add(CI2.ThreeLetterWindowsLanguageName);
+                cultures.Add(CI2.Name);
+                cultures.Add(CI2.NativeName);
+                cultures.Add(CI2.TwoLetterISOLanguageName);
+                CI = CI.Parent;
+                CI2 = CI2.Parent;
+                n--;
+            } while (n > 0 && StringUtil.HasText(CI.Name) && StringUtil.HasText(CI2.Name));
+
+            PackageRecord[] matching = languageFiles
+                .Select(arg0 => new LanguageFile<string, PackageRecord>(Path.GetFileNameWithoutExtension(arg0.Label), arg0))
+                .ToArray()
+                .Where(arg0 => cultures.Any(culture => arg0.Lang.Contains(culture) || culture.Contains(arg0.Lang) || arg0.FileInfo.Branch == culture))
+                .Select(arg0 => arg0.FileInfo)
+                .ToArray();
+            foreach (PackageRecord file in matching)
+                await UpdateLanguageAsync(file);
+        }
+
+        PackageRecord archive = info.Records.FirstOrDefault(arg0 => !arg0.IsRequired && arg0.Label.EndsWith(Localizer.TranslationsArchive, StringComparison.OrdinalIgnoreCase));
+        await UpdateFileAsync(archive);
+    }
+
+    private static Version TryParseVersion(string version)
+    {
+        Version.TryParse(version, out Version result);
+        return result;
+    }
+
+    private async Task<bool> UpdateFileAsync(PackageRecord file)
+    {
+        if (file == null)
+            return false;
+        ErrorLogger.LogInfo("Updating " + file.Label);
+        FileInfo LocalFile = Localizer.NewestTranslationFile;
+        if (LocalFile != null && LocalFile.Exists && LocalFile.LastWriteTimeUtc >= file.Timestamp)
+        {
+            ErrorLogger.LogInfo($"Updating {file.Label} skipped because {LocalFile.LastWriteTimeUtc:s} > {file.Timestamp:s}");
+            return false;
+        }
+        NativePath Into = AppMode.DataFolder;
+        if (CanWriteInstallFolder() && AppMode.IsPortable())
+        {
+            if (file.Category == PackageRecord.RecordKind.App || file.Category == PackageRecord.RecordKind.Auto)
+                Into = AppLocations.ProgramFolder;
+        }
+        ErrorLogger.LogInfo($"Target dir: '{Into}'");
+        try
+        {
+            await DownloadAndSaveUpdateFileAsync(file, Into);
+            return true;
+        }
+        catch (Exception ex)
+        { ErrorLogger.LogError("Error " + ex.Message + " by downloading or applying language update"); }
+        return true;
+    }
+
+    private async Task<bool> UpdateLanguageAsync(PackageRecord file)
+    {
+        ErrorLogger.LogInfo($"UpdateLanguageAsync({file})");
+        LanguageInfo LangFileVersion = Localizer.LoadTranslationInfo(Path.GetFileNameWithoutExtension(file.Label));
+        if (LangFileVersion?.Version != null
+            && !(LangFileVersion.Version < TryParseVersion(file.Version))
+            && !(LangFileVersion.Timestamp < file.Timestamp))
+            return false;
+        NativePath Into = AppMode.DataFolder;
+        if (CanWriteInstallFolder() && AppMode.IsPortable())
+        {
+            if (file.Category == PackageRecord.RecordKind.App || file.Category == PackageRecord.RecordKind.Auto)
+                Into = AppLocations.ProgramFolder;
+        }
+        try
+        {
+            await DownloadAndSaveUpdateFileAsync(file, Into);
+            return true;
+        }
+        catch (Exception ex)
+        { ErrorLogger.LogError("Error " + ex.Message + " by downloading or applying language update"); }
+        return false;
+    }
+
+    private async Task UpdateFilesAsync(UpdateManifest info)
+    {
+        PackageRecord[] files = info.Records
+            .Where(arg0 => !arg0.IsRequired)
+            .Where(arg0 => !arg0.Label.EndsWith(StringTable.Get(1912), StringComparison.OrdinalIgnoreCase))
+            .Where(arg0 => !arg0.Label.EndsWith(StringTable.Get(2253), StringComparison.OrdinalIgnoreCase))
+            .Where(arg0 => !arg0.Label.EndsWith(Localizer.TranslationsArchive, StringComparison.OrdinalIgnoreCase))
+            .ToArray();
+        foreach (PackageRecord file in files)
+        {
+            NativePath Into = AppMode.DataFolder;
+            if (file.Category == PackageRecord.RecordKind.App)
+            {
+                if (!CanWriteInstallFolder())
+                    continue;
+                Into = AppLocations.ProgramFolder;
+            }
+            await DownloadAndSaveUpdateFileAsync(file, Into);
+        }
+    }
+
+    /// <summary>
+    /// Process zip package updates by applying the update on start, instead of replacing the executable(s) when downloaded.
+    /// </summary>
+    private async Task ProcessForcedZipPackageUpdatesAsync(UpdateManifest info)
+    {
+        if (info.MainPackage == null || !(TryParseVersion(info.MainPackage.Version) > Bootstrapper.AssemblyVersion) || !info.MainPackage.IsLocked)
+            return;
+        if (!CanWriteInstallFolder())
+            return;
+        try
+        {
+            NativePath tempRoot = NativePath.GetTempFolder();
+            NativePath tempDir = tempRoot.Combine(TEMP_DIR_NAME);
+            NativePath target = tempDir.Combine(info.MainPackage.Version);
+            Directory.CreateDirectory(NativePath.GetPath(target));
+            string file = await DownloadAndSaveUpdateFileAsync(info.MainPackage, target);
+            ExtractZipPackage(file);
+            if (Directory.Exists(NativePath.GetPath(target)))
+                Directory.Delete(NativePath.GetPath(target), true);
+        }
+        catch (Exception ex)
+        {
+            ErrorLogger.LogError("Error " + ex.Message + " in ProcessForcedZipPackageUpdatesAsync");
+        }
+    }
+
+    private async Task<DownloadResult> GetFileAsync(PackageRecord file)
+    {
+        if (file == null)
+            return null;
+        Dictionary<string, string> values = new Dictionary<string, string>
+        {
+            ["appId"] = StringUtil.ToSafeString(GetAssemblyGuid()),
+            ["Filename"] = file.Label,
+            ["Sha1"] = file.Sha1,
+            ["Version"] = file.Version,
+            ["Type"] = file.ElementName
+        };
+        string response = CombineUrl(ServerAddress, FilePath);
+        try
+        {
+            DownloadResult result = await SendRequestAsync(response, values);
+            if (result.Data != null && result.Data.Length == file.Size && StringUtil.HasText(result.FileName) && StringUtil.EqualsIgnoreCase(ComputeHash(result.Data), file.Sha1))
+                return result;
+        }
+        catch (Exception ex)
+        {
+            ErrorLogger.LogError("Error " + ex.Message + " in GetFileAsync");
+        }
+        return null;
+    }
+
+    private void AnalyzeUpdateInfo(string str, object obj)
+    {
+        bool IsMyself = obj == null;
+        try
+        {
+            if (str.StartsWith(StringTable.Get(1453), StringComparison.Ordinal))
+            {
+                AnalyzeUpdateKeysInfo(str, IsMyself);
+            }
+            else
+            {
+                AnalyzeUpdateVersionInfo(str, IsMyself);
+            }
+
+            if (NewVersion == null)
+            {
+                string TempDir = NativePath.GetPath(NativePath.GetTempFolder().Combine(StringTable.Get(1454)));
+                if (Directory.Exists(TempDir))
+                {
+                    try
+                    { Directory.Delete(TempDir, true); }
+                    catch (Exception ex)
+                    { ErrorLogger.LogWarning(StringTable.Get(939) + ex.Message); }
+                }
+            }
+
+            AppMode.Current.LastUpdateCheck = DateTime.Now;
+        }
+        catch (Exception ex)
+        {
+            ErrorLogger.LogError(StringTable.Get(939) + ex.Message + StringTable.Get(1455));
+        }
+    }
+
+    private void AnalyzeUpdateVersionInfo(string str, bool IsMyself)
+    {
+        Version LatestVersion = null;
+        string LatestVersionSource = null;
+        Version MyVersion = Assembly.GetExecutingAssembly().GetName().Version;
+        List<string> trueUpdateInfo = new List<string>();
+
+        string informationStartString = StringTable.Get(1421);
+        if (str.Contains(StringTable.Get(1456)))
+            informationStartString = StringTable.Get(1457);
+
+        if (str.StartsWith("#"))
+            informationStartString = StringTable.Get(1458);
+
+        if (StringUtil.HasText(str))
+        {
+            string[] strarr = StringUtil.SplitBy(str, StringTable.Get(1459), "\n", StringSplitOptions.None);
+            char[] separators = new char[] { ' ' };
+            foreach (string st in strarr)
+            {
+                if (st.StartsWith(informationStartString, StringComparison.OrdinalIgnoreCase))
+                {
+                    string field = st.Split(separators).FirstOrDefault(s => s.Contains("."));
+
+                    if (StringUtil.HasText(field))
+                    {
+                        try
+                        {
+                            Version tempVer = CoreExtensions.ParseVersion(field);
+
+                            if (tempVer <= MyVersion)
+                            {
+                                break;
+                            }
+                            if (LatestVersion == null)
+                            {
+                                if (IsMyself && CoreExtensions.VersionToString(tempVer) == AppMode.Current.SkippedVersion)
+                                    break;
+
+                                LatestVersionSource = field;
+                                LatestVersion = tempVer;
+                                if (st.EndsWith("*"))
+                                {
+                                    LatestVersionSource += "*";
+                                }
+                            }
+                        }
+                        catch (Exception ex)
+                        { ErrorLogger.LogError(StringTable.Get(939) + ex.Message + StringTable.Get(1460)); }
+                    }
+                }
+
+                if (LatestVersion != null)
+                {
+                    string sttemp = st.Trim().Replace(StringTable.Get(1461), string.Empty);
+                    trueUpdateInfo.Add(sttemp);
+                }
+            }
+        }
+
+        if (LatestVersion != null)
+        {
+            ReleaseNotes = trueUpdateInfo;
+            NewVersion = LatestVersion;
+            NewVersionName = StringUtil.AsString(LatestVersionSource);
+        }
+    }
+
+    private void AnalyzeUpdateKeysInfo(string str, bool IsMyself)
+    {
+        Version LatestVersion = null;
+        Version MyVersion = Assembly.GetExecutingAssembly().GetName().Version;
+        List<string> trueUpdateInfo = new List<string>();
+
+        int index = str.IndexOf(StringTable.Get(1462), StringComparison.Ordinal);
+        if (index > 0)
+        {
+            int indexEnd = str.IndexOf("]", index + StringTable.Get(1462).Length, StringComparison.Ordinal);
+            if (indexEnd > 0)
+            {
+                try
+                {
+                    index += StringTable.Get(1462).Length;
+                    Version tempVer = CoreExtensions.ParseVersion(str.Substring(index, indexEnd - index));
+                    if (tempVer > MyVersion)
+                    {
+                        if (!IsMyself || CoreExtensions.VersionToString(tempVer) != AppMode.Current.SkippedVersion)
+                        {
+                            LatestVersion = tempVer;
+                            trueUpdateInfo.Add(str);
+                        }
+                    }
+                }
+                catch (Exception ex)
+                { ErrorLogger.LogError(StringTable.Get(939) + ex.Message + StringTable.Get(1463)); }
+            }
+        }
+
+        if (LatestVersion != null)
+        {
+            ReleaseNotes = trueUpdateInfo;
+            NewVersion = LatestVersion;
+        }
+    }
+
+    public bool HasDownloadedUpdate()
+    {
+        if (NewVersion == null)
+        {
+            return false;
+        }
+        string TempDir = NativePath.GetPath(NativePath.GetTempFolder().Combine(StringTable.Get(1454)));
+        if (!Directory.Exists(TempDir))
+        {
+            return false;
+        }
+
+        string[] strings = Directory.GetDirectories(TempDir);
+        string vers = CoreExtensions.VersionToString(NewVersion);
+
+        string str = strings.FirstOrDefault(arg0 => Path.GetFileName(arg0) == vers);
+        if (str == null)
+        {
+            return false;
+        }
+        foreach (string st in Directory.GetFiles(str))
+        {
+            if (st.EndsWith(StringTable.Get(1464), StringComparison.OrdinalIgnoreCase) ||
+                st.EndsWith(StringTable.Get(1465), StringComparison.OrdinalIgnoreCase))
+            {
+                DownloadedFilePath = st;
+                return true;
+            }
+        }
+        return false;
+    }
+
+    public void DownloadSelfUpdate(Action<bool> endAction)
+    {
+        string UpdateRequestHeader = StringTable.Get(1466);
+        if (AppMode.IsPortable() && CanWriteInstallFolder())
+            UpdateRequestHeader = StringTable.Get(954);
+        string url = ServerBase + StringTable.Get(1467) + UpdateRequestHeader + StringTable.Get(1468) + UpdateDialog.AssemblyVersion +
+                     StringTable.Get(1469) + Environment.Version;
+        FaultLoggingTasks.RunWithFaultLogging(async () =>
+        {
+            try
+            {
+                DownloadResult result = await SendRequestAsync(url, null);
+                byte[] data = result.Data;
+                if (data != null && data.Length > 0)
+                    SaveDownloadedUpdate(result.Data, result.FileName, endAction);
+            }
+            catch (WebException)
+            {
+            }
+            catch (Exception ex)
+            {
+                ErrorLogger.LogError("Error " + ex.Message + " by downloading of the new version");
+            }
+        });
+    }
+
+    private void SaveDownloadedUpdate(byte[] data, string fileName, Action<bool> endAction)
+    {
+        if (data == null || StringUtil.IsNullOrEmpty(fileName))
+            return;
+        NativePath folder = NativePath.GetTempFolder().Combine(StringTable.Get(1454));
+        bool success = false;
+        try
+        {
+            if (NewVersion != null)
+            {
+                string version = CoreExtensions.VersionToString(NewVersion);
+                folder = folder.Combine(version);
+            }
+            Directory.CreateDirectory(NativePath.GetPath(folder));
+            string path = NativePath.GetPath(folder.Combine(fileName));
+            int counter = 2;
+            while (File.Exists(path))
+            {
+                try
+                {
+                    File.Delete(path);
+                }
+                catch (IOException)
+                {
+                    string name = Path.GetFileNameWithoutExtension(fileName) + StringTable.Get(1406) + counter.ToString(CultureInfo.InvariantCulture) + "]" + Path.GetExtension(fileName);
+                    path = NativePath.GetPath(folder.Combine(name));
+                    counter++;
+                }
+            }
+            File.WriteAllBytes(path, data);
+            success = true;
+            DownloadedFilePath = path;
+        }
+        catch (Exception ex)
+        {
+            ErrorLogger.LogError(StringTable.Get(939) + ex.Message + StringTable.Get(1470));
+        }
+        endAction?.Invoke(success);
+    }
+
+    public static bool CanWriteInstallFolder()
+    {
+        if (canWriteInstallFolder.HasValue)
+            return canWriteInstallFolder.Value;
+        canWriteInstallFolder = false;
+        try
+        {
+            NativePath folder = AppLocations.ProgramFolder;
+            using (FileStream stream = new FileStream(NativePath.GetPath(folder.Combine(Guid.NewGuid().ToString())), FileMode.Create, FileAccess.ReadWrite, FileShare.None, 8, FileOptions.DeleteOnClose))
+            {
+                canWriteInstallFolder = true;
+                return true;
+            }
+        }
+        catch (Exception ex)
+        {
+            ErrorLogger.LogInfo(StringTable.Get(939) + ex.Message + StringTable.Get(1471));
+        }
+        return false;
+    }
+
+    private static void ResetAttributes(DirectoryInfo directory)
+    {
+        if (!directory.Exists)
+            return;
+        try
+        {
+            directory.Attributes = FileAttributes.Normal;
+        }
+        catch (Exception ex)
+        {
+            ErrorLogger.LogError(StringTable.Get(939) + ex.Message + StringTable.Get(1472) + directory + StringTable.Get(1473));
+        }
+        foreach (FileInfo file in directory.GetFiles())
+        {
+            try
+            {
+                file.Attributes = FileAttributes.Normal;
+            }
+            catch (Exception ex)
+            {
+                ErrorLogger.LogError(StringTable.Get(939) + ex.Message + StringTable.Get(1474) + file + StringTable.Get(1473));
+            }
+        }
+        foreach (DirectoryInfo subDirectory in directory.GetDirectories())
+            ResetAttributes(subDirectory);
+    }
+
+    public static void CleanupOldInstallFolders()
+    {
+        try
+        {
+            if (!AppMode.IsPortable() && CanWriteInstallFolder())
+            {
+                NativePath folder = AppLocations.ProgramFolder.Combine(StringTable.Get(469));
+                if (Directory.Exists(NativePath.GetPath(folder)) && !folder.IsSameAs(AppMode.DataFolder))
+                    Directory.Delete(NativePath.GetPath(folder), true);
+                folder = AppLocations.UserDataFolder.Combine(StringTable.Get(469));
+                if (Directory.Exists(NativePath.GetPath(folder)) && !folder.IsSameAs(AppMode.DataFolder))
+                    Directory.Delete(NativePath.GetPath(folder), true);
+            }
+        }
+        catch
+        {
+        }
+    }
+
+    public static void CleanupUpdateFolders()
+    {
+        NativePath tempFolder = NativePath.GetTempFolder().Combine(StringTable.Get(1454));
+        try
+        {
+            if (Directory.Exists(NativePath.GetPath(tempFolder)))
+                Directory.Delete(NativePath.GetPath(tempFolder), true);
+        }
+        catch (Exception)
+        {
+        }
+        try
+        {
+            NativePath programFolder = AppLocations.ProgramFolder;
+            string backupFolder = NativePath.GetPath(programFolder.Combine(StringTable.Get(1475)));
+            if (Directory.Exists(backupFolder))
+            {
+                ResetAttributes(new DirectoryInfo(backupFolder));
+                Directory.Delete(backupFolder, true);
+            }
+            NativePath oldFilesFolder = AppLocations.UserDataFolder.Combine(StringTable.Get(1476));
+            if (PathUtil.DirectoryExists(NativePath.GetPath(oldFilesFolder)))
+            {
+                DateTime now = DateTime.UtcNow;
+                foreach (string file in Directory.EnumerateFiles(NativePath.GetPath(oldFilesFolder)).Where(arg0 => (now - File.GetLastWriteTimeUtc(arg0)).TotalDays > 15d))
+                    FileCleaner.Delete(file);
+            }
+            NativePath listFile = programFolder.Combine(StringTable.Get(1477));
+            if (!File.Exists(NativePath.GetPath(listFile)))
+                return;
+            foreach (string pattern in File.ReadAllLines(NativePath.GetPath(listFile)))
+            {
+                try
+                {
+                    if (StringUtil.IsNullOrWhiteSpace(pattern))
+                        continue;
+                    string[] files = Directory.GetFiles(NativePath.GetPath(programFolder), pattern);
+                    foreach (string file in files)
+                        FileCleaner.Delete(file);
+                    if (files.Length == 0)
+                    {
+                        foreach (string directory in Directory.GetDirectories(NativePath.GetPath(programFolder), pattern))
+                            Directory.Delete(directory, true);
+                    }
+                }
+                catch (Exception ex)
+                {
+                    Console.WriteLine(ex);
+                }
+            }
+            FileCleaner.Delete(NativePath.GetPath(listFile));
+        }
+        catch (Exception ex)
+        {
+            ErrorLogger.LogError(StringTable.Get(939) + ex.Message + StringTable.Get(1478));
+        }
+    }
+
+    public bool LaunchDownloadedUpdate()
+    {
+        if (DownloadedFilePath.EndsWith(StringTable.Get(1465), StringComparison.OrdinalIgnoreCase) && Path.GetFileName(DownloadedFilePath).StartsWith(StringTable.Get(1479), StringComparison.OrdinalIgnoreCase))
+        {
+            using (ZipPackage package = new ZipPackage(DownloadedFilePath))
+            {
+                foreach (ZipArchiveEntry entry in package.Entries)
+                {
+                    if (entry.Name.StartsWith(StringTable.Get(1479), StringComparison.OrdinalIgnoreCase) && entry.Name.EndsWith(StringTable.Get(1464), StringComparison.OrdinalIgnoreCase))
+                    {
+                        string target = NativePath.Join(Path.GetDirectoryName(DownloadedFilePath), entry.Name);
+                        try
+                        {
+                            if (File.Exists(target))
+                                File.Delete(target);
+                            using (Stream source = entry.Open())
+                            {
+                                using (FileStream destination = File.Create(target))
+                                    source.CopyTo(destination);
+                                DownloadedFilePath = target;
+                                break;
+                            }
+                        }
+                        catch (Exception ex)
+                        {
+                            ErrorLogger.LogException(ex, StringTable.Get(1480));
+                            throw;
+                        }
+                    }
+                }
+            }
+        }
+
+        if (DownloadedFilePath.EndsWith(StringTable.Get(1464), StringComparison.OrdinalIgnoreCase))
+        {
+            try
+            {
+                Process.Start(DownloadedFilePath);
+                MainForm.Instance?.Close();
+                return true;
+            }
+            catch (Exception ex)
+            {
+                ErrorLogger.LogException(ex, StringTable.Get(1481) + DownloadedFilePath + ")");
+                throw;
+            }
+        }
+        if (DownloadedFilePath.EndsWith(StringTable.Get(1465), StringComparison.OrdinalIgnoreCase) && ExtractZipPackage(DownloadedFilePath))
+        {
+            try
+            {
+                string executable = AppLocations.FindExecutable(StringTable.Get(1482), false);
+                if (StringUtil.HasText(executable))
+                {
+                    Process.Start(executable);
+                    return true;
+                }
+                executable = AppLocations.FindExecutable(StringTable.Get(1483), false);
+                if (StringUtil.HasText(executable))
+                {
+                    Process.Start(executable);
+                    return true;
+                }
+                executable = AppLocations.FindExecutable(Application.ExecutablePath, false);
+                if (StringUtil.HasText(executable))
+                {
+                    Process.Start(executable);
+                    return true;
+                }
+                executable = AppLocations.FindExecutable(StringTable.Get(1484), true);
+                if (StringUtil.HasText(executable))
+                {
+                    Process.Start(executable);
+                    return true;
+                }
+                return true;
+            }
+            catch (Exception ex)
+            {
+                ErrorLogger.LogException(ex, StringTable.Get(1481) + Application.ExecutablePath + ")");
+                throw;
+            }
+        }
+        return false;
+    }
+
+    public bool ExtractZipPackage(string file)
+    {
+        if (file == null)
+            file = string.Empty;
+        bool success = false;
+        if (!file.EndsWith(StringTable.Get(1465), StringComparison.OrdinalIgnoreCase))
+            return success;
+        if (!CanWriteInstallFolder())
+            return false;
+        try
+        {
+            string programFolder = NativePath.GetPath(AppLocations.ProgramFolder);
+            if (BackupInstallFolder())
+            {
+                using (ZipPackage package = new ZipPackage(file))
+                {
+                    foreach (ZipArchiveEntry entry in package.Entries)
+                    {
+                        using (Stream source = entry.Open())
+                        {
+                            string target = NativePath.Join(programFolder, entry.FullName.Replace("/", "\\"));
+                            if (!IsInsideFolder(programFolder, target))
+                                throw new IOException("Invalid entry path in package: " + entry.FullName);
+                            if (target.EndsWith("\\"))
+                            {
+                                Directory.CreateDirectory(target);
+                                continue;
+                            }
+                            Directory.CreateDirectory(NativePath.GetParent(target, false));
+                            using (FileStream destination = File.Create(target))
+                                source.CopyTo(destination);
+                            File.SetLastAccessTimeUtc(target, entry.LastWriteTime.UtcDateTime);
+                        }
+                    }
+                    success = true;
+                }
+            }
+        }
+        catch (Exception ex)
+        {
+            ErrorLogger.LogException(ex, StringTable.Get(1485));
+            OnStatusChanged(ex.Message);
+            RestoreInstallFolder(false);
+        }
+        if (success)
+        {
+            try
+            {
+                string folder = StringUtil.OrEmpty(Path.GetDirectoryName(file));
+                ResetAttributes(new DirectoryInfo(folder));
+                Directory.Delete(folder, true);
+            }
+            catch (Exception ex)
+            {
+                ErrorLogger.LogError(StringTable.Get(939) + ex.Message + StringTable.Get(1486) + file);
+            }
+        }
+        return success;
+    }
+
+    private static bool IsInsideFolder(string folder, string path)
+    {
+        string root = Path.GetFullPath(string.IsNullOrEmpty(folder) ? "." : folder);
+        if (!root.EndsWith(Path.DirectorySeparatorChar.ToString(), StringComparison.Ordinal))
+            root += Path.DirectorySeparatorChar;
+        return Path.GetFullPath(path).StartsWith(root, StringComparison.OrdinalIgnoreCase);
+    }
+
+    private bool BackupInstallFolder()
+    {
+        try
+        {
+            NativePath programFolder = AppLocations.ProgramFolder;
+            NativePath backupFolder = programFolder.Combine(StringTable.Get(1475));
+            CleanupUpdateFolders();
+            if (!Directory.Exists(NativePath.GetPath(backupFolder)) || Directory.GetFileSystemEntries(NativePath.GetPath(backupFolder)).Length == 0)
+            {
+                Directory.CreateDirectory(NativePath.GetPath(backupFolder));
+                string[] files = Directory.GetFiles(NativePath.GetPath(programFolder));
+                string[] directories = Directory.GetDirectories(NativePath.GetPath(programFolder));
+                foreach (string file in files)
+                {
+                    NativePath source = NativePath.FromString(file);
+                    NativePath target = backupFolder.Combine(NativePath.GetPath(source.GetName()));
+                    File.Move(NativePath.GetPath(source), NativePath.GetPath(target));
+                }
+                foreach (string directory in directories.Where(arg0 => arg0 != NativePath.GetPath(backupFolder)))
+                {
+                    NativePath source = NativePath.FromString(directory);
+                    if (!source.GetName().ToString().Equals(StringTable.Get(469)))
+                    {
+                        if (!source.GetName().ToString().Equals(StringTable.Get(1476)))
+                        {
+                            NativePath target = backupFolder.Combine(NativePath.GetPath(source.GetName()));
+                            Directory.Move(NativePath.GetPath(source), NativePath.GetPath(target));
+                        }
+                    }
+                }
+                return true;
+            }
+        }
+        catch (Exception ex)
+        {
+            OnStatusChanged(ex.Message);
+            RestoreInstallFolder(false);
+        }
+        return false;
+    }
+
+    private void RestoreInstallFolder(bool keepExisting)
+    {
+        try
+        {
+            NativePath programFolder = AppLocations.ProgramFolder;
+            string backupFolder = NativePath.GetPath(programFolder.Combine(StringTable.Get(1475)));
+            RestoreFolder(programFolder, backupFolder, keepExisting);
+        }
+        catch (Exception ex)
+        {
+            OnStatusChanged(ex.Message);
+        }
+    }
+
+    private void RestoreFolder(NativePath target, string source, bool keepExisting)
+    {
+        try
+        {
+            string[] files = Directory.GetFiles(source);
+            string[] directories = Directory.GetDirectories(source);
+            foreach (string file in files)
+            {
+                NativePath sourceFile = NativePath.FromString(file);
+                NativePath targetFile = target.Combine(NativePath.GetPath(sourceFile.GetName()));
+                if (File.Exists(NativePath.GetPath(targetFile)))
+                {
+                    if (keepExisting)
+                        continue;
+                    File.Delete(NativePath.GetPath(targetFile));
+                }
+                File.Move(NativePath.GetPath(sourceFile), NativePath.GetPath(targetFile));
+            }
+            foreach (string directory in directories)
+            {
+                NativePath sourceDirectory = NativePath.FromString(directory);
+                NativePath targetDirectory = target.Combine(NativePath.GetPath(sourceDirectory.GetName()));
+                if (Directory.Exists(NativePath.GetPath(targetDirectory)))
+                {
+                    if (keepExisting)
+                    {
+                        RestoreFolder(targetDirectory, NativePath.GetPath(sourceDirectory), true);
+                        continue;
+                    }
+                    Directory.Delete(NativePath.GetPath(targetDirectory), true);
+                }
+                Directory.Move(NativePath.GetPath(sourceDirectory), NativePath.GetPath(targetDirectory));
+            }
+        }
+        catch (Exception ex)
+        {
+            OnStatusChanged(ex.Message);
+        }
+    }
+
+    public void SaveGuidData()
+    {
+        if (PendingGuidTargets == null && GuidSourceFile != AppMode.GetGuidFilePath())
+            PendingGuidTargets = new string[] { AppMode.GetGuidFilePath() };
+        if (PendingGuidTargets != null)
+            WriteGuidData(PendingGuidTargets);
+    }
+
+    private void WriteGuidData(IEnumerable<string> targets)
+    {
+        Dictionary<Guid, bool> guids = Guids;
+        if (guids == null || guids.Count <= 0)
+            return;
+        MemoryStream data = new MemoryStream();
+        foreach (byte[] bytes in Guids.Where(arg0 => arg0.Value).Select(arg0 => arg0.Key.ToByteArray()))
+            data.Write(bytes, 0, bytes.Length);
+        DateTime lastWrite = default(DateTime);
+        foreach (string file in targets)
+        {
+            if (File.Exists(file) || file.EndsWith(GuidFileName))
+            {
+                try
+                {
+                    string target = file;
+                    if (!file.EndsWith(GuidFileName))
+                        target = file + GuidStreamSuffix;
+                    bool created = true;
+                    if (File.Exists(file))
+                    {
+                        lastWrite = File.GetLastWriteTimeUtc(file);
+                        created = false;
+                    }
+                    using (FileStream stream = FileOpener.Open(target, FileMode.OpenOrCreate, FileAccess.ReadWrite, FileShare.Read))
+                    {
+                        if (stream.Length > 0L)
+                            stream.SetLength(0L);
+                        data.WriteTo(stream);
+                    }
+                    File.SetLastWriteTimeUtc(file, lastWrite);
+                    if (created)
+                        File.SetCreationTimeUtc(file, lastWrite);
+                }
+                catch (Exception ex)
+                {
+                    ErrorLogger.LogError(StringTable.Get(939) + ex.Message + StringTable.Get(1487));
+                }
+            }
+        }
+    }
+
+    public void LoadGuidsFromFiles(bool stopAtFirst)
+    {
+        byte[] buffer = new byte[16];
+        foreach (string file in GetGuidFileCandidates())
+        {
+            if (File.Exists(file))
+            {
+                try
+                {
+                    string suffix = string.Empty;
+                    if (!file.EndsWith(GuidFileName))
+                    {
+                        IList<string> streams = FileAttributeHelper.GetStreams(file);
+                        if (streams.Count == 1)
+                            continue;
+                        suffix = StringUtil.OrEmpty(streams.FirstOrDefault(arg0 => arg0.EndsWith(GuidStreamSuffix)));
+                        if (StringUtil.IsNullOrEmpty(suffix))
+                            continue;
+                    }
+                    using (FileStream stream = FileOpener.Open(file + suffix, FileMode.Open, FileAccess.Read, FileShare.Read))
+                    {
+                        while (StreamExtensions.ReadFully(stream, buffer, buffer.Length) == buffer.Length)
+                        {
+                            Guid guid = new Guid(buffer);
+                            if (Guids == null)
+                                Guids = new Dictionary<Guid, bool>();
+                            Guids[guid] = true;
+                        }
+                    }
+                    if (stopAtFirst && Guids != null)
+                    {
+                        GuidSourceFile = file;
+                        return;
+                    }
+                }
+                catch (Exception ex)
+                {
+                    ErrorLogger.LogError(StringTable.Get(939) + ex.Message + StringTable.Get(1488));
+                }
+            }
+        }
+    }
+
+    public IEnumerable<Guid> GetEnabledGuids()
+    {
+        Dictionary<Guid, bool> guids = Guids;
+        if (guids != null && guids.Count > 0)
+            return Guids.Where(arg0 => arg0.Value).Select(arg0 => arg0.Key).ToList();
+        return Enumerable.Empty<Guid>();
+    }
+
+    private IEnumerable<string> GetGuidFileCandidates()
+    {
+        List<string> files = new List<string>();
+        try
+        {
+            files.Add(AppMode.GetGuidFilePath());
+            string programFolder = NativePath.GetPath(AppLocations.ProgramFolder);
+            files.AddRange(DirectoryFiles.GetAllFiles(Path.Combine(programFolder, Localizer.TranslationsFolder)));
+            files.AddRange(DirectoryFiles.GetFilesMatching(programFolder, StringTable.Get(1489)));
+            files.AddRange(DirectoryFiles.GetFilesMatching(programFolder, StringTable.Get(1490)));
+            files.Add(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), StringTable.Get(1491)));
+            files.Add(NativePath.GetPath(NativePath.GetTempFolder().Combine(GuidFileName)));
+        }
+        catch (Exception ex)
+        {
+            ErrorLogger.LogError(StringTable.Get(939) + ex.Message + StringTable.Get(1492));
+        }
+        return files;
+    }
+
+    private void ParseGuidList(string response)
+    {
+        try
+        {
+            if (!response.StartsWith(GuidListHeader))
+                return;
+            string[] lines = StringUtil.SplitBy(response, StringTable.Get(1459), "\n", StringSplitOptions.RemoveEmptyEntries);
+            Dictionary<Guid, bool> guids = new Dictionary<Guid, bool>();
+            foreach (string line in lines.Select(arg0 => arg0.Trim()).Where(arg0 => arg0.Length >= 32))
+            {
+                try
+                {
+                    Guid guid = new Guid(line);
+                    guids[guid] = true;
+                }
+                catch (Exception ex)
+                {
+                    ErrorLogger.LogError(StringTable.Get(939) + ex.Message + StringTable.Get(1493));
+                }
+            }
+            bool changed = false;
+            if (Guids != null)
+                changed = Guids.Count != guids.Count || guids.Keys.Any(arg0 => !Guids.ContainsKey(arg0));
+            Guids = guids;
+            if (changed)
+                PendingGuidTargets = GetGuidFileCandidates();
+        }
+        catch (Exception ex)
+        {
+            ErrorLogger.LogError(StringTable.Get(939) + ex.Message + StringTable.Get(1493));
+        }
+    }
+
+    public static string SendErrorReport(string message)
+    {
+        Dictionary<string, string> parameters = new Dictionary<string, string>
+        {
+            { StringTable.Get(1494), message },
+            { StringTable.Get(1495), CultureInfo.CurrentCulture.ToString() },
+            { StringTable.Get(1496), CultureInfo.CurrentUICulture.ToString() }
+        };
+        return PostRequest(CombineUrl(ServerBase, ErrorReportPath), parameters);
+    }
+
+    public static bool CheckLicense()
+    {
+        try
+        {
+            if (!(licenseValid = LicenseChecker.Verify()))
+                ErrorLogger.Logger.Fatal(StringTable.Get(1350));
+        }
+        catch (Exception ex)
+        {
+            ErrorLogger.LogError(StringTable.Get(1351) + ex.Message);
+            licenseValid = true;
+        }
+        return licenseValid;
+    }
+
+    private void OnStatusChanged(string message)
+    {
+        StatusChanged?.Invoke(message);
+    }
+
+    public static async Task<DownloadResult> SendRequestAsync(string RequestString, IDictionary<string, string> parameters = null)
+    {
+        using (HttpClient client = new HttpClient())
+        {
+            if (parameters == null)
+            {
+                using (HttpResponseMessage resp = await client.GetAsync(RequestString))
+                    return await ReadResponseAsync(resp);
+            }
+            using (FormUrlEncodedContent content = new FormUrlEncodedContent(parameters))
+            {
+                using (HttpResponseMessage resp = await client.PostAsync(RequestString, content))
+                    return await ReadResponseAsync(resp);
+            }
+        }
+    }
+
+    private static async Task<DownloadResult> ReadResponseAsync(HttpResponseMessage response)
+    {
+        if (!response.IsSuccessStatusCode)
+            return DownloadResult.Empty;
+        byte[] data = await response.Content.ReadAsByteArrayAsync();
+        if (data.Length == 0)
+            return DownloadResult.Empty;
+        string fileName = response.Headers
+            .Where(arg0 => arg0.Key == StringTable.Get(1418))
+            .Select(arg0 => arg0.Value.FirstOrDefault())
+            .FirstOrDefault();
+        if (StringUtil.IsBlank(fileName))
+        {
+            fileName = EnumerableExtensions.FirstOrEmpty(response.Content.Headers
+                    .Where(arg0 => arg0.Key == StringTable.Get(2254))
+                    .Select(arg0 => arg0.Value.FirstOrDefault()))
+                .Split(';', StringSplitOptions.None)
+                .Select(arg0 => arg0.Trim())
+                .Where(arg0 => arg0.StartsWith(StringTable.Get(2255)))
+                .Select(arg0 => arg0.Replace(StringTable.Get(2255), string.Empty))
+                .FirstOrDefault();
+        }
+        return new DownloadResult(data, StringUtil.ToSafeString(fileName));
+    }
+
+    public static string PostRequest(string url, IDictionary<string, string> parameters)
+    {
+        return Task.Run(async () => await PostRequestAsync(url, parameters)).Result;
+    }
+
+    public static async Task<string> PostRequestAsync(string url, IDictionary<string, string> parameters)
+    {
+        using (FormUrlEncodedContent content = new FormUrlEncodedContent(parameters))
+        {
+            using (HttpClient client = new HttpClient())
+            {
+                HttpResponseMessage response = await client.PostAsync(url, content);
+                if (!response.IsSuccessStatusCode)
+                    return string.Empty;
+                return await response.Content.ReadAsStringAsync() ?? string.Empty;
+            }
+        }
+    }
+
+    public static string CombineUrl(string host, string addend) => new Uri(new Uri(host), addend).ToString();
+
+    private string GetAssemblyGuid()
+    {
+        GuidAttribute attribute = GetType().Assembly.GetCustomAttributes(typeof(GuidAttribute), true).FirstOrDefault() as GuidAttribute;
+        if (attribute == null)
+            return null;
+        return StringUtil.AsString(attribute.Value);
+    }
+
+    private static string ComputeFileHash(string path)
+    {
+        try
+        {
+            if (File.Exists(path))
+                return ComputeHash(File.ReadAllBytes(path));
+        }
+        catch (Exception)
+        {
+        }
+        return string.Empty;
+    }
+
+    private static string ComputeHash(byte[] data)
+    {
+        return BitConverter.ToString(SHA1.HashData(data)).Replace("-", string.Empty);
+    }
+
+    public static void VerifyIntegrity()
+    {
+        int step = 1;
+        int dynamicStep = 0;
+        Exception error = null;
+        string text = null;
+        try
+        {
+            foreach (object component in AppMode.Current.LoadedComponents)
+            {
+                if (component != null)
+                {
+                    text = StringUtil.AsString(component);
+                    string marker = Encoding.ASCII.GetString(Convert.FromBase64String(StringTable.Get(1497)));
+                    int index = text.IndexOf(marker, StringComparison.Ordinal);
+                    if (index > 0)
+                    {
+                        step = 2;
+                        if (text.Length >= index + marker.Length + 16)
+                        {
+                            step = 3;
+                            if (ulong.TryParse(text.Substring(index + marker.Length, 16), NumberStyles.HexNumber, CultureInfo.InvariantCulture, out ulong value))
+                            {
+                                step = 4;
+                                AppMode.Current.IsIntegrityVerified = (value ^ 18446744073709551614ul) == 10393885954458269165ul;
+                                if (AppMode.Current.IsIntegrityVerified)
+                                    step = 0;
+                            }
+                        }
+                        if (step > 0)
+                        {
+                            try
+                            {
+                                dynamicStep = 1;
+                                CallSite<Func<CallSite, object, object>> site = CallSite<Func<CallSite, object, object>>.Create(
+                                    Microsoft.CSharp.RuntimeBinder.Binder.InvokeMember(
+                                        CSharpBinderFlags.None,
+                                        StringTable.Get(1498),
+                                        null,
+                                        typeof(MainForm),
+                                        new CSharpArgumentInfo[] { CSharpArgumentInfo.Create(CSharpArgumentInfoFlags.None, null) }));
+                                dynamicStep = 2;
+                                if (site.Target(site, component) is byte[] data)
+                                {
+                                    dynamicStep = 3;
+                                    AppMode.Current.IsIntegrityVerified = (BitConverter.ToUInt64(data, 0) ^ 18446744073709551614ul) == 17020625640224734865ul;
+                                }
+                            }
+                            catch (Exception ex)
+                            {
+                                error = ex;
+                            }
+                        }
+                    }
+                }
+            }
+        }
+        catch (Exception ex)
+        {
+            error = ex;
+        }
+        if (!AppMode.Current.IsIntegrityVerified)
+        {
+            AppMode.Current.IntegrityDetails = $"{step}/{dynamicStep}:{error}";
+            AppMode.Current.PendingErrorReport = StringTable.Get(1499) + step + StringTable.Get(1500) + text;
+        }
+        if (AppMode.Current.IsIntegrityVerified && step != 0 && dynamicStep == 3)
+        {
+            AppMode.Current.PendingErrorReport = StringTable.Get(1501) + step + StringTable.Get(1502) + text;
+        }
+    }
+
+    public static void ReportPendingError()
+    {
+        if (StringUtil.HasText(AppMode.Current.PendingErrorReport) && !AppMode.Current.ErrorReportSent)
+        {
+            try
+            {
+                SendErrorReport(AppMode.Current.PendingErrorReport);
+                AppMode.Current.ErrorReportSent = true;
+            }
+            catch (Exception)
+            {
+            }
+        }
+    }
+
+    public static void OpenProductSite()
+    {
+        string url = ProductSiteUrl;
+        if (Localizer.IsEnglishLanguage())
+            url += StringTable.Get(1503);
+        try
+        {
+            Process.Start(new ProcessStartInfo(url + StringTable.Get(1504)) { UseShellExecute = true });
+        }
+        catch (Exception ex)
+        {
+            ErrorLogger.LogException(ex, StringTable.Get(1505));
+        }
+    }
+
+    public static void OpenInstalledApp()
+    {
+        try
+        {
+            string url = ProductSiteUrl;
+            if (Localizer.IsEnglishLanguage())
+                url += StringTable.Get(1503);
+            Process.Start(new ProcessStartInfo(url) { UseShellExecute = true });
+        }
+        catch (Exception ex)
+        {
+            ErrorLogger.LogException(ex, StringTable.Get(1506));
+        }
+    }
+
+    public static void OpenDocumentation()
+    {
+        try
+        {
+            Process.Start(new ProcessStartInfo(Environment.Is64BitOperatingSystem ? StringTable.Get(1508) : StringTable.Get(1507)) { UseShellExecute = true });
+        }
+        catch (Exception ex)
+        {
+            ErrorLogger.LogException(ex, StringTable.Get(1509));
+            throw;
+        }
+    }
+
+    public static void OpenSupportRequest()
+    {
+        string subject = string.Format(CultureInfo.InvariantCulture, StringTable.Get(1510), Bootstrapper.InformationalVersion);
+        string body = StringTable.Get(1511);
+        if (Localizer.IsEnglishLanguage())
+            body = StringTable.Get(1512);
+        string url = string.Format(CultureInfo.InvariantCulture, StringTable.Get(1513), StringTable.Get(1514), subject, body);
+        try
+        {
+            Process.Start(new ProcessStartInfo(url) { UseShellExecute = true });
+        }
+        catch (Exception ex)
+        {
+            ErrorLogger.LogException(ex, StringTable.Get(1515));
+        }
+        try
+        {
+            Clipboard.SetText(StringTable.Get(1514));
+        }
+        catch (Exception ex)
+        {
+            ErrorLogger.LogException(ex, StringTable.Get(1516));
+        }
+    }
+
+    public void CheckWebView2Runtime()
+    {
+        if (AppMode.Current.WebView2Checked)
+            return;
+        if (Environment.OSVersion.Version < new Version(6, 2))
+            return;
+        try
+        {
+            if (FileAttributeHelper.NativeMethods.LoadLibrary(StringTable.Get(1517)) == IntPtr.Zero)
+                return;
+        }
+        catch (Exception)
+        {
+            return;
+        }
+        try
+        {
+            Process process = Process.Start(new ProcessStartInfo(StringTable.Get(1518), StringTable.Get(1519))
+            {
+                RedirectStandardOutput = true,
+                UseShellExecute = false,
+                CreateNoWindow = true,
+                WindowStyle = ProcessWindowStyle.Hidden
+            });
+            if (process == null)
+                return;
+            string output = process.StandardOutput.ReadToEnd();
+            process.WaitForExit();
+            if (process.ExitCode == -1073741515)
+            {
+                AppMode.Current.WebView2Checked = true;
+                return;
+            }
+            RuntimeAvailable = output.Contains(StringTable.Get(1520));
+            if (RuntimeAvailable)
+                AppMode.Current.WebView2Checked = true;
+        }
+        catch (Exception ex)
+        {
+            ErrorLogger.LogException(ex, StringTable.Get(1521));
+        }
+    }
+}

@@ -1,0 +1,541 @@
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
+using System.IO.Compression;
+using System.Linq;
+using System.Text;
+using System.Text.RegularExpressions;
+
+internal static class Localizer
+{
+	public static Dictionary<string, string> CustomTranslations;
+	private static Dictionary<string, string> defaultTranslations;
+	private static bool isLoading;
+
+	private const string AboutTranslationPlaceholder = "%about_translation%";
+	private const string DescriptionPlaceholder = "%Description%";
+	private const string LanguageCodePlaceholder = "%language_code%";
+	private const string VersionPlaceholder = "%version%";
+	private const string DatePlaceholder = "%date%";
+
+	public static Dictionary<string, string> Translations
+	{
+		get
+		{
+			if (defaultTranslations == null)
+			{
+				CacheTranslate();
+			}
+			return defaultTranslations;
+		}
+	}
+
+	public static FileInfo NewestTranslationFile { get { return temp.OrderByDescending(k => k.LastWriteTimeUtc).FirstOrDefault(); } }
+
+	public static bool IsLoading { get { return isLoading; } private set { isLoading = value; } }
+
+	public static bool IsEnglishLanguage()
+	{
+		string systemLanguage = CultureInfo.CurrentCulture.TwoLetterISOLanguageName;
+		bool isEnglish = systemLanguage == StringTable.gab(1440) || systemLanguage == StringTable.gab(1832) || systemLanguage == StringTable.gab(1833);
+		if (!isEnglish)
+		{
+			string currentLanguage = CurrentLanguageCode;
+			isEnglish = currentLanguage == StringTable.gab(1440) || currentLanguage == StringTable.gab(1832) || currentLanguage == StringTable.gab(1833);
+		}
+		return isEnglish;
+	}
+
+	private static IEnumerable<ILocalizable> GetLocalizables()
+	{
+		yield return MainForm.ode;
+		yield return new MenuTranslator();
+		yield return new DialogTranslator(null);
+		yield return new ExportDialog(null, null);
+		yield return new StatusTranslator();
+		yield return new ButtonTranslator();
+		yield return new ErrorTranslator(null);
+		yield return new LabelTranslator(null);
+		yield return new TooltipTranslator(true);
+		yield return new HeaderTranslator();
+		yield return new MessageTranslator("", "");
+		yield return new FormTranslator(null);
+		yield return new ControlTranslator(null);
+		yield return new UpdateDialog();
+		yield return new TitleTranslator(null);
+	}
+
+	/// <summary>
+	/// Gets all available translations
+	/// </summary>
+	public static IEnumerable<string> GetAvailableLanguages()
+	{
+		try
+		{
+			NativePath applicationFolder = AppLocations.mwe;
+			var candidates = new NativePath[] { NativePath.brv(AppLocations.buf(TranslationsFolder)), applicationFolder, AppMode.nvc.brm(TranslationsFolder), AppMode.nvc };
+			var xmlFiles = new List<string>();
+
+			IoMeter context = IoMeter.cbd();
+			foreach (var directory in candidates)
+			{
+				if (Directory.Exists(NativePath.bru(directory)))
+				{
+					var scanFiles = DirectoryFiles.GetFilesMatching(NativePath.bru(directory), StringTable.gab(1834));
+					foreach (var scanFile in scanFiles)
+					{
+						try
+						{
+							namedictionary[scanFile] = File.GetLastWriteTime(scanFile);
+						}
+						catch (Exception ex)
+						{
+							ErrorLogger.gcq($"{StringTable.gab(939)}{ex.Message}{StringTable.gab(1835)}{scanFile})");
+						}
+					}
+					var translationNames = scanFiles
+						.Select(x => StringUtil.gbn(Path.GetFileNameWithoutExtension(x)))
+						.Where(k => !k.StartsWith("_", StringComparison.Ordinal));
+					xmlFiles.AddRange(translationNames);
+
+					var zipFile = directory.brm(TranslationsArchive);
+					if (File.Exists(NativePath.bru(zipFile)))
+					{
+						temp.Add(new FileInfo(NativePath.bru(zipFile)));
+						using (var zipArchive = new ZipPackage(NativePath.bru(zipFile)))
+						{
+							var entries = zipArchive.Entries.Where(k => k.Name.EndsWith(StringTable.gab(2253), StringComparison.OrdinalIgnoreCase)).ToList();
+							foreach (var entry in entries)
+							{
+								namedictionary[NativePath.bru(zipFile.brm(entry.Name))] = entry.LastWriteTime.DateTime;
+							}
+							var zippedNames = entries.Select(k => StringUtil.gbn(Path.GetFileNameWithoutExtension(k.Name)));
+							xmlFiles.AddRange(zippedNames);
+						}
+					}
+				}
+			}
+
+			context.cbg();
+			RemoveOldNameDictionary();
+			return xmlFiles.Distinct(StringComparer.OrdinalIgnoreCase);
+		}
+		catch (Exception ex)
+		{
+			ErrorLogger.gcp(ex, StringTable.gab(1836));
+		}
+		return Enumerable.Empty<string>();
+	}
+
+	private static void RemoveOldNameDictionary()
+	{
+		try
+		{
+			foreach (var path in new[] { StringTable.gab(1), StringTable.gab(1837), StringTable.gab(1838) })
+			{
+				var folder = Path.Combine(NativePath.bru(AppMode.nvc), path);
+				if (Directory.Exists(folder))
+				{
+					try
+					{
+						Directory.Delete(folder, true);
+					}
+					catch
+					{
+						// ignored
+					}
+				}
+			}
+
+			// Remove old entries from the Dictionary of files
+			var directoryFiles = namedictionary.Keys
+				.Where(k => k.StartsWith(NativePath.bru(AppMode.nvc), StringComparison.OrdinalIgnoreCase))
+				.Where(k => k.IndexOf(StringTable.gab(2273), StringComparison.OrdinalIgnoreCase) < 0).ToList();
+			var filesGroup = namedictionary.Keys.ToLookup(k => Path.GetFileName(k), k => new DatedEntry<string, DateTime>(k, namedictionary[k]));
+			foreach (var file in directoryFiles)
+			{
+				var baseName = Path.GetFileName(file);
+				var fileDate = namedictionary[file];
+				if (filesGroup[baseName].OrderByDescending(k => k.Date).First().Date > fileDate.AddYears(1) && FileCleaner.bpf(file))
+				{
+					namedictionary.Remove(file);
+				}
+			}
+		}
+		catch (Exception ex)
+		{
+			ErrorLogger.gci(StringTable.gab(939) + ex.Message + StringTable.gab(1839));
+		}
+	}
+
+	public static OptionalText Translate(string key, string suffix = null, string fallbackTranslation = null)
+	{
+		if (IsLoading)
+		{
+			return OptionalText.mwg;
+		}
+		CacheTranslate();
+		return TranslateWith(CustomTranslations ?? Translations, key, suffix, fallbackTranslation);
+	}
+
+	public static OptionalText TranslateWith(Dictionary<string, string> translations, string key, string suffix = null, string fallbackTranslation = null)
+	{
+		if (key == null)
+			return OptionalText.mwg;
+		if (translations == null)
+			translations = Translations;
+		var arguments = Array.Empty<string>();
+		var lang = key;
+		if (lang.Contains('|'))
+		{
+			var parts = lang.Split('|', StringSplitOptions.None);
+			lang = parts[0];
+			arguments = parts.Skip(1).ToArray();
+		}
+		if (StringUtil.gbi(suffix))
+		{
+			lang += suffix;
+		}
+
+		if (translations.TryGetValue(lang, out var translation))
+		{
+			if (arguments.Length > 0)
+			{
+				translation = StringUtil.gbw(translation, arguments);
+			}
+			return OptionalText.bvy(translation);
+		}
+
+		if (fallbackTranslation != null)
+		{
+			return OptionalText.bvy(fallbackTranslation);
+		}
+
+		CacheTranslate();
+
+		if (defaultTranslations != null && !CoreExtensions.IsSameReference(translations, defaultTranslations) && defaultTranslations.TryGetValue(lang, out translation))
+		{
+			return OptionalText.bvy(translation);
+		}
+
+		return OptionalText.mwg;
+	}
+
+	public static LanguageInfo LoadTranslationInfo(string name)
+	{
+		var fileText = ReadTranslationText(name, out var sourceFile);
+		if (StringUtil.gbg(fileText)) { return null; }
+
+		IoMeter scope = IoMeter.cbd();
+		Dictionary<string, string> ldic = ParseKeyValues(fileText);
+		scope.cbg();
+		if (ldic.Count > 0)
+		{
+			var id = DictionaryExtensions.GetValueOrNull<string, string>(ldic, StringTable.gab(1840));
+			var languageCode = DictionaryExtensions.GetValueOrNull<string, string>(ldic, StringTable.gab(1841));
+			var text = DictionaryExtensions.GetValueOrNull<string, string>(ldic, StringTable.gab(1842));
+			return new LanguageInfo(sourceFile, name, languageCode, id, text);
+		}
+
+		return null;
+	}
+
+	#region Translation Parse
+
+	/// <summary>
+	/// Reads all key=value translation records from a translation text.
+	/// </summary>
+	/// <param name="tsvFile">The translation text.</param>
+	/// <returns>A dictionary of key/value where key is the translation key and value the translated text.</returns>
+	public static Dictionary<string, string> ParseKeyValues(string tsvFile)
+	{
+		if (tsvFile == null)
+		{
+			tsvFile = string.Empty;
+		}
+		char[] trimChars = { '*', ' ', '+', '-' };
+		var translations = new Dictionary<string, string>(Translations.Count, StringComparer.OrdinalIgnoreCase);
+
+		try
+		{
+			var allLines = tsvFile.Split(new[] { StringTable.gab(1459), "\r", "\n" }, StringSplitOptions.RemoveEmptyEntries);
+			var charSeparator = StringTable.gab(1843).Split(',', StringSplitOptions.RemoveEmptyEntries);
+			foreach (var line in allLines.Select(by => by.Trim()))
+			{
+				// Check we have a valid line
+				if (line.Length <= 3 || line[0] == ';')
+				{
+					continue;
+				}
+
+				// Is line just a comment?
+				if (line[0] == '/' && line[1] == '/')
+				{
+					continue;
+				}
+
+				// Get the 2 parts: key and translation strings
+				var index = line.IndexOf('=');
+				if (index <= 0) { continue; }
+				var sKey = line[..index].Trim().TrimStart(trimChars);
+				// Trim and remove unwanted double quotes.
+				var tb = new StringBuilder(line[(index + 1)..].Trim());
+				if (tb.Length > 0 && tb[0] == '"' && tb[^1] == '"')
+				{
+					tb.Remove(0, 1);
+					tb.Remove(tb.Length - 1, 1);
+				}
+				// Trim and convert non code C readable chars.
+				tb = Transform(tb);
+
+				foreach (var s in charSeparator)
+				{
+					tb = tb.Replace(s, "\n");
+				}
+
+				if (sKey.Length > 0 && tb.Length > 0)
+				{
+					// Set the dictionary
+					translations[sKey] = tb.ToString();
+				}
+			}
+		}
+		catch (Exception ex)
+		{
+			ErrorLogger.gcp(ex, StringTable.gab(1844));
+		}
+		return translations;
+	}
+	#endregion
+
+	public static Dictionary<string, string> LoadTranslationDictionary(string args)
+	{
+		var dictionary = ParseKeyValues(ReadTranslationText(args, out var sourceFile));
+		dictionary[StringTable.gab(1845)] = sourceFile ?? string.Empty;
+		return dictionary;
+	}
+
+	// Finds the newest file registered for the given name and returns its text.
+	private static string ReadTranslationText(string name, out string sourceFile)
+	{
+		var found = namedictionary.Keys
+			.ToLookup(GetKeyFileName, id => (id, namedictionary[id]))[GetKeyFileName(name)]
+			.OrderByDescending(k => k.Item2)
+			.FirstOrDefault();
+		if (found.Item1 == null && found.Item2 == default(DateTime))
+		{
+			sourceFile = null;
+			return null;
+		}
+
+		sourceFile = found.Item1;
+
+		try
+		{
+			if (found.Item1.IndexOf(TranslationsArchive, StringComparison.OrdinalIgnoreCase) >= 0)
+			{
+				var zipName = Regex.Matches(found.Item1, StringTable.gab(1362) + Regex.Escape(TranslationsArchive)).OfType<Match>().Select(@in => @in.Value).FirstOrDefault(File.Exists);
+				if (zipName != null)
+				{
+					using (var za = new ZipPackage(zipName))
+					{
+						var translationFile = Path.GetFileName(found.Item1.Replace(zipName, string.Empty));
+						var entry = za.GetEntry(translationFile);
+						if (entry == null)
+							return null;
+						var inside = new StreamReader(entry.Open()).ReadToEnd();
+						// Cache the xml file
+						try
+						{
+							var targetFolder = AppLocations.mwe.brm(TranslationsFolder);
+							if (!AppMode.hez())
+							{
+								targetFolder = AppMode.nvc.brm(TranslationsFolder);
+							}
+
+							Directory.CreateDirectory(NativePath.bru(targetFolder));
+							var cachedFile = new FileInfo(Path.Combine(NativePath.bru(targetFolder), entry.Name));
+							if (!cachedFile.Exists || entry.LastWriteTime.UtcDateTime > cachedFile.LastWriteTimeUtc)
+							{
+								File.WriteAllText(cachedFile.FullName, inside);
+								cachedFile.LastWriteTimeUtc = entry.LastWriteTime.UtcDateTime.AddSeconds(2);
+							}
+						}
+						catch
+						{
+							// ignored
+						}
+						return inside;
+					}
+				}
+			}
+			else if (File.Exists(found.Item1))
+			{
+				using (var sr = File.OpenText(found.Item1)) { return sr.ReadToEnd(); }
+			}
+		}
+		catch (Exception ex)
+		{
+			ErrorLogger.gcp(ex, StringTable.gab(1846));
+		}
+		return null;
+	}
+
+	private static string GetKeyFileName(string path)
+	{
+		return Path.GetFileNameWithoutExtension(path).Trim();
+	}
+
+	/// <summary>
+	/// Trim and convert non code C character tags.
+	/// </summary>
+	/// <param name="sb">An input string with non code C characters</param>
+	/// <returns>string with C code readable tags</returns>
+	private static StringBuilder Transform(StringBuilder sb)
+	{
+		for (var i = 0; i < sb.Length - 1; ++i)
+		{
+			// We don't check sb[sb.Length - 1] because we look at pairs starting with '\\'.
+			if (sb[i] != '\\') { continue; }
+			var c = sb[i + 1];
+			switch (c)
+			{
+				case '0':
+					c = '\0';
+					break;
+				case 'a':
+					c = (char)0x07;
+					break;
+				case 'b':
+					c = '\b';
+					break;
+				case 'f':
+					c = (char)0x0C;
+					break;
+				case 'n':
+					c = '\n';
+					break;
+				case 'r':
+					c = '\r';
+					break;
+				case 't':
+					c = '\t';
+					break;
+				case 'v':
+					c = (char)0x0B;
+					break;
+				case 'x':
+					var co = new StringBuilder(4);
+					for (var j = 0; (j < 4) && i + 2 + j < sb.Length && Uri.IsHexDigit(sb[i + 2 + j]); ++j)
+						co.Append(sb[i + 2 + j]);
+					if (co.Length > 0)
+					{
+						c = (char)int.Parse(co.ToString(), NumberStyles.HexNumber, CultureInfo.InvariantCulture);
+						sb.Remove(i + 2, co.Length);
+					}
+					break;
+			}
+			// We removed the \ (single slash)
+			sb.Remove(i, 1);
+			sb[i] = c;
+		}
+		return sb;
+	}
+
+	public static void ClearLanguageCache(string lang)
+	{
+	}
+
+	private static void CacheTranslate()
+	{
+		if (defaultTranslations != null) { return; }
+		IsLoading = true;
+		defaultTranslations = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase) { [StringTable.gab(1841)] = CurrentLanguageCode, [StringTable.gab(0)] = UpdateDialog.AssemblyDescription };
+		using (var context = new TranslationContext(defaultTranslations))
+		{
+			Labels.atg(context);
+			foreach (var item in GetLocalizables())
+			{
+				item.ExportControlTexts(context);
+				if (!ReferenceEquals(item, MainForm.ode))
+				{
+					(item as IDisposable)?.Dispose();
+				}
+			}
+			IsLoading = false;
+		}
+	}
+
+	public static void SetLanguage(Dictionary<string, string> newTranslationsCollection, string language)
+	{
+		CacheTranslate();
+
+		if (newTranslationsCollection == null)
+			newTranslationsCollection = Translations;
+		if (!CoreExtensions.IsSameReference(newTranslationsCollection, Translations))
+		{
+			// Override translation pack items
+			foreach (var kvp in Translations.Where(k => !newTranslationsCollection.ContainsKey(k.Key)))
+			{
+				if (!kvp.Key.EndsWith(StringTable.gab(1847)))
+					newTranslationsCollection[kvp.Key] = kvp.Value;
+			}
+		}
+
+		RequestedLanguage = language;
+		CustomTranslations = newTranslationsCollection;
+
+		string lang;
+		if (!newTranslationsCollection.TryGetValue(StringTable.gab(1841), out lang))
+		{
+			var culture = CultureInfo.GetCultures(CultureTypes.AllCultures)
+				.FirstOrDefault(arg0 =>
+					arg0.EnglishName.Equals(language, StringComparison.OrdinalIgnoreCase) ||
+					arg0.DisplayName.Equals(language, StringComparison.CurrentCultureIgnoreCase) ||
+					arg0.NativeName.Equals(language, StringComparison.CurrentCultureIgnoreCase));
+			if (culture != null)
+			{
+				CurrentLanguageCode = culture.TwoLetterISOLanguageName;
+			}
+		}
+		else
+		{
+			CurrentLanguageCode = StringUtil.gbm(lang);
+		}
+
+		Labels.atf(newTranslationsCollection, TranslateText);
+
+		var instance = MainForm.ode;
+		if (instance is null)
+		{
+			return;
+		}
+		instance.ApplyTranslations(newTranslationsCollection);
+
+		if (instance.oeb is not null)
+			instance.oeb.ApplyTranslations(newTranslationsCollection);
+		if (instance.odz is not null)
+			instance.odz.ApplyTranslations(newTranslationsCollection);
+		if (instance.oec is not null)
+			instance.oec.ApplyTranslations(newTranslationsCollection);
+		if (instance.oed is not null)
+			instance.oed.ApplyTranslations(newTranslationsCollection);
+	}
+
+	public static readonly string TranslationsFolder = StringTable.gab(1848);
+
+	public static readonly string TranslationsArchive = StringTable.gab(1849);
+
+	private static readonly Dictionary<string, DateTime> namedictionary = new Dictionary<string, DateTime>();
+	private static readonly List<FileInfo> temp = new List<FileInfo>();
+
+	public static string RequestedLanguage = StringTable.gab(1850);
+
+	public static string CurrentLanguageCode = StringTable.gab(1851);
+
+	internal static string TranslateText(Dictionary<string, string> translations, string id)
+	{
+		return OptionalText.bwa(TranslateWith(translations, id, null, null));
+	}
+}

@@ -1,0 +1,122 @@
+using System;
+using System.IO;
+using System.Xml;
+using System.Security.Cryptography;
+using System.IO.Compression;
+using System.Collections.Generic;
+
+
+// This class checks a digital unlock code.
+internal sealed class LicenseChecker2
+{
+	public static string[] LicenseSearchFolders
+	{
+		get
+		{
+			var productName = System.Windows.Forms.Application.ProductName ?? string.Empty;
+			return new[]
+			{
+				Path.GetDirectoryName(System.Diagnostics.Process.GetCurrentProcess().MainModule?.FileName) ?? string.Empty,
+				Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), productName),
+				Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), productName),
+				Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), productName),
+				Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), productName),
+				Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments)
+			};
+		}
+	}
+
+	public bool NeedsLicense = true;
+
+	private readonly Dictionary<string, string> DocumentKey = new Dictionary<string, string>();
+	private string data = StringTable.gab(1855);
+
+	public LicenseChecker2()
+	{
+		try
+		{
+			var keyData = new System.Resources.ResourceManager(StringTable.gab(1856), typeof(LicenseChecker2).Assembly)
+				.GetObject(StringTable.gab(1857), System.Globalization.CultureInfo.InvariantCulture) as byte[];
+
+			if (keyData != null)
+			{
+				NeedsLicense = false;
+				var path = Path.Combine(Path.GetDirectoryName(System.Diagnostics.Process.GetCurrentProcess().MainModule?.FileName) ?? string.Empty, data);
+				var productName = System.Windows.Forms.Application.ProductName ?? string.Empty;
+				if (!File.Exists(path))
+				{
+					path = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), productName);
+					path = Path.Combine(path, data);
+				}
+				if (!File.Exists(path))
+				{
+					path = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), productName);
+					path = Path.Combine(path, data);
+				}
+				if (!File.Exists(path))
+				{
+					path = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), productName);
+					path = Path.Combine(path, data);
+				}
+				if (File.Exists(path))
+				{
+					var xml = string.Empty;
+					using (var fs = new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.Read))
+					{
+						var aes = Aes.Create();
+						var iv = new byte[aes.IV.Length];
+						// The initialization vector is stored at the start of the file
+						if (fs.Read(iv, 0, iv.Length) == iv.Length)
+						{
+							var hash = SHA256.Create().ComputeHash(keyData);
+
+							using (var cs = new CryptoStream(fs, aes.CreateDecryptor(hash, iv), CryptoStreamMode.Read))
+								using (var gz = new GZipStream(cs, CompressionMode.Decompress, false))
+									using (var sr = new StreamReader(gz))
+									{
+										xml = sr.ReadToEnd();
+									}
+						}
+					}
+
+					if (StringUtil.gbi(xml))
+					{
+						var xmlDocument = new XmlDocument { PreserveWhitespace = true, XmlResolver = null };
+						xmlDocument.LoadXml(xml);
+						var elements = xmlDocument.GetElementsByTagName(StringTable.gab(1858));
+						if (elements.Count > 0)
+						{
+							var access = elements[0]?.Attributes;
+
+							if (access != null)
+							{
+								foreach (XmlAttribute item in access)
+								{
+									DocumentKey.Add(item.Name, item.Value);
+								}
+							}
+						}
+
+						MainForm.ApplyConfig(DocumentKey);
+
+						NeedsLicense = HasRequiredFields() && !IsExpired();
+					}
+				}
+			}
+		}
+		catch
+		{
+			// ignored
+		}
+	}
+
+	public bool HasRequiredFields()
+	{
+		return DocumentKey.ContainsKey(StringTable.gab(1852)) && DocumentKey.ContainsKey(StringTable.gab(1853));
+	}
+
+	public bool IsExpired()
+	{
+		return DocumentKey.ContainsKey(StringTable.gab(1854)) && DateTime.ParseExact(DocumentKey[StringTable.gab(1854)], StringTable.gab(1431), System.Globalization.CultureInfo.InvariantCulture) < DateTime.Now;
+	}
+}
