@@ -43,21 +43,21 @@ public sealed class AccessSemaphores
 
 	public Rule GetSemaphoreForPath(string arg0)
 	{
-		if (StringUtil.gbh(arg0))
+		if (StringUtil.IsNullOrEmpty(arg0))
 			return DefaultSemaphore;
-		if (ArchiveEntry.fvp(arg0))
+		if (ArchiveEntry.IsBracedName(arg0))
 			return DefaultSemaphore;
 		arg0 = arg0.Replace("*", string.Empty);
 		arg0 = NativePath.bsb(arg0);
 
-		var text = NativePath.brv(arg0);
-		var text2 = NativePath.bru(PathResolver.caw(text));
+		var text = NativePath.FromText(arg0);
+		var text2 = NativePath.ToText(PathResolver.ResolveFinalPath(text));
 		foreach (var item3 in rules)
-			foreach (var item4 in item3.nfz)
+			foreach (var item4 in item3.MountPoints)
 				if (text2.StartsWith(item4, StringComparison.OrdinalIgnoreCase))
 					return item3;
 
-		foreach (var item in FallbackSemaphore.nfz)
+		foreach (var item in FallbackSemaphore.MountPoints)
 			if (text2.StartsWith(item, StringComparison.OrdinalIgnoreCase))
 				return FallbackSemaphore;
 
@@ -66,24 +66,24 @@ public sealed class AccessSemaphores
 
 	public Rule GetSemaphoreForItem(Category arg0)
 	{
-		if (arg0.nsi) return DefaultSemaphore;
-		var eh = arg0.gkh();
-		if (eh.nry)
+		if (arg0.IsEmpty) return DefaultSemaphore;
+		var eh = arg0.ToPathValue();
+		if (!eh.IsValid)
 			return DefaultSemaphore;
 
-		var key = eh.nrv;
+		var key = NativePath.ToText(eh);
 		if (cache.TryGetValue(key, out var dhandle))
 			return dhandle;
 
 		foreach (var item2 in rules)
-			foreach (var item3 in item2.nfz)
+			foreach (var item3 in item2.MountPoints)
 				if (key.StartsWith(item3, StringComparison.OrdinalIgnoreCase))
 				{
 					cache[key] = item2;
 					return item2;
 				}
 
-		foreach (var item in FallbackSemaphore.nfz)
+		foreach (var item in FallbackSemaphore.MountPoints)
 			if (key.StartsWith(item, StringComparison.OrdinalIgnoreCase))
 			{
 				cache[key] = FallbackSemaphore;
@@ -97,7 +97,7 @@ public sealed class AccessSemaphores
 	public Rule.SemaphorePair Acquire(Rule arg0)
 	{
 		if (arg0 == null)
-			return Rule.SemaphorePair.enk;
+			return Rule.SemaphorePair.Empty;
 
 		return AcquirePair(arg0, null);
 	}
@@ -105,17 +105,17 @@ public sealed class AccessSemaphores
 	public Rule.SemaphorePair AcquirePair(Rule handle, Rule dhandle2)
 	{
 		if (handle == null && dhandle2 == null)
-			return Rule.SemaphorePair.enk;
+			return Rule.SemaphorePair.Empty;
 
 		handle ??= dhandle2;
 
 		if (ReferenceEquals(handle, dhandle2) || dhandle2 == null)
 		{
-			var tmp = handle.enb(TimeoutMs);
+			var tmp = handle.Acquire(TimeoutMs);
 			return new Rule.SemaphorePair(tmp, tmp);
 		}
 
-		if (dhandle2.ngd < handle.ngd)
+		if (dhandle2.InstanceId < handle.InstanceId)
 		{
 			SwapRef(ref handle, ref dhandle2);
 		}
@@ -124,10 +124,10 @@ public sealed class AccessSemaphores
 		Rule.SemaphoreHandle gcHandle;
 		while (true)
 		{
-			dhandle3 = handle.enb(TimeoutMs);
-			if (!dhandle3.nge) return new Rule.SemaphorePair(dhandle3, dhandle3);
-			gcHandle = dhandle2.enb(ShortTimeoutMs);
-			if (gcHandle.nge) break;
+			dhandle3 = handle.Acquire(TimeoutMs);
+			if (!dhandle3.IsLockHeld) return new Rule.SemaphorePair(dhandle3, dhandle3);
+			gcHandle = dhandle2.Acquire(ShortTimeoutMs);
+			if (gcHandle.IsLockHeld) break;
 
 			dhandle3.Dispose();
 			SwapRef(ref handle, ref dhandle2);
@@ -148,7 +148,7 @@ public sealed class AccessSemaphores
 	{
 		rules.Clear();
 		cache.Clear();
-		PathResolver.cav();
+		PathResolver.ResetCaches();
 	}
 
 	public override string ToString()

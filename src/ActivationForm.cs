@@ -23,7 +23,7 @@ internal sealed class ActivationForm : Form, ILocalizable
 		MainForm.ApplyMainStyle(this);
 		if (Localizer.CustomTranslations != null)
 		{
-			LoadSettings(Localizer.CustomTranslations);
+			ApplyTranslations(Localizer.CustomTranslations);
 		}
 	}
 
@@ -32,7 +32,7 @@ internal sealed class ActivationForm : Form, ILocalizable
 		return new Guid(MD5.Create().ComputeHash(data, offset, count)).GetHashCode();
 	}
 
-	public void LoadSettings(Dictionary<string, string> translations)
+	public void ApplyTranslations(Dictionary<string, string> translations)
 	{
 		foreach (Control c in GetLocalizableControls())
 		{
@@ -44,11 +44,11 @@ internal sealed class ActivationForm : Form, ILocalizable
 		}
 	}
 
-	public void SaveSettings(TranslationContext context)
+	public void ExportControlTexts(TranslationContext context)
 	{
 		foreach (Control c in GetLocalizableControls())
 		{
-			context.Add(c.Tag as string, c.Text);
+			context.AddText(c.Tag as string, c.Text);
 		}
 	}
 

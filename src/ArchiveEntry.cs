@@ -124,7 +124,7 @@ public sealed class ArchiveEntry : ChangeEntry, RenameEntry
     {
         // Uses this wrapper's own id, not the wrapped entry's GetEntryId, together with the
         // container id.
-        return new FileIdentity((ulong)EntryId, Container.Id);
+        return new FileIdentity((ulong)EntryId, Container.Key);
     }
 
     public DateTime LastWriteTime
@@ -313,8 +313,8 @@ public sealed class ArchiveEntry : ChangeEntry, RenameEntry
         string base1 = string.Empty, base2 = string.Empty;
         if (arg0.IsLink) {
             // Trim strips braces from both ends of the root path, so "{root}" becomes "root".
-            base1 = arg0.GetRoot().Path.Trim(Braces);
-            base2 = arg0.Path;
+            base1 = arg0.GetTopAncestor().ToString().Trim(Braces);
+            base2 = arg0.ToString();
         }
         return (base1, base2);
     }
@@ -415,6 +415,279 @@ public sealed class ArchiveEntry : ChangeEntry, RenameEntry
             return null;
         string rn = PathPrefix + EntryName;
         return FileSystemHelper.OpenFile(BasePath, rn, minLength);
+    }
+
+    public string FullPathWithEndSeparator
+    {
+        get { return file.FullPathWithEndSeparator; }
+    }
+
+    public string Description
+    {
+        get { return tagInfo == null ? string.Empty : tagInfo.MimeType; }
+    }
+
+    public string Hash
+    {
+        get { return Tag.HasValue ? Tag.ToString() : string.Empty; }
+    }
+
+    public string[] LinkageList
+    {
+        get { return file.LinkageList; }
+        set { file.LinkageList = value; }
+    }
+
+    public int LinkCount
+    {
+        get { return file.LinkCount; }
+    }
+
+    public int CopyCount
+    {
+        get { return file.CopyCount; }
+        set { file.CopyCount = value; }
+    }
+
+    public DateTime ModifiedTime
+    {
+        get { return LastWriteTime; }
+    }
+
+    public TagLib.Tag Metadata
+    {
+        get { return file.Metadata; }
+        set { file.Metadata = value; }
+    }
+
+    public bool IsSizeExact
+    {
+        get { return true; }
+    }
+
+    public bool IsHashed
+    {
+        get { return Tag.HasValue; }
+    }
+
+    public bool IsSelected
+    {
+        get { return file.IsSelected; }
+        set { file.IsSelected = value; }
+    }
+
+    public string Name
+    {
+        get { return file.Name; }
+    }
+
+    public string FilePath
+    {
+        get { return file.FilePath; }
+    }
+
+    public string TargetPath
+    {
+        get { return file.TargetPath; }
+    }
+
+    public string LinkTarget
+    {
+        get { return Placeholder; }
+    }
+
+    public string CurrentFullPath
+    {
+        get { return file.AbsolutePath.ToString(); }
+    }
+
+    public NativePath NativeFullPath
+    {
+        get { return file.NativeFullPath; }
+    }
+
+    public NativePath ShortPath
+    {
+        get { return file.ShortPath; }
+    }
+
+    public Category Category
+    {
+        get { return file.Category; }
+    }
+
+    public Category ParentRoot
+    {
+        get { return file.ParentRoot; }
+    }
+
+    public Category AbsolutePath
+    {
+        get { return file.AbsolutePath; }
+    }
+
+    public Category LinkTargetItem
+    {
+        get { return file.LinkTargetItem; }
+    }
+
+    public long Size
+    {
+        get { return size; }
+    }
+
+    public long PathId
+    {
+        get { return file.PathId; }
+    }
+
+    public uint InodeNumber
+    {
+        get { return file.InodeNumber; }
+    }
+
+    public int GroupNumber
+    {
+        get { return file.GroupNumber; }
+        set { file.GroupNumber = value; }
+    }
+
+    public uint GroupId
+    {
+        get { return file.GroupId; }
+    }
+
+    public int HashGroup
+    {
+        get { return tagInfo == null ? 0 : tagInfo.HashGroup; }
+        set
+        {
+            if (tagInfo != null)
+                tagInfo.HashGroup = value;
+        }
+    }
+
+    public int NameWidth
+    {
+        get { return file.NameWidth; }
+    }
+
+    public FileIdentity Identity
+    {
+        get { return Key; }
+    }
+
+    public FileHash Group
+    {
+        get { return Tag; }
+        set { Tag = value; }
+    }
+
+    public IHashState HashState
+    {
+        get { return Node; }
+    }
+
+    public bool IsSymlink
+    {
+        get { return file.IsSymlink; }
+    }
+
+    public bool IsDirty
+    {
+        get { return file.IsDirty; }
+        set { file.IsDirty = value; }
+    }
+
+    public bool IsPlaceholder
+    {
+        get { return IsValidPath; }
+    }
+
+    public bool HasInternalStream
+    {
+        get { return IsValidPath; }
+    }
+
+    public bool IsMarked
+    {
+        get { return file.IsMarked; }
+        set { file.IsMarked = value; }
+    }
+
+    public bool IsChecked
+    {
+        get { return file.IsChecked; }
+        set { file.IsChecked = value; }
+    }
+
+    public bool IsSuspended
+    {
+        get { return file.IsSuspended; }
+        set { file.IsSuspended = value; }
+    }
+
+    public bool IsFlagged
+    {
+        get { return file.IsFlagged; }
+        set { file.IsFlagged = value; }
+    }
+
+    public bool IsPinned
+    {
+        get { return file.IsPinned; }
+        set { file.IsPinned = value; }
+    }
+
+    public bool IsHighlighted
+    {
+        get { return file.IsHighlighted; }
+        set { file.IsHighlighted = value; }
+    }
+
+    public bool IsGroupRootRow
+    {
+        get { return file.IsGroupRootRow; }
+    }
+
+    public bool IsMultipleHardLink
+    {
+        get { return false; }
+    }
+
+    public bool HasChildren
+    {
+        get { return file.HasChildren; }
+    }
+
+    public bool IsFile
+    {
+        get { return file.IsFile; }
+    }
+
+    public bool IsPending
+    {
+        get { return file.IsPending; }
+    }
+
+    public bool IsExcluded
+    {
+        get { return file.IsExcluded; }
+    }
+
+    public bool IsSameGroup(ChangeEntry arg0)
+    {
+        return arg0 != null && arg0.GroupId == GroupId;
+    }
+
+    public bool IsSameContentAs(ChangeEntry arg0)
+    {
+        return arg0 != null && Tag.HasValue && Tag == arg0.Group;
+    }
+
+    public bool IsSameLinkAs(ChangeEntry arg0)
+    {
+        return file.IsSameLinkAs(arg0);
     }
 
     public override int GetHashCode()

@@ -29,7 +29,7 @@ public sealed class BatchItem : IEquatable<BatchItem>
 
     public override string ToString()
     {
-        return string.Format("{0}, {1}: {2}, {3}: {4}", Parent.FormatPath(Name), "Size", Size, "IsSymlink", IsSymlink);
+        return string.Format("{0}, {1}: {2}, {3}: {4}", Parent.Child(Name), "Size", Size, "IsSymlink", IsSymlink);
     }
 
     public bool Equals(BatchItem other)

@@ -57,8 +57,8 @@ public static class Bootstrapper
             ErrorLogger.LogInfo($"DirectorySeparatorChar: {Path.DirectorySeparatorChar} {Path.AltDirectorySeparatorChar}");
         }
 
-        ErrorLogger.LogInfo($"InstalledDirectory: '{AppLocations.InstalledDirectory}'");
-        ErrorLogger.LogInfo($"ConfigurationDirectory: '{AppLocations.ConfigurationDirectory}'");
+        ErrorLogger.LogInfo($"InstalledDirectory: '{AppLocations.ProgramFolder}'");
+        ErrorLogger.LogInfo($"ConfigurationDirectory: '{AppMode.DataFolder}'");
         ErrorLogger.LogInfo($"WorkingDirectory: '{Environment.CurrentDirectory}'");
 
         try
@@ -91,7 +91,7 @@ public static class Bootstrapper
             Application.SetCompatibleTextRenderingDefault(false);
             Application.Run(new MainForm());
 
-            ErrorLogger.Log.Trace("ntm: Exit()");
+            ErrorLogger.Logger.Trace("ntm: Exit()");
             return 0;
         }
         catch (FileNotFoundException ex)
@@ -135,7 +135,7 @@ public static class Bootstrapper
         }
         catch (Exception ex)
         {
-            ErrorLogger.Log.Error("Elevation failed: " + ex.Message);
+            ErrorLogger.Logger.Error("Elevation failed: " + ex.Message);
         }
 
         return false;
@@ -199,7 +199,7 @@ public static class Bootstrapper
 
             string os = GetHardwareSerial();
             string info = $"Framework: {frameworkDescription} OS: {os} ({Environment.OSVersion}) Process: {IntPtr.Size * 8}-bit Vector<byte>: {Vector<byte>.Count} Accelerated: {Vector.IsHardwareAccelerated}";
-            ErrorLogger.Log.Info(info);
+            ErrorLogger.Logger.Info(info);
 
             try
             {
@@ -208,7 +208,7 @@ public static class Bootstrapper
             }
             catch (Exception ex)
             {
-                ErrorLogger.Log.Error(ex, ex.Message);
+                ErrorLogger.Logger.Error(ex, ex.Message);
             }
         });
     }
@@ -275,7 +275,7 @@ public static class Bootstrapper
                 s += ".dll";
             }
 
-            var r = Assembly.LoadFile(AppLocations.GetInstalledFile(s, false));
+            var r = Assembly.LoadFile(AppLocations.FindExecutable(s, false));
             if (r.FullName == e.Name)
             {
                 return r;
@@ -371,7 +371,7 @@ public static class Bootstrapper
             if (exception is FileNotFoundException)
             {
                 sb.AppendLine($"\nInstalledDirectory\n");
-                string[] files = Directory.GetFiles(NativePath.ToPathString(AppLocations.ConfigurationDirectory), "*");
+                string[] files = Directory.GetFiles(NativePath.ToPathString(AppMode.DataFolder), "*");
 
                 for (int i = 0; i < files.Length; i++)
                 {

@@ -108,6 +108,53 @@ public class Category : IEquatable<Category>, IComparable<Category>
 
 	public virtual FileAttributeHelper.AccessFlags Attributes => m_Parent is null ? default : GetRealRoot().Attributes;
 
+	/// <summary>
+	/// The cluster size of the volume; a parentless node that does not override it gives the common 4096.
+	/// </summary>
+	public virtual uint ClusterSize => m_Parent is null ? 4096u : GetRealRoot().ClusterSize;
+
+	/// <summary>
+	/// Shared empty parentless node, the same as <see cref="Root" />.
+	/// </summary>
+	public static Category Empty => Root;
+
+	/// <summary>
+	/// The key of the volume the node is on: the name of its top node.
+	/// </summary>
+	public string Key => GetTopAncestor().Name;
+
+	/// <summary>
+	/// True below a symbolic link or below a "{braced}" link root.
+	/// </summary>
+	public bool IsLink => ContainsSymlink || ArchiveEntry.IsBracedName(GetTopAncestor().Name);
+
+	/// <summary>
+	/// The node the symbolic link above this node points to, or null when there is none.
+	/// </summary>
+	public Category LinkedPath => ContainsSymlink ? ResolvedTarget : null;
+
+	/// <summary>
+	/// True when one of the two folders is the other or lies below it.
+	/// </summary>
+	public static bool IsRelated(Category arg0, Category arg1)
+	{
+		return arg0 is not null && arg1 is not null && (arg0.SubPathEquals(arg1) || arg1.SubPathEquals(arg0));
+	}
+
+	public Category GetChild(string name)
+	{
+		return Child(name);
+	}
+
+	public string DescribeFlags()
+	{
+		var builder = StringBuilderPool.BuilderPool.Gets();
+		DriveInfoFormatter.AppendSystemFeatures(Attributes, builder);
+		var str = builder.ToString();
+		StringBuilderPool.BuilderPool.Returns(builder);
+		return str;
+	}
+
 	public Category(string name, Category parent)
 	{
 		m_Parent = parent;

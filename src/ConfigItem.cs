@@ -1,14 +1,15 @@
 interface ConfigItem
 {
   /// <summary>
-  /// Children and Group hold ValueKind values, not other ConfigItem instances.
+  /// AllowedKinds and Kind hold ValueKind values, not other ConfigItem instances.
   /// </summary>
-  ValueKind[] Children { get; }
-  ValueKind Group {get; set; }
+  ValueKind[] AllowedKinds { get; }
+  ValueKind Kind {get; set; }
+  object Value { get; set; }
   object Tag { get; set; }
   string Label { get; }
   bool IsActive { get; }
 
   bool Matches(ChangeEntry fileInfo);
-  void Reset();
+  void Clear();
 }

@@ -6,16 +6,16 @@ public class DownloadResult
     /// <summary>
     /// Gets the data
     /// </summary>
-    public byte[] Data2 { get; }
+    public byte[] Data { get; }
     /// <summary>
     /// Gets the filename if this was a file download.
     /// </summary>
-    public string Filename { get; }
+    public string FileName { get; }
 
     public DownloadResult(byte[] data, string filename)
     {
-        Data2 = data;
-        Filename = filename;
+        Data = data;
+        FileName = filename;
     }
 
     private DownloadResult()
@@ -24,12 +24,12 @@ public class DownloadResult
 
     public override string ToString()
     {
-        // The ?. keeps this working for Empty, whose Data2 is null; the size then prints blank.
-        return $"Data  size: {Data2?.Length}, {nameof(Filename)}: {Filename}";
+        // The ?. keeps this working for Empty, whose Data is null; the size then prints blank.
+        return $"Data  size: {Data?.Length}, {nameof(FileName)}: {FileName}";
     }
 
     /// <summary>
-    /// Shared instance with null Data2 and Filename.
+    /// Shared instance with null Data and FileName.
     /// </summary>
     public static readonly DownloadResult Empty = new DownloadResult();
 }

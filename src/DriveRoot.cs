@@ -22,6 +22,8 @@ public sealed class DriveRoot : Category
 
 	public override uint MaxFileNameLength => m_ClusterSize;
 
+	public override uint ClusterSize => m_ClusterSize;
+
 	/// <summary>
 	/// 卷标签
 	/// </summary>

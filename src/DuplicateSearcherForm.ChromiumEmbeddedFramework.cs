@@ -10,7 +10,7 @@ internal sealed class ImageRegionState : LogEntry
     {
         get
         {
-            return Source as EntryGroup;
+            return Item as EntryGroup;
         }
     }
 
@@ -54,7 +54,7 @@ internal sealed class TextRegionState : LogEntry
     {
         get
         {
-            return Source as ChangeEntry;
+            return Item as ChangeEntry;
         }
     }
     public Rectangle PrimaryBounds

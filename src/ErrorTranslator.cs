@@ -92,10 +92,10 @@ internal sealed class ErrorTranslator : Form, ILocalizable
         }
     }
 
-    public void CollectTranslations(TranslationContext assembler)
+    public void ExportControlTexts(TranslationContext assembler)
     {
         foreach (var c in GetLocalizableControls())
-            assembler.SetValue(c.Tag as string, c.Text);
+            assembler.AddText(c.Tag as string, c.Text);
     }
 
     #endregion

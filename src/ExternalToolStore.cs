@@ -20,6 +20,14 @@ internal sealed class ExternalToolStore
         }
     }
 
+    public List<ExternalTool> oak
+    {
+        get => Tools;
+        set => Tools = value;
+    }
+
+    public void hnh() => Save();
+
     public void Save()
     {
         List<object> list = new List<object>();
@@ -47,7 +55,7 @@ internal sealed class ExternalToolStore
             list.Add(value);
         }
         string contents = JsonSerializer.Serialize(list);
-        NativePath configDir = AppMode.ConfigDirectory;
+        NativePath configDir = AppMode.DataFolder;
         if (AppMode.IsPortable())
         {
             configDir = AppLocations.PortableConfigDirectory;
@@ -67,10 +75,10 @@ internal sealed class ExternalToolStore
     {
         try
         {
-            string path = Path.Combine(NativePath.GetPath(AppMode.ConfigDirectory), StringTable.Get(1736));
+            string path = Path.Combine(NativePath.GetPath(AppMode.DataFolder), StringTable.Get(1736));
             if (AppMode.IsPortable())
             {
-                path = AppLocations.GetPortablePath(StringTable.Get(1736), false);
+                path = AppLocations.FindExecutable(StringTable.Get(1736), false);
             }
             if (File.Exists(path))
             {

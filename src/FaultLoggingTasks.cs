@@ -12,9 +12,9 @@ public static class FaultLoggingTasks
             ErrorLogger.Log(aggregate, StringTable.Get(1829));
             foreach (Exception inner in aggregate.InnerExceptions)
             {
-                try { MainForm.Instance?.ShowError(inner.Message); }
+                try { MainForm.Instance?.ReportError(inner.Message); }
                 catch (Exception ex) { ErrorLogger.Log(ex, StringTable.Get(1829)); }
             }
         }
-    }, CancellationToken.None, TaskContinuationOptions.OnlyOnFaulted, TaskScheduler.FromCurrentSynchronizationContext());
+    }, CancellationToken.None, TaskContinuationOptions.OnlyOnFaulted, SynchronizationContext.Current != null ? TaskScheduler.FromCurrentSynchronizationContext() : TaskScheduler.Default);
 }

@@ -110,7 +110,7 @@ public sealed class FileComparer
         }
         if (fileContext.IsExtended)
         {
-            if (!FileCleaner.Exists(fileContext.ExtendedName))
+            if (!FileCleaner.FileExists(fileContext.ExtendedName))
             {
                 return null;
             }
@@ -181,7 +181,7 @@ public sealed class FileComparer
         // match.
         if (second.WritePriority.HasValue && first.WritePriority.HasValue)
         {
-            if (!FileHash.AreEqual(first.WritePriority, second.WritePriority))
+            if (!FileHash.Equals(first.WritePriority, second.WritePriority))
             {
                 _scanStatistics.HashesNotEqualsHits.Increment();
                 return CompareResult.ComparisonFailure;
@@ -202,7 +202,7 @@ public sealed class FileComparer
         // prove a match.
         if (second.ReadPriority.HasValue && first.ReadPriority.HasValue)
         {
-            if (!FileHash.AreEqual(first.ReadPriority, second.ReadPriority))
+            if (!FileHash.Equals(first.ReadPriority, second.ReadPriority))
             {
                 _scanStatistics.HashesNotEqualsHits.Increment();
                 return CompareResult.ComparisonFailure;
@@ -470,7 +470,7 @@ public sealed class FileComparer
                 CoreExtensions.SeekTo(secondStream, 0L);
             }
             // Record.Length is used because Stream.Length throws on non-seekable streams.
-            CompareResult result = CompareFilesByLeastToMostIO(first, second, first.Record.Length);
+            CompareResult result = CompareFilesByLeastToMostIO(first, second, first.Record.Size);
             _scanStatistics.FileComparisonCount.Increment();
             if (result.IsEqual())
             {
@@ -527,8 +527,8 @@ public sealed class FileComparer
             {
                 return CompareResult.ComparisonFailure;
             }
-            long firstLength = firstState.Length;
-            long secondLength = secondState.Length;
+            long firstLength = firstState.GetTagLength();
+            long secondLength = secondState.GetTagLength();
             if (firstLength - secondLength != 0L)
             {
                 return CompareResult.ComparisonFailure;
@@ -544,8 +544,8 @@ public sealed class FileComparer
             {
                 // Each section is read from its state's Offset for Length bytes, so the comparison
                 // covers that range only.
-                firstSection = new SectionStream(OpenStream(first, FOUR_KIB), firstState.Offset, firstLength, false);
-                secondSection = new SectionStream(OpenStream(second, FOUR_KIB), secondState.Offset, secondLength, false);
+                firstSection = new SectionStream(OpenStream(first, FOUR_KIB), firstState.TagStart, firstLength, false);
+                secondSection = new SectionStream(OpenStream(second, FOUR_KIB), secondState.TagStart, secondLength, false);
             }
             catch (Exception exception)
             {
@@ -579,8 +579,8 @@ public sealed class FileComparer
         {
             return CompareResult.ComparisonFailure;
         }
-        long firstLength = firstState.Length;
-        long secondLength = secondState.Length;
+        long firstLength = firstState.GetTagLength();
+        long secondLength = secondState.GetTagLength();
         if (firstLength - secondLength != 0L)
         {
             return CompareResult.ComparisonFailure;
@@ -590,8 +590,8 @@ public sealed class FileComparer
         try
         {
             // Extended sources are opened with a 16 MiB buffer instead of 4 KiB.
-            firstSection = new SectionStream(OpenStream(first, 16 * 1024 * 1024), firstState.Offset, firstLength, false);
-            secondSection = new SectionStream(OpenStream(second, 16 * 1024 * 1024), secondState.Offset, secondLength, false);
+            firstSection = new SectionStream(OpenStream(first, 16 * 1024 * 1024), firstState.TagStart, firstLength, false);
+            secondSection = new SectionStream(OpenStream(second, 16 * 1024 * 1024), secondState.TagStart, secondLength, false);
         }
         catch (Exception exception)
         {
@@ -838,14 +838,14 @@ public sealed class FileComparer
                 StartFullHash(bytesRemaining == 0 & storeCompareHash, compareFMD, _bufferB, commonByteCount, ref hashWrapper);
                 return CompareResult.ComparisonFailure;
             }
+            // The hash is seeded with the first block and then given the second chunk. Later
+            // chunks are appended in the loop, except the final one, which the finally block
+            // appends, so a matching file gets its full hash too.
+            StartFullHash(storeCompareHash, compareFMD, _bufferB, commonByteCount, ref hashWrapper);
             if (bytesRemaining == 0)
             {
-                fullHashHandled = true;
                 return CompareResult.Match;
             }
-            // The hash is seeded with the first block and then given the second chunk. Later
-            // chunks are appended in the loop, except the final one.
-            StartFullHash(storeCompareHash, compareFMD, _bufferB, commonByteCount, ref hashWrapper);
             UpdateHash(rentedBufferB, bytesRead, hashWrapper);
             chunkSize = FOUR_MIB;
             while (bytesRemaining > 0)
@@ -901,7 +901,6 @@ public sealed class FileComparer
                     _scanThreadInterface?.SetThreadIndent((int)(totalPositionRead * percentModifier));
                 }
             }
-            fullHashHandled = true;
             return CompareResult.Match;
         }
         catch (Exception exception)
@@ -1050,7 +1049,7 @@ public sealed class FileComparer
         }
         int currentThreadId = Thread.CurrentThread.ManagedThreadId;
         ErrorLogger.TraceFormat(StringTable.Get(1270), currentThreadId, hashFMD, compareFMD);
-        string sizeText = FileSizeFormatter.FormatByteSize(hashFMD.Record.Length);
+        string sizeText = FileSizeFormatter.FormatByteSize(hashFMD.Record.Size);
         _scanThreadInterface?.AddFormatted(Labels.SampledComparison, hashFMD.Hash, compareFMD.Hash, sizeText, null);
         CurrentFileName = null;
         // Fewer than four spacings are widened to a quarter of the file minus 4 KiB, with a 4 MiB
@@ -1118,7 +1117,7 @@ public sealed class FileComparer
                     PopulateHeaderAndSignature(compareFMD, bufferRef, bytesReadHash, byteCount);
                     if (hashFMD.ReadPriority.HasValue && compareFMD.ReadPriority.HasValue)
                     {
-                        bPass = FileHash.AreEqual(hashFMD.ReadPriority, compareFMD.ReadPriority);
+                        bPass = FileHash.Equals(hashFMD.ReadPriority, compareFMD.ReadPriority);
                     }
                 }
                 if (!bPass || !BlocksMatch(bufferHash, bufferRef, bytesReadHash))
@@ -1297,12 +1296,12 @@ public sealed class FileComparer
             using var hash = new HashComputer(hashAlg);
             // The stream is opened into a temporary context, which is disposed when the method
             // returns.
-            using var fileContext = new FileContext(hashState.Owner);
-            var section = new SectionStream(OpenStream(fileContext, FOUR_KIB), hashState.Offset, hashState.Length, false);
+            using var fileContext = new FileContext(hashState.Source);
+            var section = new SectionStream(OpenStream(fileContext, FOUR_KIB), hashState.TagStart, hashState.GetTagLength(), false);
             IoMeter meter = IoMeter.StartNew();
             FileHash value = FileHash.Create(hash.HashStream(section));
             _scanStatistics.OpenTimer.Add(meter.ElapsedTicks);
-            _scanStatistics.BytesHashed.Add(hashState.Length);
+            _scanStatistics.BytesHashed.Add(hashState.GetTagLength());
             return value;
         }
         catch (Exception exception)
@@ -1356,7 +1355,7 @@ public sealed class FileComparer
         string str = $"{vectorStatus}{StringTable.Get(1035)}{StringTable.Get(976)}{StringTable.Get(1035)}{scalarSpeedTestValue}{StringTable.Get(1276)}"
             + $"{StringTable.Get(978)}{StringTable.Get(1035)}{vectorSpeedTestValue}{StringTable.Get(1277)}"
             + $"{StringTable.Get(1278)}{num},{num2}{StringTable.Get(1279)}{StringTable.Get(1280)}{_isVectorSupported}.";
-        ErrorLogger.Log.Info(str);
+        ErrorLogger.Logger.Info(str);
         // With misaligned arrays, new ones are tried up to 10 times each. The second run is only
         // logged and does not change _isVectorSupported.
         if (!isAligned)
@@ -1396,11 +1395,11 @@ public sealed class FileComparer
                 string scalarText = $"{StringTable.Get(976)}{StringTable.Get(1035)}{scalarSpeedTestValue.ToString(StringTable.Get(1282))}{StringTable.Get(1276)}";
                 string vectorText = $"{StringTable.Get(978)}{StringTable.Get(1035)}{vectorSpeedTestValue.ToString(StringTable.Get(1282))}{StringTable.Get(1277)}";
                 str = header + scalarText + vectorText + $"{StringTable.Get(1278)}{num},{num2}{StringTable.Get(1283)}";
-                ErrorLogger.Log.Info(str);
+                ErrorLogger.Logger.Info(str);
             }
         }
         byte[] bytes = new byte[65536];
-        Random.Shared.NextBytes(bytes);
+        new Random().NextBytes(bytes);
         TestXXHashingSpeed(bytes);
         TestShaHashingSpeed(bytes);
         _benchmarksDone = true;
@@ -1447,7 +1446,7 @@ public sealed class FileComparer
         }
 
         string str = $"{StringTable.Get(1284)}{sha1Speed}{StringTable.Get(1285)}{sha256Speed}{StringTable.Get(1286)}{PreferSha256}";
-        ErrorLogger.Log.Info(str);
+        ErrorLogger.Logger.Info(str);
     }
 
     private static void TestXXHashingSpeed(byte[] bytes)
@@ -1494,6 +1493,6 @@ public sealed class FileComparer
         double hash32Time = xxHash32Speed2.ElapsedMilliseconds;
         double hash128Time = xxHash128Speed.ElapsedMilliseconds;
         string str = $"{StringTable.Get(1287)}{hash128Time}{StringTable.Get(1288)}{hash64Time}{StringTable.Get(1289)}{hash32Time}{StringTable.Get(1290)}";
-        ErrorLogger.Log.Info(str);
+        ErrorLogger.Logger.Info(str);
     }
 }

@@ -26,7 +26,7 @@ public sealed class FileContext : IDisposable
     public FileContext(ChangeEntry file)
     {
         record = file;
-        Category = file.npi;
+        Category = file.Identity;
     }
 
     public FileIdentity Category
@@ -46,7 +46,7 @@ public sealed class FileContext : IDisposable
     public ChangeEntry Record => record;
 
 
-    public long Size => Record.nof;
+    public long Size => Record.Size;
 
 
     public FileHash ReadPriority
@@ -63,25 +63,25 @@ public sealed class FileContext : IDisposable
     }
 
 
-    public uint Checksum => Record.noh;
+    public uint Checksum => Record.EntryId;
 
 
     /// <summary>
     /// Built on first use and kept until CloseStream clears it.
     /// </summary>
-    public string Hash => hash ?? (hash = NativePath.bru(Record.nod));
+    public string Hash => hash ?? (hash = NativePath.ToPathString(Record.NativeFullPath));
 
 
-    public string Extension => Record.nob.nse;
+    public string Extension => Record.Extension;
 
 
-    public bool IsExtended => Record.npc;
+    public bool IsExtended => Record.HasInternalStream;
 
 
-    public bool IsHidden => Record.now;
+    public bool IsHidden => Record.IsSymlink;
 
 
-    public bool IsFlagged => Record.nnz.nsf;
+    public bool IsFlagged => Record.IsFlagged;
 
 
     public bool IsPinned
@@ -91,11 +91,11 @@ public sealed class FileContext : IDisposable
     }
 
 
-    public string ExtendedName => IsExtended ? ((RenameEntry)Record).npm : string.Empty;
+    public string ExtendedName => IsExtended ? ((RenameEntry)Record).BasePath : string.Empty;
 
 
     public string FullName =>
-        IsExtended ? ((RenameEntry)Record).npo + Record.nnw : string.Empty;
+        IsExtended ? ((RenameEntry)Record).PathPrefix + Record.EntryName : string.Empty;
 
 
     public Stream Stream
@@ -174,7 +174,7 @@ public sealed class FileContext : IDisposable
 
     public override string ToString()
     {
-        return StringUtil.gbl(Record);
+        return StringUtil.ToText(Record);
     }
 
 
@@ -187,15 +187,15 @@ public sealed class FileContext : IDisposable
         FileContext first,
         FileContext second)
     {
-        var x = first.Record.noj;
-        var y = second.Record.noj;
+        var x = first.Record.GroupNumber;
+        var y = second.Record.GroupNumber;
 
 
         if (x != y) return y - x;
 
 
-        var i = first.Record.noi;
-        var j = second.Record.noi;
+        var i = first.Record.HashGroup;
+        var j = second.Record.HashGroup;
 
 
         if (i != j) return j - i;

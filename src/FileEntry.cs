@@ -22,6 +22,11 @@ public sealed class FileEntry : ChangeEntry
   private const int HashableFlag = 0x8;
   private const int MarkedFlag = 0x10;
   private const int FlagMask = 0x1F;
+  private const int SuspendedFlag = 0x20;
+  private const int FlaggedFlag = 0x40;
+  private const int PinnedFlag = 0x80;
+  private const int HighlightedFlag = 0x100;
+  private const int SelectedFlag = 0x200;
   private const int PendingFlag = 0x8000000;
   private const int ReadyFlag = 0x10000000;
   private const int QueuedFlag = 0x20000000;
@@ -35,12 +40,17 @@ public sealed class FileEntry : ChangeEntry
   private int depth;
   private IHashState hashState;
   private int flags = UnsetFlags;
+  private int groupNumber;
+  private int priority;
+  private int copyCount = -1;
+  private string[] linkageList;
+  private TagLib.Tag metadata;
 
   public FileEntry() : this(string.Empty, Category.Empty, 0)
   {
   }
 
-  public FileEntry(BatchItem file) : this(file.Name, file.Directory, file.Size)
+  public FileEntry(BatchItem file) : this(file.Name, file.Parent, file.Size)
   {
     if (file.IsSymlink)
       IsSymlink = file.IsSymlink;
@@ -65,7 +75,7 @@ public sealed class FileEntry : ChangeEntry
   /// <summary>Gets or sets the file name and full path.</summary>
   public string FilePath
   {
-    get => PathInfo.FullPath;
+    get => PathInfo.ToString();
     set
     {
       if (value != FilePath)
@@ -76,12 +86,12 @@ public sealed class FileEntry : ChangeEntry
   /// <summary>
   ///   Gets the file name without extension.
   /// </summary>
-  public string BaseName => Path.GetFileNameWithoutExtension(StringUtil.CleanPath(FilePath));
+  public string BaseName => System.IO.Path.GetFileNameWithoutExtension(StringUtil.CleanPath(FilePath));
 
   /// <summary>
   ///   Gets the file extension in lower case.
   /// </summary>
-  public string Extension => Path.GetExtension(StringUtil.CleanPath(FilePath)).ToLower();
+  public string Extension => System.IO.Path.GetExtension(StringUtil.CleanPath(FilePath)).ToLower();
 
 
   /// <summary>Gets or sets the parent directory.</summary>
@@ -90,12 +100,12 @@ public sealed class FileEntry : ChangeEntry
     get => PathInfo.Parent ?? Category.Empty;
     set
     {
-      if (!ParentDirectory.IsSame(value))
+      if (!ParentDirectory.IsSameAs(value))
         PathInfo = value.GetChild(FilePath);
     }
   }
 
-  public Category ParentRoot => ParentDirectory.Root;
+  public Category ParentRoot => ParentDirectory.GetTopAncestor();
 
   public Category PathInfo
   {
@@ -103,7 +113,7 @@ public sealed class FileEntry : ChangeEntry
     set => pathInfo = value;
   }
 
-  public Category PathRoot => PathInfo.Root;
+  public Category PathRoot => PathInfo.GetTopAncestor();
 
   public NativePath NativeFullPath => NativePath.FromString(PathInfo.ToString());
 
@@ -122,7 +132,7 @@ public sealed class FileEntry : ChangeEntry
     {
       if (!IsSymlink)
         return Size;
-      var path = SymlinkTarget;
+      var path = TargetPath;
       if (FileCleaner.FileExists(path))
         return FileAttributeHelper.GetFileSize(path, out var _, out var _);
 
@@ -158,7 +168,7 @@ public sealed class FileEntry : ChangeEntry
   /// <summary>Gets the number of links of this physical file.</summary>
   public int LinkCount => Info.LinkCount;
 
-  public string SymlinkTarget
+  public string TargetPath
   {
     get
     {
@@ -313,6 +323,285 @@ public sealed class FileEntry : ChangeEntry
 
   public bool HasHashState => HashState != null;
 
+  public string FullPathWithEndSeparator => PathInfo.ToDirectoryString();
+
+  /// <summary>The media type found in the file's tags; empty when it was not read.</summary>
+  public string Description => HashState?.MimeType ?? string.Empty;
+
+  /// <summary>The text of the content hash; empty while the file has none.</summary>
+  public string Hash => Group.HasValue ? Group.ToString() : string.Empty;
+
+  /// <summary>The paths of the other hard links of the file, once the search found them.</summary>
+  public string[] LinkageList
+  {
+    get => linkageList;
+    set => linkageList = value;
+  }
+
+  /// <summary>The number of copies of the file; -1 while it is not known.</summary>
+  public int CopyCount
+  {
+    get => copyCount;
+    set => copyCount = value;
+  }
+
+  /// <summary>The tags of the file, once they were read.</summary>
+  public TagLib.Tag Metadata
+  {
+    get => metadata;
+    set => metadata = value;
+  }
+
+  /// <summary>False when the size was capped because the file outgrew the capped record.</summary>
+  public bool IsSizeExact => !(Info is CappedFileInfo) || Size < uint.MaxValue;
+
+  public bool IsHashed => Group.HasValue;
+
+  public bool IsSelected
+  {
+    get => (flags & SelectedFlag) != 0;
+    set => flags = flags & ~SelectedFlag | (value ? SelectedFlag : 0);
+  }
+
+  public string Name => PathInfo.Name;
+
+  public string EntryName
+  {
+    get => PathInfo.Name;
+    set => PathInfo = ParentDirectory.GetChild(value);
+  }
+
+  public string Label => Name;
+
+  public string DisplayName => ToString();
+
+  public string LinkTarget => TargetPath;
+
+  public NativePath Path => NativeFullPath;
+
+  public NativePath ShortPath => NativeFullPath;
+
+  public NativePath RelativePath => NativePath.FromString(PathInfo.ToString().Substring(Math.Min(PathRoot.ToString().Length, PathInfo.ToString().Length)));
+
+  public Category Category => ParentDirectory;
+
+  public Category SourceDirectory => ParentDirectory;
+
+  public Category TargetDirectory => ParentDirectory.ResolvedTarget;
+
+  public Category Container => PathRoot;
+
+  public Category AbsolutePath => PathInfo;
+
+  public Category LinkTargetItem => PathInfo.ResolvedTarget;
+
+  public long ValidLength
+  {
+    get => Size;
+    set => Size = value;
+  }
+
+  public long TotalLength => Size;
+
+  public long PathId => SizeOnDisk;
+
+  public uint Flags
+  {
+    get => (uint) FlagBits;
+    set => ApplyFlags((int) value);
+  }
+
+  public int Priority
+  {
+    get => priority;
+    set => priority = value;
+  }
+
+  public int Revision => 0;
+
+  public uint EntryId => UniqueId;
+
+  public int GroupNumber
+  {
+    get => groupNumber;
+    set => groupNumber = value;
+  }
+
+  public uint GroupId => (uint) groupNumber;
+
+  public int NameWidth => Name.Length;
+
+  public bool IsChecked
+  {
+    get => IsMarked;
+    set => IsMarked = value;
+  }
+
+  public bool IsSuspended
+  {
+    get => (flags & SuspendedFlag) != 0;
+    set => flags = flags & ~SuspendedFlag | (value ? SuspendedFlag : 0);
+  }
+
+  public bool IsFlagged
+  {
+    get => (flags & FlaggedFlag) != 0;
+    set => flags = flags & ~FlaggedFlag | (value ? FlaggedFlag : 0);
+  }
+
+  public bool IsPinned
+  {
+    get => (flags & PinnedFlag) != 0;
+    set => flags = flags & ~PinnedFlag | (value ? PinnedFlag : 0);
+  }
+
+  public bool IsHighlighted
+  {
+    get => (flags & HighlightedFlag) != 0;
+    set => flags = flags & ~HighlightedFlag | (value ? HighlightedFlag : 0);
+  }
+
+  public bool IsGroupRootRow => Depth == 0;
+
+  public bool IsMultipleHardLink => LinkCount > 1;
+
+  public bool HasChildren => false;
+
+  public bool IsFile => !IsDirectory;
+
+  public bool HasInternalStream => false;
+
+  public bool IsEncrypted
+  {
+    get => HasAttribute(FileAttributes.Encrypted);
+    set => SetAttribute(FileAttributes.Encrypted, value);
+  }
+
+  public bool IsCompressed
+  {
+    get => HasAttribute(FileAttributes.Compressed);
+    set => SetAttribute(FileAttributes.Compressed, value);
+  }
+
+  public bool IsDirectory
+  {
+    get => HasAttribute(FileAttributes.Directory);
+    set => SetAttribute(FileAttributes.Directory, value);
+  }
+
+  public bool IsLoaded
+  {
+    get => Info.Attributes != (FileAttributes) int.MinValue;
+    set
+    {
+      if (!value)
+        Info.Attributes = (FileAttributes) int.MinValue;
+    }
+  }
+
+  public bool IsReadOnly
+  {
+    get => HasAttribute(FileAttributes.ReadOnly);
+    set => SetAttribute(FileAttributes.ReadOnly, value);
+  }
+
+  public bool IsSystem
+  {
+    get => HasAttribute(FileAttributes.System);
+    set => SetAttribute(FileAttributes.System, value);
+  }
+
+  public bool IsHidden
+  {
+    get => HasAttribute(FileAttributes.Hidden);
+    set => SetAttribute(FileAttributes.Hidden, value);
+  }
+
+  public bool IsSealed
+  {
+    get => IsReady;
+    set => IsReady = value;
+  }
+
+  public bool IsModified
+  {
+    get => IsPending;
+    set => IsPending = value;
+  }
+
+  public bool Exists
+  {
+    get => ExistsOnDisk;
+    set => IsDirty = !value;
+  }
+
+  public bool IsDeleted => !ExistsOnDisk;
+
+  public bool IsVirtual => IsPlaceholder;
+
+  private bool HasAttribute(FileAttributes attribute)
+  {
+    return Info.Attributes != (FileAttributes) int.MinValue && (Info.Attributes & attribute) != 0;
+  }
+
+  private void SetAttribute(FileAttributes attribute, bool value)
+  {
+    var attributes = Info.Attributes == (FileAttributes) int.MinValue ? 0 : Info.Attributes;
+    Info.Attributes = value ? attributes | attribute : attributes & ~attribute;
+  }
+
+  public bool IsSameContentAs(ChangeEntry other)
+  {
+    return other != null && Group.HasValue && Group == other.Group;
+  }
+
+  public bool IsExcluded => !IsIncluded;
+
+  public bool IsSameGroup(ChangeEntry other)
+  {
+    return other != null && other.GroupId == GroupId;
+  }
+
+  public bool IsSameLinkAs(ChangeEntry other)
+  {
+    return other != null && (SharesInode(other) || HasSameSymlinkTarget(other));
+  }
+
+  public bool IsParentOf(ChangeEntry other)
+  {
+    return other != null && other.ParentDirectory.Equals(PathInfo);
+  }
+
+  public bool IsChildOf(ChangeEntry other)
+  {
+    return other != null && ParentDirectory.Equals(other.AbsolutePath);
+  }
+
+  public bool CanMoveTo(ChangeEntry other)
+  {
+    return other != null && ParentRoot.Equals(other.ParentRoot);
+  }
+
+  public bool CanCopyTo(ChangeEntry other)
+  {
+    return other != null && !ReferenceEquals(this, other);
+  }
+
+  public uint GetEntryId()
+  {
+    return UniqueId;
+  }
+
+  public void Release()
+  {
+    hashState = null;
+  }
+
+  public void Attach(ChangeEntry other)
+  {
+    CopyStateFrom(other);
+  }
+
   public static uint NextUniqueId()
   {
     return (uint) Interlocked.Increment(ref uniqueIdCounter);
@@ -325,7 +614,7 @@ public sealed class FileEntry : ChangeEntry
 
   public override string ToString()
   {
-    return !IsSymlink ? NativePath.ToPathString(NativeFullPath) : $"{NativeFullPath} [symlink-to '{SymlinkTarget}']";
+    return !IsSymlink ? NativePath.ToPathString(NativeFullPath) : $"{NativeFullPath} [symlink-to '{TargetPath}']";
   }
 
   /// <summary>
@@ -359,11 +648,11 @@ public sealed class FileEntry : ChangeEntry
 
   public void LoadInfo(bool forceRefresh, SafeFileHandle handle)
   {
-    var meter = IoMeter.Start();
+    var meter = IoMeter.StartNew();
     try
     {
       Info.Load(this, forceRefresh, handle);
-      Interlocked.Add(ref totalBytesWritten, meter.Bytes);
+      Interlocked.Add(ref totalBytesWritten, meter.Stop());
     }
     catch (Exception)
     {
@@ -396,7 +685,7 @@ public sealed class FileEntry : ChangeEntry
   {
     if (IsSymlink &&
         other?.InodeNumber == InodeNumber)
-      return NativePath.Compare(NativePath.FromString(SymlinkTarget), other.NativeFullPath) == 0;
+      return NativePath.Compare(NativePath.FromString(TargetPath), other.NativeFullPath) == 0;
 
     return false;
   }
@@ -469,7 +758,7 @@ public sealed class FileEntry : ChangeEntry
     {
       var otherEntry = other as FileEntry;
       if (otherEntry != null &&
-          FileIdentity.AreEqual(other.Identity, identity))
+          FileIdentity.Equal(other.Identity, identity))
       {
         otherEntry.GetInfoNumber();
         Info = otherEntry.Info;

@@ -66,7 +66,6 @@ public readonly struct FileHash : IEquatable<FileHash>
 		return bytes[3] << 24 | bytes[2] << 16 | bytes[1] << 8 | bytes[0];
 	}
 
-	[MethodImpl(MethodImplOptions.AggressiveOptimization)]
 	private static bool BytesEqual(byte[] arg0, byte[] arg1)
 	{
 		if (arg0 == arg1) return true;

@@ -17,7 +17,6 @@ public static class HashComparers
 		}
 	}
 
-	[MethodImpl(MethodImplOptions.AggressiveOptimization)]
 	public static unsafe int CompareBytes(byte[] arg0, byte[] arg1, int arg2)
 	{
 		fixed (byte* left = arg0, right = arg1)
@@ -51,7 +50,6 @@ public static class HashComparers
 		};
 	}
 
-	[MethodImpl(MethodImplOptions.AggressiveOptimization)]
 	public static bool PrefixEquals(byte[] arg0, byte[] arg1)
 	{
 		for (var i = 0; i < arg0.Length && i < arg1.Length; i++)
@@ -104,7 +102,6 @@ public static class HashComparers
 		}
 	}
 
-	[MethodImpl(MethodImplOptions.AggressiveOptimization)]
 	public static bool Equals16Span(byte[] arg0, byte[] arg1)
 	{
 		var left = MemoryMarshal.Cast<byte, ulong>(arg0.AsSpan());
@@ -112,7 +109,6 @@ public static class HashComparers
 		return left[1] == right[1] && left[0] == right[0];
 	}
 
-	[MethodImpl(MethodImplOptions.AggressiveOptimization)]
 	public static bool Equals20Span(byte[] arg0, byte[] arg1)
 	{
 		var leftBytes = arg0.AsSpan();
@@ -126,7 +122,6 @@ public static class HashComparers
 		return leftWords[1] == rightWords[1] && leftWords[0] == rightWords[0];
 	}
 
-	[MethodImpl(MethodImplOptions.AggressiveOptimization)]
 	public static bool Equals32Span(byte[] arg0, byte[] arg1)
 	{
 		var left = MemoryMarshal.Cast<byte, ulong>(arg0.AsSpan());
@@ -163,13 +158,11 @@ public static class HashComparers
 		return arg0.AsSpan().SequenceEqual(arg1.AsSpan());
 	}
 
-	[MethodImpl(MethodImplOptions.AggressiveOptimization)]
 	public static bool SpanEqualsLength(byte[] arg0, byte[] arg1, int arg2)
 	{
 		return arg0.AsSpan(0, arg2).SequenceEqual(arg1.AsSpan(0, arg2));
 	}
 
-	[MethodImpl(MethodImplOptions.AggressiveOptimization)]
 	public static unsafe int FindFirstDifference(byte[] arg0, byte[] arg1, int arg2)
 	{
 		fixed (byte* left = arg0, right = arg1)

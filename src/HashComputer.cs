@@ -69,11 +69,11 @@ public class HashComputer : IDisposable
 		if (Algorithm == HashAlg.SHA256)
 		{
 			// One-shot static hashing leaves any data pending from Append untouched.
-			return SHA256.HashData(buffer.AsSpan().Slice(offset, count));
+			using (var sha256 = SHA256.Create()) return sha256.ComputeHash(buffer, offset, count);
 		}
 		if (Algorithm == HashAlg.SHA1)
 		{
-			return SHA1.HashData(buffer.AsSpan().Slice(offset, count));
+			using (var sha1 = SHA1.Create()) return sha1.ComputeHash(buffer, offset, count);
 		}
 		if (cryptoHash is not null)
 		{

@@ -20,7 +20,7 @@ internal sealed partial class HeaderTranslator : Form, ILocalizable {
 	public HeaderTranslator() {
 		InitializeComponent();
 		if(Localizer.CustomTranslations != null) {
-			ApplyTexts(Localizer.CustomTranslations);
+			ApplyTranslations(Localizer.CustomTranslations);
 		}
 
 		//create form-specific dictionary
@@ -61,20 +61,20 @@ internal sealed partial class HeaderTranslator : Form, ILocalizable {
 
 	#region public methods
 
-	public void ApplyTexts(Dictionary<string, string> vars) {
+	public void ApplyTranslations(Dictionary<string, string> vars) {
 		foreach(var c in ControlsToLocalize) {
 			// The Tag is the translation key. An empty result keeps the designer caption.
 			var s = Localizer.TranslateWith(vars, c.Tag as string, null, null);
 			if(s.IsPresent()) {
-				c.Text = OptionalText.Value(s);
+				c.Text = OptionalText.GetValue(s);
 			}
 		}
 	}
 
-	public void SaveTexts(TranslationContext ini) {
+	public void ExportControlTexts(TranslationContext ini) {
 		foreach(var c in ControlsToLocalize) {
 			// Writes the current captions, which include any translations already applied.
-			ini.AddConfig(c.Tag as string, c.Text);
+			ini.AddText(c.Tag as string, c.Text);
 		}
 	}
 
@@ -171,7 +171,7 @@ internal sealed partial class HeaderTranslator : Form, ILocalizable {
 		//select/deselect all boxes
 		flpStatus.Controls.OfType<CheckBox>().
 			Where(c => c.Enabled).
-			ForEach(i => i.Checked = selectAll);
+			ForEach(i => i.Checked = selectAll || !i.Checked);
 	}
 
 	/// <summary>
@@ -197,7 +197,8 @@ internal sealed partial class HeaderTranslator : Form, ILocalizable {
 	}
 
 	void BtnSaveAs_Click(object sender, EventArgs e) {
-		svfdMain.FileName = string.Format(CultureInfo.CurrentCulture, "DuplSearchNet_{0}", DateTime.Now);
+		// The time is written without '/' and ':', which a file name cannot hold.
+		svfdMain.FileName = string.Format(CultureInfo.CurrentCulture, "DuplSearchNet_{0:yyyy-MM-dd_HH-mm-ss}", DateTime.Now);
 
 		if(svfdMain.ShowDialog() == DialogResult.OK) {
 			try {

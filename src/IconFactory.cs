@@ -74,6 +74,11 @@ internal static class IconFactory
 			FileAttributeHelper.SHGetFileInfo(file, 0u, ref sfi, SHGFI_USEFILEATTRIBUTES | SHGFI_ICON | SHGFI_SMALLICON | SHGFI_TYPENAME);
 
 			imageListIdx = sfi.iIcon;
+			// Without a shell (Mono) there is no icon, and a zero handle cannot make one.
+			if (sfi.hIcon == IntPtr.Zero)
+			{
+				return null;
+			}
 
 			// Cloned because the original handle is destroyed in finally.
 			return (Icon)Icon.FromHandle(sfi.hIcon).Clone();
@@ -103,6 +108,11 @@ internal static class IconFactory
 		{
 			Marshal.GetLastWin32Error();
 			iconIndex = 0;
+			// DefaultFolderIcon itself comes through here; failing inside it must not ask it again.
+			if (System.Threading.Monitor.IsEntered(m_Lock))
+			{
+				return null;
+			}
 			// Failures share key 0. Whatever DefaultFolderIcon returns, including null, stays
 			// cached there.
 			return sm_IconCache.GetOrAdd(iconIndex, static index =>

@@ -9,17 +9,17 @@ public static class ItemFinderExtensions
 
 		if (socr == null) { return null; }
 
-		if (socr.npl == true)
+		if (socr.IsFlagged == true)
 		{
-			song = aljs.FirstOrDefault((ix) => ix.nqv == socr.noj);
+			song = aljs.FirstOrDefault((ix) => ix.GroupNumber == socr.GroupNumber);
 		}
 
 		if (song != null) { return song; }
 
-		song = aljs.FirstOrDefault((ix) => ix.nqu == socr.noi);
+		song = aljs.FirstOrDefault((ix) => ix.HashGroup == socr.HashGroup);
 		if (song != null) { return song; }
 
-		song = aljs.FirstOrDefault((ix) => ix.ggi(socr) >= 0);
+		song = aljs.FirstOrDefault((ix) => ix.IndexOf(socr) >= 0);
 		return song;
 	}
 }

@@ -53,7 +53,7 @@ public sealed class FullFileInfo : FileInfoRecord, IFileInfoLoader
     // Init
     sizeOnDisk = Size;
 
-    var clusterSize = full.ParentRoot.GetVolume().ClusterSize;
+    var clusterSize = full.ParentRoot.ClusterSize;
 
     var allocatedLength = !full.IsSymlink ? FileAttributeHelper.GetAllocatedSize(NativePath.ToPathString(full.NativeFullPath)) : new long?(0);
 
@@ -102,7 +102,7 @@ public static class EntryExtensions
   {
     if (entry is {IsPlaceholder: true} and ArchiveEntry archiveEntry)
     {
-      return archiveEntry.ArchivePath;
+      return archiveEntry.BasePath;
     }
 
     return string.Empty;

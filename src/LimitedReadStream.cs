@@ -42,7 +42,7 @@ internal sealed class LimitedReadStream : Stream
     }
     public override int Read(byte[] buffer, int offset, int count)
     {
-        int bytesRead = m_internalStream.ReadWhile(buffer, offset, count);
+        int bytesRead = m_internalStream.ReadFullyAt(buffer, offset, count);
         BytesRead += bytesRead;
         // Checked after the read, so the over-limit bytes are already in the buffer and counted
         // when it throws; reading exactly MaxReadBytes still succeeds.

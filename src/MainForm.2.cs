@@ -104,15 +104,15 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
 
     private IList<Control> GetLocalizableControls()
     {
-        return new Control[] { closeButton, historyTitleLabel };
+        return new Control[] { closeButton, editLabel };
     }
 
-    public void ExportTexts(TranslationContext context)
+    public void ExportControlTexts(TranslationContext context)
     {
-        foreach (var ti in new ToolStripDropDownItem[] { menuFile, menuFormat, exportAsCsv, detailsMenuGroup, detailsMenuNext, themeMenuItem, detailsSplitButton })
+        foreach (var ti in new ToolStripDropDownItem[] { fileMenu, optionsMenu, aboutMenu, selectMenu, unselectMenu, themeMenuItem, helpDropDown })
             ExportToolItemTexts(ti, context);
-        for (int i = 0, loopTo = secondaryToolStrip.Items.Count - 1; i <= loopTo; i++)
-            ExportToolItemTexts(secondaryToolStrip.Items[i], context);
+        for (int i = 0, loopTo = toolStrip.Items.Count - 1; i <= loopTo; i++)
+            ExportToolItemTexts(toolStrip.Items[i], context);
         for (int i = 0, loopTo1 = contextMenu.Items.Count - 1; i <= loopTo1; i++)
             ExportToolItemTexts(contextMenu.Items[i], context);
         ExportToolItemTexts(toolbarButton, context);
@@ -129,8 +129,8 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
             }
         }
 
-        for (int i = 0, loopTo4 = detailsContextMenu.Items.Count - 1; i <= loopTo4; i++)
-            ExportToolItemTexts(detailsContextMenu.Items[i], context);
+        for (int i = 0, loopTo4 = editorMenu.Items.Count - 1; i <= loopTo4; i++)
+            ExportToolItemTexts(editorMenu.Items[i], context);
         foreach (var control in GetLocalizableControls())
         {
             // Controls whose Tag ends in the tooltip suffix are not exported as plain texts.
@@ -138,16 +138,16 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
                 context.AddText(control.Tag as string, control.Text);
         }
 
-        context.AddText(allowSaveCheckBox.Tag as string, allowSaveCheckBox.Text);
-        context.AddText(showHiddenCheckBox.Tag as string, showHiddenCheckBox.Text);
+        context.AddText(firstOptionCheck.Tag as string, firstOptionCheck.Text);
+        context.AddText(secondOptionCheck.Tag as string, secondOptionCheck.Text);
     }
 
-    public List<KeyBinding> BuildShortcutList()
+    public List<KeyBinding> GetShortcutDefinitions()
     {
         var result = new List<KeyBinding>();
-        foreach (var ti in historyContextMenu.Items.OfType<ToolStripItem>())
+        foreach (var ti in shortcutMenu.Items.OfType<ToolStripItem>())
             CollectShortcuts(ti, result);
-        foreach (var ti in new ToolStripItem[] { detailsMenuGroup, detailsMenuNext, themeMenuItem, detailsSplitButton })
+        foreach (var ti in new ToolStripItem[] { selectMenu, unselectMenu, themeMenuItem, helpDropDown })
             CollectShortcuts(ti, result);
         for (int i = 0, loopTo = contextMenu.Items.Count - 1; i <= loopTo; i++)
             CollectShortcuts(contextMenu.Items[i], result);
@@ -194,15 +194,15 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         return result;
     }
 
-    public void ApplyShortcutList(IList<KeyBinding> bindings)
+    public void ApplyShortcuts(IList<KeyBinding> bindings)
     {
         // Stored first so that RefreshToolTips reads the new list.
         this.shortcuts = bindings.ToList();
         // Ids must be unique, or ToDictionary throws before any menu is updated.
         var d = bindings.ToDictionary(p => p.Id, s => s.Shortcut);
-        foreach (var ti in historyContextMenu.Items.OfType<ToolStripItem>())
+        foreach (var ti in shortcutMenu.Items.OfType<ToolStripItem>())
             ApplyShortcuts(ti, d);
-        foreach (var ti in new ToolStripItem[] { detailsMenuGroup, detailsMenuNext, themeMenuItem, detailsSplitButton })
+        foreach (var ti in new ToolStripItem[] { selectMenu, unselectMenu, themeMenuItem, helpDropDown })
             ApplyShortcuts(ti, d);
         for (int i = 0, loopTo = contextMenu.Items.Count - 1; i <= loopTo; i++)
             ApplyShortcuts(contextMenu.Items[i], d);
@@ -217,7 +217,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
     private void AppendShortcutToolTips(List<KeyBinding> bindings)
     {
         var translations = Localizer.CustomTranslations ?? Localizer.Translations;
-        foreach (var button in secondaryToolStrip.Items.OfType<ToolStripButton>())
+        foreach (var button in toolStrip.Items.OfType<ToolStripButton>())
         {
             // Runs before the append, so the shortcut goes onto the translated tooltip.
             TranslateItem(translations, button);
@@ -251,10 +251,10 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         this.pendingCount = 0;
         // Remembers which group was at the top, by its first entry's group number, so RebuildGrid
         // can scroll back to it. Nothing is kept when already at row 0.
-        if (this.FirstVisibleRow > 0)
+        if (this.CurSelectionFirstDisplayedScrollingRowIndex > 0)
         {
-            int rw = this.FindGroupRowIndex(this.FirstVisibleRow);
-            EntryGroup group = this.GetGroupAt(rw);
+            int rw = this.FindGroupRowIndex(this.CurSelectionFirstDisplayedScrollingRowIndex);
+            EntryGroup group = this.GetGroup(rw);
             if (group?.Count > 0)
             {
                 this.pendingCount = group[0].GroupNumber;
@@ -262,30 +262,30 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         }
 
         this.logEntries.Clear();
-        // Drops all grid rows before RefreshGrid resizes to the cleared logEntries.
+        // Drops all grid rows before RefreshRows resizes to the cleared logEntries.
         this.dataGrid.RowCount = 0;
         this.cachedValues.Clear();
-        this.ColumnStateProperty?.Hide();
+        this.CurrentColumnState?.Hide();
         DisplayCache.GetInstance().Reset();
         columnCount = 0;
         lastSelectedIndex = 0;
-        this.isLoaded = false;
+        this._loaded = false;
         if (refresh)
         {
-            this.RefreshGrid();
+            this.RefreshRows();
         }
     }
 
     private void ClearAllGridData()
     {
         this.ResetGridState(true);
-        pathResolver = default;
+        _pathResolver = default;
         this.textById.Clear();
         this.ClearIconCaches();
         DisplayCache.GetInstance().Clear();
     }
 
-    private IList<EntryGroup> GetGridRows()
+    private IList<EntryGroup> GetGroups()
     {
         return this.AppSettings.GetAllGroups();
     }
@@ -293,38 +293,38 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
     private void RebuildGrid(bool measureColumns = true)
     {
         // Stays disabled during the rebuild and is enabled again only when symlinks were found.
-        allowSaveCheckBox.Enabled = false;
+        firstOptionCheck.Enabled = false;
         try
         {
             ColumnTen.Visible = false;
-            toolColumnModified.Visible = false;
+            ColumnTwelve.Visible = false;
             using (var pooled = this.RecentItemList.RentList())
             {
                 var groups = pooled.List;
                 var items = ListPool<ChangeEntry>.Shared.RentAndAddRange(EnumerableExtensions.FlattenLists<ChangeEntry>(groups));
                 var hasSymlinks = items.Select(b => b.Category).Any(b => b.ContainsSymlink);
-                var hasExtraInfo = items.Any(b => b.HasExtraInfo);
+                var hasExtraInfo = items.Any(b => b.IsFlagged);
                 ListPool<ChangeEntry>.Shared.Return(ref items);
-                allowSaveCheckBox.Enabled = hasSymlinks;
+                firstOptionCheck.Enabled = hasSymlinks;
                 // The fifth column shows only when some entry has a symlink and the checkbox is
                 // unchecked.
-                ColumnFive.Visible = !(allowSaveCheckBox.Checked || !hasSymlinks);
+                ColumnFive.Visible = !(firstOptionCheck.Checked || !hasSymlinks);
                 if (hasExtraInfo)
                 {
                     ColumnTen.Visible = true;
                 }
 
-                toolColumnNotes.DisplayIndex = dataGrid.Columns.Count - 1;
-                groups = this.AppSettings.GetVisibleGroups();
+                ColumnEleven.DisplayIndex = dataGrid.Columns.Count - 1;
+                groups = this.GetDisplayedGroups();
                 // One row per visible group header plus the item rows of expanded groups. With
                 // offset 1 and groups of 2, 5 and a collapsed 4, this is 1 + 3 + 7 = 11.
-                int rowCount = this.HeaderRowOffset + groups.Count + groups.Where(s => !s.IsCollapsed).Sum(s => s.Count);
-                int selectRow = this.FirstVisibleRow;
+                int rowCount = this.ListForGroupManualPreferenceModeTag + groups.Count + groups.Where(s => !s.IsCollapsed).Sum(s => s.Count);
+                int selectRow = this.CurSelectionFirstDisplayedScrollingRowIndex;
                 // Scrolls to the first data row before RowCount changes so the first visible row
                 // stays in range. selectRow holds the old position for restoring.
-                if (dataGrid.RowCount > this.HeaderRowOffset)
+                if (dataGrid.RowCount > this.ListForGroupManualPreferenceModeTag)
                 {
-                    this.FirstVisibleRow = this.HeaderRowOffset;
+                    this.CurSelectionFirstDisplayedScrollingRowIndex = this.ListForGroupManualPreferenceModeTag;
                 }
 
                 if (dataGrid.RowCount > rowCount)
@@ -336,8 +336,8 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
                 if (rowCount > this.logEntries.Capacity)
                     this.logEntries.Capacity = rowCount;
                 // In read-only mode row 0 is frozen and gets its LogEntry here, before the group
-                // rows are added from HeaderRowOffset.
-                if (this.IsReadOnlyMode)
+                // rows are added from ListForGroupManualPreferenceModeTag.
+                if (this.ListForGroupManualPreferenceMode)
                 {
                     dataGrid.Rows[0].Frozen = true;
                     dataGrid.Rows[0].Height = this.RowHeight;
@@ -350,7 +350,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
                 }
 
                 // Returning still runs the finally block, so the grid refresh, status bar and
-                // isLoaded happen even for an empty result.
+                // _loaded happen even for an empty result.
                 if (rowCount == 0)
                 {
                     return;
@@ -372,7 +372,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
                     columnOrder[ColumnSix.Index] = lastRow.Cells[ColumnSix.Index].PreferredSize.Width;
                 }
 
-                int rowIndex = this.HeaderRowOffset;
+                int rowIndex = this.ListForGroupManualPreferenceModeTag;
                 // columnCount counts the groups already laid out. ResetGridState sets it to 0, so
                 // a full rebuild starts at the first group.
                 for (int i = columnCount; i < groups.Count; i++)
@@ -383,7 +383,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
                         // pendingCount is the group number saved by ResetGridState for the group
                         // that was at the top. The first match becomes the scroll target and
                         // clears it.
-                        if (pendingCount > 0 && group.Number == pendingCount)
+                        if (pendingCount > 0 && group.GroupNumber == pendingCount)
                         {
                             selectRow = rowIndex;
                             pendingCount = 0;
@@ -401,7 +401,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
                     this.dataGrid.RowCount = rowIndex;
                 }
 
-                if (this.dataGrid.RowCount > this.HeaderRowOffset)
+                if (this.dataGrid.RowCount > this.ListForGroupManualPreferenceModeTag)
                 {
                     // Clamps the saved position to the last row when the grid has shrunk.
                     if (dataGrid.RowCount <= selectRow)
@@ -411,11 +411,11 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
 
                     if (selectRow >= 0)
                     {
-                        this.FirstVisibleRow = selectRow;
+                        this.CurSelectionFirstDisplayedScrollingRowIndex = selectRow;
                     }
                 }
 
-                if (measureColumns && dataGrid.RowCount > this.HeaderRowOffset)
+                if (measureColumns && dataGrid.RowCount > this.ListForGroupManualPreferenceModeTag)
                 {
                     // For ColumnSeven, columnWidths holds the row index of the widest entry (set
                     // in AddGroupRows), not a text length. Only that one cell is measured here.
@@ -431,7 +431,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
                 // With no symlinks the checkbox cannot stay checked.
                 if (!hasSymlinks)
                 {
-                    this.allowSaveCheckBox.Checked = false;
+                    this.firstOptionCheck.Checked = false;
                 }
 
                 LayoutEditor();
@@ -448,10 +448,10 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
             // Emptying the arrays turns off the width measuring in AddGroupRows for any call made
             // outside a rebuild.
             columnOrder = columnWidths = Array.Empty<int>();
-            RefreshGrid();
+            RefreshRows();
             UpdateStatusBar();
-            this.isLoaded = true;
-            RefreshSelectionState(true);
+            this._loaded = true;
+            UpdateSelection(true);
         }
     }
 
@@ -464,10 +464,10 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         int counter = 0;
         for (int i = 0, loopTo = this.logEntries.Count - 1; i <= loopTo; i++)
         {
-            if (this.IsItemRow(i))
+            if (this.IsDataRow(i))
             {
                 counter += 1;
-                this.logEntries[i].Label = this.FormatInt(counter);
+                this.logEntries[i].Label = this.FormatCount(counter);
             }
             else
             {
@@ -483,7 +483,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
     private void PreserveSelection(bool measureColumns = false)
     {
         var scrollOffset = dataGrid.HorizontalScrollingOffset;
-        int targetRow = this.FirstVisibleRow;
+        int targetRow = this.CurSelectionFirstDisplayedScrollingRowIndex;
         var filter = new RangeFilter();
         filter.SecondLine = null;
         filter.SecondRecord = null;
@@ -492,15 +492,15 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         var selected = this.SelectedRow;
         if (selected is not null)
         {
-            filter.SecondLine = this.GetGroupOfRow(selected);
+            filter.SecondLine = this.GetRowGroup(selected);
             filter.SecondRecord = this.GetItemOfRow(selected);
         }
 
-        // FirstVisibleRow can be negative when the grid is empty.
+        // CurSelectionFirstDisplayedScrollingRowIndex can be negative when the grid is empty.
         if (targetRow >= 0)
         {
             var firstRow = dataGrid.Rows[targetRow];
-            filter.FirstLine = this.GetGroupOfRow(firstRow);
+            filter.FirstLine = this.GetRowGroup(firstRow);
             filter.FirstRecord = this.GetItemOfRow(firstRow);
         }
 
@@ -586,7 +586,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
                     targetRow = dataGrid.RowCount - 1;
                 }
 
-                this.FirstVisibleRow = targetRow;
+                this.CurSelectionFirstDisplayedScrollingRowIndex = targetRow;
             }
 
             // The horizontal scroll position is restored after the rebuild has reset it.
@@ -620,22 +620,22 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         }
 
         // One IconLoader is created lazily and shared by every header row.
-        if (iconLoader is null)
+        if (_iconLoader is null)
         {
             var style = new IconLoader();
             style.BackColor = this.gridLineColor;
-            style.Font = this.baseFont;
-            this.iconLoader = style;
+            style.Font = this.boldFont;
+            this._iconLoader = style;
         }
 
-        this.logEntries[rowIndex].AddStyle(this.iconLoader);
+        this.logEntries[rowIndex].AddStyle(this._iconLoader);
         // Marked groups add a second style with the header colour on top of the shared one.
         if (marked)
         {
             var headerEntry = this.logEntries[rowIndex];
             var markedStyle = new IconLoader();
             markedStyle.BackColor = this.headerColor;
-            markedStyle.Font = this.baseFont;
+            markedStyle.Font = this.boldFont;
             headerEntry.AddStyle(markedStyle);
         }
 
@@ -647,10 +647,10 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         }
 
         int groupNumber = group[0].GroupNumber;
-        var colors = gradientStart;
+        var colors = backColors;
         if (marked)
         {
-            colors = gradientEnd;
+            colors = selectedBackColors;
         }
 
         // Colors come in pairs: the shade picks a pair and toggle picks one colour in it. With 6
@@ -768,7 +768,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
                     this.columnWidths[this.ColumnSeven.Index] = rowIndex;
                 }
 
-                string pathText = this.GetPathName(entry.PathId);
+                string pathText = GetPathName(entry.PathId);
                 if (pathText.Length > columnWidths[ColumnSix.Index])
                 {
                     int pathWidth = TextRenderer.MeasureText(pathText, ColumnSix.DefaultCellStyle.Font).Width + ColumnSix.DefaultCellStyle.Padding.Horizontal;
@@ -792,14 +792,14 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
 
     private void SetRowCollapsed(int rowIndex, bool collapsed)
     {
-        // Rows above HeaderRowOffset, rows out of range and unchanged states are ignored. A real
+        // Rows above ListForGroupManualPreferenceModeTag, rows out of range and unchanged states are ignored. A real
         // change rebuilds through PreserveSelection.
-        if (rowIndex < this.HeaderRowOffset || rowIndex >= dataGrid.RowCount)
+        if (rowIndex < this.ListForGroupManualPreferenceModeTag || rowIndex >= dataGrid.RowCount)
         {
             return;
         }
 
-        var group = GetGroupAt(rowIndex);
+        var group = GetGroup(rowIndex);
         if (group is null || group.IsCollapsed == collapsed)
         {
             return;
@@ -809,9 +809,9 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         this.PreserveSelection(false);
     }
 
-    private bool HasGroupAt(int rowIndex)
+    private bool IsGroupRow(int rowIndex)
     {
-        return GetGroupAt(rowIndex) is not null;
+        return GetGroup(rowIndex) is not null;
     }
 
     private ImageRegionState GetGroupRowAt(int rowIndex)
@@ -824,7 +824,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         return logEntries[rowIndex] as ImageRegionState;
     }
 
-    private EntryGroup GetGroupAt(int rowIndex)
+    private EntryGroup GetGroup(int rowIndex)
     {
         if (rowIndex < 0 || rowIndex >= logEntries.Count)
         {
@@ -839,14 +839,14 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         return ItemFinderExtensions.FindLink(GetDisplayedGroups(), item);
     }
 
-    private EntryGroup GetGroupOfRow(DataGridViewRow row)
+    private EntryGroup GetRowGroup(DataGridViewRow row)
     {
         if (row is null)
         {
             return null;
         }
 
-        return GetGroupAt(row.Index);
+        return GetGroup(row.Index);
     }
 
     private ChangeEntry GetItemOfRow(DataGridViewRow row)
@@ -856,10 +856,10 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
             return null;
         }
 
-        return GetItemAt(row.Index);
+        return GetEntry(row.Index);
     }
 
-    private ChangeEntry GetItemAt(int rowIndex)
+    private ChangeEntry GetEntry(int rowIndex)
     {
         if (rowIndex < 0 || rowIndex >= logEntries.Count)
         {
@@ -898,24 +898,24 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
 
     private bool IsGroupCollapsed(int rowIndex)
     {
-        EntryGroup group = GetGroupAt(rowIndex);
+        EntryGroup group = GetGroup(rowIndex);
         return group?.IsCollapsed == true;
     }
 
-    private bool IsItemRow(int rowIndex)
+    private bool IsDataRow(int rowIndex)
     {
-        return GetItemAt(rowIndex) is not null;
+        return GetEntry(rowIndex) is not null;
     }
 
     private bool HasChildren(int rowIndex)
     {
-        ChangeEntry item = GetItemAt(rowIndex);
+        ChangeEntry item = GetEntry(rowIndex);
         return item?.HasChildren == true;
     }
 
     private void SetItemChecked(int rowIndex, bool isChecked)
     {
-        ChangeEntry item = GetItemAt(rowIndex);
+        ChangeEntry item = GetEntry(rowIndex);
         if (item is null)
         {
             return;
@@ -926,7 +926,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
 
     private void SetGroupChecked(int rowIndex, bool isChecked)
     {
-        EntryGroup group = this.GetGroupAt(rowIndex);
+        EntryGroup group = this.GetGroup(rowIndex);
         if (group is null)
         {
             return;
@@ -937,19 +937,19 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
 
     private bool IsItemFlagged(int rowIndex)
     {
-        ChangeEntry item = GetItemAt(rowIndex);
+        ChangeEntry item = GetEntry(rowIndex);
         return item?.IsFlagged == true;
     }
 
     private bool IsItemPinned(int rowIndex)
     {
-        ChangeEntry item = GetItemAt(rowIndex);
+        ChangeEntry item = GetEntry(rowIndex);
         return item?.IsPinned == true;
     }
 
     private void SetItemFlagAndRefresh(int rowIndex, bool flagged)
     {
-        ChangeEntry item = GetItemAt(rowIndex);
+        ChangeEntry item = GetEntry(rowIndex);
         if (item is null)
         {
             return;
@@ -960,7 +960,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         // the flag cell of each flagged one.
         for (int i = FindGroupRowIndex(rowIndex) + 1, loopTo = dataGrid.RowCount - 1; i <= loopTo; i++)
         {
-            var other = GetItemAt(i);
+            var other = GetEntry(i);
             if (other is null)
             {
                 break;
@@ -978,7 +978,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         AppSettings.SetFlag(item, flagged);
     }
 
-    private void RefreshGrid()
+    private void RefreshRows()
     {
         this.SyncGroupState();
         var groups = this.GetDisplayedGroups();
@@ -987,17 +987,469 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         // to the last row.
         if (this.logEntries.Count != dataGrid.RowCount)
         {
-            int rw = this.FirstVisibleRow;
-            if (dataGrid.RowCount > this.HeaderRowOffset)
+            int rw = this.CurSelectionFirstDisplayedScrollingRowIndex;
+            if (dataGrid.RowCount > this.ListForGroupManualPreferenceModeTag)
             {
-                this.FirstVisibleRow = this.HeaderRowOffset;
+                this.CurSelectionFirstDisplayedScrollingRowIndex = this.ListForGroupManualPreferenceModeTag;
             }
 
             dataGrid.RowCount = this.logEntries.Count;
-            if (rw > this.HeaderRowOffset && dataGrid.RowCount > this.HeaderRowOffset)
+            if (rw > this.ListForGroupManualPreferenceModeTag && dataGrid.RowCount > this.ListForGroupManualPreferenceModeTag)
             {
-                this.FirstVisibleRow = rw < dataGrid.RowCount ? rw : dataGrid.RowCount - 1;
+                this.CurSelectionFirstDisplayedScrollingRowIndex = rw < dataGrid.RowCount ? rw : dataGrid.RowCount - 1;
             }
         }
+    }
+
+    private int pendingCount;
+
+    /// <summary>
+    /// The number of groups laid out in the grid; groups after it are appended by UpdateGroupDisplay.
+    /// </summary>
+    private int columnCount;
+
+    /// <summary>
+    /// The row of the last match of the find popup; the next search starts after it.
+    /// </summary>
+    private int lastSelectedIndex;
+
+    /// <summary>
+    /// The height of the filter row and of the editor panel over it.
+    /// </summary>
+    private int RowHeight { get; set; }
+
+    private bool isEditingCell;
+
+    private bool cellValueChanged;
+
+    private bool selectionUpdating;
+
+    private bool groupsSyncing;
+
+    /// <summary>
+    /// The entries of the groups the grid shows, collapsed groups included.
+    /// </summary>
+    private IList<ChangeEntry> visibleEntries => EnumerableExtensions.FlattenLists<ChangeEntry>(GetDisplayedGroups()).ToList();
+
+    /// <summary>
+    /// The groups as the grid shows them: only the entries that pass the column filters, and no
+    /// group left empty. Each is a new group that shares its collapsed state with the stored one.
+    /// </summary>
+    private List<EntryGroup> GetDisplayedGroups()
+    {
+        var filters = GetVisibleColumns().ToList();
+        var result = new List<EntryGroup>();
+        foreach (var group in this.AppSettings.GetVisibleGroups())
+        {
+            var shown = EntryGroup.CreateView(group, group.Where(entry => filters.All(filter => filter.Matches(entry))));
+            if (shown.Count > 0)
+            {
+                result.Add(shown);
+            }
+        }
+
+        return result;
+    }
+
+    /// <summary>
+    /// The header row of the group that the row belongs to, or -1.
+    /// </summary>
+    private int FindGroupRowIndex(int rowIndex)
+    {
+        for (int i = Math.Min(rowIndex, logEntries.Count - 1); i >= 0; i--)
+        {
+            if (IsGroupRow(i))
+            {
+                return i;
+            }
+        }
+
+        return -1;
+    }
+
+    /// <summary>
+    /// Rebuilds the grid when the results changed since they were laid out.
+    /// </summary>
+    private void SyncGroupState()
+    {
+        if (groupsSyncing || !this.AppSettings.IsDirty)
+        {
+            return;
+        }
+
+        this.AppSettings.IsDirty = false;
+        if (!IsLayoutCurrent(GetDisplayedGroups()))
+        {
+            groupsSyncing = true;
+            try
+            {
+                this.PreserveSelection(logEntries.Count == 0);
+            }
+            finally
+            {
+                groupsSyncing = false;
+            }
+        }
+
+        dataGrid.Invalidate();
+    }
+
+    private bool IsLayoutCurrent(IList<EntryGroup> groups)
+    {
+        int index = 0;
+        foreach (var row in logEntries)
+        {
+            if (row.Item is EntryGroup shown)
+            {
+                if (index >= groups.Count)
+                {
+                    return false;
+                }
+
+                var group = groups[index++];
+                if (shown.Count != group.Count || shown.IsCollapsed != group.IsCollapsed || !shown.SequenceEqual(group))
+                {
+                    return false;
+                }
+            }
+        }
+
+        return index == groups.Count;
+    }
+
+    /// <summary>
+    /// Adds the rows of the groups that are not laid out yet; with replace the grid is rebuilt.
+    /// </summary>
+    private void UpdateGroupDisplay(IList<EntryGroup> groups, bool replace)
+    {
+        if (replace || (logEntries.Count == 0 && groups.Count > 0))
+        {
+            if (!groupsSyncing)
+            {
+                groupsSyncing = true;
+                try
+                {
+                    this.PreserveSelection(logEntries.Count == 0);
+                }
+                finally
+                {
+                    groupsSyncing = false;
+                }
+            }
+
+            return;
+        }
+
+        if (columnCount >= groups.Count)
+        {
+            return;
+        }
+
+        int rowIndex = logEntries.Count;
+        for (int i = columnCount; i < groups.Count; i++)
+        {
+            rowIndex = this.AddGroupRows(rowIndex, groups[i], false);
+            columnCount += 1;
+        }
+
+        this.AssignRowLabels();
+        UpdateStatusBar();
+    }
+
+    private void UpdateStatusBar()
+    {
+        var groups = GetDisplayedGroups();
+        var entries = EnumerableExtensions.FlattenLists<ChangeEntry>(groups).ToList();
+        var checkedEntries = entries.Where(entry => entry.IsChecked).ToList();
+        countLabel.Text = FormatCount(entries.Count);
+        sizeLabel.Text = FormatSize(entries.Sum(entry => entry.Size), true);
+        statusLabel.Text = FormatCount(checkedEntries.Count);
+        selectedLabel.Text = FormatSize(checkedEntries.Sum(entry => entry.Size), true);
+        groupLabel.Text = FormatCount(groups.Count);
+    }
+
+    private void OnStatusLabelHover(object sender, EventArgs e)
+    {
+        UpdateStatusBar();
+        ShowGroupHint(6000);
+    }
+
+    private string FormatSize(long size, bool isExact)
+    {
+        return DisplayCache.GetInstance().GetSizeText(size);
+    }
+
+    private string FormatNumber(long number)
+    {
+        return number.ToString("N0", CultureInfo.CurrentCulture);
+    }
+
+    private int RoundTo(int value, int step)
+    {
+        return (value + step / 2) / step * step;
+    }
+
+    private void CommitEdits()
+    {
+        if (isEditingCell)
+        {
+            dataGrid.EndEdit();
+        }
+    }
+
+    private void ClosePreview(bool dispose)
+    {
+        if (dispose)
+        {
+            EntryPreview.GetInstance().Close();
+            return;
+        }
+
+        EntryPreview.GetInstance().HidePreview();
+    }
+
+    /// <summary>
+    /// Puts the columns back in their first order.
+    /// </summary>
+    private void ResetColumnOrder()
+    {
+        foreach (DataGridViewColumn column in dataGrid.Columns)
+        {
+            column.DisplayIndex = column.Index;
+        }
+    }
+
+    /// <summary>
+    /// The filter of a column, made on first use; null for columns that cannot be filtered.
+    /// </summary>
+    private ConfigItem GetColumnItem(int columnIndex)
+    {
+        var item = columnSet[columnIndex];
+        if (item is null && columnIndex >= 0 && columnIndex < dataGrid.ColumnCount)
+        {
+            if (columnIndex == ColumnTwo.Index)
+            {
+                item = new TextConfigItem(entry => entry.Name);
+            }
+            else if (columnIndex == ColumnThree.Index)
+            {
+                item = new ListConfigItem(entry => entry.Extension);
+            }
+            else if (columnIndex == ColumnFour.Index)
+            {
+                item = new TextConfigItem(entry => entry.ParentDirectory.ToString());
+            }
+            else if (columnIndex == ColumnFive.Index)
+            {
+                item = new TextConfigItem(entry => StringUtil.ToSafeString(entry.TargetDirectory));
+            }
+            else if (columnIndex == ColumnSix.Index)
+            {
+                item = new SizeConfigItem(entry => entry.Size);
+            }
+            else if (columnIndex == ColumnNine.Index)
+            {
+                item = new DateConfigItem(entry => entry.ModifiedTime);
+            }
+            else if (columnIndex == ColumnTen.Index)
+            {
+                item = new TextConfigItem(entry => entry.Metadata?.Comment);
+            }
+
+            if (item is not null)
+            {
+                item.Tag = dataGrid.Columns[columnIndex];
+                columnSet[columnIndex] = item;
+            }
+        }
+
+        return item;
+    }
+
+    /// <summary>
+    /// The filters that hide rows: those set on a visible column while the filter row is shown.
+    /// </summary>
+    private IEnumerable<ConfigItem> GetVisibleColumns()
+    {
+        if (!ListForGroupManualPreferenceMode)
+        {
+            return Array.Empty<ConfigItem>();
+        }
+
+        return columnSet.GetAll().Where(item => item is ColumnFilter filter && filter.IsSet && (item.Tag as DataGridViewColumn)?.Visible != false).ToList();
+    }
+
+    /// <summary>
+    /// Opens the editor panel over the filter row for the filter of one column.
+    /// </summary>
+    private void ShowEditor(ConfigItem item, string header)
+    {
+        if (selectedItem is ColumnFilter previous)
+        {
+            previous.IsActive = false;
+        }
+
+        // The editor controls write into selectedItem from their events, so it is set only after
+        // they show the item's values.
+        selectedItem = null;
+        editLabel.Text = header;
+        valueCombo.Items.Clear();
+        foreach (var kind in item.AllowedKinds)
+        {
+            valueCombo.Items.Add(ValueKindText.Describe(kind));
+        }
+
+        valueCombo.SelectedItem = ValueKindText.Describe(item.Kind);
+        textBox.Visible = item is TextConfigItem;
+        sizePanel.Visible = item is SizeConfigItem;
+        datePicker.Visible = item is DateConfigItem;
+        optionCombo.Visible = item is ListConfigItem;
+        if (item is TextConfigItem)
+        {
+            textBox.Text = StringUtil.ToSafeString(item.Value);
+        }
+        else if (item is SizeConfigItem)
+        {
+            long size = (item.Value as long?) ?? 0L;
+            int[] units = { 1, 1024, 1048576, 1073741824 };
+            int unit = units.Length - 1;
+            while (unit > 0 && size < units[unit])
+            {
+                unit--;
+            }
+
+            unitCombo.SelectedIndex = unit;
+            numberBox.DecimalPlaces = unit == 0 ? 0 : 3;
+            numberBox.Value = Math.Min(numberBox.Maximum, (decimal)size / units[unit]);
+        }
+        else if (item is DateConfigItem)
+        {
+            datePicker.Value = (item.Value as DateTime?) ?? DateTime.Today;
+        }
+        else if (item is ListConfigItem list)
+        {
+            optionCombo.Items.Clear();
+            optionCombo.Items.AddRange(list.GetOptions(EnumerableExtensions.FlattenLists<ChangeEntry>(GetGroups())));
+            optionCombo.SelectedItem = StringUtil.ToSafeString(item.Value);
+        }
+
+        if (item is ColumnFilter filter)
+        {
+            filter.IsActive = true;
+        }
+
+        selectedItem = item;
+        editPanel.Visible = true;
+        editPanel.BringToFront();
+        LayoutEditor();
+        UpdateFilterStatus();
+    }
+
+    private void HideEditor()
+    {
+        if (selectedItem is ColumnFilter filter)
+        {
+            filter.IsActive = false;
+        }
+
+        selectedItem = null;
+        editPanel.Visible = false;
+        UpdateFilterStatus();
+    }
+
+    private void OnHideClick(object sender, EventArgs e)
+    {
+        HideEditor();
+    }
+
+    /// <summary>
+    /// Places the editor panel over the filter row.
+    /// </summary>
+    private void LayoutEditor()
+    {
+        if (!editPanel.Visible || !ListForGroupManualPreferenceMode || dataGrid.RowCount == 0)
+        {
+            return;
+        }
+
+        var rectangle = dataGrid.GetRowDisplayRectangle(0, false);
+        editPanel.SetBounds(dataGrid.Left + rectangle.Left, dataGrid.Top + rectangle.Top, Math.Max(0, dataGrid.ClientSize.Width - rectangle.Left), rectangle.Height);
+    }
+
+    /// <summary>
+    /// Applies the filters: the grid is rebuilt with the rows that match.
+    /// </summary>
+    private void SaveRowHeight()
+    {
+        this.PreserveSelection(false);
+        UpdateFilterStatus();
+    }
+
+    private void UpdateFilterStatus()
+    {
+        if (ListForGroupManualPreferenceMode && dataGrid.RowCount > 0)
+        {
+            dataGrid.InvalidateRow(0);
+        }
+    }
+
+    /// <summary>
+    /// The option box of a list filter: its text becomes the filter value.
+    /// </summary>
+    private void OnEditorTextChanged(object sender, EventArgs e)
+    {
+        if (selectedItem is null)
+        {
+            return;
+        }
+
+        string text = optionCombo.Text;
+        if (StringUtil.ToSafeString(selectedItem.Value) == text)
+        {
+            return;
+        }
+
+        selectedItem.Value = text;
+        if (StringUtil.IsNotEmpty(text) && selectedItem.Kind == ValueKind.None)
+        {
+            selectedItem.Kind = ValueKind.Equal;
+            valueCombo.SelectedItem = ValueKindText.Describe(selectedItem.Kind);
+        }
+
+        SaveRowHeight();
+    }
+
+    /// <summary>
+    /// Selects the next entry row whose name contains the text, starting after the selected row
+    /// (or at it, without next) and going round to the top; false when no row matches.
+    /// </summary>
+    internal bool FindRow(string text, bool next)
+    {
+        int count = logEntries.Count;
+        if (StringUtil.IsNullOrEmpty(text) || count == 0)
+        {
+            return false;
+        }
+
+        int start = SelectedRow?.Index ?? lastSelectedIndex;
+        if (next)
+        {
+            start += 1;
+        }
+
+        start = Math.Max(0, start);
+        for (int n = 0; n < count; n++)
+        {
+            int i = (start + n) % count;
+            var entry = GetEntry(i);
+            if (entry is not null && entry.Name.IndexOf(text, StringComparison.CurrentCultureIgnoreCase) >= 0)
+            {
+                SelectRow(i);
+                lastSelectedIndex = i;
+                return true;
+            }
+        }
+
+        return false;
     }
 }

@@ -7,33 +7,33 @@ internal sealed partial class MainForm : System.Windows.Forms.Form, ILocalizable
         TrimDropDownToFirst(includeMenu); 
         TrimDropDownToFirst(excludeMenu);
 
-        ChangeEntry? row = AppSettings.oav;
+        ChangeEntry? row = AppSettings.CurrentEntry;
 
         if (row != null)
         {
-            ((System.Windows.Forms.ToolStripMenuItem)(object)includeMenu).Text = StringUtil.gbx(Labels.mmj, row.nnz);
-            ((System.Windows.Forms.ToolStripMenuItem)(object)excludeMenu).Text = StringUtil.gbx(Labels.mni, row.nnz);
+            ((System.Windows.Forms.ToolStripMenuItem)(object)includeMenu).Text = StringUtil.gbx(Labels.mmj, row.ParentDirectory);
+            ((System.Windows.Forms.ToolStripMenuItem)(object)excludeMenu).Text = StringUtil.gbx(Labels.mni, row.ParentDirectory);
 
-            ((System.Windows.Forms.ToolStripMenuItem)(object)includeOnlyItem).Text = StringUtil.gbx(Labels.mmg, row.nnz);
-            ((System.Windows.Forms.ToolStripMenuItem)(object)excludeOnlyItem).Text = StringUtil.gbx(Labels.mng, row.nnz);
+            ((System.Windows.Forms.ToolStripMenuItem)(object)includeOnlyItem).Text = StringUtil.gbx(Labels.mmg, row.ParentDirectory);
+            ((System.Windows.Forms.ToolStripMenuItem)(object)excludeOnlyItem).Text = StringUtil.gbx(Labels.mng, row.ParentDirectory);
 
             System.Collections.Generic.List<Category> groups = System.Linq.Enumerable.ToList(
-                ParentChainExtensions.EnumerateChain(row.nnz)
+                ParentChainExtensions.EnumerateChain(row.ParentDirectory)
             );
 
-            if (AppSettings.oaw.Count > 1)
+            if (AppSettings.SelectedItems.Count > 1)
             {
-                foreach (ChangeEntry skip in System.Linq.Enumerable.Skip(AppSettings.oaw, 1))
+                foreach (ChangeEntry skip in System.Linq.Enumerable.Skip(AppSettings.SelectedItems, 1))
                 {
-                    if (Category.gkz(row.nnz, skip.nnz))
+                    if (Category.PathsEqual(row.ParentDirectory, skip.ParentDirectory))
                     {
-                        if (!groups.Contains(skip.nnz))
+                        if (!groups.Contains(skip.ParentDirectory))
                         {
-                            groups.Add(skip.nnz);
+                            groups.Add(skip.ParentDirectory);
                         }
                     }
                     System.Collections.Generic.List<Category> others = System.Linq.Enumerable.ToList(
-                        System.Linq.Enumerable.Except(ParentChainExtensions.EnumerateChain(skip.nnz), groups)
+                        System.Linq.Enumerable.Except(ParentChainExtensions.EnumerateChain(skip.ParentDirectory), groups)
                     );
                     groups.AddRange(others);
                 }
@@ -55,7 +55,7 @@ internal sealed partial class MainForm : System.Windows.Forms.Form, ILocalizable
                         string prefix = "+";
                         Category? category = group;
                         string categoryText;
-                        if (group == null) 
+                        if (group is null) 
                         {
                             categoryText = (string)null;
                         }
@@ -78,7 +78,7 @@ internal sealed partial class MainForm : System.Windows.Forms.Form, ILocalizable
                         string prefix = "-";
                         Category? category = group;
                         string categoryText;
-                        if (group == null)
+                        if (group is null)
                         {
                             categoryText = (string)null;
                         }
@@ -112,11 +112,11 @@ internal sealed partial class MainForm : System.Windows.Forms.Form, ILocalizable
         if (sender is System.Windows.Forms.ToolStripItem p)
         {
             bool isModified = ((System.Windows.Forms.ToolStripItem)(object)filterModeItem).Tag == p.Tag;
-            foreach (EntryGroup item in this.kam())
+            foreach (EntryGroup item in this.GetDisplayedGroups())
             {
-                item.nqt = isModified;
+                item.IsCollapsed = isModified;
             }
-            this.jzo(false);
+            this.PreserveSelection(false);
         }
     }
 
@@ -147,10 +147,10 @@ internal sealed partial class MainForm : System.Windows.Forms.Form, ILocalizable
             string tagText = StringUtil.gbl(p.Tag);
             bool enabled = tagText == "1" || tagText == StringTable.gab(508);
 
-            ChangeEntry entry = AppSettings.oav;
+            ChangeEntry entry = AppSettings.CurrentEntry;
             if (entry != null)
             {
-                Category category = entry.noa;
+                Category category = entry.Category;
                 AppSettings.hsc(enabled, category);
             }
         }
@@ -162,19 +162,19 @@ internal sealed partial class MainForm : System.Windows.Forms.Form, ILocalizable
         {
             string tagText = StringUtil.gbl(p.Tag);
             bool include = tagText == StringTable.gab(514) || tagText == "1" || tagText.StartsWith("+");
-            ChangeEntry entry = AppSettings.oav;
+            ChangeEntry entry = AppSettings.CurrentEntry;
             string path = System.String.Empty;
             if (tagText.StartsWith("+") || tagText.StartsWith("-"))
             {
                 path = NativePath.bsb(tagText.Substring(1));
                 if (StringUtil.gbh(path) && entry != null)
                 {
-                    path = NativePath.bru(entry.nnz.gkq().brq());
+                    path = NativePath.bru(entry.ParentDirectory.ToPathValue().brq());
                 }
             }
             else if (entry != null)
             {
-                path = entry.noa.gku();
+                path = entry.Category.ToDirectoryString();
             }
             if (!StringUtil.gbh(path))
             {
@@ -188,10 +188,10 @@ internal sealed partial class MainForm : System.Windows.Forms.Form, ILocalizable
         if (sender is System.Windows.Forms.ToolStripItem p)
         {
             bool enabled = StringUtil.gbl(p.Tag) == "1";
-            ChangeEntry entry = AppSettings.oav;
+            ChangeEntry entry = AppSettings.CurrentEntry;
             if (entry != null)
             {
-                AppSettings.hse(enabled, entry.nny);
+                AppSettings.hse(enabled, entry.Extension);
             }
         }
     }
@@ -200,9 +200,9 @@ internal sealed partial class MainForm : System.Windows.Forms.Form, ILocalizable
     {
         if (sender is System.Windows.Forms.ToolStripItem p)
         {
-            bool flag2 = p.Tag == ((System.Windows.Forms.ToolStripItem)(object)jsb).Tag || p.Tag == ((System.Windows.Forms.ToolStripItem)(object)jsc).Tag;
-            bool flag3 = p.Tag == ((System.Windows.Forms.ToolStripItem)(object)jsb).Tag || p.Tag == ((System.Windows.Forms.ToolStripItem)(object)jok).Tag;
-            bool flag4 = !flag3 && ((p.Tag == ((System.Windows.Forms.ToolStripItem)(object)jsc).Tag) | (p.Tag == ((System.Windows.Forms.ToolStripItem)(object)jol).Tag));
+            bool flag2 = p.Tag == ((System.Windows.Forms.ToolStripItem)(object)selectSortItem).Tag || p.Tag == ((System.Windows.Forms.ToolStripItem)(object)selectSortAltItem).Tag;
+            bool flag3 = p.Tag == ((System.Windows.Forms.ToolStripItem)(object)selectSortItem).Tag || p.Tag == ((System.Windows.Forms.ToolStripItem)(object)sortItem).Tag;
+            bool flag4 = !flag3 && ((p.Tag == ((System.Windows.Forms.ToolStripItem)(object)selectSortAltItem).Tag) | (p.Tag == ((System.Windows.Forms.ToolStripItem)(object)sortAltItem).Tag));
             if (flag3)
             {
                 AppSettings.hsf(flag2);
@@ -223,7 +223,7 @@ internal sealed partial class MainForm : System.Windows.Forms.Form, ILocalizable
     {
         if (sender is System.Windows.Forms.ToolStripItem p)
         {
-            bool enabled = p.Tag == ((System.Windows.Forms.ToolStripItem)(object)juv).Tag;
+            bool enabled = p.Tag == ((System.Windows.Forms.ToolStripItem)(object)selectPinItem).Tag;
             AppSettings.hsk(enabled);
         }
     }
@@ -232,7 +232,7 @@ internal sealed partial class MainForm : System.Windows.Forms.Form, ILocalizable
     {
         if (sender is System.Windows.Forms.ToolStripItem p)
         {
-            bool enabled = p.Tag == ((System.Windows.Forms.ToolStripItem)(object)juw).Tag;
+            bool enabled = p.Tag == ((System.Windows.Forms.ToolStripItem)(object)selectLockItem).Tag;
             AppSettings.hsl(enabled);
         }
     }
@@ -241,7 +241,7 @@ internal sealed partial class MainForm : System.Windows.Forms.Form, ILocalizable
     {
         if (sender is System.Windows.Forms.ToolStripItem p)
         {
-            bool selected = ((System.Windows.Forms.ToolStripItem)(object)jsg).Tag == p.Tag;
+            bool selected = ((System.Windows.Forms.ToolStripItem)(object)selectGroupItem).Tag == p.Tag;
             AppSettings.hsn(selected);
         }
     }
@@ -250,7 +250,7 @@ internal sealed partial class MainForm : System.Windows.Forms.Form, ILocalizable
     {
         if (sender is System.Windows.Forms.ToolStripItem p)
         {
-            bool enabled = p.Tag == ((System.Windows.Forms.ToolStripItem)(object)jsj).Tag;
+            bool enabled = p.Tag == ((System.Windows.Forms.ToolStripItem)(object)selectViewItem).Tag;
             AppSettings.hsq(enabled);
         }
     }
@@ -259,7 +259,7 @@ internal sealed partial class MainForm : System.Windows.Forms.Form, ILocalizable
     {
         if (sender is System.Windows.Forms.ToolStripItem p)
         {
-            this.kbd();
+            this.CommitEdits();
 
             bool rememberChoice = false;
             
@@ -268,12 +268,12 @@ internal sealed partial class MainForm : System.Windows.Forms.Form, ILocalizable
             try
             {
                 System.Windows.Forms.DialogResult choice = System.Windows.Forms.DialogResult.None;
-                foreach (EntryGroup item in kam())
+                foreach (EntryGroup item in GetDisplayedGroups())
                 {
                     bool flag = false;
                     if (item.Count > 0)
                     {
-                        if (System.Linq.Enumerable.Count(item, (ChangeEntry ns) => ns.noo) == item.Count)
+                        if (System.Linq.Enumerable.Count(item, (ChangeEntry ns) => ns.IsChecked) == item.Count)
                         {
                             if (rememberChoice)
                             {
@@ -286,7 +286,7 @@ internal sealed partial class MainForm : System.Windows.Forms.Form, ILocalizable
                             
                             for (System.Int32 x = 0; x < System.Math.Min(5, item.Count); x++)
                             {
-                                message.AppendLine(FileAttributeHelper.cfv(NativePath.bru(item[x].nod), 65));
+                                message.AppendLine(FileAttributeHelper.CompactPath(NativePath.bru(item[x].NativeFullPath), 65));
                             }
 
                             if (item.Count > 5)
@@ -302,17 +302,17 @@ internal sealed partial class MainForm : System.Windows.Forms.Form, ILocalizable
                             {
                                 for(System.Int32 x = 0; x < logEntries.Count; x++)
                                 {
-                                    if (CoreExtensions.IsSameReference(jzx(x), firstEntry))
+                                    if (CoreExtensions.IsSameReference(GetEntry(x), firstEntry))
                                     {
                                         dataGrid.ClearSelection();
                                         // выделяем
                                         dataGrid.Rows[x].Selected = true;
-                                        odp = x - 1;
+                                        CurSelectionFirstDisplayedScrollingRowIndex = x - 1;
                                         break;
                                     }
                                 }
 
-                                choice = sq.ixj
+                                choice = ClassicOptionMessageBox.Show
                                 (
                                     message.ToString(), 
                                     isRemove ? Labels.mko : Labels.mkm, 
@@ -337,10 +337,10 @@ internal sealed partial class MainForm : System.Windows.Forms.Form, ILocalizable
                     var originBlocks = System.Linq.Enumerable.ToList(
                         System.Linq.Enumerable.Select(
                             System.Linq.Enumerable.ToLookup(
-                                System.Linq.Enumerable.Where(item, (ChangeEntry obj) => obj.noo),
-                                (ChangeEntry pv) => pv.noe
+                                System.Linq.Enumerable.Where(item, (ChangeEntry obj) => obj.IsChecked),
+                                (ChangeEntry pv) => pv.Identity
                             ),
-                            (da) => System.Linq.Enumerable.First(System.Linq.Enumerable.OrderBy(da, (ChangeEntry a) => a.nnz.nrz))
+                            (da) => System.Linq.Enumerable.First(System.Linq.Enumerable.OrderBy(da, (ChangeEntry a) => a.ParentDirectory.ContainsSymlink))
                         )
                     );
 
@@ -355,7 +355,7 @@ internal sealed partial class MainForm : System.Windows.Forms.Form, ILocalizable
                     return;
                 }
 
-                var config = AppMode.nve;
+                var config = AppMode.Current;
                 bool rememberFlag = config.nuv || isRemove;
 
                 string description = !isRemove ? Labels.mfm : System.String.Empty;
@@ -367,7 +367,7 @@ internal sealed partial class MainForm : System.Windows.Forms.Form, ILocalizable
 
                 foreach (var iv in System.Linq.Enumerable.Take(list, max))
                 {
-                    exceptMessage.AppendLine(NativePath.bru(iv.nod));
+                    exceptMessage.AppendLine(NativePath.bru(iv.NativeFullPath));
                 }
 
                 if (list.Count > max)
@@ -375,7 +375,7 @@ internal sealed partial class MainForm : System.Windows.Forms.Form, ILocalizable
                     exceptMessage.AppendLine(StringTable.gab(1997));
                     exceptMessage.AppendLine($"+{list.Count - max} {Labels.mbw}");
                 } 
-                var result = sq.ixj
+                var result = ClassicOptionMessageBox.Show
                 (
                     exceptMessage.ToString(),
                     isRemove ? Labels.mko : Labels.mkm,
@@ -397,7 +397,7 @@ internal sealed partial class MainForm : System.Windows.Forms.Form, ILocalizable
             catch (System.Exception ex)
             {
                 ErrorLogger.gcp(ex, StringTable.gab(1998));
-                this.kao(ex.Message);
+                this.ReportError(ex.Message);
             }
         }
     }
@@ -406,9 +406,9 @@ internal sealed partial class MainForm : System.Windows.Forms.Form, ILocalizable
     {
         if (sender is System.Windows.Forms.ToolStripItem p)
         {
-            bool asFiles = p.Tag == ((System.Windows.Forms.ToolStripItem)(object)jor).Tag;
-            bool asPaths = p.Tag == ((System.Windows.Forms.ToolStripItem)(object)jos).Tag;
-            bool asFolders = p.Tag == ((System.Windows.Forms.ToolStripItem)(object)jti).Tag;
+            bool asFiles = p.Tag == ((System.Windows.Forms.ToolStripItem)(object)copyItem).Tag;
+            bool asPaths = p.Tag == ((System.Windows.Forms.ToolStripItem)(object)copyAltItem).Tag;
+            bool asFolders = p.Tag == ((System.Windows.Forms.ToolStripItem)(object)copyThirdItem).Tag;
             try
             {
                 CopyRowsToClipboard(asFiles, asPaths, asFolders);
@@ -427,10 +427,10 @@ internal sealed partial class MainForm : System.Windows.Forms.Form, ILocalizable
         {
             for (int i = 0; i < dataGrid.RowCount; i++)
             {
-                ChangeEntry? entry = this.jzx(i);
-                if (entry != null && entry.noo)
+                ChangeEntry? entry = this.GetEntry(i);
+                if (entry != null && entry.IsChecked)
                 {
-                    list.Add(NativePath.bru(entry.nod));
+                    list.Add(NativePath.bru(entry.NativeFullPath));
                 }
             }
         }
@@ -443,15 +443,15 @@ internal sealed partial class MainForm : System.Windows.Forms.Form, ILocalizable
         {
             if (((System.Collections.Specialized.StringCollection)list).Count == 0)
             {
-                foreach (ChangeEntry original in AppSettings.oaw)
+                foreach (ChangeEntry original in AppSettings.SelectedItems)
                 {
-                    list.Add(NativePath.bru(original.nod));
+                    list.Add(NativePath.bru(original.NativeFullPath));
                 }
             }
         }
         catch (System.NullReferenceException ex)
         {
-            throw new System.Exception($"{StringTable.gab(2001)}{AppSettings.oaw.Count}", ex);
+            throw new System.Exception($"{StringTable.gab(2001)}{AppSettings.SelectedItems.Count}", ex);
         }
 
         if (((System.Collections.Specialized.StringCollection)list).Count > 0)
@@ -475,12 +475,12 @@ internal sealed partial class MainForm : System.Windows.Forms.Form, ILocalizable
                 }
                 else if (asPaths)
                 {
-                    System.Windows.Forms.Clipboard.SetText(StringUtil.gbp(System.Linq.Enumerable.OfType<string>(list), odd), System.Windows.Forms.TextDataFormat.UnicodeText);
+                    System.Windows.Forms.Clipboard.SetText(StringUtil.gbp(System.Linq.Enumerable.OfType<string>(list), NewLineText), System.Windows.Forms.TextDataFormat.UnicodeText);
 
                 }
                 else if (asFolders)
                 {
-                    System.Windows.Forms.Clipboard.SetText(StringUtil.gbp(System.Linq.Enumerable.ToList(EnumerableExtensions.OrderByIdentity(System.Linq.Enumerable.Distinct(System.Linq.Enumerable.Select(System.Linq.Enumerable.OfType<string>(list), (string p) => NativePath.bry(p, true))))), odd), System.Windows.Forms.TextDataFormat.UnicodeText);
+                    System.Windows.Forms.Clipboard.SetText(StringUtil.gbp(System.Linq.Enumerable.ToList(EnumerableExtensions.OrderByIdentity(System.Linq.Enumerable.Distinct(System.Linq.Enumerable.Select(System.Linq.Enumerable.OfType<string>(list), (string p) => NativePath.bry(p, true))))), NewLineText), System.Windows.Forms.TextDataFormat.UnicodeText);
                 }
             }
             catch (System.Exception ex)
@@ -491,12 +491,17 @@ internal sealed partial class MainForm : System.Windows.Forms.Form, ILocalizable
         }
     }
 
+    /// <summary>
+    /// Picks the second wording of the re-run question and its caption. Nothing sets it.
+    /// </summary>
+    private bool odw;
+
     private void OnConfirmResetClicked(object sender, System.EventArgs args)
     {
-        kbd();
+        CommitEdits();
         string message = StringUtil.gbx(odw ? Labels.mcm : Labels.mcn, ((System.Windows.Forms.ToolStripItem)(object)statusLabel).Text);
         System.Windows.Forms.DialogResult result;
-        bool flag = odg.nuw;
+        bool flag = AppMode.Current.nuw;
         bool withDescription = FeatureFlags.IsQuaternaryEnabled(GlobalState);
         if (!withDescription)
         {
@@ -510,7 +515,7 @@ internal sealed partial class MainForm : System.Windows.Forms.Form, ILocalizable
         }
         else
         {
-            result = sq.ixj
+            result = ClassicOptionMessageBox.Show
             (
                 message,
                 odw ? Labels.mpj : Labels.mpk,
@@ -527,13 +532,13 @@ internal sealed partial class MainForm : System.Windows.Forms.Form, ILocalizable
             return;
         }
 
-        odg.nuw = flag;
+        AppMode.Current.nuw = flag;
         ApplyOverrides(null);
     }
 
     private void ApplyOverrides(System.Collections.Generic.Dictionary<string, ll> overrides)
     {
-        AppSettings.hty(overrides, odg.nuw);
+        AppSettings.hty(overrides, AppMode.Current.nuw);
     }
 
     private void LoadFromResult(ei.el result)
@@ -542,7 +547,7 @@ internal sealed partial class MainForm : System.Windows.Forms.Form, ILocalizable
         try
         {
             this.kap(result.ncb);
-            this.jzo(false);
+            this.PreserveSelection(false);
             this.ShowOverridesDialog(result);
         }
         catch (System.Exception ex)
@@ -551,14 +556,23 @@ internal sealed partial class MainForm : System.Windows.Forms.Form, ILocalizable
         }
     }
 
+    /// <summary>
+    /// Puts the groups of a result in the store; the caller rebuilds the grid from it.
+    /// </summary>
+    private void kap(System.Collections.Generic.List<EntryGroup> groups)
+    {
+        RecentItemList.eva();
+        RecentItemList.Groups.AddRange(groups);
+    }
+
     private void ShowOverridesDialog(ei.el result)
     {
         if (result.ncj.Count > 0)
         {
             System.Collections.Generic.List<ff> listValues = System.Linq.Enumerable.ToList(
                 System.Linq.Enumerable.Select(
-                    System.Linq.Enumerable.Where(result.ncj, (fo<ChangeEntry, ChangeEntry> p) => p.Key != null && p.Value != null),
-                    (fo<ChangeEntry, ChangeEntry> s) => new ff(s.Key, s.Value)
+                    System.Linq.Enumerable.Where(result.ncj, (System.Collections.Generic.KeyValuePair<ChangeEntry, ChangeEntry> p) => p.Key != null && p.Value != null),
+                    (System.Collections.Generic.KeyValuePair<ChangeEntry, ChangeEntry> s) => new ff(s.Key, s.Value)
                     )
                 );
 
@@ -579,7 +593,7 @@ internal sealed partial class MainForm : System.Windows.Forms.Form, ILocalizable
                     allDefault = false;
                 }
 
-                dictionary[NativePath.bru(kvp.ncx.nod)] = kvp.dyu;
+                dictionary[NativePath.bru(kvp.ncx.NativeFullPath)] = kvp.dyu;
             }
 
             if (!allDefault)
@@ -591,25 +605,25 @@ internal sealed partial class MainForm : System.Windows.Forms.Form, ILocalizable
 
     private void OnColumnsClicked(object sender, System.EventArgs args)
     {
-        this.oeb ??= new MenuTranslator();
-        oeb.ivu(default(lf));
-        if (oeb.ivz(kam(), ColumnFive.Visible) != System.Windows.Forms.DialogResult.OK)
+        this._menuTranslator ??= new MenuTranslator();
+        _menuTranslator.SetTarget(default(TranslationTarget));
+        if (_menuTranslator.Prompt(GetGroups(), ColumnFive.Visible) != System.Windows.Forms.DialogResult.OK)
         {
             return;
         }
-        AppSettings.hsb(oeb.iwb, oeb.ocj);
+        AppSettings.hsb(new System.Func<ChangeEntry, bool>(_menuTranslator.Matches), _menuTranslator.SelectMatches);
     }
 
     private void RebuildToolStrip()
     {
         var ignore = new System.Windows.Forms.ToolStripMenuItem[]
         {
-            joh,
-            joj,
-            jua,
-            jqp,
-            jpd,
-            joe
+            batchRenameItem,
+            extraItemOne,
+            extraItemTwo,
+            extraItemThree,
+            toolsItem,
+            propertiesItem
         };
 
         mainToolStrip.Items.Clear();
@@ -632,14 +646,14 @@ internal sealed partial class MainForm : System.Windows.Forms.Form, ILocalizable
         {
             clickInvoker = typeof(System.Windows.Forms.ToolStripItem).GetMethod(StringTable.gab(2003), System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
         }
-        if (sharedMenuClick == null)
+        if (SharedEvents.SharedHandler == null)
         {
-            sharedMenuClick = (object cb, System.EventArgs clickArgs) =>
+            SharedEvents.SharedHandler = (object cb, System.EventArgs clickArgs) =>
             {
                 System.Windows.Forms.ToolStripItem target = (cb as System.Windows.Forms.ToolStripItem)?.Tag as System.Windows.Forms.ToolStripItem;
                 if (target != null)
                 {
-                    clickInvoker?.Invoke(target, jr.fxd(clickArgs));
+                    clickInvoker?.Invoke(target, ArgumentHelper.PackObjects(clickArgs));
                 }
             };
         }
@@ -650,13 +664,13 @@ internal sealed partial class MainForm : System.Windows.Forms.Form, ILocalizable
             && menuItem != includeMenu 
             && menuItem != excludeMenu)
         {
-            System.Windows.Forms.ToolStripDropDownButton dropDown = new System.Windows.Forms.ToolStripDropDownButton(source.Text, source.Image, sharedMenuClick);
+            System.Windows.Forms.ToolStripDropDownButton dropDown = new System.Windows.Forms.ToolStripDropDownButton(source.Text, source.Image, SharedEvents.SharedHandler);
             dropDown.MouseHover += OnDropDownButtonHover;
 
             for (System.Int32 i = 0; i < menuItem.DropDownItems.Count; i++)
             {
                 System.Windows.Forms.ToolStripItem child = menuItem.DropDownItems[i];
-                System.Windows.Forms.ToolStripMenuItem childCopy = new System.Windows.Forms.ToolStripMenuItem(child.Text, child.Image, sharedMenuClick);
+                System.Windows.Forms.ToolStripMenuItem childCopy = new System.Windows.Forms.ToolStripMenuItem(child.Text, child.Image, SharedEvents.SharedHandler);
                 childCopy.Tag = child;
 
                 System.Windows.Forms.ToolStripMenuItem childItem = childCopy;
@@ -677,7 +691,7 @@ internal sealed partial class MainForm : System.Windows.Forms.Form, ILocalizable
         }
 
 
-        result ??= new System.Windows.Forms.ToolStripMenuItem(source.Text, source.Image, sharedMenuClick);
+        result ??= new System.Windows.Forms.ToolStripMenuItem(source.Text, source.Image, SharedEvents.SharedHandler);
         result.Tag = source;
         string toolTip = source.ToolTipText ?? StringUtil.gbl(source.Text);
         if (menuItem != null && menuItem.ShortcutKeys != System.Windows.Forms.Keys.None)
@@ -717,7 +731,7 @@ internal sealed partial class MainForm : System.Windows.Forms.Form, ILocalizable
             return new System.Windows.Forms.ToolStripSeparator();
         }
 
-        System.Windows.Forms.ToolStripItem result = new System.Windows.Forms.ToolStripMenuItem(source.Text, source.Image, sharedMenuClick);
+        System.Windows.Forms.ToolStripItem result = new System.Windows.Forms.ToolStripMenuItem(source.Text, source.Image, SharedEvents.SharedHandler);
         result.Tag = source;
         result.ToolTipText = source.ToolTipText;
 
@@ -729,7 +743,7 @@ internal sealed partial class MainForm : System.Windows.Forms.Form, ILocalizable
             {
                 System.Windows.Forms.ToolStripItem child = menuItem.DropDownItems[x];
 
-                System.Windows.Forms.ToolStripMenuItem childCopy = new System.Windows.Forms.ToolStripMenuItem(child.Text, child.Image, sharedMenuClick);
+                System.Windows.Forms.ToolStripMenuItem childCopy = new System.Windows.Forms.ToolStripMenuItem(child.Text, child.Image, SharedEvents.SharedHandler);
                 childCopy.Tag = child;
                 childCopy.ToolTipText = child.ToolTipText;
 

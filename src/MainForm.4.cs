@@ -17,10 +17,10 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
     /// <summary>
     /// ツールバーとメニューの有効状態を更新します。
     /// </summary>
-    private void UpdateMenuState2() {
-        // SelectRow clears isLoaded while it deselects rows, so this early return also skips every
+    private void UpdateContextMenu() {
+        // SelectRow clears _loaded while it deselects rows, so this early return also skips every
         // refresh caused by those intermediate selection changes.
-        if(!isLoaded) {
+        if(!_loaded) {
             return;
 
         }
@@ -34,7 +34,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
             }
             // A mirrored button is enabled only while the grid has rows below the header, even
             // when its menu item is enabled.
-            item.Enabled = tag.Enabled && dataGrid.RowCount > HeaderRowOffset && tag.Available;
+            item.Enabled = tag.Enabled && dataGrid.RowCount > ListForGroupManualPreferenceModeTag && tag.Available;
             item.Available = tag.Available;
             item.ToolTipText = tag.ToolTipText;
             item.Text = tag.Text;
@@ -59,14 +59,14 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
             }
         }
 
-        var comparer = AppSettings.oav;
+        var comparer = AppSettings.CurrentEntry;
         var operatingDirStripItem = mainToolStrip.Items.OfType<ToolStripItem>().FirstOrDefault(x => x.Tag == includeMenu);
         if(operatingDirStripItem != null) {
             var path = string.Empty;
-            // The text stays empty while the button is disabled or AppSettings.oav is null, which
+            // The text stays empty while the button is disabled or AppSettings.CurrentEntry is null, which
             // clears any earlier path.
             if(operatingDirStripItem.Enabled && comparer != null) {
-                path = StringUtil.gbx(Labels.mmj, comparer.nnz);
+                path = StringUtil.gbx(Labels.mmj, comparer.ParentDirectory);
             }
             operatingDirStripItem.ToolTipText = path;
             operatingDirStripItem.Text = path;
@@ -78,7 +78,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         if(operatingFileStripItem != null) {
             var path = string.Empty;
             if(operatingFileStripItem.Enabled && comparer != null) {
-                path = StringUtil.gbx(Labels.mni, comparer.nnz);
+                path = StringUtil.gbx(Labels.mni, comparer.ParentDirectory);
             }
             operatingFileStripItem.ToolTipText = path;
             operatingFileStripItem.Text = path;
@@ -86,31 +86,31 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
                 x.DropDownItems.Clear();
             }
         }
-        var enable = dataGrid.RowCount > HeaderRowOffset;
-        detailsDropDown.Enabled = enable;
-        detailsToolButton.Enabled = enable;
-        detailsMenuGroup.Enabled = enable;
-        detailsMenuNext.Enabled = enable;
-        detailsSplitButton.Enabled = enable;
-        menuEdit.Enabled = FeatureFlagExtensions.IsTertiaryFlagSet(GlobalState) && enable;
-        if(detailsSplitButton.Enabled) {
-            foreach(ToolStripItem childitem in detailsSplitButton.DropDownItems) {
+        var enable = dataGrid.RowCount > ListForGroupManualPreferenceModeTag;
+        scanDropDown.Enabled = enable;
+        filterButton.Enabled = enable;
+        selectMenu.Enabled = enable;
+        unselectMenu.Enabled = enable;
+        helpDropDown.Enabled = enable;
+        saveListItem.Enabled = FeatureFlagExtensions.IsTertiaryFlagSet(GlobalState) && enable;
+        if(helpDropDown.Enabled) {
+            foreach(ToolStripItem childitem in helpDropDown.DropDownItems) {
                 if(!(childitem.Tag is ToolStripItem childitemMenu)) {
                     continue;
                 }
                 childitem.Enabled = childitemMenu.Enabled;
             }
         }
-        italicButton.Enabled = dataGrid.RowCount > HeaderRowOffset;
+        findButton.Enabled = dataGrid.RowCount > ListForGroupManualPreferenceModeTag;
         // The popup is hidden once the grid has only header rows left.
-        if(ToolRunnerProperty != null && dataGrid.RowCount == HeaderRowOffset) {
+        if(ToolRunnerProperty != null && dataGrid.RowCount == ListForGroupManualPreferenceModeTag) {
             ToolRunnerProperty.Visible = false;
         }
-        treeExpandButton.Enabled = AppSettings.oaz.nas > 0;
-        // With no TOC entries the button is forced off and AppSettings.obf is saved as false.
-        if(!TocEntries.Any()) {
+        actionButton.Enabled = AppSettings.LogBuffer.Count > 0;
+        // With no TOC entries the button is forced off and AppSettings.PreviewEnabled is saved as false.
+        if(!visibleEntries.Any()) {
             toolbarButton.Checked = false;
-            AppSettings.obf = false;
+            AppSettings.PreviewEnabled = false;
             toolbarButton.Enabled = false;
         } else {
             toolbarButton.Enabled = true;
@@ -122,17 +122,17 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
                 rt.Available = rt.Enabled;
             }
         }
-        showHiddenCheckBox.Enabled = AppSettings.obp;
+        secondOptionCheck.Enabled = AppSettings.HasHiddenItems;
     }
 
     /// <summary>
     /// Ctrl+Shift+Alt が押されている場合、ステータスラベルの表示を切り替えます。
     /// </summary>
-    private void OnHiddenItemToggleKey(object arg0, EventArgs arg1) {
+    private void OnHintLabelClicked(object arg0, EventArgs arg1) {
         var controlKeys = ModifierKeys;
         // All three modifiers must be held, and any other combination does nothing.
         if((controlKeys & Keys.Control) != 0 && (controlKeys & Keys.Shift) != 0 && (controlKeys & Keys.Alt) != 0) {
-            statusLabel2.Visible = !statusLabel2.Visible;
+            memoryLabel.Visible = !memoryLabel.Visible;
             return;
         }
 
@@ -141,19 +141,19 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
     /// <summary>
     /// 言語メニューの選択を切り替えます。
     /// </summary>
-    private void OnRecentItemClicked(object arg0, EventArgs arg1) {
+    private void OnLanguageClicked(object arg0, EventArgs arg1) {
         // Clicking the already checked language does nothing, so the dictionary is not reloaded.
         if(!(arg0 is ToolStripMenuItem item) || item.Checked) {
             return;
 
         }
 
-        if(CoreExtensions.IsSameReference(item, importFromFile)) {
-            Localizer.SetLanguage(null, StringUtil.gbl(importFromFile.Text));
+        if(CoreExtensions.IsSameReference(item, defaultLanguageItem)) {
+            Localizer.SetLanguage(null, StringUtil.gbl(defaultLanguageItem.Text));
 
         } else {
             // Only the text before the first '|' names the dictionary, so "abc|def" loads "abc".
-            var dictionary = Localizer.LoadTranslationDictionary(EnumerableExtensions.FirstOrDefaultOr(StringUtil.gbl(item.Text).Split('|'), string.Empty));
+            var dictionary = Localizer.LoadTranslationDictionary(EnumerableExtensions.FirstOrDefaultOr(StringUtil.gbl(item.Name).Split('|'), string.Empty));
             // An empty dictionary leaves the language unchanged, yet the item is still checked
             // below.
             if(dictionary.Count > 0) {
@@ -162,15 +162,22 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
             }
         }
 
-        // On the first switch, importFromFile is taken to be the previously checked item.
-        if(recentMenuSeparator == null) {
-            recentMenuSeparator = importFromFile;
+        // On the first switch, defaultLanguageItem is taken to be the previously checked item.
+        if(selectedLanguageItem == null) {
+            selectedLanguageItem = defaultLanguageItem;
         }
-        recentMenuSeparator.Checked = false;
+        selectedLanguageItem.Checked = false;
         item.Checked = true;
         // The checked item is remembered so exactly one language stays checked.
-        recentMenuSeparator = item;
+        selectedLanguageItem = item;
     }
+
+    private bool isResizing;
+
+    /// <summary>
+    /// While true, disabled toolbar items are hidden. Nothing in the program turns it on.
+    /// </summary>
+    private bool IsAutoSaveEnabled { get; }
 
     private bool SuppressUpdates {
         get {
@@ -187,13 +194,13 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
     private void OnGridKeyDown(object arg0, KeyEventArgs arg1) {
         var controlKeys = ModifierKeys;
         if(controlKeys == Keys.Control && (arg1.KeyCode == Keys.PageUp || arg1.KeyCode == Keys.Home)) {
-            FirstVisibleRow = 0;
-            SelectRow(FirstVisibleRow);
+            CurSelectionFirstDisplayedScrollingRowIndex = 0;
+            SelectRow(CurSelectionFirstDisplayedScrollingRowIndex);
             arg1.Handled = true;
             return;
         }
         if(controlKeys == Keys.Control && (arg1.KeyCode == Keys.PageDown || arg1.KeyCode == Keys.End)) {
-            FirstVisibleRow = dataGrid.RowCount - 1;
+            CurSelectionFirstDisplayedScrollingRowIndex = dataGrid.RowCount - 1;
             SelectRow(dataGrid.RowCount - 1);
             arg1.Handled = true;
             return;
@@ -203,12 +210,12 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         if(controlKeys == Keys.Control && arg1.KeyCode == Keys.Up) {
             if(dataGrid.CurrentCell is not null) {
                 var row_index = dataGrid.CurrentCell.RowIndex;
-                row_index = kan(row_index);
-                // The search walks up from the row index returned by kan to the previous group row
+                row_index = FindGroupRowIndex(row_index);
+                // The search walks up from the row index returned by FindGroupRowIndex to the previous group row
                 // and selects the row after it. If no group row is found, the selection does not
                 // change.
-                for(var index = row_index - 1; index >= HeaderRowOffset; index--) {
-                    if(HasGroupAt(index)) {
+                for(var index = row_index - 1; index >= ListForGroupManualPreferenceModeTag; index--) {
+                    if(IsGroupRow(index)) {
                         SelectRow(index + 1);
                         break;
 
@@ -232,7 +239,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
                 // If the next group row is the last row, index + 1 equals RowCount and SelectRow
                 // ignores it.
                 for(var index = dataGrid.CurrentCell.RowIndex + 1; index < dataGrid.RowCount; index++) {
-                    if(HasGroupAt(index)) {
+                    if(IsGroupRow(index)) {
                         SelectRow(index + 1);
                         break;
 
@@ -271,13 +278,13 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
                     return;
 
                 }
-                if(HasGroupAt(currentRow.Index)) {
+                if(IsGroupRow(currentRow.Index)) {
                     if((controlKeys & Keys.Control) == 0) {
-                        var fillingBoxToolStripMenuItem = GetGroupOfRow(currentRow);
+                        var fillingBoxToolStripMenuItem = GetRowGroup(currentRow);
                         if(fillingBoxToolStripMenuItem is not null) {
                             // The group toggles as a whole: if any item has noo set, the whole
                             // group is unchecked, otherwise it is checked.
-                            var mst = fillingBoxToolStripMenuItem.Any(x => x.noo);
+                            var mst = fillingBoxToolStripMenuItem.Any(x => x.IsChecked);
                             SetGroupChecked(currentRow.Index, !mst);
                             arg1.Handled = true;
 
@@ -297,9 +304,9 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
 
             } else if((controlKeys & Keys.Control) == 0) {
                 // The HashSet drops rows that map to the same item before AppSettings.hrz applies
-                // le.Toggle.
+                // GroupingAction.Toggle.
                 var datas = GetSelectedItems(true).ToHashSet();
-                AppSettings.hrz(datas, le.Toggle);
+                AppSettings.hrz(datas, GroupingAction.Toggle);
                 arg1.Handled = true;
 
             }
@@ -316,7 +323,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         if(arg1.KeyCode == Keys.Add || arg1.KeyCode == Keys.Subtract) {
             var currentRow = dataGrid.CurrentRow;
             if(currentRow is not null) {
-                if(HasGroupAt(currentRow.Index)) {
+                if(IsGroupRow(currentRow.Index)) {
                     if(arg1.KeyCode == Keys.Subtract && !IsGroupCollapsed(currentRow.Index)) {
                         SetRowCollapsed(currentRow.Index, true);
                         arg1.Handled = true;
@@ -339,7 +346,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
                 if(iansi >= 65 && iansi <= 90) {
                     ctrlkey_offReset = false;
                     // The letter buffer is a sliding window as long as StringTable.gab(2011). For
-                    // a length of 4, the fifth letter drops the first, and menuFile appears only
+                    // a length of 4, the fifth letter drops the first, and fileMenu appears only
                     // when the last letters match exactly.
                     if(textBuilder.Length == StringTable.gab(2011).Length) {
                         _ = textBuilder.Remove(0, 1);
@@ -347,7 +354,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
 
                     _ = textBuilder.Append((char)arg1.KeyValue);
                     if(textBuilder.Length == StringTable.gab(2011).Length && textBuilder.ToString() == StringTable.gab(2011)) {
-                        menuFile.Visible = true;
+                        fileMenu.Visible = true;
                         arg1.Handled = true;
                         return;
                     }
@@ -363,7 +370,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         // F3 is always consumed, even when the popup is hidden.
         if(arg1.KeyData == Keys.F3) {
             if(ToolRunnerProperty is not null && ToolRunnerProperty.Visible) {
-                ToolRunnerProperty.jbt();
+                ToolRunnerProperty.FindNext();
             }
             arg1.Handled = true;
         }
@@ -408,39 +415,39 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
             return;
         }
         try {
-            // isLoaded is false only while the old selection is cleared and true again before the
+            // _loaded is false only while the old selection is cleared and true again before the
             // target row is selected, so handlers run once for the final selection. The finally
             // block restores it if selecting throws.
-            isLoaded = false;
+            _loaded = false;
             foreach(DataGridViewRow item in dataGrid.SelectedRows.OfType<DataGridViewRow>()) {
                 item.Selected = false;
             }
 
-            isLoaded = true;
+            _loaded = true;
             dataGrid.Rows[arg0].Selected = true;
             dataGrid.CurrentCell = dataGrid.Rows[arg0].Cells[0];
 
         } finally {
-            isLoaded = true;
+            _loaded = true;
         }
     }
 
-    private void OnToggleColumnsClick(object arg0, EventArgs arg1) {
+    private void OnProgressVisibleChanged(object arg0, EventArgs arg1) {
         if(progressBar.Visible) {
             // Width is never negative, so Math.Min(0, Width) yields 0 and the bar ends up at the
             // label width minus 50. A 300-pixel label gives a 250-pixel bar.
             progressBar.Width = Math.Min(0, progressBar.Width);
-            progressBar.Width += toolStripInfoLabel.Width - 50;
+            progressBar.Width += hintLabel.Width - 50;
         }
 
-        ToolStripItem[] mis = { encodingLabel, statusLabel, lineLabel, previewStatusOne, previewStatusTwo, };
+        ToolStripItem[] mis = { sizeCaptionLabel, statusLabel, selectedLabel, groupCaptionLabel, groupLabel, };
         foreach(var item in mis) {
             item.Visible = !progressBar.Visible;
         }
 
     }
 
-    private void SortColumn(DataGridViewColumn arg0, SortOrder arg1) {
+    private void SortByColumn(DataGridViewColumn arg0, SortOrder arg1) {
         // ソート済み
         var new_order = arg1;
         // A column that is already sorted flips its direction, so arg1 applies only to an unsorted
@@ -450,7 +457,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         }
 
         arg0.HeaderCell.SortGlyphDirection = new_order;
-        arg0.HeaderCell.Style.Font = xr.lut(dataGrid.Font, Drawing.FontStyle.Bold);
+        arg0.HeaderCell.Style.Font = FontHelper.WithStyle(dataGrid.Font, Drawing.FontStyle.Bold);
         foreach(DataGridViewColumn column in dataGrid.Columns) {
             if(column.SortMode != DataGridViewColumnSortMode.NotSortable && column != arg0) {
                 column.HeaderCell.SortGlyphDirection = SortOrder.None;
@@ -464,7 +471,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
     /// <summary>
     /// 	保存ダイアログを開き、一覧を保存します
     /// </summary>
-    private void OnSaveClick(object arg0, EventArgs arg1) {
+    private void OnSaveListClicked(object arg0, EventArgs arg1) {
         var rti = true;
         try {
             // The name comes from the current time through Labels.mdf. Characters not allowed in
@@ -473,11 +480,11 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
             // ファイル名として使えない文字を_で置換
             filename_suffix = Path.GetInvalidFileNameChars().Aggregate(filename_suffix, (y, z) => y.Replace(z, '_'));
 
-            saveFileDialog.FilterIndex = 1;
-            saveFileDialog.FileName = filename_suffix;
+            saveDialog.FilterIndex = 1;
+            saveDialog.FileName = filename_suffix;
             var ret = DialogResult.Cancel;
             try {
-                ret = saveFileDialog.ShowDialog();
+                ret = saveDialog.ShowDialog();
                 // rti stays true only when ShowDialog threw, and it drives the fallback below.
                 rti = false;
             } catch(Exception em) {
@@ -486,8 +493,8 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
                 // contains the StringTable.gab(2012) text.
                 if(em.Message.Contains(StringTable.gab(2012), StringComparison.Ordinal)) {
                     try {
-                        saveFileDialog.AutoUpgradeEnabled = false;
-                        ret = saveFileDialog.ShowDialog();
+                        saveDialog.AutoUpgradeEnabled = false;
+                        ret = saveDialog.ShowDialog();
                         rti = false;
                     } catch(Exception en) {
                         exception_message = exception_message + "/" + en.Message;
@@ -499,7 +506,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
                 if(rti) {
                     var dir = Path.Combine(Path.GetTempPath(), StringTable.gab(2013));
                     var path = Path.Combine(dir, filename_suffix);
-                    using var dc = RecentItemList.eve();
+                    using var dc = RecentItemList.RentList();
                     kar(path, dc.List);
 
                     _ = MessageBox.Show(StringTable.gab(2014) + exception_message + StringTable.gab(2015) + dir + "\"");
@@ -508,8 +515,8 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
             }
 
             if(ret == DialogResult.OK) {
-                using var dc = RecentItemList.eve();
-                kar(saveFileDialog.FileName, dc.List);
+                using var dc = RecentItemList.RentList();
+                kar(saveDialog.FileName, dc.List);
 
             }
         } catch(Exception ex) {
@@ -520,28 +527,35 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
     }
 
     /// <summary>
+    /// Writes the groups to a list file that the open list command reads back.
+    /// </summary>
+    private void kar(string path, List<EntryGroup> groups) {
+        throw new NotImplementedException("Save and open lists, export");
+    }
+
+    /// <summary>
     /// 	比較対象リストをダイアログから開く
     /// </summary>
-    private void OnOpenClick(object arg0, EventArgs arg1) {
+    private void OnOpenListClicked(object arg0, EventArgs arg1) {
         try {
             string path = null;
             // Recent-file entries reach this handler too and pass their text as the path.
-            if(arg0 == menuView) {
+            if(arg0 == openListItem) {
                 var ret = DialogResult.Cancel;
                 try {
-                    ret = openFileDialog.ShowDialog();
+                    ret = openDialog.ShowDialog();
 
                 } catch(Exception em) {
                     ErrorLogger.gcp(em, StringTable.gab(2017));
                     // The retry has no catch of its own, so a second failure is logged and shown
                     // by the outer handler.
-                    openFileDialog.AutoUpgradeEnabled = false;
-                    ret = openFileDialog.ShowDialog();
+                    openDialog.AutoUpgradeEnabled = false;
+                    ret = openDialog.ShowDialog();
 
                 }
 
                 if(ret == DialogResult.OK) {
-                    path = openFileDialog.FileName;
+                    path = openDialog.FileName;
 
                 }
 
@@ -556,7 +570,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
                 ClearAllGridData();
                 RecentItemList.eva();
                 GC.Collect();
-                OpenFileAsync(path);
+                LoadList(path);
 
             }
 
@@ -595,7 +609,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
 
             }
 
-            RebuildRecentFilesMenu();
+            UpdateRecentFiles();
 
         } catch(Exception exp) {
             ErrorLogger.gcp(exp, StringTable.gab(2019));
@@ -606,13 +620,13 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
     /// <summary>
     /// 	比較対象リストファイルの履歴のコントロールを作成します
     /// </summary>
-    private void RebuildRecentFilesMenu() {
-        treeViewToggle.DropDownItems.Clear();
+    private void UpdateRecentFiles() {
+        recentItem.DropDownItems.Clear();
         // The loop runs over a copy because entries whose file no longer exists are removed from
         // pendingNames as it goes.
         foreach(var item in pendingNames.ToArray()) {
             if(File.Exists(item)) {
-                _ = treeViewToggle.DropDownItems.Add(item, null, OnOpenClick);
+                _ = recentItem.DropDownItems.Add(item, null, OnOpenListClicked);
 
             } else {
                 _ = pendingNames.Remove(item);
@@ -622,13 +636,13 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         }
 
         // The menu is disabled once no existing file remains.
-        treeViewToggle.Enabled = treeViewToggle.DropDownItems.Count > 0;
+        recentItem.Enabled = recentItem.DropDownItems.Count > 0;
     }
 
     /// <summary>
     /// 	列幅をデータグリッドビューの幅に合わせて調整します
     /// </summary>
-    private void ResizeGridColumns() {
+    private void AutoSizeColumns() {
         if(ColumnTen.Visible) {
             dataGrid.AutoResizeColumn(ColumnTen.Index, DataGridViewAutoSizeColumnMode.ColumnHeader);
         }
@@ -650,10 +664,10 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
     /// <summary>
     /// 	セルのテキストを更新します。
     /// </summary>
-    private void UpdateCellText(int arg0, string arg1) {
-        var del_col = GetItemAt(arg0);
-        var del_row = GetGroupAt(kan(arg0));
-        AppSettings.hug(del_row, del_col, arg1);
+    private void RenameEntry(int arg0, string arg1) {
+        var del_col = GetEntry(arg0);
+        var del_row = GetGroup(FindGroupRowIndex(arg0));
+        AppSettings.RenameInGroup(del_row, del_col, arg1);
     }
 
     /// <summary>
@@ -664,7 +678,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
 
     }
 
-    private void SubmitReport() {
+    private void ShowReleaseNotes() {
         if(dataSource.NewVersion == null) {
             return;
 
@@ -705,23 +719,23 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
 
         var message = StringUtil.gbx(Labels.mdu, path) + NewLineText + Labels.mdw;
         if(TooltipTranslator.ShowUpdatePrompt(title, message, path, dataSource.NewVersion) == DialogResult.Yes) {
-            // isClosing is set before RunSync so the sync treats the form as closing.
-            isClosing = true;
+            // _closing is set before RunSync so the sync treats the form as closing.
+            _closing = true;
             RunSync(false);
         }
     }
 
     private void CheckUpdateSchedule() {
-        if(!AppOptionsStore.nuf) {
+        if(!AppMode.AutoCheck) {
             return;
 
         }
 
-        var df = DateTime.Now - AppOptionsStore.nul;
+        var df = DateTime.Now - AppMode.Current.LastUpdateCheck;
         // A negative difference, as after the clock is set back, also triggers a check. Otherwise
         // a check runs at most once every 24 hours, so a last check 30 hours ago triggers one.
         if(df.Ticks < 0 || df.TotalHours >= 24) {
-            RunUpdateCheck(null);
+            CheckForUpdates(null);
 
         }
 
@@ -742,18 +756,18 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         var output_dir = string.Empty;
         var param = arguments[1];
         if(new[] { "?", StringTable.gab(2021), StringTable.gab(2022), StringTable.gab(2023), StringTable.gab(2024) }.Any(x => x == param)) {
-            var dialog = new AboutDialog();
+            var dialog = new UpdateDialog();
             _ = dialog.ShowDialog();
 
         } else if(param.EndsWith(StringTable.gab(2025), StringComparison.Ordinal) || File.Exists(param)) {
-            OpenFileAsync(param);
+            LoadList(param);
 
         }
 
         // A first argument naming a file ends processing here, so the option loop never runs for
         // it.
         if(arguments[1].EndsWith(StringTable.gab(2025), StringComparison.Ordinal) || File.Exists(arguments[1])) {
-            OpenFileAsync(arguments[1]);
+            LoadList(arguments[1]);
             return;
         }
 
@@ -776,11 +790,11 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
 
             if(item.Equals(StringTable.gab(2027), StringComparison.OrdinalIgnoreCase) || item.Equals(StringTable.gab(2028), StringComparison.OrdinalIgnoreCase)) {
                 pattern = arguments[index + 1];
-                var connector = AppOptionsStore.nva.nac.dhl(pattern);
+                var connector = AppMode.Current.nva.nac.dhl(pattern);
                 // For an unknown pattern the user chooses. No cancels the whole comparison at the
                 // end, while Yes keeps the unknown pattern.
                 if(connector is null) {
-                    var separator = StringUtil.gbp(AppOptionsStore.nva.nac.mzw.Select(x => "'" + x.myl + "'"), StringTable.gab(1220));
+                    var separator = StringUtil.gbp(AppMode.Current.nva.nac.mzw.Select(x => "'" + x.myl + "'"), StringTable.gab(1220));
                     if(MessageBox.Show(StringUtil.gbx(Labels.mhp, pattern) + NewLineText + StringUtil.gbx(Labels.mhq, separator) + NewLineText + Labels.mhr, UpdateDialog.AssemblyProduct, MessageBoxButtons.YesNo, MessageBoxIcon.Warning) == DialogResult.No) {
                         continueAsSingleSlotPattern = true;
 
@@ -793,31 +807,31 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
             }
 
             if(item.Equals(StringTable.gab(2029), StringComparison.OrdinalIgnoreCase) || item.Equals(StringTable.gab(2030), StringComparison.OrdinalIgnoreCase)) {
-                // The output option is read only while KeyFileLoader.oam is true. A missing file
-                // is reported through kao and the option is dropped.
-                if(KeyFileLoader.oam) {
+                // The output option is read only while KeyFileLoader.IsLoaded is true. A missing file
+                // is reported through ReportError and the option is dropped.
+                if(KeyFileLoader.IsLoaded) {
                     var file = arguments[index + 1];
                     if(File.Exists(file)) {
                         output_dir = file;
                     } else {
-                        kao(StringTable.gab(1778) + file + StringTable.gab(2031));
+                        ReportError(StringTable.gab(1778) + file + StringTable.gab(2031));
                     }
                 }
             }
         }
 
         if(path_list.Count > 0 && !continueAsSingleSlotPattern) {
-            kbe(path_list.ToArray(), pattern, output_dir);
+            AddFolders(path_list.ToArray(), pattern, output_dir);
         }
     }
 
-    private void RunUpdateCheck(object arg0) {
-        dataSource.DownloadAndInstall(arg0, ResourceRoot, ShowUpdateStatus);
-        var token = KeyFileLoader.hvg();
-        // The GUID list is fetched only when menuFile is available and the token is not of the
+    private void CheckForUpdates(object arg0) {
+        dataSource.DownloadAndInstall(arg0, LanguageCode, ShowUpdateStatus);
+        var token = KeyFileLoader.LoadTokenRecord();
+        // The GUID list is fetched only when fileMenu is available and the token is not of the
         // session kind.
-        if(menuFile.Available && token != null && !token.IsSessionKind()) {
-            dataSource.FetchGuidList(ResourceRoot);
+        if(fileMenu.Available && token != null && !token.IsSessionKind()) {
+            dataSource.FetchGuidList(LanguageCode);
         }
         dataSource.StartRequestUpdateInfo();
 
@@ -826,7 +840,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
     /// <summary>
     /// <para>ファイルを読み込みます。</para>
     /// </summary>
-    private void OpenFileAsync(string arg0) {
+    private void LoadList(string arg0) {
         var runner = new ImportRunner();
         runner.Owner = this;
         runner.FileName = arg0;
@@ -834,14 +848,14 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
 
     }
 
-    private void OnOpenPanelClick(object arg0, EventArgs arg1) {
+    private void OnFindClicked(object arg0, EventArgs arg1) {
         ShowPopupPanel();
     }
 
     private void ShowPopupPanel() {
-        // italicButton is enabled only while the grid has rows, so the popup never opens on an
+        // findButton is enabled only while the grid has rows, so the popup never opens on an
         // empty list.
-        if(!italicButton.Enabled) {
+        if(!findButton.Enabled) {
             return;
 
         }
@@ -850,7 +864,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
             ToolRunnerProperty = new ButtonTranslator();
             // The popup opens aligned to the form's right edge at the top of the split container.
             // As an owned form it stays above the main form.
-            ToolRunnerProperty.Location = new Drawing.Point(Location.X + Size.Width - ToolRunnerProperty.Size.Width, Location.Y + mainSplitContainer.Location.Y);
+            ToolRunnerProperty.Location = new Drawing.Point(Location.X + Size.Width - ToolRunnerProperty.Size.Width, Location.Y + splitContainer.Location.Y);
             AddOwnedForm(ToolRunnerProperty);
         } else {
             ToolRunnerProperty.Visible = false;
@@ -859,7 +873,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         ToolRunnerProperty.Show();
     }
 
-    private void OnPopupDeactivate(object arg0, EventArgs arg1) {
+    private void OnActivationChanged(object arg0, EventArgs arg1) {
         if(ToolRunnerProperty != null && ToolRunnerProperty.Visible && ActiveForm != ToolRunnerProperty) {
             // The popup fades to 70% opacity while another window is active.
             ToolRunnerProperty.Opacity = 0.7;
@@ -888,14 +902,14 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
     /// <summary>
     /// 親のdropdown boxの表示
     /// </summary>
-    private void OnShowDropDown(object arg0, EventArgs arg1) {
+    private void OnMenuHover(object arg0, EventArgs arg1) {
         (arg0 as ToolStripDropDownItem)?.ShowDropDown();
     }
 
     /// <summary>
     /// ログウィンドウの表示を切り替えます。
     /// </summary>
-    private void OnToggleSecondaryPanel(object arg0, EventArgs arg1) {
+    private void OnActionClicked(object arg0, EventArgs arg1) {
         // The log window is recreated when it is missing or was closed by SetFontIndex.
         if(ThemeSettingsProperty == null || ThemeSettingsProperty.Handle == IntPtr.Zero) {
             ThemeSettingsProperty = new HeaderTranslator();
@@ -904,14 +918,14 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
             ThemeSettingsProperty.Hide();
             return;
         }
-        ThemeSettingsProperty.ShowLog(AppSettings.oaz);
+        ThemeSettingsProperty.ShowLog(AppSettings.LogBuffer);
     }
 
     /// <summary>
     /// フォントサイズメニューの選択インデックスを取得
     /// </summary>
     public int GetFontIndex() {
-        return CoreExtensions.IndexOfItem(fontCache, Font);
+        return CoreExtensions.IndexOfItem(formFonts, Font);
 
     }
 
@@ -920,28 +934,28 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
     /// </summary>
     public void SetFontIndex(int arg0) {
         // The index is clamped into range, for example -3 becomes 0 and 99 becomes the last index.
-        arg0 = Math.Min(Math.Max(arg0, 0), fontCache.Length - 1);
+        arg0 = Math.Min(Math.Max(arg0, 0), formFonts.Length - 1);
         // Choosing the current size changes nothing, and the open dialogs are kept.
         if(arg0 == GetFontIndex()) {
             return;
 
         }
 
-        var fontsize = recentMenuItems;
-        ContentFont = fontSizes[arg0];
+        var fontsize = fontMenuItems;
+        ContentFont = toolboxFonts[arg0];
         menuStrip.Font = ContentFont;
-        secondaryToolStrip.Font = ContentFont;
+        toolStrip.Font = ContentFont;
         mainToolStrip.Font = ContentFont;
         editPanel.Visible = false;
-        Font = fontCache[arg0];
+        Font = formFonts[arg0];
 
-        baseFont = xr.lut(dataGrid.Font, Drawing.FontStyle.Bold);
+        boldFont = FontHelper.WithStyle(dataGrid.Font, Drawing.FontStyle.Bold);
 
-        // recentMenuItems, fontSizes and fontCache are indexed with the same value, so the three
-        // must have the same length. The clamp only uses fontCache.Length.
+        // fontMenuItems, toolboxFonts and formFonts are indexed with the same value, so the three
+        // must have the same length. The clamp only uses formFonts.Length.
         for(var index = 0; index < fontsize.Length; index++) {
             fontsize[index].Checked = false;
-            fontsize[index].Font = fontSizes[index];
+            fontsize[index].Font = toolboxFonts[index];
 
         }
 

@@ -5,19 +5,19 @@ using System.Text;
 using System.Windows.Forms;
 
 internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortcutHost {
-    private void OnModeItemClicked2(object sender, EventArgs e) {
+    private void OnUnitClicked(object sender, EventArgs e) {
         ToolStripMenuItem menuItem = sender as ToolStripMenuItem;
         // Clicking the item that is already checked does nothing.
         if (menuItem == null || menuItem.Checked) {
             return;
         }
-        // Math.Max turns any negative index into 0, so a menu item not found in recentMenuItems
+        // Math.Max turns any negative index into 0, so a menu item not found in fontMenuItems
         // selects index 0.
-        int index = Math.Max(CoreExtensions.IndexOfItem<ToolStripMenuItem>(recentMenuItems, menuItem), 0);
+        int index = Math.Max(CoreExtensions.IndexOfItem<ToolStripMenuItem>(fontMenuItems, menuItem), 0);
         SetFontIndex(index);
     }
 
-    private void OnApplyToRangeClicked(object sender, EventArgs e) {
+    private void OnExtraSelectClicked(object sender, EventArgs e) {
         ToolStripItem item = sender as ToolStripItem;
         if (item == null) {
             return;
@@ -26,7 +26,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         if (row == null) {
             return;
         }
-        bool isEdge = item.Tag == detailsMenuFirst.Tag || item.Tag == detailsMenuLast.Tag;
+        bool isEdge = item.Tag == selectExtraOne.Tag || item.Tag == selectExtraTwo.Tag;
         // A set, so an entry returned for several rows is passed on only once.
         HashSet<ChangeEntry> entries = new HashSet<ChangeEntry>();
         // The default range is the rows from index 1 up to, but not including, the selected row,
@@ -39,7 +39,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
             end = dataGrid.RowCount;
         }
         for (int index = start; index < end; index++) {
-            ChangeEntry entry = GetItemAt(index);
+            ChangeEntry entry = GetEntry(index);
             if (entry != null) {
                 entries.Add(entry);
             }
@@ -50,13 +50,13 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         }
     }
 
-    private void OnImageToggleChanged(object sender, EventArgs e) {
-        detailsToolButton.Image = detailsToolButton.Checked ? ImageResources.nyd : ImageResources.nyc;
-        IsReadOnlyMode = detailsToolButton.Checked;
+    private void OnFilterToggled(object sender, EventArgs e) {
+        filterButton.Image = filterButton.Checked ? ImageResources.nyd : ImageResources.nyc;
+        ListForGroupManualPreferenceMode = filterButton.Checked;
         SaveRowHeight();
     }
 
-    private void OnModeMenuItemClicked(object sender, EventArgs e) {
+    private void OnScanClicked(object sender, EventArgs e) {
         ToolStripMenuItem menuItem = sender as ToolStripMenuItem;
         if (menuItem == null) {
             return;
@@ -65,25 +65,25 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
     }
 
     private void SetMode(ToolStripMenuItem menuItem) {
-        // Any item other than detailsMenuSort selects Advanced.
-        ToggleState state = CoreExtensions.IsSameReference(menuItem, detailsMenuSort) ? ToggleState.Basic : ToggleState.Advanced;
-        bool hasKey = KeyFileLoader.hvg()?.iqm() ?? false;
+        // Any item other than scanItem selects Advanced.
+        ToggleState state = CoreExtensions.IsSameReference(menuItem, scanItem) ? ToggleState.Basic : ToggleState.Advanced;
+        bool hasKey = KeyFileLoader.LoadTokenRecord()?.HasFlagSet() ?? false;
         // Without a key the message is shown, but the Advanced mode is still applied below.
         if (state == ToggleState.Advanced && !hasKey) {
             MessageBox.Show(Labels.mie, Text, MessageBoxButtons.OK, MessageBoxIcon.Information);
         }
         if (hasKey) {
-            AppMode.nve.nva.naj = long.MaxValue;
+            AppMode.Current.nva.naj = long.MaxValue;
         }
-        detailsDropDown.Text = menuItem.Text;
-        detailsDropDown.Image = menuItem.Image;
-        detailsDropDown.ToolTipText = menuItem.ToolTipText;
-        detailsDropDown.ForeColor = menuItem.ForeColor;
-        detailsDropDown.Tag = menuItem.Tag;
+        scanDropDown.Text = menuItem.Text;
+        scanDropDown.Image = menuItem.Image;
+        scanDropDown.ToolTipText = menuItem.ToolTipText;
+        scanDropDown.ForeColor = menuItem.ForeColor;
+        scanDropDown.Tag = menuItem.Tag;
         ActiveTool = state;
         // Both check marks come from ActiveTool, so exactly one of the two is checked.
-        detailsMenuSort.Checked = ActiveTool == ToggleState.Basic;
-        detailsMenuFilter.Checked = ActiveTool == ToggleState.Advanced;
+        scanItem.Checked = ActiveTool == ToggleState.Basic;
+        scanRemovableItem.Checked = ActiveTool == ToggleState.Advanced;
     }
 
     private void ApplyFlag(bool value) {
@@ -92,23 +92,23 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
 
     private void RefreshFromStore(object sender, EventArgs e) {
         if (RecentItemList.nhq) {
-            using (PooledList<EntryGroup> pooled = RecentItemList.eve()) {
-                kbp(pooled.List, true);
+            using (PooledList<EntryGroup> pooled = RecentItemList.RentList()) {
+                UpdateGroupDisplay(pooled.List, true);
             }
         }
     }
 
-    private void ShowHintBalloon(int duration) {
+    private void ShowGroupHint(int duration) {
         // A new ToolTip is created on every call. Adding it to components ties its disposal to the
         // form's container.
-        tooltipHelper = new ToolTip(components) { IsBalloon = false };
+        _toolTip = new ToolTip(components) { IsBalloon = false };
         StringBuilder text = new StringBuilder();
-        string secondary = OptionsSecondary.ToString();
+        string secondary = ItemDataBaseCache.ToString();
         if (StringUtil.gbi(secondary)) {
             text.AppendLine(Labels.min);
             text.AppendLine(secondary);
         }
-        string primary = OptionsPrimary.ToString();
+        string primary = DataBase.ToString();
         if (StringUtil.gbi(primary)) {
             text.AppendLine(Labels.mio);
             text.AppendLine(primary);
@@ -117,28 +117,28 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         try {
             // Offset (0, -50) puts the hint 50 pixels above the label's top edge, and duration is
             // in milliseconds.
-            tooltipHelper.Show(message, previewTitleLabel, 0, -50, duration);
+            _toolTip.Show(message, statusStrip, 0, -50, duration);
         } catch (Exception ex) {
             ErrorLogger.gcp(ex, StringTable.gab(2034));
         }
     }
 
-    private void OnEditProfilesClicked(object sender, EventArgs e) {
-        ControlTranslator dialog = new ControlTranslator(OptionsTertiary.oak);
+    private void OnToolsClicked(object sender, EventArgs e) {
+        ControlTranslator dialog = new ControlTranslator(ExternalTools.Tools);
         if (dialog.ShowDialog() == DialogResult.OK) {
             // The tool list is replaced and the menus rebuilt only when the dialog returns OK.
-            OptionsTertiary.oak = dialog.isy;
+            ExternalTools.Tools = dialog.Tools;
             RebuildProfileMenu();
-            OptionsTertiary.hnh();
+            ExternalTools.Save();
         }
     }
 
     private void RebuildProfileMenu() {
         MenuItemResolver resolver = new MenuItemResolver();
         resolver.Host = this;
-        resolver.MenuItem = historyMenuFilter;
-        List<ExternalTool> tools = OptionsTertiary.oak;
-        // The two extra slots are for the optional separator and historyMenuSort. For example, 3
+        resolver.MenuItem = toolsItem;
+        List<ExternalTool> tools = ExternalTools.Tools;
+        // The two extra slots are for the optional separator and toolsSubItem. For example, 3
         // tools give 5 items.
         List<ToolStripItem> items = new List<ToolStripItem>(2 + tools.Count);
         resolver.MenuItem.DropDownItems.Clear();
@@ -146,21 +146,21 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
             MenuItemClickHandler handler = new MenuItemClickHandler();
             handler.Menu = resolver;
             handler.Record = tool;
-            ToolStripMenuItem toolItem = new ToolStripMenuItem(tool.oag);
+            ToolStripMenuItem toolItem = new ToolStripMenuItem(tool.Name);
             // Spaces and '=' in the name become '_'. For example, "My Tool=1" gives the prefix
             // followed by "My_Tool_1".
-            toolItem.Tag = StringTable.gab(1973) + tool.oag.Replace(' ', '_').Replace('=', '_');
+            toolItem.Tag = StringTable.gab(1973) + tool.Name.Replace(' ', '_').Replace('=', '_');
             toolItem.Click += handler.OnClick;
             items.Add(toolItem);
         }
         if (tools.Count > 0) {
             items.Add(new ToolStripSeparator());
         }
-        items.Add(historyMenuSort);
+        items.Add(toolsSubItem);
         resolver.MenuItem.DropDownItems.AddRange(items.ToArray());
         // A ToolStripItem has a single owner, so adding the same instances here would move them
-        // out of historyMenuFilter. They go through ResolveItem instead.
-        ToolStripMenuItem match = detailsSplitButton.DropDownItems.OfType<ToolStripMenuItem>().FirstOrDefault(resolver.IsMatchingTag);
+        // out of toolsItem. They go through ResolveItem instead.
+        ToolStripMenuItem match = helpDropDown.DropDownItems.OfType<ToolStripMenuItem>().FirstOrDefault(resolver.IsMatchingTag);
         if (match != null) {
             match.DropDownItems.Clear();
             match.DropDownItems.AddRange(items.Select<ToolStripItem, ToolStripItem>(resolver.ResolveItem).ToArray());
@@ -172,15 +172,15 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
     }
 
     private void RebuildColumnMenu() {
-        using (PooledList<EntryGroup> pooled = RecentItemList.eve()) {
+        using (PooledList<EntryGroup> pooled = RecentItemList.RentList()) {
             List<EntryGroup> groups = pooled.List;
-            bool anyFlagged = EnumerableExtensions.FlattenLists<ChangeEntry>(groups).Any(entry => entry.npl);
-            bool anyDetail = EnumerableExtensions.FlattenLists<ChangeEntry>(groups).Any(entry => entry.nnz.nrz);
-            historyContextMenuSecondary.Items.Clear();
+            bool anyFlagged = EnumerableExtensions.FlattenLists<ChangeEntry>(groups).Any(entry => entry.IsFlagged);
+            bool anyDetail = EnumerableExtensions.FlattenLists<ChangeEntry>(groups).Any(entry => entry.ParentDirectory.ContainsSymlink);
+            columnMenu.Items.Clear();
             foreach (DataGridViewColumn column in dataGrid.Columns.OfType<DataGridViewColumn>()) {
                 ColumnVisibilityToggle toggle = new ColumnVisibilityToggle();
                 toggle.Column = column;
-                if (toggle.Column != toolColumnModified) {
+                if (toggle.Column != ColumnTwelve) {
                     ToolStripMenuItem item = new ToolStripMenuItem();
                     item.Text = column.HeaderText;
                     item.Checked = column.Visible;
@@ -200,19 +200,19 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
                     if (toggle.Item.Enabled) {
                         toggle.Item.Click += toggle.OnToggle;
                     }
-                    historyContextMenuSecondary.Items.Add(toggle.Item);
+                    columnMenu.Items.Add(toggle.Item);
                 }
             }
         }
     }
 
-    private void OnSetFlagClicked(object sender, EventArgs e) {
+    private void OnExtraMenuClicked(object sender, EventArgs e) {
         HashSet<ChangeEntry> entries = GetSelectedItems(true).ToHashSet();
         // Any sender other than the group and ungroup items toggles grouping.
         GroupingAction action = GroupingAction.Toggle;
-        if (sender == historyMenuGroup) {
+        if (sender == extraItemOne) {
             action = GroupingAction.Group;
-        } else if (sender == historyMenuUngroup) {
+        } else if (sender == extraItemTwo) {
             action = GroupingAction.Ungroup;
         }
         AppSettings.hrz(entries, action);
@@ -225,7 +225,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         IList<DataGridViewRow> rows = SelectedRows;
         List<ChangeEntry> entries = rows
             .OrderBy(row => row.Index)
-            .Select(row => GetItemAt(row.Index))
+            .Select(row => GetEntry(row.Index))
             .Where(entry => entry != null)
             .ToList();
         // Whole groups are used only when no selected row maps to a single entry. Rows are sorted
@@ -233,7 +233,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         if (entries.Count == 0 && includeGroups) {
             IEnumerable<ChangeEntry> groupEntries = EnumerableExtensions.FlattenLists<ChangeEntry>(rows
                 .OrderBy(row => row.Index)
-                .Select(row => GetGroupOfRow(row))
+                .Select(row => GetRowGroup(row))
                 .Where(group => group != null));
             entries.AddRange(groupEntries);
         }
@@ -246,9 +246,9 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
 
     protected override void Dispose(bool disposing) {
         if (disposing) {
-            components2?.Dispose();
-            baseFont?.Dispose();
-            separatorPen?.Dispose();
+            components?.Dispose();
+            boldFont?.Dispose();
+            _arrowPen?.Dispose();
             RecentItemList?.Dispose();
         }
         base.Dispose(disposing);

@@ -7,4 +7,103 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
     {
         public static EventHandler SharedHandler;
     }
+
+    private readonly ScanSession currentScan = new ScanSession();
+
+    private ScanJob runningJob;
+
+    public ScanSession Scanner => currentScan;
+
+    /// <summary>The search at start-up: the folders given on the command line, if any.</summary>
+    private void StartInitialScan()
+    {
+        ProcessCommandLineArgs();
+    }
+
+    /// <summary>Searches the folders (or files) for duplicates and shows the groups found in the grid.</summary>
+    internal void AddFolders(string[] paths, string pattern, string outputFile)
+    {
+        if (paths == null || paths.Length == 0)
+        {
+            return;
+        }
+        // A new search replaces the one still running.
+        if (runningJob != null && !runningJob.IsFinished)
+        {
+            runningJob.Progress.Succeeded = true;
+        }
+        var job = new ScanJob(paths, UserSettings.Recursive);
+        job.Completed += finished =>
+        {
+            // After the window has closed there is no grid left to fill.
+            if (IsHandleCreated)
+            {
+                InvokeSafely(() => ShowResults(finished, outputFile));
+            }
+        };
+        runningJob = job;
+        currentScan.Progress = job.Progress;
+        progressBar.Value = 0;
+        progressBar.Visible = true;
+        remainingLabel.Text = "-";
+        remainingLabel.Visible = true;
+        elapsedLabel.Text = TimeSpan.Zero.ToString();
+        secondTimer.Start();
+        estimateTimer.Start();
+        job.Start();
+    }
+
+    private void ShowResults(ScanJob job, string outputFile)
+    {
+        if (!ReferenceEquals(job, runningJob))
+        {
+            return;
+        }
+        secondTimer.Stop();
+        estimateTimer.Stop();
+        progressBar.Visible = false;
+        remainingLabel.Visible = false;
+        elapsedLabel.Text = TimeSpan.FromSeconds((int)job.Progress.Clock.Elapsed.TotalSeconds).ToString();
+        foreach (var error in job.Errors)
+        {
+            AppSettings.LogBuffer.Add(new LogEntry2(ProcessStep.error, error));
+        }
+        ClearAllGridData();
+        RecentItemList.eva();
+        RecentItemList.Groups.AddRange(job.Groups);
+        AppSettings.IsDirty = true;
+        RefreshRows();
+        if (StringUtil.HasValue(outputFile))
+        {
+            using (var groups = RecentItemList.RentList())
+            {
+                kar(outputFile, groups.List);
+            }
+        }
+    }
+
+    private void OnPauseClick(object sender, EventArgs e)
+    {
+        if (runningJob == null || runningJob.IsFinished)
+        {
+            return;
+        }
+        if (runningJob.Progress.IsPending)
+        {
+            runningJob.Progress.End();
+        }
+        else
+        {
+            runningJob.Progress.Begin();
+        }
+    }
+
+    private void OnStopClick(object sender, EventArgs e)
+    {
+        if (runningJob == null || runningJob.IsFinished)
+        {
+            return;
+        }
+        runningJob.Progress.Succeeded = true;
+    }
 }

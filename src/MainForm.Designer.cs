@@ -11,18 +11,19 @@ using System.Reflection;
 using System.Runtime.InteropServices;
 using System.Text;
 using System.Windows.Forms;
+using config = UserSettings;
 
 internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortcutHost
 {
-    private readonly ConcurrentDictionary<string, Icon> iconsByName = new ConcurrentDictionary<string, Icon>(4, 50);
+    private readonly ConcurrentDictionary<string, Icon> jjo = new ConcurrentDictionary<string, Icon>(4, 50);
 
-    private readonly ConcurrentDictionary<Category, Icon> iconsByKey = new ConcurrentDictionary<Category, Icon>(4, 0);
+    private readonly ConcurrentDictionary<Category, Icon> jjp = new ConcurrentDictionary<Category, Icon>(4, 0);
 
-    private readonly Dictionary<FileHash, Icon> iconsByItem = new Dictionary<FileHash, Icon>(50);
+    private readonly Dictionary<FileHash, Icon> jjq = new Dictionary<FileHash, Icon>(50);
 
-    private readonly Dictionary<FileHash, Icon> smallIconsByItem = new Dictionary<FileHash, Icon>(50);
+    private readonly Dictionary<FileHash, Icon> jjr = new Dictionary<FileHash, Icon>(50);
 
-    private readonly Dictionary<Color, Brush> brushesByColor = new Dictionary<Color, Brush>(5);
+    private readonly Dictionary<Color, Brush> jjs = new Dictionary<Color, Brush>(5);
 
     private readonly Dictionary<int, string> textById = new Dictionary<int, string>(100);
 
@@ -78,8 +79,6 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
 
     private bool[] columnVisible = Array.Empty<bool>();
 
-    private readonly System.ComponentModel.Container components = new System.ComponentModel.Container();
-
     private string configPath = string.Empty;
 
     private List<KeyBinding> shortcuts = new List<KeyBinding>();
@@ -100,9 +99,9 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
 
     public MainForm()
     {
-        instance = this;
+        Instance = this;
 
-        this.settings = new KeyFileLoader(this);
+        this._keyFileLoader = new KeyFileLoader(this);
 
         this.backColors = new[]
         {
@@ -136,9 +135,9 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         }
 
         this.initialized = true;
-        backgroundTasks.Start();
+        loadTimer.Start();
         UpdateRecentFiles();
-        ResetListMenus();
+        RebuildProfileMenu();
         this.layoutReady = true;
     }
 
@@ -146,13 +145,13 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
     private void ApplyFonts()
     {
         this.ApplyToolbarFonts();
-        this.mediumFontMenuItem.Font = FontHelper.WithSize(this.mediumFontMenuItem.Font, 11f);
-        this.largeFontMenuItem.Font = FontHelper.WithSize(this.mediumFontMenuItem.Font, 14f);
+        this.unitTwoItem.Font = FontHelper.WithSize(this.unitTwoItem.Font, 11f);
+        this.unitThreeItem.Font = FontHelper.WithSize(this.unitTwoItem.Font, 14f);
         this.okButton.Font = FontHelper.WithStyle(this.okButton.Font, FontStyle.Bold);
         this.editLabel.Font = FontHelper.WithStyle(this.editLabel.Font, FontStyle.Bold);
         this.formFonts = new[] { this.Font, FontHelper.WithSize(this.Font, 10f), FontHelper.WithSize(this.Font, 12f) };
-        this.toolboxFonts = new[] { this.normalFontMenuItem.Font, this.mediumFontMenuItem.Font, this.largeFontMenuItem.Font };
-        menuFont = this.normalFontMenuItem.Font;
+        this.toolboxFonts = new[] { this.unitOneItem.Font, this.unitTwoItem.Font, this.unitThreeItem.Font };
+        menuFont = this.unitOneItem.Font;
         this.boldFont = FontHelper.WithStyle(this.dataGrid.Font, FontStyle.Bold);
         this.lineNumberFont = new Font(this.dataGrid.Font.FontFamily, 6f);
     }
@@ -186,17 +185,17 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
 
         this.columnsByKind = new Dictionary<DataGridViewColumn, ColumnKind>(11)
         {
-            [this.ColumnOne] = ColumnKind.Directory,
+            [this.ColumnOne] = ColumnKind.State,
             [this.ColumnTwo] = ColumnKind.Name,
-            [this.ColumnThree] = ColumnKind.Size,
-            [this.ColumnFour] = ColumnKind.Modified,
-            [this.ColumnFive] = ColumnKind.Accessed,
-            [this.ColumnSix] = ColumnKind.Created,
-            [this.ColumnSeven] = ColumnKind.Duplicates,
-            [this.ColumnNine] = ColumnKind.HashType,
-            [this.ColumnEight] = ColumnKind.Bits,
+            [this.ColumnThree] = ColumnKind.Extension,
+            [this.ColumnFour] = ColumnKind.Directory,
+            [this.ColumnFive] = ColumnKind.LinkTarget,
+            [this.ColumnSix] = ColumnKind.Size,
+            [this.ColumnSeven] = ColumnKind.LinkCount,
+            [this.ColumnNine] = ColumnKind.Modified,
+            [this.ColumnEight] = ColumnKind.Duplicates,
             [this.ColumnTen] = ColumnKind.Tags,
-            [this.ColumnEleven] = ColumnKind.Duration
+            [this.ColumnEleven] = ColumnKind.Count
         };
 
         if (!this.Visible)
@@ -205,13 +204,13 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         }
 
         this.splitContainer.Panel2Collapsed = true;
-        this.updateMenuItem.Visible = false;
+        this.updateButton.Visible = false;
 
         object resource = DecryptResource();
         this.statusIconLabel.Tag = resource;
         this.ColumnSix.HeaderCell.SortGlyphDirection = SortOrder.Descending;
-        this.helpMenu.DropDownItems.Remove(this.aboutMenuItem);
-        this.helpMenu.DropDownItems.Remove(this.consoleHelpMenuItem);
+        this.aboutMenu.DropDownItems.Remove(this.aboutMenuItem);
+        this.aboutMenu.DropDownItems.Remove(this.consoleHelpMenuItem);
         this.aboutMenuItem = null;
         this.consoleHelpMenuItem = null;
 
@@ -221,7 +220,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
             this.Icon = this.statusIconLabel.Tag as System.Drawing.Icon;
         }
 
-        this.fontMenuItems = new[] { this.normalFontMenuItem, this.mediumFontMenuItem, this.largeFontMenuItem };
+        this.fontMenuItems = new[] { this.unitOneItem, this.unitTwoItem, this.unitThreeItem };
 
         this.clearSelectionImage = ImageResources.ClearSelection;
         this.addWhereImage = ImageResources.AddWhere;
@@ -229,9 +228,9 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         RebuildToolStrip();
         AttachCheckHandler(this.defaultViewMenuItem);
 
-        for (int i = this.contextMenu.Items.IndexOf(this.contextFirstItem), last = this.contextMenu.Items.IndexOf(this.contextLastItem); i <= last; i++)
+        for (int i = this.contextMenu.Items.IndexOf(this.openItem), last = this.contextMenu.Items.IndexOf(this.propertiesItem); i <= last; i++)
         {
-            this.contextCopyMenu.DropDownItems.Add(CloneMenuItem(this.contextMenu.Items[i]));
+            this.helpDropDown.DropDownItems.Add(CloneMenuItem(this.contextMenu.Items[i]));
         }
 
         this.pendingNames.Clear();
@@ -242,7 +241,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         this.recursiveMenuItem.Checked = config.Recursive;
 
         string[] languages = Localizer.GetAvailableLanguages().ToArray();
-        var onClickCb = new EventHandler(OnLanguageClick);
+        var onClickCb = new EventHandler(OnLanguageClicked);
 
         foreach (var cn in languages)
         {
@@ -266,7 +265,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         }
 
         this.statusIconLabel.Visible = config.ShowStatusIcon;
-        this.gridToolbarItem.Visible = config.ShowGridToolbar;
+        this.mainToolStrip.Visible = config.ShowGridToolbar;
 
         this.dataSource.StatusChanged += new Action<string>(ReportError);
 
@@ -286,11 +285,11 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         this.Text = this.windowTitle;
 
         string assemblyName = Assembly.GetExecutingAssembly().GetName().ToString();
-        this.versionLabel.Text = assemblyName;
-        this.versionLabel.Tag = assemblyName;
+        this.bottomLabel.Text = assemblyName;
+        this.bottomLabel.Tag = assemblyName;
 
         this.dataSource.LoadGuidsFromFiles(true);
-        this.dependencyCheckMenuItem.Checked = AppMode.CheckDependencies;
+        this.autoOptionItem.Checked = AppMode.CheckDependencies;
 
         this.MeasureGrid();
 
@@ -319,14 +318,14 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
 
             selIndex = Math.Max(0, Math.Min(selIndex, menuItems.Length - 1));
 
-            ApplyFontMenuItem(menuItems[selIndex], e);
+            OnUnitClicked(menuItems[selIndex], e);
         };
 
         this.ApplyBackColors();
         this.RestoreWindowBounds();
         this.LoadShortcuts();
 
-        this.shortcuts = CreateShortcuts();
+        this.shortcuts = GetShortcutDefinitions();
 
         this.BeginInvoke(new Action(() =>
         {
@@ -344,22 +343,22 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
             {
                 int res = a.CompareTo(this);
 
-                this.timeLabel.Text = res.ToString();
+                this.timingLabel.Text = res.ToString();
 
                 res = a.CompareTo(AppSettings);
-                this.timeLabel.Text = res.ToString();
+                this.timingLabel.Text = res.ToString();
             }
         }
     }
 
     public static void ApplyMainStyle(System.Windows.Forms.Form arg0)
     {
-        if (instance != null)
+        if (Instance != null)
         {
             if (arg0 != null)
             {
-                arg0.Icon = instance.Icon;
-                arg0.Font = instance.Font;
+                arg0.Icon = Instance.Icon;
+                arg0.Font = Instance.Font;
             }
         }
     }
@@ -398,8 +397,8 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
 
         if (invarianLang != null)
         {
-            this.englishMenuItem.Available = false;
-            this.englishLibraryMenuItem.Available = false;
+            this.defaultLanguageItem.Available = false;
+            this.languageSeparator.Available = false;
         }
 
         string? case0 = Array.Find(localized, (string t) =>
@@ -420,7 +419,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         if (case0 != null)
         {
             int case0Idx = this.languageMenu.DropDownItems.IndexOfKey(case0);
-            OnLanguageClick(this.languageMenu.DropDownItems[Math.Max(0, case0Idx)], EventArgs.Empty);
+            OnLanguageClicked(this.languageMenu.DropDownItems[Math.Max(0, case0Idx)], EventArgs.Empty);
         }
     }
 
@@ -483,9 +482,9 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         this.mainToolStrip.BackColor = dirHaspColor;
         this.toolbarButton.BackColor = dirHaspColor;
 
-        this.jobsToolStrip.BackColor = dirHaspColor;
+        this.toolStrip.BackColor = dirHaspColor;
         this.menuStrip.BackColor = dirHaspColor;
-        this.findPanel.BackColor = dirHaspColor;
+        this.editPanel.BackColor = dirHaspColor;
 
         this.BackColor = dirHaspColor;
         this.statusStrip.BackColor = dirHaspColor;
@@ -508,13 +507,13 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
 
                 var converter = TypeDescriptor.GetConverter(typeof(Keys));
 
-                char[] splitTokens = { '=' };
+                string[] splitTokens = { StringTable.Get(2276) };
 
-                var cfgColl = lines.Select(arg0 => arg0.Split(splitTokens))
+                var cfgColl = lines.Select(arg0 => arg0.Split(splitTokens, StringSplitOptions.None))
                                   .Where(arg0 => arg0.Length == 2)
                                   .Select(arg0 => new KeyBinding(arg0[0].Trim(), ParseKeys(arg0[1].Trim(), converter), null)).ToList();
 
-                RegisterShortcuts(cfgColl);
+                ApplyShortcuts(cfgColl);
                 this.configPath = cfgFilePath;
             }
         }
@@ -651,17 +650,17 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
 
         if (this.dataSource.NewVersion != null)
         {
-            this.updateMenuItem.Visible = true;
-            this.updateMenuItem.ToolTipText = StringUtil.Format(Labels.CurrentlyAvailable, CoreExtensions.VersionToString(this.dataSource.NewVersion));
+            this.updateButton.Visible = true;
+            this.updateButton.ToolTipText = StringUtil.Format(Labels.CurrentlyAvailable, CoreExtensions.VersionToString(this.dataSource.NewVersion));
 
-            var targetRect = this.updateMenuItem.Bounds;
-            var par = this.updateMenuItem.GetCurrentParent();
+            var targetRect = this.updateButton.Bounds;
+            var par = this.updateButton.GetCurrentParent();
 
             if (par != null)
             {
                 var pt = par.PointToScreen(new Point(targetRect.Left, targetRect.Top));
                 pt = this.PointToClient(pt);
-                this.toolTip.Show(this.updateMenuItem.Text, this, pt, 5000);
+                this.toolTip.Show(this.updateButton.Text, this, pt, 5000);
             }
 
             if (arg0 != null)
@@ -670,12 +669,12 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
             }
         }
 
-        if (arg0 != this.checkUpdatesMenuItem.Tag)
+        if (arg0 != this.checkUpdateItem.Tag)
         {
             return;
         }
 
-        this.checkUpdatesMenuItem.Enabled = true;
+        this.checkUpdateItem.Enabled = true;
 
         if (this.dataSource?.NewVersion is null)
         {
@@ -701,8 +700,8 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
 
         try
         {
-            var token = KeyFileLoader.LoadToken();
-            if (token == null || !TokenValidator.IsValid(token) || token.IsSessionKind())
+            var token = KeyFileLoader.LoadTokenRecord();
+            if (token == null || !LicenseValidator.IsValid(token) || token.IsSessionKind())
             {
                 OnStopClick(this.stopButton, null);
             }
@@ -743,9 +742,9 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
             bool success = succ;
             this.InvokeSafely(() =>
             {
-                this.downloadStatusItem.Text = string.Empty;
+                this.hintLabel.Text = string.Empty;
                 this.mainToolStrip.Enabled = true;
-                this.jobsToolStrip.Enabled = true;
+                this.toolStrip.Enabled = true;
                 EndBusyState();
 
                 if (success)
@@ -760,9 +759,9 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
             return;
         }
 
-        this.downloadStatusItem.Text = Labels.Downloading;
+        this.hintLabel.Text = Labels.Downloading;
         this.mainToolStrip.Enabled = false;
-        this.jobsToolStrip.Enabled = false;
+        this.toolStrip.Enabled = false;
 
         ShowProgress(0, ProgressBarStyle.Marquee);
     }
@@ -813,7 +812,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
             return;
         }
 
-        this.cachedCountEntry.Clear();
+        this.jjn.Clear();
         this.cachedValues.Clear();
 
         for (int i = 0; i < this.contextMenu.Items.Count; i++)
@@ -826,9 +825,9 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
             TranslateItem(translations, this.menuStrip.Items[i]);
         }
 
-        for (int i = 0; i < this.jobsToolStrip.Items.Count; i++)
+        for (int i = 0; i < this.toolStrip.Items.Count; i++)
         {
-            TranslateItem(translations, this.jobsToolStrip.Items[i]);
+            TranslateItem(translations, this.toolStrip.Items[i]);
         }
 
         TranslateItem(translations, this.toolbarButton);
@@ -838,7 +837,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
             TranslateItem(translations, this.statusStrip.Items[i]);
         }
 
-        TranslateItem(translations, this.topRightItem);
+        TranslateItem(translations, this.clearFiltersItem);
 
         string localized;
 
@@ -890,18 +889,18 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
             }
         }
 
-        string lblText = OptionalText.ToText(Localizer.TranslateWith(translations, this.searchStatusLabel.Tag as string, null, null));
+        string lblText = OptionalText.ToText(Localizer.TranslateWith(translations, this.firstOptionCheck.Tag as string, null, null));
 
         if (StringUtil.HasText(lblText))
         {
-            this.searchStatusLabel.Text = lblText;
+            this.firstOptionCheck.Text = lblText;
         }
 
-        lblText = OptionalText.ToText(Localizer.TranslateWith(translations, this.mergeLabel.Tag as string, null, null));
+        lblText = OptionalText.ToText(Localizer.TranslateWith(translations, this.secondOptionCheck.Tag as string, null, null));
 
         if (StringUtil.HasText(lblText))
         {
-            this.mergeLabel.Text = lblText;
+            this.secondOptionCheck.Text = lblText;
         }
 
         object[] localizedPatterns =
@@ -923,9 +922,9 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
             Labels.SelectOption4,
         };
 
-        this.selectCombo.Items.Clear();
-        this.selectCombo.Items.AddRange(localizedSelectionOptions);
-        this.selectCombo.SelectedIndex = 0;
+        this.groupingCombo.Items.Clear();
+        this.groupingCombo.Items.AddRange(localizedSelectionOptions);
+        this.groupingCombo.SelectedIndex = 0;
 
         this.toolTip.SetToolTip(this.textBox, Labels.PathToolTip);
 
@@ -935,6 +934,231 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
 
         UpdateItemIcons();
         RebuildToolStrip();
-        ResetListMenus();
+        RebuildProfileMenu();
+    }
+
+    private static Font GetOwnerFont(ToolStripItem item)
+    {
+        return item.Owner?.Font ?? item.Font;
+    }
+
+    private void SaveSettings()
+    {
+        try
+        {
+            config.Save();
+        }
+        catch (Exception ex)
+        {
+            ErrorLogger.Log(ex, StringTable.Get(2007));
+        }
+    }
+
+    private void ReloadConfig()
+    {
+        config.EnsureLoaded();
+        this.confirmItem.Checked = config.ConfirmActions;
+    }
+
+    private static Icon DecryptResource()
+    {
+        return ImageResources.MainIcon;
+    }
+
+    private static void AttachCheckHandler(ToolStripMenuItem item)
+    {
+        item.CheckOnClick = true;
+    }
+
+    /// <summary>
+    /// No plug-in ships with the program, so Plugin stays empty.
+    /// </summary>
+    private void LoadPlugin()
+    {
+        this.Plugin = null;
+    }
+
+    private void UpdateItemIcons()
+    {
+        this.toolbarButton.Image = this.toolbarButton.Checked ? ImageResources.nxr : ImageResources.nxq;
+    }
+
+    /// <summary>
+    /// Shows the message in the message pane below the grid. May be called on worker threads.
+    /// </summary>
+    public void ReportError(string message)
+    {
+        if (this.InvokeRequired)
+        {
+            this.InvokeSafely(() => this.ReportError(message));
+            return;
+        }
+
+        this.knownNames.Add(message);
+        this.searchBox.Text = string.Join(Environment.NewLine, this.knownNames);
+    }
+
+    /// <summary>
+    /// The layout kept by UpdateLayoutState: the height of the message pane.
+    /// </summary>
+    private void ApplyLayoutSettings(string layout)
+    {
+        if (int.TryParse(layout, System.Globalization.NumberStyles.Integer, System.Globalization.CultureInfo.InvariantCulture, out int height) && height > 0)
+        {
+            this.bottomPanelHeight = height;
+        }
+    }
+
+    /// <summary>
+    /// Keeps the window placement and layout for the next start (UserSettings writes them on close).
+    /// Sizes set while the window is being built are not kept.
+    /// </summary>
+    private void UpdateLayoutState()
+    {
+        if (!this.layoutReady)
+        {
+            return;
+        }
+
+        if (this.WindowState == FormWindowState.Normal)
+        {
+            AppMode.Window.Bounds = this.Bounds;
+        }
+
+        if (this.WindowState != FormWindowState.Minimized)
+        {
+            AppMode.Window.State = this.WindowState;
+        }
+
+        AppMode.Window.Layout = this.bottomPanelHeight.ToString(System.Globalization.CultureInfo.InvariantCulture);
+    }
+
+    /// <summary>
+    /// The form is centred when first shown, so the kept position is applied again here.
+    /// </summary>
+    private void RestoreLayout()
+    {
+        if (AppMode.Window.Bounds.HasValue && this.WindowState == FormWindowState.Normal && Screen.PrimaryScreen != null)
+        {
+            var r = AppMode.Window.Bounds.Value;
+            if (Screen.PrimaryScreen.Bounds.Contains(r.X, r.Y))
+            {
+                this.Location = r.Location;
+            }
+        }
+    }
+
+    private static int GetBorderWidth()
+    {
+        return SystemInformation.BorderSize.Height;
+    }
+
+    private void ToggleRowNumbers(bool visible)
+    {
+        this.dataGrid.RowHeadersVisible = visible;
+    }
+
+    private void ShowProgress(int value, ProgressBarStyle style)
+    {
+        this.progressBar.Style = style;
+        this.progressBar.Value = Math.Max(this.progressBar.Minimum, Math.Min(value, this.progressBar.Maximum));
+        this.progressBar.Visible = true;
+    }
+
+    private void EndBusyState()
+    {
+        this.progressBar.Visible = false;
+        this.progressBar.Style = ProgressBarStyle.Blocks;
+    }
+
+    /// <summary>
+    /// Shows the message of the running search in the status bar.
+    /// </summary>
+    private void UpdateStatus()
+    {
+        ScanJob job = this.runningJob;
+        if (job == null || job.IsFinished)
+        {
+            return;
+        }
+
+        this.hintLabel.Text = job.Progress.BuildMessage();
+    }
+
+    /// <summary>
+    /// Moves the progress bar (0..1000) to the share of the bytes the running search has done.
+    /// </summary>
+    private void UpdateProgress()
+    {
+        Logger? progress = this.runningJob?.Progress;
+        if (progress == null || progress.MaxDepth <= 0)
+        {
+            return;
+        }
+
+        long done = Math.Max(0L, Math.Min(progress.Buffered.Value, progress.MaxDepth));
+        this.progressBar.Value = (int)(this.progressBar.Maximum * done / progress.MaxDepth);
+    }
+
+    private void OnAboutClicked(object sender, EventArgs e)
+    {
+        using (var dialog = new UpdateDialog())
+        {
+            dialog.ShowDialog(this);
+        }
+    }
+
+    /// <summary>
+    /// Asks for a folder and searches it for duplicates.
+    /// </summary>
+    private void OnOpenClicked(object sender, EventArgs e)
+    {
+        using (var dialog = new FolderBrowserDialog())
+        {
+            if (dialog.ShowDialog(this) != DialogResult.OK || StringUtil.IsEmpty(dialog.SelectedPath))
+            {
+                return;
+            }
+
+            this.AddFolders(new[] { dialog.SelectedPath }, string.Empty, string.Empty);
+        }
+    }
+
+    /// <summary>
+    /// The licence buttons of the About box open the activation window.
+    /// </summary>
+    public void StartInfo(object sender, EventArgs? e)
+    {
+        using (var form = new ActivationForm())
+        {
+            form.ShowDialog(this);
+        }
+    }
+
+    /// <summary>
+    /// The main window while it is open, for crash reports.
+    /// </summary>
+    public MainForm? ActiveDialog => this.isClosed ? null : this;
+
+    public bool IsClosed => this.isClosed;
+
+    public string GetCaption()
+    {
+        return this.windowTitle;
+    }
+
+    public int GetNodeCount()
+    {
+        return this.dataGrid?.RowCount ?? 0;
+    }
+
+    private FeatureFlags? GlobalState => globalState;
+
+    /// <summary>
+    /// Called with the values of a licence file that could be read; its features are then open.
+    /// </summary>
+    public static void ApplyConfig(Dictionary<string, string> licenceValues)
+    {
+        globalState = new FeatureFlags();
     }
 }

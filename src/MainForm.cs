@@ -103,6 +103,11 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
     /// </summary>
     private const int _iconCacheMaxEntries = 2000;
     private static string? _sizeStringAB;
+    private static readonly LastValueMemo<long, string> jji = new LastValueMemo<long, string>();
+    private static long jjj;
+    private static long jjk;
+    private static readonly LastValueMemo<DateTime, string> jjm = new LastValueMemo<DateTime, string>();
+    private readonly LastValueMemo<int, string> jjn = new LastValueMemo<int, string>();
 
     private Pen? _arrowPen;
     private Icon? _appIcon;
@@ -145,14 +150,14 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
     private MenuTranslator? _menuTranslator;
     private ButtonTranslator? _buttonTranslator;
     private HeaderTranslator? _headerTranslator;
-    private TitleTranslator? _titleTranslator;
+    private TitleTranslator? titleTranslator;
     private ToolTip? _toolTip;
     private ColumnState? _columnState;
-    private bool _editable;
+    private bool allowEdit;
     private const int PaddingSize = 3;
     private const int MarginSize = 3;
     private bool _loaded;
-    private static MethodInfo? _cachedMethod;
+    private static MethodInfo? clickInvoker;
     private EventHandler? _idleHandler;
     private bool _shown;
     private bool _closing;
@@ -160,242 +165,278 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
     private bool _busy;
 
     private IContainer? components;
-    private DataGridView dataGridView1;
-    private System.Windows.Forms.Timer timer1;
-    private StatusStrip statusStrip1;
-    private ToolStripStatusLabel toolStripStatusLabel1;
-    private System.Windows.Forms.Timer timer2;
-    private CheckBox checkBox1;
-    private ContextMenuStrip contextMenuStrip1;
-    private ToolStripMenuItem toolStripMenuItem1;
-    private ToolStripMenuItem toolStripMenuItem2;
-    private ToolStripSeparator toolStripSeparator1;
-    private ToolStripMenuItem toolStripMenuItem3;
-    private ToolStripSeparator toolStripSeparator2;
-    private ToolStripMenuItem toolStripMenuItem4;
-    private ToolStripMenuItem toolStripMenuItem5;
-    private ToolStripMenuItem toolStripMenuItem6;
-    private TextBox textBox1;
-    private SplitContainer splitContainer1;
-    private ToolStripStatusLabel toolStripStatusLabel2;
-    private ToolStripStatusLabel toolStripStatusLabel3;
-    private ToolStripStatusLabel toolStripStatusLabel4;
-    private ToolStripStatusLabel toolStripStatusLabel5;
-    private ToolStripStatusLabel toolStripStatusLabel6;
-    private ToolStripStatusLabel toolStripStatusLabel7;
-    private ToolStripStatusLabel toolStripStatusLabel8;
-    private ToolStripStatusLabel toolStripStatusLabel9;
-    private ToolStripMenuItem toolStripMenuItem7;
-    private ToolStripMenuItem toolStripMenuItem8;
-    private ToolStripMenuItem toolStripMenuItem9;
-    private ToolStripMenuItem toolStripMenuItem10;
-    private ToolStripSeparator toolStripSeparator3;
-    private ToolStripMenuItem toolStripMenuItem11;
-    private CheckBox checkBox2;
-    private ToolStripMenuItem toolStripMenuItem12;
-    private ToolStripMenuItem toolStripMenuItem13;
-    private ToolStripSeparator toolStripSeparator4;
-    private ToolStripMenuItem toolStripMenuItem14;
-    private ToolStripMenuItem toolStripMenuItem15;
-    private ToolStripMenuItem toolStripMenuItem16;
-    private ToolStrip toolStrip1;
-    private ToolStripStatusLabel toolStripStatusLabel10;
-    private SaveFileDialog saveFileDialog1;
-    private ToolStripSeparator toolStripSeparator5;
-    private ToolStripContainer toolStripContainer1;
-    private ToolStripMenuItem toolStripMenuItem17;
-    private ToolStripMenuItem toolStripMenuItem18;
-    private ToolStripMenuItem toolStripMenuItem19;
-    private ToolStripProgressBar toolStripProgressBar1;
-    private OpenFileDialog openFileDialog1;
-    private ToolStripMenuItem toolStripMenuItem20;
-    private ToolStripMenuItem toolStripMenuItem21;
-    private ToolStripMenuItem toolStripMenuItem22;
-    private ToolStripMenuItem toolStripMenuItem23;
-    private ToolStripSeparator toolStripSeparator6;
-    private ToolStripMenuItem toolStripMenuItem24;
-    private ToolStripMenuItem toolStripMenuItem25;
-    private ToolStripMenuItem toolStripMenuItem26;
-    private ToolStripButton toolStripButton1;
-    private ToolStripSeparator toolStripSeparator7;
-    private ToolStripButton toolStripButton2;
-    private ToolStripSeparator toolStripSeparator8;
-    private ToolStripButton toolStripButton3;
-    private ToolStrip toolStrip2;
-    private ToolTip toolTip1;
-    private ToolStripSeparator toolStripSeparator9;
-    private MenuStrip menuStrip1;
-    private ToolStripMenuItem toolStripMenuItem27;
-    private ToolStripMenuItem toolStripMenuItem28;
-    private ToolStripMenuItem toolStripMenuItem29;
-    private ToolStripMenuItem toolStripMenuItem30;
-    private ToolStripMenuItem toolStripMenuItem31;
-    private ToolStripMenuItem toolStripMenuItem32;
-    private ToolStripMenuItem toolStripMenuItem33;
-    private ToolStripMenuItem toolStripMenuItem34;
-    private ToolStripMenuItem toolStripMenuItem35;
-    private ToolStripSeparator toolStripSeparator10;
-    private ToolStripMenuItem toolStripMenuItem36;
-    private ToolStripMenuItem toolStripMenuItem37;
-    private ToolStripMenuItem toolStripMenuItem38;
-    private ToolStripMenuItem toolStripMenuItem39;
-    private ToolStripMenuItem toolStripMenuItem40;
-    private ToolStripMenuItem toolStripMenuItem41;
-    private Panel panel1;
-    private ToolStripSeparator toolStripSeparator11;
-    private ToolStripMenuItem toolStripMenuItem42;
-    private ToolStripSeparator toolStripSeparator12;
-    private ToolStripButton toolStripButton4;
-    private ToolStripSeparator toolStripSeparator13;
-    private ToolStripMenuItem toolStripMenuItem43;
-    private ToolStripMenuItem toolStripMenuItem44;
-    private ToolStripMenuItem toolStripMenuItem45;
-    private ToolStripMenuItem toolStripMenuItem46;
-    private ContextMenuStrip contextMenuStrip2;
-    private ToolStripMenuItem toolStripMenuItem47;
-    private ToolStripMenuItem toolStripMenuItem48;
-    private System.Windows.Forms.Timer timer3;
-    private ToolStripMenuItem toolStripMenuItem49;
-    private ToolStripMenuItem toolStripMenuItem50;
-    private ToolStripSeparator toolStripSeparator14;
-    private ToolStripMenuItem toolStripMenuItem51;
-    private ToolStripMenuItem toolStripMenuItem52;
-    private Panel panel2;
-    private Panel panel3;
-    private TableLayoutPanel tableLayoutPanel1;
-    private Label label1;
-    private ComboBox comboBox1;
-    private TextBox textBox2;
-    private Button button1;
-    private Panel panel4;
-    private ComboBox comboBox2;
-    private NumericUpDown numericUpDown1;
-    private TableLayoutPanel tableLayoutPanel2;
-    private DateTimePicker dateTimePicker1;
-    private ComboBox comboBox3;
-    private PictureBox pictureBox1;
-    private Button button2;
-    private ContextMenuStrip contextMenuStrip3;
-    private ToolStripMenuItem toolStripMenuItem53;
-    private ToolStripButton toolStripButton5;
-    private ToolStripSeparator toolStripSeparator15;
-    private Panel panel5;
-    private Button button3;
-    private ToolStripSeparator toolStripSeparator16;
-    private ToolStripMenuItem toolStripMenuItem54;
-    private Panel panel6;
-    private ToolStripMenuItem toolStripMenuItem55;
-    private ToolStripDropDownButton toolStripDropDownButton1;
-    private ToolStripMenuItem toolStripMenuItem56;
-    private ToolStripMenuItem toolStripMenuItem57;
-    private ToolStripSeparator toolStripSeparator17;
-    private ToolStripMenuItem toolStripMenuItem58;
-    private ToolStripMenuItem toolStripMenuItem59;
-    private ToolStripMenuItem toolStripMenuItem60;
-    private ToolStripMenuItem toolStripMenuItem61;
-    private ToolStripMenuItem toolStripMenuItem62;
-    private ToolStripMenuItem toolStripMenuItem63;
-    private ToolStripMenuItem toolStripMenuItem64;
-    private ToolStripMenuItem toolStripMenuItem65;
-    private ToolStripMenuItem toolStripMenuItem66;
-    private ToolStripMenuItem toolStripMenuItem67;
-    private ToolStripMenuItem toolStripMenuItem68;
-    private ToolStripMenuItem toolStripMenuItem69;
-    private ToolStripMenuItem toolStripMenuItem70;
-    private ToolStripMenuItem toolStripMenuItem71;
-    private ToolStripMenuItem toolStripMenuItem72;
-    private ToolStripMenuItem toolStripMenuItem73;
-    private ToolStripMenuItem toolStripMenuItem74;
-    private ToolStripMenuItem toolStripMenuItem75;
-    private ToolStripMenuItem toolStripMenuItem76;
-    private ToolStripMenuItem toolStripMenuItem77;
-    private ToolStripMenuItem toolStripMenuItem78;
-    private ToolStripMenuItem toolStripMenuItem79;
-    private ToolStripMenuItem toolStripMenuItem80;
-    private ToolStripMenuItem toolStripMenuItem81;
-    private ToolStripMenuItem toolStripMenuItem82;
-    private ToolStripMenuItem toolStripMenuItem83;
-    private ToolStripMenuItem toolStripMenuItem84;
-    private ToolStripMenuItem toolStripMenuItem85;
-    private ToolStripDropDownButton toolStripDropDownButton2;
-    private ContextMenuStrip contextMenuStrip4;
-    private ToolStripMenuItem toolStripMenuItem86;
-    private ToolStripMenuItem toolStripMenuItem87;
-    private ToolStripMenuItem toolStripMenuItem88;
-    private ToolStripLabel toolStripLabel1;
-    private ToolStripMenuItem toolStripMenuItem89;
-    private ToolStripMenuItem toolStripMenuItem90;
-    private ToolStripStatusLabel toolStripStatusLabel11;
-    private ToolStripStatusLabel toolStripStatusLabel12;
-    private Label label2;
-    private ToolStripMenuItem toolStripMenuItem91;
-    private Label label3;
-    private ToolStripButton toolStripButton6;
-    private ToolStripMenuItem toolStripMenuItem92;
-    private ToolStripSeparator toolStripSeparator18;
-    private ContextMenuStrip contextMenuStrip5;
-    private ToolStripMenuItem toolStripMenuItem93;
-    private ToolStripMenuItem toolStripMenuItem94;
-    private ContextMenuStrip contextMenuStrip6;
-    private ToolStripMenuItem toolStripMenuItem95;
-    private ToolStripMenuItem toolStripMenuItem96;
-    private ToolStripMenuItem toolStripMenuItem97;
-    private ToolStripMenuItem toolStripMenuItem98;
-    private ToolStripMenuItem toolStripMenuItem99;
-    private ToolStripMenuItem toolStripMenuItem100;
-    private ToolStripMenuItem toolStripMenuItem101;
-    private ToolStripMenuItem toolStripMenuItem102;
-    private ToolStripStatusLabel toolStripStatusLabel13;
-    private System.Windows.Forms.Timer timer4;
-    private ContextMenuStrip contextMenuStrip7;
-    private TableLayoutPanel tableLayoutPanel3;
-    private ComboBox comboBox4;
-    private Label label4;
-    private ToolStripMenuItem toolStripMenuItem103;
-    private ToolStripMenuItem toolStripMenuItem104;
-    private ToolStripMenuItem toolStripMenuItem105;
-    private ToolStripMenuItem toolStripMenuItem106;
-    private ToolStripMenuItem toolStripMenuItem107;
-    private ToolStripMenuItem toolStripMenuItem108;
-    private ToolStripMenuItem toolStripMenuItem109;
-    private ToolStripMenuItem toolStripMenuItem110;
-    private ToolStripMenuItem toolStripMenuItem111;
-    private ToolStripMenuItem toolStripMenuItem112;
-    private Label label5;
-    private ToolStripMenuItem toolStripMenuItem113;
-    private ToolStripMenuItem toolStripMenuItem114;
-    private ToolStripMenuItem toolStripMenuItem115;
-    private ToolStripMenuItem toolStripMenuItem116;
-    private ToolStripMenuItem toolStripMenuItem117;
-    private ToolStripMenuItem toolStripMenuItem118;
-    private ToolStripMenuItem toolStripMenuItem119;
-    private ToolStripMenuItem toolStripMenuItem120;
-    private ToolStripSeparator toolStripSeparator19;
-    private ToolStripButton toolStripButton7;
-    private ToolStripSeparator toolStripSeparator20;
-    private DataGridViewTextBoxColumn column1;
-    private DataGridViewTextBoxColumn column2;
-    private DataGridViewTextBoxColumn column3;
-    private DataGridViewTextBoxColumn column4;
-    private DataGridViewTextBoxColumn column5;
-    private DataGridViewTextBoxColumn column6;
-    private DataGridViewTextBoxColumn column7;
-    private DataGridViewTextBoxColumn column8;
-    private DataGridViewTextBoxColumn column9;
-    private DataGridViewTextBoxColumn column10;
-    private DataGridViewTextBoxColumn column11;
-    private DataGridViewTextBoxColumn column12;
-    private ToolStripMenuItem toolStripMenuItem121;
-    private ToolStripMenuItem toolStripMenuItem122;
-    private ToolStripMenuItem toolStripMenuItem123;
-    private ToolStripMenuItem toolStripMenuItem124;
+    private DataGridView dataGrid;
+    private System.Windows.Forms.Timer secondTimer;
+    private StatusStrip statusStrip;
+    private ToolStripStatusLabel countCaptionLabel;
+    private System.Windows.Forms.Timer refreshTimer;
+    private CheckBox secondOptionCheck;
+    private ContextMenuStrip contextMenu;
+    private ToolStripMenuItem openItem;
+    private ToolStripMenuItem openFolderItem;
+    private ToolStripSeparator separatorOne;
+    private ToolStripMenuItem renameItem;
+    private ToolStripSeparator separatorTwo;
+    private ToolStripMenuItem batchRenameItem;
+    private ToolStripMenuItem extraItemOne;
+    private ToolStripMenuItem extraItemTwo;
+    private TextBox searchBox;
+    private SplitContainer splitContainer;
+    private ToolStripStatusLabel countLabel;
+    private ToolStripStatusLabel sizeLabel;
+    private ToolStripStatusLabel sizeCaptionLabel;
+    private ToolStripStatusLabel statusLabel;
+    private ToolStripStatusLabel selectedLabel;
+    private ToolStripStatusLabel groupCaptionLabel;
+    private ToolStripStatusLabel groupLabel;
+    private ToolStripStatusLabel hintLabel;
+    private ToolStripMenuItem extraItemThree;
+    private ToolStripMenuItem filterModeItem;
+    private ToolStripMenuItem filterModeAltItem;
+    private ToolStripMenuItem undoItem;
+    private ToolStripSeparator separatorThree;
+    private ToolStripMenuItem confirmResetItem;
+    private CheckBox firstOptionCheck;
+    private ToolStripMenuItem confirmResetAltItem;
+    private ToolStripMenuItem deleteCheckedItem;
+    private ToolStripSeparator separatorFour;
+    private ToolStripMenuItem deleteMarkedItem;
+    private ToolStripMenuItem removeSelectedItem;
+    private ToolStripMenuItem removeItem;
+    private ToolStrip mainToolStrip;
+    private ToolStripStatusLabel elapsedCaptionLabel;
+    private SaveFileDialog saveDialog;
+    private ToolStripSeparator separatorFive;
+    private ToolStripContainer toolStripContainer;
+    private ToolStripMenuItem exportItem;
+    private ToolStripMenuItem applyOptionsItem;
+    private ToolStripMenuItem toolsItem;
+    private ToolStripProgressBar progressBar;
+    private OpenFileDialog openDialog;
+    private ToolStripMenuItem toolsSubItem;
+    private ToolStripMenuItem copyMenu;
+    private ToolStripMenuItem copyItem;
+    private ToolStripMenuItem copyAltItem;
+    private ToolStripSeparator separatorSix;
+    private ToolStripMenuItem copyThirdItem;
+    private ToolStripMenuItem copyTableItem;
+    private ToolStripMenuItem modeItem;
+    private ToolStripButton toolbarButton;
+    private ToolStripSeparator separatorSeven;
+    private ToolStripButton openButton;
+    private ToolStripSeparator toolSeparatorOne;
+    private ToolStripButton findButton;
+    private ToolStrip toolStrip;
+    private ToolTip toolTip;
+    private ToolStripSeparator toolSeparatorTwo;
+    private MenuStrip menuStrip;
+    private ToolStripMenuItem includeMenu;
+    private ToolStripMenuItem includeOnlyItem;
+    private ToolStripMenuItem toggleHiddenItem;
+    private ToolStripMenuItem columnsItem;
+    private ToolStripMenuItem displayModeItem;
+    private ToolStripMenuItem sortItem;
+    private ToolStripMenuItem sortAltItem;
+    private ToolStripMenuItem toggleHiddenAltItem;
+    private ToolStripMenuItem groupItem;
+    private ToolStripSeparator toolSeparatorStart;
+    private ToolStripMenuItem excludeMenu;
+    private ToolStripMenuItem excludeOnlyItem;
+    private ToolStripMenuItem refreshItem;
+    private ToolStripMenuItem resetItem;
+    private ToolStripMenuItem propertiesItem;
+    private ToolStripMenuItem clearFiltersItem;
+    private Panel gridPanel;
+    private ToolStripSeparator toolSeparatorThree;
+    private ToolStripMenuItem scanItem;
+    private ToolStripSeparator toolSeparatorFour;
+    private ToolStripButton updateButton;
+    private ToolStripSeparator toolSeparatorFive;
+    private ToolStripMenuItem scanRemovableItem;
+    private ToolStripMenuItem fileMenu;
+    private ToolStripMenuItem saveListItem;
+    private ToolStripMenuItem openListItem;
+    private ContextMenuStrip editorMenu;
+    private ToolStripMenuItem fileExtraOne;
+    private ToolStripMenuItem fileExtraTwo;
+    private System.Windows.Forms.Timer delayTimer;
+    private ToolStripMenuItem fileExtraThree;
+    private ToolStripMenuItem recentItem;
+    private ToolStripSeparator fileSeparatorOne;
+    private ToolStripMenuItem exitItem;
+    private ToolStripMenuItem selectMenu;
+    private Panel editPanel;
+    private Panel editorHost;
+    private TableLayoutPanel editorLayout;
+    private Label placeholderLabel;
+    private ComboBox valueCombo;
+    private TextBox textBox;
+    private Button closeButton;
+    private Panel sizePanel;
+    private ComboBox unitCombo;
+    private NumericUpDown numberBox;
+    private TableLayoutPanel sizeLayout;
+    private DateTimePicker datePicker;
+    private ComboBox optionCombo;
+    private PictureBox editorIcon;
+    private Button okButton;
+    private ContextMenuStrip columnMenu;
+    private ToolStripMenuItem selectModeItem;
+    private ToolStripButton filterButton;
+    private ToolStripSeparator fileSeparatorTwo;
+    private Panel bottomPanel;
+    private Button clearSearchButton;
+    private ToolStripSeparator menuSeparatorOne;
+    private ToolStripMenuItem selectSortItem;
+    private Panel optionsPanel;
+    private ToolStripMenuItem selectSortAltItem;
+    private ToolStripDropDownButton scanDropDown;
+    private ToolStripMenuItem selectIncludeItem;
+    private ToolStripMenuItem selectFolderItem;
+    private ToolStripSeparator menuSeparatorTwo;
+    private ToolStripMenuItem selectHiddenItem;
+    private ToolStripMenuItem selectGroupItem;
+    private ToolStripMenuItem selectColumnsItem;
+    private ToolStripMenuItem selectRefreshItem;
+    private ToolStripMenuItem selectPinItem;
+    private ToolStripMenuItem selectLockItem;
+    private ToolStripMenuItem selectViewItem;
+    private ToolStripMenuItem selectExtraOne;
+    private ToolStripMenuItem selectExtraTwo;
+    private ToolStripMenuItem selectAllItem;
+    private ToolStripMenuItem unselectMenu;
+    private ToolStripMenuItem unselectModeItem;
+    private ToolStripMenuItem unselectSortItem;
+    private ToolStripMenuItem unselectSortAltItem;
+    private ToolStripMenuItem unselectIncludeItem;
+    private ToolStripMenuItem unselectFolderItem;
+    private ToolStripMenuItem unselectHiddenItem;
+    private ToolStripMenuItem unselectGroupItem;
+    private ToolStripMenuItem unselectGroupAltItem;
+    private ToolStripMenuItem unselectResetItem;
+    private ToolStripMenuItem unselectViewItem;
+    private ToolStripMenuItem unselectAllItem;
+    private ToolStripMenuItem unselectPinItem;
+    private ToolStripMenuItem unselectLockItem;
+    private ToolStripMenuItem unselectExtraOne;
+    private ToolStripMenuItem unselectExtraTwo;
+    private ToolStripMenuItem unselectNoneItem;
+    private ToolStripMenuItem themeMenuItem;
+    private ToolStripDropDownButton helpDropDown;
+    private ContextMenuStrip resetMenu;
+    private ToolStripMenuItem markAllItem;
+    private ToolStripMenuItem unmarkAllItem;
+    private ToolStripMenuItem markCategoryItem;
+    private ToolStripLabel locationLabel;
+    private ToolStripMenuItem invertMarksItem;
+    private ToolStripMenuItem markOneItem;
+    private ToolStripStatusLabel elapsedLabel;
+    private ToolStripStatusLabel remainingLabel;
+    private Label editLabel;
+    private ToolStripMenuItem markTwoItem;
+    private Label bottomLabel;
+    private ToolStripButton actionButton;
+    private ToolStripMenuItem markThreeItem;
+    private ToolStripSeparator languageSeparator;
+    private ContextMenuStrip hintMenu;
+    private ToolStripMenuItem markFourItem;
+    private ToolStripMenuItem markFiveItem;
+    private ContextMenuStrip shortcutMenu;
+    private ToolStripMenuItem translateMarksItem;
+    private ToolStripMenuItem optionsMenu;
+    private ToolStripMenuItem languageMenu;
+    private ToolStripMenuItem defaultLanguageItem;
+    private ToolStripMenuItem sizeUnitMenu;
+    private ToolStripMenuItem unitOneItem;
+    private ToolStripMenuItem unitTwoItem;
+    private ToolStripMenuItem unitThreeItem;
+    private ToolStripStatusLabel memoryLabel;
+    private System.Windows.Forms.Timer estimateTimer;
+    private ContextMenuStrip emptyMenu;
+    private TableLayoutPanel optionsLayout;
+    private ComboBox groupingCombo;
+    private Label timingLabel;
+    private ToolStripMenuItem confirmItem;
+    private ToolStripMenuItem autoOptionItem;
+    private ToolStripMenuItem shortcutsItem;
+    private ToolStripMenuItem toolsOptionItem;
+    private ToolStripMenuItem aboutMenu;
+    private ToolStripMenuItem aboutItem;
+    private ToolStripMenuItem installedAppItem;
+    private ToolStripMenuItem documentationItem;
+    private ToolStripMenuItem supportItem;
+    private ToolStripMenuItem checkUpdateItem;
+    private Label groupingLabel;
+    private ToolStripMenuItem updateDialogItem;
+    private ToolStripMenuItem debugMenu;
+    private ToolStripMenuItem debugItemOne;
+    private ToolStripMenuItem debugItemTwo;
+    private ToolStripMenuItem columnMenuItem;
+    private ToolStripMenuItem resetMenuItem;
+    private ToolStripMenuItem resetMenuAltItem;
+    private ToolStripMenuItem hintMenuItem;
+    private ToolStripSeparator menuSeparatorThree;
+    private ToolStripButton titleButton;
+    private ToolStripSeparator aboutSeparator;
+    private DataGridViewTextBoxColumn ColumnOne;
+    private DataGridViewTextBoxColumn ColumnTwo;
+    private DataGridViewTextBoxColumn ColumnThree;
+    private DataGridViewTextBoxColumn ColumnFour;
+    private DataGridViewTextBoxColumn ColumnFive;
+    private DataGridViewTextBoxColumn ColumnSix;
+    private DataGridViewTextBoxColumn ColumnSeven;
+    private DataGridViewTextBoxColumn ColumnEight;
+    private DataGridViewTextBoxColumn ColumnNine;
+    private DataGridViewTextBoxColumn ColumnTen;
+    private DataGridViewTextBoxColumn ColumnEleven;
+    private DataGridViewTextBoxColumn ColumnTwelve;
+    private ToolStripMenuItem shortcutOpenItem;
+    private ToolStripMenuItem shortcutFilterItem;
+    private ToolStripMenuItem shortcutFindItem;
+    private ToolStripMenuItem shortcutActionItem;
 
-    private ConfigItem? _configItem;
+    private ConfigItem? selectedItem;
     private readonly KeyFileLoader _keyFileLoader;
     private const string AllowSaveKey = "ALLOWSAVE";
     private object? _syncRoot;
     private bool _saveAllowed;
     private System.Windows.Forms.Timer timer5;
+    private Color[] backColors;
+    private Color[] selectedBackColors;
+    private Color gridLineColor = Color.Gainsboro;
+    private Color headerColor = Color.FromArgb(255, 232, 223);
+    private Color highlightColor = Color.Red;
+    private bool initialized;
+    private bool layoutReady;
+    private Font[] formFonts;
+    private Font[] toolboxFonts;
+    private ToolStripMenuItem[] fontMenuItems;
+    private Font menuFont;
+    private Font boldFont;
+    private Font lineNumberFont;
+    private ToolStripButton pauseButton = new ToolStripButton();
+    private ToolStripButton stopButton = new ToolStripButton();
+    private ToolStripButton copyButton = new ToolStripButton();
+    private ToolStripButton moveButton = new ToolStripButton();
+    private ToolStripStatusLabel statusIconLabel = new ToolStripStatusLabel();
+    private ToolStripMenuItem? aboutMenuItem = new ToolStripMenuItem();
+    private ToolStripMenuItem? consoleHelpMenuItem = new ToolStripMenuItem();
+    private ToolStripMenuItem defaultViewMenuItem = new ToolStripMenuItem();
+    private ToolStripMenuItem recursiveMenuItem = new ToolStripMenuItem();
+    private ToolStripMenuItem ascendingMenuItem = new ToolStripMenuItem();
+    private Image? clearSelectionImage;
+    private Image? addWhereImage;
+    private string windowTitle = string.Empty;
+    private bool sortAscending;
+    private object? Plugin;
+    private const int rowNumberLimit = 100000;
+    private bool updateConfirmed;
+    private bool wasMinimized;
+    private bool isClosed;
+    private object? activeDocument;
+    private int bottomPanelHeight = 50;
+    private static FeatureFlags? globalState;
+    private ToolStripMenuItem? selectedLanguageItem;
 
     /// <summary>
     /// Hidden keeps the designer from serializing this runtime-only value into designer-generated
@@ -417,6 +458,8 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
 
     private static AppMode StaticSettings => AppMode.Default;
 
+    private AppSettings AppSettings { get; } = new AppSettings();
+
     private IList<ChangeEntry> GroupPaths => AppSettings.GroupPaths;
 
     private Statistics ItemDataBaseCache => AppSettings.ItemDataBaseCache;
@@ -425,11 +468,11 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
 
     private ExternalToolStore ExternalTools => AppSettings.ExternalTools;
 
-    public bool IsColumnVisible => column5.Visible;
+    public bool IsColumnVisible => ColumnFive.Visible;
 
     private int CurSelectionFirstDisplayedScrollingRowIndex
     {
-        get => dataGridView1.FirstDisplayedScrollingRowIndex;
+        get => dataGrid.FirstDisplayedScrollingRowIndex;
         set
         {
             // DataGridView throws when the index is out of range or the row cannot be shown; such
@@ -438,18 +481,18 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
             {
                 // Scrolling is applied only when there are more rows than the offset; with a
                 // single row in manual mode nothing is scrolled.
-                if (dataGridView1.RowCount > ListForGroupManualPreferenceModeTag)
+                if (dataGrid.RowCount > ListForGroupManualPreferenceModeTag)
                 {
                     // In manual mode the value is raised to at least 1, so row 0 is never made the
                     // first displayed row: 0 becomes 1, while 5 stays 5.
-                    dataGridView1.FirstDisplayedScrollingRowIndex = Math.Max(value, ListForGroupManualPreferenceModeTag);
+                    dataGrid.FirstDisplayedScrollingRowIndex = Math.Max(value, ListForGroupManualPreferenceModeTag);
                 }
             }
             catch (Exception) {}
         }
     }
 
-    private static bool ListForGroupManualPreferenceMode
+    private bool ListForGroupManualPreferenceMode
     {
         get => StaticSettings.ChkBxManualMode;
         set => StaticSettings.ChkBxManualMode = value;
@@ -460,7 +503,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
     /// <summary>
     /// Offset of the first row that scrolling may show: 1 while manual mode is on, 0 otherwise.
     /// </summary>
-    private static int ListForGroupManualPreferenceModeTag =>
+    private int ListForGroupManualPreferenceModeTag =>
         ListForGroupManualPreferenceMode ? 1 : 0;
 
     private static string LanguageCode => Localizer.CurrentLanguageCode;
@@ -468,16 +511,16 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
     /// <summary>
     /// FirstOrDefault yields null when no row is selected.
     /// </summary>
-    private DataGridViewRow? SelectedRow => dataGridView1.SelectedRows.OfType<DataGridViewRow>().FirstOrDefault();
+    private DataGridViewRow? SelectedRow => dataGrid.SelectedRows.OfType<DataGridViewRow>().FirstOrDefault();
 
     /// <summary>
     /// Builds a new list on each read, a snapshot of the selection at that moment.
     /// </summary>
     private IList<DataGridViewRow> SelectedRows =>
-        dataGridView1.SelectedRows.OfType<DataGridViewRow>().ToList();
+        dataGrid.SelectedRows.OfType<DataGridViewRow>().ToList();
 
     private IEnumerable<DataGridViewColumn> VisibleColumns =>
-        dataGridView1.Columns.OfType<DataGridViewColumn>()
+        dataGrid.Columns.OfType<DataGridViewColumn>()
             .Where(static dgvc => dgvc.Visible);
 
     private bool GotDataToRemove => AppSettings.IsVisible;
@@ -535,8 +578,8 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
     [DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]
     public TitleTranslator? ToolCatalogProperty
     {
-        get => _titleTranslator;
-        private set => _titleTranslator = value;
+        get => titleTranslator;
+        private set => titleTranslator = value;
     }
 
     private ColumnState? CurrentColumnState
@@ -582,7 +625,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         return result;
     }
 
-    private static string FetchRowDateString(DateTime timeSpanString)
+    private static string FormatDate(DateTime timeSpanString)
     {
         if (jjm.Key != timeSpanString)
         {
@@ -595,13 +638,13 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         return jjm.Value ?? string.Empty;
     }
 
-    private string FetchRowIndexString(int index)
+    private string FormatGroupTitle(int index)
     {
         if (jjn.Key != index)
         {
             // Single entry keyed by index only; the label text is read when the entry is built, so
             // a changed Labels.Row or string-table text shows up only after the index changes.
-            jjn.Set(index, Labels.Row + StringTable.Get(1035) + FetchIndexString(index));
+            jjn.Set(index, Labels.Row + StringTable.Get(1035) + FormatCount(index));
         }
 
         return jjn.Value ?? string.Empty;
@@ -648,11 +691,11 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
             // Past the limit the icon is loaded for this call only. The wrapper flag is true only
             // for such icons that are held in no cache, while every cached icon is wrapped with
             // false.
-            return new DisposableIcon(IconFactory.LoadIconByFilepath(key, out _), true);
+            return new DisposableIcon(IconFactory.GetShellIcon(key, out _), true);
         }
 
         // The loader receives the lowercased key, not the original path.
-        var icon = jjo.GetOrAdd(key, m => AddToPrimaryIconCache(IconFactory.LoadIconByFilepath(m, out _)));
+        var icon = jjo.GetOrAdd(key, m => AddToPrimaryIconCache(IconFactory.GetShellIcon(m, out _)));
         return new DisposableIcon(icon, false);
     }
 
@@ -718,22 +761,22 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         // Same rule as GetFileIcon: uncached icons are wrapped with true, cached ones with false.
         if (NeedClearIcons)
         {
-            return new DisposableIcon(IconFactory.LoadIconByGuid(key.ToString(), true), true);
+            return new DisposableIcon(IconFactory.GetIcon(key.ToString(), true), true);
         }
 
         // A null load result passes through AddToSecondaryIconCache as null and is stored in jjp,
         // so that category afterwards returns a null icon from the lookup without loading again.
-        var icon = jjp.GetOrAdd(key, k => AddToSecondaryIconCache(IconFactory.LoadIconByGuid(k.ToString(), false)));
+        var icon = jjp.GetOrAdd(key, k => AddToSecondaryIconCache(IconFactory.GetIcon(k.ToString(), false)));
         return new DisposableIcon(icon, false);
     }
 
-    private string FetchIndexString(int key)
+    private string FormatCount(int key)
     {
-        // Once made, a string stays in jjt, formatted with the culture current at its first use.
-        if (!jjt.TryGetValue(key, out var value))
+        // Once made, a string stays in textById, formatted with the culture current at its first use.
+        if (!textById.TryGetValue(key, out var value))
         {
             value = key.ToString(CultureInfo.CurrentCulture);
-            jjt[key] = value;
+            textById[key] = value;
         }
 
         return value;

@@ -9,7 +9,7 @@ using System.Windows.Forms;
 
 internal sealed partial class MainForm
 {
-	private void PaintCell(DataGridViewCellPaintingEventArgs e)
+	private void PaintFilterCell(DataGridViewCellPaintingEventArgs e)
 	{
 		// Set before any early return, so the default header painting is suppressed even when
 		// nothing is drawn.
@@ -27,14 +27,14 @@ internal sealed partial class MainForm
 		IDeviceContext deviceContext = graphics;
 		var cellBounds = e.CellBounds;
 
-		GdiDraw.FillRectangle(graphics, GetSolidBrush(Color.WhiteSmoke), cellBounds);
+		GdiDraw.FillRectangle(graphics, GetOrCreateBrush(Color.WhiteSmoke), cellBounds);
 
 		var columnIndex = e.ColumnIndex;
 		if (columnIndex <= 0)
 		{
-			if (detailsPreviewBox.Image is not null)
+			if (editorIcon.Image is not null)
 			{
-				GdiDraw.DrawImageAt(graphics, detailsPreviewBox.Image, PointExtensions.Offset(e.CellBounds.Location, detailsPreviewBox.Location));
+				GdiDraw.DrawImageAt(graphics, editorIcon.Image, PointExtensions.Offset(e.CellBounds.Location, editorIcon.Location));
 			}
 			return;
 		}
@@ -46,9 +46,9 @@ internal sealed partial class MainForm
 		}
 
 		var text = string.Empty;
-		if (!RowTextFormatter.IsBlank(columnItem.Group) && !columnItem.IsActive)
+		if (!RowTextFormatter.IsBlank(columnItem.Kind) && !columnItem.IsActive)
 		{
-			text = RowTextFormatter.Normalize(columnItem.Group);
+			text = RowTextFormatter.Normalize(columnItem.Kind);
 		}
 
 		var header = StringUtil.FormatHeader(columnItem.Label);
@@ -61,13 +61,13 @@ internal sealed partial class MainForm
 
 		var font = e.CellStyle.Font ?? dataGrid.Font;
 		var foreColor = Color.Black;
-		var baseFont = new Font(font.FontFamily, 8f, FontStyle.Bold);
+		var boldFont = new Font(font.FontFamily, 8f, FontStyle.Bold);
 
 		text = " " + text + " ";
-		var size = TextRenderer.MeasureText(deviceContext, text, baseFont, layoutRect.Size, textFlags);
+		var size = TextRenderer.MeasureText(deviceContext, text, boldFont, layoutRect.Size, textFlags);
 		if (size.Width < cellBounds.Width)
 		{
-			GdiDraw.DrawText(deviceContext, text, baseFont, layoutRect, Color.DarkBlue, textFlags);
+			GdiDraw.DrawText(deviceContext, text, boldFont, layoutRect, Color.DarkBlue, textFlags);
 		}
 		else
 		{
@@ -82,24 +82,24 @@ internal sealed partial class MainForm
 			RectangleExtensions.WithLocation(layoutRect, PointExtensions.OffsetX(layoutRect.Location, size.Width)),
 			-size.Width - 5);
 
-		var backgroundBrush = StringUtil.IsEmpty(header) || RowTextFormatter.IsBlank(columnItem.Group)
+		var backgroundBrush = StringUtil.IsEmpty(header) || RowTextFormatter.IsBlank(columnItem.Kind)
 			? Brushes.GhostWhite
 			: Brushes.White;
 		GdiDraw.FillRectangle(graphics, backgroundBrush, rect);
 		GdiDraw.DrawRectangle(graphics, Pens.DarkGray, rect);
 
 		GdiDraw.DrawText(deviceContext, StringTable.Get(1990) + header, font, rect, foreColor, textFlags);
-		// The label rectangle is kept per column. HandleCellClick and GetCellTooltip hit-test row
+		// The label rectangle is kept per column. OnGridCellMouseClick and GetHintText hit-test row
 		// 0 against it, so a column never painted has no clickable area.
 		cellRects[columnIndex] = rect;
 	}
 
-	private void DrawGroupBracket(int currentRow, Graphics graphics)
+	private void PaintRow(int currentRow, Graphics graphics)
 	{
 		try
 		{
 			var filter = new ReferenceFilter();
-			filter.Reference = GetItemAt(currentRow);
+			filter.Reference = GetEntry(currentRow);
 			if (filter.Reference is null || filter.Reference.GroupId == 0u)
 			{
 				return;
@@ -119,7 +119,7 @@ internal sealed partial class MainForm
 				}
 
 				rowIndex++;
-				rowData = GetItemAt(rowIndex);
+				rowData = GetEntry(rowIndex);
 			}
 
 			var connectedRows = EnumerableExtensions.ToPooledList(actualRows.Where(filter.MatchesReference));
@@ -131,7 +131,7 @@ internal sealed partial class MainForm
 
 			Rectangle cellRectangle;
 			var tempRectangle = Rectangle.Empty;
-			if (FirstVisibleRow <= currentRow)
+			if (CurSelectionFirstDisplayedScrollingRowIndex <= currentRow)
 			{
 				cellRectangle = dataGrid.GetCellDisplayRectangle(ColumnOne.Index, currentRow, false);
 			}
@@ -139,8 +139,8 @@ internal sealed partial class MainForm
 			{
 				// For a group starting above the viewport, the row rectangle is projected upward
 				// from the first visible row. tempRectangle keeps the visible one for clipping.
-				tempRectangle = cellRectangle = dataGrid.GetCellDisplayRectangle(ColumnOne.Index, FirstVisibleRow, false);
-				cellRectangle.Offset(0, (currentRow - FirstVisibleRow) * cellRectangle.Height);
+				tempRectangle = cellRectangle = dataGrid.GetCellDisplayRectangle(ColumnOne.Index, CurSelectionFirstDisplayedScrollingRowIndex, false);
+				cellRectangle.Offset(0, (currentRow - CurSelectionFirstDisplayedScrollingRowIndex) * cellRectangle.Height);
 			}
 
 			// A single-row group gets no bracket. A group with connected rows gets a wider one, 10
@@ -196,7 +196,7 @@ internal sealed partial class MainForm
 				GdiDraw.DrawLines(graphics, linePen, points);
 			}
 
-			if (filter.Reference.IsGroupHead && HasHiddenItems)
+			if (filter.Reference.IsGroupRootRow && HasHiddenItems)
 			{
 				var arrowBitmap = filter.Reference.IsMarked ? helpBitmap : searchBitmap;
 				var any = connectedRows.Any();
@@ -255,7 +255,7 @@ internal sealed partial class MainForm
 	{
 		try
 		{
-			var fileRow = GetItemAt(currentRow);
+			var fileRow = GetEntry(currentRow);
 			if (fileRow is null || fileRow.GroupId == 0u)
 			{
 				return;
@@ -268,14 +268,14 @@ internal sealed partial class MainForm
 			var rowHeight = dataGrid.RowTemplate.Height;
 			var verticalTopPoint = rowHeight * (relativeIndex - 1);
 			Rectangle cellRectangle;
-			if (FirstVisibleRow <= selectedRow)
+			if (CurSelectionFirstDisplayedScrollingRowIndex <= selectedRow)
 			{
 				cellRectangle = dataGrid.GetCellDisplayRectangle(ColumnOne.Index, selectedRow, false);
 			}
 			else
 			{
-				cellRectangle = dataGrid.GetCellDisplayRectangle(ColumnOne.Index, FirstVisibleRow, false);
-				cellRectangle.Offset(0, (selectedRow - FirstVisibleRow) * cellRectangle.Height);
+				cellRectangle = dataGrid.GetCellDisplayRectangle(ColumnOne.Index, CurSelectionFirstDisplayedScrollingRowIndex, false);
+				cellRectangle.Offset(0, (selectedRow - CurSelectionFirstDisplayedScrollingRowIndex) * cellRectangle.Height);
 			}
 
 			if (relativeIndex <= 1)
@@ -320,7 +320,7 @@ internal sealed partial class MainForm
 	/// </summary>
 	private CustomLineCap GetArrowCap()
 	{
-		if (arrowCap is null)
+		if (_customArrow is null)
 		{
 			var arrowPath = new GraphicsPath();
 
@@ -333,10 +333,10 @@ internal sealed partial class MainForm
 				Point.Empty,
 			};
 			arrowPath.AddLines(arrowPoints);
-			arrowCap = new CustomLineCap(null, arrowPath);
+			_customArrow = new CustomLineCap(null, arrowPath);
 		}
 
-		return arrowCap;
+		return _customArrow;
 	}
 
 	private void PaintStatusIcons(ImageRegionState? measure, DataGridViewCellPaintingEventArgs e)
@@ -387,7 +387,7 @@ internal sealed partial class MainForm
 		// Icon bounds are stored in grid client coordinates, so the cursor is converted to the
 		// same space. Inner bounds are tested before outer bounds and win where they overlap.
 		var clientPoint = dataGrid.PointToClient(Cursor.Position);
-		if (HasGroupAt(e.RowIndex))
+		if (IsGroupRow(e.RowIndex))
 		{
 			var item = (ImageRegionState)(object)logEntries[e.RowIndex];
 			if (item.InnerBounds.Contains(clientPoint))
@@ -417,7 +417,7 @@ internal sealed partial class MainForm
 		return StateKind.None;
 	}
 
-	private void HandleCellClick(object sender, DataGridViewCellMouseEventArgs e)
+	private void OnGridCellMouseClick(object sender, DataGridViewCellMouseEventArgs e)
 	{
 		if (e.RowIndex < 0)
 		{
@@ -425,20 +425,20 @@ internal sealed partial class MainForm
 			{
 				var point = Cursor.Position;
 				RebuildColumnMenu();
-				historyContextMenuSecondary.Show(point.X, point.Y);
+				columnMenu.Show(point.X, point.Y);
 			}
 
 			return;
 		}
 
-		// In read-only mode row 0 holds the filter labels painted by PaintCell. A click opens the
+		// In read-only mode row 0 holds the filter labels painted by PaintFilterCell. A click opens the
 		// editor only inside the stored label rectangle.
-		if (IsReadOnlyMode && e.RowIndex == 0)
+		if (ListForGroupManualPreferenceMode && e.RowIndex == 0)
 		{
 			if (e.Button == MouseButtons.Right
-				|| (e.Button == MouseButtons.Left && detailsPreviewBox.ClientRectangle.Contains(Cursor.Position)))
+				|| (e.Button == MouseButtons.Left && editorIcon.ClientRectangle.Contains(Cursor.Position)))
 			{
-				detailsContextMenu.Show(Cursor.Position);
+				editorMenu.Show(Cursor.Position);
 				return;
 			}
 
@@ -468,45 +468,45 @@ internal sealed partial class MainForm
 			var src = AppSettings.SelectedItems.FirstOrDefault();
 			if (src?.LinkageList is not null)
 			{
-				if (ColumnStateProperty is null)
+				if (CurrentColumnState is null)
 				{
-					ColumnStateProperty = new ColumnState();
-					ColumnStateProperty.Text = OptionalText.ToPlainText(Localizer.Translate(StringTable.Get(732), null, null));
-					AddOwnedForm(ColumnStateProperty);
+					CurrentColumnState = new ColumnState();
+					CurrentColumnState.Text = OptionalText.ToPlainText(Localizer.Translate(StringTable.Get(732), null, null));
+					AddOwnedForm(CurrentColumnState);
 				}
 
-				if (!ColumnStateProperty.HasDisplayed)
+				if (!CurrentColumnState.HasDisplayed)
 				{
-					ColumnStateProperty.Hide();
-					ColumnStateProperty.Location = PointExtensions.OffsetX(Cursor.Position, 20);
+					CurrentColumnState.Hide();
+					CurrentColumnState.Location = PointExtensions.OffsetX(Cursor.Position, 20);
 					// Placed 20 px right of the cursor, then pulled up so the bottom stays within
 					// this form, but never above 0. Placement happens only until the window has
 					// been displayed.
-					if (ColumnStateProperty.Bottom > Bottom)
+					if (CurrentColumnState.Bottom > Bottom)
 					{
-						ColumnStateProperty.Top -= ColumnStateProperty.Bottom - Bottom;
+						CurrentColumnState.Top -= CurrentColumnState.Bottom - Bottom;
 					}
 
-					if (ColumnStateProperty.Top < 0)
+					if (CurrentColumnState.Top < 0)
 					{
-						ColumnStateProperty.Top = 0;
+						CurrentColumnState.Top = 0;
 					}
 				}
 
-				ColumnStateProperty.Show();
-				ColumnStateProperty.FileHashAndLengthText = $"{src.Hash}{NewLineText}{NewLineText}{src.LinkageList.Length}";
+				CurrentColumnState.Show();
+				CurrentColumnState.FileHashAndLengthText = $"{src.Hash}{NewLineText}{NewLineText}{src.LinkageList.Length}";
 				return;
 			}
 		}
 
 		// Any other left click closes the linkage popup.
-		ColumnStateProperty?.Hide();
+		CurrentColumnState?.Hide();
 		if (e.ColumnIndex == ColumnOne.Index)
 		{
 			var flag = HitTestIcon(e);
 			if (flag == StateKind.Collapse)
 			{
-				var group = GetGroupAt(e.RowIndex);
+				var group = GetGroup(e.RowIndex);
 				if (group is not null)
 				{
 					SetRowCollapsed(e.RowIndex, !group.IsCollapsed);
@@ -514,7 +514,7 @@ internal sealed partial class MainForm
 			}
 			else if (flag == StateKind.CheckGroup)
 			{
-				var group = GetGroupAt(e.RowIndex);
+				var group = GetGroup(e.RowIndex);
 				if (group is not null)
 				{
 					var any = group.Any(s => s.IsChecked);
@@ -548,13 +548,13 @@ internal sealed partial class MainForm
 		}
 		else if (e.ColumnIndex == ColumnTwo.Index)
 		{
-			var fileRow = GetItemAt(e.RowIndex);
+			var fileRow = GetEntry(e.RowIndex);
 			// Double-click opens the location.
 			if (fileRow is not null && fileRow.IsGroupRootRow && e?.X > 16 && e?.Clicks == 2)
 			{   // Avoid conflict with double click edit.
 				dataGrid.CancelEdit();
 				dataGrid.EndEdit();
-				AppSettings.DoubleClicked(fileRow);
+				AppSettings.OpenFolder(fileRow);
 			}
 		}
 		else if (e.ColumnIndex == ColumnFour.Index || e.ColumnIndex == ColumnFive.Index)
@@ -565,20 +565,20 @@ internal sealed partial class MainForm
 				return;
 			}
 
-			var row = GetItemAt(e.RowIndex);
+			var row = GetEntry(e.RowIndex);
 			if (row is null)
 			{
 				return;
 			}
 
-			var text = e.ColumnIndex == ColumnFour.Index ? row.SourcePath.ToString() : row.TargetPath.ToString();
+			var text = e.ColumnIndex == ColumnFour.Index ? row.ParentDirectory.ToString() : row.TargetPath.ToString();
 			AppSettings.OpenEditWindow(row, text);
 		}
 	}
 
-	private string GetCellTooltip(DataGridViewCellMouseEventArgs e)
+	private string GetHintText(DataGridViewCellMouseEventArgs e)
 	{
-		if (e.RowIndex >= HeaderRowOffset)
+		if (e.RowIndex >= ListForGroupManualPreferenceModeTag)
 		{
 			if (e.ColumnIndex == ColumnOne.Index)
 			{
@@ -609,7 +609,7 @@ internal sealed partial class MainForm
 				return str;
 			}
 
-			var fileRow = GetItemAt(e.RowIndex);
+			var fileRow = GetEntry(e.RowIndex);
 			if (fileRow is null)
 			{
 				return string.Empty;
@@ -638,7 +638,7 @@ internal sealed partial class MainForm
 			{
 				return Labels.DoubleClickToEditDateTime;
 			}
-			else if (e.ColumnIndex == ColumnFive.Index && fileRow.SourcePath.HasDateDifference)
+			else if (e.ColumnIndex == ColumnFive.Index && fileRow.ParentDirectory.ContainsSymlink)
 			{
 				return Labels.DoubleClickToEditDateTime;
 			}
@@ -664,7 +664,7 @@ internal sealed partial class MainForm
 
 			return string.Empty;
 		}
-		else if (e.RowIndex == 0 && IsReadOnlyMode)
+		else if (e.RowIndex == 0 && ListForGroupManualPreferenceMode)
 		{
 			var columnLocation = DictionaryExtensions.GetValueOrFallback(cellRects, e.ColumnIndex, default(Rectangle));
 			var clientPoint = dataGrid.PointToClient(Cursor.Position);
@@ -677,9 +677,9 @@ internal sealed partial class MainForm
 		return string.Empty;
 	}
 
-	private void RefreshSelectionState(bool suppressScroll)
+	private void UpdateSelection(bool suppressScroll)
 	{
-		if (!suppressScroll && SelectedRow is not null && SelectedRow.Index == 0 && IsReadOnlyMode && FirstVisibleRow == 1)
+		if (!suppressScroll && SelectedRow is not null && SelectedRow.Index == 0 && ListForGroupManualPreferenceMode && CurSelectionFirstDisplayedScrollingRowIndex == 1)
 		{
 			// Row 0 in read-only mode is the filter row. When a matching caller on the stack moves
 			// the selection there, row 1 is selected again after 200 ms.
@@ -702,7 +702,7 @@ internal sealed partial class MainForm
 			var selectedRows = dataGrid.SelectedRows.OfType<DataGridViewRow>().ToArray();
 			foreach (var row in selectedRows)
 			{
-				if (HasGroupAt(row.Index))
+				if (IsGroupRow(row.Index))
 				{   // Group rows can't be part of a multiple selection.
 					row.Selected = false;
 				}
@@ -713,46 +713,46 @@ internal sealed partial class MainForm
 		AppSettings.SelectedItems = GetSelectedItems(false);
 		var enabled = firstGroupRow is not null;
 
-		treeMenuCopy.Available = enabled;
-		detailsMenuBottom.Available = enabled;
-		detailsMenuTop.Available = enabled;
+		includeOnlyItem.Available = enabled;
+		selectIncludeItem.Available = enabled;
+		selectFolderItem.Available = enabled;
 		includeMenu.Available = enabled;
-		detailsMenuCollapse.Available = enabled;
-		treeMenuPaste.Available = enabled;
-		detailsMenuUnpin.Available = enabled;
-		detailsMenuPin.Available = enabled;
+		toggleHiddenItem.Available = enabled;
+		excludeOnlyItem.Available = enabled;
+		unselectIncludeItem.Available = enabled;
+		unselectFolderItem.Available = enabled;
 		excludeMenu.Available = enabled;
-		detailsMenuClearSelection.Available = enabled;
+		toggleHiddenAltItem.Available = enabled;
 
 		// These commands stay available even with no item selected.
-		detailsMenuFirst.Available = true;
-		detailsMenuLast.Available = true;
-		detailsMenuExportItem.Available = true;
-		detailsMenuImportItem.Available = true;
+		selectExtraOne.Available = true;
+		selectExtraTwo.Available = true;
+		unselectExtraOne.Available = true;
+		unselectExtraTwo.Available = true;
 
 		if (firstGroupRow is not null)
 		{
 			var text = StringUtil.Format(Labels.TargetFormat, firstGroupRow.DisplayName);
-			treeMenuCopy.Text = text;
-			detailsMenuBottom.Text = text;
+			includeOnlyItem.Text = text;
+			selectIncludeItem.Text = text;
 
 			text = StringUtil.Format(Labels.ExcludeFormat, firstGroupRow.DisplayName);
-			treeMenuPaste.Text = text;
-			detailsMenuUnpin.Text = text;
+			excludeOnlyItem.Text = text;
+			unselectIncludeItem.Text = text;
 		}
 
 		UpdateMenuState();
 	}
 
-	private void SaveOptions(object sender, EventArgs e)
+	private void OnOptionChanged(object sender, EventArgs e)
 	{
-		AppSettings.AllowSave = allowSaveCheckBox.Checked;
-		AppSettings.ShowHidden = showHiddenCheckBox.Checked;
+		AppSettings.AllowSave = firstOptionCheck.Checked;
+		AppSettings.ShowHidden = secondOptionCheck.Checked;
 	}
 
 	private void UpdateMenuState()
 	{
-		var existsRow = TocEntries.Any();
+		var existsRow = visibleEntries.Any();
 		var isRowNonEmpty = dataGrid.RowCount > 1;
 
 		IList<EntryGroup> forEach;
@@ -762,71 +762,194 @@ internal sealed partial class MainForm
 		}
 		else
 		{
-			forEach = GetAllGroups();
+			forEach = GetGroups();
 		}
 
 		var anyMarked = existsRow && EnumerableExtensions.FlattenLists<ChangeEntry>(forEach).Any(arg0 => arg0.IsMarked);
-		fileMenuSave.Enabled = existsRow;
+		saveListItem.Enabled = existsRow;
 
-		removeItem.Enabled = existsRow && TocEntries.Any(arg0 => !arg0.IsExcluded);
-		removeAllItem.Enabled = removeItem.Enabled;
+		removeItem.Enabled = existsRow && visibleEntries.Any(arg0 => !arg0.IsExcluded);
+		removeSelectedItem.Enabled = removeItem.Enabled;
 
-		editMenuReplace.Enabled = existsRow;
+		deleteCheckedItem.Enabled = existsRow;
 
-		viewMenuZoom.Enabled = existsRow || dataGrid.SelectedRows.Count > 0;
+		copyMenu.Enabled = existsRow || dataGrid.SelectedRows.Count > 0;
 
-		viewMenuToolbar.Enabled = (anyMarked && ActiveTool == ToggleState.Off) & existsRow;
-		detailsMenuPaste.Visible = FileAttributeHelper.IsSupported;
-		detailsMenuPaste.Enabled = (anyMarked && ActiveTool == ToggleState.On && FileAttributeHelper.IsEnabled) & existsRow;
+		exportItem.Enabled = (anyMarked && ActiveTool == ToggleState.Basic) & existsRow;
+		applyOptionsItem.Visible = FileAttributeHelper.IsSupported;
+		applyOptionsItem.Enabled = (anyMarked && ActiveTool == ToggleState.Advanced && FileAttributeHelper.IsEnabled) & existsRow;
 
-		helpMenuLicense.Enabled = false;
-		editMenuUndo.Enabled = false;
-		helpMenuLicense.Enabled = TocEntries.Any(arg0 => arg0.GroupId > 0u && arg0.LinkCount > 1);
-		previewMenuClose.Available = previewMenuClose.Enabled = TocEntries.Any(arg0 => arg0.GroupId > 0u && arg0.IsPending);
-		editMenuUndo.Enabled = TocEntries.Any(arg0 => FileSecurityHelper.IsFlagSet(arg0.TargetPath) && arg0.Size > FileAttributeHelper.GetMaxFileSize(arg0.TargetPath.GetDrive().Name));
-		toolsMenuStop.Available = toolsMenuEdit.Available = AppSettings.SelectedItems.Count == 1 && dataGrid.SelectedRows.Count == 1;
-		formatMenuReset.Available = !toolsMenuStop.Available && dataGrid.SelectedRows.Count == 1;
-		treeMenuDelete.Available = toolsMenuStop.Available;
+		confirmResetItem.Enabled = false;
+		confirmResetAltItem.Enabled = false;
+		confirmResetItem.Enabled = visibleEntries.Any(arg0 => arg0.GroupId > 0u && arg0.LinkCount > 1);
+		undoItem.Available = undoItem.Enabled = visibleEntries.Any(arg0 => arg0.GroupId > 0u && arg0.IsPending);
+		confirmResetAltItem.Enabled = visibleEntries.Any(arg0 => FileSecurityHelper.IsFlagSet(arg0.TargetDirectory) && arg0.Size > FileAttributeHelper.GetMaxFileSize(arg0.TargetDirectory.GetRealRoot().Name));
+		openItem.Available = openFolderItem.Available = AppSettings.SelectedItems.Count == 1 && dataGrid.SelectedRows.Count == 1;
+		batchRenameItem.Available = !openItem.Available && dataGrid.SelectedRows.Count == 1;
+		renameItem.Available = openItem.Available;
 
-		historyMenuWrap.Available = historyMenuGroup.Available = historyMenuUngroup.Available = false;
+		extraItemThree.Available = extraItemOne.Available = extraItemTwo.Available = false;
 
-		if (!toolsMenuStop.Enabled)
+		if (!openItem.Enabled)
 		{
-			toolsMenuStop.Image = toolsMenuEdit.Image = null;
+			openItem.Image = openFolderItem.Image = null;
 		}
 
 		filterModeItem.Enabled = isRowNonEmpty && forEach.Any(arg0 => !arg0.IsCollapsed);
-		fileMenuOpen.Enabled = isRowNonEmpty && forEach.Any(arg0 => arg0.IsCollapsed);
+		filterModeAltItem.Enabled = isRowNonEmpty && forEach.Any(arg0 => arg0.IsCollapsed);
 
-		detailsDropDown.Visible = FileAttributeHelper.IsSupported;
-		previewInfoLabel.Visible = detailsDropDown.Visible;
-		detailsMenuFilter.Enabled = FileAttributeHelper.IsEnabled;
+		scanDropDown.Visible = FileAttributeHelper.IsSupported;
+		locationLabel.Visible = scanDropDown.Visible;
+		scanRemovableItem.Enabled = FileAttributeHelper.IsEnabled;
 
 		themeMenuItem.Enabled = isRowNonEmpty;
-		historyToolButton.Enabled = isRowNonEmpty;
-		// Must follow the assignment of detailsMenuFilter.Enabled above, since UpdateMenuTexts
+		titleButton.Enabled = isRowNonEmpty;
+		// Must follow the assignment of scanRemovableItem.Enabled above, since UpdateMenuTexts
 		// reads it.
 		UpdateMenuTexts();
-		var isLoaded = KeyFileLoader.IsLoaded;
-		themeMenuItem.Visible = isLoaded;
-		historyToolButton.Visible = isLoaded;
+		var _loaded = KeyFileLoader.IsLoaded;
+		themeMenuItem.Visible = _loaded;
+		titleButton.Visible = _loaded;
 	}
 
 	private void UpdateMenuTexts()
 	{
-		if (ResourceRoot != StringTable.Get(1851))
+		if (LanguageCode != StringTable.Get(1851))
 		{
-			var key = StringUtil.ToText(exportAsXml.Tag);
+			var key = StringUtil.ToText(languageMenu.Tag);
 			var text = Localizer.Translate(key, null, null);
 			var translated = Localizer.TranslateWith(Localizer.Translations, key, null, null);
-			exportAsXml.Text = $"{text}{StringTable.Get(988)}{translated})";
+			languageMenu.Text = $"{text}{StringTable.Get(988)}{translated})";
 		}
 		// A disabled filter command gets an error suffix on its label.
-		if (!detailsMenuFilter.Enabled)
+		if (!scanRemovableItem.Enabled)
 		{
-			var userCommand = Localizer.Translate(StringUtil.ToText(detailsMenuFilter.Tag), null, null);
+			var userCommand = Localizer.Translate(StringUtil.ToText(scanRemovableItem.Tag), null, null);
 			var suffix = Labels.ErrorCannotUse;
-			detailsMenuFilter.Text = $"{userCommand} {suffix}";
+			scanRemovableItem.Text = $"{userCommand} {suffix}";
 		}
+	}
+
+	/// <summary>
+	/// Paints a group or entry row: the row's own colours and fonts over the grid defaults, and in
+	/// the first column the collapse glyph and check boxes whose bounds HitTestIcon tests.
+	/// </summary>
+	private void PaintCell(DataGridViewCellPaintingEventArgs e)
+	{
+		var rowIndex = e.RowIndex;
+		if (rowIndex < 0 || rowIndex >= logEntries.Count || e.ColumnIndex < 0 || e.Graphics is null || e.CellStyle is null)
+		{
+			return;
+		}
+
+		var row = logEntries[rowIndex];
+		var cellStyle = e.CellStyle;
+		// The style object may be shared with other cells, so it is restored after painting.
+		var backColor = cellStyle.BackColor;
+		var foreColor = cellStyle.ForeColor;
+		var font = cellStyle.Font;
+		try
+		{
+			foreach (var style in row.Styles)
+			{
+				cellStyle.BackColor = style.BackColor;
+				if (style.Font is not null)
+				{
+					cellStyle.Font = style.Font;
+				}
+			}
+
+			ApplyRowStyle(cellStyle, row.GetRowStyle());
+			ApplyRowStyle(cellStyle, row.GetCellStyle(e.ColumnIndex, false));
+			e.Paint(e.ClipBounds, e.ColumnIndex == ColumnOne.Index ? DataGridViewPaintParts.Background | DataGridViewPaintParts.Border | DataGridViewPaintParts.SelectionBackground : DataGridViewPaintParts.All);
+			e.Handled = true;
+		}
+		finally
+		{
+			cellStyle.BackColor = backColor;
+			cellStyle.ForeColor = foreColor;
+			cellStyle.Font = font;
+		}
+
+		if (e.ColumnIndex != ColumnOne.Index)
+		{
+			return;
+		}
+
+		var bounds = e.CellBounds;
+		if (row is ImageRegionState header && header.SourceImage is EntryGroup group && group.Count > 0)
+		{
+			var glyph = new Rectangle(bounds.X + 4, bounds.Y + (bounds.Height - 9) / 2, 9, 9);
+			e.Graphics.FillRectangle(Brushes.White, glyph);
+			e.Graphics.DrawRectangle(Pens.Gray, glyph);
+			e.Graphics.DrawLine(Pens.Black, glyph.Left + 2, glyph.Top + 4, glyph.Right - 2, glyph.Top + 4);
+			if (group.IsCollapsed)
+			{
+				e.Graphics.DrawLine(Pens.Black, glyph.Left + 4, glyph.Top + 2, glyph.Left + 4, glyph.Bottom - 2);
+			}
+
+			header.OuterBounds = glyph;
+			PaintStatusIcons(header, e);
+			var state = group.All(s => s.IsChecked) ? ButtonState.Checked : ButtonState.Normal;
+			if (group.Any(s => s.IsChecked) && state == ButtonState.Normal)
+			{
+				state = ButtonState.Checked | ButtonState.Inactive;
+			}
+
+			ControlPaint.DrawCheckBox(e.Graphics, Rectangle.Inflate(header.InnerBounds, -1, -1), state | ButtonState.Flat);
+		}
+		else if (row is TextRegionState item && item.SourceText is ChangeEntry entry)
+		{
+			var box = new Rectangle(bounds.X + 4, bounds.Y + (bounds.Height - 13) / 2, 13, 13);
+			ControlPaint.DrawCheckBox(e.Graphics, box, (entry.IsChecked ? ButtonState.Checked : ButtonState.Normal) | ButtonState.Flat);
+			item.PrimaryBounds = box;
+			// The grid's Paint handler draws the bracket of each group of equal GroupId from its
+			// first row.
+			var first = rowIndex;
+			while (GetEntry(first - 1) is ChangeEntry previous && previous.GroupId == entry.GroupId)
+			{
+				first--;
+			}
+
+			if (!columnIndexById.TryGetValue(entry.GroupId, out var known) || first < known)
+			{
+				columnIndexById[entry.GroupId] = first;
+			}
+		}
+	}
+
+	private static void ApplyRowStyle(DataGridViewCellStyle target, DataGridViewCellStyle? source)
+	{
+		if (source is null)
+		{
+			return;
+		}
+
+		if (!source.BackColor.IsEmpty)
+		{
+			target.BackColor = source.BackColor;
+		}
+
+		if (!source.ForeColor.IsEmpty)
+		{
+			target.ForeColor = source.ForeColor;
+		}
+
+		if (source.Font is not null)
+		{
+			target.Font = source.Font;
+		}
+	}
+
+	private void PaintError(DataGridViewCellPaintingEventArgs e, Exception ex)
+	{
+		if (e.Graphics is null)
+		{
+			return;
+		}
+
+		e.PaintBackground(e.ClipBounds, false);
+		TextRenderer.DrawText(e.Graphics, ex.Message, dataGrid.Font, e.CellBounds, Color.Red, TextFormatFlags.SingleLine | TextFormatFlags.EndEllipsis | TextFormatFlags.VerticalCenter | TextFormatFlags.NoPrefix);
+		e.Handled = true;
 	}
 }

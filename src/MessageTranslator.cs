@@ -93,11 +93,11 @@ internal sealed class MessageTranslator : Form, ILocalizable
         }
     }
 
-    public void CollectTranslations(TranslationContext assembler)
+    public void ExportControlTexts(TranslationContext assembler)
     {
         // Records each control's current text under its Tag key.
         foreach (var c in GetLocalizableControls())
-            assembler.SetValue(c.Tag as string, c.Text);
+            assembler.AddText(c.Tag as string, c.Text);
     }
 
     #endregion

@@ -15,7 +15,7 @@ public static class OptionalTextExtensions
 
     public static ReadOnlySpan<char> AsCharSpan(this OptionalText text)
     {
-        return text.Value.AsSpan<char>();
+        return text.Value.AsSpan();
     }
 
     public static OptionalText ToOptionalText(this string value)

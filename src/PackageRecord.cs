@@ -6,9 +6,9 @@ public sealed class PackageRecord
 {
     public enum RecordKind
     {
-        Primary,
-        Secondary,
-        Tertiary
+        Data,
+        App,
+        Auto
     }
 
     public string ElementName = string.Empty;
@@ -81,7 +81,7 @@ public sealed class PackageRecord
 
     private static DateTime ParseDate(string? dts)
     {
-        if (!StringUtil.IsBlank(dts) && DateTime.TryParseExact(dts, new[] { "yyyy-MM-dd HH:mm:ss.mmm", "yyyyMMddHHmmss" }, CultureInfo.InvariantCulture, DateTimeStyles.None, out var d))
+        if (!StringUtil.IsBlank(dts) && DateTime.TryParseExact(dts, new[] { "yyyy-MM-dd HH:mm:ss.fff", "yyyyMMddHHmmss" }, CultureInfo.InvariantCulture, DateTimeStyles.None, out var d))
         {
             return d;
         }

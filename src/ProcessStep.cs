@@ -1,19 +1,19 @@
 public enum ProcessStep
 {
   /// <summary>
-  /// Each value equals its suffix, so Step0 is zero and the default.
+  /// Step0 is zero and the default.
   /// </summary>
   Step0,
-  Step1,
-  Step2,
-  Step3,
-  Step4,
-  Step5,
-  Step6,
-  Step7,
-  Step8,
-  Step9,
-  Step10,
-  Step11,
-  Step12
+  error,
+  failed,
+  warn,
+  notice,
+  info,
+  wait,
+  debug,
+  trace,
+  canceled,
+  excluded,
+  ephemeral,
+  fatal_error
 }

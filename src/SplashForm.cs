@@ -145,7 +145,7 @@ public sealed class DebouncedWatcher : IDisposable
             }
             if (!IsTrackingPath(fullPathString))
             {
-                string sourceFullPath = item.AbsolutePath.GetSourceAbsolutePath().ToString();
+                string sourceFullPath = item.AbsolutePath.GetRealRoot().ToString();
                 string newPath = GetWatchRootPath(fullPathString, sourceFullPath);
                 AddfilesystemWatcher(newPath, newPath != sourceFullPath);
                 if (newPath != sourceFullPath)
@@ -156,15 +156,15 @@ public sealed class DebouncedWatcher : IDisposable
             if (item.AbsolutePath.IsLink)
             {
                 Category linkedPath = item.AbsolutePath;
-                while (linkedPath.LinkedPath != null)
+                while (linkedPath.LinkedPath is not null)
                 {
-                    if (DirectoryCheck.IsDir(linkedPath))
+                    if (DirectoryCheck.IsSymlinkNode(linkedPath))
                     {
                         AddfilesystemWatcher(linkedPath.ToString(), true);
                     }
                     linkedPath = linkedPath.LinkedPath;
                 }
-                string prefix = item.LinkTargetItem.GetSourceAbsolutePath().drivepath;
+                string prefix = item.LinkTargetItem.GetRealRoot().ToString();
                 if (!prefix.StartsWith(StringTable.Get(942))
                     && !prefix.StartsWith(StringTable.Get(997)))
                 {
@@ -173,7 +173,7 @@ public sealed class DebouncedWatcher : IDisposable
                     {
                         return;
                     }
-                    string linkTargetDrivePath = item.LinkTargetItem.GetSourceAbsolutePath().ToString();
+                    string linkTargetDrivePath = item.LinkTargetItem.GetRealRoot().ToString();
                     string linkWatchRootPath = GetWatchRootPath(linkTargetFullPath, linkTargetDrivePath);
                     AddfilesystemWatcher(linkWatchRootPath, linkWatchRootPath != linkTargetDrivePath);
                 }
@@ -328,9 +328,9 @@ public sealed class DebouncedWatcher : IDisposable
     {
         try
         {
-            if (!(isAllOkWithAutoresetEvent = LicenseChecker.IsUnlimitSemaphoreAvaliable()))
+            if (!(isAllOkWithAutoresetEvent = LicenseChecker.Verify()))
             {
-                ErrorLogger.Log.Fatal(StringTable.Get(1350));
+                ErrorLogger.Logger.Fatal(StringTable.Get(1350));
             }
         }
         catch (Exception ex)
@@ -421,6 +421,12 @@ public sealed class DebouncedWatcher : IDisposable
             Resetter.Dispose();
             Resetter = null;
         }
+    }
+
+    public void Stop()
+    {
+        Reset2();
+        Dispose();
     }
 
     public void Pause() => IsEnabled = false;

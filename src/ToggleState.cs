@@ -4,5 +4,7 @@ public enum ToggleState
   /// Off is zero, so an unset ToggleState is Off.
   /// </summary>
   Off,
-  On
+  On,
+  Basic = Off,
+  Advanced = On
 }

@@ -74,10 +74,10 @@ internal sealed class TooltipTranslator : Form, ILocalizable
         }
     }
 
-    public void CollectTranslations(TranslationContext assembler)
+    public void ExportControlTexts(TranslationContext assembler)
     {
         foreach (var c in GetLocalizableControls())
-            assembler.SetValue(c.Tag as string, c.Text);
+            assembler.AddText(c.Tag as string, c.Text);
     }
 
     #endregion
@@ -93,7 +93,7 @@ internal sealed class TooltipTranslator : Form, ILocalizable
     public static DialogResult ShowUpdatePrompt(string changelog, string channel, string version, Version updateVersion)
     {
         // Removes only trailing '*' and '.', so "2.1.0*" becomes "2.1.0". This form is compared
-        // with and stored in SkipUpdateVersion.
+        // with and stored in SkippedVersion.
         var channelversion = version.TrimEnd(new char[]{'*', '.'});
         var frm = new TooltipTranslator(false);
         frm.m_typeLabel.Text = channel;
@@ -103,7 +103,7 @@ internal sealed class TooltipTranslator : Form, ILocalizable
 
         // The title trims '*' and '.' from both ends, unlike the stored version.
         frm.Text = string.Format(System.Globalization.CultureInfo.InvariantCulture, Labels.UpdateTitleFormat, version.Trim(new char[] { '*', '.' }));
-        frm.m_skipAlwaysBtn.Checked = AppMode.Settings.SkipUpdateVersion == channelversion;
+        frm.m_skipAlwaysBtn.Checked = AppMode.Current.SkippedVersion == channelversion;
         // Install stays disabled unless the version comparison below enables it.
         frm.m_installBtn.Enabled = false;
         // Text that starts with the string-table prefix is loaded as rich text; anything else is
@@ -138,7 +138,7 @@ internal sealed class TooltipTranslator : Form, ILocalizable
     private void m_skipAlwaysBtn_CheckedChanged(object sender, EventArgs e)
     {
         // Unchecking stores an empty string, so no version is skipped.
-        AppMode.Settings.SkipUpdateVersion = m_skipAlwaysBtn.Checked ? m_version : string.Empty;
+        AppMode.Current.SkippedVersion = m_skipAlwaysBtn.Checked ? m_version : string.Empty;
     }
 
     /// <summary>

@@ -22,6 +22,7 @@ public sealed class TrackTagInfo : IHashState
     private string _type = string.Empty;
     private FileHash _extraData;
     private int _priority;
+    private int _hashGroup;
 
     public ChangeEntry Source => _localFileInfo;
     // length of the duplicate relevant data
@@ -63,16 +64,21 @@ public sealed class TrackTagInfo : IHashState
         get => _priority;
         set => _priority = value;
     }
+    public int HashGroup
+    {
+        get => _hashGroup;
+        set => _hashGroup = value;
+    }
 
-    public string FileName => _localFileInfo.FileName;
+    public string FileName => _localFileInfo.Name;
 
-    public string FolderPath => _localFileInfo.FolderPath;
+    public string FolderPath => _localFileInfo.ParentDirectory.ToString();
 
-    public Category Owner => _localFileInfo.Owner;
+    public Category Owner => _localFileInfo.ParentDirectory;
 
-    public NativePath Location => _localFileInfo.Location;
+    public NativePath Location => _localFileInfo.NativeFullPath;
 
-    public long FileSize => _localFileInfo.SizeInBytes;
+    public long FileSize => _localFileInfo.Size;
 
     public bool IsStreamBased => _localFileInfo.HasInternalStream;
 
@@ -85,7 +91,7 @@ public sealed class TrackTagInfo : IHashState
             return TagLength;
         }
 
-        TagLength = _localFileInfo.SizeInBytes;
+        TagLength = _localFileInfo.Size;
         TryQueryFileSizeAndContent();
         return TagLength;
     }
@@ -97,7 +103,7 @@ public sealed class TrackTagInfo : IHashState
             if (_localFileInfo.HasInternalStream == false)
             {
                 // This read-only handle always must be disposed right away!
-                using (var localTag = TagFile.CreateFromPath(NativePath.GetPath(_localFileInfo.Location), true))
+                using (var localTag = TagFile.CreateFromPath(NativePath.GetPath(_localFileInfo.NativeFullPath), true))
                 {
                     try { SizeAndContent(localTag); }
                     finally { localTag.FileAbstraction.ReadStream?.Dispose(); }
@@ -107,7 +113,7 @@ public sealed class TrackTagInfo : IHashState
             {
                 if (FileSize <= MaxStreamLength)
                 {
-                    using (var dataStream = archiveEntry.GetMediaDataStream(MaxStreamLength))
+                    using (var dataStream = archiveEntry.OpenStream(MaxStreamLength))
                     {
                         if (dataStream != null)
                         {
@@ -143,7 +149,7 @@ public sealed class TrackTagInfo : IHashState
         {
             // Length is duplicate relevant when it is big enough in comparison with the file size
             var e = localTag.InvariantEndPosition - localTag.InvariantStartPosition;
-            if (e > _localFileInfo.SizeInBytes / 2)
+            if (e > _localFileInfo.Size / 2)
             {
                 TagStart = localTag.InvariantStartPosition;
                 TagLength = e;
@@ -153,10 +159,6 @@ public sealed class TrackTagInfo : IHashState
             TagText = BuildTagText(localTag.Tag);
             MediaProperties = localTag.Properties;
             MimeType = localTag.MimeType;
-            if (localTag is TagLib.Mpeg4.File mpeg4File)
-            {
-                var i = mpeg4File.MdatRegions.Count;
-            }
         }
         // Only files with image tags are supported when finding tags failed - but better so, than nothing.
         else if (localTag.MimeType == StringTable.Get(1329) || localTag.Tag is TagLib.Image.CombinedImageTag)
@@ -171,7 +173,7 @@ public sealed class TrackTagInfo : IHashState
                 if (exifs.Count > 0)
                 {
                     var f = exifs.OrderByDescending(s => s.Length).First();
-                    if (f.Length > _localFileInfo.SizeInBytes / 2)
+                    if (f.Length > _localFileInfo.Size / 2)
                     {
                         TagStart = f.Offset;
                         TagLength = f.Length;
@@ -374,7 +376,7 @@ public static class ParentChainExtensions
     // enumerates the parents of a category, nearest first
     public static IEnumerable<Category> EnumerateChain(this Category arg0)
     {
-        while ((arg0 = arg0?.Parent) != null)
+        while ((arg0 = arg0?.Parent) is not null)
         {
             yield return arg0;
         }

@@ -18,7 +18,7 @@ internal sealed partial class UpdateDialog : Form, ILocalizable
         InitializeComponent();
         Text = string.Format(CultureInfo.CurrentCulture, Labels.About_Title, AssemblyTitle);
         lbProduct.Text = AssemblyProduct.Replace("&", "&&");
-        if (AppMode.IsProcessElevated()) lbProduct.Text += @" (*)";
+        if (FileAttributeHelper.IsElevated) lbProduct.Text += @" (*)";
         lbCopyright.Text = string.Format(CultureInfo.CurrentCulture, Labels.About_Version, Bootstrapper.InformationalVersion);
         labelVersion.Text = "For .NET " + RuntimeInformation.FrameworkDescription + " (" + IntPtr.Size * 8 + "-bit)";
         webUrl.Text = AssemblyCopyright;
@@ -177,6 +177,7 @@ internal sealed partial class UpdateDialog : Form, ILocalizable
             if (BitConverter.ToInt32(data, data.Length - 8) != signature)
             {
                 ErrorLogger.LogWarning("Key file '" + ofdLang.FileName + "' is not valid");
+                MessageBox.Show(Labels.About_InvalidKeyFile);
                 return;
             }
 
@@ -231,7 +232,7 @@ internal sealed partial class UpdateDialog : Form, ILocalizable
 
     public void ExportControlTexts(TranslationContext lang)
     {
-        foreach (Control c in GetTranslatableControls()) lang.WriteOneLanguage(c.Tag as string, c.Text);
+        foreach (Control c in GetTranslatableControls()) lang.AddText(c.Tag as string, c.Text);
     }
 
     /// <summary>
@@ -242,7 +243,7 @@ internal sealed partial class UpdateDialog : Form, ILocalizable
         return new Control[] { this, cmClose, btTest };
     }
 
-    private static int GetMD5Signature(byte[] buff, int offset, int length)
+    internal static int GetMD5Signature(byte[] buff, int offset, int length)
     {
         byte[] array = MD5.Create().ComputeHash(buff, offset, length);
         byte last = array[15];

@@ -31,7 +31,8 @@ public sealed class UpdateManager
 
     public bool RuntimeAvailable { get; private set; } = true;
 
-    private static string ServerBase => _WebHost;
+    // Every request to the update server starts from this base address; the settings file may name another server.
+    private static string ServerBase => StringUtil.HasText(UserSettings.UpdateServer) ? UserSettings.UpdateServer : _WebHost;
 
     private static string HistoryPath => StringTable.Get(1433);
 
@@ -157,7 +158,7 @@ public sealed class UpdateManager
                 ["osversion"] = Environment.OSVersion.Version.ToString(),
                 ["netcore"] = RuntimeInformation.FrameworkDescription
             };
-            TokenRecord token = KeyFileLoader.Load();
+            TokenRecord token = KeyFileLoader.LoadTokenRecord();
             if (token != null)
                 parameters["lf.id"] = token.GetGuid().ToString();
             if (token != null && token.IsSessionKind())
@@ -254,7 +255,7 @@ public sealed class UpdateManager
         PackageRecord file = info.Records.FirstOrDefault(arg0 => !arg0.IsRequired && arg0.Label.EndsWith(StringTable.Get(1912), StringComparison.OrdinalIgnoreCase));
         if (file == null)
             return;
-        TokenRecord token = KeyFileLoader.Load();
+        TokenRecord token = KeyFileLoader.LoadTokenRecord();
         if (token != null && StringUtil.EqualsIgnoreCase(token.GetScope(), file.Sha1))
             return;
         NativePath target = AppMode.DataFolder;
@@ -455,7 +456,7 @@ public sealed class UpdateManager
     /// </summary>
     private async Task ProcessForcedZipPackageUpdatesAsync(UpdateManifest info)
     {
-        if (info.MainPackage == null || !(TryParseVersion(info.MainPackage.Version) > Bootstrapper.AssemblyVersion) || !info.MainPackage.IsLocked)
+        if (info.ZipPackageUpdate == null || !(TryParseVersion(info.ZipPackageUpdate.Version) > Bootstrapper.AssemblyVersion) || !info.ZipPackageUpdate.IsLocked)
             return;
         if (!CanWriteInstallFolder())
             return;
@@ -463,9 +464,9 @@ public sealed class UpdateManager
         {
             NativePath tempRoot = NativePath.GetTempFolder();
             NativePath tempDir = tempRoot.Combine(TEMP_DIR_NAME);
-            NativePath target = tempDir.Combine(info.MainPackage.Version);
+            NativePath target = tempDir.Combine(info.ZipPackageUpdate.Version);
             Directory.CreateDirectory(NativePath.GetPath(target));
-            string file = await DownloadAndSaveUpdateFileAsync(info.MainPackage, target);
+            string file = await DownloadAndSaveUpdateFileAsync(info.ZipPackageUpdate, target);
             ExtractZipPackage(file);
             if (Directory.Exists(NativePath.GetPath(target)))
                 Directory.Delete(NativePath.GetPath(target), true);
@@ -827,11 +828,11 @@ public sealed class UpdateManager
                 Directory.Delete(backupFolder, true);
             }
             NativePath oldFilesFolder = AppLocations.UserDataFolder.Combine(StringTable.Get(1476));
-            if (PathUtil.DirectoryExists(NativePath.GetPath(oldFilesFolder)))
+            if (Directory.Exists(NativePath.GetPath(oldFilesFolder)))
             {
                 DateTime now = DateTime.UtcNow;
                 foreach (string file in Directory.EnumerateFiles(NativePath.GetPath(oldFilesFolder)).Where(arg0 => (now - File.GetLastWriteTimeUtc(arg0)).TotalDays > 15d))
-                    FileCleaner.Delete(file);
+                    FileCleaner.DeleteFile(file);
             }
             NativePath listFile = programFolder.Combine(StringTable.Get(1477));
             if (!File.Exists(NativePath.GetPath(listFile)))
@@ -844,7 +845,7 @@ public sealed class UpdateManager
                         continue;
                     string[] files = Directory.GetFiles(NativePath.GetPath(programFolder), pattern);
                     foreach (string file in files)
-                        FileCleaner.Delete(file);
+                        FileCleaner.DeleteFile(file);
                     if (files.Length == 0)
                     {
                         foreach (string directory in Directory.GetDirectories(NativePath.GetPath(programFolder), pattern))
@@ -856,7 +857,7 @@ public sealed class UpdateManager
                     Console.WriteLine(ex);
                 }
             }
-            FileCleaner.Delete(NativePath.GetPath(listFile));
+            FileCleaner.DeleteFile(NativePath.GetPath(listFile));
         }
         catch (Exception ex)
         {
@@ -962,18 +963,19 @@ public sealed class UpdateManager
         try
         {
             string programFolder = NativePath.GetPath(AppLocations.ProgramFolder);
-            if (BackupInstallFolder())
+            // The package is opened before the backup, whose cleanup deletes the folder the download is in.
+            using (ZipPackage package = new ZipPackage(file))
             {
-                using (ZipPackage package = new ZipPackage(file))
+                if (BackupInstallFolder())
                 {
                     foreach (ZipArchiveEntry entry in package.Entries)
                     {
                         using (Stream source = entry.Open())
                         {
-                            string target = NativePath.Join(programFolder, entry.FullName.Replace("/", "\\"));
+                            string target = NativePath.Join(programFolder, entry.FullName.Replace('/', Path.DirectorySeparatorChar));
                             if (!IsInsideFolder(programFolder, target))
                                 throw new IOException("Invalid entry path in package: " + entry.FullName);
-                            if (target.EndsWith("\\"))
+                            if (target.EndsWith(Path.DirectorySeparatorChar.ToString()))
                             {
                                 Directory.CreateDirectory(target);
                                 continue;
@@ -1175,7 +1177,7 @@ public sealed class UpdateManager
                     string suffix = string.Empty;
                     if (!file.EndsWith(GuidFileName))
                     {
-                        IList<string> streams = FileAttributeHelper.GetStreams(file);
+                        IList<string> streams = FileAttributeHelper.GetStreamNames(file);
                         if (streams.Count == 1)
                             continue;
                         suffix = StringUtil.OrEmpty(streams.FirstOrDefault(arg0 => arg0.EndsWith(GuidStreamSuffix)));
@@ -1300,6 +1302,9 @@ public sealed class UpdateManager
 
     public static async Task<DownloadResult> SendRequestAsync(string RequestString, IDictionary<string, string> parameters = null)
     {
+        // Without an absolute server address (the hidden base is a placeholder) there is no server to ask.
+        if (!Uri.TryCreate(RequestString, UriKind.Absolute, out _))
+            return DownloadResult.Empty;
         using (HttpClient client = new HttpClient())
         {
             if (parameters == null)
@@ -1347,6 +1352,8 @@ public sealed class UpdateManager
 
     public static async Task<string> PostRequestAsync(string url, IDictionary<string, string> parameters)
     {
+        if (!Uri.TryCreate(url, UriKind.Absolute, out _))
+            return string.Empty;
         using (FormUrlEncodedContent content = new FormUrlEncodedContent(parameters))
         {
             using (HttpClient client = new HttpClient())
@@ -1359,7 +1366,7 @@ public sealed class UpdateManager
         }
     }
 
-    public static string CombineUrl(string host, string addend) => new Uri(new Uri(host), addend).ToString();
+    public static string CombineUrl(string host, string addend) => Uri.TryCreate(host, UriKind.Absolute, out Uri baseUri) ? new Uri(baseUri, addend).ToString() : string.Empty;
 
     private string GetAssemblyGuid()
     {
@@ -1384,7 +1391,7 @@ public sealed class UpdateManager
 
     private static string ComputeHash(byte[] data)
     {
-        return BitConverter.ToString(SHA1.HashData(data)).Replace("-", string.Empty);
+        return BitConverter.ToString(SHA1.Create().ComputeHash(data)).Replace("-", string.Empty);
     }
 
     public static void VerifyIntegrity()

@@ -17,12 +17,12 @@ public sealed class UpdateManifest
     /// <summary>
     /// Gets all files that require updates or deletion
     /// </summary>
-    public PackageRecord[] Files2 { get; private set; }
+    public PackageRecord[] Records { get; private set; }
 
     public UpdateManifest()
     {
-        // Start empty so ToString can loop over Files2 without a null check.
-        Files2 = new PackageRecord[0];
+        // Start empty so ToString can loop over Records without a null check.
+        Records = new PackageRecord[0];
     }
 
     public static UpdateManifest FromXml(XElement Parent)
@@ -36,8 +36,8 @@ public sealed class UpdateManifest
         // Element returns null for an absent tag, so zip and exe are optional.
         V.ZipPackageUpdate = PackageRecord.FromXml(Parent.Element("zip"));
         V.InstallerUpdate = PackageRecord.FromXml(Parent.Element("exe"));
-        // Entries that parse to null are dropped, so Files2 never holds null.
-        V.Files2 = Parent.Elements("file").Select(m => PackageRecord.FromXml(m)).Where(n => n != null).ToArray();
+        // Entries that parse to null are dropped, so Records never holds null.
+        V.Records = Parent.Elements("file").Select(m => PackageRecord.FromXml(m)).Where(n => n != null).ToArray();
         return V;
     }
 
@@ -52,7 +52,7 @@ public sealed class UpdateManifest
         {
             b.AppendLine($"{nameof(InstallerUpdate)} = {InstallerUpdate}");
         }
-        foreach (var file in Files2)
+        foreach (var file in Records)
         {
             b.AppendLine($"File = {file}");
         }

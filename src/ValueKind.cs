@@ -1,13 +1,13 @@
 public enum ValueKind
 {
   /// <summary>
-  /// Each value equals its suffix, so Tier0 is the default.
+  /// The operator of a column filter; None, the default, filters nothing.
   /// </summary>
-  Tier0,
-  Tier1,
-  Tier2,
-  Tier3,
-  Tier4,
+  None,
+  Equal,
+  NotEqual,
+  Greater,
+  Less,
   Tier5,
   Tier6,
   Tier7,

@@ -398,7 +398,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
 
         this.dataGrid.CellFormatting += delegate (object arg0, DataGridViewCellFormattingEventArgs arg1)
         {
-            if (this.filterRowVisible && arg1.RowIndex == 0)
+            if (this.ListForGroupManualPreferenceMode && arg1.RowIndex == 0)
             {
                 ConfigItem filterItem = this.GetColumnItem(this.ColumnTwo.Index);
                 if (filterItem != null && filterItem.Kind != ValueKind.None && filterItem.Value != null)
@@ -432,7 +432,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
                 }
                 if (arg1.ColumnIndex == this.ColumnFour.Index)
                 {
-                    arg1.Value = entry.Folder.ToString();
+                    arg1.Value = entry.ParentDirectory.ToString();
                     return;
                 }
                 if (arg1.ColumnIndex == this.ColumnSix.Index)
@@ -442,12 +442,12 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
                 }
                 if (arg1.ColumnIndex == this.ColumnSeven.Index)
                 {
-                    arg1.Value = (entry.IsFolder ? null : ((entry.LinkCount >= 0) ? FormatCount(entry.LinkCount) : "-"));
+                    arg1.Value = (entry.IsDirectory ? null : ((entry.LinkCount >= 0) ? FormatCount(entry.LinkCount) : "-"));
                     return;
                 }
                 if (arg1.ColumnIndex == this.ColumnEight.Index)
                 {
-                    if (!entry.IsFolder)
+                    if (!entry.IsDirectory)
                     {
                         int copyCount = entry.CopyCount;
                         arg1.Value = ((copyCount >= 0) ? FormatCount(copyCount) : "?");
@@ -458,14 +458,14 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
                 }
                 else if (arg1.ColumnIndex == this.ColumnNine.Index)
                 {
-                    arg1.Value = (!DateTimeExtensions.IsDefault(entry.Modified) ? FormatDate(entry.Modified) : StringTable.Get(2008));
+                    arg1.Value = (!DateTimeExtensions.IsDefault(entry.ModifiedTime) ? FormatDate(entry.ModifiedTime) : StringTable.Get(2008));
                     return;
                 }
                 else if (arg1.ColumnIndex == this.ColumnFive.Index)
                 {
-                    if (entry.Folder.IsNested)
+                    if (entry.ParentDirectory.ContainsSymlink)
                     {
-                        string text = entry.Root.ToString();
+                        string text = entry.TargetDirectory.ToString();
                         arg1.Value = text;
                         if (text == StringTable.Get(2009))
                         {
@@ -559,7 +559,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
             }
             try
             {
-                if (this.filterRowVisible && arg1.RowIndex == 0)
+                if (this.ListForGroupManualPreferenceMode && arg1.RowIndex == 0)
                 {
                     this.PaintFilterCell(arg1);
                     return;
@@ -589,11 +589,11 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
             {
                 return;
             }
-            ValueTuple<string, DateTime> cached = DictionaryExtensions.GetValueOrFallback<string, ValueTuple<string, DateTime>>(this.cachedValues, NativePath.ToPathString(entry.FullPath),
+            ValueTuple<string, DateTime> cached = DictionaryExtensions.GetValueOrFallback<string, ValueTuple<string, DateTime>>(this.cachedValues, NativePath.ToPathString(entry.NativeFullPath),
                 default(ValueTuple<string, DateTime>));
             string item = cached.Item1;
             DateTime cachedTime = cached.Item2;
-            if (StringUtil.IsNotEmpty(item) && cachedTime == entry.Modified)
+            if (StringUtil.IsNotEmpty(item) && cachedTime == entry.ModifiedTime)
             {
                 arg1.ToolTipText = item;
                 return;
@@ -603,16 +603,16 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
                 if (TagFile.IsTagged(entry.Extension))
                 {
                     string text = TagFile.ReadTags(entry);
-                    string text2 = NativePath.ToPathString(entry.FullPath) + lineBreak;
+                    string text2 = NativePath.ToPathString(entry.NativeFullPath) + NewLineText;
                     if (StringUtil.IsNotEmpty(entry.Description))
                     {
-                        text2 = text2 + "." + StringUtil.FormatText(Labels.meb, entry.Description) + lineBreak;
+                        text2 = text2 + "." + StringUtil.FormatText(Labels.meb, entry.Description) + NewLineText;
                     }
                     if (entry.IsReadOnly)
                     {
-                        text2 = text2.TrimEnd() + lineBreak + StringTable.Get(1994) + Labels.mcy;
+                        text2 = text2.TrimEnd() + NewLineText + StringTable.Get(1994) + Labels.mcy;
                     }
-                    arg1.ToolTipText = (text2 + lineBreak + text).Trim();
+                    arg1.ToolTipText = (text2 + NewLineText + text).Trim();
                 }
                 else
                 {
@@ -620,14 +620,14 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
                     arg1.ToolTipText = CoreExtensions.DescribeFileVersion(versionInfo, entry.Description);
                     if (entry.IsReadOnly)
                     {
-                        arg1.ToolTipText = arg1.ToolTipText + lineBreak + StringTable.Get(1994) + Labels.mcy;
+                        arg1.ToolTipText = arg1.ToolTipText + NewLineText + StringTable.Get(1994) + Labels.mcy;
                     }
                 }
-                this.cachedValues[NativePath.ToPathString(entry.FullPath)] = new ValueTuple<string, DateTime>(arg1.ToolTipText, entry.Modified);
+                this.cachedValues[NativePath.ToPathString(entry.NativeFullPath)] = new ValueTuple<string, DateTime>(arg1.ToolTipText, entry.ModifiedTime);
             }
             catch
             {
-                arg1.ToolTipText = NativePath.ToPathString(entry.FullPath);
+                arg1.ToolTipText = NativePath.ToPathString(entry.NativeFullPath);
             }
         };
 
@@ -769,7 +769,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
             {
                 return;
             }
-            if (this.headerRowCount > 0)
+            if (this.ListForGroupManualPreferenceModeTag > 0)
             {
                 Rectangle cellDisplayRectangle = this.dataGrid.GetCellDisplayRectangle(this.ColumnOne.Index, 0, false);
                 arg1.Graphics.ExcludeClip(cellDisplayRectangle);
@@ -788,7 +788,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
                 return;
             }
             DataGridView.HitTestInfo hitTestInfo = this.dataGrid.HitTest(arg1.X, arg1.Y);
-            if (hitTestInfo.RowIndex >= this.headerRowCount)
+            if (hitTestInfo.RowIndex >= this.ListForGroupManualPreferenceModeTag)
             {
                 this.SelectRow(hitTestInfo.RowIndex);
             }
@@ -1000,7 +1000,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
             }
             this.UpdateContextMenu();
             this.RebuildFilterMenus();
-            DataGridViewRow row = this.currentRow;
+            DataGridViewRow row = this.SelectedRow;
             if (row == null)
             {
                 arg1.Cancel = true;
@@ -1025,7 +1025,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
                 }
                 try
                 {
-                    Icon folderIcon = ShellIcons.GetIcon(StringUtil.ToSafeString(entry?.Folder), false);
+                    Icon folderIcon = IconFactory.GetIcon(StringUtil.ToSafeString(entry?.ParentDirectory), false);
                     if (folderIcon != null)
                     {
                         this.openFolderItem.Image = folderIcon.ToBitmap();
@@ -1036,7 +1036,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
                     ErrorLogger.Log(ex2, StringTable.Get(1995));
                 }
             }
-            else if (row.Index < this.headerRowCount)
+            else if (row.Index < this.ListForGroupManualPreferenceModeTag)
             {
                 arg1.Cancel = true;
             }
@@ -1090,7 +1090,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         this.batchRenameItem.ToolTipText = StringTable.Get(656);
         this.batchRenameItem.Click += delegate (object arg0, EventArgs arg1)
         {
-            DataGridViewRow row = this.currentRow;
+            DataGridViewRow row = this.SelectedRow;
             if (row == null || !this.IsGroupRow(row.Index))
             {
                 return;
@@ -1106,10 +1106,10 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
                 select v.Name);
             using (ErrorTranslator dialog = new ErrorTranslator(names))
             {
-                if (dialog.ShowDialog() == DialogResult.OK && StringUtil.IsNotEmpty(dialog.NewName))
+                if (dialog.ShowDialog() == DialogResult.OK && StringUtil.IsNotEmpty(dialog.SelectedFileName))
                 {
-                    string newName = dialog.NewName;
-                    bool applyToAll = dialog.ApplyToAll;
+                    string newName = dialog.SelectedFileName;
+                    bool applyToAll = dialog.PrimaryOptionSelected;
                     foreach (ChangeEntry entry in from x in @group
                                                   where (applyToAll || x.IsSelected) && x.Name != newName
                                                   select x)
@@ -1283,13 +1283,13 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
             {
                 foreach (ChangeEntry entry in group)
                 {
-                    hashSet.Add(entry.Root.ToString());
-                    if (entry.IsSelected && !entry.IsFolder)
+                    hashSet.Add(entry.ParentRoot.ToString());
+                    if (entry.IsSelected && !entry.IsDirectory)
                     {
-                        string key = NativePath.ToPathString(entry.TargetPath);
+                        string key = entry.TargetPath;
                         if (DictionaryExtensions.ContainsKeySafe(dictionary, key))
                         {
-                            if (entry.Folder.IsNested)
+                            if (entry.ParentDirectory.ContainsSymlink)
                             {
                                 continue;
                             }
@@ -2314,6 +2314,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         this.okButton.UseVisualStyleBackColor = true;
         this.okButton.Click += this.OnHideClick;
         this.mainToolStrip.Dock = DockStyle.None;
+        this.mainToolStrip.LayoutStyle = ToolStripLayoutStyle.VerticalStackWithOverflow;
 
         this.mainToolStrip.ImageScalingSize = new Size(20, 20);
         this.mainToolStrip.Items.AddRange(new ToolStripItem[]
@@ -2385,8 +2386,8 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         this.firstOptionCheck.CheckedChanged += this.OnOptionChanged;
 
         this.saveDialog.DefaultExt = StringTable.Get(2058);
-        this.saveDialog.Filter = StringTable.Get(2059);
-        this.openDialog.Filter = StringTable.Get(2060);
+        this.saveDialog.Filter = StringTable.Get(2059) + "|*";
+        this.openDialog.Filter = StringTable.Get(2060) + "|*";
 
         this.openButton.Image = ImageResources.nzr;
         this.openButton.ImageTransparentColor = Color.White;
@@ -2438,7 +2439,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         this.updateButton.TextDirection = ToolStripTextDirection.Horizontal;
         this.updateButton.Click += delegate (object arg0, EventArgs arg1)
         {
-            this.OnUpdateClicked();
+            this.ShowReleaseNotes();
         };
         this.updateButton.TextChanged += delegate (object arg0, EventArgs arg1)
         {
@@ -2742,22 +2743,22 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
             {
                 return;
             }
-            this.selectIncludeItem.Text = StringUtil.FormatText(Labels.mmg, current.Folder);
-            this.selectFolderItem.Text = StringUtil.FormatText(Labels.mmj, current.Folder);
-            this.selectFolderItem.Tag = "+" + current.Folder?.ToString();
+            this.selectIncludeItem.Text = StringUtil.FormatText(Labels.mmg, current.ParentDirectory);
+            this.selectFolderItem.Text = StringUtil.FormatText(Labels.mmj, current.ParentDirectory);
+            this.selectFolderItem.Tag = "+" + current.ParentDirectory?.ToString();
             this.selectFolderItem.DropDownItems.Clear();
             if (this.selectFolderItem.Enabled)
             {
-                List<Category> list = ParentChainExtensions.EnumerateChain(current.Folder).ToList<Category>();
+                List<Category> list = ParentChainExtensions.EnumerateChain(current.ParentDirectory).ToList<Category>();
                 if (this.AppSettings.SelectedEntries.Count > 1)
                 {
                     foreach (ChangeEntry other in this.AppSettings.SelectedEntries.Skip(1))
                     {
-                        if (Category.IsRelated(current.Folder, other.Folder) && !list.Contains(other.Folder))
+                        if (Category.IsRelated(current.ParentDirectory, other.ParentDirectory) && !list.Contains(other.ParentDirectory))
                         {
-                            list.Add(other.Folder);
+                            list.Add(other.ParentDirectory);
                         }
-                        List<Category> collection = ParentChainExtensions.EnumerateChain(other.Folder).Except(list).ToList<Category>();
+                        List<Category> collection = ParentChainExtensions.EnumerateChain(other.ParentDirectory).Except(list).ToList<Category>();
                         list.AddRange(collection);
                     }
                 }
@@ -2944,22 +2945,22 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
             {
                 return;
             }
-            this.unselectIncludeItem.Text = StringUtil.FormatText(Labels.mng, current.Folder);
-            this.unselectFolderItem.Text = StringUtil.FormatText(Labels.mni, current.Folder);
-            this.unselectFolderItem.Tag = "-" + current.Folder?.ToString();
+            this.unselectIncludeItem.Text = StringUtil.FormatText(Labels.mng, current.ParentDirectory);
+            this.unselectFolderItem.Text = StringUtil.FormatText(Labels.mni, current.ParentDirectory);
+            this.unselectFolderItem.Tag = "-" + current.ParentDirectory?.ToString();
             this.unselectFolderItem.DropDownItems.Clear();
             if (this.unselectFolderItem.Enabled)
             {
-                List<Category> list = ParentChainExtensions.EnumerateChain(current.Folder).ToList<Category>();
+                List<Category> list = ParentChainExtensions.EnumerateChain(current.ParentDirectory).ToList<Category>();
                 if (this.AppSettings.SelectedEntries.Count > 1)
                 {
                     foreach (ChangeEntry other in this.AppSettings.SelectedEntries.Skip(1))
                     {
-                        if (Category.IsRelated(current.Folder, other.Folder) && !list.Contains(other.Folder))
+                        if (Category.IsRelated(current.ParentDirectory, other.ParentDirectory) && !list.Contains(other.ParentDirectory))
                         {
-                            list.Add(other.Folder);
+                            list.Add(other.ParentDirectory);
                         }
-                        List<Category> collection = ParentChainExtensions.EnumerateChain(other.Folder).Except(list).ToList<Category>();
+                        List<Category> collection = ParentChainExtensions.EnumerateChain(other.ParentDirectory).Except(list).ToList<Category>();
                         list.AddRange(collection);
                     }
                 }
@@ -3151,12 +3152,12 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
             }
             this.markCategoryItem.Available = true;
             string format = Labels.moe;
-            this.markCategoryItem.Text = StringUtil.FormatText(format, current.Folder);
-            this.markCategoryItem.Tag = "+" + current.Folder?.ToString();
+            this.markCategoryItem.Text = StringUtil.FormatText(format, current.ParentDirectory);
+            this.markCategoryItem.Tag = "+" + current.ParentDirectory?.ToString();
             this.markCategoryItem.DropDownItems.Clear();
             if (this.markCategoryItem.Enabled)
             {
-                foreach (Category category in ParentChainExtensions.EnumerateChain(current.Folder).ToList<Category>())
+                foreach (Category category in ParentChainExtensions.EnumerateChain(current.ParentDirectory).ToList<Category>())
                 {
                     try
                     {
@@ -3173,7 +3174,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
                             text = NativePath.Clean(text);
                             if (StringUtil.IsEmpty(text) && selected != null)
                             {
-                                text = NativePath.ToPathString(selected.Folder.GetDirectory().GetParent());
+                                text = NativePath.ToPathString(selected.ParentDirectory.ToDirectoryValue().GetParent());
                             }
                             this.AppSettings.MarkPath(text);
                         };
@@ -3214,7 +3215,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
             ChangeEntry current = this.AppSettings.CurrentEntry;
             if (current != null)
             {
-                Category root = current.Root;
+                Category root = current.ParentRoot;
                 this.AppSettings.MarkCategory(root);
             }
         };
@@ -3279,16 +3280,16 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         this.translateMarksItem.Text = StringTable.Get(622);
         this.translateMarksItem.Click += delegate (object arg0, EventArgs arg1)
         {
-            if (this.menuTranslator == null)
+            if (this._menuTranslator == null)
             {
-                this.menuTranslator = new MenuTranslator();
+                this._menuTranslator = new MenuTranslator();
             }
-            this.menuTranslator.SetTarget(TranslationTarget.Marks);
-            if (this.menuTranslator.Prompt(this.GetGroups(), this.ColumnFive.Visible) != DialogResult.OK)
+            this._menuTranslator.SetTarget(TranslationTarget.Marks);
+            if (this._menuTranslator.Prompt(this.GetGroups(), this.ColumnFive.Visible) != DialogResult.OK)
             {
                 return;
             }
-            this.AppSettings.MarkWhere(new Func<ChangeEntry, bool>(this.menuTranslator.Matches));
+            this.AppSettings.MarkWhere(new Func<ChangeEntry, bool>(this._menuTranslator.Matches));
         };
         this.helpDropDown.Image = ImageResources.nvm;
         this.helpDropDown.ImageTransparentColor = Color.Magenta;
@@ -3879,6 +3880,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
                 }
                 UserSettings.ConfirmActions = this.confirmItem.Checked;
                 UserSettings.PendingNames = this.pendingNames;
+                this.UpdateLayoutState();
                 UserSettings.Save();
                 this.dataSource.SaveGuidData();
             }
@@ -3894,8 +3896,9 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         };
         base.Shown += delegate (object arg0, EventArgs arg1)
         {
-            bool flag = LicenseValidator.IsValid(KeyFileLoader.Load());
+            bool flag = LicenseValidator.IsValid(KeyFileLoader.LoadTokenRecord());
             this.fileMenu.Available = flag;
+            this.CheckUpdateSchedule();
             InvokeSafely(new Action(delegate ()
             {
                 this.dataSource.CheckWebView2Runtime();
@@ -3956,7 +3959,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
                                                        select p).FirstOrDefault<ToolStripMenuItem>();
                 if (toolStripMenuItem != null && toolStripMenuItem.Enabled)
                 {
-                    this.clickInvoker?.Invoke(toolStripMenuItem, new object[]
+                    clickInvoker?.Invoke(toolStripMenuItem, new object[]
                     {
                         EventArgs.Empty
                     });

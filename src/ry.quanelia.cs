@@ -38,18 +38,18 @@ internal static class Localizer
 	public static bool IsEnglishLanguage()
 	{
 		string systemLanguage = CultureInfo.CurrentCulture.TwoLetterISOLanguageName;
-		bool isEnglish = systemLanguage == StringTable.gab(1440) || systemLanguage == StringTable.gab(1832) || systemLanguage == StringTable.gab(1833);
+		bool isEnglish = systemLanguage == StringTable.Get(1440) || systemLanguage == StringTable.Get(1832) || systemLanguage == StringTable.Get(1833);
 		if (!isEnglish)
 		{
 			string currentLanguage = CurrentLanguageCode;
-			isEnglish = currentLanguage == StringTable.gab(1440) || currentLanguage == StringTable.gab(1832) || currentLanguage == StringTable.gab(1833);
+			isEnglish = currentLanguage == StringTable.Get(1440) || currentLanguage == StringTable.Get(1832) || currentLanguage == StringTable.Get(1833);
 		}
 		return isEnglish;
 	}
 
 	private static IEnumerable<ILocalizable> GetLocalizables()
 	{
-		yield return MainForm.ode;
+		yield return MainForm.Instance;
 		yield return new MenuTranslator();
 		yield return new DialogTranslator(null);
 		yield return new ExportDialog(null, null);
@@ -73,16 +73,16 @@ internal static class Localizer
 	{
 		try
 		{
-			NativePath applicationFolder = AppLocations.mwe;
-			var candidates = new NativePath[] { NativePath.brv(AppLocations.buf(TranslationsFolder)), applicationFolder, AppMode.nvc.brm(TranslationsFolder), AppMode.nvc };
+			NativePath applicationFolder = AppLocations.ProgramFolder;
+			var candidates = new NativePath[] { NativePath.FromString(AppLocations.FindExecutable(TranslationsFolder, false)), applicationFolder, AppMode.DataFolder.Combine(TranslationsFolder), AppMode.DataFolder };
 			var xmlFiles = new List<string>();
 
-			IoMeter context = IoMeter.cbd();
+			IoMeter context = IoMeter.StartNew();
 			foreach (var directory in candidates)
 			{
-				if (Directory.Exists(NativePath.bru(directory)))
+				if (Directory.Exists(NativePath.GetPath(directory)))
 				{
-					var scanFiles = DirectoryFiles.GetFilesMatching(NativePath.bru(directory), StringTable.gab(1834));
+					var scanFiles = DirectoryFiles.GetFilesMatching(NativePath.GetPath(directory), StringTable.Get(1834));
 					foreach (var scanFile in scanFiles)
 					{
 						try
@@ -91,39 +91,39 @@ internal static class Localizer
 						}
 						catch (Exception ex)
 						{
-							ErrorLogger.gcq($"{StringTable.gab(939)}{ex.Message}{StringTable.gab(1835)}{scanFile})");
+							ErrorLogger.LogWarning($"{StringTable.Get(939)}{ex.Message}{StringTable.Get(1835)}{scanFile})");
 						}
 					}
 					var translationNames = scanFiles
-						.Select(x => StringUtil.gbn(Path.GetFileNameWithoutExtension(x)))
+						.Select(x => StringUtil.Normalize(Path.GetFileNameWithoutExtension(x)))
 						.Where(k => !k.StartsWith("_", StringComparison.Ordinal));
 					xmlFiles.AddRange(translationNames);
 
-					var zipFile = directory.brm(TranslationsArchive);
-					if (File.Exists(NativePath.bru(zipFile)))
+					var zipFile = directory.Combine(TranslationsArchive);
+					if (File.Exists(NativePath.GetPath(zipFile)))
 					{
-						temp.Add(new FileInfo(NativePath.bru(zipFile)));
-						using (var zipArchive = new ZipPackage(NativePath.bru(zipFile)))
+						temp.Add(new FileInfo(NativePath.GetPath(zipFile)));
+						using (var zipArchive = new ZipPackage(NativePath.GetPath(zipFile)))
 						{
-							var entries = zipArchive.Entries.Where(k => k.Name.EndsWith(StringTable.gab(2253), StringComparison.OrdinalIgnoreCase)).ToList();
+							var entries = zipArchive.Entries.Where(k => k.Name.EndsWith(StringTable.Get(2253), StringComparison.OrdinalIgnoreCase)).ToList();
 							foreach (var entry in entries)
 							{
-								namedictionary[NativePath.bru(zipFile.brm(entry.Name))] = entry.LastWriteTime.DateTime;
+								namedictionary[NativePath.GetPath(zipFile.Combine(entry.Name))] = entry.LastWriteTime.DateTime;
 							}
-							var zippedNames = entries.Select(k => StringUtil.gbn(Path.GetFileNameWithoutExtension(k.Name)));
+							var zippedNames = entries.Select(k => StringUtil.Normalize(Path.GetFileNameWithoutExtension(k.Name)));
 							xmlFiles.AddRange(zippedNames);
 						}
 					}
 				}
 			}
 
-			context.cbg();
+			context.Stop();
 			RemoveOldNameDictionary();
 			return xmlFiles.Distinct(StringComparer.OrdinalIgnoreCase);
 		}
 		catch (Exception ex)
 		{
-			ErrorLogger.gcp(ex, StringTable.gab(1836));
+			ErrorLogger.LogException(ex, StringTable.Get(1836));
 		}
 		return Enumerable.Empty<string>();
 	}
@@ -132,9 +132,9 @@ internal static class Localizer
 	{
 		try
 		{
-			foreach (var path in new[] { StringTable.gab(1), StringTable.gab(1837), StringTable.gab(1838) })
+			foreach (var path in new[] { StringTable.Get(1), StringTable.Get(1837), StringTable.Get(1838) })
 			{
-				var folder = Path.Combine(NativePath.bru(AppMode.nvc), path);
+				var folder = Path.Combine(NativePath.GetPath(AppMode.DataFolder), path);
 				if (Directory.Exists(folder))
 				{
 					try
@@ -150,14 +150,14 @@ internal static class Localizer
 
 			// Remove old entries from the Dictionary of files
 			var directoryFiles = namedictionary.Keys
-				.Where(k => k.StartsWith(NativePath.bru(AppMode.nvc), StringComparison.OrdinalIgnoreCase))
-				.Where(k => k.IndexOf(StringTable.gab(2273), StringComparison.OrdinalIgnoreCase) < 0).ToList();
+				.Where(k => k.StartsWith(NativePath.GetPath(AppMode.DataFolder), StringComparison.OrdinalIgnoreCase))
+				.Where(k => k.IndexOf(StringTable.Get(2273), StringComparison.OrdinalIgnoreCase) < 0).ToList();
 			var filesGroup = namedictionary.Keys.ToLookup(k => Path.GetFileName(k), k => new DatedEntry<string, DateTime>(k, namedictionary[k]));
 			foreach (var file in directoryFiles)
 			{
 				var baseName = Path.GetFileName(file);
 				var fileDate = namedictionary[file];
-				if (filesGroup[baseName].OrderByDescending(k => k.Date).First().Date > fileDate.AddYears(1) && FileCleaner.bpf(file))
+				if (filesGroup[baseName].OrderByDescending(k => k.Date).First().Date > fileDate.AddYears(1) && FileCleaner.DeleteFile(file))
 				{
 					namedictionary.Remove(file);
 				}
@@ -165,7 +165,7 @@ internal static class Localizer
 		}
 		catch (Exception ex)
 		{
-			ErrorLogger.gci(StringTable.gab(939) + ex.Message + StringTable.gab(1839));
+			ErrorLogger.LogWarning(StringTable.Get(939) + ex.Message + StringTable.Get(1839));
 		}
 	}
 
@@ -193,7 +193,7 @@ internal static class Localizer
 			lang = parts[0];
 			arguments = parts.Skip(1).ToArray();
 		}
-		if (StringUtil.gbi(suffix))
+		if (StringUtil.HasText(suffix))
 		{
 			lang += suffix;
 		}
@@ -202,21 +202,21 @@ internal static class Localizer
 		{
 			if (arguments.Length > 0)
 			{
-				translation = StringUtil.gbw(translation, arguments);
+				translation = StringUtil.FormatText(translation, arguments);
 			}
-			return OptionalText.bvy(translation);
+			return OptionalText.FromText(translation);
 		}
 
 		if (fallbackTranslation != null)
 		{
-			return OptionalText.bvy(fallbackTranslation);
+			return OptionalText.FromText(fallbackTranslation);
 		}
 
 		CacheTranslate();
 
 		if (defaultTranslations != null && !CoreExtensions.IsSameReference(translations, defaultTranslations) && defaultTranslations.TryGetValue(lang, out translation))
 		{
-			return OptionalText.bvy(translation);
+			return OptionalText.FromText(translation);
 		}
 
 		return OptionalText.mwg;
@@ -225,16 +225,16 @@ internal static class Localizer
 	public static LanguageInfo LoadTranslationInfo(string name)
 	{
 		var fileText = ReadTranslationText(name, out var sourceFile);
-		if (StringUtil.gbg(fileText)) { return null; }
+		if (StringUtil.IsNullOrEmpty(fileText)) { return null; }
 
-		IoMeter scope = IoMeter.cbd();
+		IoMeter scope = IoMeter.StartNew();
 		Dictionary<string, string> ldic = ParseKeyValues(fileText);
-		scope.cbg();
+		scope.Stop();
 		if (ldic.Count > 0)
 		{
-			var id = DictionaryExtensions.GetValueOrNull<string, string>(ldic, StringTable.gab(1840));
-			var languageCode = DictionaryExtensions.GetValueOrNull<string, string>(ldic, StringTable.gab(1841));
-			var text = DictionaryExtensions.GetValueOrNull<string, string>(ldic, StringTable.gab(1842));
+			var id = DictionaryExtensions.GetValueOrNull<string, string>(ldic, StringTable.Get(1840));
+			var languageCode = DictionaryExtensions.GetValueOrNull<string, string>(ldic, StringTable.Get(1841));
+			var text = DictionaryExtensions.GetValueOrNull<string, string>(ldic, StringTable.Get(1842));
 			return new LanguageInfo(sourceFile, name, languageCode, id, text);
 		}
 
@@ -259,8 +259,8 @@ internal static class Localizer
 
 		try
 		{
-			var allLines = tsvFile.Split(new[] { StringTable.gab(1459), "\r", "\n" }, StringSplitOptions.RemoveEmptyEntries);
-			var charSeparator = StringTable.gab(1843).Split(',', StringSplitOptions.RemoveEmptyEntries);
+			var allLines = tsvFile.Split(new[] { StringTable.Get(1459), "\r", "\n" }, StringSplitOptions.RemoveEmptyEntries);
+			var charSeparator = StringTable.Get(1843).Split(',', StringSplitOptions.RemoveEmptyEntries);
 			foreach (var line in allLines.Select(by => by.Trim()))
 			{
 				// Check we have a valid line
@@ -303,7 +303,7 @@ internal static class Localizer
 		}
 		catch (Exception ex)
 		{
-			ErrorLogger.gcp(ex, StringTable.gab(1844));
+			ErrorLogger.LogException(ex, StringTable.Get(1844));
 		}
 		return translations;
 	}
@@ -312,7 +312,7 @@ internal static class Localizer
 	public static Dictionary<string, string> LoadTranslationDictionary(string args)
 	{
 		var dictionary = ParseKeyValues(ReadTranslationText(args, out var sourceFile));
-		dictionary[StringTable.gab(1845)] = sourceFile ?? string.Empty;
+		dictionary[StringTable.Get(1845)] = sourceFile ?? string.Empty;
 		return dictionary;
 	}
 
@@ -335,7 +335,7 @@ internal static class Localizer
 		{
 			if (found.Item1.IndexOf(TranslationsArchive, StringComparison.OrdinalIgnoreCase) >= 0)
 			{
-				var zipName = Regex.Matches(found.Item1, StringTable.gab(1362) + Regex.Escape(TranslationsArchive)).OfType<Match>().Select(@in => @in.Value).FirstOrDefault(File.Exists);
+				var zipName = Regex.Matches(found.Item1, StringTable.Get(1362) + Regex.Escape(TranslationsArchive)).OfType<Match>().Select(@in => @in.Value).FirstOrDefault(File.Exists);
 				if (zipName != null)
 				{
 					using (var za = new ZipPackage(zipName))
@@ -348,14 +348,14 @@ internal static class Localizer
 						// Cache the xml file
 						try
 						{
-							var targetFolder = AppLocations.mwe.brm(TranslationsFolder);
-							if (!AppMode.hez())
+							var targetFolder = AppLocations.ProgramFolder.Combine(TranslationsFolder);
+							if (!AppMode.IsPortable())
 							{
-								targetFolder = AppMode.nvc.brm(TranslationsFolder);
+								targetFolder = AppMode.DataFolder.Combine(TranslationsFolder);
 							}
 
-							Directory.CreateDirectory(NativePath.bru(targetFolder));
-							var cachedFile = new FileInfo(Path.Combine(NativePath.bru(targetFolder), entry.Name));
+							Directory.CreateDirectory(NativePath.GetPath(targetFolder));
+							var cachedFile = new FileInfo(Path.Combine(NativePath.GetPath(targetFolder), entry.Name));
 							if (!cachedFile.Exists || entry.LastWriteTime.UtcDateTime > cachedFile.LastWriteTimeUtc)
 							{
 								File.WriteAllText(cachedFile.FullName, inside);
@@ -377,7 +377,7 @@ internal static class Localizer
 		}
 		catch (Exception ex)
 		{
-			ErrorLogger.gcp(ex, StringTable.gab(1846));
+			ErrorLogger.LogException(ex, StringTable.Get(1846));
 		}
 		return null;
 	}
@@ -451,14 +451,14 @@ internal static class Localizer
 	{
 		if (defaultTranslations != null) { return; }
 		IsLoading = true;
-		defaultTranslations = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase) { [StringTable.gab(1841)] = CurrentLanguageCode, [StringTable.gab(0)] = UpdateDialog.AssemblyDescription };
+		defaultTranslations = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase) { [StringTable.Get(1841)] = CurrentLanguageCode, [StringTable.Get(0)] = UpdateDialog.AssemblyDescription };
 		using (var context = new TranslationContext(defaultTranslations))
 		{
 			Labels.atg(context);
 			foreach (var item in GetLocalizables())
 			{
 				item.ExportControlTexts(context);
-				if (!ReferenceEquals(item, MainForm.ode))
+				if (!ReferenceEquals(item, MainForm.Instance))
 				{
 					(item as IDisposable)?.Dispose();
 				}
@@ -478,7 +478,7 @@ internal static class Localizer
 			// Override translation pack items
 			foreach (var kvp in Translations.Where(k => !newTranslationsCollection.ContainsKey(k.Key)))
 			{
-				if (!kvp.Key.EndsWith(StringTable.gab(1847)))
+				if (!kvp.Key.EndsWith(StringTable.Get(1847)))
 					newTranslationsCollection[kvp.Key] = kvp.Value;
 			}
 		}
@@ -487,7 +487,7 @@ internal static class Localizer
 		CustomTranslations = newTranslationsCollection;
 
 		string lang;
-		if (!newTranslationsCollection.TryGetValue(StringTable.gab(1841), out lang))
+		if (!newTranslationsCollection.TryGetValue(StringTable.Get(1841), out lang))
 		{
 			var culture = CultureInfo.GetCultures(CultureTypes.AllCultures)
 				.FirstOrDefault(arg0 =>
@@ -501,41 +501,41 @@ internal static class Localizer
 		}
 		else
 		{
-			CurrentLanguageCode = StringUtil.gbm(lang);
+			CurrentLanguageCode = StringUtil.Normalize(lang);
 		}
 
 		Labels.atf(newTranslationsCollection, TranslateText);
 
-		var instance = MainForm.ode;
+		var instance = MainForm.Instance;
 		if (instance is null)
 		{
 			return;
 		}
 		instance.ApplyTranslations(newTranslationsCollection);
 
-		if (instance.oeb is not null)
-			instance.oeb.ApplyTranslations(newTranslationsCollection);
-		if (instance.odz is not null)
-			instance.odz.ApplyTranslations(newTranslationsCollection);
-		if (instance.oec is not null)
-			instance.oec.ApplyTranslations(newTranslationsCollection);
-		if (instance.oed is not null)
-			instance.oed.ApplyTranslations(newTranslationsCollection);
+		if (instance.CommandRouterProperty is not null)
+			instance.CommandRouterProperty.ApplyTranslations(newTranslationsCollection);
+		if (instance.ToolRegistryProperty is not null)
+			instance.ToolRegistryProperty.ApplyTranslations(newTranslationsCollection);
+		if (instance.ToolRunnerProperty is not null)
+			instance.ToolRunnerProperty.ApplyTranslations(newTranslationsCollection);
+		if (instance.ThemeSettingsProperty is not null)
+			instance.ThemeSettingsProperty.ApplyTranslations(newTranslationsCollection);
 	}
 
-	public static readonly string TranslationsFolder = StringTable.gab(1848);
+	public static readonly string TranslationsFolder = StringTable.Get(1848);
 
-	public static readonly string TranslationsArchive = StringTable.gab(1849);
+	public static readonly string TranslationsArchive = StringTable.Get(1849);
 
 	private static readonly Dictionary<string, DateTime> namedictionary = new Dictionary<string, DateTime>();
 	private static readonly List<FileInfo> temp = new List<FileInfo>();
 
-	public static string RequestedLanguage = StringTable.gab(1850);
+	public static string RequestedLanguage = StringTable.Get(1850);
 
-	public static string CurrentLanguageCode = StringTable.gab(1851);
+	public static string CurrentLanguageCode = StringTable.Get(1851);
 
 	internal static string TranslateText(Dictionary<string, string> translations, string id)
 	{
-		return OptionalText.bwa(TranslateWith(translations, id, null, null));
+		return OptionalText.GetValue(TranslateWith(translations, id, null, null));
 	}
 }

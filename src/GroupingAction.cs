@@ -1,0 +1,9 @@
+/// <summary>
+/// What AppSettings.hrz does with the given entries: toggle, check (Group) or uncheck (Ungroup).
+/// </summary>
+public enum GroupingAction
+{
+    Toggle,
+    Group,
+    Ungroup
+}

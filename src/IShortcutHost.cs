@@ -1,0 +1,6 @@
+/// <summary>
+/// Marks a window that carries keyboard shortcuts.
+/// </summary>
+internal interface IShortcutHost
+{
+}

@@ -1,0 +1,39 @@
+using System;
+using System.Collections.Generic;
+
+/// <summary>
+/// The store of the result groups. Readers rent a copy of the group list, so the store can change
+/// while they work on it.
+/// </summary>
+internal sealed class RecentItems : IDisposable
+{
+    private readonly List<EntryGroup> groups = new List<EntryGroup>();
+
+    /// <summary>The groups themselves, for the model.</summary>
+    public List<EntryGroup> Groups => groups;
+
+    /// <summary>True after the groups have changed and before the grid has shown them.</summary>
+    public bool nhq { get; set; }
+
+    public PooledList<EntryGroup> RentList()
+    {
+        return EnumerableExtensions.ToPooledWrapper(groups);
+    }
+
+    public PooledList<EntryGroup> eve()
+    {
+        return RentList();
+    }
+
+    /// <summary>Empties the store.</summary>
+    public void eva()
+    {
+        groups.Clear();
+        nhq = true;
+    }
+
+    public void Dispose()
+    {
+        groups.Clear();
+    }
+}

@@ -1,0 +1,4 @@
+[AttributeUsage(AttributeTargets.All)]
+public sealed class VDAttribute : Attribute
+{
+}

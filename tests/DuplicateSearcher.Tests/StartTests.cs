@@ -1,0 +1,55 @@
+using System;
+using System.Linq;
+using System.Threading;
+using System.Windows.Forms;
+using Xunit;
+
+public class StartTests
+{
+    // Runs Bootstrapper.Main on its own STA thread as the program does, waits for the main window,
+    // hands it to `check` on the UI thread, then closes it and returns Main's exit code.
+    internal static int RunProgram(Action<MainForm> check, params string[] args)
+    {
+        int rc = int.MinValue;
+        Exception? failure = null;
+        var thread = new Thread(() => rc = Bootstrapper.Main(args));
+        thread.SetApartmentState(ApartmentState.STA);
+        thread.Start();
+
+        MainForm? form = null;
+        for (int i = 0; i < 600 && form == null; i++)
+        {
+            Thread.Sleep(100);
+            form = MainForm.Instance is { IsHandleCreated: true, Visible: true } f ? f : null;
+        }
+        Assert.NotNull(form);
+        Thread.Sleep(500);
+        form!.Invoke(new Action(() =>
+        {
+            try { check(form); }
+            catch (Exception ex) { failure = ex; }
+            form.Close();
+        }));
+        Assert.True(thread.Join(TimeSpan.FromSeconds(60)), "the program did not end after its window closed");
+        if (failure != null) throw new Exception("check failed", failure);
+        return rc;
+    }
+
+    [Fact]
+    public void StartOpensMainWindowWithMenusAndGrid()
+    {
+        int rc = RunProgram(form =>
+        {
+            var all = form.Controls.Cast<Control>().SelectMany(Flatten).ToList();
+            var menu = all.OfType<MenuStrip>().Single();
+            Assert.True(menu.Items.Count >= 4);
+            Assert.Contains(all.OfType<DataGridView>(), g => g.Visible);
+            Assert.Contains(all.OfType<StatusStrip>(), s => s.Visible);
+            Assert.NotEmpty(all.OfType<ToolStrip>().Where(t => !(t is MenuStrip) && !(t is StatusStrip)));
+        });
+        Assert.Equal(0, rc);
+    }
+
+    private static System.Collections.Generic.IEnumerable<Control> Flatten(Control c) =>
+        new[] { c }.Concat(c.Controls.Cast<Control>().SelectMany(Flatten));
+}
