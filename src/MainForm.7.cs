@@ -48,6 +48,9 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         remainingLabel.Text = "-";
         remainingLabel.Visible = true;
         elapsedLabel.Text = TimeSpan.Zero.ToString();
+        pauseButton.Checked = false;
+        pauseButton.Visible = true;
+        stopButton.Visible = true;
         secondTimer.Start();
         estimateTimer.Start();
         job.Start();
@@ -63,6 +66,8 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         estimateTimer.Stop();
         progressBar.Visible = false;
         remainingLabel.Visible = false;
+        pauseButton.Visible = false;
+        stopButton.Visible = false;
         elapsedLabel.Text = TimeSpan.FromSeconds((int)job.Progress.Clock.Elapsed.TotalSeconds).ToString();
         foreach (var error in job.Errors)
         {
@@ -96,6 +101,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         {
             runningJob.Progress.Begin();
         }
+        pauseButton.Checked = runningJob.Progress.IsPending;
     }
 
     private void OnStopClick(object sender, EventArgs e)

@@ -4,6 +4,8 @@ using System.Threading;
 using System.Windows.Forms;
 using Xunit;
 
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 public class StartTests
 {
     // Runs Bootstrapper.Main on its own STA thread as the program does, waits for the main window,
