@@ -12,8 +12,6 @@ internal sealed class AppSettings
 {
     private const string SelectingIssue = "Selecting, marking and options";
     private const string FileActionsIssue = "File actions: delete, rename, open, copy, tools, watching";
-    private const string ListsIssue = "Save and open lists, export";
-    private const string GridIssue = "Results grid, filter row and find";
 
     private IList<ChangeEntry> selectedItems = new List<ChangeEntry>();
 
@@ -59,9 +57,16 @@ internal sealed class AppSettings
     /// <summary>The column and direction the results are sorted by.</summary>
     public (ColumnKind, SortOrder) obl
     {
-        get => throw new NotImplementedException(GridIssue);
-        set => throw new NotImplementedException(GridIssue);
+        get => sortOrder;
+        set
+        {
+            sortOrder = value;
+            EntryGroup.SortGroups(RecentItems.Groups, value.Item1, value.Item2);
+            IsDirty = true;
+        }
     }
+
+    private (ColumnKind, SortOrder) sortOrder = (ColumnKind.Size, SortOrder.Descending);
 
     /// <summary>The entries of the selected grid rows, in grid order.</summary>
     public IList<ChangeEntry> SelectedItems
@@ -83,8 +88,15 @@ internal sealed class AppSettings
         return RecentItems.Groups;
     }
 
+    /// <summary>The groups, in the sort order chosen (a new result is sorted the first time it is read).</summary>
     public List<EntryGroup> GetVisibleGroups()
     {
+        if (RecentItems.nhq)
+        {
+            RecentItems.nhq = false;
+            EntryGroup.SortGroups(RecentItems.Groups, sortOrder.Item1, sortOrder.Item2);
+        }
+
         return RecentItems.Groups;
     }
 
@@ -166,81 +178,343 @@ internal sealed class AppSettings
         IsDirty = true;
     }
 
-    public void SetFlag(ChangeEntry item, bool flagged) => throw new NotImplementedException(SelectingIssue);
+    /// <summary>Pins or unpins the entry (Ctrl+Space and the glyph of a flagged row).</summary>
+    public void SetFlag(ChangeEntry item, bool flagged)
+    {
+        item.IsPinned = flagged;
+        IsDirty = true;
+    }
 
-    public void CheckMarkClicked(bool isChecked, ChangeEntry item, EntryGroup group, bool extend) => throw new NotImplementedException(SelectingIssue);
+    /// <summary>The entry whose check box was clicked last, where a Shift+click range starts.</summary>
+    private ChangeEntry lastClicked;
 
-    public void UnselectGroups() => throw new NotImplementedException(SelectingIssue);
+    /// <summary>
+    /// The check box of a row was clicked: the entry gets the state; with extend, so do the entries
+    /// between it and the entry clicked before (in grid order).
+    /// </summary>
+    public void CheckMarkClicked(bool isChecked, ChangeEntry item, EntryGroup group, bool extend)
+    {
+        List<ChangeEntry> entries = VisibleEntries.ToList();
+        int from = lastClicked == null ? -1 : entries.IndexOf(lastClicked);
+        int to = entries.IndexOf(item);
+        if (extend && from >= 0 && to >= 0)
+        {
+            SetChecked(entries.Skip(Math.Min(from, to)).Take(Math.Abs(to - from) + 1), isChecked);
+        }
+        else
+        {
+            SetChecked(new[] { item }, isChecked);
+        }
 
-    public void UnselectNone() => throw new NotImplementedException(SelectingIssue);
+        lastClicked = item;
+    }
 
-    public void MarkCategory(Category category) => throw new NotImplementedException(SelectingIssue);
+    /// <summary>Unchecks every group whose files are all checked, so none is deleted whole.</summary>
+    public void UnselectGroups() => SetChecked(VisibleGroups.Where(g => g.Count > 0 && g.All(e => e.IsChecked)).SelectMany(g => g), false);
 
-    public void MarkPath(string path) => throw new NotImplementedException(SelectingIssue);
+    /// <summary>In every group whose files are all checked, unchecks the first, so one copy stays.</summary>
+    public void UnselectNone() => SetChecked(VisibleGroups.Where(g => g.Count > 0 && g.All(e => e.IsChecked)).Select(g => g[0]), false);
 
-    public void MarkFirst() => throw new NotImplementedException(SelectingIssue);
+    /// <summary>Marks the entries below the scanned folder (root) of the current entry.</summary>
+    public void MarkCategory(Category category) => SetMarked(VisibleEntries.Where(e => Category.PathsEqual(e.ParentRoot, category)), true);
 
-    public void MarkSecond() => throw new NotImplementedException(SelectingIssue);
+    /// <summary>Marks the entries in the folder or below it.</summary>
+    public void MarkPath(string path) => SetMarked(VisibleEntries.Where(e => IsInFolder(e, path)), true);
 
-    public void MarkThird() => throw new NotImplementedException(SelectingIssue);
+    /// <summary>Marks the first entry of every group; MarkSecond..MarkFifth the second..fifth.</summary>
+    public void MarkFirst() => MarkNth(0);
 
-    public void MarkFourth() => throw new NotImplementedException(SelectingIssue);
+    public void MarkSecond() => MarkNth(1);
 
-    public void MarkFifth() => throw new NotImplementedException(SelectingIssue);
+    public void MarkThird() => MarkNth(2);
+
+    public void MarkFourth() => MarkNth(3);
+
+    public void MarkFifth() => MarkNth(4);
 
     public void ApplyOptions(bool firstOption, bool secondOption) => throw new NotImplementedException(SelectingIssue);
 
-    public void hru(bool select) => throw new NotImplementedException(SelectingIssue);
+    /// <summary>Checks (select) or unchecks every entry but the first of each group.</summary>
+    public void hru(bool select) => SetChecked(VisibleGroups.SelectMany(g => g.Skip(1)), select);
 
-    public void hrx() => throw new NotImplementedException(SelectingIssue);
+    /// <summary>Inverts the check of every entry.</summary>
+    public void hrx()
+    {
+        foreach (ChangeEntry item in VisibleEntries)
+        {
+            item.IsChecked = !item.IsChecked;
+        }
 
-    public void hsb(object criteria, object options) => throw new NotImplementedException(SelectingIssue);
+        IsDirty = true;
+    }
 
-    public void hsc(bool select, Category category) => throw new NotImplementedException(SelectingIssue);
+    /// <summary>Checks (select) or unchecks the entries the criteria accept.</summary>
+    public void hsb(Func<ChangeEntry, bool> criteria, bool select) => SetChecked(VisibleEntries.Where(criteria), select);
 
-    public void hsd(bool select, string path) => throw new NotImplementedException(SelectingIssue);
+    /// <summary>Checks or unchecks the entries directly in the folder, not those below it.</summary>
+    public void hsc(bool select, Category category) => SetChecked(VisibleEntries.Where(e => Category.PathsEqual(e.Category, category)), select);
 
-    public void hse(bool select, object value) => throw new NotImplementedException(SelectingIssue);
+    /// <summary>Checks or unchecks the entries in the folder or below it.</summary>
+    public void hsd(bool select, string path) => SetChecked(VisibleEntries.Where(e => IsInFolder(e, path)), select);
 
-    public void hsf(bool select) => throw new NotImplementedException(SelectingIssue);
+    /// <summary>Checks or unchecks the entries with the extension of the current entry.</summary>
+    public void hse(bool select, string extension) => SetChecked(VisibleEntries.Where(e => string.Equals(e.Extension, extension, StringComparison.OrdinalIgnoreCase)), select);
 
-    public void hsg(bool select) => throw new NotImplementedException(SelectingIssue);
+    /// <summary>Checks or unchecks every entry but the newest (last modified) of each group.</summary>
+    public void hsf(bool select) => SetChecked(VisibleGroups.SelectMany(g => g.Except(g.OrderByDescending(e => e.ModifiedTime).Take(1))), select);
 
-    public void hsj() => throw new NotImplementedException(SelectingIssue);
+    /// <summary>Checks or unchecks every entry but the oldest of each group.</summary>
+    public void hsg(bool select) => SetChecked(VisibleGroups.SelectMany(g => g.Except(g.OrderBy(e => e.ModifiedTime).Take(1))), select);
 
-    public void hsk(bool select) => throw new NotImplementedException(SelectingIssue);
+    /// <summary>Unchecks every entry.</summary>
+    public void hsj() => SetChecked(VisibleEntries, false);
 
-    public void hsl(bool select) => throw new NotImplementedException(SelectingIssue);
+    /// <summary>Checks or unchecks the pinned entries.</summary>
+    public void hsk(bool select) => SetChecked(VisibleEntries.Where(e => e.IsPinned), select);
 
-    public void hsn(bool select) => throw new NotImplementedException(SelectingIssue);
+    /// <summary>Checks or unchecks the read-only (locked) entries.</summary>
+    public void hsl(bool select) => SetChecked(VisibleEntries.Where(e => e.IsReadOnly), select);
 
-    public void hsq(bool select) => throw new NotImplementedException(SelectingIssue);
+    /// <summary>Checks or unchecks the whole groups of the selected rows.</summary>
+    public void hsn(bool select) => SetChecked(VisibleGroups.Where(g => g.Any(SelectedItems.Contains)).SelectMany(g => g), select);
 
-    public void hry(ISet<ChangeEntry> entries, bool isEdge) => throw new NotImplementedException(SelectingIssue);
+    /// <summary>Checks or unchecks the entries of the selected rows.</summary>
+    public void hsq(bool select) => SetChecked(SelectedItems, select);
 
-    public void hrz(ISet<ChangeEntry> entries, GroupingAction action) => throw new NotImplementedException(SelectingIssue);
+    /// <summary>Checks (select) or unchecks the entries above or below the selection.</summary>
+    public void hry(ISet<ChangeEntry> entries, bool select) => SetChecked(entries, select);
+
+    /// <summary>Checks (Group), unchecks (Ungroup) or inverts (Toggle) the check of the entries.</summary>
+    public void hrz(ISet<ChangeEntry> entries, GroupingAction action)
+    {
+        foreach (ChangeEntry item in entries)
+        {
+            item.IsChecked = action == GroupingAction.Toggle ? !item.IsChecked : action == GroupingAction.Group;
+        }
+
+        IsDirty = true;
+    }
 
     public void htm(bool value) => throw new NotImplementedException(SelectingIssue);
 
+    private IEnumerable<EntryGroup> VisibleGroups => GetVisibleGroups();
+
+    private IEnumerable<ChangeEntry> VisibleEntries => GetVisibleGroups().SelectMany(g => g);
+
+    private void SetChecked(IEnumerable<ChangeEntry> entries, bool isChecked)
+    {
+        foreach (ChangeEntry item in entries.ToList())
+        {
+            item.IsChecked = isChecked;
+        }
+
+        IsDirty = true;
+    }
+
+    private void SetMarked(IEnumerable<ChangeEntry> entries, bool isMarked)
+    {
+        foreach (ChangeEntry item in entries.ToList())
+        {
+            item.IsMarked = isMarked;
+        }
+
+        IsDirty = true;
+    }
+
+    private void MarkNth(int index) => SetMarked(VisibleGroups.Where(g => g.Count > index).Select(g => g[index]), true);
+
+    /// <summary>True when the entry's file is in the folder or below it.</summary>
+    private static bool IsInFolder(ChangeEntry entry, string folder)
+    {
+        string root = folder.TrimEnd(System.IO.Path.DirectorySeparatorChar, System.IO.Path.AltDirectorySeparatorChar) + System.IO.Path.DirectorySeparatorChar;
+        StringComparison comparison = System.IO.Path.DirectorySeparatorChar == '/' ? StringComparison.Ordinal : StringComparison.OrdinalIgnoreCase;
+        return entry.ParentDirectory.ToDirectoryString().StartsWith(root, comparison);
+    }
+
     public void hty(IDictionary<string, ll> overrides, bool remember) => throw new NotImplementedException("Duplicate search");
 
-    public void OpenFile(ChangeEntry entry) => throw new NotImplementedException(FileActionsIssue);
+    /// <summary>Hands the file to the desktop, which opens it with its program.</summary>
+    public void OpenFile(ChangeEntry entry) => FileOpener.OpenWithDesktop(NativePath.ToPathString(entry.NativeFullPath));
 
-    public void OpenFolder(ChangeEntry entry) => throw new NotImplementedException(FileActionsIssue);
+    /// <summary>Hands the folder of the file to the desktop.</summary>
+    public void OpenFolder(ChangeEntry entry) => FileOpener.OpenWithDesktop(NativePath.GetDirectoryName(NativePath.ToPathString(entry.NativeFullPath), false));
 
-    public void ShowProperties(ChangeEntry entry) => throw new NotImplementedException(FileActionsIssue);
+    /// <summary>Hands the file to the desktop (behind xdg-open Linux has no properties window of its own).</summary>
+    public void ShowProperties(ChangeEntry entry) => FileOpener.OpenWithDesktop(NativePath.ToPathString(entry.NativeFullPath));
 
-    public void OpenEditWindow(ChangeEntry entry, string text) => throw new NotImplementedException(FileActionsIssue);
+    /// <summary>Hands the folder shown in the double-clicked cell (the folder or the link target) to the desktop.</summary>
+    public void OpenEditWindow(ChangeEntry entry, string text) => FileOpener.OpenWithDesktop(text);
 
-    public void RenameInGroup(EntryGroup group, ChangeEntry entry, string newName) => throw new NotImplementedException(FileActionsIssue);
+    /// <summary>
+    /// Renames the file of the entry on disk and in the list. A name the file cannot take is reported
+    /// on the main window and the entry keeps its name.
+    /// </summary>
+    public void RenameInGroup(EntryGroup group, ChangeEntry entry, string newName)
+    {
+        if (entry == null || StringUtil.IsNullOrEmpty(newName) || newName == entry.Name)
+        {
+            return;
+        }
 
-    public void Undo() => throw new NotImplementedException(FileActionsIssue);
+        string path = NativePath.ToPathString(entry.NativeFullPath);
+        DebouncedWatcher.RemoveFromBatch(new[] { entry });
+        try
+        {
+            System.IO.File.Move(path, System.IO.Path.Combine(System.IO.Path.GetDirectoryName(path), newName));
+            entry.EntryName = newName;
+            IsDirty = true;
+        }
+        catch (Exception ex)
+        {
+            ReportFailure(ex, path);
+        }
+        finally
+        {
+            DebouncedWatcher.AddToBatch(new[] { entry });
+        }
+    }
 
-    public void DeleteChecked() => throw new NotImplementedException(FileActionsIssue);
+    /// <summary>The groups before the last remove, and the groups it left; Undo brings the first back while the second is shown.</summary>
+    private List<EntryGroup>? undoGroups;
 
-    public void hua(IList<ChangeEntry> entries, bool isRemove, bool remember) => throw new NotImplementedException(FileActionsIssue);
+    private List<EntryGroup>? removedGroups;
 
-    public void huh(ExternalTool tool) => throw new NotImplementedException(FileActionsIssue);
+    /// <summary>True while the list is as the last remove left it, so Undo can bring its rows back.</summary>
+    public bool CanUndo => undoGroups != null && removedGroups != null && RecentItems.Groups.Count == removedGroups.Count && removedGroups.All(RecentItems.Groups.Contains);
 
-    public void Export(List<KeyValuePair<ChangeEntry, string>> targets, bool moveFiles, string targetFolder, bool keepFolders) => throw new NotImplementedException(ListsIssue);
+    /// <summary>Brings back the rows that the last remove took off the list.</summary>
+    public void Undo()
+    {
+        if (!CanUndo)
+        {
+            return;
+        }
+
+        RecentItems.Groups.Clear();
+        RecentItems.Groups.AddRange(undoGroups);
+        undoGroups = removedGroups = null;
+        IsDirty = true;
+    }
+
+    /// <summary>Deletes the files of the checked entries that have copies, as the confirmation counts them.</summary>
+    public void DeleteChecked() => hua(GroupPaths.Where(e => e.CopyCount > 1 && e.IsChecked).ToList(), false, AppMode.Current.nuv);
+
+    /// <summary>
+    /// Deletes the files of the entries from disk (into the trash with toTrash) or, with isRemove, only
+    /// takes the entries off the list. The rows of the files gone leave their groups, and a group with
+    /// one file left leaves the list. A file that cannot be deleted is reported on the main window and
+    /// stays listed.
+    /// </summary>
+    public void hua(IList<ChangeEntry> entries, bool isRemove, bool toTrash)
+    {
+        List<EntryGroup> before = RecentItems.Groups.ToList();
+        var gone = new HashSet<ChangeEntry>();
+        if (isRemove)
+        {
+            gone.UnionWith(entries);
+        }
+        else
+        {
+            DebouncedWatcher.RemoveFromBatch(entries);
+            foreach (ChangeEntry entry in entries)
+            {
+                string path = NativePath.ToPathString(entry.NativeFullPath);
+                try
+                {
+                    if (toTrash)
+                    {
+                        FileCleaner.MoveToTrash(path);
+                    }
+                    else
+                    {
+                        System.IO.File.SetAttributes(path, System.IO.FileAttributes.Normal);
+                        System.IO.File.Delete(path);
+                    }
+
+                    gone.Add(entry);
+                }
+                catch (Exception ex)
+                {
+                    ReportFailure(ex, path);
+                }
+            }
+
+            DebouncedWatcher.AddToBatch(entries);
+            // The other rows of a deleted file (its paths through links) leave with it.
+            var deleted = new HashSet<FileIdentity>(gone.Select(e => e.Identity));
+            gone.UnionWith(GroupPaths.Where(e => deleted.Contains(e.Identity) && !System.IO.File.Exists(NativePath.ToPathString(e.NativeFullPath))));
+        }
+
+        List<EntryGroup> kept = TakeOffList(gone);
+        undoGroups = isRemove ? before : null;
+        removedGroups = isRemove ? kept : null;
+    }
+
+    /// <summary>Takes the entries off the list; a group with one file left leaves it. Returns the groups left.</summary>
+    public List<EntryGroup> TakeOffList(ICollection<ChangeEntry> gone)
+    {
+        List<EntryGroup> kept = RecentItems.Groups.Select(g => g.Any(gone.Contains) ? new EntryGroup(g.Where(e => !gone.Contains(e)), g) : g).Where(g => g.Count > 1).ToList();
+        RecentItems.Groups.Clear();
+        RecentItems.Groups.AddRange(kept);
+        SelectedItems = SelectedItems.Where(e => !gone.Contains(e)).ToList();
+        IsDirty = true;
+        return kept;
+    }
+
+    /// <summary>Runs the tool with the file of the selected row as its last argument.</summary>
+    public void huh(ExternalTool tool)
+    {
+        ChangeEntry entry = CurrentEntry;
+        if (entry == null)
+        {
+            return;
+        }
+
+        string file = FileOpener.Quote(NativePath.ToPathString(entry.NativeFullPath));
+        FileOpener.Run(tool.Path, StringUtil.IsNullOrEmpty(tool.Arguments) ? file : tool.Arguments + " " + file);
+    }
+
+    /// <summary>Logs the failure and shows it on the main window.</summary>
+    private static void ReportFailure(Exception ex, string path)
+    {
+        ErrorLogger.LogException(ex, path);
+        MainForm.Instance?.ReportError(path + ": " + ex.Message);
+    }
+
+    /// <summary>
+    /// Copies (or, with moveFiles, moves) the file of each entry to the path paired with it. A moved
+    /// file's row leaves the list. A file that fails is reported in the log window; the others go on.
+    /// </summary>
+    public void Export(List<KeyValuePair<ChangeEntry, string>> targets, bool moveFiles, string targetFolder, bool keepFolders)
+    {
+        foreach (KeyValuePair<ChangeEntry, string> pair in targets)
+        {
+            try
+            {
+                string source = NativePath.ToPathString(pair.Key.NativeFullPath);
+                System.IO.Directory.CreateDirectory(System.IO.Path.GetDirectoryName(pair.Value));
+                if (moveFiles)
+                {
+                    System.IO.File.Move(source, pair.Value);
+                    // A moved file is no longer where the list says: its row leaves the list.
+                    foreach (EntryGroup group in RecentItems.Groups)
+                    {
+                        group.Remove(pair.Key);
+                    }
+                }
+                else
+                {
+                    System.IO.File.Copy(source, pair.Value, false);
+                }
+            }
+            catch (Exception ex)
+            {
+                ErrorLogger.Log(ex, ex.Message);
+                LogBuffer.Add(new LogEntry2(ProcessStep.error, pair.Value + ": " + ex.Message));
+            }
+        }
+
+        RecentItems.Groups.RemoveAll(group => group.Count == 0);
+        IsDirty = true;
+    }
 }

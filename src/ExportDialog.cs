@@ -68,6 +68,9 @@ internal sealed class ExportDialog : Form, ILocalizable
         cancelButton.Tag = StringTable.Get(6);
         cancelButton.Text = StringTable.Get(6);
 
+        // The size is set before the controls are added: anchored controls keep their distance to
+        // the edges of the size the window has when they are added.
+        ClientSize = new Size(440, 140);
         Controls.Add(folderBox);
         Controls.Add(browseButton);
         Controls.Add(moveCheck);
@@ -76,7 +79,6 @@ internal sealed class ExportDialog : Form, ILocalizable
         Controls.Add(cancelButton);
         AcceptButton = okButton;
         CancelButton = cancelButton;
-        ClientSize = new Size(440, 140);
         FormBorderStyle = FormBorderStyle.FixedToolWindow;
         ShowInTaskbar = false;
         StartPosition = FormStartPosition.CenterParent;

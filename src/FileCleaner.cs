@@ -37,4 +37,35 @@ public static class FileCleaner
       return false;
     }
   }
+
+  /// <summary>
+  ///   Moves the file to the user's trash, from where it can be restored: the recycle bin's stand-in, the
+  ///   freedesktop.org trash folder (files/ and info/ under $XDG_DATA_HOME/Trash).
+  /// </summary>
+  public static void MoveToTrash(string path)
+  {
+    string dataHome = Environment.GetEnvironmentVariable("XDG_DATA_HOME");
+    if (string.IsNullOrEmpty(dataHome))
+      dataHome = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), ".local", "share");
+    string files = Path.Combine(dataHome, "Trash", "files");
+    string info = Path.Combine(dataHome, "Trash", "info");
+    Directory.CreateDirectory(files);
+    Directory.CreateDirectory(info);
+
+    string name = Path.GetFileName(path);
+    for (int i = 2; File.Exists(Path.Combine(files, name)) || File.Exists(Path.Combine(info, name + ".trashinfo")); i++)
+      name = Path.GetFileNameWithoutExtension(path) + "." + i + Path.GetExtension(path);
+
+    string infoFile = Path.Combine(info, name + ".trashinfo");
+    File.WriteAllText(infoFile, "[Trash Info]\nPath=" + Uri.EscapeUriString(path) + "\nDeletionDate=" + DateTime.Now.ToString("yyyy-MM-ddTHH:mm:ss") + "\n");
+    try
+    {
+      File.Move(path, Path.Combine(files, name));
+    }
+    catch
+    {
+      File.Delete(infoFile);
+      throw;
+    }
+  }
 }

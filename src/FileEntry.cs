@@ -101,7 +101,7 @@ public sealed class FileEntry : ChangeEntry
     set
     {
       if (!ParentDirectory.IsSameAs(value))
-        PathInfo = value.GetChild(FilePath);
+        PathInfo = value.GetChild(Name);
     }
   }
 
@@ -359,8 +359,8 @@ public sealed class FileEntry : ChangeEntry
 
   public bool IsSelected
   {
-    get => (flags & SelectedFlag) != 0;
-    set => flags = flags & ~SelectedFlag | (value ? SelectedFlag : 0);
+    get => IsChecked;
+    set => IsChecked = value;
   }
 
   public string Name => PathInfo.Name;

@@ -25,7 +25,7 @@ internal sealed class FormTranslator : Form, ILocalizable
         bindingList.MultiSelect = false;
         bindingList.HideSelection = false;
         bindingList.HeaderStyle = ColumnHeaderStyle.None;
-        bindingList.Columns.Add(string.Empty, 300);
+        bindingList.Columns.Add(string.Empty, 280);
         bindingList.Columns.Add(string.Empty, 150);
         bindingList.SelectedIndexChanged += OnSelectedBindingChanged;
 
@@ -53,9 +53,10 @@ internal sealed class FormTranslator : Form, ILocalizable
         cancelButton.Tag = StringTable.Get(6);
         cancelButton.Text = StringTable.Get(6);
 
+        // Sized before the anchored buttons go in, so they keep their place at the right edge.
         var bottomPanel = new Panel();
+        bottomPanel.Size = new Size(476, 44);
         bottomPanel.Dock = DockStyle.Bottom;
-        bottomPanel.Height = 44;
         bottomPanel.Controls.Add(keyBox);
         bottomPanel.Controls.Add(okButton);
         bottomPanel.Controls.Add(cancelButton);

@@ -3,8 +3,8 @@ using System.Windows.Forms;
 
 /// <summary>
 /// A shortcut: the Tag of a menu item (its id), the keys and the text shown in the shortcut list.
-/// Two bindings with the same id and keys are equal, so Distinct drops the copies collected from
-/// cloned menus.
+/// Two bindings with the same id are equal, so Distinct keeps one binding per command (the first
+/// collected) and the list can be turned into a dictionary by id (MainForm.ApplyShortcuts).
 /// </summary>
 internal sealed class KeyBinding
 {
@@ -29,11 +29,11 @@ internal sealed class KeyBinding
 
     public override bool Equals(object obj)
     {
-        return obj is KeyBinding other && other.Id == Id && other.Shortcut == Shortcut;
+        return obj is KeyBinding other && other.Id == Id;
     }
 
     public override int GetHashCode()
     {
-        return (Id ?? string.Empty).GetHashCode() ^ (int)Shortcut;
+        return (Id ?? string.Empty).GetHashCode();
     }
 }

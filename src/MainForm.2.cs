@@ -496,8 +496,9 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
             filter.SecondRecord = this.GetItemOfRow(selected);
         }
 
-        // CurSelectionFirstDisplayedScrollingRowIndex can be negative when the grid is empty.
-        if (targetRow >= 0)
+        // CurSelectionFirstDisplayedScrollingRowIndex can be negative when the grid is empty (0 on
+        // Mono).
+        if (targetRow >= 0 && targetRow < dataGrid.RowCount)
         {
             var firstRow = dataGrid.Rows[targetRow];
             filter.FirstLine = this.GetRowGroup(firstRow);
@@ -736,7 +737,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
                 // is at least as long as the longest seen so far.
                 if (entry.Name.Length >= columnWidths[ColumnTwo.Index])
                 {
-                    int nameWidth = TextRenderer.MeasureText(entry.Name, ColumnTwo.DefaultCellStyle.Font).Width + ColumnTwo.DefaultCellStyle.Padding.Horizontal;
+                    int nameWidth = TextRenderer.MeasureText(entry.Name, ColumnTwo.DefaultCellStyle.Font ?? dataGrid.DefaultCellStyle.Font).Width + ColumnTwo.DefaultCellStyle.Padding.Horizontal;
                     this.columnOrder[ColumnTwo.Index] = Math.Max(this.columnOrder[ColumnTwo.Index], nameWidth);
                     this.columnWidths[ColumnTwo.Index] = entry.Name.Length;
                 }
@@ -744,7 +745,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
                 string categoryText = entry.Category.ToString();
                 if (categoryText.Length >= columnWidths[ColumnFour.Index])
                 {
-                    int categoryWidth = TextRenderer.MeasureText(categoryText, ColumnFour.DefaultCellStyle.Font).Width + ColumnFour.DefaultCellStyle.Padding.Horizontal;
+                    int categoryWidth = TextRenderer.MeasureText(categoryText, ColumnFour.DefaultCellStyle.Font ?? dataGrid.DefaultCellStyle.Font).Width + ColumnFour.DefaultCellStyle.Padding.Horizontal;
                     this.columnOrder[ColumnFour.Index] = Math.Max(this.columnOrder[ColumnFour.Index], categoryWidth);
                     this.columnWidths[ColumnFour.Index] = categoryText.Length;
                 }
@@ -754,7 +755,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
                     string linkText = entry.LinkTarget.ToString();
                     if (linkText.Length >= columnWidths[ColumnFive.Index])
                     {
-                        int linkWidth = TextRenderer.MeasureText(linkText, ColumnFive.DefaultCellStyle.Font).Width + ColumnFive.DefaultCellStyle.Padding.Horizontal;
+                        int linkWidth = TextRenderer.MeasureText(linkText, ColumnFive.DefaultCellStyle.Font ?? dataGrid.DefaultCellStyle.Font).Width + ColumnFive.DefaultCellStyle.Padding.Horizontal;
                         this.columnOrder[ColumnFive.Index] = Math.Max(this.columnOrder[ColumnFive.Index], linkWidth);
                         this.columnWidths[ColumnFive.Index] = linkText.Length;
                     }
@@ -771,7 +772,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
                 string pathText = GetPathName(entry.PathId);
                 if (pathText.Length > columnWidths[ColumnSix.Index])
                 {
-                    int pathWidth = TextRenderer.MeasureText(pathText, ColumnSix.DefaultCellStyle.Font).Width + ColumnSix.DefaultCellStyle.Padding.Horizontal;
+                    int pathWidth = TextRenderer.MeasureText(pathText, ColumnSix.DefaultCellStyle.Font ?? dataGrid.DefaultCellStyle.Font).Width + ColumnSix.DefaultCellStyle.Padding.Horizontal;
                     this.columnOrder[ColumnSix.Index] = Math.Max(this.columnOrder[ColumnSix.Index], pathWidth);
                     this.columnWidths[ColumnSix.Index] = pathText.Length;
                 }
@@ -779,7 +780,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
                 // The size column is measured once, from the first entry that gets here.
                 if (this.columnOrder[ColumnNine.Index] == 0)
                 {
-                    int sizeWidth = TextRenderer.MeasureText(entry.Size.ToString(CultureInfo.CurrentCulture), ColumnNine.DefaultCellStyle.Font).Width + ColumnNine.DefaultCellStyle.Padding.Horizontal;
+                    int sizeWidth = TextRenderer.MeasureText(entry.Size.ToString(CultureInfo.CurrentCulture), ColumnNine.DefaultCellStyle.Font ?? dataGrid.DefaultCellStyle.Font).Width + ColumnNine.DefaultCellStyle.Padding.Horizontal;
                     this.columnOrder[ColumnNine.Index] = sizeWidth;
                 }
             }
@@ -1321,10 +1322,13 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
             unitCombo.SelectedIndex = unit;
             numberBox.DecimalPlaces = unit == 0 ? 0 : 3;
             numberBox.Value = Math.Min(numberBox.Maximum, (decimal)size / units[unit]);
+            item.Value = size;
         }
         else if (item is DateConfigItem)
         {
             datePicker.Value = (item.Value as DateTime?) ?? DateTime.Today;
+            // The shown date is the value, so choosing an operator alone already filters.
+            item.Value = datePicker.Value;
         }
         else if (item is ListConfigItem list)
         {

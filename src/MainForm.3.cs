@@ -541,6 +541,106 @@ internal sealed partial class MainForm : System.Windows.Forms.Form, ILocalizable
         AppSettings.hty(overrides, AppMode.Current.nuw);
     }
 
+    private bool isWatching;
+
+    /// <summary>
+    /// Watches the folders of the files the search found, so that a file renamed, moved or deleted on
+    /// disk is renamed, moved or taken off in the list. The watcher works only with a licence
+    /// (DebouncedWatcher.CheckLicense).
+    /// </summary>
+    private void WatchResults()
+    {
+        DebouncedWatcher watcher = currentScan.Watcher;
+        if (!isWatching)
+        {
+            watcher.Renamed += args => InvokeSafely(() => OnWatchedFileRenamed(args));
+            watcher.FileMoved += (args, created) => InvokeSafely(() => OnWatchedFileMoved(args, created));
+            isWatching = true;
+        }
+
+        watcher.Reset2();
+        foreach (ChangeEntry entry in AppSettings.GroupPaths)
+        {
+            watcher.ProcessEvent(entry);
+        }
+    }
+
+    private void OnWatchedFileRenamed(System.IO.FileSystemEventArgs args)
+    {
+        if (args is System.IO.RenamedEventArgs renamed)
+        {
+            MoveWatchedEntries(currentScan.Watcher.GetOldFullPath(renamed), renamed.FullPath);
+        }
+    }
+
+    /// <summary>A file deleted on disk; with created, the same file appearing elsewhere (moved).</summary>
+    private void OnWatchedFileMoved(System.IO.FileSystemEventArgs deleted, System.IO.FileSystemEventArgs? created)
+    {
+        if (created != null)
+        {
+            MoveWatchedEntries(deleted.FullPath, created.FullPath);
+            return;
+        }
+
+        string? renamed = FindRenamedFile(deleted.FullPath);
+        if (renamed != null)
+        {
+            MoveWatchedEntries(deleted.FullPath, renamed);
+            return;
+        }
+
+        System.Collections.Generic.List<ChangeEntry> gone = System.Linq.Enumerable.ToList(System.Linq.Enumerable.Where(AppSettings.GroupPaths, e => IsWatchedEntry(e, deleted.FullPath)));
+        if (gone.Count > 0)
+        {
+            AppSettings.TakeOffList(gone);
+        }
+    }
+
+    /// <summary>
+    /// Mono's watcher shows a rename as the old name deleted and the new one created; the file of the
+    /// same identity in the folder that is not listed yet is the listed file under its new name.
+    /// </summary>
+    private string? FindRenamedFile(string path)
+    {
+        ChangeEntry? entry = System.Linq.Enumerable.FirstOrDefault(AppSettings.GroupPaths, e => IsWatchedEntry(e, path));
+        string folder = System.IO.Path.GetDirectoryName(path);
+        if (entry == null || entry.Identity.IsEmpty || !System.IO.Directory.Exists(folder))
+        {
+            return null;
+        }
+
+        var listed = new System.Collections.Generic.HashSet<string>(System.Linq.Enumerable.Select(AppSettings.GroupPaths, e => NativePath.ToPathString(e.NativeFullPath)));
+        return System.Linq.Enumerable.FirstOrDefault(System.IO.Directory.EnumerateFiles(folder), p => !listed.Contains(p) && FileAttributeHelper.GetIdentity(p, false, entry.Identity.VolumeName).Equals(entry.Identity));
+    }
+
+    private void MoveWatchedEntries(string oldPath, string newPath)
+    {
+        string folder = System.IO.Path.GetDirectoryName(newPath);
+        foreach (ChangeEntry entry in System.Linq.Enumerable.Where(AppSettings.GroupPaths, e => IsWatchedEntry(e, oldPath)))
+        {
+            if (!string.Equals(System.IO.Path.GetDirectoryName(oldPath), folder, System.StringComparison.OrdinalIgnoreCase))
+            {
+                // The folder node of the new place, below the root node of the old one.
+                Category node = entry.ParentDirectory.GetTopAncestor();
+                string root = node.ToString();
+                foreach (string name in folder.Substring(System.Math.Min(root.Length, folder.Length)).Split(new[] { System.IO.Path.DirectorySeparatorChar, System.IO.Path.AltDirectorySeparatorChar }, System.StringSplitOptions.RemoveEmptyEntries))
+                {
+                    node = node.Child(name);
+                }
+                entry.ParentDirectory = node;
+            }
+
+            entry.EntryName = System.IO.Path.GetFileName(newPath);
+            AppSettings.IsDirty = true;
+        }
+    }
+
+    /// <summary>True for an entry of the list at that path that the program is not changing itself.</summary>
+    private static bool IsWatchedEntry(ChangeEntry entry, string path)
+    {
+        return !entry.IsSuspended && string.Equals(NativePath.ToPathString(entry.NativeFullPath), path, System.StringComparison.OrdinalIgnoreCase);
+    }
+
     private void LoadFromResult(ei.el result)
     {
         this.cachedValues.Clear();

@@ -282,7 +282,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
                     if((controlKeys & Keys.Control) == 0) {
                         var fillingBoxToolStripMenuItem = GetRowGroup(currentRow);
                         if(fillingBoxToolStripMenuItem is not null) {
-                            // The group toggles as a whole: if any item has noo set, the whole
+                            // The group toggles as a whole: if any item is checked, the whole
                             // group is unchecked, otherwise it is checked.
                             var mst = fillingBoxToolStripMenuItem.Any(x => x.IsChecked);
                             SetGroupChecked(currentRow.Index, !mst);
@@ -293,7 +293,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
                     }
 
                 } else if((controlKeys & Keys.Control) == 0) {
-                    SetItemChecked(currentRow.Index, !HasChildren(currentRow.Index));
+                    SetItemChecked(currentRow.Index, GetEntry(currentRow.Index)?.IsChecked != true);
                     arg1.Handled = true;
 
                 } else if(IsItemFlagged(currentRow.Index)) {
@@ -517,7 +517,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
             if(ret == DialogResult.OK) {
                 using var dc = RecentItemList.RentList();
                 kar(saveDialog.FileName, dc.List);
-
+                AddRecentFile(saveDialog.FileName);
             }
         } catch(Exception ex) {
             ErrorLogger.gcp(ex, StringTable.gab(2016));
@@ -530,7 +530,20 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
     /// Writes the groups to a list file that the open list command reads back.
     /// </summary>
     private void kar(string path, List<EntryGroup> groups) {
-        throw new NotImplementedException("Save and open lists, export");
+        // JSON: one array per group, one object per entry (read back by ImportRunner).
+        var list = groups.Select(group => group.Select(entry => new Dictionary<string, object> {
+            { nameof(ChangeEntry.FilePath), entry.FilePath },
+            { nameof(ChangeEntry.Size), entry.Size },
+            { nameof(ChangeEntry.IsSymlink), entry.IsSymlink },
+            { nameof(ChangeEntry.IsChecked), entry.IsChecked },
+            { nameof(ChangeEntry.IsFlagged), entry.IsFlagged },
+            { nameof(ChangeEntry.IsHidden), entry.IsHidden },
+            { nameof(ChangeEntry.GroupNumber), entry.GroupNumber },
+            { nameof(ChangeEntry.CopyCount), entry.CopyCount },
+            { nameof(ChangeEntry.Hash), entry.Hash },
+        }).ToList()).ToList();
+        _ = Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(path)));
+        File.WriteAllText(path, JsonSerializer.Serialize(list));
     }
 
     /// <summary>
@@ -571,7 +584,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
                 RecentItemList.eva();
                 GC.Collect();
                 LoadList(path);
-
+                AddRecentFile(path);
             }
 
         } catch(Exception em) {
@@ -758,9 +771,6 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         if(new[] { "?", StringTable.gab(2021), StringTable.gab(2022), StringTable.gab(2023), StringTable.gab(2024) }.Any(x => x == param)) {
             var dialog = new UpdateDialog();
             _ = dialog.ShowDialog();
-
-        } else if(param.EndsWith(StringTable.gab(2025), StringComparison.Ordinal) || File.Exists(param)) {
-            LoadList(param);
 
         }
 

@@ -30,11 +30,11 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         // A set, so an entry returned for several rows is passed on only once.
         HashSet<ChangeEntry> entries = new HashSet<ChangeEntry>();
         // The default range is the rows from index 1 up to, but not including, the selected row,
-        // so row 0 is never part of it. A Tag containing StringTable.gab(2033) switches to the
-        // rows after the selected one through the last row.
+        // so row 0 is never part of it. The second item of either menu switches to the rows after
+        // the selected one through the last row.
         int start = 1;
         int end = row.Index;
-        if (StringUtil.gbl(item.Tag).Contains(StringTable.gab(2033))) {
+        if (item.Tag == selectExtraTwo.Tag || item.Tag == unselectExtraTwo.Tag) {
             start = row.Index + 1;
             end = dataGrid.RowCount;
         }
@@ -68,9 +68,11 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         // Any item other than scanItem selects Advanced.
         ToggleState state = CoreExtensions.IsSameReference(menuItem, scanItem) ? ToggleState.Basic : ToggleState.Advanced;
         bool hasKey = KeyFileLoader.LoadTokenRecord()?.HasFlagSet() ?? false;
-        // Without a key the message is shown, but the Advanced mode is still applied below.
+        // Without a key the message is shown and the mode stays Basic.
         if (state == ToggleState.Advanced && !hasKey) {
             MessageBox.Show(Labels.mie, Text, MessageBoxButtons.OK, MessageBoxIcon.Information);
+            menuItem = scanItem;
+            state = ToggleState.Basic;
         }
         if (hasKey) {
             AppMode.Current.nva.naj = long.MaxValue;

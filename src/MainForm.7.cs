@@ -68,6 +68,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         remainingLabel.Visible = false;
         pauseButton.Visible = false;
         stopButton.Visible = false;
+        hintLabel.Text = string.Empty;
         elapsedLabel.Text = TimeSpan.FromSeconds((int)job.Progress.Clock.Elapsed.TotalSeconds).ToString();
         foreach (var error in job.Errors)
         {
@@ -78,6 +79,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         RecentItemList.Groups.AddRange(job.Groups);
         AppSettings.IsDirty = true;
         RefreshRows();
+        WatchResults();
         if (StringUtil.HasValue(outputFile))
         {
             using (var groups = RecentItemList.RentList())

@@ -1082,7 +1082,8 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
             return;
         }
 
-        this.hintLabel.Text = job.Progress.BuildMessage();
+        // The status bar has one line, so a message of several lines is shown on one.
+        this.hintLabel.Text = job.Progress.BuildMessage().Replace('\r', ' ').Replace('\n', ' ');
     }
 
     /// <summary>

@@ -414,8 +414,8 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
     private Font menuFont;
     private Font boldFont;
     private Font lineNumberFont;
-    private ToolStripButton pauseButton = new ToolStripButton();
-    private ToolStripButton stopButton = new ToolStripButton();
+    private ToolStripButton pauseButton;
+    private ToolStripButton stopButton;
     private ToolStripButton copyButton = new ToolStripButton();
     private ToolStripButton moveButton = new ToolStripButton();
     private ToolStripStatusLabel statusIconLabel = new ToolStripStatusLabel();

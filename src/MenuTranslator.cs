@@ -1,16 +1,56 @@
 using System;
 using System.Collections.Generic;
+using System.Drawing;
+using System.IO;
+using System.Text.RegularExpressions;
 using System.Windows.Forms;
 
 /// <summary>
-/// Window that asks for the criteria by which entries are selected or marked.
+/// Window that asks for the criteria by which entries are selected or marked: a name mask with the
+/// wildcards * and ?, matched against the file name, or against the full path when it holds a
+/// folder separator.
 /// </summary>
 internal sealed class MenuTranslator : Form, ILocalizable
 {
     private TranslationTarget target;
 
+    private readonly TextBox maskBox;
+
+    private Regex pattern;
+
+    private bool matchPath;
+
     public MenuTranslator()
     {
+        maskBox = new TextBox();
+        maskBox.Anchor = AnchorStyles.Top | AnchorStyles.Left | AnchorStyles.Right;
+        maskBox.Location = new Point(12, 12);
+        maskBox.Width = 360;
+        maskBox.Text = "*";
+
+        var okButton = new Button();
+        okButton.Anchor = AnchorStyles.Top | AnchorStyles.Right;
+        okButton.DialogResult = DialogResult.OK;
+        okButton.Location = new Point(190, 44);
+        okButton.Size = new Size(88, 27);
+        okButton.Text = StringTable.Get(4);
+
+        var cancelButton = new Button();
+        cancelButton.Anchor = AnchorStyles.Top | AnchorStyles.Right;
+        cancelButton.DialogResult = DialogResult.Cancel;
+        cancelButton.Location = new Point(284, 44);
+        cancelButton.Size = new Size(88, 27);
+        cancelButton.Text = StringTable.Get(6);
+
+        Controls.Add(maskBox);
+        Controls.Add(okButton);
+        Controls.Add(cancelButton);
+        AcceptButton = okButton;
+        CancelButton = cancelButton;
+        ClientSize = new Size(384, 82);
+        FormBorderStyle = FormBorderStyle.FixedToolWindow;
+        ShowInTaskbar = false;
+        StartPosition = FormStartPosition.CenterParent;
         MainForm.ApplyMainStyle(this);
     }
 
@@ -24,14 +64,26 @@ internal sealed class MenuTranslator : Form, ILocalizable
         this.target = target;
     }
 
+    /// <summary>Asks for the mask; on OK, <see cref="Matches" /> tests entries against it.</summary>
     public DialogResult Prompt(IEnumerable<EntryGroup> groups, bool showDetails)
     {
-        throw new NotImplementedException("Selecting, marking and options");
+        Text = StringTable.Get(target == TranslationTarget.Marks ? 622 : 523);
+        maskBox.SelectAll();
+        ActiveControl = maskBox;
+        DialogResult result = ShowDialog(MainForm.Instance);
+        if (result == DialogResult.OK)
+        {
+            string mask = maskBox.Text.Trim();
+            matchPath = mask.IndexOf(Path.DirectorySeparatorChar) >= 0 || mask.IndexOf(Path.AltDirectorySeparatorChar) >= 0;
+            pattern = new Regex("^" + Regex.Escape(mask).Replace(@"\*", ".*").Replace(@"\?", ".") + "$", RegexOptions.IgnoreCase | RegexOptions.CultureInvariant);
+        }
+
+        return result;
     }
 
     public bool Matches(ChangeEntry entry)
     {
-        throw new NotImplementedException("Selecting, marking and options");
+        return pattern != null && pattern.IsMatch(matchPath ? NativePath.ToPathString(entry.NativeFullPath) : entry.Name);
     }
 
     #region ILocalizable Implementation

@@ -67,6 +67,7 @@ public sealed class ScanJob
         {
             return;
         }
+        progress.Clock.Restart();
         thread = new Thread(Run) { IsBackground = true, Priority = ThreadPriority.BelowNormal };
         thread.Start();
     }
@@ -94,7 +95,6 @@ public sealed class ScanJob
 
     private void Search()
     {
-        progress.Clock.Restart();
         var comparer = new FileComparer(progress, statistics);
         comparer.StoreHashes = true;
         var batch = new PendingBatch();

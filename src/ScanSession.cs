@@ -1,8 +1,8 @@
 using System;
 
 /// <summary>
-/// The search state of the main window: the path tree of the scanned folders, the watcher over
-/// them and the progress of the latest scan.
+/// The search state of the main window: the watcher over the folders of the results and the
+/// progress of the latest scan.
 /// </summary>
 public sealed class ScanSession
 {

@@ -71,6 +71,8 @@ public sealed class DebouncedWatcher : IDisposable
     private AbsolutePathBuilder CurrentPathBuilder { get => currentIndexAbsolutePathBuilder; set => currentIndexAbsolutePathBuilder = value; }
     private static readonly char[] SplittingChars = new char[] { Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar };
     private ConcurrentQueue<PendingChange> SavingChangesEvents = new();
+    /// <summary>The Created events taken from the queue in the last seconds (used by the watcher task only).</summary>
+    private readonly List<PendingChange> recentlyCreated = new();
     private bool isIgnoering = true;
     private static DateTime suspendRequestedUntilUtc;
     private static readonly TimeSpan SuspendWindow = TimeSpan.FromSeconds(3);
@@ -186,7 +188,8 @@ public sealed class DebouncedWatcher : IDisposable
     {
         lock (CoreExtensions.GetSyncRoot(TrackingFilesystemWatchers))
         {
-            if (DictionaryExtensions.ContainsKeySafe(TrackingFilesystemWatchers, path))
+            // A watcher shut by its licence gate (or stopped) watches nothing more.
+            if (IsDisposed || DictionaryExtensions.ContainsKeySafe(TrackingFilesystemWatchers, path))
             {
                 return;
             }
@@ -387,7 +390,7 @@ public sealed class DebouncedWatcher : IDisposable
                                     {
                                         continue;
                                     }
-                                    FileSystemEventArgs? created = pending.Where(arg0 => arg0.Args.ChangeType == WatcherChangeTypes.Created &&
+                                    FileSystemEventArgs? created = pending.Concat(recentlyCreated).Where(arg0 => arg0.Args.ChangeType == WatcherChangeTypes.Created &&
                                         item.FileName.Equals(arg0.FileName, StringComparison.OrdinalIgnoreCase)).Select(arg0 => arg0.Args).FirstOrDefault();
                                     FileMoved?.Invoke(args, created);
                                     break;
@@ -399,6 +402,13 @@ public sealed class DebouncedWatcher : IDisposable
                                 Renamed?.Invoke(args);
                                 break;
                         }
+                    }
+                    else
+                    {
+                        // Mono's watcher may report the new place of a moved file before the old
+                        // one is deleted; the Deleted case still finds it here.
+                        recentlyCreated.RemoveAll(arg0 => arg0.ProcessAfter < DateTime.UtcNow.AddSeconds(-5));
+                        recentlyCreated.Add(item);
                     }
                 }
                 WatcherTaskResetter();
@@ -415,6 +425,11 @@ public sealed class DebouncedWatcher : IDisposable
     public void Dispose()
     {
         IsDisposed = true;
+        lock (CoreExtensions.GetSyncRoot(TrackingFilesystemWatchers))
+        {
+            EnumerableExtensions.ForEach(TrackingFilesystemWatchers, x => { x.Value.Dispose(); });
+            TrackingFilesystemWatchers.Clear();
+        }
         if (Resetter != null)
         {
             Resetter.Set();

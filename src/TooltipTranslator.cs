@@ -155,7 +155,7 @@ internal sealed class TooltipTranslator : Form, ILocalizable
             if (Localizer.IsEnglishLanguage())
                 url += StringTable.Get(1503);
             
-            Process.Start(new ProcessStartInfo(url + StringTable.Get(2103)) { UseShellExecute = true });
+            FileOpener.OpenWithDesktop(url + StringTable.Get(2103));
         }
         catch (Exception ex)
         {

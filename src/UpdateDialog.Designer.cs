@@ -242,7 +242,7 @@ partial class UpdateDialog
             if (e.Link?.LinkData is string s)
                 try
                 {
-                    Process.Start(new ProcessStartInfo(s) { UseShellExecute = true });
+                    FileOpener.OpenWithDesktop(s);
                 }
                 catch (Exception exception)
                 {

@@ -315,6 +315,8 @@ public sealed class UpdateManager
                 ErrorLogger.LogInfo($"loaded file {file}");
                 string path = NativePath.GetPath(Into.Combine(file.DisplayName));
                 ErrorLogger.LogInfo("saving file into '" + path + "'");
+                // Before the first close has saved the settings, the data folder does not exist yet.
+                Directory.CreateDirectory(NativePath.GetPath(Into));
                 File.WriteAllBytes(path, tempFile.Data);
                 return path;
             }
@@ -1488,7 +1490,7 @@ public sealed class UpdateManager
             url += StringTable.Get(1503);
         try
         {
-            Process.Start(new ProcessStartInfo(url + StringTable.Get(1504)) { UseShellExecute = true });
+            FileOpener.OpenWithDesktop(url + StringTable.Get(1504));
         }
         catch (Exception ex)
         {
@@ -1503,7 +1505,7 @@ public sealed class UpdateManager
             string url = ProductSiteUrl;
             if (Localizer.IsEnglishLanguage())
                 url += StringTable.Get(1503);
-            Process.Start(new ProcessStartInfo(url) { UseShellExecute = true });
+            FileOpener.OpenWithDesktop(url);
         }
         catch (Exception ex)
         {
@@ -1515,7 +1517,7 @@ public sealed class UpdateManager
     {
         try
         {
-            Process.Start(new ProcessStartInfo(Environment.Is64BitOperatingSystem ? StringTable.Get(1508) : StringTable.Get(1507)) { UseShellExecute = true });
+            FileOpener.OpenWithDesktop(Environment.Is64BitOperatingSystem ? StringTable.Get(1508) : StringTable.Get(1507));
         }
         catch (Exception ex)
         {
@@ -1533,7 +1535,7 @@ public sealed class UpdateManager
         string url = string.Format(CultureInfo.InvariantCulture, StringTable.Get(1513), StringTable.Get(1514), subject, body);
         try
         {
-            Process.Start(new ProcessStartInfo(url) { UseShellExecute = true });
+            FileOpener.OpenWithDesktop(url);
         }
         catch (Exception ex)
         {

@@ -135,6 +135,8 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         this.openButton = new ToolStripButton();
         this.toolSeparatorOne = new ToolStripSeparator();
         this.findButton = new ToolStripButton();
+        this.pauseButton = new ToolStripButton();
+        this.stopButton = new ToolStripButton();
         this.toolSeparatorTwo = new ToolStripSeparator();
         this.updateButton = new ToolStripButton();
         this.toolStrip = new ToolStrip();
@@ -788,6 +790,14 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
                 return;
             }
             DataGridView.HitTestInfo hitTestInfo = this.dataGrid.HitTest(arg1.X, arg1.Y);
+            if (hitTestInfo.Type == DataGridViewHitTestType.ColumnHeader || (hitTestInfo.RowIndex >= 0 && hitTestInfo.RowIndex < this.ListForGroupManualPreferenceModeTag))
+            {
+                if (hitTestInfo.Type == DataGridViewHitTestType.ColumnHeader)
+                {
+                    this.OnGridCellMouseClick(arg0, new DataGridViewCellMouseEventArgs(hitTestInfo.ColumnIndex, -1, arg1.X, arg1.Y, arg1));
+                }
+                return;
+            }
             if (hitTestInfo.RowIndex >= this.ListForGroupManualPreferenceModeTag)
             {
                 this.SelectRow(hitTestInfo.RowIndex);
@@ -1074,6 +1084,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
 
         this.renameItem.Size = new Size(418, 26);
         this.renameItem.Tag = StringTable.Get(651);
+        this.renameItem.ShortcutKeys = Keys.F2;
         this.renameItem.Text = StringTable.Get(652);
         this.renameItem.Click += delegate (object arg0, EventArgs arg1)
         {
@@ -1286,7 +1297,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
                     hashSet.Add(entry.ParentRoot.ToString());
                     if (entry.IsSelected && !entry.IsDirectory)
                     {
-                        string key = entry.TargetPath;
+                        string key = entry.LinkTargetItem.ToString();
                         if (DictionaryExtensions.ContainsKeySafe(dictionary, key))
                         {
                             if (entry.ParentDirectory.ContainsSymlink)
@@ -1454,7 +1465,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
                             }
                             if (text.Contains(";"))
                             {
-                                text = StringTable.Get(2036);
+                                text = "\"" + text.Replace("\"", "\"\"") + "\"";
                             }
                             stringBuilder2.Append(text);
                             stringBuilder2.Append(";");
@@ -2421,6 +2432,10 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
                 toolStripItem.ToolTipText = toolStripItem.ToolTipText + " " + value;
             }
         };
+        this.pauseButton.Visible = false;
+        this.pauseButton.Click += this.OnPauseClick;
+        this.stopButton.Visible = false;
+        this.stopButton.Click += this.OnStopClick;
         this.toolSeparatorTwo.Name = StringTable.Get(88);
 
         this.toolSeparatorTwo.Size = new Size(6, 27);
@@ -2463,6 +2478,8 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
             this.scanDropDown,
             this.toolSeparatorTwo,
             this.findButton,
+            this.pauseButton,
+            this.stopButton,
             this.toolSeparatorFour,
             this.actionButton,
             this.toolSeparatorFive,
