@@ -215,11 +215,11 @@ internal sealed class AppSettings
     /// <summary>In every group whose files are all checked, unchecks the first, so one copy stays.</summary>
     public void UnselectNone() => SetChecked(VisibleGroups.Where(g => g.Count > 0 && g.All(e => e.IsChecked)).Select(g => g[0]), false);
 
-    /// <summary>Marks the entries below the scanned folder (root) of the current entry.</summary>
-    public void MarkCategory(Category category) => SetMarked(VisibleEntries.Where(e => Category.PathsEqual(e.ParentRoot, category)), true);
+    /// <summary>Marks the entries in the folder (the top folder of the current entry) and its subfolders.</summary>
+    public void MarkCategory(Category category) => SetMarked(VisibleEntries.Where(e => IsInFolder(e, category.ToDirectoryString(), true)), true);
 
-    /// <summary>Marks the entries in the folder or below it.</summary>
-    public void MarkPath(string path) => SetMarked(VisibleEntries.Where(e => IsInFolder(e, path)), true);
+    /// <summary>Marks the entries directly in the folder.</summary>
+    public void MarkPath(string path) => SetMarked(VisibleEntries.Where(e => IsInFolder(e, path, false)), true);
 
     /// <summary>Marks the first entry of every group; MarkSecond..MarkFifth the second..fifth.</summary>
     public void MarkFirst() => MarkNth(0);
@@ -251,11 +251,11 @@ internal sealed class AppSettings
     /// <summary>Checks (select) or unchecks the entries the criteria accept.</summary>
     public void hsb(Func<ChangeEntry, bool> criteria, bool select) => SetChecked(VisibleEntries.Where(criteria), select);
 
-    /// <summary>Checks or unchecks the entries directly in the folder, not those below it.</summary>
-    public void hsc(bool select, Category category) => SetChecked(VisibleEntries.Where(e => Category.PathsEqual(e.Category, category)), select);
+    /// <summary>Checks or unchecks the entries in the folder and its subfolders.</summary>
+    public void hsc(bool select, Category category) => SetChecked(VisibleEntries.Where(e => IsInFolder(e, category.ToDirectoryString(), true)), select);
 
-    /// <summary>Checks or unchecks the entries in the folder or below it.</summary>
-    public void hsd(bool select, string path) => SetChecked(VisibleEntries.Where(e => IsInFolder(e, path)), select);
+    /// <summary>Checks or unchecks the entries directly in the folder, not those in its subfolders.</summary>
+    public void hsd(bool select, string path) => SetChecked(VisibleEntries.Where(e => IsInFolder(e, path, false)), select);
 
     /// <summary>Checks or unchecks the entries with the extension of the current entry.</summary>
     public void hse(bool select, string extension) => SetChecked(VisibleEntries.Where(e => string.Equals(e.Extension, extension, StringComparison.OrdinalIgnoreCase)), select);
@@ -323,15 +323,20 @@ internal sealed class AppSettings
 
     private void MarkNth(int index) => SetMarked(VisibleGroups.Where(g => g.Count > index).Select(g => g[index]), true);
 
-    /// <summary>True when the entry's file is in the folder or below it.</summary>
-    private static bool IsInFolder(ChangeEntry entry, string folder)
+    /// <summary>True when the entry's file is directly in the folder, or with subfolders also below it.</summary>
+    private static bool IsInFolder(ChangeEntry entry, string folder, bool subfolders)
     {
         string root = folder.TrimEnd(System.IO.Path.DirectorySeparatorChar, System.IO.Path.AltDirectorySeparatorChar) + System.IO.Path.DirectorySeparatorChar;
+        string directory = entry.ParentDirectory.ToDirectoryString();
         StringComparison comparison = System.IO.Path.DirectorySeparatorChar == '/' ? StringComparison.Ordinal : StringComparison.OrdinalIgnoreCase;
-        return entry.ParentDirectory.ToDirectoryString().StartsWith(root, comparison);
+        return subfolders ? directory.StartsWith(root, comparison) : string.Equals(directory, root, comparison);
     }
 
-    public void hty(IDictionary<string, ll> overrides, bool remember) => throw new NotImplementedException("Duplicate search");
+    /// <summary>
+    /// Runs the search of the folders of the last search again (F5, after its confirmation). No caller
+    /// passes per-path choices (LoadFromResult, which would, has no caller).
+    /// </summary>
+    public void hty(IDictionary<string, ll> overrides, bool remember) => MainForm.Instance?.SearchAgain();
 
     /// <summary>Hands the file to the desktop, which opens it with its program.</summary>
     public void OpenFile(ChangeEntry entry) => FileOpener.OpenWithDesktop(NativePath.ToPathString(entry.NativeFullPath));

@@ -359,8 +359,8 @@ public sealed class FileEntry : ChangeEntry
 
   public bool IsSelected
   {
-    get => IsChecked;
-    set => IsChecked = value;
+    get => (flags & SelectedFlag) != 0;
+    set => flags = flags & ~SelectedFlag | (value ? SelectedFlag : 0);
   }
 
   public string Name => PathInfo.Name;
@@ -433,8 +433,8 @@ public sealed class FileEntry : ChangeEntry
 
   public bool IsChecked
   {
-    get => IsMarked;
-    set => IsMarked = value;
+    get => IsSelected;
+    set => IsSelected = value;
   }
 
   public bool IsSuspended

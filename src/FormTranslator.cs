@@ -96,6 +96,7 @@ internal sealed class FormTranslator : Form, ILocalizable
         bindingList.EndUpdate();
         if (bindingList.Items.Count > 0)
             bindingList.Items[0].Selected = true;
+        OnSelectedBindingChanged(bindingList, EventArgs.Empty);
         base.OnLoad(e);
     }
 

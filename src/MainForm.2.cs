@@ -555,7 +555,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
                             targetRow = index;
                         }
 
-                        dataGrid.Rows[index].Selected = true;
+                        this.SelectRow(index);
                     }
                 }
             }
@@ -567,7 +567,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
                     int index = this.IndexOfItem(selectedItem);
                     if (index >= 0)
                     {
-                        dataGrid.Rows[index].Selected = true;
+                        this.SelectRow(index);
                         if (targetRow < 0)
                         {
                             var owner = this.FindGroupOf(selectedItem);
@@ -1033,22 +1033,36 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
     private IList<ChangeEntry> visibleEntries => EnumerableExtensions.FlattenLists<ChangeEntry>(GetDisplayedGroups()).ToList();
 
     /// <summary>
+    /// The group shown for each stored group by the last GetDisplayedGroups call.
+    /// </summary>
+    private Dictionary<EntryGroup, EntryGroup> groupViews = new Dictionary<EntryGroup, EntryGroup>();
+
+    /// <summary>
     /// The groups as the grid shows them: only the entries that pass the column filters, and no
-    /// group left empty. Each is a new group that shares its collapsed state with the stored one.
+    /// group left empty. Each shares its collapsed state with the stored group, and stays the same
+    /// object while its entries do not change, so rows can be found by their group.
     /// </summary>
     private List<EntryGroup> GetDisplayedGroups()
     {
         var filters = GetVisibleColumns().ToList();
         var result = new List<EntryGroup>();
+        var views = new Dictionary<EntryGroup, EntryGroup>();
         foreach (var group in this.AppSettings.GetVisibleGroups())
         {
-            var shown = EntryGroup.CreateView(group, group.Where(entry => filters.All(filter => filter.Matches(entry))));
+            var entries = group.Where(entry => filters.All(filter => filter.Matches(entry))).ToList();
+            if (!groupViews.TryGetValue(group, out var shown) || !shown.SequenceEqual(entries))
+            {
+                shown = EntryGroup.CreateView(group, entries);
+            }
+
+            views[group] = shown;
             if (shown.Count > 0)
             {
                 result.Add(shown);
             }
         }
 
+        groupViews = views;
         return result;
     }
 
@@ -1093,6 +1107,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         }
 
         dataGrid.Invalidate();
+        UpdateStatusBar();
     }
 
     private bool IsLayoutCurrent(IList<EntryGroup> groups)

@@ -391,7 +391,10 @@ internal sealed partial class MainForm : System.Windows.Forms.Form, ILocalizable
                     return;
                 }
 
-                config.nuv = rememberFlag;
+                if (!isRemove)
+                {
+                    config.nuv = rememberFlag;
+                }
                 AppSettings.hua(list, isRemove, rememberFlag);
             }
             catch (System.Exception ex)
@@ -744,7 +747,7 @@ internal sealed partial class MainForm : System.Windows.Forms.Form, ILocalizable
         }
         if (clickInvoker == null)
         {
-            clickInvoker = typeof(System.Windows.Forms.ToolStripItem).GetMethod(StringTable.gab(2003), System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
+            clickInvoker = typeof(System.Windows.Forms.ToolStripItem).GetMethod(nameof(OnClick), System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
         }
         if (SharedEvents.SharedHandler == null)
         {

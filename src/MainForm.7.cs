@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Windows.Forms;
 
 internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortcutHost
@@ -54,6 +55,15 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         secondTimer.Start();
         estimateTimer.Start();
         job.Start();
+    }
+
+    /// <summary>Searches the folders of the last search again.</summary>
+    internal void SearchAgain()
+    {
+        if (runningJob != null)
+        {
+            AddFolders(runningJob.Folders.ToArray(), string.Empty, string.Empty);
+        }
     }
 
     private void ShowResults(ScanJob job, string outputFile)

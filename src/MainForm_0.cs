@@ -436,7 +436,7 @@ internal sealed partial class MainForm
 		if (ListForGroupManualPreferenceMode && e.RowIndex == 0)
 		{
 			if (e.Button == MouseButtons.Right
-				|| (e.Button == MouseButtons.Left && editorIcon.ClientRectangle.Contains(Cursor.Position)))
+				|| (e.Button == MouseButtons.Left && new Rectangle(PointExtensions.Offset(dataGrid.GetCellDisplayRectangle(0, 0, false).Location, editorIcon.Location), editorIcon.Size).Contains(dataGrid.PointToClient(Cursor.Position))))
 			{
 				editorMenu.Show(Cursor.Position);
 				return;

@@ -23,20 +23,17 @@ internal sealed class MenuTranslator : Form, ILocalizable
     public MenuTranslator()
     {
         maskBox = new TextBox();
-        maskBox.Anchor = AnchorStyles.Top | AnchorStyles.Left | AnchorStyles.Right;
         maskBox.Location = new Point(12, 12);
         maskBox.Width = 360;
         maskBox.Text = "*";
 
         var okButton = new Button();
-        okButton.Anchor = AnchorStyles.Top | AnchorStyles.Right;
         okButton.DialogResult = DialogResult.OK;
         okButton.Location = new Point(190, 44);
         okButton.Size = new Size(88, 27);
         okButton.Text = StringTable.Get(4);
 
         var cancelButton = new Button();
-        cancelButton.Anchor = AnchorStyles.Top | AnchorStyles.Right;
         cancelButton.DialogResult = DialogResult.Cancel;
         cancelButton.Location = new Point(284, 44);
         cancelButton.Size = new Size(88, 27);
@@ -47,11 +44,12 @@ internal sealed class MenuTranslator : Form, ILocalizable
         Controls.Add(cancelButton);
         AcceptButton = okButton;
         CancelButton = cancelButton;
-        ClientSize = new Size(384, 82);
         FormBorderStyle = FormBorderStyle.FixedToolWindow;
         ShowInTaskbar = false;
         StartPosition = FormStartPosition.CenterParent;
         MainForm.ApplyMainStyle(this);
+        // After the main window's font, which may have scaled the controls.
+        ClientSize = new Size(cancelButton.Right + 12, cancelButton.Bottom + 12);
     }
 
     /// <summary>

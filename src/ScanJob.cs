@@ -48,6 +48,9 @@ public sealed class ScanJob
 
     public Logger Progress => progress;
 
+    /// <summary>The folders (or files) this search was given.</summary>
+    public IList<string> Folders => folders;
+
     public bool IsFinished => isFinished;
 
     /// <summary>One group per set of identical files, the largest files first.</summary>
@@ -233,6 +236,21 @@ public sealed class ScanJob
                 comparer.ComputeQuickHash(file.Context);
                 file.Context.CloseStream(false);
             }
+            // Where more than two files share their first block, each is hashed whole once, so
+            // that the comparisons below rule out the different ones by their hashes.
+            foreach (var sameStart in files.Where(f => f.Context.ReadPriority.HasValue && !f.Context.WritePriority.HasValue).GroupBy(f => f.Context.ReadPriority).Where(g => g.Count() > 2))
+            {
+                foreach (var file in sameStart)
+                {
+                    if (progress.Succeeded)
+                    {
+                        break;
+                    }
+                    progress.AddMessage(file.Context.Hash);
+                    file.Context.WritePriority = comparer.HashEntry(file.Context);
+                    file.Context.CloseStream(false);
+                }
+            }
             foreach (var file in files)
             {
                 if (progress.Succeeded)
@@ -245,16 +263,18 @@ public sealed class ScanJob
                 foreach (var set in sets)
                 {
                     var result = comparer.Compare(set[0].Context, file.Context);
+                    // Only the two files being compared are kept open, however many sets there are.
+                    set[0].Context.CloseStream(false);
                     if (result.IsEqual() || result == CompareResult.Pointless)
                     {
                         match = set;
                         break;
                     }
                 }
+                file.Context.CloseStream(false);
                 if (match != null)
                 {
                     match.Add(file);
-                    file.Context.CloseStream(false);
                 }
                 else
                 {

@@ -54,6 +54,14 @@ internal static class UserSettings
 
     public static bool ApplySecondOption { get; set; }
 
+    /// <summary>The two option check boxes under the grid.</summary>
+    public static bool AllowSave { get; set; }
+
+    public static bool ShowHidden { get; set; }
+
+    /// <summary>The font size index of the size menu.</summary>
+    public static int FontIndex { get; set; }
+
     /// <summary>The address of the update server; empty keeps the built-in one.</summary>
     public static string UpdateServer { get; set; } = string.Empty;
 
@@ -88,6 +96,7 @@ internal static class UserSettings
         try
         {
             string path = FilePath;
+            Directory.CreateDirectory(NativePath.GetPath(AppMode.DataFolder));
             if (File.Exists(path))
             {
                 Read(XElement.Load(path));
@@ -115,6 +124,9 @@ internal static class UserSettings
             new XElement(nameof(ShowGridToolbar), ShowGridToolbar),
             new XElement(nameof(ApplyFirstOption), ApplyFirstOption),
             new XElement(nameof(ApplySecondOption), ApplySecondOption),
+            new XElement(nameof(AllowSave), AllowSave),
+            new XElement(nameof(ShowHidden), ShowHidden),
+            new XElement(nameof(FontIndex), FontIndex),
             new XElement(nameof(UpdateServer), UpdateServer),
             new XElement(nameof(AppMode.AutoCheck), AppMode.AutoCheck),
             new XElement(nameof(AppMode.RunAsAdministrator), AppMode.RunAsAdministrator),
@@ -156,6 +168,9 @@ internal static class UserSettings
         ShowGridToolbar = Flag(root, nameof(ShowGridToolbar), ShowGridToolbar);
         ApplyFirstOption = Flag(root, nameof(ApplyFirstOption), ApplyFirstOption);
         ApplySecondOption = Flag(root, nameof(ApplySecondOption), ApplySecondOption);
+        AllowSave = Flag(root, nameof(AllowSave), AllowSave);
+        ShowHidden = Flag(root, nameof(ShowHidden), ShowHidden);
+        FontIndex = int.TryParse(Text(root, nameof(FontIndex), string.Empty), NumberStyles.Integer, CultureInfo.InvariantCulture, out int fontIndex) ? fontIndex : FontIndex;
         UpdateServer = Text(root, nameof(UpdateServer), UpdateServer);
         AppMode.AutoCheck = Flag(root, nameof(AppMode.AutoCheck), AppMode.AutoCheck);
         AppMode.RunAsAdministrator = Flag(root, nameof(AppMode.RunAsAdministrator), AppMode.RunAsAdministrator);

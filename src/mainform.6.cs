@@ -1089,6 +1089,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         this.renameItem.Click += delegate (object arg0, EventArgs arg1)
         {
             allowEdit = true;
+            this.dataGrid.CurrentCell = this.dataGrid[this.ColumnTwo.Index, this.dataGrid.CurrentCell.RowIndex];
             this.dataGrid.BeginEdit(false);
             allowEdit = false;
         };
@@ -3915,6 +3916,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         {
             bool flag = LicenseValidator.IsValid(KeyFileLoader.LoadTokenRecord());
             this.fileMenu.Available = flag;
+            this.themeMenuItem.Visible = KeyFileLoader.IsLoaded;
             this.CheckUpdateSchedule();
             InvokeSafely(new Action(delegate ()
             {

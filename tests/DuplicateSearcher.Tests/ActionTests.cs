@@ -113,7 +113,8 @@ public class ActionTests
         {
             var grid = Grid(form);
             int row = RowOf(form, files[2]);
-            grid.CurrentCell = grid[Get<DataGridViewColumn>(form, "ColumnTwo").Index, row];
+            // A right-click selects the row (SelectRow), then the rename item of the context menu.
+            typeof(MainForm).GetMethod("SelectRow", BindingFlags.Instance | BindingFlags.NonPublic)!.Invoke(form, new object[] { row });
             Item(form, "renameItem").PerformClick();
             Assert.NotNull(grid.EditingControl);
             grid.EditingControl!.Text = "renamed.txt";
@@ -210,6 +211,28 @@ public class ActionTests
         });
     }
 
+    // F5 (confirmResetItem, offered while a listed file has hard links) asks, then searches the
+    // folders again: a copy made since the first search is listed.
+    [Fact]
+    public void ReRunSearchesTheFoldersAgain()
+    {
+        WithResults((form, files) =>
+        {
+            string added = Path.Combine(Path.GetDirectoryName(files[3])!, "added.bin");
+            File.Copy(files[3], added);
+            Select(form, files[0]);
+            var menu = Get<ContextMenuStrip>(form, "contextMenu");
+            menu.Show(Grid(form), new System.Drawing.Point(40, 40));
+            var boxes = Answer(DialogResult.Yes);
+            Item(form, "confirmResetItem").PerformClick();
+            menu.Close();
+
+            Assert.Single(boxes);
+            Pump(() => RowOf(form, added) >= 0, 30000);
+            Assert.True(RowOf(form, added) >= 0);
+        }, files => Run("/bin/ln", files[4] + " " + files[4] + ".link"));
+    }
+
     // ---- helpers ----
 
     /// <summary>
@@ -217,7 +240,7 @@ public class ActionTests
     /// [3] a/p.bin = [4] b/q.bin — and a unique file [5], starts the program, searches the folder and
     /// hands the window and the paths to the check; then removes the folder.
     /// </summary>
-    private static void WithResults(Action<MainForm, string[]> check)
+    private static void WithResults(Action<MainForm, string[]> check, Action<string[]>? beforeSearch = null)
     {
         string dir = Path.Combine(Path.GetTempPath(), "acttest-" + Guid.NewGuid().ToString("N"));
         Directory.CreateDirectory(Path.Combine(dir, "a"));
@@ -229,6 +252,7 @@ public class ActionTests
         File.WriteAllText(files[3], "two files share this");
         File.WriteAllText(files[4], "two files share this");
         File.WriteAllText(files[5], "only one");
+        beforeSearch?.Invoke(files);
         try
         {
             StartTests.RunProgram(form =>
@@ -285,6 +309,9 @@ public class ActionTests
         OnDialogs<Form>(box =>
         {
             texts.Add(string.Join("\n", Flatten(box).OfType<Label>().Select(l => l.Text)));
+            // The box's option (to the trash) left unchecked: the files are deleted.
+            foreach (var option in Flatten(box).OfType<CheckBox>())
+                option.Checked = false;
             box.DialogResult = queue.Dequeue();
             return queue.Count > 0;
         });

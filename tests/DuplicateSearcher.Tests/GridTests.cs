@@ -42,12 +42,13 @@ public class GridTests
         RunWithResults((form, grid, dir) =>
         {
             var name = Get<DataGridViewColumn>(form, "ColumnTwo");
+            var ascending = new[] { "big.bin", "big_backup.bin", "movie.mp4", "movie.mp4", "notes.txt", "notes_old.txt", "photo.jpg", "photo.jpg", "photo_copy.jpg" };
             ClickHeader(grid, name);
-            Pump(() => Names(grid).FirstOrDefault() == "big.bin", 5000);
-            Assert.Equal(new[] { "big.bin", "big_backup.bin", "movie.mp4", "movie.mp4", "notes.txt", "notes_old.txt", "photo.jpg", "photo.jpg", "photo_copy.jpg" }, Names(grid));
+            Pump(() => Names(grid).SequenceEqual(ascending), 5000);
+            Assert.Equal(ascending, Names(grid));
             ClickHeader(grid, name);
-            Pump(() => Names(grid).FirstOrDefault() == "photo_copy.jpg", 5000);
-            Assert.Equal(new[] { "photo_copy.jpg", "photo.jpg", "photo.jpg", "notes_old.txt", "notes.txt", "movie.mp4", "movie.mp4", "big_backup.bin", "big.bin" }, Names(grid));
+            Pump(() => Names(grid).SequenceEqual(Enumerable.Reverse(ascending)), 5000);
+            Assert.Equal(Enumerable.Reverse(ascending), Names(grid));
             Assert.Equal(SortOrder.Descending, name.HeaderCell.SortGlyphDirection);
         });
     }
@@ -60,6 +61,8 @@ public class GridTests
         RunWithResults((form, grid, dir) =>
         {
             int header = RowOf(grid, "photo_copy.jpg") - 2;
+            grid.ClearSelection();
+            grid.Rows[header].Selected = true;
             grid.CurrentCell = grid.Rows[header].Cells[1];
             Key(grid, Keys.Subtract);
             Assert.Equal(13 - 3, grid.RowCount);
@@ -132,6 +135,7 @@ public class GridTests
             Get<NumericUpDown>(form, "numberBox").Value = 5000m / 1024;
             Assert.Equal(new[] { "photo.jpg", "photo_copy.jpg", "photo.jpg", "notes.txt", "notes_old.txt" }, Names(grid));
 
+            Get<Button>(form, "okButton").PerformClick();
             OpenFilter(form, grid, "ColumnNine");
             kinds.SelectedItem = ValueKindText.Describe(ValueKind.Less);
             Get<DateTimePicker>(form, "datePicker").Value = OldDate.Date;
@@ -187,6 +191,9 @@ public class GridTests
             StartTests.RunProgram(form =>
             {
                 var grid = Get<DataGridView>(form, "dataGrid");
+                // Wide enough for every column's filter cell.
+                form.WindowState = FormWindowState.Normal;
+                form.Size = new System.Drawing.Size(1200, 700);
                 var drop = new DataObject(DataFormats.FileDrop, new[] { "a", "b", "c" }.Select(s => Path.Combine(dir, s)).ToArray());
                 Invoke(typeof(Control), grid, "OnDragDrop", new DragEventArgs(drop, 0, 0, 0, DragDropEffects.Copy, DragDropEffects.Copy));
                 Pump(() => Names(grid).Count == 9, 60000);
@@ -215,8 +222,11 @@ public class GridTests
     private static void OpenFilter(MainForm form, DataGridView grid, string column)
     {
         int index = Get<DataGridViewColumn>(form, column).Index;
-        grid.Refresh();
-        var cell = Get<Dictionary<int, System.Drawing.Rectangle>>(form, "cellRects")[index];
+        grid.Invalidate();
+        var cells = Get<Dictionary<int, System.Drawing.Rectangle>>(form, "cellRects");
+        cells.Remove(index);
+        Pump(() => cells.ContainsKey(index), 3000);
+        var cell = cells[index];
         Cursor.Position = grid.PointToScreen(new System.Drawing.Point(cell.X + cell.Width / 2, cell.Y + cell.Height / 2));
         Invoke(typeof(DataGridView), grid, "OnCellMouseClick", new DataGridViewCellMouseEventArgs(index, 0, 5, 5, new MouseEventArgs(MouseButtons.Left, 1, 0, 0, 0)));
         Assert.True(Get<Panel>(form, "editPanel").Visible);

@@ -24,7 +24,7 @@ public class UpdateTests
     {
         Version next = NextVersion();
         string language = "UpdateTest " + CultureInfo.CurrentCulture.TwoLetterISOLanguageName + StringTable.Get(2253);
-        string[] saved = { language, "update-test-data.txt" }.Select(n => Path.Combine(NativePath.GetPath(AppMode.DataFolder), n)).ToArray();
+        string[] saved = new[] { language, "update-test-data.txt" }.Select(n => Path.Combine(NativePath.GetPath(AppMode.DataFolder), n)).ToArray();
         using (var site = new StandIn(next))
         {
             site.AddFile(language, "S1840 = test");
@@ -103,7 +103,7 @@ public class UpdateTests
     }
 
     // J22: a made-up key file (its checksum is wrong) and a made-up activation text are refused: no licence, the
-    // File menu stays closed, and the About box shows the version without licence details.
+    // File and Mark menus stay closed, and the About box shows the version without licence details.
     [Fact]
     public void MadeUpKeyAndActivationTextAreRefusedAndTheGatedPartsStayClosed()
     {
@@ -119,6 +119,7 @@ public class UpdateTests
                 Assert.Null(KeyFileLoader.LoadTokenRecord());
                 Assert.False(LicenseChecker.Verify());
                 Assert.False(Get<ToolStripMenuItem>(form, "fileMenu").Available);
+                Assert.False(Get<ToolStripMenuItem>(form, "themeMenuItem").Available);
                 using (var about = new UpdateDialog())
                 {
                     Assert.Contains(Bootstrapper.InformationalVersion, Find(about, "lbCopyright").Text);
