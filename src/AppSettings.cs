@@ -44,9 +44,19 @@ internal sealed class AppSettings
 
     public bool PreviewEnabled { get; set; }
 
-    public bool AllowSave { get; set; }
+    /// <summary>The first option check box under the grid, kept in the settings file.</summary>
+    public bool AllowSave
+    {
+        get => UserSettings.AllowSave;
+        set => UserSettings.AllowSave = value;
+    }
 
-    public bool ShowHidden { get; set; }
+    /// <summary>The second option check box under the grid, kept in the settings file.</summary>
+    public bool ShowHidden
+    {
+        get => UserSettings.ShowHidden;
+        set => UserSettings.ShowHidden = value;
+    }
 
     /// <summary>True when some entry is hidden.</summary>
     public bool HasHiddenItems => GroupPaths.Any(e => e.IsHidden);

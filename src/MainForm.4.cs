@@ -958,6 +958,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         mainToolStrip.Font = ContentFont;
         editPanel.Visible = false;
         Font = formFonts[arg0];
+        UserSettings.FontIndex = arg0;
 
         boldFont = FontHelper.WithStyle(dataGrid.Font, Drawing.FontStyle.Bold);
 

@@ -958,6 +958,9 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
     {
         config.EnsureLoaded();
         this.confirmItem.Checked = config.ConfirmActions;
+        this.firstOptionCheck.Checked = config.AllowSave;
+        this.secondOptionCheck.Checked = config.ShowHidden;
+        this.SetFontIndex(config.FontIndex);
     }
 
     private static Icon DecryptResource()

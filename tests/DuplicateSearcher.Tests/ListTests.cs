@@ -20,7 +20,7 @@ public class ListTests
         string dir = NewFolder();
         try
         {
-            string list = Path.Combine(dir, "result.list");
+            string list = NewList(".list");
             string[] saved = SearchAndSave(dir, list);
 
             StartTests.RunProgram(form =>
@@ -37,6 +37,7 @@ public class ListTests
         finally
         {
             Directory.Delete(dir, true);
+            DeleteLists();
         }
     }
 
@@ -47,7 +48,7 @@ public class ListTests
         string dir = NewFolder();
         try
         {
-            string list = Path.Combine(dir, "result." + StringTable.Get(2025).TrimStart('.'));
+            string list = NewList("." + StringTable.Get(2025).TrimStart('.'));
             string[] saved = SearchAndSave(dir, list);
 
             StartTests.RunProgram(form =>
@@ -62,6 +63,7 @@ public class ListTests
         finally
         {
             Directory.Delete(dir, true);
+            DeleteLists();
         }
     }
 
@@ -73,7 +75,7 @@ public class ListTests
         string dir = NewFolder();
         try
         {
-            string first = Path.Combine(dir, "first.list"), second = Path.Combine(dir, "second.list");
+            string first = NewList(".list"), second = NewList(".list");
             string[] saved = SearchAndSave(dir, first);
             File.Copy(first, second);
 
@@ -100,6 +102,7 @@ public class ListTests
         finally
         {
             Directory.Delete(dir, true);
+            DeleteLists();
         }
     }
 
@@ -110,7 +113,7 @@ public class ListTests
         string dir = NewFolder();
         try
         {
-            string list = Path.Combine(dir, "good.list"), bad = Path.Combine(dir, "bad." + StringTable.Get(2025).TrimStart('.'));
+            string list = NewList(".list"), bad = NewList("." + StringTable.Get(2025).TrimStart('.'));
             string[] saved = SearchAndSave(dir, list);
             File.WriteAllText(bad, "no list");
 
@@ -138,6 +141,7 @@ public class ListTests
         finally
         {
             Directory.Delete(dir, true);
+            DeleteLists();
         }
     }
 
@@ -185,6 +189,7 @@ public class ListTests
         finally
         {
             Directory.Delete(dir, true);
+            DeleteLists();
         }
     }
 
@@ -251,6 +256,8 @@ public class ListTests
             var accept = window.AcceptButton as Button;
             if (name == null || accept == null)
             {
+                // The dialog's own complaint (e.g. the folder it remembers is gone) is closed.
+                window.Close();
                 return false;
             }
             name.Text = path;
@@ -288,6 +295,23 @@ public class ListTests
             Application.DoEvents();
             Thread.Sleep(20);
         }
+    }
+
+    private static readonly List<string> lists = new List<string>();
+
+    // A list file straight in the temp folder: the file dialogs remember the folder of the last file
+    // chosen, which must still exist when the next test opens a dialog.
+    private static string NewList(string extension)
+    {
+        string path = Path.Combine(Path.GetTempPath(), "listtest-" + Guid.NewGuid().ToString("N") + extension);
+        lists.Add(path);
+        return path;
+    }
+
+    private static void DeleteLists()
+    {
+        lists.ForEach(File.Delete);
+        lists.Clear();
     }
 
     private static string NewFolder()
