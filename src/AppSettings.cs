@@ -51,11 +51,18 @@ internal sealed class AppSettings
         set => UserSettings.AllowSave = value;
     }
 
-    /// <summary>The second option check box under the grid, kept in the settings file.</summary>
+    /// <summary>
+    /// The second option check box under the grid, kept in the settings file: while it is off,
+    /// hidden files stay out of the visible groups.
+    /// </summary>
     public bool ShowHidden
     {
         get => UserSettings.ShowHidden;
-        set => UserSettings.ShowHidden = value;
+        set
+        {
+            UserSettings.ShowHidden = value;
+            IsDirty = true;
+        }
     }
 
     /// <summary>True when some entry is hidden.</summary>
@@ -98,7 +105,10 @@ internal sealed class AppSettings
         return RecentItems.Groups;
     }
 
-    /// <summary>The groups, in the sort order chosen (a new result is sorted the first time it is read).</summary>
+    /// <summary>
+    /// The groups, in the sort order chosen (a new result is sorted the first time it is read), without
+    /// the hidden files unless ShowHidden is on.
+    /// </summary>
     public List<EntryGroup> GetVisibleGroups()
     {
         if (RecentItems.nhq)
@@ -107,7 +117,12 @@ internal sealed class AppSettings
             EntryGroup.SortGroups(RecentItems.Groups, sortOrder.Item1, sortOrder.Item2);
         }
 
-        return RecentItems.Groups;
+        if (ShowHidden || !HasHiddenItems)
+        {
+            return RecentItems.Groups;
+        }
+
+        return RecentItems.Groups.Select(g => EntryGroup.CreateView(g, g.Where(e => !e.IsHidden))).Where(g => g.Count > 0).ToList();
     }
 
     public void SetChecked(bool isChecked, ChangeEntry item)
@@ -129,7 +144,7 @@ internal sealed class AppSettings
     /// <summary>Checks every entry that the predicate accepts.</summary>
     public void SelectWhere(Func<ChangeEntry, bool> predicate)
     {
-        foreach (ChangeEntry item in GroupPaths.Where(predicate))
+        foreach (ChangeEntry item in VisibleEntries.Where(predicate))
         {
             item.IsChecked = true;
         }
@@ -140,7 +155,7 @@ internal sealed class AppSettings
     /// <summary>Marks every entry that the predicate accepts.</summary>
     public void MarkWhere(Func<ChangeEntry, bool> predicate)
     {
-        foreach (ChangeEntry item in GroupPaths.Where(predicate))
+        foreach (ChangeEntry item in VisibleEntries.Where(predicate))
         {
             item.IsMarked = true;
         }
@@ -180,7 +195,7 @@ internal sealed class AppSettings
 
     public void InvertMarks()
     {
-        foreach (ChangeEntry item in GroupPaths)
+        foreach (ChangeEntry item in VisibleEntries)
         {
             item.IsMarked = !item.IsMarked;
         }

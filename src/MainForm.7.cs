@@ -34,6 +34,8 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
             runningJob.Progress.Succeeded = true;
         }
         var job = new ScanJob(paths, UserSettings.Recursive);
+        // The media option (AppMode's ChkBxRemoveByDoga setting): audio and picture files are compared by their payload.
+        job.MediaMode = ListForGroupManualPreferenceModeVisible;
         job.Completed += finished =>
         {
             // After the window has closed there is no grid left to fill.

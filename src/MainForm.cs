@@ -472,7 +472,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
 
     private int CurSelectionFirstDisplayedScrollingRowIndex
     {
-        get => dataGrid.FirstDisplayedScrollingRowIndex;
+        get => dataGrid.Rows.GetFirstRow(DataGridViewElementStates.Displayed, DataGridViewElementStates.Frozen);
         set
         {
             // DataGridView throws when the index is out of range or the row cannot be shown; such

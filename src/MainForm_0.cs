@@ -915,13 +915,6 @@ internal sealed partial class MainForm
 			{
 				columnIndexById[entry.GroupId] = first;
 			}
-
-			// Mono raises the grid's Paint before it paints the cells, so each cell also draws its
-			// own part of the bracket.
-			var state = e.Graphics.Save();
-			e.Graphics.SetClip(bounds, CombineMode.Intersect);
-			PaintRow(first, e.Graphics);
-			e.Graphics.Restore(state);
 		}
 	}
 

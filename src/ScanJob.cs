@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading;
+using DuplicateSearcher.Enums;
 
 /// <summary>
 /// One run of the duplicate search on a background thread: the folders are walked into BatchItems,
@@ -50,6 +51,9 @@ public sealed class ScanJob
 
     /// <summary>The folders (or files) this search was given.</summary>
     public IList<string> Folders => folders;
+
+    /// <summary>Media mode: audio and picture files are compared by the payload TagLib finds, not by their tags.</summary>
+    public bool MediaMode { get; set; }
 
     public bool IsFinished => isFinished;
 
@@ -112,8 +116,9 @@ public sealed class ScanJob
             return;
         }
 
-        // Only files that share their size with another file can have a duplicate.
-        var candidates = batch.TakeEntries().GroupBy(item => item.Size).Where(g => g.Count() > 1).SelectMany(g => g).ToList();
+        // Only files that share their size with another file can have a duplicate; in media mode
+        // tagged files of any size, as their payloads may match.
+        var candidates = batch.TakeEntries().GroupBy(item => MediaMode && TagFile.IsTagged(Path.GetExtension(item.Name)) ? -1 : item.Size).Where(g => g.Count() > 1).SelectMany(g => g).ToList();
         progress.MaxDepth = Math.Max(1L, candidates.Sum(item => item.Size) + candidates.Count);
         progress.Scale = progress.Clock.ElapsedMilliseconds;
         var entries = new List<FileEntry>(candidates.Count);
@@ -132,7 +137,7 @@ public sealed class ScanJob
 
         int groupNumber = 0;
         uint linkNumber = 0;
-        foreach (var sameSize in entries.GroupBy(entry => entry.Size).OrderByDescending(g => g.Key))
+        foreach (var sameSize in entries.GroupBy(entry => (entry.HasHashState, entry.HasHashState ? entry.HashState.TagLength : entry.Size)).OrderByDescending(g => g.Key.Item2))
         {
             if (progress.Succeeded)
             {
@@ -148,7 +153,7 @@ public sealed class ScanJob
             {
                 var group = new EntryGroup();
                 group.GroupNumber = ++groupNumber;
-                group.FileHash = identical.Select(f => f.Context.WritePriority).Where(h => h.HasValue).DefaultIfEmpty(FileHash.Empty).First();
+                group.FileHash = identical[0].Links[0].HasHashState ? comparer.HashSection(identical[0].Links[0].HashState, HashAlg.Auto) : identical.Select(f => f.Context.WritePriority).Where(h => h.HasValue).DefaultIfEmpty(FileHash.Empty).First();
                 foreach (var file in identical.OrderBy(f => f.Links[0].FilePath, PathComparer))
                 {
                     foreach (var entry in file.Links)
@@ -233,7 +238,11 @@ public sealed class ScanJob
             {
                 file.Context = new FileContext(file.Links[0]);
                 file.Context.Drive = comparer.FileLocks.GetSemaphoreForItem(file.Links[0].ParentDirectory);
-                comparer.ComputeQuickHash(file.Context);
+                // The whole-file hashes would tell apart media files that differ only in their tags.
+                if (!file.Links[0].HasHashState)
+                {
+                    comparer.ComputeQuickHash(file.Context);
+                }
                 file.Context.CloseStream(false);
             }
             // Where more than two files share their first block, each is hashed whole once, so
@@ -262,7 +271,7 @@ public sealed class ScanJob
                 List<PhysicalFile> match = null;
                 foreach (var set in sets)
                 {
-                    var result = comparer.Compare(set[0].Context, file.Context);
+                    var result = file.Links[0].HasHashState ? comparer.CompareSections(set[0].Context, file.Context) : comparer.Compare(set[0].Context, file.Context);
                     // Only the two files being compared are kept open, however many sets there are.
                     set[0].Context.CloseStream(false);
                     if (result.IsEqual() || result == CompareResult.Pointless)
@@ -320,6 +329,11 @@ public sealed class ScanJob
             return null;
         }
         entry.IsIncluded = true;
+        if (MediaMode && TagFile.IsTagged(entry.Extension))
+        {
+            // The payload is found once here; the files are grouped by its length.
+            entry.GetOrCreateHashState().GetTagLength();
+        }
         if ((FileAttributeHelper.GetAttributes(entry.FilePath, true) & FileAttributes.Hidden) != 0)
         {
             entry.IsHidden = true;

@@ -128,6 +128,29 @@ public class ActionTests
         });
     }
 
+    // Rename in group (a group's header row): the name chosen in the dialog the code opens becomes the
+    // name of every file of the group.
+    [Fact]
+    public void RenameInGroupGivesEveryFileTheChosenName()
+    {
+        WithResults((form, files) =>
+        {
+            var header = typeof(MainForm).GetMethod("FindGroupRowIndex", BindingFlags.Instance | BindingFlags.NonPublic)!.Invoke(form, new object[] { RowOf(form, files[3]) });
+            typeof(MainForm).GetMethod("SelectRow", BindingFlags.Instance | BindingFlags.NonPublic)!.Invoke(form, new object[] { header! });
+            OnDialog<ErrorTranslator>(dialog =>
+            {
+                Flatten(dialog).OfType<ComboBox>().Single().Text = "same.bin";
+                dialog.DialogResult = DialogResult.OK;
+            });
+            Item(form, "batchRenameItem").PerformClick();
+
+            string[] renamed = { Path.Combine(Path.GetDirectoryName(files[3])!, "same.bin"), Path.Combine(Path.GetDirectoryName(files[4])!, "same.bin") };
+            Assert.True(File.Exists(renamed[0]) && File.Exists(renamed[1]));
+            Assert.False(File.Exists(files[3]) || File.Exists(files[4]));
+            Assert.True(RowOf(form, renamed[0]) >= 0 && RowOf(form, renamed[1]) >= 0);
+        });
+    }
+
     // Copy ▸ as paths puts the checked files' paths on the clipboard, one a line.
     [Fact]
     public void CopyAsPathsPutsCheckedPathsOnClipboard()
