@@ -134,6 +134,7 @@ internal static class UserSettings
             new XElement(nameof(AppMode.Current.LastUpdateCheck), AppMode.Current.LastUpdateCheck.ToString("o", CultureInfo.InvariantCulture)),
             new XElement(nameof(AppMode.Current.SkippedVersion), AppMode.Current.SkippedVersion),
             new XElement(nameof(AppMode.Current.ChkBxManualMode), AppMode.Current.ChkBxManualMode),
+            new XElement(nameof(AppMode.Current.ChkBxRemoveByDoga), AppMode.Current.ChkBxRemoveByDoga),
             new XElement(nameof(AppMode.Current.nuv), AppMode.Current.nuv),
             new XElement(nameof(AppMode.Current.nuw), AppMode.Current.nuw));
         if (AppMode.Window.Bounds.HasValue)
@@ -182,6 +183,7 @@ internal static class UserSettings
 
         AppMode.Current.SkippedVersion = Text(root, nameof(AppMode.Current.SkippedVersion), AppMode.Current.SkippedVersion);
         AppMode.Current.ChkBxManualMode = Flag(root, nameof(AppMode.Current.ChkBxManualMode), AppMode.Current.ChkBxManualMode);
+        AppMode.Current.ChkBxRemoveByDoga = Flag(root, nameof(AppMode.Current.ChkBxRemoveByDoga), AppMode.Current.ChkBxRemoveByDoga);
         AppMode.Current.nuv = Flag(root, nameof(AppMode.Current.nuv), AppMode.Current.nuv);
         AppMode.Current.nuw = Flag(root, nameof(AppMode.Current.nuw), AppMode.Current.nuw);
         int[] bounds = Text(root, "WindowBounds", string.Empty).Split(',')
