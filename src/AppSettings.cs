@@ -66,7 +66,7 @@ internal sealed class AppSettings
     }
 
     /// <summary>True when some entry is hidden.</summary>
-    public bool HasHiddenItems => GroupPaths.Any(e => e.IsHidden);
+    public bool HasHiddenItems => GetAllGroups().Any(g => g.Any(e => e.IsHidden));
 
     /// <summary>True when there are results.</summary>
     public bool IsVisible => GetAllGroups().Count > 0;

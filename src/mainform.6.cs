@@ -518,6 +518,13 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
 
         this.dataGrid.CellMouseEnter += delegate (object arg0, DataGridViewCellEventArgs arg1)
         {
+            if (Type.GetType("Mono.Runtime") != null && arg1.RowIndex >= 0)
+            {
+                // Mono's DataGridView never asks for cell tooltips (it shows only error texts), so they are asked for here.
+                var tipArgs = (DataGridViewCellToolTipTextNeededEventArgs)Activator.CreateInstance(typeof(DataGridViewCellToolTipTextNeededEventArgs), System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public, null, new object[] { string.Empty, arg1.RowIndex, arg1.ColumnIndex }, null);
+                typeof(DataGridView).GetMethod("OnCellToolTipTextNeeded", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Invoke(this.dataGrid, new object[] { tipArgs });
+                this.toolTip.SetToolTip(this.dataGrid, tipArgs.ToolTipText);
+            }
             if (arg1.ColumnIndex == this.ColumnTwo.Index)
             {
                 ChangeEntry entry = this.GetEntry(arg1.RowIndex);
