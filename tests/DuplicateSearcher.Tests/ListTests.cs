@@ -164,6 +164,8 @@ public class ListTests
                 Pump(() => Model(form).GetAllGroups().Count == 2, 60000);
                 var group = Model(form).GetAllGroups().Single(g => g[0].Name.StartsWith("a"));
                 Model(form).SetGroupChecked(group, true);
+                // The export item is enabled while some entry is marked (MainForm_0 UpdateMenuState).
+                Model(form).MarkWhere(e => group.Contains(e));
                 // A click on a row brings the menus up to date with the checks.
                 Grid(form).CurrentCell = Grid(form)[1, 1];
                 Pump(() => false, 300);
@@ -256,8 +258,11 @@ public class ListTests
             var accept = window.AcceptButton as Button;
             if (name == null || accept == null)
             {
-                // The dialog's own complaint (e.g. the folder it remembers is gone) is closed.
-                window.Close();
+                // The dialog's own complaint (e.g. the folder it remembers is gone) is answered.
+                if (window.GetType().Name == "MessageBoxForm")
+                {
+                    window.Close();
+                }
                 return false;
             }
             name.Text = path;
@@ -299,11 +304,13 @@ public class ListTests
 
     private static readonly List<string> lists = new List<string>();
 
-    // A list file straight in the temp folder: the file dialogs remember the folder of the last file
-    // chosen, which must still exist when the next test opens a dialog.
+    // The list files go to one small folder that is kept: the file dialogs open the folder of the last
+    // file chosen, which must still exist (and be quick to list) when the next dialog opens.
     private static string NewList(string extension)
     {
-        string path = Path.Combine(Path.GetTempPath(), "listtest-" + Guid.NewGuid().ToString("N") + extension);
+        string folder = Path.Combine(Path.GetTempPath(), "DuplicateSearcher.ListTests");
+        Directory.CreateDirectory(folder);
+        string path = Path.Combine(folder, Guid.NewGuid().ToString("N") + extension);
         lists.Add(path);
         return path;
     }
