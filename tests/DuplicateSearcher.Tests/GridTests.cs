@@ -7,6 +7,7 @@ using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
 using Xunit;
+using static StartTests;
 
 public class GridTests
 {
@@ -274,24 +275,6 @@ public class GridTests
         File.WriteAllBytes(path, data);
     }
 
-    private static void Pump(Func<bool> done, int timeoutMs)
-    {
-        var until = DateTime.UtcNow.AddMilliseconds(timeoutMs);
-        while (!done() && DateTime.UtcNow < until)
-        {
-            Application.DoEvents();
-            Thread.Sleep(20);
-        }
-    }
-
     private static void Invoke(Type type, object target, string method, EventArgs args) =>
         type.GetMethod(method, BindingFlags.Instance | BindingFlags.NonPublic, null, new[] { args.GetType() }, null)!.Invoke(target, new object[] { args });
-
-    private static T Get<T>(MainForm form, string name)
-    {
-        const BindingFlags flags = BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public;
-        object? value = typeof(MainForm).GetField(name, flags)?.GetValue(form)
-            ?? typeof(MainForm).GetProperty(name, flags)?.GetValue(form);
-        return (T)value!;
-    }
 }

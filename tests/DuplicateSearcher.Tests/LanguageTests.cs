@@ -6,6 +6,7 @@ using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
 using Xunit;
+using static StartTests;
 
 public class LanguageTests
 {
@@ -150,25 +151,4 @@ public class LanguageTests
 
     private static T Named<T>(Control parent, string name) where T : Control =>
         Flatten(parent).OfType<T>().First(c => c.Name == name);
-
-    private static IEnumerable<Control> Flatten(Control c) =>
-        new[] { c }.Concat(c.Controls.Cast<Control>().SelectMany(Flatten));
-
-    private static void Pump(Func<bool> done, int timeoutMs)
-    {
-        var until = DateTime.UtcNow.AddMilliseconds(timeoutMs);
-        while (!done() && DateTime.UtcNow < until)
-        {
-            Application.DoEvents();
-            Thread.Sleep(20);
-        }
-    }
-
-    private static T Get<T>(MainForm form, string name)
-    {
-        const BindingFlags flags = BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public;
-        object? value = typeof(MainForm).GetField(name, flags)?.GetValue(form)
-            ?? typeof(MainForm).GetProperty(name, flags)?.GetValue(form);
-        return (T)value!;
-    }
 }

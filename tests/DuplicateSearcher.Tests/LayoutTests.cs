@@ -6,6 +6,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using System.Windows.Forms;
 using Xunit;
+using static StartTests;
 
 public class LayoutTests
 {
@@ -89,7 +90,4 @@ public class LayoutTests
 
     private static IEnumerable<ToolStripItem> Items(ToolStripItem item) =>
         new[] { item }.Concat(item is ToolStripDropDownItem d ? d.DropDownItems.Cast<ToolStripItem>().SelectMany(Items) : Enumerable.Empty<ToolStripItem>());
-
-    private static IEnumerable<Control> Flatten(Control c) =>
-        new[] { c }.Concat(c.Controls.Cast<Control>().SelectMany(Flatten));
 }

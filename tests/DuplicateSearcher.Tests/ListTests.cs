@@ -6,6 +6,7 @@ using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
 using Xunit;
+using static StartTests;
 
 // Issue 8 (J13, J14): save and open result lists, recent lists, export. The File menu is hidden
 // without a licence, so the commands are reached by their shortcut keys (Ctrl+S, Ctrl+O), the grid's
@@ -292,16 +293,6 @@ public class ListTests
 
     private static IEnumerable<Control> Flatten(Control c) => new[] { c }.Concat(c.Controls.Cast<Control>().SelectMany(Flatten));
 
-    private static void Pump(Func<bool> done, int timeoutMs)
-    {
-        var until = DateTime.UtcNow.AddMilliseconds(timeoutMs);
-        while (!done() && DateTime.UtcNow < until)
-        {
-            Application.DoEvents();
-            Thread.Sleep(20);
-        }
-    }
-
     private static readonly List<string> lists = new List<string>();
 
     // The list files go to one small folder that is kept: the file dialogs open the folder of the last
@@ -326,17 +317,5 @@ public class ListTests
         string dir = Path.Combine(Path.GetTempPath(), "listtest-" + Guid.NewGuid().ToString("N"));
         Directory.CreateDirectory(dir);
         return dir;
-    }
-
-    private static AppSettings Model(MainForm form) => Get<AppSettings>(form, "AppSettings");
-
-    private static DataGridView Grid(MainForm form) => Get<DataGridView>(form, "dataGrid");
-
-    private static T Get<T>(MainForm form, string name)
-    {
-        const BindingFlags flags = BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public;
-        object? value = typeof(MainForm).GetField(name, flags)?.GetValue(form)
-            ?? typeof(MainForm).GetProperty(name, flags)?.GetValue(form);
-        return (T)value!;
     }
 }

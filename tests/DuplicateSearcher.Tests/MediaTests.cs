@@ -8,6 +8,7 @@ using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
 using Xunit;
+using static StartTests;
 
 public class MediaTests
 {
@@ -181,30 +182,10 @@ public class MediaTests
         }
     }
 
-    private static void Pump(Func<bool> done, int timeoutMs)
-    {
-        var until = DateTime.UtcNow.AddMilliseconds(timeoutMs);
-        while (!done() && DateTime.UtcNow < until)
-        {
-            Application.DoEvents();
-            Thread.Sleep(20);
-        }
-    }
-
     private static string NewFolder()
     {
         string dir = Path.Combine(Path.GetTempPath(), "mediatest-" + Guid.NewGuid().ToString("N"));
         Directory.CreateDirectory(dir);
         return dir;
-    }
-
-    private static AppSettings Model(MainForm form) => Get<AppSettings>(form, "AppSettings");
-
-    private static T Get<T>(MainForm form, string name)
-    {
-        const BindingFlags flags = BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public;
-        object? value = typeof(MainForm).GetField(name, flags)?.GetValue(form)
-            ?? typeof(MainForm).GetProperty(name, flags)?.GetValue(form);
-        return (T)value!;
     }
 }

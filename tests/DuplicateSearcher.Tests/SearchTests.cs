@@ -6,6 +6,7 @@ using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
 using Xunit;
+using static StartTests;
 
 public class SearchTests
 {
@@ -153,16 +154,6 @@ public class SearchTests
         return Model(form).GetAllGroups();
     }
 
-    private static void Pump(Func<bool> done, int timeoutMs)
-    {
-        var until = DateTime.UtcNow.AddMilliseconds(timeoutMs);
-        while (!done() && DateTime.UtcNow < until)
-        {
-            Application.DoEvents();
-            Thread.Sleep(20);
-        }
-    }
-
     private static string NewFolder()
     {
         string dir = Path.Combine(Path.GetTempPath(), "searchtest-" + Guid.NewGuid().ToString("N"));
@@ -203,17 +194,5 @@ public class SearchTests
             process!.WaitForExit();
             Assert.Equal(0, process.ExitCode);
         }
-    }
-
-    private static AppSettings Model(MainForm form) => Get<AppSettings>(form, "AppSettings");
-
-    private static DataGridView Grid(MainForm form) => Get<DataGridView>(form, "dataGrid");
-
-    private static T Get<T>(MainForm form, string name)
-    {
-        const BindingFlags flags = BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public;
-        object? value = typeof(MainForm).GetField(name, flags)?.GetValue(form)
-            ?? typeof(MainForm).GetProperty(name, flags)?.GetValue(form);
-        return (T)value!;
     }
 }

@@ -6,6 +6,7 @@ using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
 using Xunit;
+using static StartTests;
 
 // Issue "Selecting, marking and options": the Select / Unselect / Mark commands run from the menu
 // items and keys a user uses, on the results of a real search of files the test makes.
@@ -295,27 +296,5 @@ public class SelectTests
         timer.Start();
     }
 
-    private static void Pump(Func<bool> done, int timeoutMs = 5000)
-    {
-        var until = DateTime.UtcNow.AddMilliseconds(timeoutMs);
-        while (!done() && DateTime.UtcNow < until)
-        {
-            Application.DoEvents();
-            Thread.Sleep(20);
-        }
-    }
-
-    private static AppSettings Model(MainForm form) => Get<AppSettings>(form, "AppSettings");
-
-    private static DataGridView Grid(MainForm form) => Get<DataGridView>(form, "dataGrid");
-
     private static ToolStripMenuItem Item(MainForm form, string name) => Get<ToolStripMenuItem>(form, name);
-
-    private static T Get<T>(MainForm form, string name)
-    {
-        const BindingFlags flags = BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public;
-        object? value = typeof(MainForm).GetField(name, flags)?.GetValue(form)
-            ?? typeof(MainForm).GetProperty(name, flags)?.GetValue(form);
-        return (T)value!;
-    }
 }

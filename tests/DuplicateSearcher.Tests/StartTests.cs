@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
 using Xunit;
@@ -52,6 +53,30 @@ public class StartTests
         Assert.Equal(0, rc);
     }
 
-    private static System.Collections.Generic.IEnumerable<Control> Flatten(Control c) =>
+    internal static System.Collections.Generic.IEnumerable<Control> Flatten(Control c) =>
         new[] { c }.Concat(c.Controls.Cast<Control>().SelectMany(Flatten));
+
+    // Lets the UI thread run until done() holds or the time is up.
+    internal static void Pump(Func<bool> done, int timeoutMs = 5000)
+    {
+        var until = DateTime.UtcNow.AddMilliseconds(timeoutMs);
+        while (!done() && DateTime.UtcNow < until)
+        {
+            Application.DoEvents();
+            Thread.Sleep(20);
+        }
+    }
+
+    internal static AppSettings Model(MainForm form) => Get<AppSettings>(form, "AppSettings");
+
+    internal static DataGridView Grid(MainForm form) => Get<DataGridView>(form, "dataGrid");
+
+    // A field or property of the form, by name.
+    internal static T Get<T>(MainForm form, string name)
+    {
+        const BindingFlags flags = BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public;
+        object? value = typeof(MainForm).GetField(name, flags)?.GetValue(form)
+            ?? typeof(MainForm).GetProperty(name, flags)?.GetValue(form);
+        return (T)value!;
+    }
 }

@@ -14,6 +14,7 @@ using System.Threading.Tasks;
 using System.Windows.Forms;
 using System.Xml.Linq;
 using Xunit;
+using static StartTests;
 
 public class UpdateTests
 {
@@ -251,15 +252,4 @@ public class UpdateTests
 
     private static Control Find(Form form, string name) =>
         Flatten(form).First(c => c.Name == name);
-
-    private static T Get<T>(MainForm form, string name)
-    {
-        const BindingFlags flags = BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public;
-        object? value = typeof(MainForm).GetField(name, flags)?.GetValue(form)
-            ?? typeof(MainForm).GetProperty(name, flags)?.GetValue(form);
-        return (T)value!;
-    }
-
-    private static IEnumerable<Control> Flatten(Control c) =>
-        new[] { c }.Concat(c.Controls.Cast<Control>().SelectMany(Flatten));
 }
