@@ -176,7 +176,7 @@ public class UpdateTests
     // The update-server stand-in (stubs/UpdateServer) on a folder of its own; the program's settings point at it.
     private sealed class StandIn : IDisposable
     {
-        private readonly UpdateServer server;
+        private readonly Process server;
 
         private readonly string previous = UserSettings.UpdateServer;
 
@@ -194,8 +194,9 @@ public class UpdateTests
             probe.Start();
             int port = ((IPEndPoint)probe.LocalEndpoint).Port;
             probe.Stop();
-            server = new UpdateServer(Root, port);
-            server.Start();
+            // Its own process, as a user starts it (the program's encoding provider stalls an HttpListener in its process on Mono).
+            server = Process.Start(new ProcessStartInfo("mono", $"\"{typeof(UpdateServer).Assembly.Location}\" --port {port} --root \"{Root}\"") { UseShellExecute = false, RedirectStandardOutput = true });
+            server.StandardOutput.ReadLine();
             UserSettings.UpdateServer = "http://127.0.0.1:" + port + "/";
         }
 
@@ -207,6 +208,8 @@ public class UpdateTests
         {
             UserSettings.UpdateServer = previous;
             UserSettings.Save();
+            server.Kill();
+            server.WaitForExit();
             server.Dispose();
             Directory.Delete(Root, true);
         }
