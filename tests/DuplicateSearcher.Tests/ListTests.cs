@@ -291,16 +291,16 @@ public class ListTests
         timer.Start();
     }
 
-    private static IEnumerable<Control> Flatten(Control c) => new[] { c }.Concat(c.Controls.Cast<Control>().SelectMany(Flatten));
-
     private static readonly List<string> lists = new List<string>();
 
     // The list files go to one small folder that is kept: the file dialogs open the folder of the last
-    // file chosen, which must still exist (and be quick to list) when the next dialog opens.
+    // file chosen, which must still exist (and be quick to list) when the next dialog opens. Mono's dialog
+    // is pointed at it first, as it hangs when accepted while it still draws pictures of another folder.
     private static string NewList(string extension)
     {
         string folder = Path.Combine(Path.GetTempPath(), "DuplicateSearcher.ListTests");
         Directory.CreateDirectory(folder);
+        typeof(Form).Assembly.GetType("System.Windows.Forms.MWFConfig")?.GetMethod("SetValue")?.Invoke(null, new object[] { "FileDialog", "LastFolder", folder });
         string path = Path.Combine(folder, Guid.NewGuid().ToString("N") + extension);
         lists.Add(path);
         return path;
