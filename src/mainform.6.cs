@@ -3886,7 +3886,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
             {
                 this.currentScan.Watcher.Stop();
                 FileAttributeHelper.NativeMethods.Cleanup();
-                UserSettings.Language = ((this.selectedLanguageItem != null && !CoreExtensions.IsSameReference(this.selectedLanguageItem, this.defaultLanguageItem)) ? TextUtilities.ExtractBracketed(this.selectedLanguageItem.Text ?? "") : StringTable.Get(1058));
+                UserSettings.Language = ((this.selectedLanguageItem != null && !CoreExtensions.IsSameReference(this.selectedLanguageItem, this.defaultLanguageItem)) ? (TextUtilities.ExtractBracketed(this.selectedLanguageItem.Text ?? "") is { Length: > 0 } code ? code : TextUtilities.FirstToken(this.selectedLanguageItem.Name)) : StringTable.Get(1058));
                 DataGridViewColumn[] columns = this.dataGrid.Columns.OfType<DataGridViewColumn>().ToArray<DataGridViewColumn>();
                 if (columns.Any((DataGridViewColumn s) => s.DisplayIndex != s.Index))
                 {

@@ -171,6 +171,24 @@ public class GridTests
         });
     }
 
+    // The toolbar's title button opens its tool window; closed by the user, it opens again on the
+    // next click.
+    [Fact]
+    public void TitleButtonOpensItsWindowAgainAfterClose()
+    {
+        StartTests.RunProgram(form =>
+        {
+            var button = Get<ToolStripButton>(form, "titleButton");
+            button.PerformClick();
+            var window = form.OwnedForms.OfType<TitleTranslator>().Single();
+            Assert.True(window.Visible);
+            window.Close();
+            Assert.False(window.Visible);
+            button.PerformClick();
+            Assert.True(window.Visible);
+        });
+    }
+
     private static void RunWithResults(Action<MainForm, DataGridView, string> check)
     {
         string dir = Path.Combine(Path.GetTempPath(), "gridtest-" + Guid.NewGuid().ToString("N"));

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -11,8 +12,8 @@ using static StartTests;
 public class LanguageTests
 {
     // J15: a language file put in the program folder is listed in Options ▸ Language; choosing it
-    // changes a main menu caption and the log window's captions, the default item brings the
-    // default texts back.
+    // changes a main menu caption and the log window's captions and is back after a restart; the
+    // default item brings the default texts back.
     [Fact]
     public void LanguageFileTranslatesMenusAndDialogAndDefaultRestores()
     {
@@ -24,6 +25,9 @@ public class LanguageTests
             StringTable.Get(469) + "=Optionen",
             "btnSaveAs=Speichern unter...",
         });
+        // A user's culture: the invariant culture's empty name matches every file name without a [code].
+        var culture = CultureInfo.DefaultThreadCurrentCulture;
+        CultureInfo.DefaultThreadCurrentCulture = new CultureInfo("en-US");
         try
         {
             StartTests.RunProgram(form =>
@@ -36,7 +40,12 @@ public class LanguageTests
                 Assert.Equal("Optionen", options.Text);
                 using (var log = new HeaderTranslator())
                     Assert.Equal("Speichern unter...", Named<Button>(log, "btnSaveAs").Text);
-
+            });
+            // The chosen language is kept on close and comes back at the next start.
+            StartTests.RunProgram(form =>
+            {
+                var options = Get<ToolStripMenuItem>(form, "optionsMenu");
+                Assert.Equal("Optionen", options.Text);
                 Get<ToolStripMenuItem>(form, "defaultLanguageItem").PerformClick();
                 Assert.Equal(StringTable.Get(469), options.Text);
                 using (var log = new HeaderTranslator())
@@ -46,6 +55,7 @@ public class LanguageTests
         finally
         {
             File.Delete(file);
+            CultureInfo.DefaultThreadCurrentCulture = culture;
         }
     }
 
