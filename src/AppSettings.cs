@@ -10,9 +10,6 @@ using System.Windows.Forms;
 /// </summary>
 internal sealed class AppSettings
 {
-    private const string SelectingIssue = "Selecting, marking and options";
-    private const string FileActionsIssue = "File actions: delete, rename, open, copy, tools, watching";
-
     private IList<ChangeEntry> selectedItems = new List<ChangeEntry>();
 
     public AppSettings()
@@ -257,7 +254,11 @@ internal sealed class AppSettings
 
     public void MarkFifth() => MarkNth(4);
 
-    public void ApplyOptions(bool firstOption, bool secondOption) => throw new NotImplementedException(SelectingIssue);
+    /// <summary>
+    /// Stand-in: the Advanced-mode action on the marked files (F4) rests on a Windows 10 file-system capability
+    /// (FileAttributeHelper.IsEnabled) that does not exist here; like the mode item, it reports that it cannot be used.
+    /// </summary>
+    public void ApplyOptions(bool firstOption, bool secondOption) => MainForm.Instance?.ReportError(Labels.ErrorCannotUse);
 
     /// <summary>Checks (select) or unchecks every entry but the first of each group.</summary>
     public void hru(bool select) => SetChecked(VisibleGroups.SelectMany(g => g.Skip(1)), select);
@@ -320,7 +321,14 @@ internal sealed class AppSettings
         IsDirty = true;
     }
 
-    public void htm(bool value) => throw new NotImplementedException(SelectingIssue);
+    /// <summary>Pins (flags) or unpins the entries of the selected rows.</summary>
+    public void htm(bool value)
+    {
+        foreach (ChangeEntry item in SelectedItems)
+        {
+            SetFlag(item, value);
+        }
+    }
 
     private IEnumerable<EntryGroup> VisibleGroups => GetVisibleGroups();
 

@@ -126,6 +126,12 @@ public class ListTests
                 string? reported = null;
                 AnswerNextWindow(window =>
                 {
+                    // The message box, not the file dialog that may still be closing.
+                    if (window.GetType().Name != "MessageBoxForm")
+                    {
+                        return false;
+                    }
+
                     reported = window.GetType().Name;
                     window.Close();
                     return true;
