@@ -65,7 +65,8 @@ internal static class UserSettings
     /// <summary>The address of the update server; empty keeps the built-in one.</summary>
     public static string UpdateServer { get; set; } = string.Empty;
 
-    public static EditionInfo Edition => throw new NotImplementedException("Selecting, marking and options");
+    /// <summary>The edition of the loaded licence: its kind; empty without one.</summary>
+    public static EditionInfo Edition => new EditionInfo { Name = KeyFileLoader.LoadTokenRecord()?.GetKindText() ?? string.Empty };
 
     internal sealed class EditionInfo
     {

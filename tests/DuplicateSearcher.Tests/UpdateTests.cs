@@ -103,8 +103,9 @@ public class UpdateTests
         }
     }
 
-    // J22: a made-up key file (its checksum is wrong) and a made-up activation text are refused: no licence, the
-    // File and Mark menus stay closed, and the About box shows the version without licence details.
+    // J22: made-up key files (one with a wrong checksum, one with a right checksum over a payload that is not sealed
+    // with the program's key) and a made-up activation text are refused: no licence, the File and Mark menus stay
+    // closed, and the About box shows the version without licence details.
     [Fact]
     public void MadeUpKeyAndActivationTextAreRefusedAndTheGatedPartsStayClosed()
     {
@@ -113,6 +114,8 @@ public class UpdateTests
         byte[] payload = new byte[240];
         new Random(1).NextBytes(payload);
         File.WriteAllBytes(key, payload.Concat(BitConverter.GetBytes(12345)).Concat(BitConverter.GetBytes(5)).ToArray());
+        string summed = key.Replace("update-test", "update-test-summed");
+        File.WriteAllBytes(summed, payload.Concat(BitConverter.GetBytes(UpdateDialog.GetMD5Signature(payload, 0, payload.Length))).Concat(BitConverter.GetBytes(5)).ToArray());
         try
         {
             Assert.Equal(0, StartTests.RunProgram(form =>
@@ -138,6 +141,7 @@ public class UpdateTests
         finally
         {
             File.Delete(key);
+            File.Delete(summed);
         }
     }
 
