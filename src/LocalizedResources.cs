@@ -38,6 +38,14 @@ internal class Labels
 
     public static string CrashMessageFormat = "An unexpected error occurred:\n{0}";
 
+    public static string Pause = "Pause";
+
+    public static string PauseHint = "Pause or resume the search";
+
+    public static string Stop = "Stop";
+
+    public static string StopHint = "Stop the search";
+
     public static string CrashContinuePrompt = "Do you want to send an error report?";
 
     public static string Bytes = "bytes";
@@ -262,9 +270,9 @@ internal class Labels
 
     public static string mfl = "Apply to all groups";
 
-    public static string mfm = "Do not ask again";
+    public static string mfm = "Move the files to the trash";
 
-    public static string mfn = "The files can be restored from the trash.";
+    public static string mfn = "Files moved to the trash can be restored from there.";
 
     public static string mko = "Remove";
 

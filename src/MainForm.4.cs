@@ -960,7 +960,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         Font = formFonts[arg0];
         UserSettings.FontIndex = arg0;
 
-        boldFont = FontHelper.WithStyle(dataGrid.Font, Drawing.FontStyle.Bold);
+        boldFont = FontHelper.WithStyle(dataGrid.DefaultCellStyle.Font, Drawing.FontStyle.Bold);
 
         // fontMenuItems, toolboxFonts and formFonts are indexed with the same value, so the three
         // must have the same length. The clamp only uses formFonts.Length.

@@ -52,7 +52,11 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         remainingLabel.Visible = true;
         elapsedLabel.Text = TimeSpan.Zero.ToString();
         pauseButton.Checked = false;
+        pauseButton.Text = Labels.Pause;
+        pauseButton.ToolTipText = Labels.PauseHint;
         pauseButton.Visible = true;
+        stopButton.Text = Labels.Stop;
+        stopButton.ToolTipText = Labels.StopHint;
         stopButton.Visible = true;
         secondTimer.Start();
         estimateTimer.Start();

@@ -160,6 +160,8 @@ public class SelectTests
                 Item(form, "unitThreeItem").PerformClick();
                 Assert.Equal(2, UserSettings.FontIndex);
             });
+            // At the next start the group header rows get a font that fits in the grid's rows.
+            StartTests.RunProgram(form => Assert.True(Get<System.Drawing.Font>(form, "boldFont").Height <= Grid(form).RowTemplate.Height));
         }
         finally
         {
