@@ -38,6 +38,7 @@ public class LanguageTests
 
                 item.PerformClick();
                 Assert.Equal("Optionen", options.Text);
+                AssertOwnTexts(form);
                 using (var log = new HeaderTranslator())
                     Assert.Equal("Speichern unter...", Named<Button>(log, "btnSaveAs").Text);
             });
@@ -48,6 +49,7 @@ public class LanguageTests
                 Assert.Equal("Optionen", options.Text);
                 Get<ToolStripMenuItem>(form, "defaultLanguageItem").PerformClick();
                 Assert.Equal(StringTable.Get(469), options.Text);
+                AssertOwnTexts(form);
                 using (var log = new HeaderTranslator())
                     Assert.Equal("Save to file...", Named<Button>(log, "btnSaveAs").Text);
             });
@@ -57,6 +59,14 @@ public class LanguageTests
             File.Delete(file);
             CultureInfo.DefaultThreadCurrentCulture = culture;
         }
+    }
+
+    // Controls that share a translation key but not a text keep their own text.
+    private static void AssertOwnTexts(MainForm form)
+    {
+        Assert.Equal(StringTable.Get(494), Get<ToolStripMenuItem>(form, "selectMenu").Text);
+        Assert.Equal(StringTable.Get(545), Get<ToolStripMenuItem>(form, "unselectMenu").Text);
+        Assert.Equal(StringTable.Get(1410), Get<ToolStripStatusLabel>(form, "countCaptionLabel").Text);
     }
 
     // J16: a key given to a command in Options ▸ shortcuts is written to the shortcuts file and is
