@@ -1,12 +1,6 @@
 using System;
-using System.Collections.Generic;
-using System.Globalization;
 using System.IO;
-using System.IO.Compression;
-using System.Linq;
 using System.Resources;
-using System.Security.Cryptography;
-using System.Xml;
 
 /// <summary>
 /// Reads the licence key files in the data folder. A key file is its payload, followed by an
@@ -77,15 +71,14 @@ internal sealed class KeyFileLoader
 
     /// <summary>
     /// Decodes the payload (the first <paramref name="length"/> bytes) of a key file into its licence values. The payload
-    /// is sealed as LicenseChecker2 reads its licence: the IV, then AES under the SHA-256 of the embedded key resource,
-    /// gzip, and an XML element whose attributes are the values. Without that resource nothing can be read.
+    /// is sealed as LicenseChecker2 reads its licence (LicenseChecker2.ReadLicense). Without the embedded key nothing can be read.
     /// </summary>
     private static TokenRecord? ReadToken(byte[] data, int length)
     {
         byte[]? keyData;
         try
         {
-            keyData = new ResourceManager(StringTable.Get(1856), typeof(KeyFileLoader).Assembly).GetObject(StringTable.Get(1857), CultureInfo.InvariantCulture) as byte[];
+            keyData = LicenseChecker2.KeyData;
         }
         catch (MissingManifestResourceException)
         {
@@ -98,22 +91,7 @@ internal sealed class KeyFileLoader
             return null;
         }
 
-        var aes = Aes.Create();
-        var iv = new byte[aes.IV.Length];
-        Array.Copy(data, iv, iv.Length);
-        var xml = new XmlDocument { PreserveWhitespace = true, XmlResolver = null };
-        using (var cs = new CryptoStream(new MemoryStream(data, iv.Length, length - iv.Length), aes.CreateDecryptor(SHA256.Create().ComputeHash(keyData), iv), CryptoStreamMode.Read))
-        using (var gz = new GZipStream(cs, CompressionMode.Decompress, false))
-        {
-            xml.Load(gz);
-        }
-
-        var values = new Dictionary<string, string>();
-        foreach (XmlAttribute item in xml.GetElementsByTagName(StringTable.Get(1858)).Cast<XmlElement>().FirstOrDefault()?.Attributes.Cast<XmlAttribute>() ?? Enumerable.Empty<XmlAttribute>())
-        {
-            values.Add(item.Name, item.Value);
-        }
-
-        return new TokenRecord(values);
+        var values = LicenseChecker2.ReadLicense(new MemoryStream(data, 0, length), keyData);
+        return values == null ? null : new TokenRecord(values);
     }
 }

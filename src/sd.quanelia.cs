@@ -28,15 +28,18 @@ internal sealed class LicenseChecker2
 
 	public bool NeedsLicense = true;
 
-	private readonly Dictionary<string, string> DocumentKey = new Dictionary<string, string>();
+	private Dictionary<string, string> DocumentKey = new Dictionary<string, string>();
 	private string data = StringTable.gab(1855);
+
+	/// <summary>The embedded key that licences are sealed with; null without it.</summary>
+	public static byte[] KeyData => new System.Resources.ResourceManager(StringTable.gab(1856), typeof(LicenseChecker2).Assembly)
+		.GetObject(StringTable.gab(1857), System.Globalization.CultureInfo.InvariantCulture) as byte[];
 
 	public LicenseChecker2()
 	{
 		try
 		{
-			var keyData = new System.Resources.ResourceManager(StringTable.gab(1856), typeof(LicenseChecker2).Assembly)
-				.GetObject(StringTable.gab(1857), System.Globalization.CultureInfo.InvariantCulture) as byte[];
+			var keyData = KeyData;
 
 			if (keyData != null)
 			{
@@ -60,43 +63,15 @@ internal sealed class LicenseChecker2
 				}
 				if (File.Exists(path))
 				{
-					var xml = string.Empty;
+					Dictionary<string, string> values;
 					using (var fs = new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.Read))
 					{
-						var aes = Aes.Create();
-						var iv = new byte[aes.IV.Length];
-						// The initialization vector is stored at the start of the file
-						if (fs.Read(iv, 0, iv.Length) == iv.Length)
-						{
-							var hash = SHA256.Create().ComputeHash(keyData);
-
-							using (var cs = new CryptoStream(fs, aes.CreateDecryptor(hash, iv), CryptoStreamMode.Read))
-								using (var gz = new GZipStream(cs, CompressionMode.Decompress, false))
-									using (var sr = new StreamReader(gz))
-									{
-										xml = sr.ReadToEnd();
-									}
-						}
+						values = ReadLicense(fs, keyData);
 					}
 
-					if (StringUtil.gbi(xml))
+					if (values != null)
 					{
-						var xmlDocument = new XmlDocument { PreserveWhitespace = true, XmlResolver = null };
-						xmlDocument.LoadXml(xml);
-						var elements = xmlDocument.GetElementsByTagName(StringTable.gab(1858));
-						if (elements.Count > 0)
-						{
-							var access = elements[0]?.Attributes;
-
-							if (access != null)
-							{
-								foreach (XmlAttribute item in access)
-								{
-									DocumentKey.Add(item.Name, item.Value);
-								}
-							}
-						}
-
+						DocumentKey = values;
 						MainForm.ApplyConfig(DocumentKey);
 
 						NeedsLicense = HasRequiredFields() && !IsExpired();
@@ -108,6 +83,53 @@ internal sealed class LicenseChecker2
 		{
 			// ignored
 		}
+	}
+
+	/// <summary>
+	/// Reads a licence sealed with the embedded key: the IV at the start, then AES under the SHA-256 of the key, gzip,
+	/// and an XML element whose attributes are the values. Null where no text can be read.
+	/// </summary>
+	public static Dictionary<string, string> ReadLicense(Stream fs, byte[] keyData)
+	{
+		var xml = string.Empty;
+		var aes = Aes.Create();
+		var iv = new byte[aes.IV.Length];
+		// The initialization vector is stored at the start of the file
+		if (fs.Read(iv, 0, iv.Length) == iv.Length)
+		{
+			var hash = SHA256.Create().ComputeHash(keyData);
+
+			using (var cs = new CryptoStream(fs, aes.CreateDecryptor(hash, iv), CryptoStreamMode.Read))
+				using (var gz = new GZipStream(cs, CompressionMode.Decompress, false))
+					using (var sr = new StreamReader(gz))
+					{
+						xml = sr.ReadToEnd();
+					}
+		}
+
+		if (StringUtil.gbi(xml))
+		{
+			var xmlDocument = new XmlDocument { PreserveWhitespace = true, XmlResolver = null };
+			xmlDocument.LoadXml(xml);
+			var values = new Dictionary<string, string>();
+			var elements = xmlDocument.GetElementsByTagName(StringTable.gab(1858));
+			if (elements.Count > 0)
+			{
+				var access = elements[0]?.Attributes;
+
+				if (access != null)
+				{
+					foreach (XmlAttribute item in access)
+					{
+						values.Add(item.Name, item.Value);
+					}
+				}
+			}
+
+			return values;
+		}
+
+		return null;
 	}
 
 	public bool HasRequiredFields()
