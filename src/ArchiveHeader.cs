@@ -154,7 +154,7 @@ internal sealed class ArchiveHeader
 		}
 
 		gcSet2.PayloadLength = dataLen;
-		if (oh <= 2) return gcSet2;
+		if (oh < 2) return gcSet2;
 		if (oh == 3)
 		{
 			var b = arg0.ReadByte();

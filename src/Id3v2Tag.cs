@@ -300,9 +300,9 @@ internal sealed class Id3v2Tag
 		if (hasLanguage)
 			offset += 3;
 
-		Encoding encoding = Encoding.Default;
+		Encoding encoding = Encoding.GetEncoding(28591);
 		if (encodingType == 1)
-			encoding = Encoding.Unicode;
+			encoding = data.Length > offset + 1 && data[offset] == 0xFE && data[offset + 1] == 0xFF ? Encoding.BigEndianUnicode : Encoding.Unicode;
 		else if (encodingType == 2)
 			encoding = Encoding.BigEndianUnicode;
 		else if (encodingType == 3)
@@ -312,7 +312,7 @@ internal sealed class Id3v2Tag
 		if (hasLanguage)
 			text = text.Split('\0', StringSplitOptions.RemoveEmptyEntries).LastOrDefault() + string.Empty;
 
-		return StringUtil.TrimChar(text, '\0');
+		return StringUtil.TrimChar(text, '\0').TrimStart('\uFEFF');
 	}
 	#endregion
 	#region private methods
@@ -355,6 +355,12 @@ internal sealed class Id3v2Tag
 	/// <param name="reader">File location to read data from</param>
 	private void readExtendedHeader(BinaryReader reader)
 	{
+		// Version 2.3: a plain size of the flags, padding size and CRC that follow it.
+		if (majorVersion == 3) {
+			extendedOffset = DecodeBigEndian(reader.ReadBytes(4));
+			reader.BaseStream.Position += (long)extendedOffset;
+			return;
+		}
 		uint size = DecodeSyncSafe(reader.ReadBytes(4)) + 10;
 
 		extendedOffset = size;

@@ -80,6 +80,22 @@ public class MediaTests
         }
     }
 
+    // The program's own ID3v2 reader on plain tags: the frames of a version 2.2 tag are read one
+    // after the other; the date of a version 2.3 tag with an extended header and of a version 2.4
+    // tag, as UTF-16 text with either byte-order mark.
+    [Fact]
+    public void Id3v2TagReadsFramesOfEachVersion()
+    {
+        var v22 = new Id3v2Tag(new MemoryStream(Tag(2, 0)));
+        var reader = new BinaryReader(new MemoryStream(Frame("TT2", Latin1("Title")).Concat(Frame("TP1", Latin1("Artist"))).ToArray()));
+        Assert.Equal(Latin1("Title"), ArchiveHeader.ReadHeader(reader, v22).Payload);
+        Assert.Equal("TP1", ArchiveHeader.ReadHeader(reader, v22)?.Signature);
+
+        byte[] extendedHeader = { 0, 0, 0, 6, 0, 0, 0, 0, 0, 0 };
+        Assert.Equal("2001", new Id3v2Tag(new MemoryStream(Tag(3, 0x40, extendedHeader, Frame("TDRC", Utf16("2001", false))))).Year);
+        Assert.Equal("2002", new Id3v2Tag(new MemoryStream(Tag(4, 0, Frame("TDRC", Utf16("2002", true))))).Year);
+    }
+
     // ---- helpers ----
 
     // Searches the folder as the program does (AddFolders) with the media option on or off and
@@ -180,6 +196,31 @@ public class MediaTests
             file.ImageTag.Model = "Other model";
             file.Save();
         }
+    }
+
+    // An ID3v2 tag of that version and those flags holding the parts, 20 bytes of padding, then audio.
+    private static byte[] Tag(byte version, byte flags, params byte[][] parts)
+    {
+        byte[] body = parts.SelectMany(p => p).Concat(new byte[20]).ToArray();
+        int size = body.Length;
+        var header = new byte[] { (byte)'I', (byte)'D', (byte)'3', version, 0, flags, (byte)(size >> 21 & 0x7F), (byte)(size >> 14 & 0x7F), (byte)(size >> 7 & 0x7F), (byte)(size & 0x7F) };
+        return header.Concat(body).Concat(Frames(1, 4)).ToArray();
+    }
+
+    // A frame: a three-letter name takes the version 2.2 form (3-byte size), a four-letter one the 2.3 form.
+    private static byte[] Frame(string name, byte[] data)
+    {
+        byte[] size = { 0, (byte)(data.Length >> 16), (byte)(data.Length >> 8), (byte)data.Length };
+        byte[] head = name.Length == 3 ? size.Skip(1).ToArray() : size.Concat(new byte[2]).ToArray();
+        return System.Text.Encoding.ASCII.GetBytes(name).Concat(head).Concat(data).ToArray();
+    }
+
+    private static byte[] Latin1(string text) => new byte[] { 0 }.Concat(System.Text.Encoding.GetEncoding(28591).GetBytes(text)).ToArray();
+
+    private static byte[] Utf16(string text, bool bigEndian)
+    {
+        var encoding = new System.Text.UnicodeEncoding(bigEndian, true);
+        return new byte[] { 1 }.Concat(encoding.GetPreamble()).Concat(encoding.GetBytes(text)).ToArray();
     }
 
     private static string NewFolder()
