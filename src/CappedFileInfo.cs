@@ -71,10 +71,10 @@ public sealed class CappedFileInfo : FileInfoRecord, IFileInfoLoader
           IsSizeCapped = true;
       }
 
-      // At this stage determine the sizeOnDisk, rounded by the cluster size.
-      sizeOnDisk = clusterSize == 4096
-        ? (sizeOnDisk + 4096 - 1) / 4096 * 4096
-        : (sizeOnDisk + clusterSize - 1) / clusterSize * clusterSize;
+      // At this stage determine the sizeOnDisk, rounded by the cluster size; a size past the 32-bit maximum stays at it.
+      sizeOnDisk = (uint) Math.Min(uint.MaxValue, clusterSize == 4096
+        ? (sizeOnDisk + 4096L - 1) / 4096 * 4096
+        : (sizeOnDisk + (long) clusterSize - 1) / clusterSize * clusterSize);
 
       if (LinkCount == 0 && size < 800)
         sizeOnDisk = 0;

@@ -346,7 +346,12 @@ public class Category : IEquatable<Category>, IComparable<Category>
 	/// <returns></returns>
 	public static bool MatchesWith(Category arg0, string arg1, StringComparison comparison)
 	{
-		// arg0 must not be null; blank text matches only an empty root.
+		// A null arg0 matches only null text; blank text matches only an empty root.
+		if (arg0 is null)
+		{
+			return arg1 is null;
+		}
+
 		if (StringUtil.IsNullOrWhiteSpace(arg1))
 		{
 			return arg0.IsEmpty;

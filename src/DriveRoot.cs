@@ -20,7 +20,7 @@ public sealed class DriveRoot : Category
 		set => m_IsReadOnly = value;
 	}
 
-	public override uint MaxFileNameLength => m_ClusterSize;
+	public override uint MaxFileNameLength => m_MaxFileNameLength;
 
 	public override uint ClusterSize => m_ClusterSize;
 
@@ -51,6 +51,8 @@ public sealed class DriveRoot : Category
 	/// </summary>
 	private readonly uint           m_ClusterSize;
 
+	private readonly uint           m_MaxFileNameLength;
+
 	/// <summary>
 	/// The base stores the name as given. The trailing backslash below is only added for the volume
 	/// queries.
@@ -69,21 +71,20 @@ public sealed class DriveRoot : Category
 			name += "\\"; // 查询磁盘卷标时，要求 盘符末尾必须增加 斜杆
 		}
 
-		if (FileAttributeHelper.GetVolumeInformation(name, lpVolumeNameBuffer, lpVolumeNameBuffer.Capacity, out _, out _,
+		if (FileAttributeHelper.GetVolumeInformation(name, lpVolumeNameBuffer, lpVolumeNameBuffer.Capacity, out _, out m_MaxFileNameLength,
 													 out var fs, lpVolumeSerialNumber, lpVolumeSerialNumber.Capacity))
 		{
-			m_VolumeName        = lpVolumeSerialNumber.ToString();
+			m_VolumeName        = lpVolumeNameBuffer.ToString();
 			m_FileSystemFeature = fs;
 		}
 
 		m_DriveType = FileAttributeHelper.GetDriveType(name);
 
 		var deviceDosPath = FileAttributeHelper.GetDeviceDosPath(name);
-		// When a device path exists, the stored value is that device name with "\Device\" and
-		// trailing backslashes removed. Otherwise it is the drive format.
+		// The drive format is stored, also when a device path exists.
 		if (StringUtil.IsNotNullOrWhiteSpace(deviceDosPath))
 		{
-			m_FileSystem = StringUtil.TrimEnd(deviceDosPath.Replace(@"\Device\", string.Empty), '\\');
+			m_FileSystem = FileAttributeHelper.GetDriveFormat(name);
 		}
 		else
 		{

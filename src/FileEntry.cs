@@ -236,7 +236,7 @@ public sealed class FileEntry : ChangeEntry
   public bool IsOpenable
   {
     get => Info.IsOpenable;
-    set => Info.IsOpened = value;
+    set => Info.IsOpenable = value;
   }
 
   public bool IsRegularFile => Info.IsRegularFile;
@@ -656,6 +656,7 @@ public sealed class FileEntry : ChangeEntry
     }
     catch (Exception)
     {
+      IsDirty = true;
     }
   }
 
@@ -716,8 +717,8 @@ public sealed class FileEntry : ChangeEntry
       return;
 
     IsIncluded     = (Attributes & IncludedFlag) != 0;
-    IsLinkResolved = (Attributes & LinkResolvedFlag) != 0;
     IsHashable     = (Attributes & HashableFlag) != 0;
+    IsLinkResolved = (Attributes & LinkResolvedFlag) != 0;
   }
 
   public void SetInfoFlags(int arg0)

@@ -15,6 +15,7 @@ public abstract class FileInfoRecord : IFileInfoLoader
 
   private int flags;
   private int blockCount = -1;
+  private bool? isOpenable;
 
   /// <summary>Creates the record that holds a file of this size: a capped one below 4 GB, otherwise a full one.</summary>
   public static FileInfoRecord Create(long size)
@@ -44,7 +45,12 @@ public abstract class FileInfoRecord : IFileInfoLoader
 
   public bool IsOpened { get; set; }
 
-  public bool IsOpenable => IsOpened || Attributes != (FileAttributes) int.MinValue;
+  /// <summary>Whether the file could be opened: as set, or else whether it was opened or its attributes were read.</summary>
+  public bool IsOpenable
+  {
+    get => isOpenable ?? (IsOpened || Attributes != (FileAttributes) int.MinValue);
+    set => isOpenable = value;
+  }
 
   public bool IsRegularFile => Attributes != (FileAttributes) int.MinValue && (Attributes & (FileAttributes.Directory | FileAttributes.Device | FileAttributes.ReparsePoint)) == 0;
 

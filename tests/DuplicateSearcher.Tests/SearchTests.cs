@@ -146,6 +146,45 @@ public class SearchTests
         }
     }
 
+    // What a found file's entry tells and keeps: its drive's longest file name (the volume's, not its
+    // cluster size); flags stored from one entry and applied to another (link-resolved with hashable);
+    // openable set apart from opened; its folder compared with a path through a null folder.
+    [Fact]
+    public void FoundEntriesTellTheirDriveAndKeepTheirState()
+    {
+        string dir = NewFolder();
+        try
+        {
+            byte[] data = Bytes(5000, 10);
+            Write(dir, "one", data);
+            Write(dir, "two", data);
+            StartTests.RunProgram(form =>
+            {
+                form.AddFolders(new[] { dir }, string.Empty, string.Empty);
+                var entries = WaitForSearch(form).Single().Cast<FileEntry>().ToList();
+                Assert.All(entries, e => Assert.Equal(255u, e.Category.MaxFileNameLength));
+
+                FileEntry one = entries[0], two = entries[1];
+                one.IsHashable = true;
+                one.IsLinkResolved = true;
+                two.IsHashable = false;
+                two.Flags = one.Flags;
+                Assert.True(two.IsHashable && two.IsLinkResolved);
+
+                two.IsOpenable = false;
+                Assert.False(two.IsOpenable);
+                Assert.True(two.IsOpened);
+
+                Category? none = null;
+                Assert.True(none != one.FilePath);
+            });
+        }
+        finally
+        {
+            Directory.Delete(dir, true);
+        }
+    }
+
     // ---- helpers ----
 
     private static List<EntryGroup> WaitForSearch(MainForm form)
