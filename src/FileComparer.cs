@@ -1265,13 +1265,13 @@ public sealed class FileComparer
                 return FileHash.Empty;
             }
             // A reused stream may have been read already, so it is rewound before hashing.
-            if (stream.Position > 0)
+            if (stream.CanSeek && stream.Position > 0)
             {
                 CoreExtensions.SeekTo(stream, 0L);
             }
             IoMeter meter = IoMeter.StartNew();
             FileHash value = FileHash.Create(hash.HashStream(stream));
-            _scanStatistics.BytesHashed.Add(stream.Length);
+            _scanStatistics.BytesHashed.Add(stream.CanSeek ? stream.Length : fileContext.Size);
             _scanStatistics.OpenTimer.Add(meter.ElapsedTicks);
             return value;
         }

@@ -69,7 +69,7 @@ public readonly struct FileHash : IEquatable<FileHash>
 	private static bool BytesEqual(byte[] arg0, byte[] arg1)
 	{
 		if (arg0 == arg1) return true;
-		if (arg0.Length != arg1.Length || arg0.Length < 1 || arg0[0] != arg1[0]) return false;
+		if (arg0 == null || arg1 == null || arg0.Length != arg1.Length || arg0.Length < 1 || arg0[0] != arg1[0]) return false;
 
 		return HashComparers.AreEqualByLength(arg0, arg1, arg0.Length);
 	}

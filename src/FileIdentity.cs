@@ -46,7 +46,7 @@ return !left.Equals(right);
 }
 public override int GetHashCode()
 {
-return FileIndex.GetHashCode()^VolumeName.GetHashCode();
+return FileIndex.GetHashCode()^(VolumeName?.GetHashCode()??0);
 }
 public override string ToString()
 {
