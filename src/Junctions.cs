@@ -68,9 +68,9 @@ string pathText=NativePath.ToText(path);
 // with the prefix string, that prefix is stripped and the remainder becomes the result.
 if(path.Length==3&&pathText[1]==':')
 {
-driveMappings??=FileAttributeHelper.GetDosDeviceMappings();
+var mappings=driveMappings??=FileAttributeHelper.GetDosDeviceMappings();
 text=NativePath.ToText(path);
-foreach(var mapping in driveMappings)
+foreach(var mapping in mappings)
 {
 if(pathText.StartsWith(mapping.Item1,StringComparison.OrdinalIgnoreCase)&&mapping.Item2.StartsWith(StringTable.GetString(998),StringComparison.Ordinal))
 {

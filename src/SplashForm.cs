@@ -18,9 +18,10 @@ public static class FileStreamTracker
         }
         int active = Interlocked.Increment(ref activeBuffered);
         int observed = maxActiveBuffered;
-        if (active > observed)
+        while (active > observed)
         {
-            Interlocked.CompareExchange(ref maxActiveBuffered, active, observed);
+            int seen = Interlocked.CompareExchange(ref maxActiveBuffered, active, observed);
+            observed = seen == observed ? active : seen;
         }
         return active;
     }
@@ -250,9 +251,10 @@ public sealed class DebouncedWatcher : IDisposable
     {
         try
         {
+            // Reset before the check, so an event queued after the check is still signalled.
+            Resetter?.Reset();
             if (!SavingChangesEvents.Any())
             {
-                Resetter?.Reset();
                 Resetter?.WaitOne(5 * 1000, false);
             }
         }
@@ -321,7 +323,7 @@ public sealed class DebouncedWatcher : IDisposable
             string fullpath = e.FullPath[..^StringUtil.GetFileName(e.Name).Length];
             if (fullpath.Length == 0 || StringUtil.LastChar(fullpath) == Path.DirectorySeparatorChar)
             {
-                return fullpath + e.Name;
+                return fullpath + e.OldName;
             }
             return fullpath + Path.DirectorySeparatorChar + e.OldName;
         }

@@ -74,6 +74,8 @@ public static class StreamCloser
     {
       worker = null;
       running = false;
+      // A stream queued while this worker was finishing gets a worker of its own.
+      StartWorker();
     }
   }
 
