@@ -35,8 +35,7 @@ public static class DictionaryExtensions
             return default!;
         }
 
-        dictionary.TryGetValue(key, out var localGetStruct);
-        return localGetStruct;
+        return dictionary.TryGetValue(key, out var localGetStruct) ? localGetStruct : null;
     }
 
     public static TValue GetConcurrentValueOrNull<TKey, TValue>(this ConcurrentDictionary<TKey, TValue> dictionary,

@@ -16,5 +16,5 @@ public static class FaultLoggingTasks
                 catch (Exception ex) { ErrorLogger.Log(ex, StringTable.Get(1829)); }
             }
         }
-    }, CancellationToken.None, TaskContinuationOptions.OnlyOnFaulted, SynchronizationContext.Current != null ? TaskScheduler.FromCurrentSynchronizationContext() : TaskScheduler.Default);
+    }, CancellationToken.None, TaskContinuationOptions.None, SynchronizationContext.Current != null ? TaskScheduler.FromCurrentSynchronizationContext() : TaskScheduler.Default);
 }

@@ -34,6 +34,7 @@ internal sealed class MessageTranslator : Form, ILocalizable
         MainForm.ApplyMainStyle(this);
         
         m_textbox.Text = profileName;
+        m_okBtn.Enabled = verifyInput();
         if (Localizer.CustomTranslations != null)
             ApplyTranslations(Localizer.CustomTranslations);
 
@@ -111,6 +112,7 @@ internal sealed class MessageTranslator : Form, ILocalizable
     private void m_textbox_Validating(object sender, CancelEventArgs e)
     {
         // Blank input shows no error mark, and OK keeps the state that TextChanged last gave it.
+        m_errorProvider.SetError(m_textbox, string.Empty);
         if (string.IsNullOrWhiteSpace(m_textbox.Text.Trim()))
             return;
 

@@ -170,7 +170,7 @@ public static class OptionalTextExtensions
 
     public static long ToLongOrFallback(this OptionalText text, long fallback)
     {
-        int? parsed = text.ToNullableInt();
+        long? parsed = text.ToNullableLong();
         long result;
         if (parsed == null)
         {

@@ -10,7 +10,7 @@ public static  class TextUtilities
         string title = text;
         if (title.IndexOfAny(separators) >= 0)
         {
-            title = text.Split(separators, StringSplitOptions.RemoveEmptyEntries)[0];
+            title = text.Split(separators, StringSplitOptions.RemoveEmptyEntries) is { Length: > 0 } parts ? parts[0] : string.Empty;
         }
         return title.Trim();
     }

@@ -50,6 +50,7 @@ public sealed class ThreadBuffer
       lock (SyncRoot)
       {
          BlockMessageFormat = arg0;
+         BlockMessageExpression = null;
          if (BlockMessageParameter.Length < 4)
             BlockMessageParameter = BlockMessageStorage;
          BlockMessageParameter[3] = arg4;

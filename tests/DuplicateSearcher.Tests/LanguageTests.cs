@@ -166,6 +166,23 @@ public class LanguageTests
         });
     }
 
+    // The name prompt, as the language texts are gathered from it, opens with an empty name and OK off;
+    // a valid name turns OK on.
+    [Fact]
+    public void NamePromptOffersOkOnlyForAName()
+    {
+        StartTests.RunProgram(form =>
+        {
+            using (var prompt = new MessageTranslator("", ""))
+            {
+                var ok = Control<Button>(prompt, b => b.DialogResult == DialogResult.OK);
+                Assert.False(ok.Enabled);
+                Control<TextBox>(prompt, null).Text = "Profile 1";
+                Assert.True(ok.Enabled);
+            }
+        });
+    }
+
     private static T Control<T>(Control parent, Func<T, bool>? match) where T : Control =>
         Flatten(parent).OfType<T>().First(c => match == null || match(c));
 

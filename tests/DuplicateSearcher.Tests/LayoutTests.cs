@@ -57,7 +57,8 @@ public class LayoutTests
         }
     }
 
-    // A fault in background work reaches the user in the message pane below the grid, which opens.
+    // A fault in background work reaches the user in the message pane below the grid, which opens;
+    // work that ends well leaves a task that ends well.
     [Fact]
     public void FaultInBackgroundWorkIsShownInTheMessagePane()
     {
@@ -76,6 +77,10 @@ public class LayoutTests
 
             Assert.Contains("layout-disk-gone", pane.Text);
             Assert.False(split.Panel2Collapsed);
+
+            var done = Task.Run(() => FaultLoggingTasks.RunWithFaultLogging(() => { }));
+            Pump(() => done.IsCompleted);
+            Assert.Equal(TaskStatus.RanToCompletion, done.Status);
         });
     }
 

@@ -53,6 +53,23 @@ public class StartTests
         Assert.Equal(0, rc);
     }
 
+    // The shared helpers on plain input: a missing key is no value, a byte count past the int range
+    // is read whole, a name of brackets alone has no first word, and the scan's progress line shows
+    // the comparison set after the folder walk's text.
+    [Fact]
+    public void SharedHelpersGiveTheRightResult()
+    {
+        Assert.Null(new System.Collections.Generic.Dictionary<string, int> { { "a", 1 } }.GetStructOrNull("b"));
+        Assert.Equal(5000000000L, OptionalText.FromText("5000000000").ToLongOrFallback(-1));
+        Assert.Equal(string.Empty, TextUtilities.FirstToken("[ ]"));
+        Assert.Equal("Deutsch", TextUtilities.FirstToken("Deutsch (de)"));
+
+        var progress = new Logger();
+        progress.AddMessageFactory(() => "walking");
+        progress.AddFormatted("comparing {0}", "a.bin");
+        Assert.Contains("comparing a.bin", progress.BuildMessage());
+    }
+
     internal static System.Collections.Generic.IEnumerable<Control> Flatten(Control c) =>
         new[] { c }.Concat(c.Controls.Cast<Control>().SelectMany(Flatten));
 
