@@ -249,7 +249,7 @@ public static class Bootstrapper
             return argument;
         }
 
-        return "\"" + argument + "\"";
+        return "\"" + argument + new string('\\', argument.Length - argument.TrimEnd('\\').Length) + "\"";
     }
 
     //***************************************************************************
@@ -371,7 +371,7 @@ public static class Bootstrapper
             if (exception is FileNotFoundException)
             {
                 sb.AppendLine($"\nInstalledDirectory\n");
-                string[] files = Directory.GetFiles(NativePath.ToPathString(AppMode.DataFolder), "*");
+                string[] files = Directory.GetFiles(NativePath.ToPathString(AppLocations.ProgramFolder), "*");
 
                 for (int i = 0; i < files.Length; i++)
                 {
@@ -471,7 +471,9 @@ public static class Bootstrapper
 
         try
         {
-            osCaption = StringUtil.ToStringOrEmpty(new ManagementObjectSearcher("SELECT Caption FROM Win32_OperatingSystem").Get().Cast<ManagementObject>().Select(static mo => mo.GetPropertyValue("Caption")).FirstOrDefault());
+            using var searcher = new ManagementObjectSearcher("SELECT Caption FROM Win32_OperatingSystem");
+            using var results = searcher.Get();
+            osCaption = StringUtil.ToStringOrEmpty(results.Cast<ManagementObject>().Select(static mo => mo.GetPropertyValue("Caption")).FirstOrDefault());
             return osCaption;
         }
         catch

@@ -33,7 +33,7 @@ public static class ListExtensions
 	{
 		for (int i = 0; i < ilis.Count; i++)
 		{
-			if (ReferenceEquals(ilis[i], ysrc))
+			if (EqualityComparer<T>.Default.Equals(ilis[i], ysrc))
 			{
 				ilis[i] = ydst;
 				return;

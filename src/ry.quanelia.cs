@@ -344,7 +344,9 @@ internal static class Localizer
 						var entry = za.GetEntry(translationFile);
 						if (entry == null)
 							return null;
-						var inside = new StreamReader(entry.Open()).ReadToEnd();
+						string inside;
+						using (var reader = new StreamReader(entry.Open()))
+							inside = reader.ReadToEnd();
 						// Cache the xml file
 						try
 						{
