@@ -1259,7 +1259,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
             {
                 return;
             }
-            this.AppSettings.DeleteChecked();
+            this.AppSettings.hua(this.visibleEntries.Where((ChangeEntry i) => i.IsMarked && i.IsChecked).ToList(), false, AppMode.Current.nuv);
         };
         this.separatorFour.Name = "";
         this.separatorFour.Size = new Size(415, 6);
@@ -3754,7 +3754,6 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         this.shortcutMenu.Name = StringTable.Get(855);
         this.shortcutMenu.Size = new Size(158, 92);
 
-        this.shortcutMenu.Click += this.OnOpenClicked;
         this.shortcutOpenItem.Name = StringTable.Get(856);
 
         this.shortcutOpenItem.Size = new Size(157, 22);

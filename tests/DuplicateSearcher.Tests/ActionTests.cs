@@ -61,6 +61,27 @@ public class ActionTests
         });
     }
 
+    // Delete marked (context menu) deletes the files that are marked and checked, as its question
+    // counts them; a checked file that is not marked stays.
+    [Fact]
+    public void DeleteMarkedLeavesCheckedFilesThatAreNotMarked()
+    {
+        WithResults((form, files) =>
+        {
+            Check(form, files[1]);
+            Check(form, files[4]);
+            Model(form).MarkWhere(e => e == Entry(form, files[1]));
+            var boxes = Answer(DialogResult.Yes);
+            Item(form, "deleteMarkedItem").PerformClick();
+
+            Assert.Single(boxes);
+            Assert.False(File.Exists(files[1]));
+            Assert.True(File.Exists(files[4]));
+            Pump(() => RowOf(form, files[1]) < 0);
+            Assert.True(RowOf(form, files[4]) >= 0);
+        });
+    }
+
     // Cancel on the question for a group whose files are all checked, and No on the list of files,
     // delete nothing.
     [Fact]
@@ -126,6 +147,14 @@ public class ActionTests
             Assert.False(File.Exists(files[2]));
             Assert.Equal(row, RowOf(form, renamed));
             Assert.Equal("renamed.txt", grid[Get<DataGridViewColumn>(form, "ColumnTwo").Index, row].FormattedValue);
+
+            // From the (editable) extension cell the rename item still edits the name.
+            grid.CurrentCell = grid[Get<DataGridViewColumn>(form, "ColumnThree").Index, row];
+            Item(form, "renameItem").PerformClick();
+            Assert.Equal("renamed.txt", grid.EditingControl!.Text);
+            grid.EditingControl.Text = "again.txt";
+            grid.EndEdit();
+            Assert.True(File.Exists(Path.Combine(Path.GetDirectoryName(files[2])!, "again.txt")));
         });
     }
 

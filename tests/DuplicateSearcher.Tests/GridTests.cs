@@ -172,6 +172,24 @@ public class GridTests
         });
     }
 
+    // With the filter row shown, a left click on its editor icon (row 0, first column) opens the
+    // icon's menu.
+    [Fact]
+    public void FilterRowIconClickOpensItsMenu()
+    {
+        RunWithResults((form, grid, dir) =>
+        {
+            Get<ToolStripButton>(form, "filterButton").PerformClick();
+            var icon = Get<PictureBox>(form, "editorIcon");
+            var cell = grid.GetCellDisplayRectangle(0, 0, false);
+            Cursor.Position = grid.PointToScreen(new System.Drawing.Point(cell.X + icon.Left + icon.Width / 2, cell.Y + icon.Top + icon.Height / 2));
+            Invoke(typeof(DataGridView), grid, "OnCellMouseClick", new DataGridViewCellMouseEventArgs(0, 0, 5, 5, new MouseEventArgs(MouseButtons.Left, 1, 0, 0, 0)));
+            var menu = Get<ContextMenuStrip>(form, "editorMenu");
+            Assert.True(menu.Visible);
+            menu.Close();
+        });
+    }
+
     // The toolbar's title button opens its tool window; closed by the user, it opens again on the
     // next click.
     [Fact]
