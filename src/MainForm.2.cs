@@ -770,7 +770,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
                 }
 
                 string pathText = GetPathName(entry.PathId);
-                if (pathText.Length > columnWidths[ColumnSix.Index])
+                if (pathText.Length >= columnWidths[ColumnSix.Index])
                 {
                     int pathWidth = TextRenderer.MeasureText(pathText, ColumnSix.DefaultCellStyle.Font ?? dataGrid.DefaultCellStyle.Font).Width + ColumnSix.DefaultCellStyle.Padding.Horizontal;
                     this.columnOrder[ColumnSix.Index] = Math.Max(this.columnOrder[ColumnSix.Index], pathWidth);
@@ -958,7 +958,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
 
         SetItemFlag(item, flagged);
         // Walks the item rows after the group's header until the next non-item row and repaints
-        // the flag cell of each flagged one.
+        // the flag cell of each flagged one and of the row just changed.
         for (int i = FindGroupRowIndex(rowIndex) + 1, loopTo = dataGrid.RowCount - 1; i <= loopTo; i++)
         {
             var other = GetEntry(i);
@@ -967,7 +967,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
                 break;
             }
 
-            if (other.IsFlagged)
+            if (other.IsFlagged || i == rowIndex)
             {
                 dataGrid.InvalidateCell(ColumnOne.Index, i);
             }

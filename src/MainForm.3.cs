@@ -679,7 +679,7 @@ internal sealed partial class MainForm : System.Windows.Forms.Form, ILocalizable
                     )
                 );
 
-            LabelTranslator dialog = new LabelTranslator(listValues);
+            using LabelTranslator dialog = new LabelTranslator(listValues);
             System.Windows.Forms.DialogResult dialogResult = dialog.ShowDialog();
             if (dialogResult != System.Windows.Forms.DialogResult.OK)
             {

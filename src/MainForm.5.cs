@@ -101,8 +101,9 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
     }
 
     private void ShowGroupHint(int duration) {
-        // A new ToolTip is created on every call. Adding it to components ties its disposal to the
-        // form's container.
+        // A new ToolTip is created on every call and the previous one is disposed. Adding it to
+        // components ties its disposal to the form's container.
+        _toolTip?.Dispose();
         _toolTip = new ToolTip(components) { IsBalloon = false };
         StringBuilder text = new StringBuilder();
         string secondary = ItemDataBaseCache.ToString();

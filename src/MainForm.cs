@@ -20,9 +20,14 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
     {
         // The lookup maps are emptied before any icon is disposed, so lookups stop handing out
         // icons that the loop below is about to dispose. Each value in jjo is an instance held in
-        // jjq, so those values are disposed through jjq.
+        // jjq, so those values are disposed through jjq. The icons in jjr are IconFactory's cached
+        // instances, so jjr is only emptied.
         jjo.Clear();
         jjp.Clear();
+        lock (CoreExtensions.GetSyncRoot(jjr))
+        {
+            jjr.Clear();
+        }
         lock (CoreExtensions.GetSyncRoot(jjq))
         {
             foreach (var couple in jjq)
@@ -715,9 +720,10 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         lock (CoreExtensions.GetSyncRoot(jjq))
         {
             // When identical bytes are already cached, the earlier instance wins and is returned,
-            // and the icon passed in is not stored.
+            // and the icon passed in is disposed.
             if (jjq.TryGetValue(hash, out var value))
             {
+                icon.Dispose();
                 return value;
             }
 

@@ -61,7 +61,7 @@ internal sealed partial class MainForm
 
 		var font = e.CellStyle.Font ?? dataGrid.Font;
 		var foreColor = Color.Black;
-		var boldFont = new Font(font.FontFamily, 8f, FontStyle.Bold);
+		using var boldFont = new Font(font.FontFamily, 8f, FontStyle.Bold);
 
 		text = " " + text + " ";
 		var size = TextRenderer.MeasureText(deviceContext, text, boldFont, layoutRect.Size, textFlags);

@@ -1032,6 +1032,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
                     {
                         if (fileIcon.Icon != null)
                         {
+                            this.openItem.Image?.Dispose();
                             this.openItem.Image = fileIcon.Icon.ToBitmap();
                         }
                     }
@@ -1045,6 +1046,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
                     Icon folderIcon = IconFactory.GetIcon(StringUtil.ToSafeString(entry?.ParentDirectory), false);
                     if (folderIcon != null)
                     {
+                        this.openFolderItem.Image?.Dispose();
                         this.openFolderItem.Image = folderIcon.ToBitmap();
                     }
                 }
@@ -3447,7 +3449,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
 
         this.shortcutsItem.Click += delegate (object arg0, EventArgs arg1)
         {
-            FormTranslator dialog = new FormTranslator(this.GetShortcutDefinitions());
+            using FormTranslator dialog = new FormTranslator(this.GetShortcutDefinitions());
             if (dialog.ShowDialog() == DialogResult.OK)
             {
                 this.ApplyShortcuts(dialog.Bindings);
@@ -3591,7 +3593,10 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         this.updateDialogItem.ToolTipText = StringTable.Get(467);
         this.updateDialogItem.Click += delegate (object arg0, EventArgs arg1)
         {
-            new UpdateDialog().ShowDialog();
+            using (UpdateDialog dialog = new UpdateDialog())
+            {
+                dialog.ShowDialog();
+            }
         };
         this.debugMenu.DropDownItems.AddRange(new ToolStripItem[]
         {
