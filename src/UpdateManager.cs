@@ -283,7 +283,7 @@ public sealed class UpdateManager
             if (!info.Exists)
                 return file.IsExcluded;
             if (file.FileSize >= 0L && file.FileSize != info.Length)
-                return true;
+                return false;
             string hash = ComputeFileHash(NativePath.GetPath(path));
             if (StringUtil.IsNullOrEmpty(hash))
                 return false;
@@ -690,7 +690,11 @@ public sealed class UpdateManager
                 DownloadResult result = await SendRequestAsync(url, null);
                 byte[] data = result.Data;
                 if (data != null && data.Length > 0)
+                {
                     SaveDownloadedUpdate(result.Data, result.FileName, endAction);
+                    return;
+                }
+                ErrorLogger.LogError("No data by downloading of the new version");
             }
             catch (WebException)
             {
@@ -699,13 +703,17 @@ public sealed class UpdateManager
             {
                 ErrorLogger.LogError("Error " + ex.Message + " by downloading of the new version");
             }
+            endAction?.Invoke(false);
         });
     }
 
     private void SaveDownloadedUpdate(byte[] data, string fileName, Action<bool> endAction)
     {
         if (data == null || StringUtil.IsNullOrEmpty(fileName))
+        {
+            endAction?.Invoke(false);
             return;
+        }
         NativePath folder = NativePath.GetTempFolder().Combine(StringTable.Get(1454));
         bool success = false;
         try

@@ -177,6 +177,49 @@ public class UpdateTests
         }
     }
 
+    // A manifest file whose local copy has another size is fetched again and replaces that copy; the record keeps
+    // a time given with milliseconds.
+    [Fact]
+    public async Task ManifestFileReplacesALocalCopyOfAnotherSize()
+    {
+        byte[] data = Encoding.UTF8.GetBytes("new content");
+        string folder = Path.Combine(Path.GetTempPath(), "update-local-" + Guid.NewGuid().ToString("N"));
+        Directory.CreateDirectory(folder);
+        File.WriteAllText(Path.Combine(folder, "stale.txt"), "old");
+        using (var site = new StandIn(NextVersion()))
+        {
+            site.AddFile("stale.txt", "new content");
+            var record = PackageRecord.FromXml(new XElement("file", new XAttribute("p", "stale.txt"), new XAttribute("size", data.Length), new XAttribute("seen", data.Length),
+                new XAttribute("date", BitConverter.ToString(SHA1.Create().ComputeHash(data)).Replace("-", string.Empty)), new XAttribute("mt", "2026-12-18 14:03:09.250")))!;
+            Assert.Equal(new DateTime(2026, 12, 18, 14, 3, 9, 250), record.Timestamp);
+            var save = typeof(UpdateManager).GetMethod("DownloadAndSaveUpdateFileAsync", BindingFlags.Instance | BindingFlags.NonPublic)!;
+            await (Task<string>)save.Invoke(new UpdateManager(), new object[] { record, NativePath.FromString(folder) })!;
+            Assert.Equal("new content", File.ReadAllText(Path.Combine(folder, "stale.txt")));
+        }
+
+        Directory.Delete(folder, true);
+    }
+
+    // J20: when the new version cannot be downloaded (the server has no package), the caller is told so and stops
+    // waiting.
+    [Fact]
+    public void FailedSelfUpdateDownloadEndsTheWait()
+    {
+        bool? result = null;
+        using (new StandIn(NextVersion()))
+        using (var done = new ManualResetEventSlim())
+        {
+            new UpdateManager().DownloadSelfUpdate(ok =>
+            {
+                result = ok;
+                done.Set();
+            });
+            Assert.True(done.Wait(TimeSpan.FromSeconds(20)), "the download's end was never reported");
+        }
+
+        Assert.False(result);
+    }
+
     // The update-server stand-in (stubs/UpdateServer) on a folder of its own; the program's settings point at it.
     private sealed class StandIn : IDisposable
     {
