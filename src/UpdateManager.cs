@@ -817,12 +817,12 @@ public sealed class UpdateManager
         }
     }
 
-    public static void CleanupUpdateFolders()
+    public static void CleanupUpdateFolders(bool keepDownloads = false)
     {
         NativePath tempFolder = NativePath.GetTempFolder().Combine(StringTable.Get(1454));
         try
         {
-            if (Directory.Exists(NativePath.GetPath(tempFolder)))
+            if (!keepDownloads && Directory.Exists(NativePath.GetPath(tempFolder)))
                 Directory.Delete(NativePath.GetPath(tempFolder), true);
         }
         catch (Exception)
@@ -973,7 +973,6 @@ public sealed class UpdateManager
         try
         {
             string programFolder = NativePath.GetPath(AppLocations.ProgramFolder);
-            // The package is opened before the backup, whose cleanup deletes the folder the download is in.
             using (ZipPackage package = new ZipPackage(file))
             {
                 if (BackupInstallFolder())
@@ -993,7 +992,7 @@ public sealed class UpdateManager
                             Directory.CreateDirectory(NativePath.GetParent(target, false));
                             using (FileStream destination = File.Create(target))
                                 source.CopyTo(destination);
-                            File.SetLastAccessTimeUtc(target, entry.LastWriteTime.UtcDateTime);
+                            File.SetLastWriteTimeUtc(target, entry.LastWriteTime.UtcDateTime);
                         }
                     }
                     success = true;
@@ -1036,7 +1035,8 @@ public sealed class UpdateManager
         {
             NativePath programFolder = AppLocations.ProgramFolder;
             NativePath backupFolder = programFolder.Combine(StringTable.Get(1475));
-            CleanupUpdateFolders();
+            // The downloaded package being installed stays; ExtractZipPackage deletes its folder once it is unpacked.
+            CleanupUpdateFolders(true);
             if (!Directory.Exists(NativePath.GetPath(backupFolder)) || Directory.GetFileSystemEntries(NativePath.GetPath(backupFolder)).Length == 0)
             {
                 Directory.CreateDirectory(NativePath.GetPath(backupFolder));
