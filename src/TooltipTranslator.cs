@@ -95,7 +95,7 @@ internal sealed class TooltipTranslator : Form, ILocalizable
         // Removes only trailing '*' and '.', so "2.1.0*" becomes "2.1.0". This form is compared
         // with and stored in SkippedVersion.
         var channelversion = version.TrimEnd(new char[]{'*', '.'});
-        var frm = new TooltipTranslator(false);
+        using var frm = new TooltipTranslator(false);
         frm.m_typeLabel.Text = channel;
         // Must be set before Checked is touched below. Setting Checked raises CheckedChanged,
         // which writes m_version into the settings.

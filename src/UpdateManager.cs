@@ -1576,7 +1576,7 @@ public sealed class UpdateManager
         }
         try
         {
-            Process process = Process.Start(new ProcessStartInfo(StringTable.Get(1518), StringTable.Get(1519))
+            using Process process = Process.Start(new ProcessStartInfo(StringTable.Get(1518), StringTable.Get(1519))
             {
                 RedirectStandardOutput = true,
                 UseShellExecute = false,
