@@ -283,7 +283,7 @@ public sealed class UpdateManager
             if (!info.Exists)
                 return file.IsExcluded;
             if (file.FileSize >= 0L && file.FileSize != info.Length)
-                return true;
+                return false;
             string hash = ComputeFileHash(NativePath.GetPath(path));
             if (StringUtil.IsNullOrEmpty(hash))
                 return false;
@@ -690,7 +690,11 @@ public sealed class UpdateManager
                 DownloadResult result = await SendRequestAsync(url, null);
                 byte[] data = result.Data;
                 if (data != null && data.Length > 0)
+                {
                     SaveDownloadedUpdate(result.Data, result.FileName, endAction);
+                    return;
+                }
+                ErrorLogger.LogError("No data by downloading of the new version");
             }
             catch (WebException)
             {
@@ -699,13 +703,17 @@ public sealed class UpdateManager
             {
                 ErrorLogger.LogError("Error " + ex.Message + " by downloading of the new version");
             }
+            endAction?.Invoke(false);
         });
     }
 
     private void SaveDownloadedUpdate(byte[] data, string fileName, Action<bool> endAction)
     {
         if (data == null || StringUtil.IsNullOrEmpty(fileName))
+        {
+            endAction?.Invoke(false);
             return;
+        }
         NativePath folder = NativePath.GetTempFolder().Combine(StringTable.Get(1454));
         bool success = false;
         try
@@ -809,12 +817,12 @@ public sealed class UpdateManager
         }
     }
 
-    public static void CleanupUpdateFolders()
+    public static void CleanupUpdateFolders(bool keepDownloads = false)
     {
         NativePath tempFolder = NativePath.GetTempFolder().Combine(StringTable.Get(1454));
         try
         {
-            if (Directory.Exists(NativePath.GetPath(tempFolder)))
+            if (!keepDownloads && Directory.Exists(NativePath.GetPath(tempFolder)))
                 Directory.Delete(NativePath.GetPath(tempFolder), true);
         }
         catch (Exception)
@@ -965,7 +973,6 @@ public sealed class UpdateManager
         try
         {
             string programFolder = NativePath.GetPath(AppLocations.ProgramFolder);
-            // The package is opened before the backup, whose cleanup deletes the folder the download is in.
             using (ZipPackage package = new ZipPackage(file))
             {
                 if (BackupInstallFolder())
@@ -985,7 +992,7 @@ public sealed class UpdateManager
                             Directory.CreateDirectory(NativePath.GetParent(target, false));
                             using (FileStream destination = File.Create(target))
                                 source.CopyTo(destination);
-                            File.SetLastAccessTimeUtc(target, entry.LastWriteTime.UtcDateTime);
+                            File.SetLastWriteTimeUtc(target, entry.LastWriteTime.UtcDateTime);
                         }
                     }
                     success = true;
@@ -1028,7 +1035,8 @@ public sealed class UpdateManager
         {
             NativePath programFolder = AppLocations.ProgramFolder;
             NativePath backupFolder = programFolder.Combine(StringTable.Get(1475));
-            CleanupUpdateFolders();
+            // The downloaded package being installed stays; ExtractZipPackage deletes its folder once it is unpacked.
+            CleanupUpdateFolders(true);
             if (!Directory.Exists(NativePath.GetPath(backupFolder)) || Directory.GetFileSystemEntries(NativePath.GetPath(backupFolder)).Length == 0)
             {
                 Directory.CreateDirectory(NativePath.GetPath(backupFolder));
@@ -1568,7 +1576,7 @@ public sealed class UpdateManager
         }
         try
         {
-            Process process = Process.Start(new ProcessStartInfo(StringTable.Get(1518), StringTable.Get(1519))
+            using Process process = Process.Start(new ProcessStartInfo(StringTable.Get(1518), StringTable.Get(1519))
             {
                 RedirectStandardOutput = true,
                 UseShellExecute = false,
