@@ -75,7 +75,7 @@ internal static class Localizer
 		{
 			NativePath applicationFolder = AppLocations.ProgramFolder;
 			var candidates = new NativePath[] { NativePath.FromString(AppLocations.FindExecutable(TranslationsFolder, false)), applicationFolder, AppMode.DataFolder.Combine(TranslationsFolder), AppMode.DataFolder };
-			var xmlFiles = new List<string>();
+			var languageNames = new List<string>();
 
 			IoMeter context = IoMeter.StartNew();
 			foreach (var directory in candidates)
@@ -87,7 +87,7 @@ internal static class Localizer
 					{
 						try
 						{
-							namedictionary[scanFile] = File.GetLastWriteTime(scanFile);
+							translationFileDates[scanFile] = File.GetLastWriteTime(scanFile);
 						}
 						catch (Exception ex)
 						{
@@ -97,7 +97,7 @@ internal static class Localizer
 					var translationNames = scanFiles
 						.Select(x => StringUtil.Normalize(Path.GetFileNameWithoutExtension(x)))
 						.Where(k => !k.StartsWith("_", StringComparison.Ordinal));
-					xmlFiles.AddRange(translationNames);
+					languageNames.AddRange(translationNames);
 
 					var zipFile = directory.Combine(TranslationsArchive);
 					if (File.Exists(NativePath.GetPath(zipFile)))
@@ -108,18 +108,18 @@ internal static class Localizer
 							var entries = zipArchive.Entries.Where(k => k.Name.EndsWith(StringTable.Get(2253), StringComparison.OrdinalIgnoreCase)).ToList();
 							foreach (var entry in entries)
 							{
-								namedictionary[NativePath.GetPath(zipFile.Combine(entry.Name))] = entry.LastWriteTime.DateTime;
+								translationFileDates[NativePath.GetPath(zipFile.Combine(entry.Name))] = entry.LastWriteTime.DateTime;
 							}
 							var zippedNames = entries.Select(k => StringUtil.Normalize(Path.GetFileNameWithoutExtension(k.Name)));
-							xmlFiles.AddRange(zippedNames);
+							languageNames.AddRange(zippedNames);
 						}
 					}
 				}
 			}
 
 			context.Stop();
-			RemoveOldNameDictionary();
-			return xmlFiles.Distinct(StringComparer.OrdinalIgnoreCase);
+			RemoveOldTranslationFiles();
+			return languageNames.Distinct(StringComparer.OrdinalIgnoreCase);
 		}
 		catch (Exception ex)
 		{
@@ -128,7 +128,7 @@ internal static class Localizer
 		return Enumerable.Empty<string>();
 	}
 
-	private static void RemoveOldNameDictionary()
+	private static void RemoveOldTranslationFiles()
 	{
 		try
 		{
@@ -149,17 +149,17 @@ internal static class Localizer
 			}
 
 			// Remove old entries from the Dictionary of files
-			var directoryFiles = namedictionary.Keys
+			var directoryFiles = translationFileDates.Keys
 				.Where(k => k.StartsWith(NativePath.GetPath(AppMode.DataFolder), StringComparison.OrdinalIgnoreCase))
 				.Where(k => k.IndexOf(StringTable.Get(2273), StringComparison.OrdinalIgnoreCase) < 0).ToList();
-			var filesGroup = namedictionary.Keys.ToLookup(k => Path.GetFileName(k), k => new DatedEntry<string, DateTime>(k, namedictionary[k]));
+			var filesGroup = translationFileDates.Keys.ToLookup(k => Path.GetFileName(k), k => new DatedEntry<string, DateTime>(k, translationFileDates[k]));
 			foreach (var file in directoryFiles)
 			{
 				var baseName = Path.GetFileName(file);
-				var fileDate = namedictionary[file];
+				var fileDate = translationFileDates[file];
 				if (filesGroup[baseName].OrderByDescending(k => k.Date).First().Date > fileDate.AddYears(1) && FileCleaner.DeleteFile(file))
 				{
-					namedictionary.Remove(file);
+					translationFileDates.Remove(file);
 				}
 			}
 		}
@@ -246,20 +246,20 @@ internal static class Localizer
 	/// <summary>
 	/// Reads all key=value translation records from a translation text.
 	/// </summary>
-	/// <param name="tsvFile">The translation text.</param>
+	/// <param name="fileText">The translation text.</param>
 	/// <returns>A dictionary of key/value where key is the translation key and value the translated text.</returns>
-	public static Dictionary<string, string> ParseKeyValues(string tsvFile)
+	public static Dictionary<string, string> ParseKeyValues(string fileText)
 	{
-		if (tsvFile == null)
+		if (fileText == null)
 		{
-			tsvFile = string.Empty;
+			fileText = string.Empty;
 		}
 		char[] trimChars = { '*', ' ', '+', '-' };
 		var translations = new Dictionary<string, string>(Translations.Count, StringComparer.OrdinalIgnoreCase);
 
 		try
 		{
-			var allLines = tsvFile.Split(new[] { StringTable.Get(1459), "\r", "\n" }, StringSplitOptions.RemoveEmptyEntries);
+			var allLines = fileText.Split(new[] { StringTable.Get(1459), "\r", "\n" }, StringSplitOptions.RemoveEmptyEntries);
 			var charSeparator = StringTable.Get(1843).Split(',', StringSplitOptions.RemoveEmptyEntries);
 			foreach (var line in allLines.Select(by => by.Trim()))
 			{
@@ -319,8 +319,8 @@ internal static class Localizer
 	// Finds the newest file registered for the given name and returns its text.
 	private static string ReadTranslationText(string name, out string sourceFile)
 	{
-		var found = namedictionary.Keys
-			.ToLookup(GetKeyFileName, id => (id, namedictionary[id]))[GetKeyFileName(name)]
+		var found = translationFileDates.Keys
+			.ToLookup(GetKeyFileName, id => (id, translationFileDates[id]))[GetKeyFileName(name)]
 			.OrderByDescending(k => k.Item2)
 			.FirstOrDefault();
 		if (found.Item1 == null && found.Item2 == default(DateTime))
@@ -529,7 +529,7 @@ internal static class Localizer
 
 	public static readonly string TranslationsArchive = StringTable.Get(1849);
 
-	private static readonly Dictionary<string, DateTime> namedictionary = new Dictionary<string, DateTime>();
+	private static readonly Dictionary<string, DateTime> translationFileDates = new Dictionary<string, DateTime>();
 	private static readonly List<FileInfo> temp = new List<FileInfo>();
 
 	public static string RequestedLanguage = StringTable.Get(1850);
