@@ -328,7 +328,7 @@ internal class Labels
     {
     }
 
-    internal static void atg(TranslationContext context)
+    internal static void ExportTexts(TranslationContext context)
     {
         foreach (FieldInfo field in typeof(Labels).GetFields(BindingFlags.Public | BindingFlags.Static))
         {
@@ -336,7 +336,7 @@ internal class Labels
         }
     }
 
-    internal static void atf(Dictionary<string, string> translations, Func<Dictionary<string, string>, string, string> translate)
+    internal static void ApplyTranslations(Dictionary<string, string> translations, Func<Dictionary<string, string>, string, string> translate)
     {
         foreach (FieldInfo field in typeof(Labels).GetFields(BindingFlags.Public | BindingFlags.Static))
         {

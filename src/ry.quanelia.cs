@@ -31,7 +31,7 @@ internal static class Localizer
 		}
 	}
 
-	public static FileInfo NewestTranslationFile { get { return temp.OrderByDescending(k => k.LastWriteTimeUtc).FirstOrDefault(); } }
+	public static FileInfo NewestTranslationFile { get { return translationArchives.OrderByDescending(k => k.LastWriteTimeUtc).FirstOrDefault(); } }
 
 	public static bool IsLoading { get { return isLoading; } private set { isLoading = value; } }
 
@@ -77,7 +77,7 @@ internal static class Localizer
 			var candidates = new NativePath[] { NativePath.FromString(AppLocations.FindExecutable(TranslationsFolder, false)), applicationFolder, AppMode.DataFolder.Combine(TranslationsFolder), AppMode.DataFolder };
 			var languageNames = new List<string>();
 
-			IoMeter context = IoMeter.StartNew();
+			IoMeter meter = IoMeter.StartNew();
 			foreach (var directory in candidates)
 			{
 				if (Directory.Exists(NativePath.GetPath(directory)))
@@ -102,7 +102,7 @@ internal static class Localizer
 					var zipFile = directory.Combine(TranslationsArchive);
 					if (File.Exists(NativePath.GetPath(zipFile)))
 					{
-						temp.Add(new FileInfo(NativePath.GetPath(zipFile)));
+						translationArchives.Add(new FileInfo(NativePath.GetPath(zipFile)));
 						using (var zipArchive = new ZipPackage(NativePath.GetPath(zipFile)))
 						{
 							var entries = zipArchive.Entries.Where(k => k.Name.EndsWith(StringTable.Get(2253), StringComparison.OrdinalIgnoreCase)).ToList();
@@ -117,7 +117,7 @@ internal static class Localizer
 				}
 			}
 
-			context.Stop();
+			meter.Stop();
 			RemoveOldTranslationFiles();
 			return languageNames.Distinct(StringComparer.OrdinalIgnoreCase);
 		}
@@ -149,15 +149,15 @@ internal static class Localizer
 			}
 
 			// Remove old entries from the Dictionary of files
-			var directoryFiles = translationFileDates.Keys
+			var dataFolderFiles = translationFileDates.Keys
 				.Where(k => k.StartsWith(NativePath.GetPath(AppMode.DataFolder), StringComparison.OrdinalIgnoreCase))
 				.Where(k => k.IndexOf(StringTable.Get(2273), StringComparison.OrdinalIgnoreCase) < 0).ToList();
-			var filesGroup = translationFileDates.Keys.ToLookup(k => Path.GetFileName(k), k => new DatedEntry<string, DateTime>(k, translationFileDates[k]));
-			foreach (var file in directoryFiles)
+			var filesByName = translationFileDates.Keys.ToLookup(k => Path.GetFileName(k), k => new DatedEntry<string, DateTime>(k, translationFileDates[k]));
+			foreach (var file in dataFolderFiles)
 			{
 				var baseName = Path.GetFileName(file);
 				var fileDate = translationFileDates[file];
-				if (filesGroup[baseName].OrderByDescending(k => k.Date).First().Date > fileDate.AddYears(1) && FileCleaner.DeleteFile(file))
+				if (filesByName[baseName].OrderByDescending(k => k.Date).First().Date > fileDate.AddYears(1) && FileCleaner.DeleteFile(file))
 				{
 					translationFileDates.Remove(file);
 				}
@@ -186,19 +186,19 @@ internal static class Localizer
 		if (translations == null)
 			translations = Translations;
 		var arguments = Array.Empty<string>();
-		var lang = key;
-		if (lang.Contains('|'))
+		var lookupKey = key;
+		if (lookupKey.Contains('|'))
 		{
-			var parts = lang.Split('|', StringSplitOptions.None);
-			lang = parts[0];
+			var parts = lookupKey.Split('|', StringSplitOptions.None);
+			lookupKey = parts[0];
 			arguments = parts.Skip(1).ToArray();
 		}
 		if (StringUtil.HasText(suffix))
 		{
-			lang += suffix;
+			lookupKey += suffix;
 		}
 
-		if (translations.TryGetValue(lang, out var translation))
+		if (translations.TryGetValue(lookupKey, out var translation))
 		{
 			if (arguments.Length > 0)
 			{
@@ -214,7 +214,7 @@ internal static class Localizer
 
 		CacheTranslate();
 
-		if (defaultTranslations != null && !CoreExtensions.IsSameReference(translations, defaultTranslations) && defaultTranslations.TryGetValue(lang, out translation))
+		if (defaultTranslations != null && !CoreExtensions.IsSameReference(translations, defaultTranslations) && defaultTranslations.TryGetValue(lookupKey, out translation))
 		{
 			return OptionalText.FromText(translation);
 		}
@@ -227,15 +227,15 @@ internal static class Localizer
 		var fileText = ReadTranslationText(name, out var sourceFile);
 		if (StringUtil.IsNullOrEmpty(fileText)) { return null; }
 
-		IoMeter scope = IoMeter.StartNew();
-		Dictionary<string, string> ldic = ParseKeyValues(fileText);
-		scope.Stop();
-		if (ldic.Count > 0)
+		IoMeter meter = IoMeter.StartNew();
+		Dictionary<string, string> translations = ParseKeyValues(fileText);
+		meter.Stop();
+		if (translations.Count > 0)
 		{
-			var id = DictionaryExtensions.GetValueOrNull<string, string>(ldic, StringTable.Get(1840));
-			var languageCode = DictionaryExtensions.GetValueOrNull<string, string>(ldic, StringTable.Get(1841));
-			var text = DictionaryExtensions.GetValueOrNull<string, string>(ldic, StringTable.Get(1842));
-			return new LanguageInfo(sourceFile, name, languageCode, id, text);
+			var version = DictionaryExtensions.GetValueOrNull<string, string>(translations, StringTable.Get(1840));
+			var languageCode = DictionaryExtensions.GetValueOrNull<string, string>(translations, StringTable.Get(1841));
+			var date = DictionaryExtensions.GetValueOrNull<string, string>(translations, StringTable.Get(1842));
+			return new LanguageInfo(sourceFile, name, languageCode, version, date);
 		}
 
 		return null;
@@ -260,8 +260,8 @@ internal static class Localizer
 		try
 		{
 			var allLines = fileText.Split(new[] { StringTable.Get(1459), "\r", "\n" }, StringSplitOptions.RemoveEmptyEntries);
-			var charSeparator = StringTable.Get(1843).Split(',', StringSplitOptions.RemoveEmptyEntries);
-			foreach (var line in allLines.Select(by => by.Trim()))
+			var newlineTokens = StringTable.Get(1843).Split(',', StringSplitOptions.RemoveEmptyEntries);
+			foreach (var line in allLines.Select(rawLine => rawLine.Trim()))
 			{
 				// Check we have a valid line
 				if (line.Length <= 3 || line[0] == ';')
@@ -278,26 +278,26 @@ internal static class Localizer
 				// Get the 2 parts: key and translation strings
 				var index = line.IndexOf('=');
 				if (index <= 0) { continue; }
-				var sKey = line[..index].Trim().TrimStart(trimChars);
+				var key = line[..index].Trim().TrimStart(trimChars);
 				// Trim and remove unwanted double quotes.
-				var tb = new StringBuilder(line[(index + 1)..].Trim());
-				if (tb.Length > 0 && tb[0] == '"' && tb[^1] == '"')
+				var value = new StringBuilder(line[(index + 1)..].Trim());
+				if (value.Length > 0 && value[0] == '"' && value[^1] == '"')
 				{
-					tb.Remove(0, 1);
-					tb.Remove(tb.Length - 1, 1);
+					value.Remove(0, 1);
+					value.Remove(value.Length - 1, 1);
 				}
 				// Trim and convert non code C readable chars.
-				tb = Transform(tb);
+				value = DecodeEscapes(value);
 
-				foreach (var s in charSeparator)
+				foreach (var s in newlineTokens)
 				{
-					tb = tb.Replace(s, "\n");
+					value = value.Replace(s, "\n");
 				}
 
-				if (sKey.Length > 0 && tb.Length > 0)
+				if (key.Length > 0 && value.Length > 0)
 				{
 					// Set the dictionary
-					translations[sKey] = tb.ToString();
+					translations[key] = value.ToString();
 				}
 			}
 		}
@@ -309,9 +309,9 @@ internal static class Localizer
 	}
 	#endregion
 
-	public static Dictionary<string, string> LoadTranslationDictionary(string args)
+	public static Dictionary<string, string> LoadTranslationDictionary(string name)
 	{
-		var dictionary = ParseKeyValues(ReadTranslationText(args, out var sourceFile));
+		var dictionary = ParseKeyValues(ReadTranslationText(name, out var sourceFile));
 		dictionary[StringTable.Get(1845)] = sourceFile ?? string.Empty;
 		return dictionary;
 	}
@@ -320,7 +320,7 @@ internal static class Localizer
 	private static string ReadTranslationText(string name, out string sourceFile)
 	{
 		var found = translationFileDates.Keys
-			.ToLookup(GetKeyFileName, id => (id, translationFileDates[id]))[GetKeyFileName(name)]
+			.ToLookup(GetKeyFileName, path => (path, translationFileDates[path]))[GetKeyFileName(name)]
 			.OrderByDescending(k => k.Item2)
 			.FirstOrDefault();
 		if (found.Item1 == null && found.Item2 == default(DateTime))
@@ -335,18 +335,18 @@ internal static class Localizer
 		{
 			if (found.Item1.IndexOf(TranslationsArchive, StringComparison.OrdinalIgnoreCase) >= 0)
 			{
-				var zipName = Regex.Matches(found.Item1, StringTable.Get(1362) + Regex.Escape(TranslationsArchive)).OfType<Match>().Select(@in => @in.Value).FirstOrDefault(File.Exists);
+				var zipName = Regex.Matches(found.Item1, StringTable.Get(1362) + Regex.Escape(TranslationsArchive)).OfType<Match>().Select(match => match.Value).FirstOrDefault(File.Exists);
 				if (zipName != null)
 				{
-					using (var za = new ZipPackage(zipName))
+					using (var archive = new ZipPackage(zipName))
 					{
 						var translationFile = Path.GetFileName(found.Item1.Replace(zipName, string.Empty));
-						var entry = za.GetEntry(translationFile);
+						var entry = archive.GetEntry(translationFile);
 						if (entry == null)
 							return null;
-						string inside;
+						string entryText;
 						using (var reader = new StreamReader(entry.Open()))
-							inside = reader.ReadToEnd();
+							entryText = reader.ReadToEnd();
 						// Cache the xml file
 						try
 						{
@@ -360,7 +360,7 @@ internal static class Localizer
 							var cachedFile = new FileInfo(Path.Combine(NativePath.GetPath(targetFolder), entry.Name));
 							if (!cachedFile.Exists || entry.LastWriteTime.UtcDateTime > cachedFile.LastWriteTimeUtc)
 							{
-								File.WriteAllText(cachedFile.FullName, inside);
+								File.WriteAllText(cachedFile.FullName, entryText);
 								cachedFile.LastWriteTimeUtc = entry.LastWriteTime.UtcDateTime.AddSeconds(2);
 							}
 						}
@@ -368,13 +368,13 @@ internal static class Localizer
 						{
 							// ignored
 						}
-						return inside;
+						return entryText;
 					}
 				}
 			}
 			else if (File.Exists(found.Item1))
 			{
-				using (var sr = File.OpenText(found.Item1)) { return sr.ReadToEnd(); }
+				using (var reader = File.OpenText(found.Item1)) { return reader.ReadToEnd(); }
 			}
 		}
 		catch (Exception ex)
@@ -394,7 +394,7 @@ internal static class Localizer
 	/// </summary>
 	/// <param name="sb">An input string with non code C characters</param>
 	/// <returns>string with C code readable tags</returns>
-	private static StringBuilder Transform(StringBuilder sb)
+	private static StringBuilder DecodeEscapes(StringBuilder sb)
 	{
 		for (var i = 0; i < sb.Length - 1; ++i)
 		{
@@ -428,13 +428,13 @@ internal static class Localizer
 					c = (char)0x0B;
 					break;
 				case 'x':
-					var co = new StringBuilder(4);
+					var hexDigits = new StringBuilder(4);
 					for (var j = 0; (j < 4) && i + 2 + j < sb.Length && Uri.IsHexDigit(sb[i + 2 + j]); ++j)
-						co.Append(sb[i + 2 + j]);
-					if (co.Length > 0)
+						hexDigits.Append(sb[i + 2 + j]);
+					if (hexDigits.Length > 0)
 					{
-						c = (char)int.Parse(co.ToString(), NumberStyles.HexNumber, CultureInfo.InvariantCulture);
-						sb.Remove(i + 2, co.Length);
+						c = (char)int.Parse(hexDigits.ToString(), NumberStyles.HexNumber, CultureInfo.InvariantCulture);
+						sb.Remove(i + 2, hexDigits.Length);
 					}
 					break;
 			}
@@ -456,7 +456,7 @@ internal static class Localizer
 		defaultTranslations = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase) { [StringTable.Get(1841)] = CurrentLanguageCode, [StringTable.Get(0)] = UpdateDialog.AssemblyDescription };
 		using (var context = new TranslationContext(defaultTranslations))
 		{
-			Labels.atg(context);
+			Labels.ExportTexts(context);
 			foreach (var item in GetLocalizables())
 			{
 				item.ExportControlTexts(context);
@@ -488,14 +488,14 @@ internal static class Localizer
 		RequestedLanguage = language;
 		CustomTranslations = newTranslationsCollection;
 
-		string lang;
-		if (!newTranslationsCollection.TryGetValue(StringTable.Get(1841), out lang))
+		string languageCode;
+		if (!newTranslationsCollection.TryGetValue(StringTable.Get(1841), out languageCode))
 		{
 			var culture = CultureInfo.GetCultures(CultureTypes.AllCultures)
-				.FirstOrDefault(arg0 =>
-					arg0.EnglishName.Equals(language, StringComparison.OrdinalIgnoreCase) ||
-					arg0.DisplayName.Equals(language, StringComparison.CurrentCultureIgnoreCase) ||
-					arg0.NativeName.Equals(language, StringComparison.CurrentCultureIgnoreCase));
+				.FirstOrDefault(candidate =>
+					candidate.EnglishName.Equals(language, StringComparison.OrdinalIgnoreCase) ||
+					candidate.DisplayName.Equals(language, StringComparison.CurrentCultureIgnoreCase) ||
+					candidate.NativeName.Equals(language, StringComparison.CurrentCultureIgnoreCase));
 			if (culture != null)
 			{
 				CurrentLanguageCode = culture.TwoLetterISOLanguageName;
@@ -503,10 +503,10 @@ internal static class Localizer
 		}
 		else
 		{
-			CurrentLanguageCode = StringUtil.Normalize(lang);
+			CurrentLanguageCode = StringUtil.Normalize(languageCode);
 		}
 
-		Labels.atf(newTranslationsCollection, TranslateText);
+		Labels.ApplyTranslations(newTranslationsCollection, TranslateText);
 
 		var instance = MainForm.Instance;
 		if (instance is null)
@@ -530,7 +530,7 @@ internal static class Localizer
 	public static readonly string TranslationsArchive = StringTable.Get(1849);
 
 	private static readonly Dictionary<string, DateTime> translationFileDates = new Dictionary<string, DateTime>();
-	private static readonly List<FileInfo> temp = new List<FileInfo>();
+	private static readonly List<FileInfo> translationArchives = new List<FileInfo>();
 
 	public static string RequestedLanguage = StringTable.Get(1850);
 
