@@ -320,34 +320,34 @@ internal static class Localizer
 	private static string ReadTranslationText(string name, out string sourceFile)
 	{
 		var found = translationFileDates.Keys
-			.ToLookup(GetKeyFileName, path => (path, translationFileDates[path]))[GetKeyFileName(name)]
-			.OrderByDescending(k => k.Item2)
+			.ToLookup(GetKeyFileName, path => (path, date: translationFileDates[path]))[GetKeyFileName(name)]
+			.OrderByDescending(k => k.date)
 			.FirstOrDefault();
-		if (found.Item1 == null && found.Item2 == default(DateTime))
+		if (found.path == null && found.date == default(DateTime))
 		{
 			sourceFile = null;
 			return null;
 		}
 
-		sourceFile = found.Item1;
+		sourceFile = found.path;
 
 		try
 		{
-			if (found.Item1.IndexOf(TranslationsArchive, StringComparison.OrdinalIgnoreCase) >= 0)
+			if (found.path.IndexOf(TranslationsArchive, StringComparison.OrdinalIgnoreCase) >= 0)
 			{
-				var zipName = Regex.Matches(found.Item1, StringTable.Get(1362) + Regex.Escape(TranslationsArchive)).OfType<Match>().Select(match => match.Value).FirstOrDefault(File.Exists);
+				var zipName = Regex.Matches(found.path, StringTable.Get(1362) + Regex.Escape(TranslationsArchive)).OfType<Match>().Select(match => match.Value).FirstOrDefault(File.Exists);
 				if (zipName != null)
 				{
 					using (var archive = new ZipPackage(zipName))
 					{
-						var translationFile = Path.GetFileName(found.Item1.Replace(zipName, string.Empty));
+						var translationFile = Path.GetFileName(found.path.Replace(zipName, string.Empty));
 						var entry = archive.GetEntry(translationFile);
 						if (entry == null)
 							return null;
 						string entryText;
 						using (var reader = new StreamReader(entry.Open()))
 							entryText = reader.ReadToEnd();
-						// Cache the xml file
+						// Cache the language file
 						try
 						{
 							var targetFolder = AppLocations.ProgramFolder.Combine(TranslationsFolder);
@@ -372,9 +372,9 @@ internal static class Localizer
 					}
 				}
 			}
-			else if (File.Exists(found.Item1))
+			else if (File.Exists(found.path))
 			{
-				using (var reader = File.OpenText(found.Item1)) { return reader.ReadToEnd(); }
+				using (var reader = File.OpenText(found.path)) { return reader.ReadToEnd(); }
 			}
 		}
 		catch (Exception ex)
