@@ -83,19 +83,19 @@ internal sealed class ControlTranslator : Form, ILocalizable
 
     public void ApplyTranslations(Dictionary<string, string> newData)
     {
-        foreach (Button c in new[] { m_okBtn, m_cancelBtn })
+        foreach (Button button in new[] { m_okBtn, m_cancelBtn })
         {
             // Buttons with no translation for their Tag keep their current text.
-            var s = Localizer.TranslateWith(newData, c.Tag as string, null, null);
-            if (s.IsPresent())
-                c.Text = OptionalText.GetValue(s);
+            var translation = Localizer.TranslateWith(newData, button.Tag as string, null, null);
+            if (translation.IsPresent())
+                button.Text = OptionalText.GetValue(translation);
         }
     }
 
     public void ExportControlTexts(TranslationContext context)
     {
-        foreach (Button c in new[] { m_okBtn, m_cancelBtn })
-            context.AddText(c.Tag as string, c.Text);
+        foreach (Button button in new[] { m_okBtn, m_cancelBtn })
+            context.AddText(button.Tag as string, button.Text);
     }
 
     #endregion

@@ -83,19 +83,19 @@ internal sealed class ErrorTranslator : Form, ILocalizable
 
     public void ApplyTranslations(Dictionary<string,string> newData)
     {
-        foreach (Control c in GetLocalizableControls())
+        foreach (Control control in GetLocalizableControls())
         {
             // Controls with no translation for their Tag keep their current text.
-            var s = Localizer.TranslateWith(newData, c.Tag as string, null, null);
-            if (s.IsPresent())
-                c.Text = OptionalText.GetValue(s);
+            var translation = Localizer.TranslateWith(newData, control.Tag as string, null, null);
+            if (translation.IsPresent())
+                control.Text = OptionalText.GetValue(translation);
         }
     }
 
-    public void ExportControlTexts(TranslationContext assembler)
+    public void ExportControlTexts(TranslationContext context)
     {
-        foreach (var c in GetLocalizableControls())
-            assembler.AddText(c.Tag as string, c.Text);
+        foreach (var control in GetLocalizableControls())
+            context.AddText(control.Tag as string, control.Text);
     }
 
     #endregion

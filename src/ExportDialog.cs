@@ -158,19 +158,19 @@ internal sealed class ExportDialog : Form, ILocalizable
 
     public void ApplyTranslations(Dictionary<string, string> newData)
     {
-        foreach (var c in GetLocalizableControls())
+        foreach (var control in GetLocalizableControls())
         {
-            var s = Localizer.TranslateWith(newData, c.Tag as string, null, null);
-            if (s.IsPresent())
-                c.Text = OptionalText.GetValue(s).Replace("&", ReferenceEquals(c, this) ? string.Empty : "&");
+            var translation = Localizer.TranslateWith(newData, control.Tag as string, null, null);
+            if (translation.IsPresent())
+                control.Text = OptionalText.GetValue(translation).Replace("&", ReferenceEquals(control, this) ? string.Empty : "&");
         }
     }
 
     public void ExportControlTexts(TranslationContext context)
     {
         // The window's own key is the export command's, whose default text the main form exports.
-        foreach (var c in GetLocalizableControls().Skip(1))
-            context.AddText(c.Tag as string, c.Text);
+        foreach (var control in GetLocalizableControls().Skip(1))
+            context.AddText(control.Tag as string, control.Text);
     }
 
     #endregion

@@ -141,11 +141,11 @@ internal sealed class FormTranslator : Form, ILocalizable
 
     public void ApplyTranslations(Dictionary<string, string> newData)
     {
-        foreach (var c in new Control[] { okButton, cancelButton })
+        foreach (var control in new Control[] { okButton, cancelButton })
         {
-            var s = Localizer.TranslateWith(newData, c.Tag as string, null, null);
-            if (s.IsPresent())
-                c.Text = OptionalText.GetValue(s);
+            var translation = Localizer.TranslateWith(newData, control.Tag as string, null, null);
+            if (translation.IsPresent())
+                control.Text = OptionalText.GetValue(translation);
         }
 
         // The title is the caption of the menu item that opens the window (Tag 489).
@@ -156,8 +156,8 @@ internal sealed class FormTranslator : Form, ILocalizable
 
     public void ExportControlTexts(TranslationContext context)
     {
-        foreach (var c in new Control[] { okButton, cancelButton })
-            context.AddText(c.Tag as string, c.Text);
+        foreach (var control in new Control[] { okButton, cancelButton })
+            context.AddText(control.Tag as string, control.Text);
     }
 
     #endregion

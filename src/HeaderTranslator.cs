@@ -61,20 +61,20 @@ internal sealed partial class HeaderTranslator : Form, ILocalizable {
 
 	#region public methods
 
-	public void ApplyTranslations(Dictionary<string, string> vars) {
-		foreach(var c in ControlsToLocalize) {
+	public void ApplyTranslations(Dictionary<string, string> newData) {
+		foreach(var control in ControlsToLocalize) {
 			// The Tag is the translation key. An empty result keeps the designer caption.
-			var s = Localizer.TranslateWith(vars, c.Tag as string, null, null);
-			if(s.IsPresent()) {
-				c.Text = OptionalText.GetValue(s);
+			var translation = Localizer.TranslateWith(newData, control.Tag as string, null, null);
+			if(translation.IsPresent()) {
+				control.Text = OptionalText.GetValue(translation);
 			}
 		}
 	}
 
-	public void ExportControlTexts(TranslationContext ini) {
-		foreach(var c in ControlsToLocalize) {
+	public void ExportControlTexts(TranslationContext context) {
+		foreach(var control in ControlsToLocalize) {
 			// Writes the current captions, which include any translations already applied.
-			ini.AddText(c.Tag as string, c.Text);
+			context.AddText(control.Tag as string, control.Text);
 		}
 	}
 
@@ -110,7 +110,7 @@ internal sealed partial class HeaderTranslator : Form, ILocalizable {
 	/// <summary>Place messages at the appropriate place in the status window.</summary>
 	void PostMessages() {
 		//remember where we placed cursor and how long text was
-		int addr = rtbStatus.SelectionStart;
+		int caretPosition = rtbStatus.SelectionStart;
 		int prevLength = rtbStatus.Text.Length;
 
 		rtbStatus.Clear();
@@ -121,14 +121,14 @@ internal sealed partial class HeaderTranslator : Form, ILocalizable {
 			//put message on status bar
 			if(current.Count > 0) {
 				StringBuilder sb = new(4096);      //make it bigger than default right away
-				foreach(var m in current.EventMessages()) {
+				foreach(var message in current.EventMessages()) {
 					//only display if level is checked
-					var cb = GetCheckBoxAssociatedWithLevel(m.DisplayLevel);
+					var cb = GetCheckBoxAssociatedWithLevel(message.DisplayLevel);
 					// Messages whose level has no checkbox are never shown, whatever is checked.
 					if(cb is not null && cb.Checked) {
-						sb.Append(m.EventTime.ToLongTimeString());
+						sb.Append(message.EventTime.ToLongTimeString());
 						sb.Append(" => ");
-						sb.AppendLine(m.ToString());
+						sb.AppendLine(message.ToString());
 					}
 				}
 				// With an empty iteration the box stays cleared.
@@ -136,13 +136,13 @@ internal sealed partial class HeaderTranslator : Form, ILocalizable {
 			}
 
 			//restore cursor - if was placed at end of previous text, place at the end of this text (if it's larger)
-			if(addr > 0) {
+			if(caretPosition > 0) {
 				// A caret at the old end keeps following the end. A caret past the new, shorter
 				// text is clamped to its end. A caret at 0 stays at the top.
-				if(addr == prevLength || addr >= rtbStatus.Text.Length) {
+				if(caretPosition == prevLength || caretPosition >= rtbStatus.Text.Length) {
 					rtbStatus.SelectionStart = rtbStatus.Text.Length;
 				} else {
-					rtbStatus.SelectionStart = addr;
+					rtbStatus.SelectionStart = caretPosition;
 				}
 				rtbStatus.ScrollToCaret();
 			}
@@ -171,7 +171,7 @@ internal sealed partial class HeaderTranslator : Form, ILocalizable {
 		//select/deselect all boxes
 		flpStatus.Controls.OfType<CheckBox>().
 			Where(c => c.Enabled).
-			ForEach(i => i.Checked = selectAll || !i.Checked);
+			ForEach(box => box.Checked = selectAll || !box.Checked);
 	}
 
 	/// <summary>

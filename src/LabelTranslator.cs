@@ -36,7 +36,7 @@ internal sealed class LabelTranslator : Form, ILocalizable
             }
 
             choiceBox.SelectedItem = pair.dyu;
-            choiceBox.SelectedIndexChanged += (sender, args) => pair.dyu = (ll)choiceBox.SelectedItem;
+            choiceBox.SelectedIndexChanged += (sender, e) => pair.dyu = (ll)choiceBox.SelectedItem;
             pairsTable.Controls.Add(new Label { AutoSize = true, Text = NativePath.ToPathString(pair.First.NativeFullPath) });
             pairsTable.Controls.Add(new Label { AutoSize = true, Text = NativePath.ToPathString(pair.ncx.NativeFullPath) });
             pairsTable.Controls.Add(choiceBox);

@@ -84,21 +84,21 @@ internal sealed class MessageTranslator : Form, ILocalizable
 
     public void ApplyTranslations(Dictionary<string, string> newData)
     {
-        foreach (var c in GetLocalizableControls())
+        foreach (var control in GetLocalizableControls())
         {
             // A control without a string Tag is looked up with a null key. It keeps its designer
             // text when nothing is found.
-            var s = Localizer.TranslateWith(newData, c.Tag as string, null, null);
-            if (s.IsPresent())
-                c.Text = OptionalText.GetValue(s);
+            var translation = Localizer.TranslateWith(newData, control.Tag as string, null, null);
+            if (translation.IsPresent())
+                control.Text = OptionalText.GetValue(translation);
         }
     }
 
-    public void ExportControlTexts(TranslationContext assembler)
+    public void ExportControlTexts(TranslationContext context)
     {
         // Records each control's current text under its Tag key.
-        foreach (var c in GetLocalizableControls())
-            assembler.AddText(c.Tag as string, c.Text);
+        foreach (var control in GetLocalizableControls())
+            context.AddText(control.Tag as string, control.Text);
     }
 
     #endregion
