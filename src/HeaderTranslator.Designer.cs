@@ -23,9 +23,9 @@ partial class HeaderTranslator {
 	/// </summary>
 	private void InitializeComponent() {
 		this.components = new System.ComponentModel.Container();
-		this.rtbStatus = new System.Windows.Forms.TextBox();
+		this.txtStatus = new System.Windows.Forms.TextBox();
 		this.flpStatus = new System.Windows.Forms.FlowLayoutPanel();
-		this.cmsTestBrush = new System.Windows.Forms.ContextMenuStrip(this.components);
+		this.cmsLevels = new System.Windows.Forms.ContextMenuStrip(this.components);
 		this.selectAllMenuItem = new System.Windows.Forms.ToolStripMenuItem();
 		this.invertSelectionMenuItem = new System.Windows.Forms.ToolStripMenuItem();
 		this.cbError = new System.Windows.Forms.CheckBox();
@@ -40,30 +40,30 @@ partial class HeaderTranslator {
 		this.btnSaveAs = new System.Windows.Forms.Button();
 		this.svfdMain = new System.Windows.Forms.SaveFileDialog();
 		this.tmrUpdate = new System.Windows.Forms.Timer(this.components);
-		this.cbephemeral = new System.Windows.Forms.CheckBox();
+		this.cbEphemeral = new System.Windows.Forms.CheckBox();
 		this.cbFatal = new System.Windows.Forms.CheckBox();
 		this.flpStatus.SuspendLayout();
-		this.cmsTestBrush.SuspendLayout();
+		this.cmsLevels.SuspendLayout();
 		this.grbDisplayLevels.SuspendLayout();
 		this.SuspendLayout();
 		// 
-		// rtbStatus
+		// txtStatus
 		// 
-		this.rtbStatus.Anchor = ((System.Windows.Forms.AnchorStyles)((((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Bottom) 
+		this.txtStatus.Anchor = ((System.Windows.Forms.AnchorStyles)((((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Bottom) 
             | System.Windows.Forms.AnchorStyles.Left) 
             | System.Windows.Forms.AnchorStyles.Right)));
-		this.rtbStatus.BackColor = System.Drawing.SystemColors.Window;
-		this.rtbStatus.Location = new System.Drawing.Point(15, 83);
-		this.rtbStatus.Multiline = true;
-		this.rtbStatus.Name = "rtbStatus";
-		this.rtbStatus.ReadOnly = true;
-		this.rtbStatus.ScrollBars = System.Windows.Forms.ScrollBars.Both;
-		this.rtbStatus.Size = new System.Drawing.Size(819, 192);
-		this.rtbStatus.TabIndex = 0;
+		this.txtStatus.BackColor = System.Drawing.SystemColors.Window;
+		this.txtStatus.Location = new System.Drawing.Point(15, 83);
+		this.txtStatus.Multiline = true;
+		this.txtStatus.Name = "rtbStatus";
+		this.txtStatus.ReadOnly = true;
+		this.txtStatus.ScrollBars = System.Windows.Forms.ScrollBars.Both;
+		this.txtStatus.Size = new System.Drawing.Size(819, 192);
+		this.txtStatus.TabIndex = 0;
 		// 
 		// flpStatus
 		// 
-		this.flpStatus.ContextMenuStrip = this.cmsTestBrush;
+		this.flpStatus.ContextMenuStrip = this.cmsLevels;
 		this.flpStatus.Controls.Add(this.cbError);
 		this.flpStatus.Controls.Add(this.cbWarn);
 		this.flpStatus.Controls.Add(this.cbInfo);
@@ -72,7 +72,7 @@ partial class HeaderTranslator {
 		this.flpStatus.Controls.Add(this.cbDebug);
 		this.flpStatus.Controls.Add(this.cbCanceled);
 		this.flpStatus.Controls.Add(this.cbExcluded);
-		this.flpStatus.Controls.Add(this.cbephemeral);
+		this.flpStatus.Controls.Add(this.cbEphemeral);
 		this.flpStatus.Controls.Add(this.cbFatal);
 		this.flpStatus.Dock = System.Windows.Forms.DockStyle.Fill;
 		this.flpStatus.FlowDirection = System.Windows.Forms.FlowDirection.TopDown;
@@ -81,13 +81,13 @@ partial class HeaderTranslator {
 		this.flpStatus.Size = new System.Drawing.Size(816, 50);
 		this.flpStatus.TabIndex = 1;
 		// 
-		// cmsTestBrush
+		// cmsLevels
 		// 
-		this.cmsTestBrush.Items.AddRange(new System.Windows.Forms.ToolStripItem[] {
+		this.cmsLevels.Items.AddRange(new System.Windows.Forms.ToolStripItem[] {
             this.selectAllMenuItem,
             this.invertSelectionMenuItem});
-		this.cmsTestBrush.Name = "cmsTestBrush";
-		this.cmsTestBrush.Size = new System.Drawing.Size(138, 48);
+		this.cmsLevels.Name = "cmsTestBrush";
+		this.cmsLevels.Size = new System.Drawing.Size(138, 48);
 		// 
 		// selectAllMenuItem
 		// 
@@ -110,7 +110,7 @@ partial class HeaderTranslator {
 		this.cbError.AutoSize = true;
 		this.cbError.Checked = true;
 		this.cbError.CheckState = System.Windows.Forms.CheckState.Checked;
-		this.cbError.ContextMenuStrip = this.cmsTestBrush;
+		this.cbError.ContextMenuStrip = this.cmsLevels;
 		this.cbError.Location = new System.Drawing.Point(3, 3);
 		this.cbError.Name = "cbError";
 		this.cbError.Size = new System.Drawing.Size(57, 17);
@@ -125,7 +125,7 @@ partial class HeaderTranslator {
 		this.cbWarn.AutoSize = true;
 		this.cbWarn.Checked = true;
 		this.cbWarn.CheckState = System.Windows.Forms.CheckState.Checked;
-		this.cbWarn.ContextMenuStrip = this.cmsTestBrush;
+		this.cbWarn.ContextMenuStrip = this.cmsLevels;
 		this.cbWarn.Location = new System.Drawing.Point(3, 26);
 		this.cbWarn.Name = "cbWarn";
 		this.cbWarn.Size = new System.Drawing.Size(133, 17);
@@ -140,7 +140,7 @@ partial class HeaderTranslator {
 		this.cbInfo.AutoSize = true;
 		this.cbInfo.Checked = true;
 		this.cbInfo.CheckState = System.Windows.Forms.CheckState.Checked;
-		this.cbInfo.ContextMenuStrip = this.cmsTestBrush;
+		this.cbInfo.ContextMenuStrip = this.cmsLevels;
 		this.cbInfo.Location = new System.Drawing.Point(142, 3);
 		this.cbInfo.Name = "cbInfo";
 		this.cbInfo.Size = new System.Drawing.Size(169, 17);
@@ -155,7 +155,7 @@ partial class HeaderTranslator {
 		this.cbWait.AutoSize = true;
 		this.cbWait.Checked = true;
 		this.cbWait.CheckState = System.Windows.Forms.CheckState.Checked;
-		this.cbWait.ContextMenuStrip = this.cmsTestBrush;
+		this.cbWait.ContextMenuStrip = this.cmsLevels;
 		this.cbWait.Location = new System.Drawing.Point(142, 26);
 		this.cbWait.Name = "cbWait";
 		this.cbWait.Size = new System.Drawing.Size(115, 17);
@@ -170,7 +170,7 @@ partial class HeaderTranslator {
 		this.cbTrace.AutoSize = true;
 		this.cbTrace.Checked = true;
 		this.cbTrace.CheckState = System.Windows.Forms.CheckState.Checked;
-		this.cbTrace.ContextMenuStrip = this.cmsTestBrush;
+		this.cbTrace.ContextMenuStrip = this.cmsLevels;
 		this.cbTrace.Location = new System.Drawing.Point(317, 3);
 		this.cbTrace.Name = "cbTrace";
 		this.cbTrace.Size = new System.Drawing.Size(53, 17);
@@ -185,7 +185,7 @@ partial class HeaderTranslator {
 		this.cbDebug.AutoSize = true;
 		this.cbDebug.Checked = true;
 		this.cbDebug.CheckState = System.Windows.Forms.CheckState.Checked;
-		this.cbDebug.ContextMenuStrip = this.cmsTestBrush;
+		this.cbDebug.ContextMenuStrip = this.cmsLevels;
 		this.cbDebug.Location = new System.Drawing.Point(317, 26);
 		this.cbDebug.Name = "cbDebug";
 		this.cbDebug.Size = new System.Drawing.Size(66, 17);
@@ -257,19 +257,19 @@ partial class HeaderTranslator {
 		this.tmrUpdate.Interval = 1000;
 		this.tmrUpdate.Tick += new System.EventHandler(this.TmrUpdate_Tick);
 		// 
-		// cbephemeral
+		// cbEphemeral
 		// 
-		this.cbephemeral.AutoSize = true;
-		this.cbephemeral.Checked = true;
-		this.cbephemeral.CheckState = System.Windows.Forms.CheckState.Checked;
-		this.cbephemeral.Location = new System.Drawing.Point(467, 3);
-		this.cbephemeral.Name = "cbephemeral";
-		this.cbephemeral.Size = new System.Drawing.Size(188, 17);
-		this.cbephemeral.TabIndex = 2;
-		this.cbephemeral.Tag = "cbephemeral";
-		this.cbephemeral.Text = "Ephemeral";
-		this.cbephemeral.UseVisualStyleBackColor = true;
-		this.cbephemeral.CheckedChanged += new System.EventHandler(this.CheckBox_CheckedChanged);
+		this.cbEphemeral.AutoSize = true;
+		this.cbEphemeral.Checked = true;
+		this.cbEphemeral.CheckState = System.Windows.Forms.CheckState.Checked;
+		this.cbEphemeral.Location = new System.Drawing.Point(467, 3);
+		this.cbEphemeral.Name = "cbephemeral";
+		this.cbEphemeral.Size = new System.Drawing.Size(188, 17);
+		this.cbEphemeral.TabIndex = 2;
+		this.cbEphemeral.Tag = "cbephemeral";
+		this.cbEphemeral.Text = "Ephemeral";
+		this.cbEphemeral.UseVisualStyleBackColor = true;
+		this.cbEphemeral.CheckedChanged += new System.EventHandler(this.CheckBox_CheckedChanged);
 		// 
 		// cbFatal
 		// 
@@ -291,7 +291,7 @@ partial class HeaderTranslator {
 		this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
 		this.ClientSize = new System.Drawing.Size(843, 318);
 		this.Controls.Add(this.btnSaveAs);
-		this.Controls.Add(this.rtbStatus);
+		this.Controls.Add(this.txtStatus);
 		this.Controls.Add(this.grbDisplayLevels);
 		this.Font = new System.Drawing.Font("Microsoft Sans Serif", 8.25F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, ((byte)(204)));
 		this.FormBorderStyle = System.Windows.Forms.FormBorderStyle.SizableToolWindow;
@@ -302,7 +302,7 @@ partial class HeaderTranslator {
 		this.Shown += new System.EventHandler(this.FrmStatus_Shown);
 		this.flpStatus.ResumeLayout(false);
 		this.flpStatus.PerformLayout();
-		this.cmsTestBrush.ResumeLayout(false);
+		this.cmsLevels.ResumeLayout(false);
 		this.grbDisplayLevels.ResumeLayout(false);
 		this.ResumeLayout(false);
 		this.PerformLayout();
@@ -310,7 +310,7 @@ partial class HeaderTranslator {
 
 	#endregion
 
-	private System.Windows.Forms.TextBox rtbStatus;
+	private System.Windows.Forms.TextBox txtStatus;
 	private System.Windows.Forms.FlowLayoutPanel flpStatus;
 	private System.Windows.Forms.CheckBox cbError;
 	private System.Windows.Forms.CheckBox cbWarn;
@@ -323,10 +323,10 @@ partial class HeaderTranslator {
 	private System.Windows.Forms.SaveFileDialog svfdMain;
 	private System.Windows.Forms.Timer tmrUpdate;
 	private System.Windows.Forms.CheckBox cbFatal;
-	private System.Windows.Forms.CheckBox cbephemeral;
+	private System.Windows.Forms.CheckBox cbEphemeral;
 	private System.Windows.Forms.CheckBox cbExcluded;
 	private System.Windows.Forms.CheckBox cbCanceled;
-	private System.Windows.Forms.ContextMenuStrip cmsTestBrush;
+	private System.Windows.Forms.ContextMenuStrip cmsLevels;
 	private System.Windows.Forms.ToolStripMenuItem selectAllMenuItem;
 	private System.Windows.Forms.ToolStripMenuItem invertSelectionMenuItem;
 }

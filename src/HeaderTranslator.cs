@@ -35,7 +35,7 @@ internal sealed partial class HeaderTranslator : Form, ILocalizable {
 			[ProcessStep.trace] = cbTrace,
 			[ProcessStep.canceled] = cbCanceled,
 			[ProcessStep.excluded] = cbExcluded,
-			[ProcessStep.ephemeral] = cbephemeral,
+			[ProcessStep.ephemeral] = cbEphemeral,
 			[ProcessStep.fatal_error] = cbFatal,
 		};
 
@@ -54,7 +54,7 @@ internal sealed partial class HeaderTranslator : Form, ILocalizable {
 	Dictionary<ProcessStep, CheckBox> LevelCheckbox => levelCheckbox;
 
 	IEnumerable<Control> ControlsToLocalize =>
-		new Control[] { this, cbError, cbWarn, cbInfo, cbWait, cbDebug, cbTrace, cbCanceled, cbExcluded, cbephemeral, cbFatal, btnSaveAs, grbDisplayLevels };
+		new Control[] { this, cbError, cbWarn, cbInfo, cbWait, cbDebug, cbTrace, cbCanceled, cbExcluded, cbEphemeral, cbFatal, btnSaveAs, grbDisplayLevels };
 
 	#endregion
 
@@ -110,10 +110,10 @@ internal sealed partial class HeaderTranslator : Form, ILocalizable {
 	/// <summary>Place messages at the appropriate place in the status window.</summary>
 	void PostMessages() {
 		//remember where we placed cursor and how long text was
-		int caretPosition = rtbStatus.SelectionStart;
-		int prevLength = rtbStatus.Text.Length;
+		int caretPosition = txtStatus.SelectionStart;
+		int prevLength = txtStatus.Text.Length;
 
-		rtbStatus.Clear();
+		txtStatus.Clear();
 		try {
 			//examine all events in current iteration
 			var current = CurrentIteration;
@@ -132,24 +132,24 @@ internal sealed partial class HeaderTranslator : Form, ILocalizable {
 					}
 				}
 				// With an empty iteration the box stays cleared.
-				rtbStatus.Text = sb.ToString();
+				txtStatus.Text = sb.ToString();
 			}
 
 			//restore cursor - if was placed at end of previous text, place at the end of this text (if it's larger)
 			if(caretPosition > 0) {
 				// A caret at the old end keeps following the end. A caret past the new, shorter
 				// text is clamped to its end. A caret at 0 stays at the top.
-				if(caretPosition == prevLength || caretPosition >= rtbStatus.Text.Length) {
-					rtbStatus.SelectionStart = rtbStatus.Text.Length;
+				if(caretPosition == prevLength || caretPosition >= txtStatus.Text.Length) {
+					txtStatus.SelectionStart = txtStatus.Text.Length;
 				} else {
-					rtbStatus.SelectionStart = caretPosition;
+					txtStatus.SelectionStart = caretPosition;
 				}
-				rtbStatus.ScrollToCaret();
+				txtStatus.ScrollToCaret();
 			}
 
 			//cancel selection of text
-			rtbStatus.SelectionLength = 1;
-			rtbStatus.SelectionLength = 0;
+			txtStatus.SelectionLength = 1;
+			txtStatus.SelectionLength = 0;
 
 			// Stores the last entry of the whole iteration, including hidden levels, so the timer
 			// check does not depend on which boxes are checked.
@@ -202,7 +202,7 @@ internal sealed partial class HeaderTranslator : Form, ILocalizable {
 
 		if(svfdMain.ShowDialog() == DialogResult.OK) {
 			try {
-				File.WriteAllText(svfdMain.FileName, rtbStatus.Text, System.Text.Encoding.UTF8);
+				File.WriteAllText(svfdMain.FileName, txtStatus.Text, System.Text.Encoding.UTF8);
 			} catch(Exception ex) {
 				_ = MessageBox.Show(ex.Message);
 			}

@@ -34,7 +34,7 @@ internal sealed class MessageTranslator : Form, ILocalizable
         MainForm.ApplyMainStyle(this);
         
         m_textbox.Text = profileName;
-        m_okBtn.Enabled = verifyInput();
+        m_okBtn.Enabled = VerifyInput();
         if (Localizer.CustomTranslations != null)
             ApplyTranslations(Localizer.CustomTranslations);
 
@@ -52,7 +52,7 @@ internal sealed class MessageTranslator : Form, ILocalizable
     /// Checks if the input value is valid
     /// </summary>
     /// <returns></returns>
-    private bool verifyInput()
+    private bool VerifyInput()
     {
         // Trimmed before the checks, so "  abc  " is judged as "abc". Text set from code is not
         // capped by the textbox MaxLength of 32, so the length limit is enforced here too.
@@ -105,8 +105,8 @@ internal sealed class MessageTranslator : Form, ILocalizable
 
     private void m_textbox_TextChanged(object sender, EventArgs e)
     {
-        // OK stays enabled only while the current text passes verifyInput.
-        m_okBtn.Enabled = verifyInput();
+        // OK stays enabled only while the current text passes VerifyInput.
+        m_okBtn.Enabled = VerifyInput();
     }
 
     private void m_textbox_Validating(object sender, CancelEventArgs e)
@@ -116,7 +116,7 @@ internal sealed class MessageTranslator : Form, ILocalizable
         if (string.IsNullOrWhiteSpace(m_textbox.Text.Trim()))
             return;
 
-        m_okBtn.Enabled = verifyInput();
+        m_okBtn.Enabled = VerifyInput();
         if (!m_okBtn.Enabled)
             m_errorProvider.SetError(m_textbox, Labels.InvalidProfileName);
     }
