@@ -289,9 +289,9 @@ internal static class Localizer
 				// Trim and convert non code C readable chars.
 				value = DecodeEscapes(value);
 
-				foreach (var s in newlineTokens)
+				foreach (var token in newlineTokens)
 				{
-					value = value.Replace(s, "\n");
+					value = value.Replace(token, "\n");
 				}
 
 				if (key.Length > 0 && value.Length > 0)
