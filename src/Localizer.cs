@@ -73,8 +73,7 @@ internal static class Localizer
 	{
 		try
 		{
-			NativePath applicationFolder = AppLocations.ProgramFolder;
-			var candidates = new NativePath[] { NativePath.FromString(AppLocations.FindExecutable(TranslationsFolder, false)), applicationFolder, AppMode.DataFolder.Combine(TranslationsFolder), AppMode.DataFolder };
+			var candidates = new NativePath[] { NativePath.FromString(AppLocations.FindExecutable(TranslationsFolder, false)), AppLocations.ProgramFolder, AppMode.DataFolder.Combine(TranslationsFolder), AppMode.DataFolder };
 			var languageNames = new List<string>();
 
 			IoMeter meter = IoMeter.StartNew();
