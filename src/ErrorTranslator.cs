@@ -40,9 +40,9 @@ internal sealed class ErrorTranslator : Form, ILocalizable
         {
             // Blank names and duplicates are skipped, and the first occurrence keeps its place. A
             // null list leaves the combo empty.
-            foreach (string n in fileNames)
-                if (!string.IsNullOrWhiteSpace(n) && !m_bugFiles.Items.Contains(n))
-                    m_bugFiles.Items.Add(n);
+            foreach (string fileName in fileNames)
+                if (!string.IsNullOrWhiteSpace(fileName) && !m_bugFiles.Items.Contains(fileName))
+                    m_bugFiles.Items.Add(fileName);
 
             // Preselects the first file so SelectedFileName is filled whenever any usable name
             // exists. Otherwise it returns the combo's text, which may be empty or typed by the
