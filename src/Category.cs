@@ -136,9 +136,9 @@ public class Category : IEquatable<Category>, IComparable<Category>
 	/// <summary>
 	/// True when one of the two folders is the other or lies below it.
 	/// </summary>
-	public static bool IsRelated(Category arg0, Category arg1)
+	public static bool IsRelated(Category first, Category second)
 	{
-		return arg0 is not null && arg1 is not null && (arg0.SubPathEquals(arg1) || arg1.SubPathEquals(arg0));
+		return first is not null && second is not null && (first.SubPathEquals(second) || second.SubPathEquals(first));
 	}
 
 	public Category GetChild(string name)
@@ -291,111 +291,111 @@ public class Category : IEquatable<Category>, IComparable<Category>
 		}
 	}
 
-	public bool IsSameAs(Category str)
+	public bool IsSameAs(Category other)
 	{
-		if (str is null)
+		if (other is null)
 		{
 			return false;
 		}
 
-		if (ReferenceEquals(this, str))
+		if (ReferenceEquals(this, other))
 		{
 			return true;
 		}
 
-		if (!m_Value.Equals(str.m_Value, StringComparison.OrdinalIgnoreCase))
+		if (!m_Value.Equals(other.m_Value, StringComparison.OrdinalIgnoreCase))
 		{
 			return false;
 		}
 
 		// Case-insensitive, and both chains must end at the same depth.
-		return m_Parent?.IsSameAs(str.m_Parent) ?? (str.m_Parent is null);
+		return m_Parent?.IsSameAs(other.m_Parent) ?? (other.m_Parent is null);
 	}
 
 	/// <summary>
 	/// 匹配路径字符串 <br/>
 	/// 如果arg0的完整路径等于arg1 返回 true (按序号比较) <br/>
 	/// </summary>
-	/// <param name="arg0"></param>
-	/// <param name="arg1"></param>
+	/// <param name="node"></param>
+	/// <param name="path"></param>
 	/// <returns></returns>
-	public static bool MatchesOrdinal(Category arg0, string arg1)
+	public static bool MatchesOrdinal(Category node, string path)
 	{
-		return MatchesWith(arg0, arg1, StringComparison.Ordinal);
+		return MatchesWith(node, path, StringComparison.Ordinal);
 	}
 
 	/// <summary>
 	/// 匹配路径字符串 <br/>
 	/// 如果arg0的完整路径等于arg1 返回 true (忽略大小写) <br/>
 	/// </summary>
-	/// <param name="arg0"></param>
-	/// <param name="arg1"></param>
+	/// <param name="node"></param>
+	/// <param name="path"></param>
 	/// <returns></returns>
-	public static bool MatchesIgnoreCase(Category arg0, string arg1)
+	public static bool MatchesIgnoreCase(Category node, string path)
 	{
-		return MatchesWith(arg0, arg1, StringComparison.OrdinalIgnoreCase);
+		return MatchesWith(node, path, StringComparison.OrdinalIgnoreCase);
 	}
 
 	/// <summary>
 	/// 匹配路径字符串 <br/>
 	/// 从结尾开始逐级匹配, 如果arg0的完整路径等于arg1 返回 true <br/>
 	/// </summary>
-	/// <param name="arg0"></param>
-	/// <param name="arg1"></param>
+	/// <param name="node"></param>
+	/// <param name="path"></param>
 	/// <param name="comparison"></param>
 	/// <returns></returns>
-	public static bool MatchesWith(Category arg0, string arg1, StringComparison comparison)
+	public static bool MatchesWith(Category node, string path, StringComparison comparison)
 	{
 		// A null arg0 matches only null text; blank text matches only an empty root.
-		if (arg0 is null)
+		if (node is null)
 		{
-			return arg1 is null;
+			return path is null;
 		}
 
-		if (StringUtil.IsNullOrWhiteSpace(arg1))
+		if (StringUtil.IsNullOrWhiteSpace(path))
 		{
-			return arg0.IsEmpty;
+			return node.IsEmpty;
 		}
 
-		if (arg0.m_Parent is null)
+		if (node.m_Parent is null)
 		{
-			return arg0.m_Value.Equals(arg1, comparison);
+			return node.m_Value.Equals(path, comparison);
 		}
 
 		// 路径长度不一致的情况下, 直接返回 false
-		if (arg0.PathLength != arg1.Length)
+		if (node.PathLength != path.Length)
 		{
 			return false;
 		}
 
-		var right = arg1.Length;
-		var first = arg1.AsSpan();
-		var obj   = arg0;
-		while (obj is not null)
+		var offset = path.Length;
+		var pathSpan = path.AsSpan();
+		var current   = node;
+		while (current is not null)
 		{
-			var left = obj.m_Value;
-			var len  = left.Length;
+			var segment = current.m_Value;
+			var len  = segment.Length;
 			// right is the start offset of this segment inside arg1, consumed from the end
 			// backwards.
-			right -= len; // 这里必然是大于等于0的, 因为上面已经判断过长度了
+			offset -= len; // 这里必然是大于等于0的, 因为上面已经判断过长度了
 
-			if (obj.m_Parent is null)
+			if (current.m_Parent is null)
 			{
-				if (right != 0)
+				if (offset != 0)
 				{
 					throw new Exception("检查发现意外情况，这种情况根本不该发生");
 				}
 
 				// At the root, right must be 0, so the root name must be the exact prefix.
-				return arg1.StartsWith(left, comparison);
+				return path.StartsWith(segment, comparison);
 			}
 
 			// 较短的名称直接逐字符比较
-			if (comparison == StringComparison.Ordinal && left.Length < 16)
+			if (comparison == StringComparison.Ordinal && segment.Length < 16)
 			{
 				for (var i = len - 1; i >= 0; i--)
 				{
-					if (left[i] != arg1[right + i])
+					if (segment[i] != path[offset + i])
 					{
 						return false;
 					}
@@ -404,24 +404,24 @@ public class Category : IEquatable<Category>, IComparable<Category>
 			else
 			{
 				// 如果最右边的字符不等, 则直接不等, 不必深入比较
-				if (comparison == StringComparison.Ordinal && left[len - 1] != arg1[right + len - 1])
+				if (comparison == StringComparison.Ordinal && segment[len - 1] != path[offset + len - 1])
 				{
 					return false;
 				}
 
-				if (left.AsSpan().CompareTo(first.Slice(right, len), comparison) != 0)
+				if (segment.AsSpan().CompareTo(pathSpan.Slice(offset, len), comparison) != 0)
 				{
 					return false;
 				}
 			}
 
-			obj = obj.m_Parent;
+			current = current.m_Parent;
 
 			// One separator char is skipped between segments unless the parent's name already ends
 			// with one.
-			if (obj is not null && !obj.m_Value.EndsWith(NativePath.SeparatorString, StringComparison.OrdinalIgnoreCase))
+			if (current is not null && !current.m_Value.EndsWith(NativePath.SeparatorString, StringComparison.OrdinalIgnoreCase))
 			{
-				right--; // 跳过斜杠
+				offset--; // 跳过斜杠
 			}
 		}
 
@@ -431,29 +431,29 @@ public class Category : IEquatable<Category>, IComparable<Category>
 	/// <summary>
 	/// Case-sensitive and recursive per level, which is consistent with GetHashCode.
 	/// </summary>
-	public static bool PathsEqual(Category arg0, Category arg1)
+	public static bool PathsEqual(Category left, Category right)
 	{
-		if (ReferenceEquals(arg0, arg1))
+		if (ReferenceEquals(left, right))
 		{
 			return true;
 		}
 
-		if (arg1 is null || arg0 is null)
+		if (right is null || left is null)
 		{
 			return false;
 		}
 
-		return arg0.Name == arg1.Name && PathsEqual(arg0.Parent, arg1.Parent);
+		return left.Name == right.Name && PathsEqual(left.Parent, right.Parent);
 	}
 
-	public bool IsOrdinalMatch(string arg0)
+	public bool IsOrdinalMatch(string path)
 	{
-		return MatchesOrdinal(this, arg0);
+		return MatchesOrdinal(this, path);
 	}
 
-	public bool IsIgnoreCaseMatch(string arg0)
+	public bool IsIgnoreCaseMatch(string path)
 	{
-		return MatchesIgnoreCase(this, arg0);
+		return MatchesIgnoreCase(this, path);
 	}
 
 	/// <summary>
@@ -498,14 +498,14 @@ public class Category : IEquatable<Category>, IComparable<Category>
 			return true;
 		}
 
-		var a = Depth;
-		var b = other.Depth;
-		if (a < b)
+		var depth = Depth;
+		var otherDepth = other.Depth;
+		if (depth < otherDepth)
 		{
 			return false;
 		}
 
-		if (a == b)
+		if (depth == otherDepth)
 		{
 			if (PathLength != other.PathLength)
 			{
@@ -661,24 +661,24 @@ public class Category : IEquatable<Category>, IComparable<Category>
 
 	public bool IsEmpty => m_Parent is null && StringUtil.IsNullOrEmpty(m_Value);
 
-	public static bool operator ==(Category arg0, Category arg1)
+	public static bool operator ==(Category left, Category right)
 	{
-		return PathsEqual(arg0, arg1);
+		return PathsEqual(left, right);
 	}
 
-	public static bool operator !=(Category arg0, Category arg1)
+	public static bool operator !=(Category left, Category right)
 	{
-		return !PathsEqual(arg0, arg1);
+		return !PathsEqual(left, right);
 	}
 
-	public static bool operator ==(Category arg0, string arg1)
+	public static bool operator ==(Category left, string right)
 	{
-		return MatchesOrdinal(arg0, arg1);
+		return MatchesOrdinal(left, right);
 	}
 
-	public static bool operator !=(Category arg0, string arg1)
+	public static bool operator !=(Category left, string right)
 	{
-		return !MatchesOrdinal(arg0, arg1);
+		return !MatchesOrdinal(left, right);
 	}
 
 	/// <summary>
