@@ -314,7 +314,7 @@ public class Category : IEquatable<Category>, IComparable<Category>
 
 	/// <summary>
 	/// 匹配路径字符串 <br/>
-	/// 如果arg0的完整路径等于arg1 返回 true (按序号比较) <br/>
+	/// 如果node的完整路径等于path 返回 true (按序号比较) <br/>
 	/// </summary>
 	/// <param name="node"></param>
 	/// <param name="path"></param>
@@ -326,7 +326,7 @@ public class Category : IEquatable<Category>, IComparable<Category>
 
 	/// <summary>
 	/// 匹配路径字符串 <br/>
-	/// 如果arg0的完整路径等于arg1 返回 true (忽略大小写) <br/>
+	/// 如果node的完整路径等于path 返回 true (忽略大小写) <br/>
 	/// </summary>
 	/// <param name="node"></param>
 	/// <param name="path"></param>
@@ -338,7 +338,7 @@ public class Category : IEquatable<Category>, IComparable<Category>
 
 	/// <summary>
 	/// 匹配路径字符串 <br/>
-	/// 从结尾开始逐级匹配, 如果arg0的完整路径等于arg1 返回 true <br/>
+	/// 从结尾开始逐级匹配, 如果node的完整路径等于path 返回 true <br/>
 	/// </summary>
 	/// <param name="node"></param>
 	/// <param name="path"></param>
@@ -346,7 +346,7 @@ public class Category : IEquatable<Category>, IComparable<Category>
 	/// <returns></returns>
 	public static bool MatchesWith(Category node, string path, StringComparison comparison)
 	{
-		// A null arg0 matches only null text; blank text matches only an empty root.
+		// A null node matches only null text; blank text matches only an empty root.
 		if (node is null)
 		{
 			return path is null;
@@ -375,7 +375,7 @@ public class Category : IEquatable<Category>, IComparable<Category>
 		{
 			var segment = current.m_Value;
 			var len  = segment.Length;
-			// right is the start offset of this segment inside arg1, consumed from the end
+			// offset is the start of this segment inside path, consumed from the end
 			// backwards.
 			offset -= len; // 这里必然是大于等于0的, 因为上面已经判断过长度了
 
@@ -386,7 +386,7 @@ public class Category : IEquatable<Category>, IComparable<Category>
 					throw new Exception("检查发现意外情况，这种情况根本不该发生");
 				}
 
-				// At the root, right must be 0, so the root name must be the exact prefix.
+				// At the root, offset must be 0, so the root name must be the exact prefix.
 				return path.StartsWith(segment, comparison);
 			}
 
@@ -586,13 +586,12 @@ public class Category : IEquatable<Category>, IComparable<Category>
 		var item   = m_Parent;
 		while (item is not null)
 		{
-			var  tmp = item.m_Value; // 父级的文件名
 			if (item.m_Parent is not null) // 非根
 			{
 				length++; // 需要分隔符
 			}
 
-			length += tmp.Length;
+			length += item.m_Value.Length; // 父级的文件名
 			item   =  item.m_Parent;
 		}
 
