@@ -32,19 +32,19 @@ public readonly struct FileHash : IEquatable<FileHash>
 		_ => HashAlg.None
 	};
 
-	public static FileHash Create(byte[] arg0)
+	public static FileHash Create(byte[] value)
 	{
-		return new FileHash(arg0);
+		return new FileHash(value);
 	}
 
-	public static bool operator ==(FileHash arg0, FileHash arg1)
+	public static bool operator ==(FileHash left, FileHash right)
 	{
-		return BytesEqual(arg0.bytes, arg1.bytes);
+		return BytesEqual(left.bytes, right.bytes);
 	}
 
-	public static bool operator !=(FileHash arg0, FileHash arg1)
+	public static bool operator !=(FileHash left, FileHash right)
 	{
-		return !(arg0 == arg1);
+		return !(left == right);
 	}
 
 	public override bool Equals(object obj)
@@ -66,12 +66,12 @@ public readonly struct FileHash : IEquatable<FileHash>
 		return bytes[3] << 24 | bytes[2] << 16 | bytes[1] << 8 | bytes[0];
 	}
 
-	private static bool BytesEqual(byte[] arg0, byte[] arg1)
+	private static bool BytesEqual(byte[] left, byte[] right)
 	{
-		if (arg0 == arg1) return true;
-		if (arg0 == null || arg1 == null || arg0.Length != arg1.Length || arg0.Length < 1 || arg0[0] != arg1[0]) return false;
+		if (left == right) return true;
+		if (left == null || right == null || left.Length != right.Length || left.Length < 1 || left[0] != right[0]) return false;
 
-		return HashComparers.AreEqualByLength(arg0, arg1, arg0.Length);
+		return HashComparers.AreEqualByLength(left, right, left.Length);
 	}
 
 	public override string ToString()

@@ -4,31 +4,31 @@ using System.Runtime.InteropServices;
 
 public static class HashComparers
 {
-	public static int ReadTypeSizeField(object arg0)
+	public static int ReadTypeSizeField(object instance)
 	{
-		return Marshal.ReadInt32(arg0.GetType().TypeHandle.Value, 4);
+		return Marshal.ReadInt32(instance.GetType().TypeHandle.Value, 4);
 	}
 
-	public static unsafe int GetAlignmentRemainder(byte[] arg0)
+	public static unsafe int GetAlignmentRemainder(byte[] array)
 	{
-		fixed (byte* pointer = arg0)
+		fixed (byte* pointer = array)
 		{
 			return (int)((long)pointer % Vector<byte>.Count);
 		}
 	}
 
-	public static unsafe int CompareBytes(byte[] arg0, byte[] arg1, int arg2)
+	public static unsafe int CompareBytes(byte[] first, byte[] second, int length)
 	{
-		fixed (byte* left = arg0, right = arg1)
+		fixed (byte* left = first, right = second)
 		{
 			var leftWords = (ulong*)left;
 			var rightWords = (ulong*)right;
-			var wordCount = arg2 / 8;
+			var wordCount = length / 8;
 			var index = 0;
 			while (index < wordCount && leftWords[index] == rightWords[index])
 				index++;
 
-			for (var i = index * 8; i < arg2; i++)
+			for (var i = index * 8; i < length; i++)
 			{
 				if (left[i] != right[i])
 					return left[i] < right[i] ? -1 : 1;
@@ -39,33 +39,33 @@ public static class HashComparers
 	}
 
 	[MethodImpl(MethodImplOptions.AggressiveInlining)]
-	public static bool AreEqualByLength(byte[] arg0, byte[] arg1, int arg2)
+	public static bool AreEqualByLength(byte[] first, byte[] second, int length)
 	{
-		return arg2 switch
+		return length switch
 		{
-			16 => Equals16Span(arg0, arg1),
-			32 => Equals32Vector(arg0, arg1),
-			20 => Equals20Span(arg0, arg1),
-			_ => SpanEqualsLength(arg0, arg1, arg2)
+			16 => Equals16Span(first, second),
+			32 => Equals32Vector(first, second),
+			20 => Equals20Span(first, second),
+			_ => SpanEqualsLength(first, second, length)
 		};
 	}
 
-	public static bool PrefixEquals(byte[] arg0, byte[] arg1)
+	public static bool PrefixEquals(byte[] first, byte[] second)
 	{
-		for (var i = 0; i < arg0.Length && i < arg1.Length; i++)
+		for (var i = 0; i < first.Length && i < second.Length; i++)
 		{
-			if (arg0[i] != arg1[i]) return false;
+			if (first[i] != second[i]) return false;
 		}
 
 		return true;
 	}
 
-	public static unsafe bool Equals16(byte[] arg0, byte[] arg1)
+	public static unsafe bool Equals16(byte[] first, byte[] second)
 	{
-		if (arg0.Length < 16) throw new ArgumentException(StringTable.gab(1245));
-		if (arg1.Length < 16) throw new ArgumentException(StringTable.gab(1246));
+		if (first.Length < 16) throw new ArgumentException(StringTable.gab(1245));
+		if (second.Length < 16) throw new ArgumentException(StringTable.gab(1246));
 
-		fixed (byte* left = arg0, right = arg1)
+		fixed (byte* left = first, right = second)
 		{
 			var leftWords = (ulong*)left;
 			var rightWords = (ulong*)right;
@@ -73,12 +73,12 @@ public static class HashComparers
 		}
 	}
 
-	public static unsafe bool Equals20(byte[] arg0, byte[] arg1)
+	public static unsafe bool Equals20(byte[] first, byte[] second)
 	{
-		if (arg0.Length < 20) throw new ArgumentException(StringTable.gab(1247));
-		if (arg1.Length < 20) throw new ArgumentException(StringTable.gab(1248));
+		if (first.Length < 20) throw new ArgumentException(StringTable.gab(1247));
+		if (second.Length < 20) throw new ArgumentException(StringTable.gab(1248));
 
-		fixed (byte* left = arg0, right = arg1)
+		fixed (byte* left = first, right = second)
 		{
 			var leftWords = (ulong*)left;
 			var rightWords = (ulong*)right;
@@ -88,12 +88,12 @@ public static class HashComparers
 		}
 	}
 
-	public static unsafe bool Equals32(byte[] arg0, byte[] arg1)
+	public static unsafe bool Equals32(byte[] first, byte[] second)
 	{
-		if (arg0.Length < 32) throw new ArgumentException(StringTable.gab(1249));
-		if (arg1.Length < 32) throw new ArgumentException(StringTable.gab(1250));
+		if (first.Length < 32) throw new ArgumentException(StringTable.gab(1249));
+		if (second.Length < 32) throw new ArgumentException(StringTable.gab(1250));
 
-		fixed (byte* left = arg0, right = arg1)
+		fixed (byte* left = first, right = second)
 		{
 			var leftWords = (ulong*)left;
 			var rightWords = (ulong*)right;
@@ -102,17 +102,17 @@ public static class HashComparers
 		}
 	}
 
-	public static bool Equals16Span(byte[] arg0, byte[] arg1)
+	public static bool Equals16Span(byte[] first, byte[] second)
 	{
-		var left = MemoryMarshal.Cast<byte, ulong>(arg0.AsSpan());
-		var right = MemoryMarshal.Cast<byte, ulong>(arg1.AsSpan());
+		var left = MemoryMarshal.Cast<byte, ulong>(first.AsSpan());
+		var right = MemoryMarshal.Cast<byte, ulong>(second.AsSpan());
 		return left[1] == right[1] && left[0] == right[0];
 	}
 
-	public static bool Equals20Span(byte[] arg0, byte[] arg1)
+	public static bool Equals20Span(byte[] first, byte[] second)
 	{
-		var leftBytes = arg0.AsSpan();
-		var rightBytes = arg1.AsSpan();
+		var leftBytes = first.AsSpan();
+		var rightBytes = second.AsSpan();
 		var leftInts = MemoryMarshal.Cast<byte, uint>(leftBytes);
 		var rightInts = MemoryMarshal.Cast<byte, uint>(rightBytes);
 		if (leftInts[4] != rightInts[4]) return false;
@@ -122,61 +122,61 @@ public static class HashComparers
 		return leftWords[1] == rightWords[1] && leftWords[0] == rightWords[0];
 	}
 
-	public static bool Equals32Span(byte[] arg0, byte[] arg1)
+	public static bool Equals32Span(byte[] first, byte[] second)
 	{
-		var left = MemoryMarshal.Cast<byte, ulong>(arg0.AsSpan());
-		var right = MemoryMarshal.Cast<byte, ulong>(arg1.AsSpan());
+		var left = MemoryMarshal.Cast<byte, ulong>(first.AsSpan());
+		var right = MemoryMarshal.Cast<byte, ulong>(second.AsSpan());
 		return left[3] == right[3] && left[2] == right[2] && left[1] == right[1] && left[0] == right[0];
 	}
 
 	[MethodImpl(MethodImplOptions.AggressiveInlining)]
-	public static bool Equals32Vector(byte[] arg0, byte[] arg1)
+	public static bool Equals32Vector(byte[] first, byte[] second)
 	{
 		if (Vector<byte>.Count == 32)
 		{
-			return new Vector<byte>(arg0, 0) == new Vector<byte>(arg1, 0);
+			return new Vector<byte>(first, 0) == new Vector<byte>(second, 0);
 		}
 
 		if (Vector<byte>.Count == 16)
 		{
-			return new Vector<byte>(arg0, 16) == new Vector<byte>(arg1, 16) &&
-			       new Vector<byte>(arg0, 0) == new Vector<byte>(arg1, 0);
+			return new Vector<byte>(first, 16) == new Vector<byte>(second, 16) &&
+			       new Vector<byte>(first, 0) == new Vector<byte>(second, 0);
 		}
 
-		return Equals32Span(arg0, arg1);
+		return Equals32Span(first, second);
 	}
 
 	[MethodImpl(MethodImplOptions.AggressiveInlining)]
-	public static bool SpanCompareEqual(byte[] arg0, byte[] arg1)
+	public static bool SpanCompareEqual(byte[] first, byte[] second)
 	{
-		return arg0.AsSpan().SequenceCompareTo(arg1.AsSpan()) == 0;
+		return first.AsSpan().SequenceCompareTo(second.AsSpan()) == 0;
 	}
 
 	[MethodImpl(MethodImplOptions.AggressiveInlining)]
-	public static bool SpanSequenceEqual(byte[] arg0, byte[] arg1)
+	public static bool SpanSequenceEqual(byte[] first, byte[] second)
 	{
-		return arg0.AsSpan().SequenceEqual(arg1.AsSpan());
+		return first.AsSpan().SequenceEqual(second.AsSpan());
 	}
 
-	public static bool SpanEqualsLength(byte[] arg0, byte[] arg1, int arg2)
+	public static bool SpanEqualsLength(byte[] first, byte[] second, int length)
 	{
-		return arg0.AsSpan(0, arg2).SequenceEqual(arg1.AsSpan(0, arg2));
+		return first.AsSpan(0, length).SequenceEqual(second.AsSpan(0, length));
 	}
 
-	public static unsafe int FindFirstDifference(byte[] arg0, byte[] arg1, int arg2)
+	public static unsafe int FindFirstDifference(byte[] first, byte[] second, int length)
 	{
-		fixed (byte* left = arg0, right = arg1)
+		fixed (byte* left = first, right = second)
 		{
 			var leftWords = (long*)left;
 			var rightWords = (long*)right;
-			var wordCount = arg2 / 8;
+			var wordCount = length / 8;
 			var index = 0;
 			for (; index < wordCount; index++)
 			{
 				if (leftWords[index] != rightWords[index]) return index * 8;
 			}
 
-			for (var i = index * 8; i < arg2; i++)
+			for (var i = index * 8; i < length; i++)
 			{
 				if (left[i] != right[i]) return i;
 			}
@@ -186,20 +186,20 @@ public static class HashComparers
 	}
 
 	[Obsolete("Use SequenceEqual instead")]
-	public static int FindFirstMismatch(byte[] arg0, byte[] arg1, int arg2)
+	public static int FindFirstMismatch(byte[] first, byte[] second, int length)
 	{
-		if (arg2 > arg0.Length) throw new IndexOutOfRangeException(StringTable.gab(1251));
-		if (arg2 > arg1.Length) throw new IndexOutOfRangeException(StringTable.gab(1252));
+		if (length > first.Length) throw new IndexOutOfRangeException(StringTable.gab(1251));
+		if (length > second.Length) throw new IndexOutOfRangeException(StringTable.gab(1252));
 
-		var vectorEnd = arg2 / Vector<byte>.Count * Vector<byte>.Count;
+		var vectorEnd = length / Vector<byte>.Count * Vector<byte>.Count;
 		for (var offset = 0; offset < vectorEnd; offset += Vector<byte>.Count)
 		{
-			if (new Vector<byte>(arg0, offset) != new Vector<byte>(arg1, offset)) return offset;
+			if (new Vector<byte>(first, offset) != new Vector<byte>(second, offset)) return offset;
 		}
 
-		for (var i = vectorEnd; i < arg2; i++)
+		for (var i = vectorEnd; i < length; i++)
 		{
-			if (arg0[i] != arg1[i]) return i;
+			if (first[i] != second[i]) return i;
 		}
 
 		return -Vector<byte>.Count;

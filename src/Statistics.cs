@@ -23,45 +23,45 @@ public sealed class Statistics
    public long TotalBytes => Sent.Value + Received.Value + Stored.Value + Cached.Value;
    public long TotalIo => Writes.Value + Reads.Value;
 
-   public static Statistics Add(Statistics arg0, Statistics arg1)
+   public static Statistics Add(Statistics left, Statistics right)
    {
       var result = new Statistics();
-      result.Frames = IntMetric.Add(arg0.Frames, arg1.Frames);
-      result.Lines = IntMetric.Add(arg0.Lines, arg1.Lines);
-      result.Warnings = IntMetric.Add(arg0.Warnings, arg1.Warnings);
-      result.Messages = IntMetric.Add(arg0.Messages, arg1.Messages);
-      result.Calls = IntMetric.Add(arg0.Calls, arg1.Calls);
-      result.Errors = IntMetric.Add(arg0.Errors, arg1.Errors);
-      result.Skipped = IntMetric.Add(arg0.Skipped, arg1.Skipped);
-      result.Dropped = IntMetric.Add(arg0.Dropped, arg1.Dropped);
-      result.Reads = LongMetric.Add(arg0.Reads, arg1.Reads);
-      result.Writes = LongMetric.Add(arg0.Writes, arg1.Writes);
-      result.Sent = LongMetric.Add(arg0.Sent, arg1.Sent);
-      result.Received = LongMetric.Add(arg0.Received, arg1.Received);
-      result.Stored = LongMetric.Add(arg0.Stored, arg1.Stored);
-      result.Cached = LongMetric.Add(arg0.Cached, arg1.Cached);
+      result.Frames = IntMetric.Add(left.Frames, right.Frames);
+      result.Lines = IntMetric.Add(left.Lines, right.Lines);
+      result.Warnings = IntMetric.Add(left.Warnings, right.Warnings);
+      result.Messages = IntMetric.Add(left.Messages, right.Messages);
+      result.Calls = IntMetric.Add(left.Calls, right.Calls);
+      result.Errors = IntMetric.Add(left.Errors, right.Errors);
+      result.Skipped = IntMetric.Add(left.Skipped, right.Skipped);
+      result.Dropped = IntMetric.Add(left.Dropped, right.Dropped);
+      result.Reads = LongMetric.Add(left.Reads, right.Reads);
+      result.Writes = LongMetric.Add(left.Writes, right.Writes);
+      result.Sent = LongMetric.Add(left.Sent, right.Sent);
+      result.Received = LongMetric.Add(left.Received, right.Received);
+      result.Stored = LongMetric.Add(left.Stored, right.Stored);
+      result.Cached = LongMetric.Add(left.Cached, right.Cached);
       return result;
    }
 
-   public static Statistics Subtract(Statistics? arg0, Statistics? arg1)
+   public static Statistics Subtract(Statistics? left, Statistics? right)
    {
-      arg0 ??= Empty;
-      arg1 ??= Empty;
+      left ??= Empty;
+      right ??= Empty;
       var result = new Statistics();
-      result.Frames = IntMetric.Subtract(arg0.Frames, arg1.Frames);
-      result.Lines = IntMetric.Subtract(arg0.Lines, arg1.Lines);
-      result.Warnings = IntMetric.Subtract(arg0.Warnings, arg1.Warnings);
-      result.Messages = IntMetric.Subtract(arg0.Messages, arg1.Messages);
-      result.Calls = IntMetric.Subtract(arg0.Calls, arg1.Calls);
-      result.Errors = IntMetric.Subtract(arg0.Errors, arg1.Errors);
-      result.Skipped = IntMetric.Subtract(arg0.Skipped, arg1.Skipped);
-      result.Dropped = IntMetric.Subtract(arg0.Dropped, arg1.Dropped);
-      result.Reads = LongMetric.Subtract(arg0.Reads, arg1.Reads);
-      result.Writes = LongMetric.Subtract(arg0.Writes, arg1.Writes);
-      result.Sent = LongMetric.Subtract(arg0.Sent, arg1.Sent);
-      result.Received = LongMetric.Subtract(arg0.Received, arg1.Received);
-      result.Stored = LongMetric.Subtract(arg0.Stored, arg1.Stored);
-      result.Cached = LongMetric.Subtract(arg0.Cached, arg1.Cached);
+      result.Frames = IntMetric.Subtract(left.Frames, right.Frames);
+      result.Lines = IntMetric.Subtract(left.Lines, right.Lines);
+      result.Warnings = IntMetric.Subtract(left.Warnings, right.Warnings);
+      result.Messages = IntMetric.Subtract(left.Messages, right.Messages);
+      result.Calls = IntMetric.Subtract(left.Calls, right.Calls);
+      result.Errors = IntMetric.Subtract(left.Errors, right.Errors);
+      result.Skipped = IntMetric.Subtract(left.Skipped, right.Skipped);
+      result.Dropped = IntMetric.Subtract(left.Dropped, right.Dropped);
+      result.Reads = LongMetric.Subtract(left.Reads, right.Reads);
+      result.Writes = LongMetric.Subtract(left.Writes, right.Writes);
+      result.Sent = LongMetric.Subtract(left.Sent, right.Sent);
+      result.Received = LongMetric.Subtract(left.Received, right.Received);
+      result.Stored = LongMetric.Subtract(left.Stored, right.Stored);
+      result.Cached = LongMetric.Subtract(left.Cached, right.Cached);
       return result;
    }
 
