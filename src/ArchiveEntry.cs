@@ -343,7 +343,7 @@ public sealed class ArchiveEntry : ChangeEntry, RenameEntry
         var stat = FileSystemHelper.GetFileStats(BasePath, rn);
         if (null != stat)
         {
-            System.IO.FileAttributes attrs = (FileAttributes)stat.FragmentCount;
+            System.IO.FileAttributes attrs = (FileAttributes)stat.Attributes;
             // Only the ReadOnly and System bits are taken from the attributes.
             IsReadOnly = (attrs & System.IO.FileAttributes.ReadOnly) != 0;
             IsSystem = (attrs & System.IO.FileAttributes.System) != 0;

@@ -42,11 +42,11 @@ public sealed class CappedFileInfo : FileInfoRecord, IFileInfoLoader
   }
 
   /// <summary>Do not call explicitly.</summary>
-  protected override void LoadDetails(ChangeEntry full, bool forceRefresh, SafeFileHandle handle)
+  protected override void LoadDetails(ChangeEntry entry, bool forceRefresh, SafeFileHandle handle)
   {
-      if (handle.IsInvalid || !LoadFromHandle(full, handle))
+      if (handle.IsInvalid || !LoadFromHandle(entry, handle))
       {
-        full.IsDirty = true;
+        entry.IsDirty = true;
         return;
       }
 
@@ -54,16 +54,16 @@ public sealed class CappedFileInfo : FileInfoRecord, IFileInfoLoader
         forceRefresh = true;
 
       if (forceRefresh || LinkCount < 0) // Shared file link count not set OR refresh.
-        LinkCount = !full.IsSymlink ? FileAttributeHelper.GetLinkCount(handle) : 0;
+        LinkCount = !entry.IsSymlink ? FileAttributeHelper.GetLinkCount(handle) : 0;
 
       // Init
       sizeOnDisk = size;
 
-      var clusterSize = full.ParentRoot.ClusterSize;
+      var clusterSize = entry.ParentRoot.ClusterSize;
 
       if (clusterSize < size)
       {
-        var allocatedLength = !full.IsSymlink ? FileAttributeHelper.GetAllocatedSize(NativePath.ToPathString(full.NativeFullPath)) : new long?(0);
+        var allocatedLength = !entry.IsSymlink ? FileAttributeHelper.GetAllocatedSize(NativePath.ToPathString(entry.NativeFullPath)) : new long?(0);
 
         sizeOnDisk = (uint) Math.Min(allocatedLength.GetValueOrDefault(size), size);
 
@@ -82,7 +82,7 @@ public sealed class CappedFileInfo : FileInfoRecord, IFileInfoLoader
 
 
     /// <summary>Do not call explicitly.</summary>
-  public override bool LoadFromHandle(ChangeEntry full, SafeFileHandle handle)
+  public override bool LoadFromHandle(ChangeEntry entry, SafeFileHandle handle)
   {
     if (!FileAttributeHelper.TryGetStatus(handle, out var info))
       return false;
@@ -96,7 +96,7 @@ public sealed class CappedFileInfo : FileInfoRecord, IFileInfoLoader
     if (length != Size)
     {
       if (length > uint.MaxValue)
-        full.IsDirty = true;
+        entry.IsDirty = true;
 
       Size = length > uint.MaxValue ? uint.MaxValue : length;
     }

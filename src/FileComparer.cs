@@ -527,8 +527,8 @@ public sealed class FileComparer
             {
                 return CompareResult.ComparisonFailure;
             }
-            long firstLength = firstState.GetTagLength();
-            long secondLength = secondState.GetTagLength();
+            long firstLength = firstState.GetPayloadLength();
+            long secondLength = secondState.GetPayloadLength();
             if (firstLength - secondLength != 0L)
             {
                 return CompareResult.ComparisonFailure;
@@ -544,8 +544,8 @@ public sealed class FileComparer
             {
                 // Each section is read from its state's Offset for Length bytes, so the comparison
                 // covers that range only.
-                firstSection = new SectionStream(OpenStream(first, FOUR_KIB), firstState.TagStart, firstLength, false);
-                secondSection = new SectionStream(OpenStream(second, FOUR_KIB), secondState.TagStart, secondLength, false);
+                firstSection = new SectionStream(OpenStream(first, FOUR_KIB), firstState.PayloadStart, firstLength, false);
+                secondSection = new SectionStream(OpenStream(second, FOUR_KIB), secondState.PayloadStart, secondLength, false);
             }
             catch (Exception exception)
             {
@@ -579,8 +579,8 @@ public sealed class FileComparer
         {
             return CompareResult.ComparisonFailure;
         }
-        long firstLength = firstState.GetTagLength();
-        long secondLength = secondState.GetTagLength();
+        long firstLength = firstState.GetPayloadLength();
+        long secondLength = secondState.GetPayloadLength();
         if (firstLength - secondLength != 0L)
         {
             return CompareResult.ComparisonFailure;
@@ -590,8 +590,8 @@ public sealed class FileComparer
         try
         {
             // Extended sources are opened with a 16 MiB buffer instead of 4 KiB.
-            firstSection = new SectionStream(OpenStream(first, 16 * 1024 * 1024), firstState.TagStart, firstLength, false);
-            secondSection = new SectionStream(OpenStream(second, 16 * 1024 * 1024), secondState.TagStart, secondLength, false);
+            firstSection = new SectionStream(OpenStream(first, 16 * 1024 * 1024), firstState.PayloadStart, firstLength, false);
+            secondSection = new SectionStream(OpenStream(second, 16 * 1024 * 1024), secondState.PayloadStart, secondLength, false);
         }
         catch (Exception exception)
         {
@@ -1297,11 +1297,11 @@ public sealed class FileComparer
             // The stream is opened into a temporary context, which is disposed when the method
             // returns.
             using var fileContext = new FileContext(hashState.Source);
-            var section = new SectionStream(OpenStream(fileContext, FOUR_KIB), hashState.TagStart, hashState.GetTagLength(), false);
+            var section = new SectionStream(OpenStream(fileContext, FOUR_KIB), hashState.PayloadStart, hashState.GetPayloadLength(), false);
             IoMeter meter = IoMeter.StartNew();
             FileHash value = FileHash.Create(hash.HashStream(section));
             _scanStatistics.OpenTimer.Add(meter.ElapsedTicks);
-            _scanStatistics.BytesHashed.Add(hashState.GetTagLength());
+            _scanStatistics.BytesHashed.Add(hashState.GetPayloadLength());
             return value;
         }
         catch (Exception exception)

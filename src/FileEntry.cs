@@ -33,7 +33,7 @@ public sealed class FileEntry : ChangeEntry
   private const int DirtyFlag = 0x40000000;
   private const int UnsetFlags = int.MinValue;
   private static long uniqueIdCounter;
-  public static long totalBytesWritten;
+  public static long TotalLoadTicks;
   private FileInfoRecord info;
   private Category pathInfo;
   private readonly uint uniqueId;
@@ -652,7 +652,7 @@ public sealed class FileEntry : ChangeEntry
     try
     {
       Info.Load(this, forceRefresh, handle);
-      Interlocked.Add(ref totalBytesWritten, meter.Stop());
+      Interlocked.Add(ref TotalLoadTicks, meter.Stop());
     }
     catch (Exception)
     {
@@ -706,24 +706,24 @@ public sealed class FileEntry : ChangeEntry
     return other is FileEntry entry && ReferenceEquals(Info, entry.Info);
   }
 
-  public void SetModifiedTime(DateTime LastWriteTimeUtc)
+  public void SetModifiedTime(DateTime lastWriteTimeUtc)
   {
-    Info.SetModifiedTime(LastWriteTimeUtc);
+    Info.SetModifiedTime(lastWriteTimeUtc);
   }
 
-  public void ApplyFlags(int Attributes)
+  public void ApplyFlags(int flagBits)
   {
-    if (Attributes == 0 && flags == UnsetFlags)
+    if (flagBits == 0 && flags == UnsetFlags)
       return;
 
-    IsIncluded     = (Attributes & IncludedFlag) != 0;
-    IsHashable     = (Attributes & HashableFlag) != 0;
-    IsLinkResolved = (Attributes & LinkResolvedFlag) != 0;
+    IsIncluded     = (flagBits & IncludedFlag) != 0;
+    IsHashable     = (flagBits & HashableFlag) != 0;
+    IsLinkResolved = (flagBits & LinkResolvedFlag) != 0;
   }
 
-  public void SetInfoFlags(int arg0)
+  public void SetInfoFlags(int infoFlags)
   {
-    Info.SetFlags(arg0);
+    Info.SetFlags(infoFlags);
   }
 
   public IHashState GetOrCreateHashState()

@@ -135,7 +135,7 @@ public abstract class FileInfoRecord : IFileInfoLoader
 
   public int Index => (int) FileIndex;
 
-  public FileHash Sort
+  public FileHash ContentHash
   {
     get => Group;
     set => Group = value;
@@ -183,29 +183,29 @@ public abstract class FileInfoRecord : IFileInfoLoader
     SetModifiedTime(dateTime);
   }
 
-  public int CompareByName(ChangeEntry fileInfo)
+  public int CompareByFileIndex(ChangeEntry entry)
   {
-    return FileIndex.CompareTo(fileInfo.Identity.FileIndex);
+    return FileIndex.CompareTo(entry.Identity.FileIndex);
   }
 
-  public int CompareBySize(ChangeEntry fileInfo)
+  public int CompareBySize(ChangeEntry entry)
   {
-    return Size.CompareTo(fileInfo.Size);
+    return Size.CompareTo(entry.Size);
   }
 
-  public DateTime GetTimestamp(ChangeEntry fileInfo)
+  public DateTime GetTimestamp(ChangeEntry entry)
   {
-    return GetModifiedTime(fileInfo);
+    return GetModifiedTime(entry);
   }
 
-  public long GetLength(ChangeEntry fileInfo)
+  public long GetLength(ChangeEntry entry)
   {
     return Size;
   }
 
-  public void CopyTo(ChangeEntry targetFileInfo)
+  public void CopyTo(ChangeEntry target)
   {
-    if (targetFileInfo is FileEntry entry)
+    if (target is FileEntry entry)
     {
       entry.Group = Group;
       entry.SetModifiedTime(LastWriteTime);

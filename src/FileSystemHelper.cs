@@ -69,7 +69,7 @@ public static class FileSystemHelper
     public EntryStats(ZipArchiveEntry entry, string container)
     {
       ByteLength    = entry.Length;
-      FragmentCount = entry.ExternalAttributes & 0xFFFF;
+      Attributes = entry.ExternalAttributes & 0xFFFF;
       Hash          = string.Empty;
       LastWriteTime = entry.LastWriteTime;
       AllocatedSize = entry.CompressedLength;
@@ -77,7 +77,7 @@ public static class FileSystemHelper
     }
 
     public long ByteLength { get; }
-    public int FragmentCount { get; }
+    public int Attributes { get; }
     public string Hash { get; }
     public DateTimeOffset LastWriteTime { get; }
     public long AllocatedSize { get; }

@@ -8,7 +8,7 @@ public interface IFileInfoLoader
   /// flags.
   /// </summary>
   int Index { get; }
-  FileHash Sort { get; set; }
+  FileHash ContentHash { get; set; }
   bool IsSelected { get; set; }
   bool IsHidden { get; set; }
   bool IsReadOnly { get; }
@@ -20,9 +20,9 @@ public interface IFileInfoLoader
   /// <summary>
   /// Comparisons and getters take a ChangeEntry rather than another IFileInfoLoader.
   /// </summary>
-  int CompareByName(ChangeEntry fileInfo);
-  int CompareBySize(ChangeEntry fileInfo);
-  DateTime GetTimestamp(ChangeEntry fileInfo);
-  Int64 GetLength(ChangeEntry fileInfo);
-  void CopyTo(ChangeEntry targetFileInfo);
+  int CompareByFileIndex(ChangeEntry entry);
+  int CompareBySize(ChangeEntry entry);
+  DateTime GetTimestamp(ChangeEntry entry);
+  Int64 GetLength(ChangeEntry entry);
+  void CopyTo(ChangeEntry target);
 }

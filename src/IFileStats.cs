@@ -7,7 +7,7 @@ public interface IFileStats
   /// Getters only. ByteLength and AllocatedSize are separate, so the two may differ.
   /// </summary>
   long ByteLength { get; }
-  int FragmentCount { get; }
+  int Attributes { get; }
   string Hash { get; }
   /// <summary>
   /// A DateTimeOffset, so it keeps its offset, unlike SetTimestamp's DateTime.

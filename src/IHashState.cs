@@ -7,8 +7,8 @@ using TagLib;
 public interface IHashState
 {
   ChangeEntry Source { get; }
-  long TagLength { get; }
-  long TagStart { get; }
+  long PayloadLength { get; }
+  long PayloadStart { get; }
   string TagText { get; }
   Properties MediaProperties { get; }
   string MimeType { get; }
@@ -16,6 +16,6 @@ public interface IHashState
   int Priority { get; set; }
   int HashGroup { get; set; }
 
-  long GetTagLength(bool forceFetch = false);
+  long GetPayloadLength(bool forceFetch = false);
   void CopyFrom(IHashState file);
 }

@@ -36,11 +36,11 @@ public sealed class FullFileInfo : FileInfoRecord, IFileInfoLoader
   }
 
   /// <summary>Do not call explicitly.</summary>
-  protected override void LoadDetails(ChangeEntry full, bool forceRefresh, SafeFileHandle handle)
+  protected override void LoadDetails(ChangeEntry entry, bool forceRefresh, SafeFileHandle handle)
   {
-    if (handle.IsInvalid || !LoadFromHandle(full, handle))
+    if (handle.IsInvalid || !LoadFromHandle(entry, handle))
     {
-      full.IsDirty = true;
+      entry.IsDirty = true;
       return;
     }
 
@@ -48,14 +48,14 @@ public sealed class FullFileInfo : FileInfoRecord, IFileInfoLoader
       forceRefresh = true;
 
     if (forceRefresh || LinkCount < 0) // Shared file link count not set OR refresh.
-      LinkCount = !full.IsSymlink ? FileAttributeHelper.GetLinkCount(handle) : 0;
+      LinkCount = !entry.IsSymlink ? FileAttributeHelper.GetLinkCount(handle) : 0;
 
     // Init
     sizeOnDisk = Size;
 
-    var clusterSize = full.ParentRoot.ClusterSize;
+    var clusterSize = entry.ParentRoot.ClusterSize;
 
-    var allocatedLength = !full.IsSymlink ? FileAttributeHelper.GetAllocatedSize(NativePath.ToPathString(full.NativeFullPath)) : new long?(0);
+    var allocatedLength = !entry.IsSymlink ? FileAttributeHelper.GetAllocatedSize(NativePath.ToPathString(entry.NativeFullPath)) : new long?(0);
 
     sizeOnDisk = allocatedLength.GetValueOrDefault(Size);
 
@@ -70,7 +70,7 @@ public sealed class FullFileInfo : FileInfoRecord, IFileInfoLoader
   }
 
   /// <summary>Do not call explicitly.</summary>
-  public override bool LoadFromHandle(ChangeEntry full, SafeFileHandle handle)
+  public override bool LoadFromHandle(ChangeEntry entry, SafeFileHandle handle)
   {
     if (!FileAttributeHelper.TryGetStatus(handle, out var info))
       return false;

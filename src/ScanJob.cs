@@ -137,7 +137,7 @@ public sealed class ScanJob
 
         int groupNumber = 0;
         uint linkNumber = 0;
-        foreach (var sameSize in entries.GroupBy(entry => (entry.HasHashState, entry.HasHashState ? entry.HashState.TagLength : entry.Size)).OrderByDescending(g => g.Key.Item2))
+        foreach (var sameSize in entries.GroupBy(entry => (entry.HasHashState, entry.HasHashState ? entry.HashState.PayloadLength : entry.Size)).OrderByDescending(g => g.Key.Item2))
         {
             if (progress.Succeeded)
             {
@@ -332,7 +332,7 @@ public sealed class ScanJob
         if (MediaMode && TagFile.IsTagged(entry.Extension))
         {
             // The payload is found once here; the files are grouped by its length.
-            entry.GetOrCreateHashState().GetTagLength();
+            entry.GetOrCreateHashState().GetPayloadLength();
         }
         if ((FileAttributeHelper.GetAttributes(entry.FilePath, true) & FileAttributes.Hidden) != 0)
         {

@@ -26,13 +26,13 @@ public sealed class TrackTagInfo : IHashState
 
     public ChangeEntry Source => _localFileInfo;
     // length of the duplicate relevant data
-    public long TagLength
+    public long PayloadLength
     {
         get => _dataSize;
         private set => _dataSize = value;
     }
     // offset of the duplicate relevant data
-    public long TagStart
+    public long PayloadStart
     {
         get => _dataOffset;
         private set => _dataOffset = value;
@@ -84,16 +84,16 @@ public sealed class TrackTagInfo : IHashState
 
     public TrackTagInfo(ChangeEntry fileInfo) => _localFileInfo = fileInfo;
 
-    public long GetTagLength(bool forceFetch = false)
+    public long GetPayloadLength(bool forceFetch = false)
     {
-        if (!forceFetch && TagLength >= 0)
+        if (!forceFetch && PayloadLength >= 0)
         {
-            return TagLength;
+            return PayloadLength;
         }
 
-        TagLength = _localFileInfo.Size;
+        PayloadLength = _localFileInfo.Size;
         TryQueryFileSizeAndContent();
-        return TagLength;
+        return PayloadLength;
     }
 
     private void TryQueryFileSizeAndContent()
@@ -151,8 +151,8 @@ public sealed class TrackTagInfo : IHashState
             var e = localTag.InvariantEndPosition - localTag.InvariantStartPosition;
             if (e > _localFileInfo.Size / 2)
             {
-                TagStart = localTag.InvariantStartPosition;
-                TagLength = e;
+                PayloadStart = localTag.InvariantStartPosition;
+                PayloadLength = e;
             }
 
             // duplicate relevant text content
@@ -175,8 +175,8 @@ public sealed class TrackTagInfo : IHashState
                     var f = exifs.OrderByDescending(s => s.Length).First();
                     if (f.Length > _localFileInfo.Size / 2)
                     {
-                        TagStart = f.Offset;
-                        TagLength = f.Length;
+                        PayloadStart = f.Offset;
+                        PayloadLength = f.Length;
                     }
                 }
             }
@@ -361,8 +361,8 @@ public sealed class TrackTagInfo : IHashState
 
     public void CopyFrom(IHashState file)
     {
-        TagLength = file.TagLength;
-        TagStart = file.TagStart;
+        PayloadLength = file.PayloadLength;
+        PayloadStart = file.PayloadStart;
         TagText = file.TagText;
         MediaProperties = file.MediaProperties;
         MimeType = file.MimeType;

@@ -70,7 +70,7 @@ public class MediaTests
             var groups = Search(dir, true, form =>
             {
                 var entries = Model(form).GetAllGroups().SelectMany(g => g).ToList();
-                Assert.All(entries, e => Assert.Equal(e.Size, e.HashState.TagLength));
+                Assert.All(entries, e => Assert.Equal(e.Size, e.HashState.PayloadLength));
             });
             Assert.Equal(new[] { new[] { "j1 copy.mp3", "j1.mp3" } }, groups);
         }
