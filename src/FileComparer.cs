@@ -648,16 +648,16 @@ public sealed class FileComparer
     private HashComputer GetHashInstanceFromPool()
     {
         // _hashWrapperB is a one-slot pool. Swap empties the slot so no two users hold the same
-        // wrapper, and Reset3 clears the state left by its previous use.
+        // wrapper, and Reset clears the state left by its previous use.
         HashComputer? hWrapper = CoreExtensions.Swap(ref _hashWrapperB, null);
         if (hWrapper != null)
         {
-            hWrapper.Reset3();
+            hWrapper.Reset();
             return hWrapper;
         }
         return GetHashInstance();
     }
-    private void ReleaseHashWrapperToPoolA(ref HashComputer? hWrapper)
+    private void ReleaseHashWrapperToPool(ref HashComputer? hWrapper)
     {
         // The wrapper returns to the slot when it is empty and is disposed otherwise. The caller's
         // reference is always cleared.
@@ -928,7 +928,7 @@ public sealed class FileComparer
             // Buffer A is kept while _vectorRentedBufferStreamB still points at a cached chunk,
             // since the next call may reuse its contents.
             FreeRentedBufferAFromVectorComparison();
-            ReleaseHashWrapperToPoolA(ref hashWrapper);
+            ReleaseHashWrapperToPool(ref hashWrapper);
         }
     }
     private CompareResult CompareFilesByMostToLeastIo(Stream hashFileStream, Stream compareFileStream, long length)

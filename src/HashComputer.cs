@@ -22,7 +22,7 @@ public class HashComputer : IDisposable
 	/// <summary>
 	/// Before the first Append or HashStream no instance exists, so this does nothing.
 	/// </summary>
-	public void Reset3()
+	public void Reset()
 	{
 		if (Algorithm == HashAlg.XxHash128)
 		{
