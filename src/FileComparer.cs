@@ -33,7 +33,7 @@ public sealed class FileComparer
     private HashComputer? _hashWrapperA;
     private HashComputer? _hashWrapperB;
     private HashAlg _hashAlg;
-    private readonly Logger _scanThreadInterface;
+    private readonly Logger _progress;
     private readonly FileOptions _fileOptions;
     private readonly ScanStatistics _scanStatistics;
     public HashAlg SelectedHashAlgorithm
@@ -54,7 +54,7 @@ public sealed class FileComparer
     public HashAlg DefaultHashAlgorithm => _hashAlg == HashAlg.Auto ? (!PreferSha256 ? HashAlg.XxHash128 : HashAlg.SHA256) : _hashAlg;
     /// <summary>The file that is currently being opened or read.</summary>
     public string? CurrentFileName { get; private set; }
-    public bool SkipDirectoryContents { get; set; }
+    public bool SkipAlternateStreams { get; set; }
     public bool UseChunkedComparison { get; set; }
     /// <summary>
     /// 262144000 bytes is 250 MiB; smaller files are never sampled.
@@ -73,7 +73,7 @@ public sealed class FileComparer
 
     public FileComparer(Logger scanThreadInterface, ScanStatistics scanStatistics)
     {
-        _scanThreadInterface = scanThreadInterface;
+        _progress = scanThreadInterface;
         _scanStatistics = scanStatistics;
         // On Windows versions with a major version below 6, files are opened for random access;
         // everywhere else _fileOptions stays at FileOptions.None.
@@ -326,7 +326,7 @@ public sealed class FileComparer
             }
             // Files whose alternate streams differ are not duplicates, even when their main
             // content is identical.
-            if (!SkipDirectoryContents && CompareAlternateStreams(first.Hash, second.Hash).IsNotEqual())
+            if (!SkipAlternateStreams && CompareAlternateStreams(first.Hash, second.Hash).IsNotEqual())
             {
                 ErrorLogger.TraceFormat(StringTable.Get(1260), Thread.CurrentThread.ManagedThreadId, first, second);
                 return CompareResult.ComparisonFailure;
@@ -371,7 +371,7 @@ public sealed class FileComparer
     }
     private CompareResult CompareAlternateStreams(string firstPath, string secondPath)
     {
-        if (SkipDirectoryContents)
+        if (SkipAlternateStreams)
         {
             return CompareResult.UnableToCompare;
         }
@@ -649,33 +649,33 @@ public sealed class FileComparer
     {
         // _hashWrapperB is a one-slot pool. Swap empties the slot so no two users hold the same
         // wrapper, and Reset clears the state left by its previous use.
-        HashComputer? hWrapper = CoreExtensions.Swap(ref _hashWrapperB, null);
-        if (hWrapper != null)
+        HashComputer? hashWrapper = CoreExtensions.Swap(ref _hashWrapperB, null);
+        if (hashWrapper != null)
         {
-            hWrapper.Reset();
-            return hWrapper;
+            hashWrapper.Reset();
+            return hashWrapper;
         }
         return GetHashInstance();
     }
-    private void ReleaseHashWrapperToPool(ref HashComputer? hWrapper)
+    private void ReleaseHashWrapperToPool(ref HashComputer? hashWrapper)
     {
         // The wrapper returns to the slot when it is empty and is disposed otherwise. The caller's
         // reference is always cleared.
-        if (hWrapper == null) { return; }
+        if (hashWrapper == null) { return; }
         //if the pool spot is taken then dispose of this hash otherwise put it back into the pool.
         if (_hashWrapperB == null)
         {
-            _hashWrapperB = hWrapper;
+            _hashWrapperB = hashWrapper;
         }
         else
         {
-            hWrapper.Dispose();
+            hashWrapper.Dispose();
         }
-        hWrapper = null;
+        hashWrapper = null;
     }
-    private CompareResult CompareFilesByLeastToMostIO(FileContext hashFMD, FileContext compareFMD, long byteCount)
+    private CompareResult CompareFilesByLeastToMostIO(FileContext hashContext, FileContext compareContext, long byteCount)
     {
-        if (hashFMD.Stream == null || compareFMD.Stream == null)
+        if (hashContext.Stream == null || compareContext.Stream == null)
         {
             return CompareResult.UnableToCompare;
         }
@@ -683,15 +683,15 @@ public sealed class FileComparer
         {
             return CompareResult.Match;
         }
-        Stream hashFileStream = hashFMD.Stream;
-        Stream compareFileStream = compareFMD.Stream;
+        Stream hashFileStream = hashContext.Stream;
+        Stream compareFileStream = compareContext.Stream;
         // The positions are saved because the sampled comparison seeks around; they are restored
         // when its result is not conclusive.
         long oldHashPosition = hashFileStream.CanSeek ? hashFileStream.Position : 0;
         long oldComparePosition = compareFileStream.CanSeek ? compareFileStream.Position : 0;
         if (UseChunkedComparison && hashFileStream.CanSeek && compareFileStream.CanSeek)
         {
-            CompareResult result = TryCompareFilesExtremeMode(hashFMD, compareFMD, byteCount);
+            CompareResult result = TryCompareFilesExtremeMode(hashContext, compareContext, byteCount);
             if (result.IsConclusive())
             {
                 return result;
@@ -708,19 +708,19 @@ public sealed class FileComparer
         int bufferSize = FOUR_KIB;
         // Progress is only reported while less than 75% has been read; for a 1 GiB file that is
         // below 805306368 bytes.
-        double t = byteCount * .75;
+        double reportLimit = byteCount * .75;
         if (byteCount <= SIXTY_FOUR_KIB)
         {
             bufferSize = (int)byteCount;
         }
         // A hash is only gathered for a compare file that has no WritePriority yet.
-        bool storeCompareHash = StoreHashes && !compareFMD.WritePriority.HasValue;
+        bool storeCompareHash = StoreHashes && !compareContext.WritePriority.HasValue;
         if (storeCompareHash && byteCount <= HUNDRED_AND_TWENTY_EIGHT_KIB)
         {
             bufferSize = (int)byteCount;
         }
         HashComputer? hashWrapper = null;
-        byte[] rentedBufferA2 = _bufferA;
+        byte[] rentedBufferA = _bufferA;
         byte[] rentedBufferB = _bufferB;
         double percentModifier = 100d / byteCount;
         ulong startTime = FileAttributeHelper.TickCount;
@@ -732,17 +732,17 @@ public sealed class FileComparer
         try
         {
             //Reuse the first block when the same stream was read with the same size last time
-            if (ReferenceEquals(_vectorRentedBufferStreamA, hashFMD.Stream) && _vectorRentedBufferCountA == bufferSize && hashFileStream.CanSeek)
+            if (ReferenceEquals(_vectorRentedBufferStreamA, hashContext.Stream) && _vectorRentedBufferCountA == bufferSize && hashFileStream.CanSeek)
             {
                 hashFileStream.Position += bufferSize;
                 bytesRead = bufferSize;
             }
             else
             {
-                bytesRead = GetDataFromFileStream(hashFileStream, rentedBufferA2, bufferSize);
+                bytesRead = GetDataFromFileStream(hashFileStream, rentedBufferA, bufferSize);
                 if (hashFileStream.CanSeek)
                 {
-                    _vectorRentedBufferStreamA = hashFMD.Stream;
+                    _vectorRentedBufferStreamA = hashContext.Stream;
                     _vectorRentedBufferCountA = bytesRead;
                 }
                 // A freshly read first block invalidates the chunk cache, because that cache is
@@ -750,35 +750,35 @@ public sealed class FileComparer
                 _vectorRentedBufferStreamB = null;
                 _vectorRentedBufferCountB = 0;
             }
-            int bytesReadFile2 = GetDataFromFileStream(compareFileStream, rentedBufferB, bufferSize);
-            totalPositionRead = bytesReadFile2;
-            int commonByteCount = bytesReadFile2;
-            if (bytesRead != bytesReadFile2)
+            int compareBytesRead = GetDataFromFileStream(compareFileStream, rentedBufferB, bufferSize);
+            totalPositionRead = compareBytesRead;
+            int commonByteCount = compareBytesRead;
+            if (bytesRead != compareBytesRead)
             {
-                if (bytesRead == 0 || bytesReadFile2 == 0)
+                if (bytesRead == 0 || compareBytesRead == 0)
                 {
                     ErrorLogger.LogDebug($"{StringTable.Get(1267)}{bytesRemaining}{StringTable.Get(1268)}{totalPositionRead}");
                 }
                 return CompareResult.ComparisonFailure;
             }
-            bool firstBlockMatches = BlocksMatch(rentedBufferA2, rentedBufferB, bytesRead);
+            bool firstBlockMatches = BlocksMatch(rentedBufferA, rentedBufferB, bytesRead);
             // The hash file's header is always hashed. The compare file gets its own hash only
             // when the blocks differ; otherwise identical bytes give an identical hash, so it
             // takes a copy.
             if (storeCompareHash)
             {
-                PopulateHeaderAndSignature(hashFMD, rentedBufferA2, bytesRead, byteCount);
+                PopulateHeaderAndSignature(hashContext, rentedBufferA, bytesRead, byteCount);
                 if (!firstBlockMatches)
                 {
-                    PopulateHeaderAndSignature(compareFMD, rentedBufferB, bytesRead, byteCount);
+                    PopulateHeaderAndSignature(compareContext, rentedBufferB, bytesRead, byteCount);
                 }
-                else if (hashFMD.WritePriority.HasValue && bytesRead == byteCount && !compareFMD.WritePriority.HasValue)
+                else if (hashContext.WritePriority.HasValue && bytesRead == byteCount && !compareContext.WritePriority.HasValue)
                 {
-                    compareFMD.WritePriority = hashFMD.WritePriority;
+                    compareContext.WritePriority = hashContext.WritePriority;
                 }
-                else if (hashFMD.ReadPriority.HasValue && !compareFMD.ReadPriority.HasValue)
+                else if (hashContext.ReadPriority.HasValue && !compareContext.ReadPriority.HasValue)
                 {
-                    compareFMD.ReadPriority = hashFMD.ReadPriority;
+                    compareContext.ReadPriority = hashContext.ReadPriority;
                 }
             }
             if (!firstBlockMatches)
@@ -800,22 +800,22 @@ public sealed class FileComparer
             // The second chunk is reused on the same terms as the first block: same hash stream,
             // same chunk size, and _vectorRentedBufferA still holding that chunk from the previous
             // call.
-            if (_vectorRentedBufferA != null && ReferenceEquals(_vectorRentedBufferStreamB, hashFMD.Stream) && _vectorRentedBufferCountB == chunkSize && hashFileStream.CanSeek)
+            if (_vectorRentedBufferA != null && ReferenceEquals(_vectorRentedBufferStreamB, hashContext.Stream) && _vectorRentedBufferCountB == chunkSize && hashFileStream.CanSeek)
             {
-                rentedBufferA2 = _vectorRentedBufferA;
+                rentedBufferA = _vectorRentedBufferA;
                 hashFileStream.Position += chunkSize;
                 bytesRead = chunkSize;
             }
             else
             {
-                rentedBufferA2 = GetRentedBufferA(chunkSize);
-                bytesRead = GetDataFromFileStream(hashFileStream, rentedBufferA2, chunkSize);
+                rentedBufferA = GetRentedBufferA(chunkSize);
+                bytesRead = GetDataFromFileStream(hashFileStream, rentedBufferA, chunkSize);
                 // chunksRead starts at 0 after a fresh read and at 1 after a cached one, and its
                 // parity decides which stream the loop reads first.
                 chunksRead = 0u;
                 if (hashFileStream.CanSeek)
                 {
-                    _vectorRentedBufferStreamB = hashFMD.Stream;
+                    _vectorRentedBufferStreamB = hashContext.Stream;
                     _vectorRentedBufferCountB = bytesRead;
                 }
             }
@@ -829,19 +829,19 @@ public sealed class FileComparer
                 }
                 return CompareResult.ComparisonFailure;
             }
-            if (!BlocksMatch(rentedBufferA2, rentedBufferB, bytesRead))
+            if (!BlocksMatch(rentedBufferA, rentedBufferB, bytesRead))
             {
                 // The full hash starts from the compare file's first block, which is still in
                 // _bufferB because rentedBufferB was switched to a pooled buffer. It only starts
                 // here if this mismatching chunk was the last one, so that every byte has already
                 // been read.
-                StartFullHash(bytesRemaining == 0 & storeCompareHash, compareFMD, _bufferB, commonByteCount, ref hashWrapper);
+                StartFullHash(bytesRemaining == 0 & storeCompareHash, compareContext, _bufferB, commonByteCount, ref hashWrapper);
                 return CompareResult.ComparisonFailure;
             }
             // The hash is seeded with the first block and then given the second chunk. Later
             // chunks are appended in the loop, except the final one, which the finally block
             // appends, so a matching file gets its full hash too.
-            StartFullHash(storeCompareHash, compareFMD, _bufferB, commonByteCount, ref hashWrapper);
+            StartFullHash(storeCompareHash, compareContext, _bufferB, commonByteCount, ref hashWrapper);
             if (bytesRemaining == 0)
             {
                 return CompareResult.Match;
@@ -855,7 +855,7 @@ public sealed class FileComparer
                 _vectorRentedBufferStreamB = null;
                 _vectorRentedBufferCountB = 0;
                 chunkSize = (int)Math.Min(chunkSize, bytesRemaining);
-                if (LoggerExtensions.SucceededOrFalse(_scanThreadInterface))
+                if (LoggerExtensions.SucceededOrFalse(_progress))
                 {
                     return CompareResult.UnableToCompare;
                 }
@@ -863,13 +863,13 @@ public sealed class FileComparer
                 // stream first, so the read order alternates on every chunk.
                 if ((chunksRead & 1u) == 0u)
                 {
-                    bytesRead = GetDataFromFileStream(hashFileStream, rentedBufferA2, chunkSize);
+                    bytesRead = GetDataFromFileStream(hashFileStream, rentedBufferA, chunkSize);
                     bytesReadMain = GetDataFromFileStream(compareFileStream, rentedBufferB, chunkSize);
                 }
                 else
                 {
                     bytesReadMain = GetDataFromFileStream(compareFileStream, rentedBufferB, chunkSize);
-                    bytesRead = GetDataFromFileStream(hashFileStream, rentedBufferA2, chunkSize);
+                    bytesRead = GetDataFromFileStream(hashFileStream, rentedBufferA, chunkSize);
                 }
                 if (bytesRead != bytesReadMain)
                 {
@@ -881,7 +881,7 @@ public sealed class FileComparer
                 }
                 totalPositionRead += bytesRead;
                 bytesRemaining = byteCount - totalPositionRead;
-                if (!BlocksMatch(rentedBufferA2, rentedBufferB, bytesRead))
+                if (!BlocksMatch(rentedBufferA, rentedBufferB, bytesRead))
                 {
                     return CompareResult.ComparisonFailure;
                 }
@@ -894,11 +894,11 @@ public sealed class FileComparer
                 UpdateHash(rentedBufferB, bytesRead, hashWrapper);
                 chunksRead++;
                 // The |= makes reporting stick once 200 ms have passed while still below 75%.
-                isTimeToReportProgress |= totalPositionRead < t && FileAttributeHelper.TickCount - startTime > 200ul;
+                isTimeToReportProgress |= totalPositionRead < reportLimit && FileAttributeHelper.TickCount - startTime > 200ul;
                 if (isTimeToReportProgress)
                 {
                     // For example, 500 MiB read of a 1000 MiB file gives an indent of 50.
-                    _scanThreadInterface?.SetThreadIndent((int)(totalPositionRead * percentModifier));
+                    _progress?.SetThreadIndent((int)(totalPositionRead * percentModifier));
                 }
             }
             return CompareResult.Match;
@@ -917,7 +917,7 @@ public sealed class FileComparer
             // appended yet.
             if (bytesRemaining == 0 && StoreHashes && !fullHashHandled)
             {
-                CheckAndApplyFullFileHash(compareFMD, rentedBufferB, bytesRead, hashWrapper);
+                CheckAndApplyFullFileHash(compareContext, rentedBufferB, bytesRead, hashWrapper);
             }
             // Every buffer except _bufferB came from the pool and has to go back. This runs on
             // every exit, early returns included.
@@ -939,7 +939,7 @@ public sealed class FileComparer
         }
         CurrentFileName = null;
         int bufferSize = FOUR_KIB;
-        double t = length * .75;
+        double reportLimit = length * .75;
         if (length <= SIXTY_FOUR_KIB)
         {
             bufferSize = (int)length;
@@ -957,7 +957,7 @@ public sealed class FileComparer
             // blocks are 4 MiB.
             while (bytesRemaining > 0)
             {
-                if (LoggerExtensions.SucceededOrFalse(_scanThreadInterface))
+                if (LoggerExtensions.SucceededOrFalse(_progress))
                 {
                     return CompareResult.UnableToCompare;
                 }
@@ -1000,11 +1000,11 @@ public sealed class FileComparer
                 bufferSize = FOUR_MIB;
                 if (!isTimeToReportProgress)
                 {
-                    isTimeToReportProgress = positionRead < t && FileAttributeHelper.TickCount - startTime > 200ul;
+                    isTimeToReportProgress = positionRead < reportLimit && FileAttributeHelper.TickCount - startTime > 200ul;
                 }
                 if (isTimeToReportProgress)
                 {
-                    _scanThreadInterface?.SetThreadIndent((int)(positionRead * percentModifier));
+                    _progress?.SetThreadIndent((int)(positionRead * percentModifier));
                 }
             }
             return CompareResult.Match;
@@ -1015,7 +1015,7 @@ public sealed class FileComparer
             BufferPool.Return(rentedBufferB, false);
         }
     }
-    private CompareResult TryCompareFilesExtremeMode(FileContext hashFMD, FileContext compareFMD, long byteCount)
+    private CompareResult TryCompareFilesExtremeMode(FileContext hashContext, FileContext compareContext, long byteCount)
     {
         if (!UseChunkedComparison || byteCount < ChunkedMinimumSize)
         {
@@ -1023,7 +1023,7 @@ public sealed class FileComparer
         }
         // The extension is lower-cased before the lookup, so ChunkedExtensions must hold
         // lower-case entries.
-        if (!ChunkedExtensions.Contains(hashFMD.Record.Extension.ToLowerInvariant()))
+        if (!ChunkedExtensions.Contains(hashContext.Record.Extension.ToLowerInvariant()))
         {
             return CompareResult.UnableToCompare;
         }
@@ -1036,21 +1036,21 @@ public sealed class FileComparer
         {
             chunkSpacing = byteCount / maxChunks;
         }
-        return CompareFilesExtremeMode(hashFMD, compareFMD, byteCount, chunkSpacing);
+        return CompareFilesExtremeMode(hashContext, compareContext, byteCount, chunkSpacing);
     }
     /// <summary>
     /// Compares evenly spaced samples of both files as an early result for very large files
     /// </summary>
-    private CompareResult CompareFilesExtremeMode(FileContext hashFMD, FileContext compareFMD, long byteCount, long chunkSpacing)
+    private CompareResult CompareFilesExtremeMode(FileContext hashContext, FileContext compareContext, long byteCount, long chunkSpacing)
     {
-        if (!hashFMD.Stream.CanSeek || !compareFMD.Stream.CanSeek)
+        if (!hashContext.Stream.CanSeek || !compareContext.Stream.CanSeek)
         {
             return CompareResult.UnableToCompare;
         }
         int currentThreadId = Thread.CurrentThread.ManagedThreadId;
-        ErrorLogger.TraceFormat(StringTable.Get(1270), currentThreadId, hashFMD, compareFMD);
-        string sizeText = FileSizeFormatter.FormatByteSize(hashFMD.Record.Size);
-        _scanThreadInterface?.AddFormatted(Labels.SampledComparison, hashFMD.Hash, compareFMD.Hash, sizeText, null);
+        ErrorLogger.TraceFormat(StringTable.Get(1270), currentThreadId, hashContext, compareContext);
+        string sizeText = FileSizeFormatter.FormatByteSize(hashContext.Record.Size);
+        _progress?.AddFormatted(Labels.SampledComparison, hashContext.Hash, compareContext.Hash, sizeText, null);
         CurrentFileName = null;
         // Fewer than four spacings are widened to a quarter of the file minus 4 KiB, with a 4 MiB
         // minimum. For 314572800 bytes, 314572800 / 104857600 is 3, so the spacing becomes
@@ -1059,14 +1059,14 @@ public sealed class FileComparer
         {
             chunkSpacing = Math.Max(FOUR_MIB, (int)(byteCount - 4096L) / 4);
         }
-        double t = byteCount * 0.75;
+        double reportLimit = byteCount * 0.75;
         double percentModifier = 100d / byteCount;
         ulong startTime = FileAttributeHelper.TickCount;
-        bool progress = false;
+        bool isTimeToReportProgress = false;
         // Offsets are relative to where each stream stands on entry, so a section stream is
         // sampled inside its own range.
-        long offsetStartHash = hashFMD.Stream.Position;
-        long offsetStartCompare = compareFMD.Stream.Position;
+        long offsetStartHash = hashContext.Stream.Position;
+        long offsetStartCompare = compareContext.Stream.Position;
         byte[] bufferHash = BufferPool.Rent(FOUR_MIB);
         byte[] bufferRef = BufferPool.Rent(FOUR_MIB);
         try
@@ -1082,16 +1082,16 @@ public sealed class FileComparer
                     // The offset is clamped to byteCount minus 4 MiB so that a full-size sample
                     // stays inside the file.
                     long offsetPosition = Math.Min(i * chunkSpacing, byteCount - FOUR_MIB);
-                    CoreExtensions.SeekTo(hashFMD.Stream, offsetStartHash + offsetPosition);
-                    CoreExtensions.SeekTo(compareFMD.Stream, offsetStartCompare + offsetPosition);
-                    if (LoggerExtensions.SucceededOrFalse(_scanThreadInterface))
+                    CoreExtensions.SeekTo(hashContext.Stream, offsetStartHash + offsetPosition);
+                    CoreExtensions.SeekTo(compareContext.Stream, offsetStartCompare + offsetPosition);
+                    if (LoggerExtensions.SucceededOrFalse(_progress))
                     {
                         return CompareResult.UnableToCompare;
                     }
                     // The first sample reads 4 KiB and every later one 4 MiB. The loop ends once a
                     // sample reaches the end.
-                    bytesReadHash = GetDataFromFileStream(hashFMD.Stream, bufferHash, bufferSize);
-                    bytesReadRef = GetDataFromFileStream(compareFMD.Stream, bufferRef, bufferSize);
+                    bytesReadHash = GetDataFromFileStream(hashContext.Stream, bufferHash, bufferSize);
+                    bytesReadRef = GetDataFromFileStream(compareContext.Stream, bufferRef, bufferSize);
                     pos = offsetStartHash + offsetPosition + bytesReadHash;
                 }
                 catch (Exception e)
@@ -1106,21 +1106,21 @@ public sealed class FileComparer
                 {
                     return CompareResult.ComparisonFailure;
                 }
-                bool bPass = true;
+                bool headersMatch = true;
                 // The sample at offset 0 also fills the header hashes, and if both exist, unequal
                 // ones end the comparison.
                 if (i == 0L && StoreHashes)
                 {
-                    PopulateHeaderAndSignature(hashFMD, bufferHash, bytesReadHash, byteCount);
+                    PopulateHeaderAndSignature(hashContext, bufferHash, bytesReadHash, byteCount);
                     // bytesReadHash is used for both sides because the two counts were just
                     // checked to be equal.
-                    PopulateHeaderAndSignature(compareFMD, bufferRef, bytesReadHash, byteCount);
-                    if (hashFMD.ReadPriority.HasValue && compareFMD.ReadPriority.HasValue)
+                    PopulateHeaderAndSignature(compareContext, bufferRef, bytesReadHash, byteCount);
+                    if (hashContext.ReadPriority.HasValue && compareContext.ReadPriority.HasValue)
                     {
-                        bPass = FileHash.Equals(hashFMD.ReadPriority, compareFMD.ReadPriority);
+                        headersMatch = FileHash.Equals(hashContext.ReadPriority, compareContext.ReadPriority);
                     }
                 }
-                if (!bPass || !BlocksMatch(bufferHash, bufferRef, bytesReadHash))
+                if (!headersMatch || !BlocksMatch(bufferHash, bufferRef, bytesReadHash))
                 {
                     return CompareResult.ComparisonFailure;
                 }
@@ -1129,13 +1129,13 @@ public sealed class FileComparer
                     break;
                 }
                 bufferSize = FOUR_MIB;
-                if (!progress)
+                if (!isTimeToReportProgress)
                 {
-                    progress = pos < t && FileAttributeHelper.TickCount - startTime > 200ul;
+                    isTimeToReportProgress = pos < reportLimit && FileAttributeHelper.TickCount - startTime > 200ul;
                 }
-                if (progress)
+                if (isTimeToReportProgress)
                 {
-                    _scanThreadInterface?.SetThreadIndent((int)(pos * percentModifier));
+                    _progress?.SetThreadIndent((int)(pos * percentModifier));
                 }
             }
             ErrorLogger.TraceFormat(StringTable.Get(1271), currentThreadId);
@@ -1325,24 +1325,24 @@ public sealed class FileComparer
         {
             return;
         }
-        int len = 65536;
-        byte[] array = new byte[len];
-        byte[] array2 = new byte[len];
-        int num = HashComparers.GetAlignmentRemainder(array);
-        int num2 = HashComparers.GetAlignmentRemainder(array2);
+        int length = 65536;
+        byte[] firstArray = new byte[length];
+        byte[] secondArray = new byte[length];
+        int firstRemainder = HashComparers.GetAlignmentRemainder(firstArray);
+        int secondRemainder = HashComparers.GetAlignmentRemainder(secondArray);
         // One untimed call each warms both paths so JIT compilation is not measured.
-        HashComparers.FindFirstDifference(array, array2, len);
-        HashComparers.SpanEqualsLength(array, array2, len);
+        HashComparers.FindFirstDifference(firstArray, secondArray, length);
+        HashComparers.SpanEqualsLength(firstArray, secondArray, length);
         IoMeter scalarMeter = IoMeter.StartNew();
         for (int counter = 0; counter < 16000; counter++)
         {
-            HashComparers.FindFirstDifference(array, array2, len);
+            HashComparers.FindFirstDifference(firstArray, secondArray, length);
         }
         scalarMeter.Stop();
         IoMeter vectorMeter = IoMeter.StartNew();
         for (int counter = 0; counter < 16000; counter++)
         {
-            HashComparers.SpanEqualsLength(array, array2, len);
+            HashComparers.SpanEqualsLength(firstArray, secondArray, length);
         }
         vectorMeter.Stop();
         double scalarSpeedTestValue = scalarMeter.ElapsedMilliseconds;
@@ -1350,43 +1350,43 @@ public sealed class FileComparer
         // The vector path is only chosen when it beat the scalar one. Without hardware
         // acceleration the method returns early and the flag stays false.
         _isVectorSupported = vectorSpeedTestValue < scalarSpeedTestValue;
-        bool isAligned = num == 0 && num2 == 0;
+        bool isAligned = firstRemainder == 0 && secondRemainder == 0;
         string vectorStatus = isAligned ? StringTable.Get(1275) : StringTable.Get(1274);
-        string str = $"{vectorStatus}{StringTable.Get(1035)}{StringTable.Get(976)}{StringTable.Get(1035)}{scalarSpeedTestValue}{StringTable.Get(1276)}"
+        string message = $"{vectorStatus}{StringTable.Get(1035)}{StringTable.Get(976)}{StringTable.Get(1035)}{scalarSpeedTestValue}{StringTable.Get(1276)}"
             + $"{StringTable.Get(978)}{StringTable.Get(1035)}{vectorSpeedTestValue}{StringTable.Get(1277)}"
-            + $"{StringTable.Get(1278)}{num},{num2}{StringTable.Get(1279)}{StringTable.Get(1280)}{_isVectorSupported}.";
-        ErrorLogger.Logger.Info(str);
+            + $"{StringTable.Get(1278)}{firstRemainder},{secondRemainder}{StringTable.Get(1279)}{StringTable.Get(1280)}{_isVectorSupported}.";
+        ErrorLogger.Logger.Info(message);
         // With misaligned arrays, new ones are tried up to 10 times each. The second run is only
         // logged and does not change _isVectorSupported.
         if (!isAligned)
         {
             int attempts = 0;
-            while (num != 0 && attempts < 10)
+            while (firstRemainder != 0 && attempts < 10)
             {
                 attempts++;
-                array = new byte[len];
-                num = HashComparers.GetAlignmentRemainder(array);
+                firstArray = new byte[length];
+                firstRemainder = HashComparers.GetAlignmentRemainder(firstArray);
             }
             attempts = 0;
-            while (num2 != 0 && attempts < 10)
+            while (secondRemainder != 0 && attempts < 10)
             {
                 attempts++;
-                array2 = new byte[len];
-                num2 = HashComparers.GetAlignmentRemainder(array2);
+                secondArray = new byte[length];
+                secondRemainder = HashComparers.GetAlignmentRemainder(secondArray);
             }
-            if (num == 0 && num2 == 0)
+            if (firstRemainder == 0 && secondRemainder == 0)
             {
-                HashComparers.FindFirstDifference(array, array2, len);
+                HashComparers.FindFirstDifference(firstArray, secondArray, length);
                 scalarMeter = IoMeter.StartNew();
                 for (int counter = 0; counter < 16000; counter++)
                 {
-                    HashComparers.FindFirstDifference(array, array2, len);
+                    HashComparers.FindFirstDifference(firstArray, secondArray, length);
                 }
                 scalarMeter.Stop();
                 vectorMeter = IoMeter.StartNew();
                 for (int counter = 0; counter < 16000; counter++)
                 {
-                    HashComparers.SpanEqualsLength(array, array2, len);
+                    HashComparers.SpanEqualsLength(firstArray, secondArray, length);
                 }
                 vectorMeter.Stop();
                 scalarSpeedTestValue = scalarMeter.ElapsedMilliseconds;
@@ -1394,8 +1394,8 @@ public sealed class FileComparer
                 string header = StringTable.Get(1281);
                 string scalarText = $"{StringTable.Get(976)}{StringTable.Get(1035)}{scalarSpeedTestValue.ToString(StringTable.Get(1282))}{StringTable.Get(1276)}";
                 string vectorText = $"{StringTable.Get(978)}{StringTable.Get(1035)}{vectorSpeedTestValue.ToString(StringTable.Get(1282))}{StringTable.Get(1277)}";
-                str = header + scalarText + vectorText + $"{StringTable.Get(1278)}{num},{num2}{StringTable.Get(1283)}";
-                ErrorLogger.Logger.Info(str);
+                message = header + scalarText + vectorText + $"{StringTable.Get(1278)}{firstRemainder},{secondRemainder}{StringTable.Get(1283)}";
+                ErrorLogger.Logger.Info(message);
             }
         }
         byte[] bytes = new byte[65536];
@@ -1418,7 +1418,7 @@ public sealed class FileComparer
             }
         }
 
-        IoMeter sha1SpeedTester1 = IoMeter.StartNew();
+        IoMeter sha1Meter = IoMeter.StartNew();
         {
             int i = 0;
             while (i++ < 1000)
@@ -1426,8 +1426,8 @@ public sealed class FileComparer
                 sha1Hasher.ComputeHash(bytes, 0, bytes.Length);
             }
         }
-        sha1SpeedTester1.Stop();
-        IoMeter sha256SpeedTester1 = IoMeter.StartNew();
+        sha1Meter.Stop();
+        IoMeter sha256Meter = IoMeter.StartNew();
         {
             int i = 0;
             while (i++ < 1000)
@@ -1435,9 +1435,9 @@ public sealed class FileComparer
                 sha256Hasher.ComputeHash(bytes, 0, bytes.Length);
             }
         }
-        sha256SpeedTester1.Stop();
-        double sha256Speed = sha256SpeedTester1.ElapsedMilliseconds;
-        double sha1Speed = sha1SpeedTester1.ElapsedMilliseconds;
+        sha256Meter.Stop();
+        double sha256Speed = sha256Meter.ElapsedMilliseconds;
+        double sha1Speed = sha1Meter.ElapsedMilliseconds;
         // SHA-256 is preferred when it takes less than 110% of SHA-1's time; for example, SHA-1 at
         // 100 ms needs SHA-256 below 110 ms. The flag is never set back to false here.
         if (sha256Speed < sha1Speed * 1.1)
@@ -1445,8 +1445,8 @@ public sealed class FileComparer
             PreferSha256 = true;
         }
 
-        string str = $"{StringTable.Get(1284)}{sha1Speed}{StringTable.Get(1285)}{sha256Speed}{StringTable.Get(1286)}{PreferSha256}";
-        ErrorLogger.Logger.Info(str);
+        string message = $"{StringTable.Get(1284)}{sha1Speed}{StringTable.Get(1285)}{sha256Speed}{StringTable.Get(1286)}{PreferSha256}";
+        ErrorLogger.Logger.Info(message);
     }
 
     private static void TestXXHashingSpeed(byte[] bytes)
@@ -1471,7 +1471,7 @@ public sealed class FileComparer
             }
         }
         xxHash64Speed.Stop();
-        IoMeter xxHash32Speed2 = IoMeter.StartNew();
+        IoMeter xxHash32Speed = IoMeter.StartNew();
         {
             int i = 0;
             while (i++ < 1000)
@@ -1479,7 +1479,7 @@ public sealed class FileComparer
                 XxHash32.Hash(bytes);
             }
         }
-        xxHash32Speed2.Stop();
+        xxHash32Speed.Stop();
         IoMeter xxHash128Speed = IoMeter.StartNew();
         {
             int i = 0;
@@ -1490,9 +1490,9 @@ public sealed class FileComparer
         }
         xxHash128Speed.Stop();
         double hash64Time = xxHash64Speed.ElapsedMilliseconds;
-        double hash32Time = xxHash32Speed2.ElapsedMilliseconds;
+        double hash32Time = xxHash32Speed.ElapsedMilliseconds;
         double hash128Time = xxHash128Speed.ElapsedMilliseconds;
-        string str = $"{StringTable.Get(1287)}{hash128Time}{StringTable.Get(1288)}{hash64Time}{StringTable.Get(1289)}{hash32Time}{StringTable.Get(1290)}";
-        ErrorLogger.Logger.Info(str);
+        string message = $"{StringTable.Get(1287)}{hash128Time}{StringTable.Get(1288)}{hash64Time}{StringTable.Get(1289)}{hash32Time}{StringTable.Get(1290)}";
+        ErrorLogger.Logger.Info(message);
     }
 }
