@@ -850,7 +850,7 @@ public sealed class FileComparer
             chunkSize = FOUR_MIB;
             while (bytesRemaining > 0)
             {
-                // The loop overwrites rentedBufferA2, which may be _vectorRentedBufferA, so the
+                // The loop overwrites rentedBufferA, which may be _vectorRentedBufferA, so the
                 // cached second chunk is no longer valid from here on.
                 _vectorRentedBufferStreamB = null;
                 _vectorRentedBufferCountB = 0;
@@ -1057,7 +1057,7 @@ public sealed class FileComparer
         // 78642176.
         if (byteCount / chunkSpacing < 4L)
         {
-            chunkSpacing = Math.Max(FOUR_MIB, (int)(byteCount - 4096L) / 4);
+            chunkSpacing = Math.Max(FOUR_MIB, (int)(byteCount - FOUR_KIB) / 4);
         }
         double reportLimit = byteCount * 0.75;
         double percentModifier = 100d / byteCount;
@@ -1325,7 +1325,7 @@ public sealed class FileComparer
         {
             return;
         }
-        int length = 65536;
+        int length = SIXTY_FOUR_KIB;
         byte[] firstArray = new byte[length];
         byte[] secondArray = new byte[length];
         int firstRemainder = HashComparers.GetAlignmentRemainder(firstArray);
@@ -1398,7 +1398,7 @@ public sealed class FileComparer
                 ErrorLogger.Logger.Info(message);
             }
         }
-        byte[] bytes = new byte[65536];
+        byte[] bytes = new byte[SIXTY_FOUR_KIB];
         new Random().NextBytes(bytes);
         TestXXHashingSpeed(bytes);
         TestShaHashingSpeed(bytes);
