@@ -212,9 +212,7 @@ public sealed class FileEntry : ChangeEntry
     get => (flags & HashableFlag) != 0 && BlockCount < 1023;
     set
     {
-      var num1 = flags & ~HashableFlag;
-      var num2 = value ? HashableFlag : 0;
-      flags = num1 | num2;
+      flags = flags & ~HashableFlag | (value ? HashableFlag : 0);
       if (value)
         return;
       IsLinkResolved = false;
