@@ -16,8 +16,8 @@ public sealed class DriveRoot : Category
 
 	public override bool IsReady
 	{
-		get => m_IsReadOnly;
-		set => m_IsReadOnly = value;
+		get => m_IsReady;
+		set => m_IsReady = value;
 	}
 
 	public override uint MaxFileNameLength => m_MaxFileNameLength;
@@ -44,7 +44,7 @@ public sealed class DriveRoot : Category
 	/// </summary>
 	private readonly string m_FileSystem;
 
-	private          bool             m_IsReadOnly;
+	private          bool             m_IsReady;
 
 	/// <summary>
 	/// 簇大小 ntfs 默认4KB
