@@ -81,15 +81,15 @@ break;
 }
 else
 {
-NativePath pDir=path.GetParent(false);
-if(pDir.IsValid&&NativePath.ToText(pDir)!=NativePath.ToText(path))
+NativePath parentPath=path.GetParent(false);
+if(parentPath.IsValid&&NativePath.ToText(parentPath)!=NativePath.ToText(path))
 {
-NativePath parentResult=ResolveFinalPath(pDir);
+NativePath parentResult=ResolveFinalPath(parentPath);
 if(parentResult.IsValid)
 {
 text=NativePath.ToText(path);
 // The file name is re-attached only when the parent resolved to a different location.
-if(NativePath.ToText(parentResult)!=NativePath.ToText(pDir))
+if(NativePath.ToText(parentResult)!=NativePath.ToText(parentPath))
 {
 text=NativePath.ToText(parentResult.Combine(NativePath.ToText(path.GetFileName())));
 }
@@ -104,10 +104,10 @@ text=NativePath.ToText(path);
 if(text!=null)
 {
 // When the result is itself a cached key, its stored resolution is used instead, one hop further.
-var text2=DictionaryExtensions.GetConcurrentValueOrNull(resolvedPaths,text);
-if(text2!=null)
+var storedResolution=DictionaryExtensions.GetConcurrentValueOrNull(resolvedPaths,text);
+if(storedResolution!=null)
 {
-text=text2;
+text=storedResolution;
 }
 resolvedPaths[NativePath.ToText(path)]=text;
 }
@@ -117,17 +117,17 @@ return NativePath.FromText(text);
 public struct IoMeter
 {
 public static readonly bool IsHighResolution;
-public static readonly long frequency;
+public static readonly long Frequency;
 public static readonly double MillisecondsPerTick;
 static IoMeter()
 {
-if(!FileAttributeHelper.NativeMethods.QueryPerformanceFrequency(out frequency))
+if(!FileAttributeHelper.NativeMethods.QueryPerformanceFrequency(out Frequency))
 {
 MillisecondsPerTick=1.0;
 }
 IsHighResolution=true;
 // For example, a frequency of 10,000,000 gives 0.0001 ms per tick.
-MillisecondsPerTick=1000.0/frequency;
+MillisecondsPerTick=1000.0/Frequency;
 }
 [MethodImpl(MethodImplOptions.AggressiveInlining)]
 public static IoMeter StartNew()
