@@ -180,6 +180,6 @@ public double ElapsedMicroseconds=>1000*ElapsedTicks*MillisecondsPerTick;
 public TimeSpan Elapsed=>TimeSpan.FromMilliseconds(ElapsedMilliseconds);
 public override string ToString()
 {
-return $"{"ElapsedTicks"}: {ElapsedTicks}, {"ElapsedMilliseconds"}: {ElapsedMilliseconds}, {"ElapsedMicroseconds"}: {ElapsedMicroseconds}, {"Elapsed"}: {Elapsed}";
+return $"{nameof(ElapsedTicks)}: {ElapsedTicks}, {nameof(ElapsedMilliseconds)}: {ElapsedMilliseconds}, {nameof(ElapsedMicroseconds)}: {ElapsedMicroseconds}, {nameof(Elapsed)}: {Elapsed}";
 }
 }
