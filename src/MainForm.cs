@@ -141,7 +141,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
     private int _modeGroupFileMenuCount;
     private int _groupColorCounter;
     private int _iconOpacity;
-    private PathResolver2? _pathResolver;
+    private GridPathResolver? _pathResolver;
     private int _rowCount;
 
     private readonly Color[] _colorBg = new Color[2];

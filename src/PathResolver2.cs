@@ -1,6 +1,6 @@
 /// <summary>
 /// The path resolver slot of the main window; it holds no state of its own.
 /// </summary>
-internal sealed class PathResolver2
+internal sealed class GridPathResolver
 {
 }
