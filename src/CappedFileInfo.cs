@@ -88,7 +88,7 @@ public sealed class CappedFileInfo : FileInfoRecord, IFileInfoLoader
       return false;
 
     LastWriteTime = info.LastWriteTime;
-    Attributes    = (FileAttributes) (int) info.Attributes;
+    Attributes    = (FileAttributes) info.Attributes;
     VolumeSerial  = info.VolumeSerial;
     FileIndex     = info.FileIndex;
     var length = info.Length;

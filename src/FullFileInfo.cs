@@ -76,7 +76,7 @@ public sealed class FullFileInfo : FileInfoRecord, IFileInfoLoader
       return false;
 
     LastWriteTime = info.LastWriteTime;
-    Attributes    = (FileAttributes) (int) info.Attributes;
+    Attributes    = (FileAttributes) info.Attributes;
     VolumeSerial  = info.VolumeSerial;
     FileIndex     = info.FileIndex;
     Size          = info.Length;
