@@ -555,9 +555,9 @@ public class Category : IEquatable<Category>, IComparable<Category>
 	/// <returns> </returns>
 	public sealed override string ToString()
 	{
-		var path = BuildFullPath();
-		var str  = path.ToString();
-		StringBuilderPool.BuilderPool.Returns(path);
+		var builder = BuildFullPath();
+		var str  = builder.ToString();
+		StringBuilderPool.BuilderPool.Returns(builder);
 		return str;
 	}
 
