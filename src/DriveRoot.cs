@@ -62,8 +62,8 @@ public sealed class DriveRoot : Category
 		m_VolumeName = string.Empty;
 
 		// Both buffers are passed with their capacity of 50 as the maximum length.
-		var lpVolumeNameBuffer     = new StringBuilder(50);
-		var lpVolumeSerialNumber   = new StringBuilder(50);
+		var volumeNameBuffer     = new StringBuilder(50);
+		var fileSystemNameBuffer   = new StringBuilder(50);
 
 		// 取卷名，卷编码，文件系统名字
 		if (StringUtil.LastChar(name) != '\\')
@@ -71,11 +71,11 @@ public sealed class DriveRoot : Category
 			name += "\\"; // 查询磁盘卷标时，要求 盘符末尾必须增加 斜杆
 		}
 
-		if (FileAttributeHelper.GetVolumeInformation(name, lpVolumeNameBuffer, lpVolumeNameBuffer.Capacity, out _, out m_MaxFileNameLength,
-													 out var fs, lpVolumeSerialNumber, lpVolumeSerialNumber.Capacity))
+		if (FileAttributeHelper.GetVolumeInformation(name, volumeNameBuffer, volumeNameBuffer.Capacity, out _, out m_MaxFileNameLength,
+													 out var fileSystemFlags, fileSystemNameBuffer, fileSystemNameBuffer.Capacity))
 		{
-			m_VolumeName        = lpVolumeNameBuffer.ToString();
-			m_FileSystemFeature = fs;
+			m_VolumeName        = volumeNameBuffer.ToString();
+			m_FileSystemFeature = fileSystemFlags;
 		}
 
 		m_DriveType = FileAttributeHelper.GetDriveType(name);

@@ -71,9 +71,9 @@ public sealed class FileComparer
     private const int SIXTY_FOUR_KIB = 1024 * 64;
     private const int HUNDRED_AND_TWENTY_EIGHT_KIB = 1024 * 128;
 
-    public FileComparer(Logger scanThreadInterface, ScanStatistics scanStatistics)
+    public FileComparer(Logger progress, ScanStatistics scanStatistics)
     {
-        _progress = scanThreadInterface;
+        _progress = progress;
         _scanStatistics = scanStatistics;
         // On Windows versions with a major version below 6, files are opened for random access;
         // everywhere else _fileOptions stays at FileOptions.None.
