@@ -48,7 +48,7 @@ public sealed class AccessSemaphores
 		if (ArchiveEntry.IsBracedName(arg0))
 			return DefaultSemaphore;
 		arg0 = arg0.Replace("*", string.Empty);
-		arg0 = NativePath.bsb(arg0);
+		arg0 = NativePath.TrimQuotes(arg0);
 
 		var text = NativePath.FromText(arg0);
 		var text2 = NativePath.ToText(PathResolver.ResolveFinalPath(text));

@@ -27,7 +27,7 @@ public static class CoreExtensions
 	[VD]
 	public static Version ParseVersion(string ses)
 	{
-		if (StringUtil.gbi(ses))
+		if (StringUtil.IsNotBlank(ses))
 		{
 			var cco = ses.Count((i) => i == '.');
 
@@ -41,7 +41,7 @@ public static class CoreExtensions
 			}
 			catch (Exception ex)
 			{
-				ErrorLogger.gcp(ex, StringTable.gab(1366));
+				ErrorLogger.LogFailure(ex, StringTable.gab(1366));
 			}
 		}
 
@@ -64,48 +64,48 @@ public static class CoreExtensions
 		var sb = new StringBuilder(128);
 
 		sb.AppendLine(fvi.FileName);
-		if (StringUtil.gbi(extFormats))
+		if (StringUtil.IsNotBlank(extFormats))
 		{
-			sb.AppendLine("." + StringUtil.gbx(Labels.meb, extFormats));
+			sb.AppendLine("." + StringUtil.FormatWith(Labels.meb, extFormats));
 		}
 		sb.AppendLine();
 
-		if (StringUtil.gbi(fvi.InternalName))
+		if (StringUtil.IsNotBlank(fvi.InternalName))
 		{
 			sb.Append(StringTable.gab(1367));
 			sb.AppendLine(fvi.InternalName);
 		}
 
-		if (StringUtil.gbi(fvi.OriginalFilename))
+		if (StringUtil.IsNotBlank(fvi.OriginalFilename))
 		{
 			sb.Append(StringTable.gab(1368));
 			sb.AppendLine(fvi.OriginalFilename);
 		}
 
-		if (StringUtil.gbi(fvi.FileVersion))
+		if (StringUtil.IsNotBlank(fvi.FileVersion))
 		{
 			sb.Append(StringTable.gab(1369));
 			sb.AppendLine(fvi.FileVersion);
 		}
 
-		if (StringUtil.gbi(fvi.FileDescription))
+		if (StringUtil.IsNotBlank(fvi.FileDescription))
 		{
 			sb.Append(StringTable.gab(1370));
 			sb.AppendLine(fvi.FileDescription);
 		}
 
-		if (StringUtil.gbi(fvi.ProductName))
+		if (StringUtil.IsNotBlank(fvi.ProductName))
 		{
 			sb.Append(StringTable.gab(1371));
 			sb.AppendLine(fvi.ProductName);
 		}
 
-		if (StringUtil.gbi(fvi.ProductVersion))
+		if (StringUtil.IsNotBlank(fvi.ProductVersion))
 		{
 			sb.Append(StringTable.gab(1372));
 			sb.AppendLine(fvi.ProductVersion);
 		}
-		if (StringUtil.gbi(fvi.Language))
+		if (StringUtil.IsNotBlank(fvi.Language))
 		{
 			sb.Append(StringTable.gab(1373));
 			sb.Append(fvi.Language);

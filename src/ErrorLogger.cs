@@ -6,7 +6,7 @@ public static class ErrorLogger
 
 	public static void Log(Exception ex, string message) => LogException(ex, message);
 
-	public static void gcp(Exception ex, string message) => LogException(ex, message);
+	public static void LogFailure(Exception ex, string message) => LogException(ex, message);
 
 	public static void Error(Exception ex, string message) => LogException(ex, message);
 
@@ -24,9 +24,9 @@ public static class ErrorLogger
 
 	public static void LogWarning(string message) => Logger.Warn(message);
 
-	public static void gcq(string message) => LogWarning(message);
+	public static void Warn(string message) => LogWarning(message);
 
-	public static void gci(string message) => LogWarning(message);
+	public static void WriteWarning(string message) => LogWarning(message);
 
 	public static void Warn<T1, T2>(string format, T1 arg1, T2 arg2) => Logger.Warn(format, arg1, arg2);
 

@@ -94,7 +94,7 @@ partial class MainForm
         /// </summary>
         private static FileHash ParseHash(string text)
         {
-            string hex = StringUtil.gbl(text);
+            string hex = StringUtil.TextOrEmpty(text);
             hex = hex.Substring(hex.LastIndexOf(' ') + 1);
             if (hex.Length == 0)
             {

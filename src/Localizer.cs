@@ -172,7 +172,7 @@ internal static class Localizer
 	{
 		if (IsLoading)
 		{
-			return OptionalText.mwg;
+			return OptionalText.Empty;
 		}
 		CacheTranslate();
 		return TranslateWith(CustomTranslations ?? Translations, key, suffix, fallbackTranslation);
@@ -181,7 +181,7 @@ internal static class Localizer
 	public static OptionalText TranslateWith(Dictionary<string, string> translations, string key, string suffix = null, string fallbackTranslation = null)
 	{
 		if (key == null)
-			return OptionalText.mwg;
+			return OptionalText.Empty;
 		if (translations == null)
 			translations = Translations;
 		var arguments = Array.Empty<string>();
@@ -218,7 +218,7 @@ internal static class Localizer
 			return OptionalText.FromText(translation);
 		}
 
-		return OptionalText.mwg;
+		return OptionalText.Empty;
 	}
 
 	public static LanguageInfo LoadTranslationInfo(string name)

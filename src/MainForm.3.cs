@@ -11,11 +11,11 @@ internal sealed partial class MainForm : System.Windows.Forms.Form, ILocalizable
 
         if (row != null)
         {
-            ((System.Windows.Forms.ToolStripMenuItem)(object)includeMenu).Text = StringUtil.gbx(Labels.mmj, row.ParentDirectory);
-            ((System.Windows.Forms.ToolStripMenuItem)(object)excludeMenu).Text = StringUtil.gbx(Labels.mni, row.ParentDirectory);
+            ((System.Windows.Forms.ToolStripMenuItem)(object)includeMenu).Text = StringUtil.FormatWith(Labels.mmj, row.ParentDirectory);
+            ((System.Windows.Forms.ToolStripMenuItem)(object)excludeMenu).Text = StringUtil.FormatWith(Labels.mni, row.ParentDirectory);
 
-            ((System.Windows.Forms.ToolStripMenuItem)(object)includeOnlyItem).Text = StringUtil.gbx(Labels.mmg, row.ParentDirectory);
-            ((System.Windows.Forms.ToolStripMenuItem)(object)excludeOnlyItem).Text = StringUtil.gbx(Labels.mng, row.ParentDirectory);
+            ((System.Windows.Forms.ToolStripMenuItem)(object)includeOnlyItem).Text = StringUtil.FormatWith(Labels.mmg, row.ParentDirectory);
+            ((System.Windows.Forms.ToolStripMenuItem)(object)excludeOnlyItem).Text = StringUtil.FormatWith(Labels.mng, row.ParentDirectory);
 
             System.Collections.Generic.List<Category> groups = System.Linq.Enumerable.ToList(
                 ParentChainExtensions.EnumerateChain(row.ParentDirectory)
@@ -47,7 +47,7 @@ internal sealed partial class MainForm : System.Windows.Forms.Form, ILocalizable
                     {
                         System.Windows.Forms.ToolStripMenuItem exc = (System.Windows.Forms.ToolStripMenuItem)((System.Windows.Forms.ToolStripDropDownItem)(object)includeMenu).DropDownItems.Add
                         (
-                           StringUtil.gbx(Labels.mmj, group)
+                           StringUtil.FormatWith(Labels.mmj, group)
                         );
                         exc.Click += OnFilterItemClicked;
 
@@ -70,7 +70,7 @@ internal sealed partial class MainForm : System.Windows.Forms.Form, ILocalizable
                     {
                         System.Windows.Forms.ToolStripMenuItem exc = (System.Windows.Forms.ToolStripMenuItem)(((System.Windows.Forms.ToolStripDropDownItem)(object)excludeMenu).DropDownItems.Add
                         (
-                            StringUtil.gbx(Labels.mni, group)
+                            StringUtil.FormatWith(Labels.mni, group)
                         ));
                         exc.Click += OnFilterItemClicked;
 
@@ -144,7 +144,7 @@ internal sealed partial class MainForm : System.Windows.Forms.Form, ILocalizable
         ((System.Windows.Forms.Control)(object)contextMenu).Hide();
         if (sender is System.Windows.Forms.ToolStripItem p)
         {
-            string tagText = StringUtil.gbl(p.Tag);
+            string tagText = StringUtil.TextOrEmpty(p.Tag);
             bool enabled = tagText == "1" || tagText == StringTable.gab(508);
 
             ChangeEntry entry = AppSettings.CurrentEntry;
@@ -160,23 +160,23 @@ internal sealed partial class MainForm : System.Windows.Forms.Form, ILocalizable
     {
         if (sender is System.Windows.Forms.ToolStripItem p)
         {
-            string tagText = StringUtil.gbl(p.Tag);
+            string tagText = StringUtil.TextOrEmpty(p.Tag);
             bool include = tagText == StringTable.gab(514) || tagText == "1" || tagText.StartsWith("+");
             ChangeEntry entry = AppSettings.CurrentEntry;
             string path = System.String.Empty;
             if (tagText.StartsWith("+") || tagText.StartsWith("-"))
             {
-                path = NativePath.bsb(tagText.Substring(1));
-                if (StringUtil.gbh(path) && entry != null)
+                path = NativePath.TrimQuotes(tagText.Substring(1));
+                if (StringUtil.IsUnset(path) && entry != null)
                 {
-                    path = NativePath.bru(entry.ParentDirectory.ToPathValue().brq());
+                    path = NativePath.PathOf(entry.ParentDirectory.ToPathValue().GetParentPath());
                 }
             }
             else if (entry != null)
             {
                 path = entry.Category.ToDirectoryString();
             }
-            if (!StringUtil.gbh(path))
+            if (!StringUtil.IsUnset(path))
             {
                 AppSettings.hsd(include, path);
             }
@@ -187,7 +187,7 @@ internal sealed partial class MainForm : System.Windows.Forms.Form, ILocalizable
     {
         if (sender is System.Windows.Forms.ToolStripItem p)
         {
-            bool enabled = StringUtil.gbl(p.Tag) == "1";
+            bool enabled = StringUtil.TextOrEmpty(p.Tag) == "1";
             ChangeEntry entry = AppSettings.CurrentEntry;
             if (entry != null)
             {
@@ -286,7 +286,7 @@ internal sealed partial class MainForm : System.Windows.Forms.Form, ILocalizable
                             
                             for (System.Int32 x = 0; x < System.Math.Min(5, item.Count); x++)
                             {
-                                message.AppendLine(FileAttributeHelper.CompactPath(NativePath.bru(item[x].NativeFullPath), 65));
+                                message.AppendLine(FileAttributeHelper.CompactPath(NativePath.PathOf(item[x].NativeFullPath), 65));
                             }
 
                             if (item.Count > 5)
@@ -367,7 +367,7 @@ internal sealed partial class MainForm : System.Windows.Forms.Form, ILocalizable
 
                 foreach (var iv in System.Linq.Enumerable.Take(list, max))
                 {
-                    exceptMessage.AppendLine(NativePath.bru(iv.NativeFullPath));
+                    exceptMessage.AppendLine(NativePath.PathOf(iv.NativeFullPath));
                 }
 
                 if (list.Count > max)
@@ -399,7 +399,7 @@ internal sealed partial class MainForm : System.Windows.Forms.Form, ILocalizable
             }
             catch (System.Exception ex)
             {
-                ErrorLogger.gcp(ex, StringTable.gab(1998));
+                ErrorLogger.LogFailure(ex, StringTable.gab(1998));
                 this.ReportError(ex.Message);
             }
         }
@@ -418,7 +418,7 @@ internal sealed partial class MainForm : System.Windows.Forms.Form, ILocalizable
             }
             catch (System.Exception ex)
             {
-                ErrorLogger.gcp(ex, StringTable.gab(1999));
+                ErrorLogger.LogFailure(ex, StringTable.gab(1999));
             }
         }
     }
@@ -433,7 +433,7 @@ internal sealed partial class MainForm : System.Windows.Forms.Form, ILocalizable
                 ChangeEntry? entry = this.GetEntry(i);
                 if (entry != null && entry.IsChecked)
                 {
-                    list.Add(NativePath.bru(entry.NativeFullPath));
+                    list.Add(NativePath.PathOf(entry.NativeFullPath));
                 }
             }
         }
@@ -448,7 +448,7 @@ internal sealed partial class MainForm : System.Windows.Forms.Form, ILocalizable
             {
                 foreach (ChangeEntry original in AppSettings.SelectedItems)
                 {
-                    list.Add(NativePath.bru(original.NativeFullPath));
+                    list.Add(NativePath.PathOf(original.NativeFullPath));
                 }
             }
         }
@@ -465,7 +465,7 @@ internal sealed partial class MainForm : System.Windows.Forms.Form, ILocalizable
                 {
                     for (int i = ((System.Collections.Specialized.StringCollection)list).Count - 1; i >= 0; i--)
                     {
-                        if (StringUtil.gbh((string?)list[i]) || list[i].Length >= 260)
+                        if (StringUtil.IsUnset((string?)list[i]) || list[i].Length >= 260)
                         {
                             list.RemoveAt(i);
                         }
@@ -478,17 +478,17 @@ internal sealed partial class MainForm : System.Windows.Forms.Form, ILocalizable
                 }
                 else if (asPaths)
                 {
-                    System.Windows.Forms.Clipboard.SetText(StringUtil.gbp(System.Linq.Enumerable.OfType<string>(list), NewLineText), System.Windows.Forms.TextDataFormat.UnicodeText);
+                    System.Windows.Forms.Clipboard.SetText(StringUtil.JoinWith(System.Linq.Enumerable.OfType<string>(list), NewLineText), System.Windows.Forms.TextDataFormat.UnicodeText);
 
                 }
                 else if (asFolders)
                 {
-                    System.Windows.Forms.Clipboard.SetText(StringUtil.gbp(System.Linq.Enumerable.ToList(EnumerableExtensions.OrderByIdentity(System.Linq.Enumerable.Distinct(System.Linq.Enumerable.Select(System.Linq.Enumerable.OfType<string>(list), (string p) => NativePath.bry(p, true))))), NewLineText), System.Windows.Forms.TextDataFormat.UnicodeText);
+                    System.Windows.Forms.Clipboard.SetText(StringUtil.JoinWith(System.Linq.Enumerable.ToList(EnumerableExtensions.OrderByIdentity(System.Linq.Enumerable.Distinct(System.Linq.Enumerable.Select(System.Linq.Enumerable.OfType<string>(list), (string p) => NativePath.GetParentFolder(p, true))))), NewLineText), System.Windows.Forms.TextDataFormat.UnicodeText);
                 }
             }
             catch (System.Exception ex)
             {
-                ErrorLogger.gcp(ex, StringTable.gab(675));
+                ErrorLogger.LogFailure(ex, StringTable.gab(675));
                 System.Windows.Forms.MessageBox.Show(ex.Message);
             }
         }
@@ -502,7 +502,7 @@ internal sealed partial class MainForm : System.Windows.Forms.Form, ILocalizable
     private void OnConfirmResetClicked(object sender, System.EventArgs args)
     {
         CommitEdits();
-        string message = StringUtil.gbx(odw ? Labels.mcm : Labels.mcn, ((System.Windows.Forms.ToolStripItem)(object)statusLabel).Text);
+        string message = StringUtil.FormatWith(odw ? Labels.mcm : Labels.mcn, ((System.Windows.Forms.ToolStripItem)(object)statusLabel).Text);
         System.Windows.Forms.DialogResult result;
         bool flag = AppMode.Current.nuw;
         bool withDescription = FeatureFlags.IsQuaternaryEnabled(GlobalState);
@@ -696,7 +696,7 @@ internal sealed partial class MainForm : System.Windows.Forms.Form, ILocalizable
                     allDefault = false;
                 }
 
-                dictionary[NativePath.bru(kvp.ncx.NativeFullPath)] = kvp.dyu;
+                dictionary[NativePath.PathOf(kvp.ncx.NativeFullPath)] = kvp.dyu;
             }
 
             if (!allDefault)
@@ -777,7 +777,7 @@ internal sealed partial class MainForm : System.Windows.Forms.Form, ILocalizable
                 childCopy.Tag = child;
 
                 System.Windows.Forms.ToolStripMenuItem childItem = childCopy;
-                string childToolTip = StringUtil.gbl(child.Text);
+                string childToolTip = StringUtil.TextOrEmpty(child.Text);
                 if (child is System.Windows.Forms.ToolStripMenuItem childMenuItem && childMenuItem.ShortcutKeys != System.Windows.Forms.Keys.None)
                 {
                     childToolTip = childToolTip + StringTable.gab(2004) + keysConverter.ConvertToString(childMenuItem.ShortcutKeys) + ")";
@@ -796,7 +796,7 @@ internal sealed partial class MainForm : System.Windows.Forms.Form, ILocalizable
 
         result ??= new System.Windows.Forms.ToolStripMenuItem(source.Text, source.Image, SharedEvents.SharedHandler);
         result.Tag = source;
-        string toolTip = source.ToolTipText ?? StringUtil.gbl(source.Text);
+        string toolTip = source.ToolTipText ?? StringUtil.TextOrEmpty(source.Text);
         if (menuItem != null && menuItem.ShortcutKeys != System.Windows.Forms.Keys.None)
         {
             toolTip = toolTip + StringTable.gab(988) + keysConverter.ConvertToString(menuItem.ShortcutKeys) + ")";

@@ -39,20 +39,20 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
             item.ToolTipText = tag.ToolTipText;
             item.Text = tag.Text;
 
-            var tag_value = StringUtil.gbl(tag.Tag);
+            var tag_value = StringUtil.TextOrEmpty(tag.Tag);
             if(item.Enabled) {
                 item.Text = tag.Text;
-                // Only items whose menu Tag text passes StringUtil.gbg or equals "1" get the menu
+                // Only items whose menu Tag text passes StringUtil.HasNoValue or equals "1" get the menu
                 // text as a tooltip plus the shortcut key. When disabled, their text and tooltip
                 // are cleared.
-                if(StringUtil.gbg(tag_value) || tag_value == "1") {
+                if(StringUtil.HasNoValue(tag_value) || tag_value == "1") {
                     item.ToolTipText = tag.Text;
                     if((tag is ToolStripMenuItem itemmenu) && itemmenu.ShortcutKeys != Keys.None) {
                         item.ToolTipText += StringTable.gab(2004) + converter?.ConvertToString(itemmenu.ShortcutKeys) + ")";
                     }
                 }
             } else {
-                if(StringUtil.gbg(tag_value) || tag_value == "1") {
+                if(StringUtil.HasNoValue(tag_value) || tag_value == "1") {
                     item.Text = null;
                     item.ToolTipText = null;
                 }
@@ -66,7 +66,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
             // The text stays empty while the button is disabled or AppSettings.CurrentEntry is null, which
             // clears any earlier path.
             if(operatingDirStripItem.Enabled && comparer != null) {
-                path = StringUtil.gbx(Labels.mmj, comparer.ParentDirectory);
+                path = StringUtil.FormatWith(Labels.mmj, comparer.ParentDirectory);
             }
             operatingDirStripItem.ToolTipText = path;
             operatingDirStripItem.Text = path;
@@ -78,7 +78,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         if(operatingFileStripItem != null) {
             var path = string.Empty;
             if(operatingFileStripItem.Enabled && comparer != null) {
-                path = StringUtil.gbx(Labels.mni, comparer.ParentDirectory);
+                path = StringUtil.FormatWith(Labels.mni, comparer.ParentDirectory);
             }
             operatingFileStripItem.ToolTipText = path;
             operatingFileStripItem.Text = path;
@@ -149,15 +149,15 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         }
 
         if(CoreExtensions.IsSameReference(item, defaultLanguageItem)) {
-            Localizer.SetLanguage(null, StringUtil.gbl(defaultLanguageItem.Text));
+            Localizer.SetLanguage(null, StringUtil.TextOrEmpty(defaultLanguageItem.Text));
 
         } else {
             // Only the text before the first '|' names the dictionary, so "abc|def" loads "abc".
-            var dictionary = Localizer.LoadTranslationDictionary(EnumerableExtensions.FirstOrDefaultOr(StringUtil.gbl(item.Name).Split('|'), string.Empty));
+            var dictionary = Localizer.LoadTranslationDictionary(EnumerableExtensions.FirstOrDefaultOr(StringUtil.TextOrEmpty(item.Name).Split('|'), string.Empty));
             // An empty dictionary leaves the language unchanged, yet the item is still checked
             // below.
             if(dictionary.Count > 0) {
-                Localizer.SetLanguage(dictionary, StringUtil.gbl(item.Text));
+                Localizer.SetLanguage(dictionary, StringUtil.TextOrEmpty(item.Text));
                 item.ToolTipText = DictionaryExtensions.GetValueOrFallback(dictionary, StringTable.gab(2005), null);
             }
         }
@@ -520,7 +520,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
                 AddRecentFile(saveDialog.FileName);
             }
         } catch(Exception ex) {
-            ErrorLogger.gcp(ex, StringTable.gab(2016));
+            ErrorLogger.LogFailure(ex, StringTable.gab(2016));
             _ = MessageBox.Show(ex.Message);
         }
 
@@ -559,7 +559,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
                     ret = openDialog.ShowDialog();
 
                 } catch(Exception em) {
-                    ErrorLogger.gcp(em, StringTable.gab(2017));
+                    ErrorLogger.LogFailure(em, StringTable.gab(2017));
                     // The retry has no catch of its own, so a second failure is logged and shown
                     // by the outer handler.
                     openDialog.AutoUpgradeEnabled = false;
@@ -577,7 +577,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
 
             }
 
-            if(StringUtil.gbi(path)) {
+            if(StringUtil.IsNotBlank(path)) {
                 // The current grid and list are released and collected before the new file is
                 // read, so two lists are not held at once.
                 ClearAllGridData();
@@ -588,7 +588,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
             }
 
         } catch(Exception em) {
-            ErrorLogger.gcp(em, StringTable.gab(2018));
+            ErrorLogger.LogFailure(em, StringTable.gab(2018));
             _ = MessageBox.Show(em.Message);
         }
 
@@ -598,7 +598,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
     /// 	比較対象リストファイルの履歴を記憶します
     /// </summary>
     private void AddRecentFile(string arg0) {
-        if(StringUtil.gbg(arg0)) {
+        if(StringUtil.HasNoValue(arg0)) {
             return;
 
         }
@@ -625,7 +625,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
             UpdateRecentFiles();
 
         } catch(Exception exp) {
-            ErrorLogger.gcp(exp, StringTable.gab(2019));
+            ErrorLogger.LogFailure(exp, StringTable.gab(2019));
         }
 
     }
@@ -715,7 +715,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         } else {
             var text = new StringBuilder(256);
             // When every note is blank, the title stays empty.
-            if(message_list.Any(x => StringUtil.gbi(x.Trim()))) {
+            if(message_list.Any(x => StringUtil.IsNotBlank(x.Trim()))) {
                 var count = message_list.Count;
                 _ = text.AppendLine(Labels.mdv);
                 _ = text.AppendLine();
@@ -730,7 +730,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
 
         }
 
-        var message = StringUtil.gbx(Labels.mdu, path) + NewLineText + Labels.mdw;
+        var message = StringUtil.FormatWith(Labels.mdu, path) + NewLineText + Labels.mdw;
         if(TooltipTranslator.ShowUpdatePrompt(title, message, path, dataSource.NewVersion) == DialogResult.Yes) {
             // _closing is set before RunSync so the sync treats the form as closing.
             _closing = true;
@@ -804,8 +804,8 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
                 // For an unknown pattern the user chooses. No cancels the whole comparison at the
                 // end, while Yes keeps the unknown pattern.
                 if(connector is null) {
-                    var separator = StringUtil.gbp(AppMode.Current.nva.nac.mzw.Select(x => "'" + x.myl + "'"), StringTable.gab(1220));
-                    if(MessageBox.Show(StringUtil.gbx(Labels.mhp, pattern) + NewLineText + StringUtil.gbx(Labels.mhq, separator) + NewLineText + Labels.mhr, UpdateDialog.AssemblyProduct, MessageBoxButtons.YesNo, MessageBoxIcon.Warning) == DialogResult.No) {
+                    var separator = StringUtil.JoinWith(AppMode.Current.nva.nac.mzw.Select(x => "'" + x.myl + "'"), StringTable.gab(1220));
+                    if(MessageBox.Show(StringUtil.FormatWith(Labels.mhp, pattern) + NewLineText + StringUtil.FormatWith(Labels.mhq, separator) + NewLineText + Labels.mhr, UpdateDialog.AssemblyProduct, MessageBoxButtons.YesNo, MessageBoxIcon.Warning) == DialogResult.No) {
                         continueAsSingleSlotPattern = true;
 
                     }

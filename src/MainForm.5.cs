@@ -107,12 +107,12 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         _toolTip = new ToolTip(components) { IsBalloon = false };
         StringBuilder text = new StringBuilder();
         string secondary = ItemDataBaseCache.ToString();
-        if (StringUtil.gbi(secondary)) {
+        if (StringUtil.IsNotBlank(secondary)) {
             text.AppendLine(Labels.min);
             text.AppendLine(secondary);
         }
         string primary = DataBase.ToString();
-        if (StringUtil.gbi(primary)) {
+        if (StringUtil.IsNotBlank(primary)) {
             text.AppendLine(Labels.mio);
             text.AppendLine(primary);
         }
@@ -122,7 +122,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
             // in milliseconds.
             _toolTip.Show(message, statusStrip, 0, -50, duration);
         } catch (Exception ex) {
-            ErrorLogger.gcp(ex, StringTable.gab(2034));
+            ErrorLogger.LogFailure(ex, StringTable.gab(2034));
         }
     }
 

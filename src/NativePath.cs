@@ -23,7 +23,7 @@ public readonly struct NativePath
 
 	public static NativePath From(string path) => FromString(path);
 
-	public static NativePath brv(string path) => FromString(path);
+	public static NativePath FromPath(string path) => FromString(path);
 
 	public static NativePath Normalize(string path) => FromString(string.IsNullOrEmpty(path) ? path : Path.GetFullPath(path));
 
@@ -37,7 +37,7 @@ public readonly struct NativePath
 
 	public static string ToPathString(NativePath path) => GetPath(path);
 
-	public static string bru(NativePath path) => GetPath(path);
+	public static string PathOf(NativePath path) => GetPath(path);
 
 	public static string GetFullPath(NativePath path) => Path.GetFullPath(GetPath(path));
 
@@ -55,7 +55,7 @@ public readonly struct NativePath
 
 	public static string GetDirectoryName(string path, bool longPath) => AddPrefix(Path.GetDirectoryName(path) ?? string.Empty, longPath);
 
-	public static string bry(string path, bool longPath) => GetDirectoryName(path, longPath);
+	public static string GetParentFolder(string path, bool longPath) => GetDirectoryName(path, longPath);
 
 	public static string GetFileName(string path) => Path.GetFileName(path);
 
@@ -65,19 +65,19 @@ public readonly struct NativePath
 
 	public static string Clean(string path) => path?.Trim().Trim('"') ?? string.Empty;
 
-	public static string bsb(string path) => Clean(path);
+	public static string TrimQuotes(string path) => Clean(path);
 
 	private static string AddPrefix(string path, bool longPath) => longPath && Path.DirectorySeparatorChar == '\\' && !path.StartsWith(@"\\") ? @"\\?\" + path : path;
 
 	public NativePath Combine(string name) => FromString(Path.Combine(GetPath(this), name));
 
-	public NativePath brm(string name) => Combine(name);
+	public NativePath CombineWith(string name) => Combine(name);
 
 	public NativePath Join(string name) => Combine(name);
 
 	public NativePath GetParent(bool longPath = false) => FromString(GetParent(GetPath(this), longPath));
 
-	public NativePath brq() => GetParent();
+	public NativePath GetParentPath() => GetParent();
 
 	public NativePath GetFileName() => FromString(GetFileName(GetPath(this)));
 

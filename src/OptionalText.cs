@@ -1,6 +1,6 @@
 public readonly struct OptionalText
 {
-	public static readonly OptionalText mwg = default(OptionalText);
+	public static readonly OptionalText Empty = default(OptionalText);
 
 	private readonly string value;
 
@@ -17,7 +17,7 @@ public readonly struct OptionalText
 
 	public static OptionalText FromText(string text) => new OptionalText(text);
 
-	public static OptionalText bvy(string text) => FromText(text);
+	public static OptionalText FromString(string text) => FromText(text);
 
 	public static string GetValue(OptionalText text) => text.Value;
 
@@ -27,7 +27,7 @@ public readonly struct OptionalText
 
 	public static string ToPlainText(OptionalText text) => GetValue(text);
 
-	public static string bwa(OptionalText text) => GetValue(text);
+	public static string ValueOf(OptionalText text) => GetValue(text);
 
 	public OptionalText Replace(string oldValue, string newValue) => new OptionalText(value?.Replace(oldValue, newValue));
 

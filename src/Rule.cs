@@ -194,7 +194,7 @@ public sealed class Rule
         }
         catch (Exception e)
         {
-            ErrorLogger.gcp(e,
+            ErrorLogger.LogFailure(e,
                         StringTable.gab(1253));
         }
     }

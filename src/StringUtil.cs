@@ -4,9 +4,9 @@ public static class StringUtil
 
 	public static bool IsEmpty(this string text) => IsNullOrEmpty(text);
 
-	public static bool gbg(string text) => IsNullOrEmpty(text);
+	public static bool HasNoValue(string text) => IsNullOrEmpty(text);
 
-	public static bool gbh(string text) => IsNullOrEmpty(text);
+	public static bool IsUnset(string text) => IsNullOrEmpty(text);
 
 	public static bool IsNotNullOrEmpty(string text) => !IsNullOrEmpty(text);
 
@@ -28,7 +28,7 @@ public static class StringUtil
 
 	public static bool HasText(string text) => IsNotNullOrWhiteSpace(text);
 
-	public static bool gbi(string text) => IsNotNullOrWhiteSpace(text);
+	public static bool IsNotBlank(string text) => IsNotNullOrWhiteSpace(text);
 
 	public static string ToSafeString(object value) => value?.ToString() ?? string.Empty;
 
@@ -44,15 +44,15 @@ public static class StringUtil
 
 	public static string OrEmpty(string text) => ToSafeString(text);
 
-	public static string gbl(object value) => ToSafeString(value);
+	public static string TextOrEmpty(object value) => ToSafeString(value);
 
 	public static string Normalize(string text) => ToSafeString(text).Trim();
 
 	public static string FormatHeader(string text) => Normalize(text);
 
-	public static string gbn(string text) => Normalize(text);
+	public static string Trimmed(string text) => Normalize(text);
 
-	public static string gbm(string text) => Normalize(text);
+	public static string TrimOrEmpty(string text) => Normalize(text);
 
 	public static string CleanPath(string path)
 	{
@@ -73,15 +73,15 @@ public static class StringUtil
 
 	public static string Format(string format, params object[] args) => FormatText(format, args);
 
-	public static string gbx(string format, params object[] args) => FormatText(format, args);
+	public static string FormatWith(string format, params object[] args) => FormatText(format, args);
 
-	public static string gbw(string format, params object[] args) => FormatText(format, args);
+	public static string FormatArgs(string format, params object[] args) => FormatText(format, args);
 
 	public static string FormatNamed(string format, string name, string value) => format.Replace(name, value);
 
 	public static string JoinAll(IEnumerable<string> values, string separator) => values == null ? string.Empty : string.Join(separator, values);
 
-	public static string gbp(IEnumerable<string> values, string separator) => JoinAll(values, separator);
+	public static string JoinWith(IEnumerable<string> values, string separator) => JoinAll(values, separator);
 
 	public static string[] SplitBy(string text, string separator, string separator2, StringSplitOptions options) => text.Split(new[] { separator, separator2 }, options);
 

@@ -107,7 +107,7 @@ internal sealed class LicenseChecker2
 					}
 		}
 
-		if (StringUtil.gbi(xml))
+		if (StringUtil.IsNotBlank(xml))
 		{
 			var xmlDocument = new XmlDocument { PreserveWhitespace = true, XmlResolver = null };
 			xmlDocument.LoadXml(xml);
