@@ -11,7 +11,7 @@ internal static class AppLocations
     /// <summary>The folder of the program files.</summary>
     public static NativePath ProgramFolder => NativePath.FromString(AppDomain.CurrentDomain.BaseDirectory);
 
-    public static NativePath mwe => ProgramFolder;
+    public static NativePath ProgramDirectory => ProgramFolder;
 
     public static NativePath InstalledDirectory => ProgramFolder;
 

@@ -22,14 +22,14 @@ internal sealed class AppMode
 
     public static AppMode Default => Current;
 
-    public static AppMode nve => Current;
+    public static AppMode Instance => Current;
 
     public static AppMode Settings => Current;
 
     /// <summary>The per-user folder of the settings, key and data files.</summary>
     public static NativePath DataFolder => NativePath.FromString(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), Application.ProductName));
 
-    public static NativePath nvc => DataFolder;
+    public static NativePath AppDataFolder => DataFolder;
 
     public static NativePath ConfigDirectory => DataFolder;
 
@@ -45,7 +45,7 @@ internal sealed class AppMode
         return File.Exists(AppLocations.FindExecutable(UserSettings.FileName, false));
     }
 
-    public static bool hez() => IsPortable();
+    public static bool IsPortableCopy() => IsPortable();
 
     public static string GetGuidFilePath()
     {
@@ -107,5 +107,5 @@ internal sealed class AppMode
     /// <summary>Remembered answer of the re-run confirmation.</summary>
     public bool nuw { get; set; }
 
-    public AppOptionsStore nva { get; } = new AppOptionsStore();
+    public AppOptionsStore Options { get; } = new AppOptionsStore();
 }

@@ -3,38 +3,38 @@ using System.Linq;
 using System.Collections.Generic;
 
 /// <summary>
-/// Options of the search kept with the application mode (AppMode.Current.nva): a limit that a key
-/// lifts (naj) and the table of known comparison patterns (nac). The static members reach the
+/// Options of the search kept with the application mode (AppMode.Current.Options): a limit that a key
+/// lifts (naj) and the table of known comparison patterns (Patterns). The static members reach the
 /// current store and the update-check options.
 /// </summary>
 internal sealed class AppOptionsStore
 {
     /// <summary>Whether the daily update check runs.</summary>
-    public static bool nuf => AppMode.AutoCheck;
+    public static bool AutoCheck => AppMode.AutoCheck;
 
     /// <summary>Time of the last update check.</summary>
-    public static DateTime nul => AppMode.Current.LastUpdateCheck;
+    public static DateTime LastUpdateCheck => AppMode.Current.LastUpdateCheck;
 
-    public static AppOptionsStore nva => AppMode.Current.nva;
+    public static AppOptionsStore Current => AppMode.Current.Options;
 
     public long naj { get; set; }
 
-    public PatternTable nac { get; } = new PatternTable();
+    public PatternTable Patterns { get; } = new PatternTable();
 
     /// <summary>The patterns a comparison can be given by name on the command line.</summary>
     internal sealed class PatternTable
     {
-        public List<Pattern> mzw { get; } = new List<Pattern>();
+        public List<Pattern> Items { get; } = new List<Pattern>();
 
         /// <summary>The pattern of that name, or null when it is not known.</summary>
-        public Pattern dhl(string name)
+        public Pattern Find(string name)
         {
-            return mzw.FirstOrDefault(p => string.Equals(p.myl, name, StringComparison.OrdinalIgnoreCase));
+            return Items.FirstOrDefault(p => string.Equals(p.Name, name, StringComparison.OrdinalIgnoreCase));
         }
     }
 
     internal sealed class Pattern
     {
-        public string myl { get; set; }
+        public string Name { get; set; }
     }
 }

@@ -69,7 +69,7 @@ internal sealed class AppSettings
     public bool IsVisible => GetAllGroups().Count > 0;
 
     /// <summary>The column and direction the results are sorted by.</summary>
-    public (ColumnKind, SortOrder) obl
+    public (ColumnKind, SortOrder) Sorting
     {
         get => sortOrder;
         set
@@ -261,10 +261,10 @@ internal sealed class AppSettings
     public void ApplyOptions(bool firstOption, bool secondOption) => MainForm.Instance?.ReportError(Labels.ErrorCannotUse);
 
     /// <summary>Checks (select) or unchecks every entry but the first of each group.</summary>
-    public void hru(bool select) => SetChecked(VisibleGroups.SelectMany(g => g.Skip(1)), select);
+    public void SetAllButFirstChecked(bool select) => SetChecked(VisibleGroups.SelectMany(g => g.Skip(1)), select);
 
     /// <summary>Inverts the check of every entry.</summary>
-    public void hrx()
+    public void InvertChecks()
     {
         foreach (ChangeEntry item in VisibleEntries)
         {
@@ -275,43 +275,43 @@ internal sealed class AppSettings
     }
 
     /// <summary>Checks (select) or unchecks the entries the criteria accept.</summary>
-    public void hsb(Func<ChangeEntry, bool> criteria, bool select) => SetChecked(VisibleEntries.Where(criteria), select);
+    public void SetCheckedWhere(Func<ChangeEntry, bool> criteria, bool select) => SetChecked(VisibleEntries.Where(criteria), select);
 
     /// <summary>Checks or unchecks the entries in the folder and its subfolders.</summary>
-    public void hsc(bool select, Category category) => SetChecked(VisibleEntries.Where(e => IsInFolder(e, category.ToDirectoryString(), true)), select);
+    public void SetCategoryChecked(bool select, Category category) => SetChecked(VisibleEntries.Where(e => IsInFolder(e, category.ToDirectoryString(), true)), select);
 
     /// <summary>Checks or unchecks the entries directly in the folder, not those in its subfolders.</summary>
-    public void hsd(bool select, string path) => SetChecked(VisibleEntries.Where(e => IsInFolder(e, path, false)), select);
+    public void SetFolderChecked(bool select, string path) => SetChecked(VisibleEntries.Where(e => IsInFolder(e, path, false)), select);
 
     /// <summary>Checks or unchecks the entries with the extension of the current entry.</summary>
-    public void hse(bool select, string extension) => SetChecked(VisibleEntries.Where(e => string.Equals(e.Extension, extension, StringComparison.OrdinalIgnoreCase)), select);
+    public void SetExtensionChecked(bool select, string extension) => SetChecked(VisibleEntries.Where(e => string.Equals(e.Extension, extension, StringComparison.OrdinalIgnoreCase)), select);
 
     /// <summary>Checks or unchecks every entry but the newest (last modified) of each group.</summary>
-    public void hsf(bool select) => SetChecked(VisibleGroups.SelectMany(g => g.Except(g.OrderByDescending(e => e.ModifiedTime).Take(1))), select);
+    public void SetAllButNewestChecked(bool select) => SetChecked(VisibleGroups.SelectMany(g => g.Except(g.OrderByDescending(e => e.ModifiedTime).Take(1))), select);
 
     /// <summary>Checks or unchecks every entry but the oldest of each group.</summary>
-    public void hsg(bool select) => SetChecked(VisibleGroups.SelectMany(g => g.Except(g.OrderBy(e => e.ModifiedTime).Take(1))), select);
+    public void SetAllButOldestChecked(bool select) => SetChecked(VisibleGroups.SelectMany(g => g.Except(g.OrderBy(e => e.ModifiedTime).Take(1))), select);
 
     /// <summary>Unchecks every entry.</summary>
-    public void hsj() => SetChecked(VisibleEntries, false);
+    public void UncheckVisible() => SetChecked(VisibleEntries, false);
 
     /// <summary>Checks or unchecks the pinned entries.</summary>
-    public void hsk(bool select) => SetChecked(VisibleEntries.Where(e => e.IsPinned), select);
+    public void SetPinnedChecked(bool select) => SetChecked(VisibleEntries.Where(e => e.IsPinned), select);
 
     /// <summary>Checks or unchecks the read-only (locked) entries.</summary>
-    public void hsl(bool select) => SetChecked(VisibleEntries.Where(e => e.IsReadOnly), select);
+    public void SetReadOnlyChecked(bool select) => SetChecked(VisibleEntries.Where(e => e.IsReadOnly), select);
 
     /// <summary>Checks or unchecks the whole groups of the selected rows.</summary>
-    public void hsn(bool select) => SetChecked(VisibleGroups.Where(g => g.Any(SelectedItems.Contains)).SelectMany(g => g), select);
+    public void SetSelectedGroupsChecked(bool select) => SetChecked(VisibleGroups.Where(g => g.Any(SelectedItems.Contains)).SelectMany(g => g), select);
 
     /// <summary>Checks or unchecks the entries of the selected rows.</summary>
-    public void hsq(bool select) => SetChecked(SelectedItems, select);
+    public void SetSelectedChecked(bool select) => SetChecked(SelectedItems, select);
 
     /// <summary>Checks (select) or unchecks the entries above or below the selection.</summary>
-    public void hry(ISet<ChangeEntry> entries, bool select) => SetChecked(entries, select);
+    public void SetEntriesChecked(ISet<ChangeEntry> entries, bool select) => SetChecked(entries, select);
 
     /// <summary>Checks (Group), unchecks (Ungroup) or inverts (Toggle) the check of the entries.</summary>
-    public void hrz(ISet<ChangeEntry> entries, GroupingAction action)
+    public void ApplyCheckAction(ISet<ChangeEntry> entries, GroupingAction action)
     {
         foreach (ChangeEntry item in entries)
         {
@@ -322,7 +322,7 @@ internal sealed class AppSettings
     }
 
     /// <summary>Pins (flags) or unpins the entries of the selected rows.</summary>
-    public void htm(bool value)
+    public void SetSelectedFlags(bool value)
     {
         foreach (ChangeEntry item in SelectedItems)
         {
@@ -369,7 +369,7 @@ internal sealed class AppSettings
     /// Runs the search of the folders of the last search again (F5, after its confirmation). No caller
     /// passes per-path choices (LoadFromResult, which would, has no caller).
     /// </summary>
-    public void hty(IDictionary<string, ll> overrides, bool remember) => MainForm.Instance?.SearchAgain();
+    public void SearchAgain(IDictionary<string, ll> overrides, bool remember) => MainForm.Instance?.SearchAgain();
 
     /// <summary>Hands the file to the desktop, which opens it with its program.</summary>
     public void OpenFile(ChangeEntry entry) => FileOpener.OpenWithDesktop(NativePath.ToPathString(entry.NativeFullPath));
@@ -435,7 +435,7 @@ internal sealed class AppSettings
     }
 
     /// <summary>Deletes the files of the checked entries that have copies, as the confirmation counts them.</summary>
-    public void DeleteChecked() => hua(GroupPaths.Where(e => e.CopyCount > 1 && e.IsChecked).ToList(), false, AppMode.Current.nuv);
+    public void DeleteChecked() => DeleteEntries(GroupPaths.Where(e => e.CopyCount > 1 && e.IsChecked).ToList(), false, AppMode.Current.nuv);
 
     /// <summary>
     /// Deletes the files of the entries from disk (into the trash with toTrash) or, with isRemove, only
@@ -443,7 +443,7 @@ internal sealed class AppSettings
     /// one file left leaves the list. A file that cannot be deleted is reported on the main window and
     /// stays listed.
     /// </summary>
-    public void hua(IList<ChangeEntry> entries, bool isRemove, bool toTrash)
+    public void DeleteEntries(IList<ChangeEntry> entries, bool isRemove, bool toTrash)
     {
         List<EntryGroup> before = RecentItems.Groups.ToList();
         var gone = new HashSet<ChangeEntry>();
@@ -500,7 +500,7 @@ internal sealed class AppSettings
     }
 
     /// <summary>Runs the tool with the file of the selected row as its last argument.</summary>
-    public void huh(ExternalTool tool)
+    public void RunTool(ExternalTool tool)
     {
         ChangeEntry entry = CurrentEntry;
         if (entry == null)

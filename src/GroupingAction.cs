@@ -1,5 +1,5 @@
 /// <summary>
-/// What AppSettings.hrz does with the given entries: toggle, check (Group) or uncheck (Ungroup).
+/// What AppSettings.ApplyCheckAction does with the given entries: toggle, check (Group) or uncheck (Ungroup).
 /// </summary>
 public enum GroupingAction
 {

@@ -130,13 +130,13 @@ internal sealed partial class MainForm : System.Windows.Forms.Form, ILocalizable
         if (sender is System.Windows.Forms.ToolStripItem p)
         {
             bool selected = ((System.Windows.Forms.ToolStripItem)(object)modeItem).Tag == p.Tag;
-            AppSettings.hru(selected);
+            AppSettings.SetAllButFirstChecked(selected);
         }
     }
 
     private void OnRefreshClicked(object sender, System.EventArgs args)
     {
-        AppSettings.hrx();
+        AppSettings.InvertChecks();
     }
 
     private void OnApplyFlagClicked(object sender, System.EventArgs args)
@@ -151,7 +151,7 @@ internal sealed partial class MainForm : System.Windows.Forms.Form, ILocalizable
             if (entry != null)
             {
                 Category category = entry.Category;
-                AppSettings.hsc(enabled, category);
+                AppSettings.SetCategoryChecked(enabled, category);
             }
         }
     }
@@ -178,7 +178,7 @@ internal sealed partial class MainForm : System.Windows.Forms.Form, ILocalizable
             }
             if (!StringUtil.IsUnset(path))
             {
-                AppSettings.hsd(include, path);
+                AppSettings.SetFolderChecked(include, path);
             }
         }
     }
@@ -191,7 +191,7 @@ internal sealed partial class MainForm : System.Windows.Forms.Form, ILocalizable
             ChangeEntry entry = AppSettings.CurrentEntry;
             if (entry != null)
             {
-                AppSettings.hse(enabled, entry.Extension);
+                AppSettings.SetExtensionChecked(enabled, entry.Extension);
             }
         }
     }
@@ -205,18 +205,18 @@ internal sealed partial class MainForm : System.Windows.Forms.Form, ILocalizable
             bool flag4 = !flag3 && ((p.Tag == ((System.Windows.Forms.ToolStripItem)(object)selectSortAltItem).Tag) | (p.Tag == ((System.Windows.Forms.ToolStripItem)(object)sortAltItem).Tag));
             if (flag3)
             {
-                AppSettings.hsf(flag2);
+                AppSettings.SetAllButNewestChecked(flag2);
             }
             else if (flag4)
             {
-                AppSettings.hsg(flag2);
+                AppSettings.SetAllButOldestChecked(flag2);
             }
         }
     }
 
     private void OnResetClicked(object sender, System.EventArgs args)
     {
-        AppSettings.hsj();
+        AppSettings.UncheckVisible();
     }
 
     private void OnPinClicked(object sender, System.EventArgs args)
@@ -224,7 +224,7 @@ internal sealed partial class MainForm : System.Windows.Forms.Form, ILocalizable
         if (sender is System.Windows.Forms.ToolStripItem p)
         {
             bool enabled = p.Tag == ((System.Windows.Forms.ToolStripItem)(object)selectPinItem).Tag;
-            AppSettings.hsk(enabled);
+            AppSettings.SetPinnedChecked(enabled);
         }
     }
 
@@ -233,7 +233,7 @@ internal sealed partial class MainForm : System.Windows.Forms.Form, ILocalizable
         if (sender is System.Windows.Forms.ToolStripItem p)
         {
             bool enabled = p.Tag == ((System.Windows.Forms.ToolStripItem)(object)selectLockItem).Tag;
-            AppSettings.hsl(enabled);
+            AppSettings.SetReadOnlyChecked(enabled);
         }
     }
 
@@ -242,7 +242,7 @@ internal sealed partial class MainForm : System.Windows.Forms.Form, ILocalizable
         if (sender is System.Windows.Forms.ToolStripItem p)
         {
             bool selected = ((System.Windows.Forms.ToolStripItem)(object)selectGroupItem).Tag == p.Tag;
-            AppSettings.hsn(selected);
+            AppSettings.SetSelectedGroupsChecked(selected);
         }
     }
 
@@ -251,7 +251,7 @@ internal sealed partial class MainForm : System.Windows.Forms.Form, ILocalizable
         if (sender is System.Windows.Forms.ToolStripItem p)
         {
             bool enabled = p.Tag == ((System.Windows.Forms.ToolStripItem)(object)selectViewItem).Tag;
-            AppSettings.hsq(enabled);
+            AppSettings.SetSelectedChecked(enabled);
         }
     }
 
@@ -395,7 +395,7 @@ internal sealed partial class MainForm : System.Windows.Forms.Form, ILocalizable
                 {
                     config.nuv = rememberFlag;
                 }
-                AppSettings.hua(list, isRemove, rememberFlag);
+                AppSettings.DeleteEntries(list, isRemove, rememberFlag);
             }
             catch (System.Exception ex)
             {
@@ -541,7 +541,7 @@ internal sealed partial class MainForm : System.Windows.Forms.Form, ILocalizable
 
     private void ApplyOverrides(System.Collections.Generic.Dictionary<string, ll> overrides)
     {
-        AppSettings.hty(overrides, AppMode.Current.nuw);
+        AppSettings.SearchAgain(overrides, AppMode.Current.nuw);
     }
 
     private bool isWatching;
@@ -714,7 +714,7 @@ internal sealed partial class MainForm : System.Windows.Forms.Form, ILocalizable
         {
             return;
         }
-        AppSettings.hsb(new System.Func<ChangeEntry, bool>(_menuTranslator.Matches), _menuTranslator.SelectMatches);
+        AppSettings.SetCheckedWhere(new System.Func<ChangeEntry, bool>(_menuTranslator.Matches), _menuTranslator.SelectMatches);
     }
 
     private void RebuildToolStrip()

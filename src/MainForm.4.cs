@@ -303,10 +303,10 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
                 }
 
             } else if((controlKeys & Keys.Control) == 0) {
-                // The HashSet drops rows that map to the same item before AppSettings.hrz applies
+                // The HashSet drops rows that map to the same item before AppSettings.ApplyCheckAction applies
                 // GroupingAction.Toggle.
                 var datas = GetSelectedItems(true).ToHashSet();
-                AppSettings.hrz(datas, GroupingAction.Toggle);
+                AppSettings.ApplyCheckAction(datas, GroupingAction.Toggle);
                 arg1.Handled = true;
 
             }
@@ -465,7 +465,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
             }
         }
 
-        AppSettings.obl = (columnsByKind[arg0], new_order);
+        AppSettings.Sorting = (columnsByKind[arg0], new_order);
     }
 
     /// <summary>
@@ -800,11 +800,11 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
 
             if(item.Equals(StringTable.gab(2027), StringComparison.OrdinalIgnoreCase) || item.Equals(StringTable.gab(2028), StringComparison.OrdinalIgnoreCase)) {
                 pattern = arguments[index + 1];
-                var connector = AppMode.Current.nva.nac.dhl(pattern);
+                var connector = AppMode.Current.Options.Patterns.Find(pattern);
                 // For an unknown pattern the user chooses. No cancels the whole comparison at the
                 // end, while Yes keeps the unknown pattern.
                 if(connector is null) {
-                    var separator = StringUtil.JoinWith(AppMode.Current.nva.nac.mzw.Select(x => "'" + x.myl + "'"), StringTable.gab(1220));
+                    var separator = StringUtil.JoinWith(AppMode.Current.Options.Patterns.Items.Select(x => "'" + x.Name + "'"), StringTable.gab(1220));
                     if(MessageBox.Show(StringUtil.FormatWith(Labels.mhp, pattern) + NewLineText + StringUtil.FormatWith(Labels.mhq, separator) + NewLineText + Labels.mhr, UpdateDialog.AssemblyProduct, MessageBoxButtons.YesNo, MessageBoxIcon.Warning) == DialogResult.No) {
                         continueAsSingleSlotPattern = true;
 

@@ -44,9 +44,9 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
                 entries.Add(entry);
             }
         }
-        // An empty range makes no call to hry.
+        // An empty range makes no call to SetEntriesChecked.
         if (entries.Count > 0) {
-            AppSettings.hry(entries, isEdge);
+            AppSettings.SetEntriesChecked(entries, isEdge);
         }
     }
 
@@ -75,7 +75,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
             state = ToggleState.Basic;
         }
         if (hasKey) {
-            AppMode.Current.nva.naj = long.MaxValue;
+            AppMode.Current.Options.naj = long.MaxValue;
         }
         scanDropDown.Text = menuItem.Text;
         scanDropDown.Image = menuItem.Image;
@@ -89,7 +89,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
     }
 
     private void ApplyFlag(bool value) {
-        AppSettings.htm(value);
+        AppSettings.SetSelectedFlags(value);
     }
 
     private void RefreshFromStore(object sender, EventArgs e) {
@@ -171,7 +171,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
     }
 
     private void ApplyProfile(ExternalTool tool) {
-        AppSettings.huh(tool);
+        AppSettings.RunTool(tool);
     }
 
     private void RebuildColumnMenu() {
@@ -218,7 +218,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         } else if (sender == extraItemTwo) {
             action = GroupingAction.Ungroup;
         }
-        AppSettings.hrz(entries, action);
+        AppSettings.ApplyCheckAction(entries, action);
     }
 
     private IList<ChangeEntry> GetSelectedItems(bool includeGroups) {

@@ -1261,7 +1261,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
             {
                 return;
             }
-            this.AppSettings.hua(this.visibleEntries.Where((ChangeEntry i) => i.IsMarked && i.IsChecked).ToList(), false, AppMode.Current.nuv);
+            this.AppSettings.DeleteEntries(this.visibleEntries.Where((ChangeEntry i) => i.IsMarked && i.IsChecked).ToList(), false, AppMode.Current.nuv);
         };
         this.separatorFour.Name = "";
         this.separatorFour.Size = new Size(415, 6);
