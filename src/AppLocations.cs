@@ -53,5 +53,5 @@ internal static class AppLocations
 
     public static string GetPortablePath(string name, bool searchPath) => FindExecutable(name, searchPath);
 
-    public static string buf(string name) => FindExecutable(name, false);
+    public static string FindInProgramFolder(string name) => FindExecutable(name, false);
 }

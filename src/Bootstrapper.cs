@@ -118,18 +118,18 @@ public static class Bootstrapper
         string? exe = Process.GetCurrentProcess().MainModule?.FileName;
         string arguments = string.Join(" ", args.Select(QuoteArgument));
 
-        var psiX = new ProcessStartInfo(exe!, arguments)
+        var startInfo = new ProcessStartInfo(exe!, arguments)
         {
             Verb = "runas", UseShellExecute = true,
         };
 
         try
         {
-            Process? start = Process.Start(psiX);
-            if (start != null)
+            Process? process = Process.Start(startInfo);
+            if (process != null)
             {
-                start.WaitForExit(5000);
-                Environment.ExitCode = start.HasExited ? start.ExitCode : 0;
+                process.WaitForExit(5000);
+                Environment.ExitCode = process.HasExited ? process.ExitCode : 0;
                 return true;
             }
         }
@@ -269,16 +269,16 @@ public static class Bootstrapper
 
         try
         {
-            string s = e.Name.Split(',').First();
-            if (!s.EndsWith(".dll"))
+            string fileName = e.Name.Split(',').First();
+            if (!fileName.EndsWith(".dll"))
             {
-                s += ".dll";
+                fileName += ".dll";
             }
 
-            var r = Assembly.LoadFile(AppLocations.FindExecutable(s, false));
-            if (r.FullName == e.Name)
+            var assembly = Assembly.LoadFile(AppLocations.FindExecutable(fileName, false));
+            if (assembly.FullName == e.Name)
             {
-                return r;
+                return assembly;
             }
         }
         catch
@@ -320,12 +320,12 @@ public static class Bootstrapper
         }
 
         ErrorLogger.LogFatal(exception, $"{context}\n");
-        string? a = string.Empty;
+        string? detail = string.Empty;
 
         if (exception is ExternalException && (exception.HResult == unchecked((int)0x80004005) || exception.Message.Contains("A generic error occurred")))
         {
-            int tt = MainForm.Instance?.GetNodeCount() ?? 0;
-            a = $"tn={tt}";
+            int nodeCount = MainForm.Instance?.GetNodeCount() ?? 0;
+            detail = $"tn={nodeCount}";
             GC.Collect();
         }
 
@@ -337,12 +337,12 @@ public static class Bootstrapper
             return;
         }
 
-        string s = StringUtil.Format(Labels.CrashMessageFormat, exception);
-        s += "\n" + Labels.CrashContinuePrompt;
+        string message = StringUtil.Format(Labels.CrashMessageFormat, exception);
+        message += "\n" + Labels.CrashContinuePrompt;
 
         if (askToReport)
         {
-            askToReport = MessageBox.Show(s, Labels.CrashCaption, MessageBoxButtons.YesNo, MessageBoxIcon.Error) == DialogResult.Yes;
+            askToReport = MessageBox.Show(message, Labels.CrashCaption, MessageBoxButtons.YesNo, MessageBoxIcon.Error) == DialogResult.Yes;
         }
 
         if (askToReport == false)
@@ -363,9 +363,9 @@ public static class Bootstrapper
             sb.AppendLine($"OS  [{os} {osCaption}");
             sb.AppendLine($"Method  [{context}");
 
-            if (a.Length > 0)
+            if (detail.Length > 0)
             {
-                sb.AppendLine($"\n{a}");
+                sb.AppendLine($"\n{detail}");
             }
 
             if (exception is FileNotFoundException)
@@ -391,17 +391,17 @@ public static class Bootstrapper
 
             try
             {
-                var sw = MainForm.Instance?.ActiveDialog;
-                if (sw is { IsClosed: false })
+                var dialog = MainForm.Instance?.ActiveDialog;
+                if (dialog is { IsClosed: false })
                 {
-                    sb.AppendLine($"\nSearwindow: '{sw.Text}' '{sw.GetCaption()}'");
+                    sb.AppendLine($"\nSearwindow: '{dialog.Text}' '{dialog.GetCaption()}'");
                 }
 
-                var m = MainForm.Instance?.Scanner.CurrentModule;
-                if (m != null)
+                var progress = MainForm.Instance?.Scanner.CurrentModule;
+                if (progress != null)
                 {
-                    string sName = m.BuildMessage();
-                    sb.AppendLine($"\nCurrent measureonce module: '{sName}");
+                    string progressText = progress.BuildMessage();
+                    sb.AppendLine($"\nCurrent measureonce module: '{progressText}");
                 }
             }
             catch
@@ -409,10 +409,10 @@ public static class Bootstrapper
                 // ignored
             }
 
-            string w = UpdateManager.SendErrorReport(sb.ToString());
-            if (StringUtil.HasValue(w))
+            string reply = UpdateManager.SendErrorReport(sb.ToString());
+            if (StringUtil.HasValue(reply))
             {
-                MessageBox.Show(w);
+                MessageBox.Show(reply);
             }
         }
         catch (Exception ex)
@@ -437,13 +437,13 @@ public static class Bootstrapper
                     return string.Empty;
                 }
 
-                string? v = ((AssemblyInformationalVersionAttribute)attributes[0]).InformationalVersion;
-                if (v.Contains('+'))
+                string? version = ((AssemblyInformationalVersionAttribute)attributes[0]).InformationalVersion;
+                if (version.Contains('+'))
                 {
-                    v = v.Split('+').FirstOrDefault();
+                    version = version.Split('+').FirstOrDefault();
                 }
 
-                return v ?? string.Empty;
+                return version ?? string.Empty;
             }
             catch
             {
