@@ -197,7 +197,7 @@ public static class Bootstrapper
 
             LoadDriveInfo();
 
-            string os = GetHardwareSerial();
+            string os = GetOsCaption();
             string info = $"Framework: {frameworkDescription} OS: {os} ({Environment.OSVersion}) Process: {IntPtr.Size * 8}-bit Vector<byte>: {Vector<byte>.Count} Accelerated: {Vector.IsHardwareAccelerated}";
             ErrorLogger.Logger.Info(info);
 
@@ -459,10 +459,10 @@ public static class Bootstrapper
     public static Version AssemblyVersion => Assembly.GetExecutingAssembly().GetName().Version!;
 
     //***************************************************************************
-    //  Method      : GetHardwareSerial
+    //  Method      : GetOsCaption
     /// <summary>Lazy-query Win32_OperatingSystem.Caption via WMI and cache the result. Returns empty string on failure.</summary>
     //***************************************************************************
-    public static string GetHardwareSerial()
+    public static string GetOsCaption()
     {
         if (StringUtil.HasValue(osCaption))
         {

@@ -855,7 +855,7 @@ public sealed class FileComparer
                 _vectorRentedBufferStreamB = null;
                 _vectorRentedBufferCountB = 0;
                 chunkSize = (int)Math.Min(chunkSize, bytesRemaining);
-                if (LoggerExtensions.SucceededOrFalse(_progress))
+                if (LoggerExtensions.CancelRequestedOrFalse(_progress))
                 {
                     return CompareResult.UnableToCompare;
                 }
@@ -957,7 +957,7 @@ public sealed class FileComparer
             // blocks are 4 MiB.
             while (bytesRemaining > 0)
             {
-                if (LoggerExtensions.SucceededOrFalse(_progress))
+                if (LoggerExtensions.CancelRequestedOrFalse(_progress))
                 {
                     return CompareResult.UnableToCompare;
                 }
@@ -1084,7 +1084,7 @@ public sealed class FileComparer
                     long offsetPosition = Math.Min(i * chunkSpacing, byteCount - FOUR_MIB);
                     CoreExtensions.SeekTo(hashContext.Stream, offsetStartHash + offsetPosition);
                     CoreExtensions.SeekTo(compareContext.Stream, offsetStartCompare + offsetPosition);
-                    if (LoggerExtensions.SucceededOrFalse(_progress))
+                    if (LoggerExtensions.CancelRequestedOrFalse(_progress))
                     {
                         return CompareResult.UnableToCompare;
                     }

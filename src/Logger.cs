@@ -13,8 +13,8 @@ using System.Threading;
 /// </summary>
 public sealed class Logger : IDisposable
 {
-   private readonly EventWaitHandle InDoEvent = new EventWaitHandle(true, EventResetMode.ManualReset);
-   private bool InQuitFlag;
+   private readonly EventWaitHandle ResumeEvent = new EventWaitHandle(true, EventResetMode.ManualReset);
+   private bool CancelFlag;
    private Func<string>? OutMessageExpression;
    private string InMessageFormat = string.Empty;
    private readonly object?[] InMessageParameter = new object?[4];
@@ -28,35 +28,35 @@ public sealed class Logger : IDisposable
    public float Scale { get; set; }
    public bool AutoFlush { get; set; } = true;
    public bool Silent { get; set; }
-   private string PrevMessageFormat = string.Empty;
+   private string CachedMessage = string.Empty;
    private readonly StringBuilder PrevMessageBuilder = new StringBuilder();
    /// <summary>ブロック代入用のスレッドごとProgress配列。</summary>
    private readonly ConcurrentDictionary<int, ThreadBuffer> BlockList = new ConcurrentDictionary<int, ThreadBuffer>();
    /// <summary>表示用specificBlock配列</summary>
    private readonly List<ThreadBuffer> BlockShowList = new List<ThreadBuffer>();
    public Stopwatch Clock = Stopwatch.StartNew();
-   private bool PendingFlag;
+   private bool PausedFlag;
    public event Action? Started;
    public event Action? Finished;
 
    public void Dispose()
    {
-      InDoEvent.Dispose();
+      ResumeEvent.Dispose();
    }
    public void Begin()
    {
-      if (InQuitFlag)
+      if (CancelFlag)
          return;
-      InDoEvent.Reset();
+      ResumeEvent.Reset();
       IsPending = true;
       Started?.Invoke();
    }
    public bool IsPending
    {
-      get => PendingFlag;
+      get => PausedFlag;
       private set
       {
-         PendingFlag = value;
+         PausedFlag = value;
       }
    }
    public void End()
@@ -64,7 +64,7 @@ public sealed class Logger : IDisposable
       if (IsPending)
       {
          IsPending = false;
-         InDoEvent.Set();
+         ResumeEvent.Set();
          Finished?.Invoke();
       }
    }
@@ -74,13 +74,13 @@ public sealed class Logger : IDisposable
       {
          if (IsPending)
          {
-            InDoEvent.WaitOne();
+            ResumeEvent.WaitOne();
          }
-         return InQuitFlag;
+         return CancelFlag;
       }
       set
       {
-         InQuitFlag = value; End();
+         CancelFlag = value; End();
       }
    }
    public void SetFormatWithLevel(string arg0, int arg1)
@@ -102,7 +102,7 @@ public sealed class Logger : IDisposable
       lock (InMessageParameter.SyncRoot)
       {
          OutMessageExpression = arg0;
-         PrevMessageFormat = string.Empty;
+         CachedMessage = string.Empty;
       }
    }
    public void Reset(string arg0 = "")
@@ -110,7 +110,7 @@ public sealed class Logger : IDisposable
       lock (InMessageParameter.SyncRoot)
       {
          BlockList.Clear();
-         PrevMessageFormat = arg0;
+         CachedMessage = arg0;
          InMessageFormat = arg0;
          InMessageParameter[3] = InMessageParameter[0] = InMessageParameter[1] = InMessageParameter[2] = null!;
          OutMessageExpression = null;
@@ -121,7 +121,7 @@ public sealed class Logger : IDisposable
       lock (InMessageParameter.SyncRoot)
       {
          BlockList.Clear();
-         PrevMessageFormat = string.Empty;
+         CachedMessage = string.Empty;
          InMessageFormat = arg0;
          InMessageParameter[3] = arg4;
          InMessageParameter[0] = arg1;
@@ -181,14 +181,14 @@ public sealed class Logger : IDisposable
       List<ThreadBuffer> InShow = GetActiveBuffers();
       if (InShow.Count == 0)
       {
-         var InMessage = PrevMessageFormat;
+         var InMessage = CachedMessage;
          if (!StringUtil.IsEmpty(InMessage))
             return InMessage;
          lock (InMessageParameter.SyncRoot)
             InMessage =
              OutMessageExpression != null
-               ? PrevMessageFormat = OutMessageExpression()
-               : PrevMessageFormat = string.Format(CultureInfo.CurrentCulture, InMessageFormat, InMessageParameter);
+               ? CachedMessage = OutMessageExpression()
+               : CachedMessage = string.Format(CultureInfo.CurrentCulture, InMessageFormat, InMessageParameter);
          return InMessage;
       }
       else

@@ -4,13 +4,13 @@ using System.Text;
 
 public sealed class ThreadBuffer
 {
-   private readonly int BlockIdIn;
+   private readonly int BlockThreadId;
    private readonly object SyncRoot = new object();
    public ThreadBuffer(int id)
    {
-      BlockIdIn = id;
+      BlockThreadId = id;
    }
-   public int ThreadId => BlockIdIn;
+   public int ThreadId => BlockThreadId;
    /// <summary>ブロック割合を設定する
    /// </summary>
    public int Indent
