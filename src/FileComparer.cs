@@ -898,7 +898,7 @@ public sealed class FileComparer
                 if (isTimeToReportProgress)
                 {
                     // For example, 500 MiB read of a 1000 MiB file gives an indent of 50.
-                    _progress?.SetThreadIndent((int)(totalPositionRead * percentModifier));
+                    _progress?.SetThreadPercent((int)(totalPositionRead * percentModifier));
                 }
             }
             return CompareResult.Match;
@@ -1004,7 +1004,7 @@ public sealed class FileComparer
                 }
                 if (isTimeToReportProgress)
                 {
-                    _progress?.SetThreadIndent((int)(positionRead * percentModifier));
+                    _progress?.SetThreadPercent((int)(positionRead * percentModifier));
                 }
             }
             return CompareResult.Match;
@@ -1135,7 +1135,7 @@ public sealed class FileComparer
                 }
                 if (isTimeToReportProgress)
                 {
-                    _progress?.SetThreadIndent((int)(pos * percentModifier));
+                    _progress?.SetThreadPercent((int)(pos * percentModifier));
                 }
             }
             ErrorLogger.TraceFormat(StringTable.Get(1271), currentThreadId);

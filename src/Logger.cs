@@ -23,9 +23,9 @@ public sealed class Logger : IDisposable
    public bool Enabled { get; set; } = true;
    public int Level { get; set; }
    public double Ratio { get; set; } = -1;
-   public long MaxDepth { get; set; } = 2;
-   public LongMetric Buffered { get; private set; } = new LongMetric();
-   public float Scale { get; set; }
+   public long TotalWork { get; set; } = 2;
+   public LongMetric WorkDone { get; private set; } = new LongMetric();
+   public float WorkStartMilliseconds { get; set; }
    public bool AutoFlush { get; set; } = true;
    public bool Silent { get; set; }
    private string CachedMessage = string.Empty;
@@ -36,22 +36,22 @@ public sealed class Logger : IDisposable
    private readonly List<ThreadBuffer> BlockShowList = new List<ThreadBuffer>();
    public Stopwatch Clock = Stopwatch.StartNew();
    private bool PausedFlag;
-   public event Action? Started;
-   public event Action? Finished;
+   public event Action? Paused;
+   public event Action? Resumed;
 
    public void Dispose()
    {
       ResumeEvent.Dispose();
    }
-   public void Begin()
+   public void Pause()
    {
       if (CancelFlag)
          return;
       ResumeEvent.Reset();
-      IsPending = true;
-      Started?.Invoke();
+      IsPaused = true;
+      Paused?.Invoke();
    }
-   public bool IsPending
+   public bool IsPaused
    {
       get => PausedFlag;
       private set
@@ -59,20 +59,20 @@ public sealed class Logger : IDisposable
          PausedFlag = value;
       }
    }
-   public void End()
+   public void Resume()
    {
-      if (IsPending)
+      if (IsPaused)
       {
-         IsPending = false;
+         IsPaused = false;
          ResumeEvent.Set();
-         Finished?.Invoke();
+         Resumed?.Invoke();
       }
    }
-   public bool Succeeded
+   public bool CancelRequested
    {
       get
       {
-         if (IsPending)
+         if (IsPaused)
          {
             ResumeEvent.WaitOne();
          }
@@ -80,7 +80,7 @@ public sealed class Logger : IDisposable
       }
       set
       {
-         CancelFlag = value; End();
+         CancelFlag = value; Resume();
       }
    }
    public void SetFormatWithLevel(string arg0, int arg1)
@@ -156,14 +156,14 @@ public sealed class Logger : IDisposable
       specificBlock.SetMessageFactory(arg0);
    }
    /// <summary>ブロック割合を設定する</summary>
-   public void SetThreadIndent(int arg0)
+   public void SetThreadPercent(int arg0)
    {
       if (arg0 < 0 || arg0 > 100)
          ErrorLogger.LogMessage($"{StringTable.Get(1067)}{arg0}{StringTable.Get(1068)}" + Environment.StackTrace);
 
       var InKey = Environment.CurrentManagedThreadId;
       if (BlockList.TryGetValue(InKey, out var specificBlock))
-         specificBlock.Indent = arg0;
+         specificBlock.Percent = arg0;
    }
    public void ResetThread()
    {
@@ -171,7 +171,7 @@ public sealed class Logger : IDisposable
       if (BlockList.TryGetValue(InKey, out var specificBlock))
       {
          specificBlock.SetMessage(string.Empty);
-         specificBlock.Indent = 0;
+         specificBlock.Percent = 0;
       }
    }
    public void ClearThreads() => BlockList.Clear();
@@ -200,7 +200,7 @@ public sealed class Logger : IDisposable
             if (PrevMessageBuilder.Length <= InMessageLength)
                continue;
             PrevMessageBuilder.AppendLine();
-            var IntBlockMax = Math.Min(specificBlock.Indent, 100);
+            var IntBlockMax = Math.Min(specificBlock.Percent, 100);
             if (IntBlockMax > 0)
             {
                {

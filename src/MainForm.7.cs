@@ -31,7 +31,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         // A new search replaces the one still running.
         if (runningJob != null && !runningJob.IsFinished)
         {
-            runningJob.Progress.Succeeded = true;
+            runningJob.Progress.CancelRequested = true;
         }
         var job = new ScanJob(paths, UserSettings.Recursive);
         // The media option (AppMode's ChkBxRemoveByDoga setting): audio and picture files are compared by their payload.
@@ -111,15 +111,15 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         {
             return;
         }
-        if (runningJob.Progress.IsPending)
+        if (runningJob.Progress.IsPaused)
         {
-            runningJob.Progress.End();
+            runningJob.Progress.Resume();
         }
         else
         {
-            runningJob.Progress.Begin();
+            runningJob.Progress.Pause();
         }
-        pauseButton.Checked = runningJob.Progress.IsPending;
+        pauseButton.Checked = runningJob.Progress.IsPaused;
     }
 
     private void OnStopClick(object sender, EventArgs e)
@@ -128,6 +128,6 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         {
             return;
         }
-        runningJob.Progress.Succeeded = true;
+        runningJob.Progress.CancelRequested = true;
     }
 }

@@ -1095,13 +1095,13 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
     private void UpdateProgress()
     {
         Logger? progress = this.runningJob?.Progress;
-        if (progress == null || progress.MaxDepth <= 0)
+        if (progress == null || progress.TotalWork <= 0)
         {
             return;
         }
 
-        long done = Math.Max(0L, Math.Min(progress.Buffered.Value, progress.MaxDepth));
-        this.progressBar.Value = (int)(this.progressBar.Maximum * done / progress.MaxDepth);
+        long done = Math.Max(0L, Math.Min(progress.WorkDone.Value, progress.TotalWork));
+        this.progressBar.Value = (int)(this.progressBar.Maximum * done / progress.TotalWork);
     }
 
     private void OnAboutClicked(object sender, EventArgs e)

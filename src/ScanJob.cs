@@ -40,8 +40,8 @@ public sealed class ScanJob
         this.recursive = recursive;
         progress.Sink = statistics;
         // The clock stands still while the search is paused.
-        progress.Started += () => progress.Clock.Stop();
-        progress.Finished += () => progress.Clock.Start();
+        progress.Paused += () => progress.Clock.Stop();
+        progress.Resumed += () => progress.Clock.Start();
     }
 
     /// <summary>Raised on the search thread when the search has ended, stopped or not.</summary>
@@ -111,7 +111,7 @@ public sealed class ScanJob
         {
             comparer.FileLocks.AddRule(new List<string> { root }, 1, false);
         }
-        if (progress.Succeeded)
+        if (progress.CancelRequested)
         {
             return;
         }
@@ -119,12 +119,12 @@ public sealed class ScanJob
         // Only files that share their size with another file can have a duplicate; in media mode
         // tagged files of any size, as their payloads may match.
         var candidates = batch.TakeEntries().GroupBy(item => MediaMode && TagFile.IsTagged(Path.GetExtension(item.Name)) ? -1 : item.Size).Where(g => g.Count() > 1).SelectMany(g => g).ToList();
-        progress.MaxDepth = Math.Max(1L, candidates.Sum(item => item.Size) + candidates.Count);
-        progress.Scale = progress.Clock.ElapsedMilliseconds;
+        progress.TotalWork = Math.Max(1L, candidates.Sum(item => item.Size) + candidates.Count);
+        progress.WorkStartMilliseconds = progress.Clock.ElapsedMilliseconds;
         var entries = new List<FileEntry>(candidates.Count);
         foreach (var item in candidates)
         {
-            if (progress.Succeeded)
+            if (progress.CancelRequested)
             {
                 return;
             }
@@ -139,14 +139,14 @@ public sealed class ScanJob
         uint linkNumber = 0;
         foreach (var sameSize in entries.GroupBy(entry => (entry.HasHashState, entry.HasHashState ? entry.HashState.PayloadLength : entry.Size)).OrderByDescending(g => g.Key.Item2))
         {
-            if (progress.Succeeded)
+            if (progress.CancelRequested)
             {
                 return;
             }
             var files = SplitByIdentity(sameSize, ref linkNumber);
             if (files.Count < 2)
             {
-                progress.Buffered.Add(sameSize.Sum(entry => entry.Size + 1));
+                progress.WorkDone.Add(sameSize.Sum(entry => entry.Size + 1));
                 continue;
             }
             foreach (var identical in CompareFiles(comparer, files))
@@ -251,7 +251,7 @@ public sealed class ScanJob
             {
                 foreach (var file in sameStart)
                 {
-                    if (progress.Succeeded)
+                    if (progress.CancelRequested)
                     {
                         break;
                     }
@@ -262,12 +262,12 @@ public sealed class ScanJob
             }
             foreach (var file in files)
             {
-                if (progress.Succeeded)
+                if (progress.CancelRequested)
                 {
                     break;
                 }
                 progress.AddMessage(file.Context.Hash);
-                progress.SetThreadIndent(0);
+                progress.SetThreadPercent(0);
                 List<PhysicalFile> match = null;
                 foreach (var set in sets)
                 {
@@ -289,7 +289,7 @@ public sealed class ScanJob
                 {
                     sets.Add(new List<PhysicalFile> { file });
                 }
-                progress.Buffered.Add(file.Links.Sum(entry => entry.Size + 1));
+                progress.WorkDone.Add(file.Links.Sum(entry => entry.Size + 1));
             }
         }
         finally
@@ -325,7 +325,7 @@ public sealed class ScanJob
                 reason = ex.Message;
             }
             Report(path, reason);
-            progress.Buffered.Add(item.Size + 1);
+            progress.WorkDone.Add(item.Size + 1);
             return null;
         }
         entry.IsIncluded = true;
@@ -358,7 +358,7 @@ public sealed class ScanJob
         var seenFiles = new HashSet<string>(PathComparer);
         foreach (var folder in folders)
         {
-            if (progress.Succeeded)
+            if (progress.CancelRequested)
             {
                 break;
             }
@@ -414,7 +414,7 @@ public sealed class ScanJob
         var subFolders = new List<(Category, string)>();
         foreach (var childPath in names)
         {
-            if (progress.Succeeded)
+            if (progress.CancelRequested)
             {
                 return;
             }

@@ -13,7 +13,7 @@ public sealed class ThreadBuffer
    public int ThreadId => BlockThreadId;
    /// <summary>ブロック割合を設定する
    /// </summary>
-   public int Indent
+   public int Percent
    {
       get => BlockPercent;
       set => BlockPercent = value;
@@ -46,7 +46,7 @@ public sealed class ThreadBuffer
    /// </summary>
    public void SetFormat(string arg0, object? arg1, object? arg2, object? arg3, object? arg4)
    {
-      Indent = -1;
+      Percent = -1;
       lock (SyncRoot)
       {
          BlockMessageFormat = arg0;

@@ -1657,7 +1657,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
             }
             this.timingLabel.Text = elapsedMilliseconds.ToString();
             this.UpdateStatus();
-            if (!this.currentScan.Progress.IsPending)
+            if (!this.currentScan.Progress.IsPaused)
             {
                 int num = (int)this.currentScan.Progress.Clock.Elapsed.TotalSeconds;
                 this.elapsedLabel.Text = TimeSpan.FromSeconds(num).ToString();
@@ -3794,23 +3794,23 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         this.estimateTimer.Tick += delegate (object arg0, EventArgs arg1)
         {
             Logger progress = this.runningJob?.Progress;
-            if (progress == null || progress.IsPending)
+            if (progress == null || progress.IsPaused)
             {
                 return;
             }
-            if (LongMetric.IsBelow(progress.Buffered, 2L) || progress.MaxDepth <= 0L || LongMetric.IsAtLeast(progress.Buffered, progress.MaxDepth))
+            if (LongMetric.IsBelow(progress.WorkDone, 2L) || progress.TotalWork <= 0L || LongMetric.IsAtLeast(progress.WorkDone, progress.TotalWork))
             {
                 this.remainingLabel.Text = "-";
                 return;
             }
-            float num = progress.Clock.ElapsedMilliseconds - progress.Scale;
+            float num = progress.Clock.ElapsedMilliseconds - progress.WorkStartMilliseconds;
             if (num <= 10000f)
             {
                 this.remainingLabel.Text = "-";
                 return;
             }
-            double num2 = 1000.0 * progress.Buffered.Value / num;
-            int num3 = (int)((progress.MaxDepth - progress.Buffered.Value) / num2);
+            double num2 = 1000.0 * progress.WorkDone.Value / num;
+            int num3 = (int)((progress.TotalWork - progress.WorkDone.Value) / num2);
             int num4 = num3 / 60;
             int num5 = num3 / 3600;
             if (this.remainingLabel.Text == "-" && num3 <= 10)

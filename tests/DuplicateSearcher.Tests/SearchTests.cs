@@ -126,18 +126,18 @@ public class SearchTests
                 Get<ToolStripButton>(form, "pauseButton").PerformClick();
                 var job = Get<ScanJob>(form, "runningJob");
                 Pump(() => false, 300);
-                long done = job.Progress.Buffered.Value;
+                long done = job.Progress.WorkDone.Value;
                 long clock = job.Progress.Clock.ElapsedMilliseconds;
                 Pump(() => false, 1000);
                 Assert.False(job.IsFinished);
-                Assert.Equal(done, job.Progress.Buffered.Value);
+                Assert.Equal(done, job.Progress.WorkDone.Value);
                 Assert.Equal(clock, job.Progress.Clock.ElapsedMilliseconds);
 
                 Get<ToolStripButton>(form, "stopButton").PerformClick();
                 Pump(() => job.IsFinished && !Get<ToolStripProgressBar>(form, "progressBar").Visible, 10000);
                 Assert.True(job.IsFinished);
                 Assert.False(Get<ToolStripProgressBar>(form, "progressBar").Visible);
-                Assert.True(job.Progress.Buffered.Value < job.Progress.MaxDepth);
+                Assert.True(job.Progress.WorkDone.Value < job.Progress.TotalWork);
             });
         }
         finally
