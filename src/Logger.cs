@@ -83,133 +83,133 @@ public sealed class Logger : IDisposable
          CancelFlag = value; Resume();
       }
    }
-   public void SetFormatWithLevel(string arg0, int arg1)
+   public void SetFormatWithLevel(string format, int level)
    {
-      Reset(arg0); Level = arg1;
+      Reset(format); Level = level;
    }
-   public void SetLevelAndRatio(double arg0)
+   public void SetLevelAndRatio(double ratio)
    {
-      Level = (int)arg0; Ratio = arg0;
+      Level = (int)ratio; Ratio = ratio;
    }
-   public void SetFormatWithRatio(string arg0, double arg1, double arg2)
+   public void SetFormatWithRatio(string format, double level, double ratio)
    {
-      Reset(arg0);
-      Level = (int)arg1;
-      Ratio = arg2;
+      Reset(format);
+      Level = (int)level;
+      Ratio = ratio;
    }
-   public void SetMessageFactory(Func<string> arg0)
+   public void SetMessageFactory(Func<string> factory)
    {
       lock (InMessageParameter.SyncRoot)
       {
-         OutMessageExpression = arg0;
+         OutMessageExpression = factory;
          CachedMessage = string.Empty;
       }
    }
-   public void Reset(string arg0 = "")
+   public void Reset(string format = "")
    {
       lock (InMessageParameter.SyncRoot)
       {
          BlockList.Clear();
-         CachedMessage = arg0;
-         InMessageFormat = arg0;
+         CachedMessage = format;
+         InMessageFormat = format;
          InMessageParameter[3] = InMessageParameter[0] = InMessageParameter[1] = InMessageParameter[2] = null!;
          OutMessageExpression = null;
       }
    }
-   public void SetFormatWithArgs(string arg0, object? arg1, object? arg2, object? arg3 = null, object? arg4 = null)
+   public void SetFormatWithArgs(string format, object? first, object? second, object? third = null, object? fourth = null)
    {
       lock (InMessageParameter.SyncRoot)
       {
          BlockList.Clear();
          CachedMessage = string.Empty;
-         InMessageFormat = arg0;
-         InMessageParameter[3] = arg4;
-         InMessageParameter[0] = arg1;
-         InMessageParameter[1] = arg2;
-         InMessageParameter[2] = arg3;
+         InMessageFormat = format;
+         InMessageParameter[3] = fourth;
+         InMessageParameter[0] = first;
+         InMessageParameter[1] = second;
+         InMessageParameter[2] = third;
       }
    }
    /// <summary>ブロック用メッセージ文字列を設定する。
    /// </summary>
-   public void AddMessage(string arg0)
+   public void AddMessage(string message)
    {
-      var InKey = Environment.CurrentManagedThreadId;
-      var specificBlock = BlockList.GetOrAdd(InKey, c => new ThreadBuffer(c));
-      specificBlock.SetMessage(arg0);
+      var threadId = Environment.CurrentManagedThreadId;
+      var buffer = BlockList.GetOrAdd(threadId, c => new ThreadBuffer(c));
+      buffer.SetMessage(message);
    }
    /// <summary>
    /// ブロック用メッセージ文字列を設定する。１番目は文字列書式（ブランクもしくはnullの場合は表示されない）、２番目以降は表示変数
    /// </summary>
-   public void AddFormatted(string arg0, object? arg1, object? arg2 = null, object? arg3 = null, object? arg4 = null)
+   public void AddFormatted(string format, object? first, object? second = null, object? third = null, object? fourth = null)
    {
-      var InKey = Environment.CurrentManagedThreadId;
-      var specificBlock = BlockList.GetOrAdd(InKey, c => new ThreadBuffer(c));
-      specificBlock.SetFormat(arg0, arg1, arg2, arg3, arg4);
+      var threadId = Environment.CurrentManagedThreadId;
+      var buffer = BlockList.GetOrAdd(threadId, c => new ThreadBuffer(c));
+      buffer.SetFormat(format, first, second, third, fourth);
    }
    /// <summary>
    /// ブロック用メッセージ文字列を設定する。文字列は関数内で評価される
    /// </summary>
-   public void AddMessageFactory(Func<string> arg0)
+   public void AddMessageFactory(Func<string> factory)
    {
-      var InKey = Environment.CurrentManagedThreadId;
-      var specificBlock = BlockList.GetOrAdd(InKey, c => new ThreadBuffer(c));
-      specificBlock.SetMessageFactory(arg0);
+      var threadId = Environment.CurrentManagedThreadId;
+      var buffer = BlockList.GetOrAdd(threadId, c => new ThreadBuffer(c));
+      buffer.SetMessageFactory(factory);
    }
    /// <summary>ブロック割合を設定する</summary>
-   public void SetThreadPercent(int arg0)
+   public void SetThreadPercent(int percent)
    {
-      if (arg0 < 0 || arg0 > 100)
-         ErrorLogger.LogMessage($"{StringTable.Get(1067)}{arg0}{StringTable.Get(1068)}" + Environment.StackTrace);
+      if (percent < 0 || percent > 100)
+         ErrorLogger.LogMessage($"{StringTable.Get(1067)}{percent}{StringTable.Get(1068)}" + Environment.StackTrace);
 
-      var InKey = Environment.CurrentManagedThreadId;
-      if (BlockList.TryGetValue(InKey, out var specificBlock))
-         specificBlock.Percent = arg0;
+      var threadId = Environment.CurrentManagedThreadId;
+      if (BlockList.TryGetValue(threadId, out var buffer))
+         buffer.Percent = percent;
    }
    public void ResetThread()
    {
-      var InKey = Environment.CurrentManagedThreadId;
-      if (BlockList.TryGetValue(InKey, out var specificBlock))
+      var threadId = Environment.CurrentManagedThreadId;
+      if (BlockList.TryGetValue(threadId, out var buffer))
       {
-         specificBlock.SetMessage(string.Empty);
-         specificBlock.Percent = 0;
+         buffer.SetMessage(string.Empty);
+         buffer.Percent = 0;
       }
    }
    public void ClearThreads() => BlockList.Clear();
    public string BuildMessage()
    {
       PrevMessageBuilder.Clear();
-      List<ThreadBuffer> InShow = GetActiveBuffers();
-      if (InShow.Count == 0)
+      List<ThreadBuffer> activeBuffers = GetActiveBuffers();
+      if (activeBuffers.Count == 0)
       {
-         var InMessage = CachedMessage;
-         if (!StringUtil.IsEmpty(InMessage))
-            return InMessage;
+         var message = CachedMessage;
+         if (!StringUtil.IsEmpty(message))
+            return message;
          lock (InMessageParameter.SyncRoot)
-            InMessage =
+            message =
              OutMessageExpression != null
                ? CachedMessage = OutMessageExpression()
                : CachedMessage = string.Format(CultureInfo.CurrentCulture, InMessageFormat, InMessageParameter);
-         return InMessage;
+         return message;
       }
       else
       {
-         foreach (var specificBlock in InShow)
+         foreach (var buffer in activeBuffers)
          {
-            var InMessageLength = PrevMessageBuilder.Length;
-            specificBlock.AppendTo(PrevMessageBuilder);
-            if (PrevMessageBuilder.Length <= InMessageLength)
+            var lengthBefore = PrevMessageBuilder.Length;
+            buffer.AppendTo(PrevMessageBuilder);
+            if (PrevMessageBuilder.Length <= lengthBefore)
                continue;
             PrevMessageBuilder.AppendLine();
-            var IntBlockMax = Math.Min(specificBlock.Percent, 100);
-            if (IntBlockMax > 0)
+            var percent = Math.Min(buffer.Percent, 100);
+            if (percent > 0)
             {
                {
                   var withBlock = PrevMessageBuilder;
-                  withBlock.AppendFormat(StringTable.Get(1069), IntBlockMax);
-                  char InMark = '■';
-                  withBlock.Append(InMark, IntBlockMax / 2);
-                  char InNone = '□';
-                  withBlock.Append(InNone, 50 - IntBlockMax / 2);
+                  withBlock.AppendFormat(StringTable.Get(1069), percent);
+                  char filled = '■';
+                  withBlock.Append(filled, percent / 2);
+                  char empty = '□';
+                  withBlock.Append(empty, 50 - percent / 2);
                   withBlock.AppendLine(string.Empty);
                }
             }
@@ -221,7 +221,7 @@ public sealed class Logger : IDisposable
    public List<ThreadBuffer> GetActiveBuffers()
    {
       BlockShowList.Clear();
-      foreach (var kv in BlockList.Where(static arg0 => arg0.Value.HasContent))
+      foreach (var kv in BlockList.Where(static pair => pair.Value.HasContent))
          BlockShowList.Add(kv.Value);
       return BlockShowList;
    }

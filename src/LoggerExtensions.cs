@@ -1,4 +1,4 @@
 public static class LoggerExtensions
 {
-   public static bool CancelRequestedOrFalse(this Logger? arg0) => arg0?.CancelRequested ?? false;
+   public static bool CancelRequestedOrFalse(this Logger? progress) => progress?.CancelRequested ?? false;
 }

@@ -21,45 +21,45 @@ public sealed class ThreadBuffer
    public bool HasContent => StringUtil.HasText(BlockMessageFormat) || BlockMessageExpression is object;
    /// <summary>ブロック用メッセージ文字列を設定する。文字列は関数内で評価される
    /// </summary>
-   public void SetMessageFactory(Func<string> arg0)
+   public void SetMessageFactory(Func<string> factory)
    {
       lock (SyncRoot)
       {
          BlockMessageFormat = string.Empty;
          BlockMessageParameter = Array.Empty<object?>();
-         BlockMessageExpression = arg0;
+         BlockMessageExpression = factory;
       }
    }
    /// <summary>
    /// ブロック用メッセージ文字列を設定する
    /// </summary>
-   public void SetMessage(string arg0)
+   public void SetMessage(string message)
    {
       lock (SyncRoot)
       {
-         BlockMessageFormat = arg0;
+         BlockMessageFormat = message;
          BlockMessageParameter = Array.Empty<object?>();
          BlockMessageExpression = null;
       }
    }
    /// <summary>ブロック用メッセージ文字列を設定する。１番目は文字列書式（ブランクもしくはnullの場合は表示されない）、２番目以降は表示変数
    /// </summary>
-   public void SetFormat(string arg0, object? arg1, object? arg2, object? arg3, object? arg4)
+   public void SetFormat(string format, object? first, object? second, object? third, object? fourth)
    {
       Percent = -1;
       lock (SyncRoot)
       {
-         BlockMessageFormat = arg0;
+         BlockMessageFormat = format;
          BlockMessageExpression = null;
          if (BlockMessageParameter.Length < 4)
             BlockMessageParameter = BlockMessageStorage;
-         BlockMessageParameter[3] = arg4;
-         BlockMessageParameter[0] = arg1;
-         BlockMessageParameter[1] = arg2;
-         BlockMessageParameter[2] = arg3;
+         BlockMessageParameter[3] = fourth;
+         BlockMessageParameter[0] = first;
+         BlockMessageParameter[1] = second;
+         BlockMessageParameter[2] = third;
       }
    }
-   public StringBuilder AppendTo(StringBuilder arg0)
+   public StringBuilder AppendTo(StringBuilder builder)
    {
       lock (SyncRoot)
       {
@@ -69,28 +69,28 @@ public sealed class ThreadBuffer
             {
                if (BlockMessageParameter.Length > 0 && BlockMessageFormat.Contains('{'))
                {
-                  arg0.AppendFormat(CultureInfo.CurrentCulture, BlockMessageFormat, BlockMessageParameter);
+                  builder.AppendFormat(CultureInfo.CurrentCulture, BlockMessageFormat, BlockMessageParameter);
                }
                else
                {
-                  arg0.AppendLine(BlockMessageFormat);
+                  builder.AppendLine(BlockMessageFormat);
                }
             }
             else
             {
-               arg0.Append(BlockMessageExpression());
+               builder.Append(BlockMessageExpression());
             }
          }
          catch (Exception e)
          {
-            arg0.Append(BlockMessageFormat);
+            builder.Append(BlockMessageFormat);
             if (StringUtil.HasText(BlockMessageFormat))
                ErrorLogger.LogException(e, StringTable.Get(1070) + BlockMessageFormat);
             else
                ErrorLogger.LogException(e, StringTable.Get(1071));
          }
       }
-      return arg0;
+      return builder;
    }
    public override string ToString() => AppendTo(new StringBuilder()).ToString();
    private int BlockPercent = -1;
