@@ -203,15 +203,12 @@ public sealed class Logger : IDisposable
             var percent = Math.Min(buffer.Percent, 100);
             if (percent > 0)
             {
-               {
-                  var withBlock = PrevMessageBuilder;
-                  withBlock.AppendFormat(StringTable.Get(1069), percent);
-                  char filled = '■';
-                  withBlock.Append(filled, percent / 2);
-                  char empty = '□';
-                  withBlock.Append(empty, 50 - percent / 2);
-                  withBlock.AppendLine(string.Empty);
-               }
+               PrevMessageBuilder.AppendFormat(StringTable.Get(1069), percent);
+               char filled = '■';
+               PrevMessageBuilder.Append(filled, percent / 2);
+               char empty = '□';
+               PrevMessageBuilder.Append(empty, 50 - percent / 2);
+               PrevMessageBuilder.AppendLine(string.Empty);
             }
             PrevMessageBuilder.AppendLine();
          }
