@@ -8,36 +8,36 @@ using System.Text;
 
 public static class CoreExtensions
 {
-	[VD] public static string VersionToString(Version? ses)
+	[VD] public static string VersionToString(Version? version)
 	{
-		if (ses == null) { return string.Empty; }
-		var rv = 4;
-		if (ses.Revision == 0)
+		if (version == null) { return string.Empty; }
+		var fieldCount = 4;
+		if (version.Revision == 0)
 		{
-			rv--;
-			if (ses.Build == 0)
+			fieldCount--;
+			if (version.Build == 0)
 			{
-				rv--;
+				fieldCount--;
 			}
 		}
-		return ses.ToString(rv);
+		return version.ToString(fieldCount);
 	}
 
 	/// <summary>バージョンをパースする</summary>
 	[VD]
-	public static Version ParseVersion(string ses)
+	public static Version ParseVersion(string text)
 	{
-		if (StringUtil.IsNotBlank(ses))
+		if (StringUtil.IsNotBlank(text))
 		{
-			var cco = ses.Count((i) => i == '.');
+			var dotCount = text.Count((i) => i == '.');
 
 			//.NET6対応に変更。補われたいない物は補う
-			if (cco == 1) { ses += StringTable.gab(1364); }
-			else if (cco == 2) { ses += StringTable.gab(1365); }
+			if (dotCount == 1) { text += StringTable.gab(1364); }
+			else if (dotCount == 2) { text += StringTable.gab(1365); }
 
 			try
 			{
-				return new Version(ses);
+				return new Version(text);
 			}
 			catch (Exception ex)
 			{
@@ -50,11 +50,11 @@ public static class CoreExtensions
 
 	/// <summary>\0があるまでしか表示しない</summary>
 	[VD]
-	public static string FromNullTerminated(char[] ies)
+	public static string FromNullTerminated(char[] chars)
 	{
 		var counter = 0;
-		for (; counter < ies.Length && ies[counter] != '\0'; counter++) ;
-		return new string(ies, 0, counter);
+		for (; counter < chars.Length && chars[counter] != '\0'; counter++) ;
+		return new string(chars, 0, counter);
 	}
 
 	/// <summary>ファイルバージョンを出す</summary>
@@ -121,27 +121,27 @@ public static class CoreExtensions
 		return ReferenceEquals(a, b);
 	}
 
-	[MethodImpl(MethodImplOptions.AggressiveInlining)] public static bool Contains<T>(this T[] itrs, T val) => Array.IndexOf(itrs, val) >= 0;
-	[MethodImpl(MethodImplOptions.AggressiveInlining)] public static int IndexOfItem<T>(this T[] itrs, T val) => Array.IndexOf(itrs, val);
+	[MethodImpl(MethodImplOptions.AggressiveInlining)] public static bool Contains<T>(this T[] array, T value) => Array.IndexOf(array, value) >= 0;
+	[MethodImpl(MethodImplOptions.AggressiveInlining)] public static int IndexOfItem<T>(this T[] array, T value) => Array.IndexOf(array, value);
 	[VD]
-	public static void SeekTo(this Stream sr, long setPosition)
+	public static void SeekTo(this Stream stream, long position)
 	{
-		if (sr.Position != setPosition) { sr.Position = setPosition; }
+		if (stream.Position != position) { stream.Position = position; }
 	}
 
 #pragma warning disable CS8604  // Null 参照引数の可能性があります。
 	[MethodImpl(MethodImplOptions.AggressiveInlining)]
-	public static T? DisposeAndNull<T>(this T? fx) where T : class, IDisposable { fx?.Dispose(); return default; }
+	public static T? DisposeAndNull<T>(this T? disposable) where T : class, IDisposable { disposable?.Dispose(); return default; }
 #pragma warning restore CS8604  // Null 参照引数の可能性があります。
 
 	[MethodImpl(MethodImplOptions.AggressiveInlining)]
-	public static object GetSyncRoot(this ICollection fx) => fx.SyncRoot;
+	public static object GetSyncRoot(this ICollection collection) => collection.SyncRoot;
 
 	[MethodImpl(MethodImplOptions.AggressiveInlining)]
-	public static T Swap<T>(ref T value, T val) where T : class
+	public static T Swap<T>(ref T location, T newValue) where T : class
 	{
-		var tmp = value;
-		value = val;
-		return tmp;
+		var previous = location;
+		location = newValue;
+		return previous;
 	}
 }

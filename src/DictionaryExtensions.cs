@@ -23,8 +23,8 @@ public static class DictionaryExtensions
             return default!;
         }
 
-        dictionary.TryGetValue(key, out var localTryGet);
-        return localTryGet;
+        dictionary.TryGetValue(key, out var value);
+        return value;
     }
 
     public static TValue? GetStructOrNull<TKey, TValue>(this Dictionary<TKey, TValue> dictionary,
@@ -35,14 +35,14 @@ public static class DictionaryExtensions
             return default!;
         }
 
-        return dictionary.TryGetValue(key, out var localGetStruct) ? localGetStruct : null;
+        return dictionary.TryGetValue(key, out var value) ? value : null;
     }
 
     public static TValue GetConcurrentValueOrNull<TKey, TValue>(this ConcurrentDictionary<TKey, TValue> dictionary,
         TKey key) where TValue : class
     {
-        dictionary.TryGetValue(key, out var localTryGet);
-        return localTryGet;
+        dictionary.TryGetValue(key, out var value);
+        return value;
     }
 
     public static TValue GetValueOrFallback<TKey, TValue>(this Dictionary<TKey, TValue> dictionary, TKey key, 
@@ -53,9 +53,9 @@ public static class DictionaryExtensions
             return @default;
         }
 
-        if (dictionary.TryGetValue(key, out var localGetClass))
+        if (dictionary.TryGetValue(key, out var value))
         {
-            return localGetClass;
+            return value;
         }
 
         return @default;

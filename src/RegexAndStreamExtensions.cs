@@ -7,7 +7,7 @@ public static class RegexHelpers
 	[VD]
 	public static string ToRegexPattern(string val)
 	{
-		var jo = new char[] { '\\', '(', ')', '[', '{', '^', '$', '+', '.', '<', '>' };
+		var specialChars = new char[] { '\\', '(', ')', '[', '{', '^', '$', '+', '.', '<', '>' };
 
 		var sb = new StringBuilder(val.Length * 2);
 		foreach (var item in val)
@@ -20,7 +20,7 @@ public static class RegexHelpers
 			{
 				sb.Append('.');
 			}
-			else if (jo.Contains(item))
+			else if (specialChars.Contains(item))
 			{
 				sb.Append('\\');
 				sb.Append(item);
@@ -39,33 +39,33 @@ public static class StreamExtensions
 {
 	/// <summary>ファイルストリームから読み込む</summary>
 	[VD]
-	public static int ReadFully(this Stream xsrVal, byte[] byteval, int arrLen)
+	public static int ReadFully(this Stream stream, byte[] buffer, int count)
 	{
-		var kp = xsrVal.Read(byteval, 0, arrLen);
+		var total = stream.Read(buffer, 0, count);
 
-		while (kp > 0 && kp < arrLen)
+		while (total > 0 && total < count)
 		{
-			var just = xsrVal.Read(byteval, kp, arrLen - kp);
-			if (just <= 0) { break; }
-			kp += just;
+			var read = stream.Read(buffer, total, count - total);
+			if (read <= 0) { break; }
+			total += read;
 		}
 
-		return kp;
+		return total;
 	}
 
 	/// <summary>ファイルストリームから読み込む</summary>
 	[VD]
-	public static int ReadFullyAt(this Stream xsrVal, byte[] byteval, int offs, int arrLen)
+	public static int ReadFullyAt(this Stream stream, byte[] buffer, int offset, int count)
 	{
-		var kp = xsrVal.Read(byteval, offs, arrLen);
+		var total = stream.Read(buffer, offset, count);
 
-		while (kp > 0 && kp < arrLen)
+		while (total > 0 && total < count)
 		{
-			var just = xsrVal.Read(byteval, kp + offs, arrLen - kp);
-			if (just <= 0) { break; }
-			kp += just;
+			var read = stream.Read(buffer, total + offset, count - total);
+			if (read <= 0) { break; }
+			total += read;
 		}
 
-		return kp;
+		return total;
 	}
 }

@@ -7,22 +7,22 @@ public static  class TextUtilities
     {
         if (text == null) return string.Empty;
 
-        string title = text;
-        if (title.IndexOfAny(separators) >= 0)
+        string token = text;
+        if (token.IndexOfAny(separators) >= 0)
         {
-            title = text.Split(separators, StringSplitOptions.RemoveEmptyEntries) is { Length: > 0 } parts ? parts[0] : string.Empty;
+            token = text.Split(separators, StringSplitOptions.RemoveEmptyEntries) is { Length: > 0 } parts ? parts[0] : string.Empty;
         }
-        return title.Trim();
+        return token.Trim();
     }
     public static string ExtractBracketed(string text)
     {
-        string artist = string.Empty;
+        string bracketed = string.Empty;
         int startIdx = text.IndexOf('[');
-        int idx = text.IndexOf(']', startIdx+1);
-        if (startIdx >= 0 && idx > startIdx)
+        int endIdx = text.IndexOf(']', startIdx+1);
+        if (startIdx >= 0 && endIdx > startIdx)
         {
-            artist = text.Substring(startIdx + 1, idx - startIdx - 1).Trim();
+            bracketed = text.Substring(startIdx + 1, endIdx - startIdx - 1).Trim();
         }
-        return artist;
+        return bracketed;
     }
 }
