@@ -180,9 +180,9 @@ array[array.Length-1] = ChunkReader.Delimiter[1];
 // This pass is timed with Stopwatch rather than IoMeter, and the returned count is appended after
 // the time.
 Stopwatch stopwatch = Stopwatch.StartNew();
-long num = ChunkReader.CountDelimiters(array, array.Length, ChunkReader.Delimiter);
+long count = ChunkReader.CountDelimiters(array, array.Length, ChunkReader.Delimiter);
 stopwatch.Stop();
-string msg = $"{StringTable.GetString(987)}{1000.0 * stopwatch.ElapsedTicks / (double)(Stopwatch.Frequency)}{StringTable.GetString(988)}{num})";
+string msg = $"{StringTable.GetString(987)}{1000.0 * stopwatch.ElapsedTicks / (double)(Stopwatch.Frequency)}{StringTable.GetString(988)}{count})";
 results.Add(msg);
 ErrorLogger.Logger.Info(msg);
 Console.WriteLine(msg);
