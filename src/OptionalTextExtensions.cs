@@ -25,9 +25,8 @@ public static class OptionalTextExtensions
 
     public static string ToStringOrNull(this OptionalText text)
     {
-        bool hasValue = text.HasValue;
         string result;
-        if (hasValue)
+        if (text.HasValue)
         {
             result = text.ToString();
         }
@@ -40,9 +39,8 @@ public static class OptionalTextExtensions
 
     public static OptionalText OrElseText(this OptionalText text, OptionalText other)
     {
-        bool hasValue = text.HasValue;
         OptionalText result;
-        if (hasValue)
+        if (text.HasValue)
         {
             result = text;
         }
