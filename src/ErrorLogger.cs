@@ -20,7 +20,7 @@ public static class ErrorLogger
 
 	public static void LogError(string message) => Logger.Error(message);
 
-	public static void DisplayError(string message) => Logger.Error(message);
+	public static void LogErrorMessage(string message) => Logger.Error(message);
 
 	public static void LogWarning(string message) => Logger.Warn(message);
 

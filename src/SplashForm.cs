@@ -340,7 +340,7 @@ public sealed class DebouncedWatcher : IDisposable
         }
         catch (Exception ex)
         {
-            ErrorLogger.DisplayError(StringTable.Get(1351) + ex.Message);
+            ErrorLogger.LogErrorMessage(StringTable.Get(1351) + ex.Message);
             isAllOkWithAutoresetEvent = true;
         }
         return isAllOkWithAutoresetEvent;
