@@ -66,7 +66,7 @@ internal sealed class AppSettings
     public bool HasHiddenItems => GetAllGroups().Any(g => g.Any(e => e.IsHidden));
 
     /// <summary>True when there are results.</summary>
-    public bool IsVisible => GetAllGroups().Count > 0;
+    public bool HasResults => GetAllGroups().Count > 0;
 
     /// <summary>The column and direction the results are sorted by.</summary>
     public (ColumnKind, SortOrder) Sorting
@@ -95,7 +95,7 @@ internal sealed class AppSettings
     public ChangeEntry CurrentEntry => SelectedItems.FirstOrDefault();
 
     /// <summary>All entries of all groups.</summary>
-    public IList<ChangeEntry> GroupPaths => GetAllGroups().SelectMany(g => g).ToList();
+    public IList<ChangeEntry> AllEntries => GetAllGroups().SelectMany(g => g).ToList();
 
     public List<EntryGroup> GetAllGroups()
     {
@@ -166,7 +166,7 @@ internal sealed class AppSettings
 
     public void UnselectAll()
     {
-        foreach (ChangeEntry item in GroupPaths)
+        foreach (ChangeEntry item in AllEntries)
         {
             item.IsChecked = false;
         }
@@ -182,7 +182,7 @@ internal sealed class AppSettings
 
     public void UnmarkAll()
     {
-        foreach (ChangeEntry item in GroupPaths)
+        foreach (ChangeEntry item in AllEntries)
         {
             item.IsMarked = false;
         }
@@ -435,7 +435,7 @@ internal sealed class AppSettings
     }
 
     /// <summary>Deletes the files of the checked entries that have copies, as the confirmation counts them.</summary>
-    public void DeleteChecked() => DeleteEntries(GroupPaths.Where(e => e.CopyCount > 1 && e.IsChecked).ToList(), false, AppMode.Current.nuv);
+    public void DeleteChecked() => DeleteEntries(AllEntries.Where(e => e.CopyCount > 1 && e.IsChecked).ToList(), false, AppMode.Current.nuv);
 
     /// <summary>
     /// Deletes the files of the entries from disk (into the trash with toTrash) or, with isRemove, only
@@ -480,7 +480,7 @@ internal sealed class AppSettings
             DebouncedWatcher.AddToBatch(entries);
             // The other rows of a deleted file (its paths through links) leave with it.
             var deleted = new HashSet<FileIdentity>(gone.Select(e => e.Identity));
-            gone.UnionWith(GroupPaths.Where(e => deleted.Contains(e.Identity) && !System.IO.File.Exists(NativePath.ToPathString(e.NativeFullPath))));
+            gone.UnionWith(AllEntries.Where(e => deleted.Contains(e.Identity) && !System.IO.File.Exists(NativePath.ToPathString(e.NativeFullPath))));
         }
 
         List<EntryGroup> kept = TakeOffList(gone);

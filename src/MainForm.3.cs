@@ -562,7 +562,7 @@ internal sealed partial class MainForm : System.Windows.Forms.Form, ILocalizable
         }
 
         watcher.Reset2();
-        foreach (ChangeEntry entry in AppSettings.GroupPaths)
+        foreach (ChangeEntry entry in AppSettings.AllEntries)
         {
             watcher.ProcessEvent(entry);
         }
@@ -592,7 +592,7 @@ internal sealed partial class MainForm : System.Windows.Forms.Form, ILocalizable
             return;
         }
 
-        System.Collections.Generic.List<ChangeEntry> gone = System.Linq.Enumerable.ToList(System.Linq.Enumerable.Where(AppSettings.GroupPaths, e => IsWatchedEntry(e, deleted.FullPath)));
+        System.Collections.Generic.List<ChangeEntry> gone = System.Linq.Enumerable.ToList(System.Linq.Enumerable.Where(AppSettings.AllEntries, e => IsWatchedEntry(e, deleted.FullPath)));
         if (gone.Count > 0)
         {
             AppSettings.TakeOffList(gone);
@@ -605,21 +605,21 @@ internal sealed partial class MainForm : System.Windows.Forms.Form, ILocalizable
     /// </summary>
     private string? FindRenamedFile(string path)
     {
-        ChangeEntry? entry = System.Linq.Enumerable.FirstOrDefault(AppSettings.GroupPaths, e => IsWatchedEntry(e, path));
+        ChangeEntry? entry = System.Linq.Enumerable.FirstOrDefault(AppSettings.AllEntries, e => IsWatchedEntry(e, path));
         string folder = System.IO.Path.GetDirectoryName(path);
         if (entry == null || entry.Identity.IsEmpty || !System.IO.Directory.Exists(folder))
         {
             return null;
         }
 
-        var listed = new System.Collections.Generic.HashSet<string>(System.Linq.Enumerable.Select(AppSettings.GroupPaths, e => NativePath.ToPathString(e.NativeFullPath)));
+        var listed = new System.Collections.Generic.HashSet<string>(System.Linq.Enumerable.Select(AppSettings.AllEntries, e => NativePath.ToPathString(e.NativeFullPath)));
         return System.Linq.Enumerable.FirstOrDefault(System.IO.Directory.EnumerateFiles(folder), p => !listed.Contains(p) && FileAttributeHelper.GetIdentity(p, false, entry.Identity.VolumeName).Equals(entry.Identity));
     }
 
     private void MoveWatchedEntries(string oldPath, string newPath)
     {
         string folder = System.IO.Path.GetDirectoryName(newPath);
-        foreach (ChangeEntry entry in System.Linq.Enumerable.Where(AppSettings.GroupPaths, e => IsWatchedEntry(e, oldPath)))
+        foreach (ChangeEntry entry in System.Linq.Enumerable.Where(AppSettings.AllEntries, e => IsWatchedEntry(e, oldPath)))
         {
             if (!string.Equals(System.IO.Path.GetDirectoryName(oldPath), folder, System.StringComparison.OrdinalIgnoreCase))
             {

@@ -465,7 +465,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
 
     private AppSettings AppSettings { get; } = new AppSettings();
 
-    private IList<ChangeEntry> GroupPaths => AppSettings.GroupPaths;
+    private IList<ChangeEntry> GroupPaths => AppSettings.AllEntries;
 
     private Statistics ItemDataBaseCache => AppSettings.ItemDataBaseCache;
 
@@ -528,7 +528,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         dataGrid.Columns.OfType<DataGridViewColumn>()
             .Where(static dgvc => dgvc.Visible);
 
-    private bool GotDataToRemove => AppSettings.IsVisible;
+    private bool GotDataToRemove => AppSettings.HasResults;
 
     [DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]
     public ToggleState ActiveTool

@@ -340,7 +340,7 @@ public class ActionTests
     }
 
     private static ChangeEntry Entry(MainForm form, string path) =>
-        Model(form).GroupPaths.Single(e => e.NativeFullPath.ToString() == path);
+        Model(form).AllEntries.Single(e => e.NativeFullPath.ToString() == path);
 
     /// <summary>The grid row that shows the file, or -1.</summary>
     private static int RowOf(MainForm form, string path)

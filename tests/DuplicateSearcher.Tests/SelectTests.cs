@@ -125,11 +125,11 @@ public class SelectTests
         WithResults((form, files) =>
         {
             Item(form, "markOneItem").PerformClick();
-            var marked = Model(form).GroupPaths.Where(e => e.IsMarked).Select(e => e.NativeFullPath.ToString());
+            var marked = Model(form).AllEntries.Where(e => e.IsMarked).Select(e => e.NativeFullPath.ToString());
             Assert.Equal(Model(form).GetAllGroups().Select(g => g[0].NativeFullPath.ToString()).OrderBy(f => f), marked.OrderBy(f => f));
             Assert.Empty(Checked(form));
             Item(form, "unmarkAllItem").PerformClick();
-            Assert.DoesNotContain(Model(form).GroupPaths, e => e.IsMarked);
+            Assert.DoesNotContain(Model(form).AllEntries, e => e.IsMarked);
 
             Assert.False(KeyFileLoader.IsLoaded);
             Assert.False(Item(form, "themeMenuItem").Visible);
@@ -239,7 +239,7 @@ public class SelectTests
         indexes.Select(i => files[i]).OrderBy(f => f).ToList();
 
     private static List<string> Checked(MainForm form) =>
-        Model(form).GroupPaths.Where(e => e.IsChecked).Select(e => e.NativeFullPath.ToString()).OrderBy(f => f).ToList();
+        Model(form).AllEntries.Where(e => e.IsChecked).Select(e => e.NativeFullPath.ToString()).OrderBy(f => f).ToList();
 
     private static void Key(MainForm form, Keys key) =>
         typeof(MainForm).GetMethod("OnGridKeyDown", BindingFlags.Instance | BindingFlags.NonPublic)!.Invoke(form, new object[] { Grid(form), new KeyEventArgs(key) });
@@ -267,7 +267,7 @@ public class SelectTests
     }
 
     private static ChangeEntry Entry(MainForm form, string path) =>
-        Model(form).GroupPaths.Single(e => e.NativeFullPath.ToString() == path);
+        Model(form).AllEntries.Single(e => e.NativeFullPath.ToString() == path);
 
     private static ChangeEntry? EntryAt(MainForm form, int row) =>
         typeof(MainForm).GetMethod("GetEntry", BindingFlags.Instance | BindingFlags.NonPublic)!.Invoke(form, new object[] { row }) as ChangeEntry;
