@@ -110,18 +110,18 @@ public sealed class FileComparer
         }
         if (fileContext.IsExtended)
         {
-            if (!FileCleaner.FileExists(fileContext.ExtendedName))
+            if (!FileCleaner.FileExists(fileContext.ContainerPath))
             {
                 return null;
             }
             // This names the file before the open, so an open that hangs or fails can still be
             // traced to it.
-            CurrentFileName = fileContext.Hash; //Set this as our last file before the "seek"
-            fileContext.Stream = FileSystemHelper.OpenExtendedStream(fileContext.ExtendedName, fileContext.FullName, bufferSize);
+            CurrentFileName = fileContext.FullPath; //Set this as our last file before the "seek"
+            fileContext.Stream = FileSystemHelper.OpenExtendedStream(fileContext.ContainerPath, fileContext.EntryPath, bufferSize);
             return fileContext.Stream;
         }
-        CurrentFileName = fileContext.Hash; //Set this as our last file before the "seek"
-        fileContext.Stream = GetInputFileStreamForHashing(fileContext.Hash);
+        CurrentFileName = fileContext.FullPath; //Set this as our last file before the "seek"
+        fileContext.Stream = GetInputFileStreamForHashing(fileContext.FullPath);
         CurrentFileName = null;
         return fileContext.Stream;
     }
@@ -179,18 +179,18 @@ public sealed class FileComparer
     {
         // Full-content hashes are checked before header hashes because only they can prove a
         // match.
-        if (second.WritePriority.HasValue && first.WritePriority.HasValue)
+        if (second.FullHash.HasValue && first.FullHash.HasValue)
         {
-            if (!FileHash.Equals(first.WritePriority, second.WritePriority))
+            if (!FileHash.Equals(first.FullHash, second.FullHash))
             {
                 _scanStatistics.HashesNotEqualsHits.Increment();
                 return CompareResult.ComparisonFailure;
             }
-            second.WritePriority = first.WritePriority;
+            second.FullHash = first.FullHash;
             // Equal full hashes are trusted without reading bytes when quick mode is Yes, or when
             // it is Auto and the hash length is 32, which is the size of a SHA-256 digest while
             // XxHash128 gives 16. They are also trusted when either side is extended.
-            if (QuickCompareMode == AutoBool.Yes || (QuickCompareMode == AutoBool.Auto && first.WritePriority.Length == 32) || first.IsExtended || second.IsExtended)
+            if (QuickCompareMode == AutoBool.Yes || (QuickCompareMode == AutoBool.Auto && first.FullHash.Length == 32) || first.IsExtended || second.IsExtended)
             {
                 _scanStatistics.HashesEqualsHits.Increment();
                 return CompareResult.Match;
@@ -200,14 +200,14 @@ public sealed class FileComparer
         }
         // An equal header hash covers only the first 4 KiB, so it can rule a pair out but never
         // prove a match.
-        if (second.ReadPriority.HasValue && first.ReadPriority.HasValue)
+        if (second.HeaderHash.HasValue && first.HeaderHash.HasValue)
         {
-            if (!FileHash.Equals(first.ReadPriority, second.ReadPriority))
+            if (!FileHash.Equals(first.HeaderHash, second.HeaderHash))
             {
                 _scanStatistics.HashesNotEqualsHits.Increment();
                 return CompareResult.ComparisonFailure;
             }
-            second.ReadPriority = first.ReadPriority;
+            second.HeaderHash = first.HeaderHash;
             _scanStatistics.Hashes4KEqualsHits.Increment();
         }
         return CompareResult.UnableToCompare;
@@ -218,11 +218,11 @@ public sealed class FileComparer
         {
             return;
         }
-        if (fileContext.IsHidden)
+        if (fileContext.IsSymlink)
         {
             return;
         }
-        if (fileContext.ReadPriority.HasValue)
+        if (fileContext.HeaderHash.HasValue)
         {
             return;
         }
@@ -235,7 +235,7 @@ public sealed class FileComparer
         }
         // When the whole file would be read and a full hash already exists, there is nothing left
         // to add.
-        if (readSize >= fileContext.Size && fileContext.WritePriority.HasValue)
+        if (readSize >= fileContext.Size && fileContext.FullHash.HasValue)
         {
             return;
         }
@@ -268,7 +268,7 @@ public sealed class FileComparer
         }
         catch (Exception exception)
         {
-            ErrorLogger.LogException(exception, StringTable.Get(1255) + fileContext.Hash + StringTable.Get(1256));
+            ErrorLogger.LogException(exception, StringTable.Get(1255) + fileContext.FullPath + StringTable.Get(1256));
             AddError(exception.Message);
         }
         finally
@@ -326,7 +326,7 @@ public sealed class FileComparer
             }
             // Files whose alternate streams differ are not duplicates, even when their main
             // content is identical.
-            if (!SkipAlternateStreams && CompareAlternateStreams(first.Hash, second.Hash).IsNotEqual())
+            if (!SkipAlternateStreams && CompareAlternateStreams(first.FullPath, second.FullPath).IsNotEqual())
             {
                 ErrorLogger.TraceFormat(StringTable.Get(1260), Thread.CurrentThread.ManagedThreadId, first, second);
                 return CompareResult.ComparisonFailure;
@@ -349,21 +349,21 @@ public sealed class FileComparer
     }
     private static bool IsSameLinkedFile(FileContext first, FileContext second)
     {
-        if (first.IsHidden)
+        if (first.IsSymlink)
         {
             string target = first.Record.TargetPath;
-            if (NativePath.Compare(NativePath.Normalize(target), NativePath.Normalize(second.Hash)) == 0)
+            if (NativePath.Compare(NativePath.Normalize(target), NativePath.Normalize(second.FullPath)) == 0)
             {
-                ErrorLogger.TraceFormat(StringTable.Get(1262), Thread.CurrentThread.ManagedThreadId, first.Hash, target);
+                ErrorLogger.TraceFormat(StringTable.Get(1262), Thread.CurrentThread.ManagedThreadId, first.FullPath, target);
                 return true;
             }
         }
-        if (second.IsHidden)
+        if (second.IsSymlink)
         {
             string target = second.Record.TargetPath;
-            if (NativePath.Compare(NativePath.Normalize(target), NativePath.Normalize(first.Hash)) == 0)
+            if (NativePath.Compare(NativePath.Normalize(target), NativePath.Normalize(first.FullPath)) == 0)
             {
-                ErrorLogger.TraceFormat(StringTable.Get(1262), Thread.CurrentThread.ManagedThreadId, second.Hash, target);
+                ErrorLogger.TraceFormat(StringTable.Get(1262), Thread.CurrentThread.ManagedThreadId, second.FullPath, target);
                 return true;
             }
         }
@@ -714,7 +714,7 @@ public sealed class FileComparer
             bufferSize = (int)byteCount;
         }
         // A hash is only gathered for a compare file that has no WritePriority yet.
-        bool storeCompareHash = StoreHashes && !compareContext.WritePriority.HasValue;
+        bool storeCompareHash = StoreHashes && !compareContext.FullHash.HasValue;
         if (storeCompareHash && byteCount <= HUNDRED_AND_TWENTY_EIGHT_KIB)
         {
             bufferSize = (int)byteCount;
@@ -772,13 +772,13 @@ public sealed class FileComparer
                 {
                     PopulateHeaderAndSignature(compareContext, rentedBufferB, bytesRead, byteCount);
                 }
-                else if (hashContext.WritePriority.HasValue && bytesRead == byteCount && !compareContext.WritePriority.HasValue)
+                else if (hashContext.FullHash.HasValue && bytesRead == byteCount && !compareContext.FullHash.HasValue)
                 {
-                    compareContext.WritePriority = hashContext.WritePriority;
+                    compareContext.FullHash = hashContext.FullHash;
                 }
-                else if (hashContext.ReadPriority.HasValue && !compareContext.ReadPriority.HasValue)
+                else if (hashContext.HeaderHash.HasValue && !compareContext.HeaderHash.HasValue)
                 {
-                    compareContext.ReadPriority = hashContext.ReadPriority;
+                    compareContext.HeaderHash = hashContext.HeaderHash;
                 }
             }
             if (!firstBlockMatches)
@@ -1050,7 +1050,7 @@ public sealed class FileComparer
         int currentThreadId = Thread.CurrentThread.ManagedThreadId;
         ErrorLogger.TraceFormat(StringTable.Get(1270), currentThreadId, hashContext, compareContext);
         string sizeText = FileSizeFormatter.FormatByteSize(hashContext.Record.Size);
-        _progress?.AddFormatted(Labels.SampledComparison, hashContext.Hash, compareContext.Hash, sizeText, null);
+        _progress?.AddFormatted(Labels.SampledComparison, hashContext.FullPath, compareContext.FullPath, sizeText, null);
         CurrentFileName = null;
         // Fewer than four spacings are widened to a quarter of the file minus 4 KiB, with a 4 MiB
         // minimum. For 314572800 bytes, 314572800 / 104857600 is 3, so the spacing becomes
@@ -1115,9 +1115,9 @@ public sealed class FileComparer
                     // bytesReadHash is used for both sides because the two counts were just
                     // checked to be equal.
                     PopulateHeaderAndSignature(compareContext, bufferRef, bytesReadHash, byteCount);
-                    if (hashContext.ReadPriority.HasValue && compareContext.ReadPriority.HasValue)
+                    if (hashContext.HeaderHash.HasValue && compareContext.HeaderHash.HasValue)
                     {
-                        headersMatch = FileHash.Equals(hashContext.ReadPriority, compareContext.ReadPriority);
+                        headersMatch = FileHash.Equals(hashContext.HeaderHash, compareContext.HeaderHash);
                     }
                 }
                 if (!headersMatch || !BlocksMatch(bufferHash, bufferRef, bytesReadHash))
@@ -1159,7 +1159,7 @@ public sealed class FileComparer
     }
     private void StartFullHash(bool start, FileContext fileContext, byte[] data, int count, ref HashComputer? hashWrapper)
     {
-        if (!start || fileContext.WritePriority.HasValue)
+        if (!start || fileContext.FullHash.HasValue)
         {
             return;
         }
@@ -1179,13 +1179,13 @@ public sealed class FileComparer
     }
     private void CheckAndApplyFullFileHash(FileContext fileContext, byte[] data, int count, HashComputer? hashWrapper)
     {
-        if (hashWrapper == null || fileContext.WritePriority.HasValue)
+        if (hashWrapper == null || fileContext.FullHash.HasValue)
         {
             return;
         }
         IoMeter meter = IoMeter.StartNew();
         hashWrapper.Append(data, count);
-        fileContext.WritePriority = FileHash.Create(hashWrapper.FinishHash());
+        fileContext.FullHash = FileHash.Create(hashWrapper.FinishHash());
         _scanStatistics.OpenTimer.Add(meter.ElapsedTicks);
         _scanStatistics.BytesHashed.Add(count);
     }
@@ -1195,7 +1195,7 @@ public sealed class FileComparer
         // as a full hash.
         if (fileLength == byteCount)
         {
-            if (fileContext.WritePriority.HasValue)
+            if (fileContext.FullHash.HasValue)
             {
                 return;
             }
@@ -1203,7 +1203,7 @@ public sealed class FileComparer
             // A block that covers the whole file gives the full hash, computed with the selected
             // algorithm through _hashWrapperA.
             byte[] chunkHash = _hashWrapperA!.HashBytes(data, 0, byteCount);
-            fileContext.WritePriority = FileHash.Create(chunkHash);
+            fileContext.FullHash = FileHash.Create(chunkHash);
             _scanStatistics.OpenTimer.Add(meter.ElapsedTicks);
             _scanStatistics.BytesHashed.Add(byteCount);
             return;
@@ -1211,11 +1211,11 @@ public sealed class FileComparer
         // A partial block only yields the header hash: XxHash128 over the first 4 KiB, whatever
         // algorithm is selected, so header hashes stay comparable across settings. In this branch
         // data must hold at least 4096 bytes, or the Slice throws.
-        if (!fileContext.ReadPriority.HasValue)
+        if (!fileContext.HeaderHash.HasValue)
         {
             IoMeter meter = IoMeter.StartNew();
             byte[] xxHash = XxHash128.Hash(new ReadOnlySpan<byte>(data).Slice(0, FOUR_KIB), 0L);
-            fileContext.ReadPriority = FileHash.Create(xxHash);
+            fileContext.HeaderHash = FileHash.Create(xxHash);
             _scanStatistics.OpenTimer.Add(meter.ElapsedTicks);
             _scanStatistics.BytesHashed.Add(byteCount);
         }

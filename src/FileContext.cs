@@ -9,13 +9,13 @@ public sealed class FileContext : IDisposable
 {
     private Stream stream;
 
-    private string hash;
+    private string fullPath;
 
-    private FileHash readPriority = FileHash.Empty;
+    private FileHash headerHash = FileHash.Empty;
 
-    private FileHash writePriority = FileHash.Empty;
+    private FileHash fullHash = FileHash.Empty;
 
-    private FileIdentity category;
+    private FileIdentity identity;
 
     private Rule drive;
 
@@ -26,13 +26,13 @@ public sealed class FileContext : IDisposable
     public FileContext(ChangeEntry file)
     {
         record = file;
-        Category = file.Identity;
+        Identity = file.Identity;
     }
 
-    public FileIdentity Category
+    public FileIdentity Identity
     {
-        get => category;
-        set => category = value;
+        get => identity;
+        set => identity = value;
     }
 
 
@@ -49,27 +49,27 @@ public sealed class FileContext : IDisposable
     public long Size => Record.Size;
 
 
-    public FileHash ReadPriority
+    public FileHash HeaderHash
     {
-        get => readPriority;
-        set => readPriority = value;
+        get => headerHash;
+        set => headerHash = value;
     }
 
 
-    public FileHash WritePriority
+    public FileHash FullHash
     {
-        get => writePriority;
-        set => writePriority = value;
+        get => fullHash;
+        set => fullHash = value;
     }
 
 
-    public uint Checksum => Record.EntryId;
+    public uint EntryId => Record.EntryId;
 
 
     /// <summary>
     /// Built on first use and kept until CloseStream clears it.
     /// </summary>
-    public string Hash => hash ?? (hash = NativePath.ToPathString(Record.NativeFullPath));
+    public string FullPath => fullPath ?? (fullPath = NativePath.ToPathString(Record.NativeFullPath));
 
 
     public string Extension => Record.Extension;
@@ -78,7 +78,7 @@ public sealed class FileContext : IDisposable
     public bool IsExtended => Record.HasInternalStream;
 
 
-    public bool IsHidden => Record.IsSymlink;
+    public bool IsSymlink => Record.IsSymlink;
 
 
     public bool IsFlagged => Record.IsFlagged;
@@ -91,10 +91,10 @@ public sealed class FileContext : IDisposable
     }
 
 
-    public string ExtendedName => IsExtended ? ((RenameEntry)Record).BasePath : string.Empty;
+    public string ContainerPath => IsExtended ? ((RenameEntry)Record).BasePath : string.Empty;
 
 
-    public string FullName =>
+    public string EntryPath =>
         IsExtended ? ((RenameEntry)Record).PathPrefix + Record.EntryName : string.Empty;
 
 
@@ -133,29 +133,29 @@ public sealed class FileContext : IDisposable
     {
         if (stream != null)
         {
-            var filestream = stream;
+            var oldStream = stream;
             // The field is cleared first, so the getter never hands out a stream that is being
             // closed.
             stream = null;
 
             // A FileStream is untracked and queued for closing; any other stream is disposed at
             // once.
-            if (filestream is FileStream)
+            if (oldStream is FileStream)
             {
-                FileStreamTracker.Release(filestream);
-                StreamCloser.QueueForClose(filestream);
+                FileStreamTracker.Release(oldStream);
+                StreamCloser.QueueForClose(oldStream);
             }
             else
             {
-                filestream.Dispose();
+                oldStream.Dispose();
             }
         }
 
 
         if (!clearCachedHash) return;
 
-        hash = null;
-        ReadPriority = FileHash.Empty;
+        fullPath = null;
+        HeaderHash = FileHash.Empty;
     }
 
 
@@ -187,25 +187,25 @@ public sealed class FileContext : IDisposable
         FileContext first,
         FileContext second)
     {
-        var x = first.Record.GroupNumber;
-        var y = second.Record.GroupNumber;
+        var firstGroup = first.Record.GroupNumber;
+        var secondGroup = second.Record.GroupNumber;
 
 
-        if (x != y) return y - x;
+        if (firstGroup != secondGroup) return secondGroup - firstGroup;
 
 
-        var i = first.Record.HashGroup;
-        var j = second.Record.HashGroup;
+        var firstHashGroup = first.Record.HashGroup;
+        var secondHashGroup = second.Record.HashGroup;
 
 
-        if (i != j) return j - i;
+        if (firstHashGroup != secondHashGroup) return secondHashGroup - firstHashGroup;
 
 
-        var xy = first.IsExtended;
-        var yy = second.IsExtended;
+        var firstExtended = first.IsExtended;
+        var secondExtended = second.IsExtended;
 
 
-        if (xy != yy) return first.IsExtended.CompareTo(second.IsExtended);
+        if (firstExtended != secondExtended) return first.IsExtended.CompareTo(second.IsExtended);
 
 
         if (second.Extension == first.Extension ||
@@ -214,10 +214,10 @@ public sealed class FileContext : IDisposable
 
 
         // Prefer higher concurrency drives
-        var z = second.Drive?.MaxDegreeOfParallelism ?? 1;
-        var t = first.Drive?.MaxDegreeOfParallelism ?? 1;
+        var secondParallelism = second.Drive?.MaxDegreeOfParallelism ?? 1;
+        var firstParallelism = first.Drive?.MaxDegreeOfParallelism ?? 1;
 
-        return z.CompareTo(t);
+        return secondParallelism.CompareTo(firstParallelism);
     }
 
 

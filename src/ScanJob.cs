@@ -153,7 +153,7 @@ public sealed class ScanJob
             {
                 var group = new EntryGroup();
                 group.GroupNumber = ++groupNumber;
-                group.FileHash = identical[0].Links[0].HasHashState ? comparer.HashSection(identical[0].Links[0].HashState, HashAlg.Auto) : identical.Select(f => f.Context.WritePriority).Where(h => h.HasValue).DefaultIfEmpty(FileHash.Empty).First();
+                group.FileHash = identical[0].Links[0].HasHashState ? comparer.HashSection(identical[0].Links[0].HashState, HashAlg.Auto) : identical.Select(f => f.Context.FullHash).Where(h => h.HasValue).DefaultIfEmpty(FileHash.Empty).First();
                 foreach (var file in identical.OrderBy(f => f.Links[0].FilePath, PathComparer))
                 {
                     foreach (var entry in file.Links)
@@ -247,7 +247,7 @@ public sealed class ScanJob
             }
             // Where more than two files share their first block, each is hashed whole once, so
             // that the comparisons below rule out the different ones by their hashes.
-            foreach (var sameStart in files.Where(f => f.Context.ReadPriority.HasValue && !f.Context.WritePriority.HasValue).GroupBy(f => f.Context.ReadPriority).Where(g => g.Count() > 2))
+            foreach (var sameStart in files.Where(f => f.Context.HeaderHash.HasValue && !f.Context.FullHash.HasValue).GroupBy(f => f.Context.HeaderHash).Where(g => g.Count() > 2))
             {
                 foreach (var file in sameStart)
                 {
@@ -255,8 +255,8 @@ public sealed class ScanJob
                     {
                         break;
                     }
-                    progress.AddMessage(file.Context.Hash);
-                    file.Context.WritePriority = comparer.HashEntry(file.Context);
+                    progress.AddMessage(file.Context.FullPath);
+                    file.Context.FullHash = comparer.HashEntry(file.Context);
                     file.Context.CloseStream(false);
                 }
             }
@@ -266,7 +266,7 @@ public sealed class ScanJob
                 {
                     break;
                 }
-                progress.AddMessage(file.Context.Hash);
+                progress.AddMessage(file.Context.FullPath);
                 progress.SetThreadPercent(0);
                 List<PhysicalFile> match = null;
                 foreach (var set in sets)
