@@ -123,7 +123,7 @@ public sealed class FileContext : IDisposable
 
     public void ReleaseStreamIfLarge()
     {
-        // Closes only this stream once 102400 or more are tracked open. The hash and ReadPriority
+        // Closes only this stream once 102400 or more are tracked open. The path and HeaderHash
         // are kept.
         if (102400 <= FileStreamTracker.OpenCount) CloseStream(false);
     }
@@ -179,7 +179,7 @@ public sealed class FileContext : IDisposable
 
 
     /// <summary>
-    /// Higher noj first, then higher noi, then non-extended before extended. Equal extensions or
+    /// Higher GroupNumber first, then higher HashGroup, then non-extended before extended. Equal extensions or
     /// equal flags give 0. Otherwise the drive with more parallelism comes first, and a missing
     /// drive counts as 1.
     /// </summary>
