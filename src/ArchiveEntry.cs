@@ -10,18 +10,18 @@ public sealed class ArchiveEntry : ChangeEntry, RenameEntry
 {
     private readonly ChangeEntry file = null;
 
-    private readonly uint hash;
+    private readonly uint entryId;
 
     private TrackTagInfo tagInfo = null;
 
-    private DateTime dtLowerMt;
+    private DateTime lastWriteTime;
     private long size;
 
     private FileHash fileHash;
 
     public uint EntryId
     {
-        get { return hash; }
+        get { return entryId; }
     }
 
     public string EntryName
@@ -130,8 +130,8 @@ public sealed class ArchiveEntry : ChangeEntry, RenameEntry
     public DateTime LastWriteTime
     {
         // Held locally and filled by RefreshMetadata; SetLastWriteTime does not touch it.
-        get { return dtLowerMt; }
-        set { dtLowerMt = value; }
+        get { return lastWriteTime; }
+        set { lastWriteTime = value; }
     }
 
     public bool IsEncrypted
@@ -239,8 +239,8 @@ public sealed class ArchiveEntry : ChangeEntry, RenameEntry
 
     public string BasePath
     {
-        get { return pathWoRoot; }
-        private set { pathWoRoot = value; }
+        get { return basePath; }
+        private set { basePath = value; }
     }
 
     public string Placeholder
@@ -251,8 +251,8 @@ public sealed class ArchiveEntry : ChangeEntry, RenameEntry
 
     public string PathPrefix
     {
-        get { return linkPath; }
-        private set { linkPath = value; }
+        get { return pathPrefix; }
+        private set { pathPrefix = value; }
     }
 
     public bool IsValidPath
@@ -265,7 +265,7 @@ public sealed class ArchiveEntry : ChangeEntry, RenameEntry
         get { return -1; }
     }
 
-    public FileHash Tag
+    public FileHash FileHash
     {
         get { return fileHash; }
         set { fileHash = value; }
@@ -276,7 +276,7 @@ public sealed class ArchiveEntry : ChangeEntry, RenameEntry
         get { return tagInfo; }
     }
 
-    public bool HasNode
+    public bool HasHashState
     {
         get { return tagInfo != null; }
     }
@@ -290,12 +290,12 @@ public sealed class ArchiveEntry : ChangeEntry, RenameEntry
     /// Both stay empty unless the parent is a link. Field initializers run before the constructor
     /// body, so InitializePaths can still overwrite them.
     /// </summary>
-    private string pathWoRoot = string.Empty, linkPath = string.Empty;
+    private string basePath = string.Empty, pathPrefix = string.Empty;
 
     public ArchiveEntry(ChangeEntry file)
     {
         this.file = file;
-        hash = FileEntry.NextUniqueId();
+        entryId = FileEntry.NextUniqueId();
         // Must come after the file is assigned, because it reads file.ParentDirectory.
         InitializePaths();
     }
@@ -308,28 +308,28 @@ public sealed class ArchiveEntry : ChangeEntry, RenameEntry
         }
     }
 
-    public static (string, string) SplitPaths(Category arg0)
+    public static (string, string) SplitPaths(Category folder)
     {
-        string base1 = string.Empty, base2 = string.Empty;
-        if (arg0.IsLink) {
+        string basePath = string.Empty, pathPrefix = string.Empty;
+        if (folder.IsLink) {
             // Trim strips braces from both ends of the root path, so "{root}" becomes "root".
-            base1 = arg0.GetTopAncestor().ToString().Trim(Braces);
-            base2 = arg0.ToString();
+            basePath = folder.GetTopAncestor().ToString().Trim(Braces);
+            pathPrefix = folder.ToString();
         }
-        return (base1, base2);
+        return (basePath, pathPrefix);
     }
 
-    public static Category OpenEntry(AbsolutePathBuilder arg0, string arg1, string arg2)
+    public static Category OpenEntry(AbsolutePathBuilder pathBuilder, string basePath, string path)
     {
-        string _key = (Braces[0].ToString() + arg1 + Braces[1].ToString());
-        return arg0.GetActivePath(_key, arg2);
+        string rootKey = (Braces[0].ToString() + basePath + Braces[1].ToString());
+        return pathBuilder.GetActivePath(rootKey, path);
     }
 
-    public static bool IsBracedName(string arg0)
+    public static bool IsBracedName(string name)
     {
         // Only the first character is checked. The && means arg0[0] is read only after NotEmpty
         // has passed.
-        return StringUtil.NotEmpty(arg0) && arg0[0] == Braces[0];
+        return StringUtil.NotEmpty(name) && name[0] == Braces[0];
     }
 
     public void RefreshMetadata(bool isEntireHash)
@@ -339,8 +339,8 @@ public sealed class ArchiveEntry : ChangeEntry, RenameEntry
         if (size > 0)
             return;
         // The prefix and base path are both empty when the parent is not a link.
-        string rn = PathPrefix + EntryName;
-        var stat = FileSystemHelper.GetFileStats(BasePath, rn);
+        string entryPath = PathPrefix + EntryName;
+        var stat = FileSystemHelper.GetFileStats(BasePath, entryPath);
         if (null != stat)
         {
             System.IO.FileAttributes attrs = (FileAttributes)stat.Attributes;
@@ -349,31 +349,31 @@ public sealed class ArchiveEntry : ChangeEntry, RenameEntry
             IsSystem = (attrs & System.IO.FileAttributes.System) != 0;
             Exists = true;
             this.size = stat.ByteLength;
-            dtLowerMt = stat.LastWriteTime.DateTime;
+            lastWriteTime = stat.LastWriteTime.DateTime;
         }
     }
 
-    public bool IsParentOf(ChangeEntry arg0)
+    public bool IsParentOf(ChangeEntry other)
     {
-        return file.IsParentOf(arg0);
+        return file.IsParentOf(other);
     }
 
-    public bool IsChildOf(ChangeEntry arg0)
+    public bool IsChildOf(ChangeEntry other)
     {
-        return file.IsChildOf(arg0);
+        return file.IsChildOf(other);
     }
 
-    public bool CanMoveTo(ChangeEntry arg0)
+    public bool CanMoveTo(ChangeEntry other)
     {
-        return file.CanMoveTo(arg0);
+        return file.CanMoveTo(other);
     }
 
-    public bool CanCopyTo(ChangeEntry arg0)
+    public bool CanCopyTo(ChangeEntry other)
     {
-        return file.CanCopyTo(arg0);
+        return file.CanCopyTo(other);
     }
 
-    public bool CanLink(ChangeEntry arg0) { return false; }
+    public bool CanLink(ChangeEntry other) { return false; }
 
     public void SetPriority(int mode) { }
 
@@ -391,12 +391,12 @@ public sealed class ArchiveEntry : ChangeEntry, RenameEntry
         file.Release();
     }
 
-    public void Attach(ChangeEntry arg0)
+    public void Attach(ChangeEntry other)
     {
-        file.Attach(arg0);
+        file.Attach(other);
     }
 
-    public IHashState GetOrCreateNode()
+    public IHashState GetOrCreateHashState()
     {
         // Created on first call; later calls return the same instance.
         return tagInfo ?? (tagInfo = new TrackTagInfo(this));
@@ -407,14 +407,14 @@ public sealed class ArchiveEntry : ChangeEntry, RenameEntry
         return -2;
     }
 
-    public Stream OpenStream(int minLength)
+    public Stream OpenStream(int maxLength)
     {
         // Returns null when ValidLength exceeds minLength, so only files up to minLength are
         // opened.
-        if (ValidLength > minLength)
+        if (ValidLength > maxLength)
             return null;
-        string rn = PathPrefix + EntryName;
-        return FileSystemHelper.OpenFile(BasePath, rn, minLength);
+        string entryPath = PathPrefix + EntryName;
+        return FileSystemHelper.OpenFile(BasePath, entryPath, maxLength);
     }
 
     public string FullPathWithEndSeparator
@@ -429,7 +429,7 @@ public sealed class ArchiveEntry : ChangeEntry, RenameEntry
 
     public string Hash
     {
-        get { return Tag.HasValue ? Tag.ToString() : string.Empty; }
+        get { return FileHash.HasValue ? FileHash.ToString() : string.Empty; }
     }
 
     public string[] LinkageList
@@ -467,7 +467,7 @@ public sealed class ArchiveEntry : ChangeEntry, RenameEntry
 
     public bool IsHashed
     {
-        get { return Tag.HasValue; }
+        get { return FileHash.HasValue; }
     }
 
     public bool IsSelected
@@ -579,8 +579,8 @@ public sealed class ArchiveEntry : ChangeEntry, RenameEntry
 
     public FileHash Group
     {
-        get { return Tag; }
-        set { Tag = value; }
+        get { return FileHash; }
+        set { FileHash = value; }
     }
 
     public IHashState HashState
@@ -675,19 +675,19 @@ public sealed class ArchiveEntry : ChangeEntry, RenameEntry
         get { return file.IsExcluded; }
     }
 
-    public bool IsSameGroup(ChangeEntry arg0)
+    public bool IsSameGroup(ChangeEntry other)
     {
-        return arg0 != null && arg0.GroupId == GroupId;
+        return other != null && other.GroupId == GroupId;
     }
 
-    public bool IsSameContentAs(ChangeEntry arg0)
+    public bool IsSameContentAs(ChangeEntry other)
     {
-        return arg0 != null && Tag.HasValue && Tag == arg0.Group;
+        return other != null && FileHash.HasValue && FileHash == other.Group;
     }
 
-    public bool IsSameLinkAs(ChangeEntry arg0)
+    public bool IsSameLinkAs(ChangeEntry other)
     {
-        return file.IsSameLinkAs(arg0);
+        return file.IsSameLinkAs(other);
     }
 
     public override int GetHashCode()
