@@ -3,7 +3,7 @@ using System.Diagnostics;
 using System.IO;
 
 /// <summary>
-/// Wraps one ChangeEntry and forwards most members to it. The id, size, last-write time, hash tag
+/// Wraps one ChangeEntry and forwards most members to it. The id, size, last-write time, file hash
 /// and tag info are held here instead. Two wrappers are equal only when they are the same instance.
 /// </summary>
 public sealed class ArchiveEntry : ChangeEntry, RenameEntry
@@ -96,7 +96,7 @@ public sealed class ArchiveEntry : ChangeEntry, RenameEntry
 
     public int ReferenceCount
     {
-        // Reads 0 and drops writes until GetOrCreateNode has created the tag info.
+        // Reads 0 and drops writes until GetOrCreateHashState has created the tag info.
         get { return tagInfo == null ? 0 : tagInfo.Priority; }
         set
         {
@@ -327,7 +327,7 @@ public sealed class ArchiveEntry : ChangeEntry, RenameEntry
 
     public static bool IsBracedName(string name)
     {
-        // Only the first character is checked. The && means arg0[0] is read only after NotEmpty
+        // Only the first character is checked. The && means name[0] is read only after NotEmpty
         // has passed.
         return StringUtil.NotEmpty(name) && name[0] == Braces[0];
     }
