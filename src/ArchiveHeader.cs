@@ -1,9 +1,9 @@
 internal sealed class ArchiveHeader
 {
-	public string Signature
+	public string FrameId
 	{
-		get => this.signature;
-		private set => this.signature = value;
+		get => this.frameId;
+		private set => this.frameId = value;
 	}
 
 	public byte[] Payload
@@ -24,167 +24,167 @@ internal sealed class ArchiveHeader
 		private set => this.formatVersion = value;
 	}
 
-	public bool HasFlagA
+	public bool DiscardOnTagAlter
 	{
-		get => this.hasFlagA;
-		private set => this.hasFlagA = value;
+		get => this.discardOnTagAlter;
+		private set => this.discardOnTagAlter = value;
 	}
 
-	public bool HasFlagB
+	public bool DiscardOnFileAlter
 	{
-		get => this.hasFlagB;
-		private set => this.hasFlagB = value;
+		get => this.discardOnFileAlter;
+		private set => this.discardOnFileAlter = value;
 	}
 
-	public bool HasFlagC
+	public bool IsReadOnly
 	{
-		get => this.hasFlagC;
-		private set => this.hasFlagC = value;
+		get => this.isReadOnly;
+		private set => this.isReadOnly = value;
 	}
 
-	public bool HasFlagD
+	public bool IsCompressed
 	{
-		get => this.hasFlagD;
-		private set => this.hasFlagD = value;
+		get => this.isCompressed;
+		private set => this.isCompressed = value;
 	}
 
-	public bool HasFlagE
+	public bool IsEncrypted
 	{
-		get => this.hasFlagE;
-		private set => this.hasFlagE = value;
+		get => this.isEncrypted;
+		private set => this.isEncrypted = value;
 	}
 
-	public bool HasFlagF
+	public bool HasGroupingIdentity
 	{
-		get => this.hasFlagF;
-		private set => this.hasFlagF = value;
+		get => this.hasGroupingIdentity;
+		private set => this.hasGroupingIdentity = value;
 	}
 
-	public bool HasFlagG
+	public bool IsUnsynchronised
 	{
-		get => this.hasFlagG;
-		private set => this.hasFlagG = value;
+		get => this.isUnsynchronised;
+		private set => this.isUnsynchronised = value;
 	}
 
-	public bool HasFlagH
+	public bool HasDataLengthIndicator
 	{
-		get => this.hasFlagH;
-		private set => this.hasFlagH = value;
+		get => this.hasDataLengthIndicator;
+		private set => this.hasDataLengthIndicator = value;
 	}
 
-	public bool HasFlagI
+	public bool IsPadding
 	{
-		get => this.hasFlagI;
-		private set => this.hasFlagI = value;
+		get => this.isPadding;
+		private set => this.isPadding = value;
 	}
 
 	public ArchiveHeader()
 		: base()
 	{
-		Signature = string.Empty;
+		FrameId = string.Empty;
 	}
 
-	private static bool IsValidSignature(string arg0)
+	private static bool IsValidFrameId(string frameId)
 	{
-		if (arg0.Length < 3) return false;
-		for (var i = 0; i < arg0.Length; i++)
+		if (frameId.Length < 3) return false;
+		for (var i = 0; i < frameId.Length; i++)
 		{
-			var c = arg0[i];
+			var c = frameId[i];
 			if (c is not (>= 'A' and <= 'Z' or >= '0' and <= '9')) return false;
 		}
 
 		return true;
 	}
 	
-	public static ArchiveHeader ReadHeader(BinaryReader arg0, Id3v2Tag arg1)
+	public static ArchiveHeader ReadHeader(BinaryReader reader, Id3v2Tag tag)
 	{
 		long dataLen = 0;
-		var oh = arg1.MajorVersion;
-		var num = 4;
-		if (oh is 2) num = 3;
-		else if (oh is 3 or 4) num = 4;
+		var majorVersion = tag.MajorVersion;
+		var idLength = 4;
+		if (majorVersion is 2) idLength = 3;
+		else if (majorVersion is 3 or 4) idLength = 4;
 
-		var str = new string(arg0.ReadChars(num));
-		if (!IsValidSignature(str)) return null;
-		var gcSet = new ArchiveHeader();
-		gcSet.Signature = str;
-		gcSet.FormatVersion = oh;
-		var gcSet2 = gcSet;
-		if (gcSet2.Signature == StringTable.gab(1242) || gcSet2.Signature == StringTable.gab(1243))
+		var frameId = new string(reader.ReadChars(idLength));
+		if (!IsValidFrameId(frameId)) return null;
+		var created = new ArchiveHeader();
+		created.FrameId = frameId;
+		created.FormatVersion = majorVersion;
+		var frame = created;
+		if (frame.FrameId == StringTable.gab(1242) || frame.FrameId == StringTable.gab(1243))
 		{
-			gcSet2.HasFlagI = true;
-			return gcSet2;
+			frame.IsPadding = true;
+			return frame;
 		}
 
-		if (oh == 2)
+		if (majorVersion == 2)
 		{
-			dataLen = Id3v2Tag.DecodeBigEndian(arg0.ReadBytes(3));
+			dataLen = Id3v2Tag.DecodeBigEndian(reader.ReadBytes(3));
 		}
-		else if (oh == 3 || oh == 4)
+		else if (majorVersion == 3 || majorVersion == 4)
 		{
-			var bytes2 = arg0.ReadBytes(4);
-			var sizeValue1 = Id3v2Tag.DecodeSyncSafe(bytes2);
-			var sizeValue2 = Id3v2Tag.DecodeBigEndian(bytes2);
-			if (sizeValue2 > sizeValue1 && sizeValue2 > 127u)
+			var sizeBytes = reader.ReadBytes(4);
+			var syncSafeSize = Id3v2Tag.DecodeSyncSafe(sizeBytes);
+			var plainSize = Id3v2Tag.DecodeBigEndian(sizeBytes);
+			if (plainSize > syncSafeSize && plainSize > 127u)
 			{
-				if ((2u + sizeValue2 + arg0.BaseStream.Position) > arg1.DataEnd)
+				if ((2u + plainSize + reader.BaseStream.Position) > tag.DataEnd)
 				{
-					sizeValue2 = sizeValue1;
+					plainSize = syncSafeSize;
 				}
 				else
 				{
-					var position = arg0.BaseStream.Position;
-					arg0.BaseStream.Position = 2u + sizeValue1 + arg0.BaseStream.Position;
-					var str4 = new string(arg0.ReadChars(num));
-					arg0.BaseStream.Position = 2u + sizeValue2 + position;
-					if (!IsValidSignature(new string(arg0.ReadChars(num))) && IsValidSignature(str4))
+					var position = reader.BaseStream.Position;
+					reader.BaseStream.Position = 2u + syncSafeSize + reader.BaseStream.Position;
+					var idAfterSyncSafeSize = new string(reader.ReadChars(idLength));
+					reader.BaseStream.Position = 2u + plainSize + position;
+					if (!IsValidFrameId(new string(reader.ReadChars(idLength))) && IsValidFrameId(idAfterSyncSafeSize))
 					{
-						sizeValue2 = sizeValue1;
+						plainSize = syncSafeSize;
 					}
 
-					arg0.BaseStream.Position = position;
+					reader.BaseStream.Position = position;
 				}
 			}
 
-			dataLen = sizeValue2;
-			if (dataLen + arg0.BaseStream.Position > arg1.DataEnd)
+			dataLen = plainSize;
+			if (dataLen + reader.BaseStream.Position > tag.DataEnd)
 			{
 				throw new Exception(StringTable.gab(1244));
 			}
 		}
 
-		gcSet2.PayloadLength = dataLen;
-		if (oh < 2) return gcSet2;
-		if (oh == 3)
+		frame.PayloadLength = dataLen;
+		if (majorVersion < 2) return frame;
+		if (majorVersion == 3)
 		{
-			var b = arg0.ReadByte();
-			gcSet2.HasFlagA = (b & 128) != 0;
-			gcSet2.HasFlagB = (b & 64) != 0;
-			gcSet2.HasFlagC = (b & 32) != 0;
-			b = arg0.ReadByte();
-			gcSet2.HasFlagD = (b & 128) != 0;
-			gcSet2.HasFlagE = (b & 64) != 0;
-			gcSet2.HasFlagF = (b & 32) != 0;
+			var b = reader.ReadByte();
+			frame.DiscardOnTagAlter = (b & 128) != 0;
+			frame.DiscardOnFileAlter = (b & 64) != 0;
+			frame.IsReadOnly = (b & 32) != 0;
+			b = reader.ReadByte();
+			frame.IsCompressed = (b & 128) != 0;
+			frame.IsEncrypted = (b & 64) != 0;
+			frame.HasGroupingIdentity = (b & 32) != 0;
 		}
-		else if (oh == 4)
+		else if (majorVersion == 4)
 		{
-			var b = arg0.ReadByte();
-			gcSet2.HasFlagA = (b & 64) != 0;
-			gcSet2.HasFlagB = (b & 32) != 0;
-			gcSet2.HasFlagC = (b & 16) != 0;
-			b = arg0.ReadByte();
-			gcSet2.HasFlagF = (b & 64) != 0;
-			gcSet2.HasFlagD = (b & 8) != 0;
-			gcSet2.HasFlagE = (b & 4) != 0;
-			gcSet2.HasFlagG = (b & 2) != 0;
-			gcSet2.HasFlagH = (b & 1) != 0;
+			var b = reader.ReadByte();
+			frame.DiscardOnTagAlter = (b & 64) != 0;
+			frame.DiscardOnFileAlter = (b & 32) != 0;
+			frame.IsReadOnly = (b & 16) != 0;
+			b = reader.ReadByte();
+			frame.HasGroupingIdentity = (b & 64) != 0;
+			frame.IsCompressed = (b & 8) != 0;
+			frame.IsEncrypted = (b & 4) != 0;
+			frame.IsUnsynchronised = (b & 2) != 0;
+			frame.HasDataLengthIndicator = (b & 1) != 0;
 		}
 
-		if (gcSet2.PayloadLength > 0) gcSet2.Payload = arg0.ReadBytes((int)gcSet2.PayloadLength);
-		return gcSet2;
+		if (frame.PayloadLength > 0) frame.Payload = reader.ReadBytes((int)frame.PayloadLength);
+		return frame;
 	}
 
-	private string signature;
+	private string frameId;
 
 	private byte[] payload;
 
@@ -192,21 +192,21 @@ internal sealed class ArchiveHeader
 
 	private int formatVersion;
 
-	private bool hasFlagA;
+	private bool discardOnTagAlter;
 
-	private bool hasFlagB;
+	private bool discardOnFileAlter;
 
-	private bool hasFlagC;
+	private bool isReadOnly;
 
-	private bool hasFlagD;
+	private bool isCompressed;
 
-	private bool hasFlagE;
+	private bool isEncrypted;
 
-	private bool hasFlagF;
+	private bool hasGroupingIdentity;
 
-	private bool hasFlagG;
+	private bool isUnsynchronised;
 
-	private bool hasFlagH;
+	private bool hasDataLengthIndicator;
 
-	private bool hasFlagI;
+	private bool isPadding;
 }

@@ -230,13 +230,13 @@ internal sealed class Id3v2Tag
 		// Read the raw frame data from the file.
 		do {
 			ArchiveHeader frame = ArchiveHeader.ReadHeader (reader,this);
-			if (frame == null || frame.HasFlagI) {
+			if (frame == null || frame.IsPadding) {
 				/* We have reached the padding area at the end of * the tag unstuff the position we
 				* started reading the current frame. */
 				reader.BaseStream.Position = dataEnd;
 				break;
 			}
-			frames [frame.Signature] = frame;
+			frames [frame.FrameId] = frame;
 		} while (reader.BaseStream.Position < dataEnd);
 		return frames;
 	}

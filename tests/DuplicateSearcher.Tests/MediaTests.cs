@@ -89,7 +89,7 @@ public class MediaTests
         var v22 = new Id3v2Tag(new MemoryStream(Tag(2, 0)));
         var reader = new BinaryReader(new MemoryStream(Frame("TT2", Latin1("Title")).Concat(Frame("TP1", Latin1("Artist"))).ToArray()));
         Assert.Equal(Latin1("Title"), ArchiveHeader.ReadHeader(reader, v22).Payload);
-        Assert.Equal("TP1", ArchiveHeader.ReadHeader(reader, v22)?.Signature);
+        Assert.Equal("TP1", ArchiveHeader.ReadHeader(reader, v22)?.FrameId);
 
         byte[] extendedHeader = { 0, 0, 0, 6, 0, 0, 0, 0, 0, 0 };
         Assert.Equal("2001", new Id3v2Tag(new MemoryStream(Tag(3, 0x40, extendedHeader, Frame("TDRC", Utf16("2001", false))))).Year);
