@@ -106,10 +106,9 @@ internal sealed class ArchiveHeader
 
 		var frameId = new string(reader.ReadChars(idLength));
 		if (!IsValidFrameId(frameId)) return null;
-		var created = new ArchiveHeader();
-		created.FrameId = frameId;
-		created.FormatVersion = majorVersion;
-		var frame = created;
+		var frame = new ArchiveHeader();
+		frame.FrameId = frameId;
+		frame.FormatVersion = majorVersion;
 		if (frame.FrameId == StringTable.gab(1242) || frame.FrameId == StringTable.gab(1243))
 		{
 			frame.IsPadding = true;
