@@ -21,13 +21,13 @@ internal sealed class Id3v2Tag
 	private bool extended;
 	private bool experimental;
 	private bool footer;
-	private ulong extendedOffset;
-	private bool forceNotCRCed;
-	private bool hasUpdate;
+	private ulong extendedHeaderSize;
+	private bool isUpdate;
+	private bool hasCrcData;
 	private bool hasRestrictions;
-	private byte padding;
+	private byte restrictions;
 	private bool hasTag;
-	private long frameOffset;
+	private long tagSize;
 	private long dataEnd;
 
 	private string title      = string.Empty;
@@ -54,7 +54,7 @@ internal sealed class Id3v2Tag
 	/// <summary>
 	///    Gets the restrictions byte of the extended header.
 	/// </summary>
-	public byte Padding {get => padding; private set => padding=value;}
+	public byte Restrictions {get => restrictions; private set => restrictions=value;}
 	/// <summary>
 	///    Gets whether or not a valid ID3v2 identifier was found.
 	/// </summary>
@@ -157,10 +157,10 @@ internal sealed class Id3v2Tag
 	}
 	#endregion
 #region private methods
-	private void readv2Header(BinaryReader reader)
+	private void readHeader(BinaryReader reader)
 	{
-		var riff = new string(reader.ReadChars(3));
-		if (!riff.Equals ("ID3")) {
+		var id = new string(reader.ReadChars(3));
+		if (!id.Equals ("ID3")) {
 			hasTag = false;
 			return;
 		}
@@ -173,25 +173,25 @@ internal sealed class Id3v2Tag
 		extended = (flags & (1 << 6)) != 0;
 		experimental = (flags & (1 << 5)) != 0;
 		uint size = DecodeSyncSafe (reader.ReadBytes (4)) + 10;
-		frameOffset = size;
+		tagSize = size;
 	}
 	public void Read(Stream fs,long startPos)
 	{
 		readTag(fs, startPos);
-		var nextPossibleFrame = fs.Position;
-		while (IsValidHeaderAt (fs, nextPossibleFrame)) {
-			var header = new Id3v2Tag ();
-			header.readTag (fs, nextPossibleFrame);
-			title = combineString (title, header.title);
-			artist = combineString (artist, header.artist);
-			album = combineString (album, header.album);
-			year = combineString (year, header.year);
-			track = combineString (track, header.track);
-			genre = combineString (genre, header.genre);
-			comment = combineString (comment, header.comment);
-			if (fs.Position <= nextPossibleFrame)
+		var nextTagPosition = fs.Position;
+		while (IsValidHeaderAt (fs, nextTagPosition)) {
+			var nextTag = new Id3v2Tag ();
+			nextTag.readTag (fs, nextTagPosition);
+			title = combineString (title, nextTag.title);
+			artist = combineString (artist, nextTag.artist);
+			album = combineString (album, nextTag.album);
+			year = combineString (year, nextTag.year);
+			track = combineString (track, nextTag.track);
+			genre = combineString (genre, nextTag.genre);
+			comment = combineString (comment, nextTag.comment);
+			if (fs.Position <= nextTagPosition)
 				break;
-			nextPossibleFrame = fs.Position;
+			nextTagPosition = fs.Position;
 		}
 	}
 	private void readTag(Stream fs,long startPos)
@@ -201,16 +201,16 @@ internal sealed class Id3v2Tag
 		using (var reader = new BinaryReader (fs,System.Text.Encoding.ASCII,true)) {
 
 			// Read the raw header data from the file
-			readv2Header(reader);
+			readHeader(reader);
 
 			// Renders the actual stored tag end.
-			dataEnd = frameOffset + startPos;
+			dataEnd = tagSize + startPos;
 
 			if (hasTag) {
 				if (extended)
 					readExtendedHeader (reader);
 				var frames = readFrames (reader);
-				applyFrameOptimizations (frames);
+				readFrameTexts (frames);
 
 				// If we actually have a valid footer, read it here.
 				if (footer) {
@@ -240,32 +240,32 @@ internal sealed class Id3v2Tag
 		} while (reader.BaseStream.Position < dataEnd);
 		return frames;
 	}
-	private void applyFrameOptimizations(Dictionary<string,ArchiveHeader> frames)
+	private void readFrameTexts(Dictionary<string,ArchiveHeader> frames)
 	{
 		if (majorVersion == 2)
 		{
-			title = parseMatch(StringTable.Get(1226), frames, false);
-			artist = parseMatch(StringTable.Get(1227), frames, false);
-			album = parseMatch(StringTable.Get(1228), frames, false);
-			year = parseMatch(StringTable.Get(1229), frames, false);
-			track = parseMatch(StringTable.Get(1230), frames, false);
-			genre = parseMatch(StringTable.Get(1231), frames, false);
-			comment = parseMatch(StringTable.Get(1232), frames, false);
+			title = getFrameText(StringTable.Get(1226), frames, false);
+			artist = getFrameText(StringTable.Get(1227), frames, false);
+			album = getFrameText(StringTable.Get(1228), frames, false);
+			year = getFrameText(StringTable.Get(1229), frames, false);
+			track = getFrameText(StringTable.Get(1230), frames, false);
+			genre = getFrameText(StringTable.Get(1231), frames, false);
+			comment = getFrameText(StringTable.Get(1232), frames, false);
 		}
 		else
 		{
-			title = parseMatch(StringTable.Get(1233), frames, false);
-			artist = parseMatch(StringTable.Get(1234), frames, false);
-			album = parseMatch(StringTable.Get(1235), frames, false);
-			year = parseMatch(StringTable.Get(1236), frames, false);
-			track = parseMatch(StringTable.Get(1237), frames, false);
-			genre = parseMatch(StringTable.Get(1238), frames, false);
-			comment = parseMatch(StringTable.Get(1239), frames, true);
+			title = getFrameText(StringTable.Get(1233), frames, false);
+			artist = getFrameText(StringTable.Get(1234), frames, false);
+			album = getFrameText(StringTable.Get(1235), frames, false);
+			year = getFrameText(StringTable.Get(1236), frames, false);
+			track = getFrameText(StringTable.Get(1237), frames, false);
+			genre = getFrameText(StringTable.Get(1238), frames, false);
+			comment = getFrameText(StringTable.Get(1239), frames, true);
 
 			// Prefer the recording date when it is present
-			string recording_year = parseMatch("TDRC", frames, false);
-			if (!string.IsNullOrEmpty(recording_year))
-				year = recording_year;
+			string recordingYear = getFrameText("TDRC", frames, false);
+			if (!string.IsNullOrEmpty(recordingYear))
+				year = recordingYear;
 		}
 
 		if (StringUtil.HasText(track))
@@ -279,7 +279,7 @@ internal sealed class Id3v2Tag
 	/// <summary>
 	/// Returns the text of the frame with the given identifier, or an empty string.
 	/// </summary>
-	private static string parseMatch(string frameId, Dictionary<string,ArchiveHeader> frames, bool hasLanguage)
+	private static string getFrameText(string frameId, Dictionary<string,ArchiveHeader> frames, bool hasLanguage)
 	{
 		ArchiveHeader frame;
 		if (!frames.TryGetValue(frameId, out frame))
@@ -345,7 +345,7 @@ internal sealed class Id3v2Tag
 				footer = (flags & (1 << 4)) != 0;
 			}
 			uint size = DecodeSyncSafe (reader.ReadBytes (4)) + 10;
-			frameOffset = size;
+			tagSize = size;
 			dataEnd = reader.BaseStream.Position;
 		}
 	}
@@ -357,36 +357,36 @@ internal sealed class Id3v2Tag
 	{
 		// Version 2.3: a plain size of the flags, padding size and CRC that follow it.
 		if (majorVersion == 3) {
-			extendedOffset = DecodeBigEndian(reader.ReadBytes(4));
-			reader.BaseStream.Position += (long)extendedOffset;
+			extendedHeaderSize = DecodeBigEndian(reader.ReadBytes(4));
+			reader.BaseStream.Position += (long)extendedHeaderSize;
 			return;
 		}
 		uint size = DecodeSyncSafe(reader.ReadBytes(4)) + 10;
 
-		extendedOffset = size;
+		extendedHeaderSize = size;
 
 		byte flagsLength = reader.ReadByte ();
 		byte[] flags = reader.ReadBytes(flagsLength);
 		byte firstFlags = flags.Length > 0 ? flags[0] : (byte)0;
 
-		forceNotCRCed = (firstFlags & (1 << 6)) != 0;
+		isUpdate = (firstFlags & (1 << 6)) != 0;
 
-		hasUpdate = (firstFlags & (1 << 5)) != 0;
+		hasCrcData = (firstFlags & (1 << 5)) != 0;
 		 
 		hasRestrictions= (firstFlags & (1 << 4)) != 0;
-		if (forceNotCRCed) {
+		if (isUpdate) {
 			reader.ReadByte();
 		}
-		if (hasUpdate) {
+		if (hasCrcData) {
 			if(reader.ReadByte ()== 5)
 			{
 				size = DecodeSyncSafe(reader.ReadBytes(5)) + 10;
-				extendedOffset = size;
+				extendedHeaderSize = size;
 			}
 		}
 		if (hasRestrictions) {
 			reader.ReadByte ();
-			padding = reader.ReadByte();
+			restrictions = reader.ReadByte();
 		}
 	}
 	/// <summary>
@@ -436,16 +436,16 @@ internal sealed class Id3v2Tag
 	/// <summary>
 	/// Combine two string but prioritize the first one before the other if it is not empty
 	/// </summary>
-	/// <param name="somestring"></param>
-	/// <param name="left"></param>
+	/// <param name="first"></param>
+	/// <param name="second"></param>
 	/// <returns></returns>
-	private static string combineString(string somestring, string left)
+	private static string combineString(string first, string second)
     {
-		if(string.IsNullOrEmpty(somestring))
+		if(string.IsNullOrEmpty(first))
         {
-			return left;
+			return second;
         }
-		return somestring;
+		return first;
     }
 	#endregion
 }
