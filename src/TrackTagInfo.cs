@@ -9,22 +9,22 @@ public sealed class TrackTagInfo : IHashState
     // largest file size that is read into memory for tag finding
     private const int MaxStreamLength = 104857600;
 
-    private readonly ChangeEntry _localFileInfo;
+    private readonly ChangeEntry _entry;
     // length of file stream in bytes
     private long _dataSize = -1;
     // start byte of file stream in file bytes
     private long _dataOffset;
     // text in substance (text or Exif)
-    private string _imageText = string.Empty;
+    private string _tagText = string.Empty;
     // file properties
     private Properties _properties;
     // MimeType
-    private string _type = string.Empty;
+    private string _mimeType = string.Empty;
     private FileHash _extraData;
     private int _priority;
     private int _hashGroup;
 
-    public ChangeEntry Source => _localFileInfo;
+    public ChangeEntry Source => _entry;
     // length of the duplicate relevant data
     public long PayloadLength
     {
@@ -40,8 +40,8 @@ public sealed class TrackTagInfo : IHashState
     // stream text
     public string TagText
     {
-        get => _imageText;
-        private set => _imageText = value;
+        get => _tagText;
+        private set => _tagText = value;
     }
     public Properties MediaProperties
     {
@@ -51,8 +51,8 @@ public sealed class TrackTagInfo : IHashState
     // Mime type
     public string MimeType
     {
-        get => _type;
-        private set => _type = value;
+        get => _mimeType;
+        private set => _mimeType = value;
     }
     public FileHash ExtraData
     {
@@ -70,19 +70,19 @@ public sealed class TrackTagInfo : IHashState
         set => _hashGroup = value;
     }
 
-    public string FileName => _localFileInfo.Name;
+    public string FileName => _entry.Name;
 
-    public string FolderPath => _localFileInfo.ParentDirectory.ToString();
+    public string FolderPath => _entry.ParentDirectory.ToString();
 
-    public Category Owner => _localFileInfo.ParentDirectory;
+    public Category Owner => _entry.ParentDirectory;
 
-    public NativePath Location => _localFileInfo.NativeFullPath;
+    public NativePath Location => _entry.NativeFullPath;
 
-    public long FileSize => _localFileInfo.Size;
+    public long FileSize => _entry.Size;
 
-    public bool IsStreamBased => _localFileInfo.HasInternalStream;
+    public bool IsStreamBased => _entry.HasInternalStream;
 
-    public TrackTagInfo(ChangeEntry fileInfo) => _localFileInfo = fileInfo;
+    public TrackTagInfo(ChangeEntry fileInfo) => _entry = fileInfo;
 
     public long GetPayloadLength(bool forceFetch = false)
     {
@@ -91,7 +91,7 @@ public sealed class TrackTagInfo : IHashState
             return PayloadLength;
         }
 
-        PayloadLength = _localFileInfo.Size;
+        PayloadLength = _entry.Size;
         TryQueryFileSizeAndContent();
         return PayloadLength;
     }
@@ -100,16 +100,16 @@ public sealed class TrackTagInfo : IHashState
     {
         try
         {
-            if (_localFileInfo.HasInternalStream == false)
+            if (_entry.HasInternalStream == false)
             {
                 // This read-only handle always must be disposed right away!
-                using (var localTag = TagFile.CreateFromPath(NativePath.GetPath(_localFileInfo.NativeFullPath), true))
+                using (var tagFile = TagFile.CreateFromPath(NativePath.GetPath(_entry.NativeFullPath), true))
                 {
-                    try { SizeAndContent(localTag); }
-                    finally { localTag.FileAbstraction.ReadStream?.Dispose(); }
+                    try { ReadSizeAndContent(tagFile); }
+                    finally { tagFile.FileAbstraction.ReadStream?.Dispose(); }
                 }
             }
-            else if (_localFileInfo is ArchiveEntry archiveEntry)
+            else if (_entry is ArchiveEntry archiveEntry)
             {
                 if (FileSize <= MaxStreamLength)
                 {
@@ -119,9 +119,9 @@ public sealed class TrackTagInfo : IHashState
                         {
                             try
                             {
-                                using (var localTag = TagFile.CreateFromStream(dataStream, FileName, true))
+                                using (var tagFile = TagFile.CreateFromStream(dataStream, FileName, true))
                                 {
-                                    SizeAndContent(localTag);
+                                    ReadSizeAndContent(tagFile);
                                 }
                             }
                             finally
@@ -135,154 +135,154 @@ public sealed class TrackTagInfo : IHashState
         }
         catch (TagLib.CorruptFileException e)
         {
-            ErrorLogger.Warn<ChangeEntry, string>(StringTable.Get(1354), _localFileInfo, e.Message);
+            ErrorLogger.Warn<ChangeEntry, string>(StringTable.Get(1354), _entry, e.Message);
         }
         catch (Exception e)
         {
-            ErrorLogger.Error(e, StringTable.Get(1355) + _localFileInfo + StringTable.Get(1256));
+            ErrorLogger.Error(e, StringTable.Get(1355) + _entry + StringTable.Get(1256));
         }
     }
 
-    private void SizeAndContent(TagLib.File localTag)
+    private void ReadSizeAndContent(TagLib.File tagFile)
     {
-        if (localTag != null && localTag.InvariantStartPosition >= 0 && localTag.InvariantEndPosition > 0)
+        if (tagFile != null && tagFile.InvariantStartPosition >= 0 && tagFile.InvariantEndPosition > 0)
         {
             // Length is duplicate relevant when it is big enough in comparison with the file size
-            var e = localTag.InvariantEndPosition - localTag.InvariantStartPosition;
-            if (e > _localFileInfo.Size / 2)
+            var invariantLength = tagFile.InvariantEndPosition - tagFile.InvariantStartPosition;
+            if (invariantLength > _entry.Size / 2)
             {
-                PayloadStart = localTag.InvariantStartPosition;
-                PayloadLength = e;
+                PayloadStart = tagFile.InvariantStartPosition;
+                PayloadLength = invariantLength;
             }
 
             // duplicate relevant text content
-            TagText = BuildTagText(localTag.Tag);
-            MediaProperties = localTag.Properties;
-            MimeType = localTag.MimeType;
+            TagText = BuildTagText(tagFile.Tag);
+            MediaProperties = tagFile.Properties;
+            MimeType = tagFile.MimeType;
         }
         // Only files with image tags are supported when finding tags failed - but better so, than nothing.
-        else if (localTag.MimeType == StringTable.Get(1329) || localTag.Tag is TagLib.Image.CombinedImageTag)
+        else if (tagFile.MimeType == StringTable.Get(1329) || tagFile.Tag is TagLib.Image.CombinedImageTag)
         {
-            TagText = BuildTagText(localTag.Tag);
-            MediaProperties = localTag.Properties;
-            MimeType = localTag.MimeType;
-            if (localTag.FileAbstraction?.ReadStream?.CanRead == true)
+            TagText = BuildTagText(tagFile.Tag);
+            MediaProperties = tagFile.Properties;
+            MimeType = tagFile.MimeType;
+            if (tagFile.FileAbstraction?.ReadStream?.CanRead == true)
             {
-                localTag.FileAbstraction.ReadStream.Position = 0;
-                var exifs = ChunkReader.JpegExifPixels(localTag.FileAbstraction.ReadStream);
-                if (exifs.Count > 0)
+                tagFile.FileAbstraction.ReadStream.Position = 0;
+                var regions = ChunkReader.JpegExifPixels(tagFile.FileAbstraction.ReadStream);
+                if (regions.Count > 0)
                 {
-                    var f = exifs.OrderByDescending(s => s.Length).First();
-                    if (f.Length > _localFileInfo.Size / 2)
+                    var largest = regions.OrderByDescending(region => region.Length).First();
+                    if (largest.Length > _entry.Size / 2)
                     {
-                        PayloadStart = f.Offset;
-                        PayloadLength = f.Length;
+                        PayloadStart = largest.Offset;
+                        PayloadLength = largest.Length;
                     }
                 }
             }
         }
     }
 
-    public static string BuildTagText(TagLib.Tag tagToView)
+    public static string BuildTagText(TagLib.Tag tag)
     {
-        if (tagToView == null)
+        if (tag == null)
         {
             return string.Empty;
         }
 
-        var localCombinedTag = tagToView as CombinedTag;
-        if (localCombinedTag != null)
+        var combinedTag = tag as CombinedTag;
+        if (combinedTag != null)
         {
-            if (localCombinedTag.Tags.Length == 0)
+            if (combinedTag.Tags.Length == 0)
             {
                 return string.Empty;
             }
-            else if (localCombinedTag.Tags.Length == 1)
+            else if (combinedTag.Tags.Length == 1)
             {
-                return BuildTagText(localCombinedTag.Tags[0]);
+                return BuildTagText(combinedTag.Tags[0]);
             }
 
-            var localStringBuilderStack = new System.Text.StringBuilder();
-            foreach (var subTag in localCombinedTag.Tags)
+            var builder = new System.Text.StringBuilder();
+            foreach (var subTag in combinedTag.Tags)
             {
-                var localStringRes = BuildTagText(subTag);
-                if (StringUtil.IsFill(localStringRes))
+                var subTagText = BuildTagText(subTag);
+                if (StringUtil.IsFill(subTagText))
                 {
-                    if (localStringBuilderStack.Length > 0)
+                    if (builder.Length > 0)
                     {
-                        localStringBuilderStack.AppendLine();
+                        builder.AppendLine();
                     }
-                    localStringBuilderStack.AppendLine(localStringRes);
+                    builder.AppendLine(subTagText);
                 }
             }
 
-            return localStringBuilderStack.ToString().TrimEnd();
+            return builder.ToString().TrimEnd();
         }
-        else if (tagToView is TagLib.Image.CombinedImageTag)
+        else if (tag is TagLib.Image.CombinedImageTag)
         {
-            var edata = new System.Text.StringBuilder();
-            return View2Text((TagLib.Image.CombinedImageTag)tagToView, edata).ToString().TrimEnd();
+            var builder = new System.Text.StringBuilder();
+            return View2Text((TagLib.Image.CombinedImageTag)tag, builder).ToString().TrimEnd();
         }
 
-        return Tag2Text(tagToView);
+        return Tag2Text(tag);
     }
 
-    private static string Tag2Text(TagLib.Tag arg0)
+    private static string Tag2Text(TagLib.Tag tag)
     {
-        var _ = System.Globalization.CultureInfo.CurrentCulture;
+        var culture = System.Globalization.CultureInfo.CurrentCulture;
         var sb = new System.Text.StringBuilder();
-        var artists = arg0.JoinedPerformers;
+        var artists = tag.JoinedPerformers;
         if (artists.IsEmpty())
         {
-            artists = arg0.JoinedAlbumArtists;
+            artists = tag.JoinedAlbumArtists;
         }
         if (artists.IsFill())
         {
-            sb.AppendFormatLineProvider(_, StringTable.Get(1356), Labels.TagResult_Artists, artists);
+            sb.AppendFormatLineProvider(culture, StringTable.Get(1356), Labels.TagResult_Artists, artists);
         }
-        var maybeAllArtists = StringUtil.JoinAll(arg0.AlbumArtists, StringTable.Get(1220));
-        if (maybeAllArtists.IsFill() && maybeAllArtists != artists)
+        var albumArtists = StringUtil.JoinAll(tag.AlbumArtists, StringTable.Get(1220));
+        if (albumArtists.IsFill() && albumArtists != artists)
         {
-            sb.AppendFormatLineProvider(_, StringTable.Get(1356), Labels.TagResult_Artists, maybeAllArtists);
+            sb.AppendFormatLineProvider(culture, StringTable.Get(1356), Labels.TagResult_Artists, albumArtists);
         }
-        if (arg0.Title.IsFill())
+        if (tag.Title.IsFill())
         {
-            sb.AppendFormatLineProvider(_, StringTable.Get(1356), Labels.TagResult_Title, arg0.Title);
+            sb.AppendFormatLineProvider(culture, StringTable.Get(1356), Labels.TagResult_Title, tag.Title);
         }
-        if (arg0.Album.IsFill())
+        if (tag.Album.IsFill())
         {
-            sb.AppendFormatLineProvider(_, StringTable.Get(1356), Labels.TagResult_Album, arg0.Album);
+            sb.AppendFormatLineProvider(culture, StringTable.Get(1356), Labels.TagResult_Album, tag.Album);
         }
-        if (arg0.Year > 1900)
+        if (tag.Year > 1900)
         {
-            sb.AppendFormatLineProvider(_, StringTable.Get(1356), Labels.TagResult_Year, arg0.Year);
+            sb.AppendFormatLineProvider(culture, StringTable.Get(1356), Labels.TagResult_Year, tag.Year);
         }
-        if (arg0.Comment.IsFill())
+        if (tag.Comment.IsFill())
         {
-            sb.AppendFormatLineProvider(_, StringTable.Get(1356), Labels.TagResult_Comment, arg0.Comment);
+            sb.AppendFormatLineProvider(culture, StringTable.Get(1356), Labels.TagResult_Comment, tag.Comment);
         }
-        var maybeMultipleGenres = arg0.JoinedGenres;
-        if (maybeMultipleGenres.IsFill())
+        var genres = tag.JoinedGenres;
+        if (genres.IsFill())
         {
-            sb.AppendFormatLineProvider(_, StringTable.Get(1356), Labels.TagResult_Genre, maybeMultipleGenres);
+            sb.AppendFormatLineProvider(culture, StringTable.Get(1356), Labels.TagResult_Genre, genres);
         }
-        if (arg0.Track > 0)
+        if (tag.Track > 0)
         {
             var trackCountFormat = Labels.TagResult_Track + StringTable.Get(1357);
-            if (arg0.TrackCount > 0)
+            if (tag.TrackCount > 0)
             {
                 trackCountFormat += StringTable.Get(1358);
             }
-            sb.AppendFormatLineProvider(_, trackCountFormat, arg0.Track, arg0.TrackCount);
+            sb.AppendFormatLineProvider(culture, trackCountFormat, tag.Track, tag.TrackCount);
         }
-        if (arg0.Copyright.IsFill())
+        if (tag.Copyright.IsFill())
         {
-            sb.AppendFormatLineProvider(_, StringTable.Get(1356), Labels.TagResult_Copyright, arg0.Copyright);
+            sb.AppendFormatLineProvider(culture, StringTable.Get(1356), Labels.TagResult_Copyright, tag.Copyright);
         }
         if (sb.Length > 0)
         {
-            var tagType = arg0.TagTypes.ToString();
-            if (arg0.TagTypes == TagTypes.Apple)
+            var tagType = tag.TagTypes.ToString();
+            if (tag.TagTypes == TagTypes.Apple)
             {
                 tagType = StringTable.Get(1359) + tagType;
             }
@@ -293,70 +293,70 @@ public sealed class TrackTagInfo : IHashState
         return sb.ToString().TrimEnd();
     }
 
-    private static System.Text.StringBuilder View2Text(TagLib.Image.ImageTag arg0, System.Text.StringBuilder arg1)
+    private static System.Text.StringBuilder View2Text(TagLib.Image.ImageTag imageTag, System.Text.StringBuilder builder)
     {
-        var _ = System.Globalization.CultureInfo.CurrentCulture;
-        if (arg0.Title.IsFill())
+        var culture = System.Globalization.CultureInfo.CurrentCulture;
+        if (imageTag.Title.IsFill())
         {
-            arg1.AppendFormatLineProvider(_, StringTable.Get(1356), Labels.TagResult_Title, arg0.Title);
+            builder.AppendFormatLineProvider(culture, StringTable.Get(1356), Labels.TagResult_Title, imageTag.Title);
         }
-        if (arg0.Make.IsFill())
+        if (imageTag.Make.IsFill())
         {
-            arg1.AppendFormatLineProvider(_, StringTable.Get(1356), Labels.TagResult_Make, arg0.Make);
+            builder.AppendFormatLineProvider(culture, StringTable.Get(1356), Labels.TagResult_Make, imageTag.Make);
         }
-        if (arg0.Model.IsFill())
+        if (imageTag.Model.IsFill())
         {
-            arg1.AppendFormatLineProvider(_, StringTable.Get(1356), Labels.TagResult_Model, arg0.Model);
+            builder.AppendFormatLineProvider(culture, StringTable.Get(1356), Labels.TagResult_Model, imageTag.Model);
         }
-        if (arg0.Software.IsFill())
+        if (imageTag.Software.IsFill())
         {
-            arg1.AppendFormatLineProvider(_, StringTable.Get(1356), Labels.TagResult_Software, arg0.Software);
+            builder.AppendFormatLineProvider(culture, StringTable.Get(1356), Labels.TagResult_Software, imageTag.Software);
         }
-        if (arg0.DateTime != null)
+        if (imageTag.DateTime != null)
         {
-            arg1.AppendFormatLineProvider(_, StringTable.Get(1356), Labels.TagResult_DateTime, arg0.DateTime.Value);
+            builder.AppendFormatLineProvider(culture, StringTable.Get(1356), Labels.TagResult_DateTime, imageTag.DateTime.Value);
         }
-        if (arg0.Creator.IsFill())
+        if (imageTag.Creator.IsFill())
         {
-            arg1.AppendFormatLineProvider(_, StringTable.Get(1356), Labels.TagResult_Creator, arg0.Creator);
+            builder.AppendFormatLineProvider(culture, StringTable.Get(1356), Labels.TagResult_Creator, imageTag.Creator);
         }
-        if (arg0.FocalLength != null)
+        if (imageTag.FocalLength != null)
         {
-            arg1.AppendFormatLineProvider(_, StringTable.Get(1356), Labels.TagResult_FocalLength, arg0.FocalLength.Value);
+            builder.AppendFormatLineProvider(culture, StringTable.Get(1356), Labels.TagResult_FocalLength, imageTag.FocalLength.Value);
         }
-        if (arg0.FNumber != null)
+        if (imageTag.FNumber != null)
         {
-            arg1.AppendFormatLineProvider(_, StringTable.Get(1356), Labels.TagResult_FNumber, arg0.FNumber.Value);
+            builder.AppendFormatLineProvider(culture, StringTable.Get(1356), Labels.TagResult_FNumber, imageTag.FNumber.Value);
         }
-        if (arg0.ExposureTime != null && arg0.ExposureTime > 0.0)
+        if (imageTag.ExposureTime != null && imageTag.ExposureTime > 0.0)
         {
-            var et = (1.0 / (double)arg0.ExposureTime);
-            arg1.AppendFormatLineProvider(_, StringTable.Get(1360), Labels.TagResult_ExposureTime, et);
+            var exposureDenominator = (1.0 / (double)imageTag.ExposureTime);
+            builder.AppendFormatLineProvider(culture, StringTable.Get(1360), Labels.TagResult_ExposureTime, exposureDenominator);
         }
-        if (arg0.ISOSpeedRatings != null)
+        if (imageTag.ISOSpeedRatings != null)
         {
-            arg1.Append(Labels.TagResult_ISOSpeedRatings);
-            arg1.AppendFormatLineProvider(_, StringTable.Get(1357), arg0.ISOSpeedRatings.Value);
+            builder.Append(Labels.TagResult_ISOSpeedRatings);
+            builder.AppendFormatLineProvider(culture, StringTable.Get(1357), imageTag.ISOSpeedRatings.Value);
         }
-        if (arg0.Keywords?.Length > 0)
+        if (imageTag.Keywords?.Length > 0)
         {
-            arg1.AppendFormatLineProvider(_, StringTable.Get(1356), Labels.TagResult_Keywords, StringUtil.JoinAll(arg0.Keywords, ","));
+            builder.AppendFormatLineProvider(culture, StringTable.Get(1356), Labels.TagResult_Keywords, StringUtil.JoinAll(imageTag.Keywords, ","));
         }
-        if (arg0.Rating != null)
+        if (imageTag.Rating != null)
         {
-            arg1.AppendFormatLineProvider(_, StringTable.Get(1356), Labels.TagResult_Rating, arg0.Rating.Value);
+            builder.AppendFormatLineProvider(culture, StringTable.Get(1356), Labels.TagResult_Rating, imageTag.Rating.Value);
         }
-        if (arg0.Copyright.IsFill())
+        if (imageTag.Copyright.IsFill())
         {
-            arg1.AppendFormatLineProvider(_, StringTable.Get(1356), Labels.TagResult_Copyright, arg0.Copyright);
-        }
-
-        if (arg0.Comment.IsFill())
-        {
-            arg1.AppendFormatLineProvider(_, StringTable.Get(1356), Labels.TagResult_Comment, arg0.Comment);
+            builder.AppendFormatLineProvider(culture, StringTable.Get(1356), Labels.TagResult_Copyright, imageTag.Copyright);
         }
 
-        return arg1;
+        if (imageTag.Comment.IsFill())
+        {
+            builder.AppendFormatLineProvider(culture, StringTable.Get(1356), Labels.TagResult_Comment, imageTag.Comment);
+        }
+
+        return builder;
     }
 
     public void CopyFrom(IHashState file)
@@ -374,11 +374,11 @@ public sealed class TrackTagInfo : IHashState
 public static class ParentChainExtensions
 {
     // enumerates the parents of a category, nearest first
-    public static IEnumerable<Category> EnumerateChain(this Category arg0)
+    public static IEnumerable<Category> EnumerateChain(this Category category)
     {
-        while ((arg0 = arg0?.Parent) is not null)
+        while ((category = category?.Parent) is not null)
         {
-            yield return arg0;
+            yield return category;
         }
     }
 }
