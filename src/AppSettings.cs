@@ -395,7 +395,7 @@ internal sealed class AppSettings
         }
 
         string path = NativePath.ToPathString(entry.NativeFullPath);
-        DebouncedWatcher.RemoveFromBatch(new[] { entry });
+        DebouncedWatcher.SuspendWatching(new[] { entry });
         try
         {
             System.IO.File.Move(path, System.IO.Path.Combine(System.IO.Path.GetDirectoryName(path), newName));
@@ -408,7 +408,7 @@ internal sealed class AppSettings
         }
         finally
         {
-            DebouncedWatcher.AddToBatch(new[] { entry });
+            DebouncedWatcher.ResumeWatching(new[] { entry });
         }
     }
 
@@ -453,7 +453,7 @@ internal sealed class AppSettings
         }
         else
         {
-            DebouncedWatcher.RemoveFromBatch(entries);
+            DebouncedWatcher.SuspendWatching(entries);
             foreach (ChangeEntry entry in entries)
             {
                 string path = NativePath.ToPathString(entry.NativeFullPath);
@@ -477,7 +477,7 @@ internal sealed class AppSettings
                 }
             }
 
-            DebouncedWatcher.AddToBatch(entries);
+            DebouncedWatcher.ResumeWatching(entries);
             // The other rows of a deleted file (its paths through links) leave with it.
             var deleted = new HashSet<FileIdentity>(gone.Select(e => e.Identity));
             gone.UnionWith(AllEntries.Where(e => deleted.Contains(e.Identity) && !System.IO.File.Exists(NativePath.ToPathString(e.NativeFullPath))));

@@ -3,24 +3,24 @@ using Timer = System.Windows.Forms.Timer;
 
 public static class FileStreamTracker
 {
-    private static int activeBuffered;
-    private static int maxActiveBuffered;
+    private static int openCount;
+    private static int peakCount;
 
-    public static int OpenCount => activeBuffered;
+    public static int OpenCount => openCount;
 
-    public static int PeakCount => maxActiveBuffered;
+    public static int PeakCount => peakCount;
 
     public static int Acquire(Stream? stream)
     {
         if (stream is not FileStream)
         {
-            return activeBuffered;
+            return openCount;
         }
-        int active = Interlocked.Increment(ref activeBuffered);
-        int observed = maxActiveBuffered;
+        int active = Interlocked.Increment(ref openCount);
+        int observed = peakCount;
         while (active > observed)
         {
-            int seen = Interlocked.CompareExchange(ref maxActiveBuffered, active, observed);
+            int seen = Interlocked.CompareExchange(ref peakCount, active, observed);
             observed = seen == observed ? active : seen;
         }
         return active;
@@ -28,7 +28,7 @@ public static class FileStreamTracker
 
     public static int Release(Stream? stream)
     {
-        return stream is FileStream ? Interlocked.Decrement(ref activeBuffered) : activeBuffered;
+        return stream is FileStream ? Interlocked.Decrement(ref openCount) : openCount;
     }
 }
 
@@ -67,22 +67,22 @@ public sealed class DebouncedWatcher : IDisposable
     private EventWaitHandle? Resetter { get => waitHandle; set => waitHandle = value; }
     private readonly Dictionary<string, DirectoryWatcher> TrackingFilesystemWatchers = new(200);
 
-    public bool IsEnabled { get => isIgnoering; private set => isIgnoering = value; }
+    public bool IsEnabled { get => isEnabled; private set => isEnabled = value; }
     public bool IsDisposed { get => isDisposed; private set => isDisposed = value; }
-    private AbsolutePathBuilder CurrentPathBuilder { get => currentIndexAbsolutePathBuilder; set => currentIndexAbsolutePathBuilder = value; }
+    private AbsolutePathBuilder CurrentPathBuilder { get => currentPathBuilder; set => currentPathBuilder = value; }
     private static readonly char[] SplittingChars = new char[] { Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar };
-    private ConcurrentQueue<PendingChange> SavingChangesEvents = new();
+    private ConcurrentQueue<PendingChange> PendingChanges = new();
     /// <summary>The Created events taken from the queue in the last seconds (used by the watcher task only).</summary>
     private readonly List<PendingChange> recentlyCreated = new();
-    private bool isIgnoering = true;
+    private bool isEnabled = true;
     private static DateTime suspendRequestedUntilUtc;
     private static readonly TimeSpan SuspendWindow = TimeSpan.FromSeconds(3);
     private static readonly HashSet<ChangeEntry> suspendingItems = new();
     private static readonly object suspendLock = new();
     public static bool disabled;
     private EventWaitHandle? waitHandle = null;
-    private ConcurrentDictionary<Category, ChangeList> watcherEventsForTokenizer = new ConcurrentDictionary<Category, ChangeList>();
-    private AbsolutePathBuilder currentIndexAbsolutePathBuilder;
+    private ConcurrentDictionary<Category, ChangeList> entriesByFolder = new ConcurrentDictionary<Category, ChangeList>();
+    private AbsolutePathBuilder currentPathBuilder;
 
     public DebouncedWatcher(AbsolutePathBuilder absolutePathBuilder)
     {
@@ -91,15 +91,15 @@ public sealed class DebouncedWatcher : IDisposable
         _ = Task.Run(WatcherTask);
     }
 
-    public void Reset2()
+    public void Reset()
     {
         lock (CoreExtensions.GetSyncRoot(TrackingFilesystemWatchers))
         {
             EnumerableExtensions.ForEach(TrackingFilesystemWatchers, x => { x.Value.Dispose(); });
             TrackingFilesystemWatchers.Clear();
         }
-        SavingChangesEvents = new();
-        watcherEventsForTokenizer = new();
+        PendingChanges = new();
+        entriesByFolder = new();
         Resetter?.Reset();
     }
 
@@ -132,7 +132,7 @@ public sealed class DebouncedWatcher : IDisposable
         return false;
     }
 
-    public void ProcessEvent(ChangeEntry item)
+    public void Watch(ChangeEntry item)
     {
         Register(item);
         string fullPathString = item.AbsolutePath.ToString();
@@ -150,10 +150,10 @@ public sealed class DebouncedWatcher : IDisposable
             {
                 string sourceFullPath = item.AbsolutePath.GetRealRoot().ToString();
                 string newPath = GetWatchRootPath(fullPathString, sourceFullPath);
-                AddfilesystemWatcher(newPath, newPath != sourceFullPath);
+                AddFileSystemWatcher(newPath, newPath != sourceFullPath);
                 if (newPath != sourceFullPath)
                 {
-                    AddfilesystemWatcher(sourceFullPath);
+                    AddFileSystemWatcher(sourceFullPath);
                 }
             }
             if (item.AbsolutePath.IsLink)
@@ -163,7 +163,7 @@ public sealed class DebouncedWatcher : IDisposable
                 {
                     if (DirectoryCheck.IsSymlinkNode(linkedPath))
                     {
-                        AddfilesystemWatcher(linkedPath.ToString(), true);
+                        AddFileSystemWatcher(linkedPath.ToString(), true);
                     }
                     linkedPath = linkedPath.LinkedPath;
                 }
@@ -178,14 +178,14 @@ public sealed class DebouncedWatcher : IDisposable
                     }
                     string linkTargetDrivePath = item.LinkTargetItem.GetRealRoot().ToString();
                     string linkWatchRootPath = GetWatchRootPath(linkTargetFullPath, linkTargetDrivePath);
-                    AddfilesystemWatcher(linkWatchRootPath, linkWatchRootPath != linkTargetDrivePath);
+                    AddFileSystemWatcher(linkWatchRootPath, linkWatchRootPath != linkTargetDrivePath);
                 }
             }
         }
         catch (Exception ex) { ErrorLogger.CatchMethod(ex, StringTable.Get(1347)); }
     }
 
-    private void AddfilesystemWatcher(string path, bool includeSubdirectories = false)
+    private void AddFileSystemWatcher(string path, bool includeSubdirectories = false)
     {
         lock (CoreExtensions.GetSyncRoot(TrackingFilesystemWatchers))
         {
@@ -243,17 +243,17 @@ public sealed class DebouncedWatcher : IDisposable
         {
             return;
         }
-        SavingChangesEvents.Enqueue(new PendingChange(e, 1000));
+        PendingChanges.Enqueue(new PendingChange(e, 1000));
         Resetter?.Set();
     }
 
-    private void WatcherTaskResetter()
+    private void WaitForChanges()
     {
         try
         {
             // Reset before the check, so an event queued after the check is still signalled.
             Resetter?.Reset();
-            if (!SavingChangesEvents.Any())
+            if (!PendingChanges.Any())
             {
                 Resetter?.WaitOne(5 * 1000, false);
             }
@@ -263,23 +263,23 @@ public sealed class DebouncedWatcher : IDisposable
 
     public void Unregister(ChangeEntry item)
     {
-        if (watcherEventsForTokenizer.TryGetValue(item.AbsolutePath, out ChangeList? value))
+        if (entriesByFolder.TryGetValue(item.AbsolutePath, out ChangeList? value))
         {
             value.Remove(item);
             if (value.Count == 0)
             {
-                watcherEventsForTokenizer.TryRemove(item.AbsolutePath, out _);
+                entriesByFolder.TryRemove(item.AbsolutePath, out _);
             }
         }
         if (item.AbsolutePath.IsLink)
         {
             Category linkedPath = item.LinkTargetItem;
-            if (watcherEventsForTokenizer.TryGetValue(linkedPath, out value))
+            if (entriesByFolder.TryGetValue(linkedPath, out value))
             {
                 value.Remove(item);
                 if (value.Count == 0)
                 {
-                    watcherEventsForTokenizer.TryRemove(linkedPath, out _);
+                    entriesByFolder.TryRemove(linkedPath, out _);
                 }
             }
         }
@@ -287,23 +287,23 @@ public sealed class DebouncedWatcher : IDisposable
 
     public void Register(ChangeEntry item)
     {
-        watcherEventsForTokenizer.GetOrAdd(item.AbsolutePath, (_) => new()).Add(item);
+        entriesByFolder.GetOrAdd(item.AbsolutePath, (_) => new()).Add(item);
         if (item.AbsolutePath.IsLink)
         {
-            watcherEventsForTokenizer.GetOrAdd(item.LinkTargetItem, (_) => new()).Add(item);
+            entriesByFolder.GetOrAdd(item.LinkTargetItem, (_) => new()).Add(item);
         }
     }
 
-    public IList<ChangeEntry> GetPendingFor(NativePath directoryInfo)
+    public IList<ChangeEntry> GetPendingFor(NativePath directory)
     {
-        string pathUpper = NativePath.GetFullNameWithEndSeparator(directoryInfo.GetFullName(false));
-        Category path = currentIndexAbsolutePathBuilder.FastGetAbsolutePathCollection(pathUpper, true);
-        if (watcherEventsForTokenizer.TryGetValue(path, out ChangeList? value))
+        string folderPath = NativePath.GetFullNameWithEndSeparator(directory.GetFullName(false));
+        Category folder = currentPathBuilder.FastGetAbsolutePathCollection(folderPath, true);
+        if (entriesByFolder.TryGetValue(folder, out ChangeList? value))
         {
-            string patUpper2 = NativePath.GetFullNameWithEndSeparator(directoryInfo.GetFullLinkName());
+            string linkFolderPath = NativePath.GetFullNameWithEndSeparator(directory.GetFullLinkName());
             return value.Filter(x =>
-                StringUtil.EqualsIgnoreCase(x.FullPathWithEndSeparator, patUpper2) ||
-                x.IsFile && StringUtil.EqualsIgnoreCase(EntryExtensions.GetLinkTarget(x), patUpper2));
+                StringUtil.EqualsIgnoreCase(x.FullPathWithEndSeparator, linkFolderPath) ||
+                x.IsFile && StringUtil.EqualsIgnoreCase(EntryExtensions.GetLinkTarget(x), linkFolderPath));
         }
         else
         {
@@ -320,12 +320,12 @@ public sealed class DebouncedWatcher : IDisposable
         catch (Exception ex)
         {
             ErrorLogger.CatchMethod(ex, StringTable.Get(1349));
-            string fullpath = e.FullPath[..^StringUtil.GetFileName(e.Name).Length];
-            if (fullpath.Length == 0 || StringUtil.LastChar(fullpath) == Path.DirectorySeparatorChar)
+            string folderPath = e.FullPath[..^StringUtil.GetFileName(e.Name).Length];
+            if (folderPath.Length == 0 || StringUtil.LastChar(folderPath) == Path.DirectorySeparatorChar)
             {
-                return fullpath + e.OldName;
+                return folderPath + e.OldName;
             }
-            return fullpath + Path.DirectorySeparatorChar + e.OldName;
+            return folderPath + Path.DirectorySeparatorChar + e.OldName;
         }
     }
 
@@ -353,7 +353,7 @@ public sealed class DebouncedWatcher : IDisposable
         {
             try
             {
-                while (SavingChangesEvents.TryDequeue(out PendingChange item))
+                while (PendingChanges.TryDequeue(out PendingChange item))
                 {
                     if (item.ChangeType != WatcherChangeTypes.Created)
                     {
@@ -362,7 +362,7 @@ public sealed class DebouncedWatcher : IDisposable
                         {
                             System.Threading.Thread.Sleep(item.ProcessAfter - now);
                         }
-                        if (SavingChangesEvents.TryPeek(out PendingChange nextItem) && nextItem.FullPath == item.FullPath)
+                        if (PendingChanges.TryPeek(out PendingChange nextItem) && nextItem.FullPath == item.FullPath)
                         {
                             if (nextItem.ChangeType == item.ChangeType)
                             {
@@ -383,8 +383,8 @@ public sealed class DebouncedWatcher : IDisposable
                         {
                             case WatcherChangeTypes.Deleted:
                                 {
-                                    PendingChange[] pending = SavingChangesEvents.ToArray();
-                                    FileSystemEventArgs? rename = pending.Where(arg0 => arg0.Args.ChangeType == WatcherChangeTypes.Renamed).Select(arg0 => arg0.Args)
+                                    PendingChange[] pending = PendingChanges.ToArray();
+                                    FileSystemEventArgs? rename = pending.Where(change => change.Args.ChangeType == WatcherChangeTypes.Renamed).Select(change => change.Args)
                                         .OfType<RenamedEventArgs>()
                                         .FirstOrDefault(e => string.Equals(args.Name, e.OldName, StringComparison.OrdinalIgnoreCase) &&
                                         args.FullPath.Equals(GetOldFullPath(e), StringComparison.OrdinalIgnoreCase));
@@ -392,8 +392,8 @@ public sealed class DebouncedWatcher : IDisposable
                                     {
                                         continue;
                                     }
-                                    FileSystemEventArgs? created = pending.Concat(recentlyCreated).Where(arg0 => arg0.Args.ChangeType == WatcherChangeTypes.Created &&
-                                        item.FileName.Equals(arg0.FileName, StringComparison.OrdinalIgnoreCase)).Select(arg0 => arg0.Args).FirstOrDefault();
+                                    FileSystemEventArgs? created = pending.Concat(recentlyCreated).Where(change => change.Args.ChangeType == WatcherChangeTypes.Created &&
+                                        item.FileName.Equals(change.FileName, StringComparison.OrdinalIgnoreCase)).Select(change => change.Args).FirstOrDefault();
                                     FileMoved?.Invoke(args, created);
                                     break;
                                 }
@@ -409,11 +409,11 @@ public sealed class DebouncedWatcher : IDisposable
                     {
                         // Mono's watcher may report the new place of a moved file before the old
                         // one is deleted; the Deleted case still finds it here.
-                        recentlyCreated.RemoveAll(arg0 => arg0.ProcessAfter < DateTime.UtcNow.AddSeconds(-5));
+                        recentlyCreated.RemoveAll(change => change.ProcessAfter < DateTime.UtcNow.AddSeconds(-5));
                         recentlyCreated.Add(item);
                     }
                 }
-                WatcherTaskResetter();
+                WaitForChanges();
             }
             catch (Exception ex) { ErrorLogger.CatchMethod(ex, StringTable.Get(1352)); }
         }
@@ -442,7 +442,7 @@ public sealed class DebouncedWatcher : IDisposable
 
     public void Stop()
     {
-        Reset2();
+        Reset();
         Dispose();
     }
 
@@ -450,7 +450,7 @@ public sealed class DebouncedWatcher : IDisposable
 
     public void ResumeAfter(TimeSpan timeSpan)
     {
-        Task.Delay(timeSpan).ContinueWith(a => IsEnabled = true);
+        Task.Delay(timeSpan).ContinueWith(task => IsEnabled = true);
     }
 
     public event Action<FileSystemEventArgs>? DirectoryRenamed;
@@ -462,7 +462,7 @@ public sealed class DebouncedWatcher : IDisposable
     private FileSystemEventHandler? onChangedCached;
     private RenamedEventHandler? onRenamedCached;
 
-    public static void RemoveFromBatch(IEnumerable<ChangeEntry> items)
+    public static void SuspendWatching(IEnumerable<ChangeEntry> items)
     {
         lock (suspendLock)
         {
@@ -477,12 +477,12 @@ public sealed class DebouncedWatcher : IDisposable
         }
     }
 
-    public static void AddToBatch(IEnumerable<ChangeEntry> items)
+    public static void ResumeWatching(IEnumerable<ChangeEntry> items)
     {
         lock (suspendLock)
         {
             suspendRequestedUntilUtc = DateTime.UtcNow.Add(SuspendWindow);
-            IEnumerable<ChangeEntry> suspended = items.Where(a => a.IsSuspended);
+            IEnumerable<ChangeEntry> suspended = items.Where(entry => entry.IsSuspended);
             HashSetExtensions.AddAll(suspendingItems, suspended);
             if (suspendingItems.Count == 0)
             {

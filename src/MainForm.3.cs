@@ -561,10 +561,10 @@ internal sealed partial class MainForm : System.Windows.Forms.Form, ILocalizable
             isWatching = true;
         }
 
-        watcher.Reset2();
+        watcher.Reset();
         foreach (ChangeEntry entry in AppSettings.AllEntries)
         {
-            watcher.ProcessEvent(entry);
+            watcher.Watch(entry);
         }
     }
 
