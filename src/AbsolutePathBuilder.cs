@@ -22,7 +22,7 @@ public sealed class AbsolutePathBuilder
   }
 
   /// <summary>The node of a full path below the longest known root that starts it; the empty node when none does.</summary>
-  public Category FastGetAbsolutePathCollection(string fullPath, bool ignoreCase)
+  public Category GetNodeForFullPath(string fullPath, bool ignoreCase)
   {
     var comparison = ignoreCase ? StringComparison.OrdinalIgnoreCase : StringComparison.Ordinal;
     var root = roots.Keys.Where(key => fullPath.StartsWith(key, comparison)).OrderByDescending(key => key.Length).FirstOrDefault();

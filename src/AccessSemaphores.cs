@@ -33,58 +33,58 @@ public sealed class AccessSemaphores
 
 	public int ShortTimeoutMs => shortTimeoutMs;
 
-	public void AddRule(IList<string> path, int readUnit, bool infiniteRead)
+	public void AddRule(IList<string> mountPoints, int maxDegreeOfParallelism, bool isSsd)
 	{
-		var rule = new Rule(readUnit, path, infiniteRead);
+		var rule = new Rule(maxDegreeOfParallelism, mountPoints, isSsd);
 
 		rules.Add(rule);
 		cache.Clear();
 	}
 
-	public Rule GetSemaphoreForPath(string arg0)
+	public Rule GetSemaphoreForPath(string path)
 	{
-		if (StringUtil.IsNullOrEmpty(arg0))
+		if (StringUtil.IsNullOrEmpty(path))
 			return DefaultSemaphore;
-		if (ArchiveEntry.IsBracedName(arg0))
+		if (ArchiveEntry.IsBracedName(path))
 			return DefaultSemaphore;
-		arg0 = arg0.Replace("*", string.Empty);
-		arg0 = NativePath.TrimQuotes(arg0);
+		path = path.Replace("*", string.Empty);
+		path = NativePath.TrimQuotes(path);
 
-		var text = NativePath.FromText(arg0);
-		var text2 = NativePath.ToText(PathResolver.ResolveFinalPath(text));
-		foreach (var item3 in rules)
-			foreach (var item4 in item3.MountPoints)
-				if (text2.StartsWith(item4, StringComparison.OrdinalIgnoreCase))
-					return item3;
+		var nativePath = NativePath.FromText(path);
+		var resolvedPath = NativePath.ToText(PathResolver.ResolveFinalPath(nativePath));
+		foreach (var rule in rules)
+			foreach (var mountPoint in rule.MountPoints)
+				if (resolvedPath.StartsWith(mountPoint, StringComparison.OrdinalIgnoreCase))
+					return rule;
 
-		foreach (var item in FallbackSemaphore.MountPoints)
-			if (text2.StartsWith(item, StringComparison.OrdinalIgnoreCase))
+		foreach (var mountPoint in FallbackSemaphore.MountPoints)
+			if (resolvedPath.StartsWith(mountPoint, StringComparison.OrdinalIgnoreCase))
 				return FallbackSemaphore;
 
 		return DefaultSemaphore;
 	}
 
-	public Rule GetSemaphoreForItem(Category arg0)
+	public Rule GetSemaphoreForItem(Category folder)
 	{
-		if (arg0.IsEmpty) return DefaultSemaphore;
-		var eh = arg0.ToPathValue();
-		if (!eh.IsValid)
+		if (folder.IsEmpty) return DefaultSemaphore;
+		var path = folder.ToPathValue();
+		if (!path.IsValid)
 			return DefaultSemaphore;
 
-		var key = NativePath.ToText(eh);
-		if (cache.TryGetValue(key, out var dhandle))
-			return dhandle;
+		var key = NativePath.ToText(path);
+		if (cache.TryGetValue(key, out var cached))
+			return cached;
 
-		foreach (var item2 in rules)
-			foreach (var item3 in item2.MountPoints)
-				if (key.StartsWith(item3, StringComparison.OrdinalIgnoreCase))
+		foreach (var rule in rules)
+			foreach (var mountPoint in rule.MountPoints)
+				if (key.StartsWith(mountPoint, StringComparison.OrdinalIgnoreCase))
 				{
-					cache[key] = item2;
-					return item2;
+					cache[key] = rule;
+					return rule;
 				}
 
-		foreach (var item in FallbackSemaphore.MountPoints)
-			if (key.StartsWith(item, StringComparison.OrdinalIgnoreCase))
+		foreach (var mountPoint in FallbackSemaphore.MountPoints)
+			if (key.StartsWith(mountPoint, StringComparison.OrdinalIgnoreCase))
 			{
 				cache[key] = FallbackSemaphore;
 				return FallbackSemaphore;
@@ -94,46 +94,46 @@ public sealed class AccessSemaphores
 		return DefaultSemaphore;
 	}
 
-	public Rule.SemaphorePair Acquire(Rule arg0)
+	public Rule.SemaphorePair Acquire(Rule rule)
 	{
-		if (arg0 == null)
+		if (rule == null)
 			return Rule.SemaphorePair.Empty;
 
-		return AcquirePair(arg0, null);
+		return AcquirePair(rule, null);
 	}
 
-	public Rule.SemaphorePair AcquirePair(Rule handle, Rule dhandle2)
+	public Rule.SemaphorePair AcquirePair(Rule first, Rule second)
 	{
-		if (handle == null && dhandle2 == null)
+		if (first == null && second == null)
 			return Rule.SemaphorePair.Empty;
 
-		handle ??= dhandle2;
+		first ??= second;
 
-		if (ReferenceEquals(handle, dhandle2) || dhandle2 == null)
+		if (ReferenceEquals(first, second) || second == null)
 		{
-			var tmp = handle.Acquire(TimeoutMs);
-			return new Rule.SemaphorePair(tmp, tmp);
+			var handle = first.Acquire(TimeoutMs);
+			return new Rule.SemaphorePair(handle, handle);
 		}
 
-		if (dhandle2.InstanceId < handle.InstanceId)
+		if (second.InstanceId < first.InstanceId)
 		{
-			SwapRef(ref handle, ref dhandle2);
+			SwapRef(ref first, ref second);
 		}
 
-		Rule.SemaphoreHandle dhandle3;
-		Rule.SemaphoreHandle gcHandle;
+		Rule.SemaphoreHandle firstHandle;
+		Rule.SemaphoreHandle secondHandle;
 		while (true)
 		{
-			dhandle3 = handle.Acquire(TimeoutMs);
-			if (!dhandle3.IsLockHeld) return new Rule.SemaphorePair(dhandle3, dhandle3);
-			gcHandle = dhandle2.Acquire(ShortTimeoutMs);
-			if (gcHandle.IsLockHeld) break;
+			firstHandle = first.Acquire(TimeoutMs);
+			if (!firstHandle.IsLockHeld) return new Rule.SemaphorePair(firstHandle, firstHandle);
+			secondHandle = second.Acquire(ShortTimeoutMs);
+			if (secondHandle.IsLockHeld) break;
 
-			dhandle3.Dispose();
-			SwapRef(ref handle, ref dhandle2);
+			firstHandle.Dispose();
+			SwapRef(ref first, ref second);
 		}
 
-		return new Rule.SemaphorePair(dhandle3, gcHandle);
+		return new Rule.SemaphorePair(firstHandle, secondHandle);
 	}
 
 	[MethodImpl(MethodImplOptions.AggressiveInlining)]

@@ -8,20 +8,20 @@ public sealed class BatchItem : IEquatable<BatchItem>
     private readonly long size;
 
     private readonly string name;
-    private readonly Category dir;
+    private readonly Category parent;
 
     public string Name { get { return name; } }
 
-    public Category Parent { get { return dir; } }
+    public Category Parent { get { return parent; } }
 
     public long Size { get { return (size & (long.MaxValue)); } }
 
     public bool IsSymlink { get { return size < 0; } }
 
-    public BatchItem(string name, Category dir, long size, bool isSymlink = false)
+    public BatchItem(string name, Category parent, long size, bool isSymlink = false)
     {
         this.name = name;
-        this.dir = dir;
+        this.parent = parent;
         // A size of 10 with isSymlink stores long.MinValue | 10; Size masks this back to 10. Any
         // negative size argument also reads back as a symlink.
         this.size = (isSymlink ? long.MinValue : 0) | size;

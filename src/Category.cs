@@ -148,10 +148,10 @@ public class Category : IEquatable<Category>, IComparable<Category>
 
 	public string DescribeFlags()
 	{
-		var builder = StringBuilderPool.BuilderPool.Gets();
+		var builder = StringBuilderPool.Shared.Rent();
 		DriveInfoFormatter.AppendSystemFeatures(Attributes, builder);
 		var str = builder.ToString();
-		StringBuilderPool.BuilderPool.Returns(builder);
+		StringBuilderPool.Shared.Return(builder);
 		return str;
 	}
 
@@ -170,7 +170,7 @@ public class Category : IEquatable<Category>, IComparable<Category>
 		if (m_Parent is null)
 		{
 			// 根节点没有父节点，直接从自己的名称开始
-			var builder = StringBuilderPool.BuilderPool.Gets().Append(m_Value);
+			var builder = StringBuilderPool.Shared.Rent().Append(m_Value);
 			// A directory root gets a trailing '/' unless its name already ends with the volume
 			// suffix.
 			if (IsDirectory && !m_Value.EndsWith(NativePath.VolumeSuffix))
@@ -557,7 +557,7 @@ public class Category : IEquatable<Category>, IComparable<Category>
 	{
 		var builder = BuildFullPath();
 		var str  = builder.ToString();
-		StringBuilderPool.BuilderPool.Returns(builder);
+		StringBuilderPool.Shared.Return(builder);
 		return str;
 	}
 
@@ -629,7 +629,7 @@ public class Category : IEquatable<Category>, IComparable<Category>
 		}
 
 		var str = builder.ToString();
-		StringBuilderPool.BuilderPool.Returns(builder);
+		StringBuilderPool.Shared.Return(builder);
 		return str;
 	}
 

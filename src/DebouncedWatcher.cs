@@ -297,7 +297,7 @@ public sealed class DebouncedWatcher : IDisposable
     public IList<ChangeEntry> GetPendingFor(NativePath directory)
     {
         string folderPath = NativePath.GetFullNameWithEndSeparator(directory.GetFullName(false));
-        Category folder = currentPathBuilder.FastGetAbsolutePathCollection(folderPath, true);
+        Category folder = currentPathBuilder.GetNodeForFullPath(folderPath, true);
         if (entriesByFolder.TryGetValue(folder, out ChangeList? value))
         {
             string linkFolderPath = NativePath.GetFullNameWithEndSeparator(directory.GetFullLinkName());

@@ -106,7 +106,7 @@ public sealed class DriveRoot : Category
 		builder.Append("FileSystemFeatures:   ");
 		DriveInfoFormatter.AppendSystemFeatures(Attributes, builder);
 		var str = builder.ToString();
-		StringBuilderPool.BuilderPool.Returns(builder);
+		StringBuilderPool.Shared.Return(builder);
 		return str;
 	}
 }

@@ -16,7 +16,7 @@ using System.Security.Principal;
 public static class FileSecurityHelper
 {
 private static readonly Dictionary<string, IList<AclEntry>> accessRuleCache = new Dictionary<string, IList<AclEntry>>();
-public static bool IsSkippedNetworkDrive(Category category)
+public static bool SupportsHardLinks(Category category)
 {
 // Only a network drive with a matching label short-circuits to true. Every other drive is decided
 // by the hard-link flag.
@@ -32,10 +32,10 @@ return true;
 FileAttributeHelper.AccessFlags flags = category.Attributes;
 return flags.HasFlag(FileAttributeHelper.AccessFlags.SupportsHardLinks);
 }
-public static bool CheckFlagAndLog(Category category)
+public static bool SupportsReparsePoints(Category category)
 {
 FileAttributeHelper.AccessFlags flags;
-bool num;
+bool supported;
 string msg;
 if (category.DriveKind == System.IO.DriveType.Network)
 {
@@ -47,8 +47,8 @@ return true;
 }
 }
 flags = category.Attributes;
-num = flags.HasFlag(FileAttributeHelper.AccessFlags.SupportsReparsePoints);
-if (!num)
+supported = flags.HasFlag(FileAttributeHelper.AccessFlags.SupportsReparsePoints);
+if (!supported)
 {
 msg = $"{category}{StringTable.GetString(993)}{category.DescribeFlags()}";
 }
@@ -57,9 +57,9 @@ else
 msg = $"{category}{StringTable.GetString(994)}{category.DescribeFlags()}";
 }
 ErrorLogger.WriteInfo(msg);
-return num;
+return supported;
 }
-public static bool IsFlagSet(Category category)
+public static bool SupportsCompression(Category category)
 {
 FileAttributeHelper.AccessFlags flags = category.Attributes;
 return flags.HasFlag(FileAttributeHelper.AccessFlags.FileCompression);
@@ -93,17 +93,17 @@ for (int i = 0; i < accessRules.Count; i++)
 {
 if (accessRules[i] is FileSystemAccessRule fileSystemAccessRule)
 {
-AclEntry val = new AclEntry(fileSystemAccessRule);
+AclEntry aclEntry = new AclEntry(fileSystemAccessRule);
 // Rules naming the same identity are merged into the first entry for it, which leaves one entry
 // per identity.
-AclEntry val2 = FindMatchingRule(list, val);
-if (val2 != null)
+AclEntry existing = FindMatchingRule(list, aclEntry);
+if (existing != null)
 {
-val2.Merge(fileSystemAccessRule);
+existing.Merge(fileSystemAccessRule);
 }
 else
 {
-list.Add(val);
+list.Add(aclEntry);
 }
 }
 }
@@ -129,40 +129,40 @@ return Array.Empty<AclEntry>();
 }
 public static FileSecurity GetFileSecurity(this ChangeEntry entry)
 {
-string text = NativePath.ToText(entry.Path);
+string path = NativePath.ToText(entry.Path);
 // A path of 260 characters or more is replaced by the entry's short path, or by a computed one,
 // when that is shorter. Only a path that is still too long is opened through PathHandle, which is
 // disposed once the security object is built.
-if (text.Length >= 260)
+if (path.Length >= 260)
 {
-text=(entry.ShortPath.Length < 260) ? NativePath.ToText(entry.ShortPath) : FileAttributeHelper.GetShortPath(text);
+path=(entry.ShortPath.Length < 260) ? NativePath.ToText(entry.ShortPath) : FileAttributeHelper.GetShortPath(path);
 }
-if (text.Length < 260)
+if (path.Length < 260)
 {
-return new FileSecurity(text, AccessControlSections.All);
+return new FileSecurity(path, AccessControlSections.All);
 }
-PathHandle val = new PathHandle(NativePath.FromText(text));
+PathHandle handle = new PathHandle(NativePath.FromText(path));
 try
 {
-return new FileSecurity(NativePath.ToText(val.Path), AccessControlSections.All);
+return new FileSecurity(NativePath.ToText(handle.Path), AccessControlSections.All);
 }
 finally
 {
-val?.Dispose();
+handle?.Dispose();
 }
 }
 public static void SetFileSecurity(this ChangeEntry entry, FileSecurity security)
 {
 try
 {
-string text = NativePath.ToText(entry.Path);
-if (text.Length >= 260)
+string path = NativePath.ToText(entry.Path);
+if (path.Length >= 260)
 {
-text=(entry.ShortPath.Length < 260) ? NativePath.ToText(entry.ShortPath) : FileAttributeHelper.GetShortPath(text);
+path=(entry.ShortPath.Length < 260) ? NativePath.ToText(entry.ShortPath) : FileAttributeHelper.GetShortPath(path);
 }
 // Unlike GetFileSecurity, this method has no PathHandle fallback, and any error is logged and
 // rethrown.
-new FileInfo(text).SetAccessControl(security);
+new FileInfo(path).SetAccessControl(security);
 }
 catch (Exception ex)
 {

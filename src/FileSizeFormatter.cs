@@ -31,15 +31,15 @@ public static class FileSizeFormatter
     {
         string result;
 
-        long num1 =   (long) value;
-        double num0 = Math.Abs(num1 - value);
-        if (num0 >= 0.005)
+        long wholeValue =   (long) value;
+        double fraction = Math.Abs(wholeValue - value);
+        if (fraction >= 0.005)
         {
             result = value.ToString(StringTable.Get(1224), CultureInfo.CurrentCulture) + unit;
         }
         else
         {
-            result = num1+ " " + unit;
+            result = wholeValue+ " " + unit;
         }
 
         return result;

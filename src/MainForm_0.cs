@@ -783,7 +783,7 @@ internal sealed partial class MainForm
 		confirmResetAltItem.Enabled = false;
 		confirmResetItem.Enabled = visibleEntries.Any(arg0 => arg0.GroupId > 0u && arg0.LinkCount > 1);
 		undoItem.Available = undoItem.Enabled = AppSettings.CanUndo || visibleEntries.Any(arg0 => arg0.GroupId > 0u && arg0.IsPending);
-		confirmResetAltItem.Enabled = visibleEntries.Any(arg0 => FileSecurityHelper.IsFlagSet(arg0.TargetDirectory) && arg0.Size > FileAttributeHelper.GetMaxFileSize(arg0.TargetDirectory.GetRealRoot().Name));
+		confirmResetAltItem.Enabled = visibleEntries.Any(arg0 => FileSecurityHelper.SupportsCompression(arg0.TargetDirectory) && arg0.Size > FileAttributeHelper.GetMaxFileSize(arg0.TargetDirectory.GetRealRoot().Name));
 		openItem.Available = openFolderItem.Available = AppSettings.SelectedItems.Count == 1 && dataGrid.SelectedRows.Count == 1;
 		batchRenameItem.Available = !openItem.Available && dataGrid.SelectedRows.Count == 1;
 		renameItem.Available = openItem.Available;

@@ -3,13 +3,13 @@
 /// </summary>
 internal readonly struct PathKindPair<TPath, TKind>
 {
-    public PathKindPair(TPath path, TKind type)
+    public PathKindPair(TPath path, TKind kind)
     {
         Path = path;
-        Type = type;
+        Kind = kind;
     }
 
     public TPath Path { get; }
 
-    public TKind Type { get; }
+    public TKind Kind { get; }
 }

@@ -3,7 +3,7 @@ public enum ProcessStep
   /// <summary>
   /// Step0 is zero and the default.
   /// </summary>
-  Step0,
+  None,
   error,
   failed,
   warn,

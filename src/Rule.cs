@@ -112,9 +112,9 @@ public sealed class Rule
             mountPointList =
                 mountPoints.
                             OrderByDescending(
-                                              static arg0 => arg0.Length).
+                                              static mountPoint => mountPoint.Length).
                             ThenBy(
-                                   static arg0 => arg0).
+                                   static mountPoint => mountPoint).
                             ToList();
 
         solidState = isSsd;
@@ -176,8 +176,8 @@ public sealed class Rule
     {
         // Wait returns false on timeout; -1 waits without limit. A false handle still has to be
         // disposed but releases nothing.
-        var a = driveSemaphore.Wait(millisecondsTimeout);
-        return new SemaphoreHandle(this, a);
+        var entered = driveSemaphore.Wait(millisecondsTimeout);
+        return new SemaphoreHandle(this, entered);
     }
 
 
@@ -215,6 +215,6 @@ public sealed class Rule
         // Mount points are shown alphabetically here, not in the stored longest-first order.
         return
             $"{"AvailableLocksCount"}: {AvailableLocksCount}/{MaxDegreeOfParallelism}, "
-          + $"{"MountPoints"}: {string.Join(",", MountPoints.OrderBy(static arg0 => arg0))}, {"IsKnownDrive"}: {IsKnownDrive}";
+          + $"{"MountPoints"}: {string.Join(",", MountPoints.OrderBy(static mountPoint => mountPoint))}, {"IsKnownDrive"}: {IsKnownDrive}";
     }
 }

@@ -1,12 +1,12 @@
 public sealed class StringBuilderPool
 {
-	public static readonly StringBuilderPool BuilderPool = new StringBuilderPool();
+	public static readonly StringBuilderPool Shared = new StringBuilderPool();
 
 	private readonly ConcurrentBag<StringBuilder> builders = new ConcurrentBag<StringBuilder>();
 
-	public StringBuilder Gets() => builders.TryTake(out var builder) ? builder : new StringBuilder();
+	public StringBuilder Rent() => builders.TryTake(out var builder) ? builder : new StringBuilder();
 
-	public void Returns(StringBuilder builder)
+	public void Return(StringBuilder builder)
 	{
 		if (builder != null)
 		{

@@ -233,7 +233,7 @@ public sealed class UpdateManager
                 try
                 {
                     NativePath path = location.Path.Combine(file.Label);
-                    if (file.Category == anyKind || file.Category == location.Type)
+                    if (file.Category == anyKind || file.Category == location.Kind)
                     {
                         if (File.Exists(NativePath.GetPath(path)))
                         {
