@@ -6,8 +6,8 @@ public static class GcStats
 	{
 		var gen0 = GC.CollectionCount(0);
 		var gen1 = GC.CollectionCount(1);
-		var gen3 = GC.CollectionCount(2);
+		var gen2 = GC.CollectionCount(2);
 
-		return new Vector3(gen0, gen1, gen3);
+		return new Vector3(gen0, gen1, gen2);
 	}
 }
