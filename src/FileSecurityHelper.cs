@@ -29,8 +29,7 @@ ErrorLogger.WriteInfo($"{category}{StringTable.GetString(991)}{volumeLabel}");
 return true;
 }
 }
-FileAttributeHelper.AccessFlags flags = category.Attributes;
-return flags.HasFlag(FileAttributeHelper.AccessFlags.SupportsHardLinks);
+return category.Attributes.HasFlag(FileAttributeHelper.AccessFlags.SupportsHardLinks);
 }
 public static bool SupportsReparsePoints(Category category)
 {
@@ -61,8 +60,7 @@ return supported;
 }
 public static bool SupportsCompression(Category category)
 {
-FileAttributeHelper.AccessFlags flags = category.Attributes;
-return flags.HasFlag(FileAttributeHelper.AccessFlags.FileCompression);
+return category.Attributes.HasFlag(FileAttributeHelper.AccessFlags.FileCompression);
 }
 public static void ClearAccessCache()
 {
