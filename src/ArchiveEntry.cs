@@ -699,7 +699,7 @@ public sealed class ArchiveEntry : ChangeEntry, RenameEntry
 
     public override bool Equals(object obj)
     {
-        return (object)this == obj;
+        return this == obj;
     }
 
     public override string ToString()

@@ -36,7 +36,7 @@ public sealed class BatchItem : IEquatable<BatchItem>
     {
         if (other == null)
             return false;
-        if ((object)this == (object)other)
+        if (this == other)
             return true;
         // The symlink flag is not compared, because Size masks it off.
         return (Size == other.Size) && (Name == other.Name) && (Parent.Equals(other.Parent));
