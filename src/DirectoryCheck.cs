@@ -1,7 +1,7 @@
 public static class DirectoryCheck
 {
 	/// <summary>
-	/// 是否是符号链接节点
+	/// Whether the node itself is a symbolic link node.
 	/// </summary>
 	/// <param name="item"></param>
 	/// <returns></returns>
