@@ -409,7 +409,7 @@ public sealed class ArchiveEntry : ChangeEntry, RenameEntry
 
     public Stream OpenStream(int maxLength)
     {
-        // Returns null when ValidLength exceeds minLength, so only files up to minLength are
+        // Returns null when ValidLength exceeds maxLength, so only files up to maxLength are
         // opened.
         if (ValidLength > maxLength)
             return null;
