@@ -15,15 +15,15 @@ using config = UserSettings;
 
 internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortcutHost
 {
-    private readonly ConcurrentDictionary<string, Icon> jjo = new ConcurrentDictionary<string, Icon>(4, 50);
+    private readonly ConcurrentDictionary<string, Icon> iconsByPath = new ConcurrentDictionary<string, Icon>(4, 50);
 
-    private readonly ConcurrentDictionary<Category, Icon> jjp = new ConcurrentDictionary<Category, Icon>(4, 0);
+    private readonly ConcurrentDictionary<Category, Icon> iconsByCategory = new ConcurrentDictionary<Category, Icon>(4, 0);
 
-    private readonly Dictionary<FileHash, Icon> jjq = new Dictionary<FileHash, Icon>(50);
+    private readonly Dictionary<FileHash, Icon> iconsByHash = new Dictionary<FileHash, Icon>(50);
 
-    private readonly Dictionary<FileHash, Icon> jjr = new Dictionary<FileHash, Icon>(50);
+    private readonly Dictionary<FileHash, Icon> categoryIconsByHash = new Dictionary<FileHash, Icon>(50);
 
-    private readonly Dictionary<Color, Brush> jjs = new Dictionary<Color, Brush>(5);
+    private readonly Dictionary<Color, Brush> brushesByColor = new Dictionary<Color, Brush>(5);
 
     private readonly Dictionary<int, string> textById = new Dictionary<int, string>(100);
 
@@ -812,7 +812,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
             return;
         }
 
-        this.jjn.Clear();
+        this.groupTitleMemo.Clear();
         this.cachedValues.Clear();
 
         for (int i = 0; i < this.contextMenu.Items.Count; i++)

@@ -19,31 +19,31 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
     public int ClearIconCaches()
     {
         // The lookup maps are emptied before any icon is disposed, so lookups stop handing out
-        // icons that the loop below is about to dispose. Each value in jjo is an instance held in
-        // jjq, so those values are disposed through jjq. The icons in jjr are IconFactory's cached
-        // instances, so jjr is only emptied.
-        jjo.Clear();
-        jjp.Clear();
-        lock (CoreExtensions.GetSyncRoot(jjr))
+        // icons that the loop below is about to dispose. Each value in iconsByPath is an instance held in
+        // iconsByHash, so those values are disposed through iconsByHash. The icons in categoryIconsByHash are IconFactory's cached
+        // instances, so categoryIconsByHash is only emptied.
+        iconsByPath.Clear();
+        iconsByCategory.Clear();
+        lock (CoreExtensions.GetSyncRoot(categoryIconsByHash))
         {
-            jjr.Clear();
+            categoryIconsByHash.Clear();
         }
-        lock (CoreExtensions.GetSyncRoot(jjq))
+        lock (CoreExtensions.GetSyncRoot(iconsByHash))
         {
-            foreach (var couple in jjq)
+            foreach (var couple in iconsByHash)
             {
                 try
                 {
                     // A failing Dispose is swallowed so the remaining icons are still disposed,
-                    // jjq is still cleared and the count is still returned.
+                    // iconsByHash is still cleared and the count is still returned.
                     couple.Value?.Dispose();
                 }
                 catch {}
             }
 
-            // The returned value is the number of jjq entries before clearing.
-            var result = jjq.Count;
-            jjq.Clear();
+            // The returned value is the number of iconsByHash entries before clearing.
+            var result = iconsByHash.Count;
+            iconsByHash.Clear();
             return result;
         }
     }
@@ -52,17 +52,17 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
     {
         get
         {
-            // jjq is read first under its own lock; when it alone exceeds the limit, the getter
-            // returns without touching jjr.
+            // iconsByHash is read first under its own lock; when it alone exceeds the limit, the getter
+            // returns without touching categoryIconsByHash.
             var count = 0;
-            var lockObj1 = CoreExtensions.GetSyncRoot(jjq);
+            var lockObj1 = CoreExtensions.GetSyncRoot(iconsByHash);
             var lockTaken1 = false;
             try
             {
                 // Passing lockTaken lets the finally release the lock only when it was actually
                 // acquired.
                 Monitor.Enter(lockObj1, ref lockTaken1);
-                count = jjq.Count;
+                count = iconsByHash.Count;
                 if (count > _iconCacheMaxEntries)
                 {
                     return true;
@@ -79,12 +79,12 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
             // The two locks are taken one after the other and never held together, and each Add
             // method holds only one, so no lock ordering arises. The sum is a snapshot: either
             // count may change between the two reads.
-            var lockObj2 = CoreExtensions.GetSyncRoot(jjr);
+            var lockObj2 = CoreExtensions.GetSyncRoot(categoryIconsByHash);
             var lockTaken2 = false;
             try
             {
                 Monitor.Enter(lockObj2, ref lockTaken2);
-                count += jjr.Count;
+                count += categoryIconsByHash.Count;
             }
             finally
             {
@@ -94,7 +94,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
                 }
             }
 
-            // Example: 1500 entries in jjq and 600 in jjr give 2100 > 2000, so true; 1400 and 600
+            // Example: 1500 entries in iconsByHash and 600 in categoryIconsByHash give 2100 > 2000, so true; 1400 and 600
             // give exactly 2000, so false.
             return count > _iconCacheMaxEntries;
         }
@@ -103,16 +103,16 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
     #region Fields
 
     /// <summary>
-    /// Bound on the combined entry count of jjq and jjr, compared with &gt;. The check runs before
+    /// Bound on the combined entry count of iconsByHash and categoryIconsByHash, compared with &gt;. The check runs before
     /// an add, so the caches settle at 2001 entries, or a few more when calls race.
     /// </summary>
     private const int _iconCacheMaxEntries = 2000;
     private static string? _sizeStringAB;
-    private static readonly LastValueMemo<long, string> jji = new LastValueMemo<long, string>();
-    private static long jjj;
-    private static long jjk;
-    private static readonly LastValueMemo<DateTime, string> jjm = new LastValueMemo<DateTime, string>();
-    private readonly LastValueMemo<int, string> jjn = new LastValueMemo<int, string>();
+    private static readonly LastValueMemo<long, string> sizeTextMemo = new LastValueMemo<long, string>();
+    private static long lastSizeSum;
+    private static long lastFileSize;
+    private static readonly LastValueMemo<DateTime, string> dateTextMemo = new LastValueMemo<DateTime, string>();
+    private readonly LastValueMemo<int, string> groupTitleMemo = new LastValueMemo<int, string>();
 
     private Pen? _arrowPen;
     private Icon? _appIcon;
@@ -600,21 +600,21 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
     {
         // One-entry cache: it hits only when consecutive calls pass the same size, and any other
         // size replaces the entry.
-        if (jji.Key != itemSize)
+        if (sizeTextMemo.Key != itemSize)
         {
             var result = FileSizeFormatter.FormatByteSize(itemSize);
-            jji.Set(itemSize, result);
+            sizeTextMemo.Set(itemSize, result);
             return result;
         }
 
-        return jji.Value ?? string.Empty;
+        return sizeTextMemo.Value ?? string.Empty;
     }
 
     private static string FetchRowStringC(long folderSizeSum, long fileSize)
     {
         // A hit needs both sizes to match the last call and a non-empty stored string, so the
         // initial state is never served as a result.
-        if (jjj == folderSizeSum && jjk == fileSize && StringUtil.IsNeitherNullNorEmpty(_sizeStringAB))
+        if (lastSizeSum == folderSizeSum && lastFileSize == fileSize && StringUtil.IsNeitherNullNorEmpty(_sizeStringAB))
         {
             return _sizeStringAB!;
         }
@@ -623,8 +623,8 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         // once; (3072, 2048) next formats again and replaces the entry.
         var result = FileSizeFormatter.FormatByteSize(folderSizeSum) + "/" +
                      FileSizeFormatter.FormatByteSize(fileSize);
-        jjj = folderSizeSum;
-        jjk = fileSize;
+        lastSizeSum = folderSizeSum;
+        lastFileSize = fileSize;
         _sizeStringAB = result;
 
         return result;
@@ -632,37 +632,37 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
 
     private static string FormatDate(DateTime timeSpanString)
     {
-        if (jjm.Key != timeSpanString)
+        if (dateTextMemo.Key != timeSpanString)
         {
             // ToLocalTime treats an Unspecified Kind as UTC and leaves a Local value unchanged.
             // The stored string keeps the culture in effect when it was built until a different
             // date is requested.
-            jjm.Set(timeSpanString, timeSpanString.ToLocalTime().ToString(CultureInfo.CurrentCulture));
+            dateTextMemo.Set(timeSpanString, timeSpanString.ToLocalTime().ToString(CultureInfo.CurrentCulture));
         }
 
-        return jjm.Value ?? string.Empty;
+        return dateTextMemo.Value ?? string.Empty;
     }
 
     private string FormatGroupTitle(int index)
     {
-        if (jjn.Key != index)
+        if (groupTitleMemo.Key != index)
         {
             // Single entry keyed by index only; the label text is read when the entry is built, so
             // a changed Labels.Row or string-table text shows up only after the index changes.
-            jjn.Set(index, Labels.Row + StringTable.Get(1035) + FormatCount(index));
+            groupTitleMemo.Set(index, Labels.Row + StringTable.Get(1035) + FormatCount(index));
         }
 
-        return jjn.Value ?? string.Empty;
+        return groupTitleMemo.Value ?? string.Empty;
     }
 
     private Brush GetOrCreateBrush(Color color)
     {
         // One brush is created per color and kept; the returned brush is shared with later
         // callers, so disposing it breaks them.
-        if (!jjs.TryGetValue(color, out var brush))
+        if (!brushesByColor.TryGetValue(color, out var brush))
         {
             brush = new SolidBrush(color);
-            jjs[color] = brush;
+            brushesByColor[color] = brush;
         }
 
         return brush;
@@ -684,7 +684,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
             key = StringTable.Get(1966);
         }
 
-        if (jjo.TryGetValue(key, out var cachedIcon))
+        if (iconsByPath.TryGetValue(key, out var cachedIcon))
         {
             return new DisposableIcon(cachedIcon, false);
         }
@@ -700,7 +700,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         }
 
         // The loader receives the lowercased key, not the original path.
-        var icon = jjo.GetOrAdd(key, m => AddToPrimaryIconCache(IconFactory.GetShellIcon(m, out _)));
+        var icon = iconsByPath.GetOrAdd(key, m => AddToPrimaryIconCache(IconFactory.GetShellIcon(m, out _)));
         return new DisposableIcon(icon, false);
     }
 
@@ -717,17 +717,17 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         // Icons are keyed by an XxHash128 of their saved bytes, not by path, so many paths whose
         // icons have identical images resolve to one shared Icon instance.
         var hash = FileHash.Create(XxHash128.Hash(memoryStream.GetBuffer()));
-        lock (CoreExtensions.GetSyncRoot(jjq))
+        lock (CoreExtensions.GetSyncRoot(iconsByHash))
         {
             // When identical bytes are already cached, the earlier instance wins and is returned,
             // and the icon passed in is disposed.
-            if (jjq.TryGetValue(hash, out var value))
+            if (iconsByHash.TryGetValue(hash, out var value))
             {
                 icon.Dispose();
                 return value;
             }
 
-            jjq[hash] = icon;
+            iconsByHash[hash] = icon;
         }
 
         return icon;
@@ -744,14 +744,14 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         icon.Save(memoryStream);
         memoryStream.Position = 0;
         var hash = FileHash.Create(XxHash128.Hash(memoryStream.GetBuffer()));
-        lock (CoreExtensions.GetSyncRoot(jjr))
+        lock (CoreExtensions.GetSyncRoot(categoryIconsByHash))
         {
-            if (jjr.TryGetValue(hash, out var value))
+            if (categoryIconsByHash.TryGetValue(hash, out var value))
             {
                 return value;
             }
 
-            jjr[hash] = icon;
+            categoryIconsByHash[hash] = icon;
         }
 
         return icon;
@@ -759,7 +759,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
 
     private DisposableIcon GetCategoryIcon(Category key)
     {
-        if (jjp.TryGetValue(key, out var cachedIcon))
+        if (iconsByCategory.TryGetValue(key, out var cachedIcon))
         {
             return new DisposableIcon(cachedIcon, false);
         }
@@ -770,9 +770,9 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
             return new DisposableIcon(IconFactory.GetIcon(key.ToString(), true), true);
         }
 
-        // A null load result passes through AddToSecondaryIconCache as null and is stored in jjp,
+        // A null load result passes through AddToSecondaryIconCache as null and is stored in iconsByCategory,
         // so that category afterwards returns a null icon from the lookup without loading again.
-        var icon = jjp.GetOrAdd(key, k => AddToSecondaryIconCache(IconFactory.GetIcon(k.ToString(), false)));
+        var icon = iconsByCategory.GetOrAdd(key, k => AddToSecondaryIconCache(IconFactory.GetIcon(k.ToString(), false)));
         return new DisposableIcon(icon, false);
     }
 
