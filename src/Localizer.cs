@@ -514,14 +514,14 @@ internal static class Localizer
 		}
 		instance.ApplyTranslations(newTranslationsCollection);
 
-		if (instance.CommandRouterProperty is not null)
-			instance.CommandRouterProperty.ApplyTranslations(newTranslationsCollection);
-		if (instance.ToolRegistryProperty is not null)
-			instance.ToolRegistryProperty.ApplyTranslations(newTranslationsCollection);
-		if (instance.ToolRunnerProperty is not null)
-			instance.ToolRunnerProperty.ApplyTranslations(newTranslationsCollection);
-		if (instance.ThemeSettingsProperty is not null)
-			instance.ThemeSettingsProperty.ApplyTranslations(newTranslationsCollection);
+		if (instance.CriteriaWindow is not null)
+			instance.CriteriaWindow.ApplyTranslations(newTranslationsCollection);
+		if (instance.SettingsWindow is not null)
+			instance.SettingsWindow.ApplyTranslations(newTranslationsCollection);
+		if (instance.FindWindow is not null)
+			instance.FindWindow.ApplyTranslations(newTranslationsCollection);
+		if (instance.LogWindow is not null)
+			instance.LogWindow.ApplyTranslations(newTranslationsCollection);
 	}
 
 	public static readonly string TranslationsFolder = StringTable.Get(1848);

@@ -251,9 +251,9 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         this.pendingCount = 0;
         // Remembers which group was at the top, by its first entry's group number, so RebuildGrid
         // can scroll back to it. Nothing is kept when already at row 0.
-        if (this.CurSelectionFirstDisplayedScrollingRowIndex > 0)
+        if (this.FirstDisplayedRow > 0)
         {
-            int rw = this.FindGroupRowIndex(this.CurSelectionFirstDisplayedScrollingRowIndex);
+            int rw = this.FindGroupRowIndex(this.FirstDisplayedRow);
             EntryGroup group = this.GetGroup(rw);
             if (group?.Count > 0)
             {
@@ -318,13 +318,13 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
                 groups = this.GetDisplayedGroups();
                 // One row per visible group header plus the item rows of expanded groups. With
                 // offset 1 and groups of 2, 5 and a collapsed 4, this is 1 + 3 + 7 = 11.
-                int rowCount = this.ListForGroupManualPreferenceModeTag + groups.Count + groups.Where(s => !s.IsCollapsed).Sum(s => s.Count);
-                int selectRow = this.CurSelectionFirstDisplayedScrollingRowIndex;
+                int rowCount = this.FirstDataRow + groups.Count + groups.Where(s => !s.IsCollapsed).Sum(s => s.Count);
+                int selectRow = this.FirstDisplayedRow;
                 // Scrolls to the first data row before RowCount changes so the first visible row
                 // stays in range. selectRow holds the old position for restoring.
-                if (dataGrid.RowCount > this.ListForGroupManualPreferenceModeTag)
+                if (dataGrid.RowCount > this.FirstDataRow)
                 {
-                    this.CurSelectionFirstDisplayedScrollingRowIndex = this.ListForGroupManualPreferenceModeTag;
+                    this.FirstDisplayedRow = this.FirstDataRow;
                 }
 
                 if (dataGrid.RowCount > rowCount)
@@ -337,7 +337,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
                     this.logEntries.Capacity = rowCount;
                 // In read-only mode row 0 is frozen and gets its LogEntry here, before the group
                 // rows are added from ListForGroupManualPreferenceModeTag.
-                if (this.ListForGroupManualPreferenceMode)
+                if (this.FilterRowVisible)
                 {
                     dataGrid.Rows[0].Frozen = true;
                     dataGrid.Rows[0].Height = this.RowHeight;
@@ -372,7 +372,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
                     columnOrder[ColumnSix.Index] = lastRow.Cells[ColumnSix.Index].PreferredSize.Width;
                 }
 
-                int rowIndex = this.ListForGroupManualPreferenceModeTag;
+                int rowIndex = this.FirstDataRow;
                 // columnCount counts the groups already laid out. ResetGridState sets it to 0, so
                 // a full rebuild starts at the first group.
                 for (int i = columnCount; i < groups.Count; i++)
@@ -401,7 +401,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
                     this.dataGrid.RowCount = rowIndex;
                 }
 
-                if (this.dataGrid.RowCount > this.ListForGroupManualPreferenceModeTag)
+                if (this.dataGrid.RowCount > this.FirstDataRow)
                 {
                     // Clamps the saved position to the last row when the grid has shrunk.
                     if (dataGrid.RowCount <= selectRow)
@@ -411,11 +411,11 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
 
                     if (selectRow >= 0)
                     {
-                        this.CurSelectionFirstDisplayedScrollingRowIndex = selectRow;
+                        this.FirstDisplayedRow = selectRow;
                     }
                 }
 
-                if (measureColumns && dataGrid.RowCount > this.ListForGroupManualPreferenceModeTag)
+                if (measureColumns && dataGrid.RowCount > this.FirstDataRow)
                 {
                     // For ColumnSeven, columnWidths holds the row index of the widest entry (set
                     // in AddGroupRows), not a text length. Only that one cell is measured here.
@@ -483,7 +483,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
     private void PreserveSelection(bool measureColumns = false)
     {
         var scrollOffset = dataGrid.HorizontalScrollingOffset;
-        int targetRow = this.CurSelectionFirstDisplayedScrollingRowIndex;
+        int targetRow = this.FirstDisplayedRow;
         var filter = new RangeFilter();
         filter.SecondLine = null;
         filter.SecondRecord = null;
@@ -587,7 +587,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
                     targetRow = dataGrid.RowCount - 1;
                 }
 
-                this.CurSelectionFirstDisplayedScrollingRowIndex = targetRow;
+                this.FirstDisplayedRow = targetRow;
             }
 
             // The horizontal scroll position is restored after the rebuild has reset it.
@@ -769,7 +769,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
                     this.columnWidths[this.ColumnSeven.Index] = rowIndex;
                 }
 
-                string pathText = GetPathName(entry.PathId);
+                string pathText = GetSizeText(entry.PathId);
                 if (pathText.Length >= columnWidths[ColumnSix.Index])
                 {
                     int pathWidth = TextRenderer.MeasureText(pathText, ColumnSix.DefaultCellStyle.Font ?? dataGrid.DefaultCellStyle.Font).Width + ColumnSix.DefaultCellStyle.Padding.Horizontal;
@@ -795,7 +795,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
     {
         // Rows above ListForGroupManualPreferenceModeTag, rows out of range and unchanged states are ignored. A real
         // change rebuilds through PreserveSelection.
-        if (rowIndex < this.ListForGroupManualPreferenceModeTag || rowIndex >= dataGrid.RowCount)
+        if (rowIndex < this.FirstDataRow || rowIndex >= dataGrid.RowCount)
         {
             return;
         }
@@ -988,16 +988,16 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         // to the last row.
         if (this.logEntries.Count != dataGrid.RowCount)
         {
-            int rw = this.CurSelectionFirstDisplayedScrollingRowIndex;
-            if (dataGrid.RowCount > this.ListForGroupManualPreferenceModeTag)
+            int rw = this.FirstDisplayedRow;
+            if (dataGrid.RowCount > this.FirstDataRow)
             {
-                this.CurSelectionFirstDisplayedScrollingRowIndex = this.ListForGroupManualPreferenceModeTag;
+                this.FirstDisplayedRow = this.FirstDataRow;
             }
 
             dataGrid.RowCount = this.logEntries.Count;
-            if (rw > this.ListForGroupManualPreferenceModeTag && dataGrid.RowCount > this.ListForGroupManualPreferenceModeTag)
+            if (rw > this.FirstDataRow && dataGrid.RowCount > this.FirstDataRow)
             {
-                this.CurSelectionFirstDisplayedScrollingRowIndex = rw < dataGrid.RowCount ? rw : dataGrid.RowCount - 1;
+                this.FirstDisplayedRow = rw < dataGrid.RowCount ? rw : dataGrid.RowCount - 1;
             }
         }
     }
@@ -1287,7 +1287,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
     /// </summary>
     private IEnumerable<ConfigItem> GetVisibleColumns()
     {
-        if (!ListForGroupManualPreferenceMode)
+        if (!FilterRowVisible)
         {
             return Array.Empty<ConfigItem>();
         }
@@ -1386,7 +1386,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
     /// </summary>
     private void LayoutEditor()
     {
-        if (!editPanel.Visible || !ListForGroupManualPreferenceMode || dataGrid.RowCount == 0)
+        if (!editPanel.Visible || !FilterRowVisible || dataGrid.RowCount == 0)
         {
             return;
         }
@@ -1406,7 +1406,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
 
     private void UpdateFilterStatus()
     {
-        if (ListForGroupManualPreferenceMode && dataGrid.RowCount > 0)
+        if (FilterRowVisible && dataGrid.RowCount > 0)
         {
             dataGrid.InvalidateRow(0);
         }

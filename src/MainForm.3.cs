@@ -307,7 +307,7 @@ internal sealed partial class MainForm : System.Windows.Forms.Form, ILocalizable
                                         dataGrid.ClearSelection();
                                         // выделяем
                                         dataGrid.Rows[x].Selected = true;
-                                        CurSelectionFirstDisplayedScrollingRowIndex = x - 1;
+                                        FirstDisplayedRow = x - 1;
                                         break;
                                     }
                                 }

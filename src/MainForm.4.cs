@@ -34,7 +34,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
             }
             // A mirrored button is enabled only while the grid has rows below the header, even
             // when its menu item is enabled.
-            item.Enabled = tag.Enabled && dataGrid.RowCount > ListForGroupManualPreferenceModeTag && tag.Available;
+            item.Enabled = tag.Enabled && dataGrid.RowCount > FirstDataRow && tag.Available;
             item.Available = tag.Available;
             item.ToolTipText = tag.ToolTipText;
             item.Text = tag.Text;
@@ -86,7 +86,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
                 x.DropDownItems.Clear();
             }
         }
-        var enable = dataGrid.RowCount > ListForGroupManualPreferenceModeTag;
+        var enable = dataGrid.RowCount > FirstDataRow;
         scanDropDown.Enabled = enable;
         filterButton.Enabled = enable;
         selectMenu.Enabled = enable;
@@ -101,10 +101,10 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
                 childitem.Enabled = childitemMenu.Enabled;
             }
         }
-        findButton.Enabled = dataGrid.RowCount > ListForGroupManualPreferenceModeTag;
+        findButton.Enabled = dataGrid.RowCount > FirstDataRow;
         // The popup is hidden once the grid has only header rows left.
-        if(ToolRunnerProperty != null && dataGrid.RowCount == ListForGroupManualPreferenceModeTag) {
-            ToolRunnerProperty.Visible = false;
+        if(FindWindow != null && dataGrid.RowCount == FirstDataRow) {
+            FindWindow.Visible = false;
         }
         actionButton.Enabled = AppSettings.LogBuffer.Count > 0;
         // With no TOC entries the button is forced off and AppSettings.PreviewEnabled is saved as false.
@@ -194,13 +194,13 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
     private void OnGridKeyDown(object arg0, KeyEventArgs arg1) {
         var controlKeys = ModifierKeys;
         if(controlKeys == Keys.Control && (arg1.KeyCode == Keys.PageUp || arg1.KeyCode == Keys.Home)) {
-            CurSelectionFirstDisplayedScrollingRowIndex = 0;
-            SelectRow(CurSelectionFirstDisplayedScrollingRowIndex);
+            FirstDisplayedRow = 0;
+            SelectRow(FirstDisplayedRow);
             arg1.Handled = true;
             return;
         }
         if(controlKeys == Keys.Control && (arg1.KeyCode == Keys.PageDown || arg1.KeyCode == Keys.End)) {
-            CurSelectionFirstDisplayedScrollingRowIndex = dataGrid.RowCount - 1;
+            FirstDisplayedRow = dataGrid.RowCount - 1;
             SelectRow(dataGrid.RowCount - 1);
             arg1.Handled = true;
             return;
@@ -214,7 +214,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
                 // The search walks up from the row index returned by FindGroupRowIndex to the previous group row
                 // and selects the row after it. If no group row is found, the selection does not
                 // change.
-                for(var index = row_index - 1; index >= ListForGroupManualPreferenceModeTag; index--) {
+                for(var index = row_index - 1; index >= FirstDataRow; index--) {
                     if(IsGroupRow(index)) {
                         SelectRow(index + 1);
                         break;
@@ -369,8 +369,8 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
 
         // F3 is always consumed, even when the popup is hidden.
         if(arg1.KeyData == Keys.F3) {
-            if(ToolRunnerProperty is not null && ToolRunnerProperty.Visible) {
-                ToolRunnerProperty.FindNext();
+            if(FindWindow is not null && FindWindow.Visible) {
+                FindWindow.FindNext();
             }
             arg1.Handled = true;
         }
@@ -870,23 +870,23 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
 
         }
 
-        if(ToolRunnerProperty == null) {
-            ToolRunnerProperty = new ButtonTranslator();
+        if(FindWindow == null) {
+            FindWindow = new ButtonTranslator();
             // The popup opens aligned to the form's right edge at the top of the split container.
             // As an owned form it stays above the main form.
-            ToolRunnerProperty.Location = new Drawing.Point(Location.X + Size.Width - ToolRunnerProperty.Size.Width, Location.Y + splitContainer.Location.Y);
-            AddOwnedForm(ToolRunnerProperty);
+            FindWindow.Location = new Drawing.Point(Location.X + Size.Width - FindWindow.Size.Width, Location.Y + splitContainer.Location.Y);
+            AddOwnedForm(FindWindow);
         } else {
-            ToolRunnerProperty.Visible = false;
-            ToolRunnerProperty.Show();
+            FindWindow.Visible = false;
+            FindWindow.Show();
         }
-        ToolRunnerProperty.Show();
+        FindWindow.Show();
     }
 
     private void OnActivationChanged(object arg0, EventArgs arg1) {
-        if(ToolRunnerProperty != null && ToolRunnerProperty.Visible && ActiveForm != ToolRunnerProperty) {
+        if(FindWindow != null && FindWindow.Visible && ActiveForm != FindWindow) {
             // The popup fades to 70% opacity while another window is active.
-            ToolRunnerProperty.Opacity = 0.7;
+            FindWindow.Opacity = 0.7;
         }
     }
 
@@ -921,14 +921,14 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
     /// </summary>
     private void OnActionClicked(object arg0, EventArgs arg1) {
         // The log window is recreated when it is missing or was closed by SetFontIndex.
-        if(ThemeSettingsProperty == null || ThemeSettingsProperty.Handle == IntPtr.Zero) {
-            ThemeSettingsProperty = new HeaderTranslator();
+        if(LogWindow == null || LogWindow.Handle == IntPtr.Zero) {
+            LogWindow = new HeaderTranslator();
         }
-        if(ThemeSettingsProperty.Visible) {
-            ThemeSettingsProperty.Hide();
+        if(LogWindow.Visible) {
+            LogWindow.Hide();
             return;
         }
-        ThemeSettingsProperty.ShowLog(AppSettings.LogBuffer);
+        LogWindow.ShowLog(AppSettings.LogBuffer);
     }
 
     /// <summary>
@@ -975,12 +975,12 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         ApplyToolbarFonts();
 
         // 環境設定画面のフォントサイズの変更を再構築するためにクローズ
-        ToolRegistryProperty?.Close();
-        ToolRegistryProperty = null;
-        CommandRouterProperty?.Close();
-        CommandRouterProperty = null;
-        ThemeSettingsProperty?.Close();
-        ThemeSettingsProperty = null;
+        SettingsWindow?.Close();
+        SettingsWindow = null;
+        CriteriaWindow?.Close();
+        CriteriaWindow = null;
+        LogWindow?.Close();
+        LogWindow = null;
 
         MeasureGrid();
 

@@ -52,7 +52,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
 
     private void OnFilterToggled(object sender, EventArgs e) {
         filterButton.Image = filterButton.Checked ? ImageResources.nyd : ImageResources.nyc;
-        ListForGroupManualPreferenceMode = filterButton.Checked;
+        FilterRowVisible = filterButton.Checked;
         SaveRowHeight();
     }
 

@@ -35,7 +35,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         }
         var job = new ScanJob(paths, UserSettings.Recursive);
         // The media option (AppMode's ChkBxRemoveByDoga setting): audio and picture files are compared by their payload.
-        job.MediaMode = ListForGroupManualPreferenceModeVisible;
+        job.MediaMode = MediaMode;
         job.Completed += finished =>
         {
             // After the window has closed there is no grid left to fill.

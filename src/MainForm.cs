@@ -30,13 +30,13 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         }
         lock (CoreExtensions.GetSyncRoot(iconsByHash))
         {
-            foreach (var couple in iconsByHash)
+            foreach (var pair in iconsByHash)
             {
                 try
                 {
                     // A failing Dispose is swallowed so the remaining icons are still disposed,
                     // iconsByHash is still cleared and the count is still returned.
-                    couple.Value?.Dispose();
+                    pair.Value?.Dispose();
                 }
                 catch {}
             }
@@ -48,20 +48,20 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         }
     }
 
-    private bool NeedClearIcons
+    private bool IconCachesFull
     {
         get
         {
             // iconsByHash is read first under its own lock; when it alone exceeds the limit, the getter
             // returns without touching categoryIconsByHash.
             var count = 0;
-            var lockObj1 = CoreExtensions.GetSyncRoot(iconsByHash);
-            var lockTaken1 = false;
+            var iconsLock = CoreExtensions.GetSyncRoot(iconsByHash);
+            var iconsLockTaken = false;
             try
             {
                 // Passing lockTaken lets the finally release the lock only when it was actually
                 // acquired.
-                Monitor.Enter(lockObj1, ref lockTaken1);
+                Monitor.Enter(iconsLock, ref iconsLockTaken);
                 count = iconsByHash.Count;
                 if (count > _iconCacheMaxEntries)
                 {
@@ -70,27 +70,27 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
             }
             finally
             {
-                if (lockTaken1)
+                if (iconsLockTaken)
                 {
-                    Monitor.Exit(lockObj1);
+                    Monitor.Exit(iconsLock);
                 }
             }
 
             // The two locks are taken one after the other and never held together, and each Add
             // method holds only one, so no lock ordering arises. The sum is a snapshot: either
             // count may change between the two reads.
-            var lockObj2 = CoreExtensions.GetSyncRoot(categoryIconsByHash);
-            var lockTaken2 = false;
+            var categoryIconsLock = CoreExtensions.GetSyncRoot(categoryIconsByHash);
+            var categoryIconsLockTaken = false;
             try
             {
-                Monitor.Enter(lockObj2, ref lockTaken2);
+                Monitor.Enter(categoryIconsLock, ref categoryIconsLockTaken);
                 count += categoryIconsByHash.Count;
             }
             finally
             {
-                if (lockTaken2)
+                if (categoryIconsLockTaken)
                 {
-                    Monitor.Exit(lockObj2);
+                    Monitor.Exit(categoryIconsLock);
                 }
             }
 
@@ -107,7 +107,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
     /// an add, so the caches settle at 2001 entries, or a few more when calls race.
     /// </summary>
     private const int _iconCacheMaxEntries = 2000;
-    private static string? _sizeStringAB;
+    private static string? _sizePairText;
     private static readonly LastValueMemo<long, string> sizeTextMemo = new LastValueMemo<long, string>();
     private static long lastSizeSum;
     private static long lastFileSize;
@@ -123,7 +123,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
     private const string COLORS_CFG = "1";
     private bool _turboMode;
 
-    private static MainForm? _this;
+    private static MainForm? _instance;
 
     private string? _tempWindowMode;
     private bool _initiallyMaximized;
@@ -450,8 +450,8 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
     [DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]
     public static MainForm? Instance
     {
-        get => _this;
-        private set => _this = value;
+        get => _instance;
+        private set => _instance = value;
     }
 
     [DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]
@@ -473,9 +473,9 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
 
     private ExternalToolStore ExternalTools => AppSettings.ExternalTools;
 
-    public bool IsColumnVisible => ColumnFive.Visible;
+    public bool IsLinkTargetColumnVisible => ColumnFive.Visible;
 
-    private int CurSelectionFirstDisplayedScrollingRowIndex
+    private int FirstDisplayedRow
     {
         get => dataGrid.Rows.GetFirstRow(DataGridViewElementStates.Displayed, DataGridViewElementStates.Frozen);
         set
@@ -486,30 +486,30 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
             {
                 // Scrolling is applied only when there are more rows than the offset; with a
                 // single row in manual mode nothing is scrolled.
-                if (dataGrid.RowCount > ListForGroupManualPreferenceModeTag)
+                if (dataGrid.RowCount > FirstDataRow)
                 {
                     // In manual mode the value is raised to at least 1, so row 0 is never made the
                     // first displayed row: 0 becomes 1, while 5 stays 5.
-                    dataGrid.FirstDisplayedScrollingRowIndex = Math.Max(value, ListForGroupManualPreferenceModeTag);
+                    dataGrid.FirstDisplayedScrollingRowIndex = Math.Max(value, FirstDataRow);
                 }
             }
             catch (Exception) {}
         }
     }
 
-    private bool ListForGroupManualPreferenceMode
+    private bool FilterRowVisible
     {
         get => StaticSettings.ChkBxManualMode;
         set => StaticSettings.ChkBxManualMode = value;
     }
 
-    private static bool ListForGroupManualPreferenceModeVisible => StaticSettings.ChkBxRemoveByDoga;
+    private static bool MediaMode => StaticSettings.ChkBxRemoveByDoga;
 
     /// <summary>
     /// Offset of the first row that scrolling may show: 1 while manual mode is on, 0 otherwise.
     /// </summary>
-    private int ListForGroupManualPreferenceModeTag =>
-        ListForGroupManualPreferenceMode ? 1 : 0;
+    private int FirstDataRow =>
+        FilterRowVisible ? 1 : 0;
 
     private static string LanguageCode => Localizer.CurrentLanguageCode;
 
@@ -526,7 +526,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
 
     private IEnumerable<DataGridViewColumn> VisibleColumns =>
         dataGrid.Columns.OfType<DataGridViewColumn>()
-            .Where(static dgvc => dgvc.Visible);
+            .Where(static column => column.Visible);
 
     private bool GotDataToRemove => AppSettings.HasResults;
 
@@ -544,14 +544,14 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
     public RecentItems RecentItemList => AppSettings.RecentItems;
 
     [DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]
-    public StatusTranslator? ToolRegistryProperty
+    public StatusTranslator? SettingsWindow
     {
         get => _statusTranslator;
         private set => _statusTranslator = value;
     }
 
     [DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]
-    public DialogTranslator? ToolOptionsProperty
+    public DialogTranslator? ToolOptionsWindow
     {
         get => _dialogTranslator;
         // Unlike the other translator properties, this setter is public, so code outside the form
@@ -560,28 +560,28 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
     }
 
     [DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]
-    public MenuTranslator? CommandRouterProperty
+    public MenuTranslator? CriteriaWindow
     {
         get => _menuTranslator;
         private set => _menuTranslator = value;
     }
 
     [DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]
-    public ButtonTranslator? ToolRunnerProperty
+    public ButtonTranslator? FindWindow
     {
         get => _buttonTranslator;
         private set => _buttonTranslator = value;
     }
 
     [DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]
-    public HeaderTranslator? ThemeSettingsProperty
+    public HeaderTranslator? LogWindow
     {
         get => _headerTranslator;
         private set => _headerTranslator = value;
     }
 
     [DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]
-    public TitleTranslator? ToolCatalogProperty
+    public TitleTranslator? RestoreWindow
     {
         get => titleTranslator;
         private set => titleTranslator = value;
@@ -596,27 +596,27 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
 
     #region Methods
 
-    public static string GetPathName(long itemSize)
+    public static string GetSizeText(long size)
     {
         // One-entry cache: it hits only when consecutive calls pass the same size, and any other
         // size replaces the entry.
-        if (sizeTextMemo.Key != itemSize)
+        if (sizeTextMemo.Key != size)
         {
-            var result = FileSizeFormatter.FormatByteSize(itemSize);
-            sizeTextMemo.Set(itemSize, result);
+            var result = FileSizeFormatter.FormatByteSize(size);
+            sizeTextMemo.Set(size, result);
             return result;
         }
 
         return sizeTextMemo.Value ?? string.Empty;
     }
 
-    private static string FetchRowStringC(long folderSizeSum, long fileSize)
+    private static string FormatSizePair(long folderSizeSum, long fileSize)
     {
         // A hit needs both sizes to match the last call and a non-empty stored string, so the
         // initial state is never served as a result.
-        if (lastSizeSum == folderSizeSum && lastFileSize == fileSize && StringUtil.IsNeitherNullNorEmpty(_sizeStringAB))
+        if (lastSizeSum == folderSizeSum && lastFileSize == fileSize && StringUtil.IsNeitherNullNorEmpty(_sizePairText))
         {
-            return _sizeStringAB!;
+            return _sizePairText!;
         }
 
         // The result is the two formatted sizes joined by "/". Example: (3072, 1024) twice formats
@@ -625,31 +625,31 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
                      FileSizeFormatter.FormatByteSize(fileSize);
         lastSizeSum = folderSizeSum;
         lastFileSize = fileSize;
-        _sizeStringAB = result;
+        _sizePairText = result;
 
         return result;
     }
 
-    private static string FormatDate(DateTime timeSpanString)
+    private static string FormatDate(DateTime date)
     {
-        if (dateTextMemo.Key != timeSpanString)
+        if (dateTextMemo.Key != date)
         {
             // ToLocalTime treats an Unspecified Kind as UTC and leaves a Local value unchanged.
             // The stored string keeps the culture in effect when it was built until a different
             // date is requested.
-            dateTextMemo.Set(timeSpanString, timeSpanString.ToLocalTime().ToString(CultureInfo.CurrentCulture));
+            dateTextMemo.Set(date, date.ToLocalTime().ToString(CultureInfo.CurrentCulture));
         }
 
         return dateTextMemo.Value ?? string.Empty;
     }
 
-    private string FormatGroupTitle(int index)
+    private string FormatGroupTitle(int count)
     {
-        if (groupTitleMemo.Key != index)
+        if (groupTitleMemo.Key != count)
         {
             // Single entry keyed by index only; the label text is read when the entry is built, so
             // a changed Labels.Row or string-table text shows up only after the index changes.
-            groupTitleMemo.Set(index, Labels.Row + StringTable.Get(1035) + FormatCount(index));
+            groupTitleMemo.Set(count, Labels.Row + StringTable.Get(1035) + FormatCount(count));
         }
 
         return groupTitleMemo.Value ?? string.Empty;
@@ -691,7 +691,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
 
         // The limit is checked only after the lookup, so icons already cached keep being served; a
         // full cache stops growing rather than evicting.
-        if (NeedClearIcons)
+        if (IconCachesFull)
         {
             // Past the limit the icon is loaded for this call only. The wrapper flag is true only
             // for such icons that are held in no cache, while every cached icon is wrapped with
@@ -700,7 +700,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         }
 
         // The loader receives the lowercased key, not the original path.
-        var icon = iconsByPath.GetOrAdd(key, m => AddToPrimaryIconCache(IconFactory.GetShellIcon(m, out _)));
+        var icon = iconsByPath.GetOrAdd(key, path => AddToPrimaryIconCache(IconFactory.GetShellIcon(path, out _)));
         return new DisposableIcon(icon, false);
     }
 
@@ -765,24 +765,24 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         }
 
         // Same rule as GetFileIcon: uncached icons are wrapped with true, cached ones with false.
-        if (NeedClearIcons)
+        if (IconCachesFull)
         {
             return new DisposableIcon(IconFactory.GetIcon(key.ToString(), true), true);
         }
 
         // A null load result passes through AddToSecondaryIconCache as null and is stored in iconsByCategory,
         // so that category afterwards returns a null icon from the lookup without loading again.
-        var icon = iconsByCategory.GetOrAdd(key, k => AddToSecondaryIconCache(IconFactory.GetIcon(k.ToString(), false)));
+        var icon = iconsByCategory.GetOrAdd(key, category => AddToSecondaryIconCache(IconFactory.GetIcon(category.ToString(), false)));
         return new DisposableIcon(icon, false);
     }
 
-    private string FormatCount(int key)
+    private string FormatCount(int number)
     {
         // Once made, a string stays in textById, formatted with the culture current at its first use.
-        if (!textById.TryGetValue(key, out var value))
+        if (!textById.TryGetValue(number, out var value))
         {
-            value = key.ToString(CultureInfo.CurrentCulture);
-            textById[key] = value;
+            value = number.ToString(CultureInfo.CurrentCulture);
+            textById[number] = value;
         }
 
         return value;

@@ -131,7 +131,7 @@ internal sealed partial class MainForm
 
 			Rectangle cellRectangle;
 			var tempRectangle = Rectangle.Empty;
-			if (CurSelectionFirstDisplayedScrollingRowIndex <= currentRow)
+			if (FirstDisplayedRow <= currentRow)
 			{
 				cellRectangle = dataGrid.GetCellDisplayRectangle(ColumnOne.Index, currentRow, false);
 			}
@@ -139,8 +139,8 @@ internal sealed partial class MainForm
 			{
 				// For a group starting above the viewport, the row rectangle is projected upward
 				// from the first visible row. tempRectangle keeps the visible one for clipping.
-				tempRectangle = cellRectangle = dataGrid.GetCellDisplayRectangle(ColumnOne.Index, CurSelectionFirstDisplayedScrollingRowIndex, false);
-				cellRectangle.Offset(0, (currentRow - CurSelectionFirstDisplayedScrollingRowIndex) * cellRectangle.Height);
+				tempRectangle = cellRectangle = dataGrid.GetCellDisplayRectangle(ColumnOne.Index, FirstDisplayedRow, false);
+				cellRectangle.Offset(0, (currentRow - FirstDisplayedRow) * cellRectangle.Height);
 			}
 
 			// A single-row group gets no bracket. A group with connected rows gets a wider one, 10
@@ -268,14 +268,14 @@ internal sealed partial class MainForm
 			var rowHeight = dataGrid.RowTemplate.Height;
 			var verticalTopPoint = rowHeight * (relativeIndex - 1);
 			Rectangle cellRectangle;
-			if (CurSelectionFirstDisplayedScrollingRowIndex <= selectedRow)
+			if (FirstDisplayedRow <= selectedRow)
 			{
 				cellRectangle = dataGrid.GetCellDisplayRectangle(ColumnOne.Index, selectedRow, false);
 			}
 			else
 			{
-				cellRectangle = dataGrid.GetCellDisplayRectangle(ColumnOne.Index, CurSelectionFirstDisplayedScrollingRowIndex, false);
-				cellRectangle.Offset(0, (selectedRow - CurSelectionFirstDisplayedScrollingRowIndex) * cellRectangle.Height);
+				cellRectangle = dataGrid.GetCellDisplayRectangle(ColumnOne.Index, FirstDisplayedRow, false);
+				cellRectangle.Offset(0, (selectedRow - FirstDisplayedRow) * cellRectangle.Height);
 			}
 
 			if (relativeIndex <= 1)
@@ -433,7 +433,7 @@ internal sealed partial class MainForm
 
 		// In read-only mode row 0 holds the filter labels painted by PaintFilterCell. A click opens the
 		// editor only inside the stored label rectangle.
-		if (ListForGroupManualPreferenceMode && e.RowIndex == 0)
+		if (FilterRowVisible && e.RowIndex == 0)
 		{
 			if (e.Button == MouseButtons.Right
 				|| (e.Button == MouseButtons.Left && new Rectangle(PointExtensions.Offset(dataGrid.GetCellDisplayRectangle(0, 0, false).Location, editorIcon.Location), editorIcon.Size).Contains(dataGrid.PointToClient(Cursor.Position))))
@@ -578,7 +578,7 @@ internal sealed partial class MainForm
 
 	private string GetHintText(DataGridViewCellMouseEventArgs e)
 	{
-		if (e.RowIndex >= ListForGroupManualPreferenceModeTag)
+		if (e.RowIndex >= FirstDataRow)
 		{
 			if (e.ColumnIndex == ColumnOne.Index)
 			{
@@ -664,7 +664,7 @@ internal sealed partial class MainForm
 
 			return string.Empty;
 		}
-		else if (e.RowIndex == 0 && ListForGroupManualPreferenceMode)
+		else if (e.RowIndex == 0 && FilterRowVisible)
 		{
 			var columnLocation = DictionaryExtensions.GetValueOrFallback(cellRects, e.ColumnIndex, default(Rectangle));
 			var clientPoint = dataGrid.PointToClient(Cursor.Position);
@@ -679,7 +679,7 @@ internal sealed partial class MainForm
 
 	private void UpdateSelection(bool suppressScroll)
 	{
-		if (!suppressScroll && SelectedRow is not null && SelectedRow.Index == 0 && ListForGroupManualPreferenceMode && CurSelectionFirstDisplayedScrollingRowIndex == 1)
+		if (!suppressScroll && SelectedRow is not null && SelectedRow.Index == 0 && FilterRowVisible && FirstDisplayedRow == 1)
 		{
 			// Row 0 in read-only mode is the filter row. When a matching caller on the stack moves
 			// the selection there, row 1 is selected again after 200 ms.

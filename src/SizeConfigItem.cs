@@ -13,7 +13,7 @@ internal sealed class SizeConfigItem : ColumnFilter
         this.selector = selector;
     }
 
-    protected override string ValueText => Value is long size ? MainForm.GetPathName(size) : string.Empty;
+    protected override string ValueText => Value is long size ? MainForm.GetSizeText(size) : string.Empty;
 
     protected override bool MatchesValue(ChangeEntry fileInfo)
     {

@@ -400,7 +400,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
 
         this.dataGrid.CellFormatting += delegate (object arg0, DataGridViewCellFormattingEventArgs arg1)
         {
-            if (this.ListForGroupManualPreferenceMode && arg1.RowIndex == 0)
+            if (this.FilterRowVisible && arg1.RowIndex == 0)
             {
                 ConfigItem filterItem = this.GetColumnItem(this.ColumnTwo.Index);
                 if (filterItem != null && filterItem.Kind != ValueKind.None && filterItem.Value != null)
@@ -568,7 +568,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
             }
             try
             {
-                if (this.ListForGroupManualPreferenceMode && arg1.RowIndex == 0)
+                if (this.FilterRowVisible && arg1.RowIndex == 0)
                 {
                     this.PaintFilterCell(arg1);
                     return;
@@ -778,7 +778,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
             {
                 return;
             }
-            if (this.ListForGroupManualPreferenceModeTag > 0)
+            if (this.FirstDataRow > 0)
             {
                 Rectangle cellDisplayRectangle = this.dataGrid.GetCellDisplayRectangle(this.ColumnOne.Index, 0, false);
                 arg1.Graphics.ExcludeClip(cellDisplayRectangle);
@@ -797,7 +797,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
                 return;
             }
             DataGridView.HitTestInfo hitTestInfo = this.dataGrid.HitTest(arg1.X, arg1.Y);
-            if (hitTestInfo.Type == DataGridViewHitTestType.ColumnHeader || (hitTestInfo.RowIndex >= 0 && hitTestInfo.RowIndex < this.ListForGroupManualPreferenceModeTag))
+            if (hitTestInfo.Type == DataGridViewHitTestType.ColumnHeader || (hitTestInfo.RowIndex >= 0 && hitTestInfo.RowIndex < this.FirstDataRow))
             {
                 if (hitTestInfo.Type == DataGridViewHitTestType.ColumnHeader)
                 {
@@ -805,7 +805,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
                 }
                 return;
             }
-            if (hitTestInfo.RowIndex >= this.ListForGroupManualPreferenceModeTag)
+            if (hitTestInfo.RowIndex >= this.FirstDataRow)
             {
                 this.SelectRow(hitTestInfo.RowIndex);
             }
@@ -1055,7 +1055,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
                     ErrorLogger.Log(ex2, StringTable.Get(1995));
                 }
             }
-            else if (row.Index < this.ListForGroupManualPreferenceModeTag)
+            else if (row.Index < this.FirstDataRow)
             {
                 arg1.Cancel = true;
             }

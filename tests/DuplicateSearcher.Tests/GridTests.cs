@@ -26,7 +26,7 @@ public class GridTests
             int row = RowOf(grid, "photo_copy.jpg");
             Assert.Equal(".jpg", Text(form, grid, row, "ColumnThree"));
             Assert.Equal(Path.Combine(dir, "b"), Text(form, grid, row, "ColumnFour"));
-            Assert.Equal(MainForm.GetPathName(5000), Text(form, grid, row, "ColumnSix"));
+            Assert.Equal(MainForm.GetSizeText(5000), Text(form, grid, row, "ColumnSix"));
             Assert.Contains(4.88.ToString(CultureInfo.CurrentCulture) + " " + Labels.KiB, Text(form, grid, row, "ColumnSix"));
             string old = Path.Combine(dir, "c", "photo.jpg");
             Assert.Equal(File.GetLastWriteTime(old).ToString(CultureInfo.CurrentCulture), Text(form, grid, RowOf(grid, "photo.jpg", 2), "ColumnNine"));
