@@ -324,7 +324,7 @@ public static class Bootstrapper
 
         if (exception is ExternalException && (exception.HResult == unchecked((int)0x80004005) || exception.Message.Contains("A generic error occurred")))
         {
-            int nodeCount = MainForm.Instance?.GetNodeCount() ?? 0;
+            int nodeCount = MainForm.Instance?.GetRowCount() ?? 0;
             detail = $"tn={nodeCount}";
             GC.Collect();
         }

@@ -341,7 +341,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
                 {
                     dataGrid.Rows[0].Frozen = true;
                     dataGrid.Rows[0].Height = this.RowHeight;
-                    this.logEntries.Add(new LogEntry(this.columnSet));
+                    this.logEntries.Add(new LogEntry(this.columnFilters));
                 }
                 else if (this.dataGrid.RowCount > 0)
                 {
@@ -360,16 +360,16 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
                 {
                     // Both arrays index by column Index. Initial widths come from the last row's
                     // preferred sizes.
-                    columnOrder = new int[dataGrid.ColumnCount + 2];
-                    columnWidths = new int[dataGrid.ColumnCount + 2];
+                    measuredWidths = new int[dataGrid.ColumnCount + 2];
+                    longestLengths = new int[dataGrid.ColumnCount + 2];
                     var lastRow = dataGrid.Rows[dataGrid.RowCount - 1];
-                    columnOrder[ColumnTwo.Index] = lastRow.Cells[ColumnTwo.Index].PreferredSize.Width;
-                    columnOrder[ColumnThree.Index] = lastRow.Cells[ColumnThree.Index].PreferredSize.Width;
-                    columnOrder[ColumnFour.Index] = lastRow.Cells[ColumnFour.Index].PreferredSize.Width;
-                    columnOrder[ColumnFive.Index] = lastRow.Cells[ColumnFive.Index].PreferredSize.Width;
-                    columnOrder[ColumnSeven.Index] = lastRow.Cells[ColumnSeven.Index].PreferredSize.Width;
-                    columnOrder[ColumnEight.Index] = lastRow.Cells[ColumnEight.Index].PreferredSize.Width;
-                    columnOrder[ColumnSix.Index] = lastRow.Cells[ColumnSix.Index].PreferredSize.Width;
+                    measuredWidths[ColumnTwo.Index] = lastRow.Cells[ColumnTwo.Index].PreferredSize.Width;
+                    measuredWidths[ColumnThree.Index] = lastRow.Cells[ColumnThree.Index].PreferredSize.Width;
+                    measuredWidths[ColumnFour.Index] = lastRow.Cells[ColumnFour.Index].PreferredSize.Width;
+                    measuredWidths[ColumnFive.Index] = lastRow.Cells[ColumnFive.Index].PreferredSize.Width;
+                    measuredWidths[ColumnSeven.Index] = lastRow.Cells[ColumnSeven.Index].PreferredSize.Width;
+                    measuredWidths[ColumnEight.Index] = lastRow.Cells[ColumnEight.Index].PreferredSize.Width;
+                    measuredWidths[ColumnSix.Index] = lastRow.Cells[ColumnSix.Index].PreferredSize.Width;
                 }
 
                 int rowIndex = this.FirstDataRow;
@@ -419,12 +419,12 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
                 {
                     // For ColumnSeven, columnWidths holds the row index of the widest entry (set
                     // in AddGroupRows), not a text length. Only that one cell is measured here.
-                    columnOrder[this.ColumnSeven.Index] = this.dataGrid[this.ColumnSeven.Index, columnWidths[this.ColumnSeven.Index]].PreferredSize.Width;
+                    measuredWidths[this.ColumnSeven.Index] = this.dataGrid[this.ColumnSeven.Index, longestLengths[this.ColumnSeven.Index]].PreferredSize.Width;
                     // Columns from index 1 on are only ever widened, never narrowed.
                     for (int count = 1, loopTo = dataGrid.ColumnCount - 1; count <= loopTo; count++)
                     {
-                        if (columnOrder[count] > dataGrid.Columns[count].Width)
-                            dataGrid.Columns[count].Width = columnOrder[count];
+                        if (measuredWidths[count] > dataGrid.Columns[count].Width)
+                            dataGrid.Columns[count].Width = measuredWidths[count];
                     }
                 }
 
@@ -447,7 +447,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         {
             // Emptying the arrays turns off the width measuring in AddGroupRows for any call made
             // outside a rebuild.
-            columnOrder = columnWidths = Array.Empty<int>();
+            measuredWidths = longestLengths = Array.Empty<int>();
             RefreshRows();
             UpdateStatusBar();
             this._loaded = true;
@@ -731,57 +731,57 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
             }
 
             // Widths are gathered only while RebuildGrid has allocated the measuring arrays.
-            if (this.columnOrder.Length != 0)
+            if (this.measuredWidths.Length != 0)
             {
                 // The character count is a cheap filter: text is measured in pixels only when it
                 // is at least as long as the longest seen so far.
-                if (entry.Name.Length >= columnWidths[ColumnTwo.Index])
+                if (entry.Name.Length >= longestLengths[ColumnTwo.Index])
                 {
                     int nameWidth = TextRenderer.MeasureText(entry.Name, ColumnTwo.DefaultCellStyle.Font ?? dataGrid.DefaultCellStyle.Font).Width + ColumnTwo.DefaultCellStyle.Padding.Horizontal;
-                    this.columnOrder[ColumnTwo.Index] = Math.Max(this.columnOrder[ColumnTwo.Index], nameWidth);
-                    this.columnWidths[ColumnTwo.Index] = entry.Name.Length;
+                    this.measuredWidths[ColumnTwo.Index] = Math.Max(this.measuredWidths[ColumnTwo.Index], nameWidth);
+                    this.longestLengths[ColumnTwo.Index] = entry.Name.Length;
                 }
 
                 string categoryText = entry.Category.ToString();
-                if (categoryText.Length >= columnWidths[ColumnFour.Index])
+                if (categoryText.Length >= longestLengths[ColumnFour.Index])
                 {
                     int categoryWidth = TextRenderer.MeasureText(categoryText, ColumnFour.DefaultCellStyle.Font ?? dataGrid.DefaultCellStyle.Font).Width + ColumnFour.DefaultCellStyle.Padding.Horizontal;
-                    this.columnOrder[ColumnFour.Index] = Math.Max(this.columnOrder[ColumnFour.Index], categoryWidth);
-                    this.columnWidths[ColumnFour.Index] = categoryText.Length;
+                    this.measuredWidths[ColumnFour.Index] = Math.Max(this.measuredWidths[ColumnFour.Index], categoryWidth);
+                    this.longestLengths[ColumnFour.Index] = categoryText.Length;
                 }
 
                 if (entry.Category.ContainsSymlink)
                 {
                     string linkText = entry.LinkTarget.ToString();
-                    if (linkText.Length >= columnWidths[ColumnFive.Index])
+                    if (linkText.Length >= longestLengths[ColumnFive.Index])
                     {
                         int linkWidth = TextRenderer.MeasureText(linkText, ColumnFive.DefaultCellStyle.Font ?? dataGrid.DefaultCellStyle.Font).Width + ColumnFive.DefaultCellStyle.Padding.Horizontal;
-                        this.columnOrder[ColumnFive.Index] = Math.Max(this.columnOrder[ColumnFive.Index], linkWidth);
-                        this.columnWidths[ColumnFive.Index] = linkText.Length;
+                        this.measuredWidths[ColumnFive.Index] = Math.Max(this.measuredWidths[ColumnFive.Index], linkWidth);
+                        this.longestLengths[ColumnFive.Index] = linkText.Length;
                     }
                 }
 
-                if (entry.NameWidth > this.columnOrder[this.ColumnSeven.Index])
+                if (entry.NameWidth > this.measuredWidths[this.ColumnSeven.Index])
                 {
-                    this.columnOrder[this.ColumnSeven.Index] = entry.NameWidth;
+                    this.measuredWidths[this.ColumnSeven.Index] = entry.NameWidth;
                     // Stores the row of the widest NameWidth so RebuildGrid can measure just that
                     // cell afterwards.
-                    this.columnWidths[this.ColumnSeven.Index] = rowIndex;
+                    this.longestLengths[this.ColumnSeven.Index] = rowIndex;
                 }
 
                 string pathText = GetSizeText(entry.PathId);
-                if (pathText.Length >= columnWidths[ColumnSix.Index])
+                if (pathText.Length >= longestLengths[ColumnSix.Index])
                 {
                     int pathWidth = TextRenderer.MeasureText(pathText, ColumnSix.DefaultCellStyle.Font ?? dataGrid.DefaultCellStyle.Font).Width + ColumnSix.DefaultCellStyle.Padding.Horizontal;
-                    this.columnOrder[ColumnSix.Index] = Math.Max(this.columnOrder[ColumnSix.Index], pathWidth);
-                    this.columnWidths[ColumnSix.Index] = pathText.Length;
+                    this.measuredWidths[ColumnSix.Index] = Math.Max(this.measuredWidths[ColumnSix.Index], pathWidth);
+                    this.longestLengths[ColumnSix.Index] = pathText.Length;
                 }
 
                 // The size column is measured once, from the first entry that gets here.
-                if (this.columnOrder[ColumnNine.Index] == 0)
+                if (this.measuredWidths[ColumnNine.Index] == 0)
                 {
                     int sizeWidth = TextRenderer.MeasureText(entry.Size.ToString(CultureInfo.CurrentCulture), ColumnNine.DefaultCellStyle.Font ?? dataGrid.DefaultCellStyle.Font).Width + ColumnNine.DefaultCellStyle.Padding.Horizontal;
-                    this.columnOrder[ColumnNine.Index] = sizeWidth;
+                    this.measuredWidths[ColumnNine.Index] = sizeWidth;
                 }
             }
 
@@ -1240,7 +1240,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
     /// </summary>
     private ConfigItem GetColumnItem(int columnIndex)
     {
-        var item = columnSet[columnIndex];
+        var item = columnFilters[columnIndex];
         if (item is null && columnIndex >= 0 && columnIndex < dataGrid.ColumnCount)
         {
             if (columnIndex == ColumnTwo.Index)
@@ -1275,7 +1275,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
             if (item is not null)
             {
                 item.Tag = dataGrid.Columns[columnIndex];
-                columnSet[columnIndex] = item;
+                columnFilters[columnIndex] = item;
             }
         }
 
@@ -1292,7 +1292,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
             return Array.Empty<ConfigItem>();
         }
 
-        return columnSet.GetAll().Where(item => item is ColumnFilter filter && filter.IsSet && (item.Tag as DataGridViewColumn)?.Visible != false).ToList();
+        return columnFilters.GetAll().Where(item => item is ColumnFilter filter && filter.IsSet && (item.Tag as DataGridViewColumn)?.Visible != false).ToList();
     }
 
     /// <summary>

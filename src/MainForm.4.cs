@@ -465,7 +465,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
             }
         }
 
-        AppSettings.Sorting = (columnsByKind[arg0], new_order);
+        AppSettings.Sorting = (kindsByColumn[arg0], new_order);
     }
 
     /// <summary>
@@ -606,9 +606,9 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         try {
             // index-- after RemoveAt keeps the next entry from being skipped. Duplicates are
             // matched ignoring case.
-            for(var index = 0; index < pendingNames.Count; index++) {
-                if(pendingNames[index].Equals(arg0, StringComparison.CurrentCultureIgnoreCase)) {
-                    pendingNames.RemoveAt(index--);
+            for(var index = 0; index < recentFiles.Count; index++) {
+                if(recentFiles[index].Equals(arg0, StringComparison.CurrentCultureIgnoreCase)) {
+                    recentFiles.RemoveAt(index--);
 
                 }
 
@@ -616,9 +616,9 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
 
             // The newest entry goes first and the list is capped at 8, so a ninth file pushes out
             // the oldest.
-            pendingNames.Insert(0, arg0);
-            while(pendingNames.Count > 8) {
-                pendingNames.RemoveAt(8);
+            recentFiles.Insert(0, arg0);
+            while(recentFiles.Count > 8) {
+                recentFiles.RemoveAt(8);
 
             }
 
@@ -637,12 +637,12 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         recentItem.DropDownItems.Clear();
         // The loop runs over a copy because entries whose file no longer exists are removed from
         // pendingNames as it goes.
-        foreach(var item in pendingNames.ToArray()) {
+        foreach(var item in recentFiles.ToArray()) {
             if(File.Exists(item)) {
                 _ = recentItem.DropDownItems.Add(item, null, OnOpenListClicked);
 
             } else {
-                _ = pendingNames.Remove(item);
+                _ = recentFiles.Remove(item);
 
             }
 
@@ -692,22 +692,22 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
     }
 
     private void ShowReleaseNotes() {
-        if(dataSource.NewVersion == null) {
+        if(updateManager.NewVersion == null) {
             return;
 
         }
 
         // When an update is already downloaded, the user is asked to exit instead of seeing the
         // release notes.
-        if(dataSource.HasDownloadedUpdate()) {
+        if(updateManager.HasDownloadedUpdate()) {
             ConfirmExit();
             return;
 
         }
 
-        var path = dataSource.NewVersionName;
+        var path = updateManager.NewVersionName;
         string title;
-        var message_list = dataSource.ReleaseNotes;
+        var message_list = updateManager.ReleaseNotes;
         // A single note starting with StringTable.gab(1453) is used as the title unchanged.
         if(message_list.Count == 1 && message_list[0].StartsWith(StringTable.gab(1453), StringComparison.Ordinal)) {
             title = message_list[0];
@@ -731,7 +731,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         }
 
         var message = StringUtil.FormatWith(Labels.mdu, path) + NewLineText + Labels.mdw;
-        if(TooltipTranslator.ShowUpdatePrompt(title, message, path, dataSource.NewVersion) == DialogResult.Yes) {
+        if(TooltipTranslator.ShowUpdatePrompt(title, message, path, updateManager.NewVersion) == DialogResult.Yes) {
             // _closing is set before RunSync so the sync treats the form as closing.
             _closing = true;
             RunSync(false);
@@ -836,14 +836,14 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
     }
 
     private void CheckForUpdates(object arg0) {
-        dataSource.DownloadAndInstall(arg0, LanguageCode, ShowUpdateStatus);
+        updateManager.DownloadAndInstall(arg0, LanguageCode, ShowUpdateStatus);
         var token = KeyFileLoader.LoadTokenRecord();
         // The GUID list is fetched only when fileMenu is available and the token is not of the
         // session kind.
         if(fileMenu.Available && token != null && !token.IsSessionKind()) {
-            dataSource.FetchGuidList(LanguageCode);
+            updateManager.FetchGuidList(LanguageCode);
         }
-        dataSource.StartRequestUpdateInfo();
+        updateManager.StartRequestUpdateInfo();
 
     }
 

@@ -61,35 +61,35 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
 
     private Stopwatch loadTimer = new Stopwatch();
 
-    private readonly UpdateManager dataSource = new UpdateManager();
+    private readonly UpdateManager updateManager = new UpdateManager();
 
-    private Dictionary<DataGridViewColumn, ColumnKind> columnsByKind = new Dictionary<DataGridViewColumn, ColumnKind>();
+    private Dictionary<DataGridViewColumn, ColumnKind> kindsByColumn = new Dictionary<DataGridViewColumn, ColumnKind>();
 
-    private readonly List<string> pendingNames = new List<string>();
+    private readonly List<string> recentFiles = new List<string>();
 
-    private readonly List<string> knownNames = new List<string>();
+    private readonly List<string> reportedMessages = new List<string>();
 
     private readonly List<LogEntry> logEntries = new List<LogEntry>(1024);
 
-    private readonly Dictionary<uint, int> columnIndexById = new Dictionary<uint, int>();
+    private readonly Dictionary<uint, int> firstRowByGroupId = new Dictionary<uint, int>();
 
-    private int[] columnOrder = Array.Empty<int>();
+    private int[] measuredWidths = Array.Empty<int>();
 
-    private int[] columnWidths = Array.Empty<int>();
+    private int[] longestLengths = Array.Empty<int>();
 
     private bool[] columnVisible = Array.Empty<bool>();
 
-    private string configPath = string.Empty;
+    private string shortcutsPath = string.Empty;
 
     private List<KeyBinding> shortcuts = new List<KeyBinding>();
 
-    private int selectedRow = -1;
+    private int lastCollectionCount = -1;
 
     private readonly Dictionary<int, Rectangle> cellRects = new Dictionary<int, Rectangle>();
 
     private int defaultRowHeight = 28;
 
-    private readonly LayoutState columnSet = new LayoutState();
+    private readonly LayoutState columnFilters = new LayoutState();
 
     private bool autoScroll = true;
 
@@ -183,7 +183,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         this.ColumnTen.Tag = StringTable.Get(732);
         this.ColumnEleven.Tag = StringTable.Get(15);
 
-        this.columnsByKind = new Dictionary<DataGridViewColumn, ColumnKind>(11)
+        this.kindsByColumn = new Dictionary<DataGridViewColumn, ColumnKind>(11)
         {
             [this.ColumnOne] = ColumnKind.State,
             [this.ColumnTwo] = ColumnKind.Name,
@@ -206,7 +206,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         this.splitContainer.Panel2Collapsed = true;
         this.updateButton.Visible = false;
 
-        object resource = DecryptResource();
+        object resource = LoadMainIcon();
         this.statusIconLabel.Tag = resource;
         this.ColumnSix.HeaderCell.SortGlyphDirection = SortOrder.Descending;
         this.aboutMenu.DropDownItems.Remove(this.aboutMenuItem);
@@ -233,8 +233,8 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
             this.helpDropDown.DropDownItems.Add(CloneMenuItem(this.contextMenu.Items[i]));
         }
 
-        this.pendingNames.Clear();
-        this.pendingNames.AddRange(config.SearchHistory);
+        this.recentFiles.Clear();
+        this.recentFiles.AddRange(config.SearchHistory);
 
         ReloadConfig();
 
@@ -267,7 +267,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         this.statusIconLabel.Visible = config.ShowStatusIcon;
         this.mainToolStrip.Visible = config.ShowGridToolbar;
 
-        this.dataSource.StatusChanged += new Action<string>(ReportError);
+        this.updateManager.StatusChanged += new Action<string>(ReportError);
 
         this.RestoreToolStripLayout();
         this.SelectCulture(languages);
@@ -288,7 +288,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         this.bottomLabel.Text = assemblyName;
         this.bottomLabel.Tag = assemblyName;
 
-        this.dataSource.LoadGuidsFromFiles(true);
+        this.updateManager.LoadGuidsFromFiles(true);
         this.autoOptionItem.Checked = AppMode.CheckDependencies;
 
         this.MeasureGrid();
@@ -337,28 +337,28 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
     {
         LoadPlugin();
 
-        if (this.knownNames.Count >= 0)
+        if (this.reportedMessages.Count >= 0)
         {
-            if (Plugin is IComparable a)
+            if (Plugin is IComparable comparable)
             {
-                int res = a.CompareTo(this);
+                int result = comparable.CompareTo(this);
 
-                this.timingLabel.Text = res.ToString();
+                this.timingLabel.Text = result.ToString();
 
-                res = a.CompareTo(AppSettings);
-                this.timingLabel.Text = res.ToString();
+                result = comparable.CompareTo(AppSettings);
+                this.timingLabel.Text = result.ToString();
             }
         }
     }
 
-    public static void ApplyMainStyle(System.Windows.Forms.Form arg0)
+    public static void ApplyMainStyle(System.Windows.Forms.Form form)
     {
         if (Instance != null)
         {
-            if (arg0 != null)
+            if (form != null)
             {
-                arg0.Icon = Instance.Icon;
-                arg0.Font = Instance.Font;
+                form.Icon = Instance.Icon;
+                form.Font = Instance.Font;
             }
         }
     }
@@ -372,10 +372,10 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
             return;
         }
 
-        string[] assemCulturesNames;
+        string[] cultureNames;
         if (StringUtil.IsEmpty(config.Language))
         {
-            assemCulturesNames = new[]
+            cultureNames = new[]
             {
                 System.Globalization.CultureInfo.CurrentCulture.Name,
                 System.Globalization.CultureInfo.CurrentCulture.EnglishName,
@@ -390,36 +390,36 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         }
         else
         {
-            assemCulturesNames = new[] { config.Language };
+            cultureNames = new[] { config.Language };
         }
 
-        var invarianLang = Array.Find(localized, (string s) => TextUtilities.ExtractBracketed(s).StartsWith(StringTable.Get(1851)));
+        var defaultLanguage = Array.Find(localized, (string s) => TextUtilities.ExtractBracketed(s).StartsWith(StringTable.Get(1851)));
 
-        if (invarianLang != null)
+        if (defaultLanguage != null)
         {
             this.defaultLanguageItem.Available = false;
             this.languageSeparator.Available = false;
         }
 
-        string? case0 = Array.Find(localized, (string t) =>
+        string? language = Array.Find(localized, (string t) =>
         {
-            string cString = TextUtilities.ExtractBracketed(t);
-            return Array.Exists(assemCulturesNames, (string c) => cString.Equals(c, StringComparison.CurrentCultureIgnoreCase));
+            string name = TextUtilities.ExtractBracketed(t);
+            return Array.Exists(cultureNames, (string culture) => name.Equals(culture, StringComparison.CurrentCultureIgnoreCase));
         });
 
-        case0 ??= Array.Find(localized, (string v) =>
+        language ??= Array.Find(localized, (string v) =>
         {
-            string cString = TextUtilities.FirstToken(v);
+            string name = TextUtilities.FirstToken(v);
 
-            return Array.Exists(assemCulturesNames, (string c) => cString.Equals(c, StringComparison.CurrentCultureIgnoreCase));
+            return Array.Exists(cultureNames, (string culture) => name.Equals(culture, StringComparison.CurrentCultureIgnoreCase));
         });
 
-        case0 ??= invarianLang;
+        language ??= defaultLanguage;
 
-        if (case0 != null)
+        if (language != null)
         {
-            int case0Idx = this.languageMenu.DropDownItems.IndexOfKey(case0);
-            OnLanguageClicked(this.languageMenu.DropDownItems[Math.Max(0, case0Idx)], EventArgs.Empty);
+            int languageIndex = this.languageMenu.DropDownItems.IndexOfKey(language);
+            OnLanguageClicked(this.languageMenu.DropDownItems[Math.Max(0, languageIndex)], EventArgs.Empty);
         }
     }
 
@@ -472,22 +472,22 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
 
     private void ApplyBackColors()
     {
-        System.Drawing.Color dirHaspColor = System.Drawing.Color.FromArgb(203, 220, 240);
+        System.Drawing.Color backColor = System.Drawing.Color.FromArgb(203, 220, 240);
 
-        dirHaspColor = ColorExtensions.AdjustBrightness(dirHaspColor, 2);
+        backColor = ColorExtensions.AdjustBrightness(backColor, 2);
 
-        this.toolStripContainer.LeftToolStripPanel.BackColor = dirHaspColor;
-        this.toolStripContainer.TopToolStripPanel.BackColor = dirHaspColor;
+        this.toolStripContainer.LeftToolStripPanel.BackColor = backColor;
+        this.toolStripContainer.TopToolStripPanel.BackColor = backColor;
 
-        this.mainToolStrip.BackColor = dirHaspColor;
-        this.toolbarButton.BackColor = dirHaspColor;
+        this.mainToolStrip.BackColor = backColor;
+        this.toolbarButton.BackColor = backColor;
 
-        this.toolStrip.BackColor = dirHaspColor;
-        this.menuStrip.BackColor = dirHaspColor;
-        this.editPanel.BackColor = dirHaspColor;
+        this.toolStrip.BackColor = backColor;
+        this.menuStrip.BackColor = backColor;
+        this.editPanel.BackColor = backColor;
 
-        this.BackColor = dirHaspColor;
-        this.statusStrip.BackColor = dirHaspColor;
+        this.BackColor = backColor;
+        this.statusStrip.BackColor = backColor;
     }
 
     private void LoadShortcuts()
@@ -509,12 +509,12 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
 
                 string[] splitTokens = { StringTable.Get(2276) };
 
-                var cfgColl = lines.Select(arg0 => arg0.Split(splitTokens, StringSplitOptions.None))
-                                  .Where(arg0 => arg0.Length == 2)
-                                  .Select(arg0 => new KeyBinding(arg0[0].Trim(), ParseKeys(arg0[1].Trim(), converter), null)).ToList();
+                var bindings = lines.Select(line => line.Split(splitTokens, StringSplitOptions.None))
+                                  .Where(parts => parts.Length == 2)
+                                  .Select(parts => new KeyBinding(parts[0].Trim(), ParseKeys(parts[1].Trim(), converter), null)).ToList();
 
-                ApplyShortcuts(cfgColl);
-                this.configPath = cfgFilePath;
+                ApplyShortcuts(bindings);
+                this.shortcutsPath = cfgFilePath;
             }
         }
         catch (Exception ex)
@@ -542,15 +542,15 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
 
         if (AppMode.Window.Bounds.HasValue && Screen.PrimaryScreen != null)
         {
-            var r = AppMode.Window.Bounds.Value;
-            if (Screen.PrimaryScreen.Bounds.Contains(r.X, r.Y))
+            var bounds = AppMode.Window.Bounds.Value;
+            if (Screen.PrimaryScreen.Bounds.Contains(bounds.X, bounds.Y))
             {
-                this.Top = r.Top;
-                this.Left = r.Left;
+                this.Top = bounds.Top;
+                this.Left = bounds.Left;
             }
 
-            this.Width = Math.Min(r.Width, Screen.PrimaryScreen.Bounds.Width);
-            this.Height = Math.Min(r.Height, Screen.PrimaryScreen.Bounds.Height);
+            this.Width = Math.Min(bounds.Width, Screen.PrimaryScreen.Bounds.Width);
+            this.Height = Math.Min(bounds.Height, Screen.PrimaryScreen.Bounds.Height);
         }
 
         if (AppMode.Window.State.HasValue)
@@ -560,30 +560,30 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
 
         if (StringUtil.HasText(config.ColumnOrder))
         {
-            string[] pos = config.ColumnOrder.Split(',', StringSplitOptions.None);
-            for (int i = 1; i < pos.Length && i < this.dataGrid.ColumnCount; i++)
+            string[] displayIndexes = config.ColumnOrder.Split(',', StringSplitOptions.None);
+            for (int i = 1; i < displayIndexes.Length && i < this.dataGrid.ColumnCount; i++)
             {
-                if (!int.TryParse(pos[i], out int ic) || ic <= 0 || ic >= this.dataGrid.ColumnCount)
+                if (!int.TryParse(displayIndexes[i], out int displayIndex) || displayIndex <= 0 || displayIndex >= this.dataGrid.ColumnCount)
                 {
                     continue;
                 }
 
-                this.dataGrid.Columns[i].DisplayIndex = ic;
+                this.dataGrid.Columns[i].DisplayIndex = displayIndex;
             }
         }
 
         if (StringUtil.HasText(config.ColumnWidths))
         {
-            string[] dim = config.ColumnWidths.Split(',', StringSplitOptions.None);
-            for (int i = 1; i < dim.Length && i < this.dataGrid.ColumnCount; i++)
+            string[] widths = config.ColumnWidths.Split(',', StringSplitOptions.None);
+            for (int i = 1; i < widths.Length && i < this.dataGrid.ColumnCount; i++)
             {
-                if (!int.TryParse(dim[i], out int result)
-                    || result <= 5 || result >= this.dataGrid.Width - 10)
+                if (!int.TryParse(widths[i], out int width)
+                    || width <= 5 || width >= this.dataGrid.Width - 10)
                 {
                     continue;
                 }
 
-                this.dataGrid.Columns[i].Width = result;
+                this.dataGrid.Columns[i].Width = width;
             }
         }
         else
@@ -615,11 +615,11 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
     {
         using (var g = this.CreateGraphics())
         {
-            SizeF sz = g.MeasureString(StringTable.Get(1916), this.dataGrid.DefaultCellStyle.Font ?? this.Font);
+            SizeF textSize = g.MeasureString(StringTable.Get(1916), this.dataGrid.DefaultCellStyle.Font ?? this.Font);
 
-            int th = (int)Math.Ceiling(sz.Height);
-            this.dataGrid.ColumnHeadersHeight = Math.Max(th + 6, 22);
-            this.dataGrid.RowTemplate.Height = Math.Max(th + 4, 18);
+            int textHeight = (int)Math.Ceiling(textSize.Height);
+            this.dataGrid.ColumnHeadersHeight = Math.Max(textHeight + 6, 22);
+            this.dataGrid.RowTemplate.Height = Math.Max(textHeight + 4, 18);
         }
 
         RowHeight = this.dataGrid.RowTemplate.Height + 10 + GetBorderWidth() * 2;
@@ -648,19 +648,19 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
             return;
         }
 
-        if (this.dataSource.NewVersion != null)
+        if (this.updateManager.NewVersion != null)
         {
             this.updateButton.Visible = true;
-            this.updateButton.ToolTipText = StringUtil.Format(Labels.CurrentlyAvailable, CoreExtensions.VersionToString(this.dataSource.NewVersion));
+            this.updateButton.ToolTipText = StringUtil.Format(Labels.CurrentlyAvailable, CoreExtensions.VersionToString(this.updateManager.NewVersion));
 
             var targetRect = this.updateButton.Bounds;
-            var par = this.updateButton.GetCurrentParent();
+            var parent = this.updateButton.GetCurrentParent();
 
-            if (par != null)
+            if (parent != null)
             {
-                var pt = par.PointToScreen(new Point(targetRect.Left, targetRect.Top));
-                pt = this.PointToClient(pt);
-                this.toolTip.Show(this.updateButton.Text, this, pt, 5000);
+                var point = parent.PointToScreen(new Point(targetRect.Left, targetRect.Top));
+                point = this.PointToClient(point);
+                this.toolTip.Show(this.updateButton.Text, this, point, 5000);
             }
 
             if (arg0 != null)
@@ -676,7 +676,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
 
         this.checkUpdateItem.Enabled = true;
 
-        if (this.dataSource?.NewVersion is null)
+        if (this.updateManager?.NewVersion is null)
         {
             MessageBox.Show(this, Labels.NoNewVersion, UpdateDialog.AssemblyProduct);
         }
@@ -684,13 +684,13 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
 
     private void ConfirmExit()
     {
-        if (StringUtil.IsBlank(this.dataSource.DownloadedFilePath) || this.dataSource.NewVersion is null)
+        if (StringUtil.IsBlank(this.updateManager.DownloadedFilePath) || this.updateManager.NewVersion is null)
         {
             return;
         }
 
         var msg = string.Format(Labels.NewVersionPrompt, UpdateDialog.AssemblyProduct,
-                                CoreExtensions.VersionToString(this.dataSource.NewVersion));
+                                CoreExtensions.VersionToString(this.updateManager.NewVersion));
 
         if (!this.updateConfirmed && DialogResult.Yes != MessageBox.Show(msg, UpdateDialog.AssemblyProduct,
                                                                           MessageBoxButtons.YesNo, MessageBoxIcon.Question))
@@ -719,7 +719,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
     {
         try
         {
-            if (this.dataSource.LaunchDownloadedUpdate())
+            if (this.updateManager.LaunchDownloadedUpdate())
             {
                 this.Close();
             }
@@ -737,7 +737,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
 
     private void RunSync(bool start)
     {
-        this.dataSource.DownloadSelfUpdate(new Action<bool>((succ) =>
+        this.updateManager.DownloadSelfUpdate(new Action<bool>((succ) =>
         {
             bool success = succ;
             this.InvokeSafely(() =>
@@ -768,25 +768,25 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
 
     public static void TranslateItem(Dictionary<string, string> localized, ToolStripItem item)
     {
-        string? sit = item.Tag as string;
-        if (sit == null)
+        string? key = item.Tag as string;
+        if (key == null)
         {
-            var tw = item.Tag as ToolStripItem;
-            if (tw != null)
+            var tagItem = item.Tag as ToolStripItem;
+            if (tagItem != null)
             {
-                sit = tw.Tag as string;
+                key = tagItem.Tag as string;
             }
         }
 
-        var localizedName = Localizer.TranslateWith(localized, sit, null, null);
+        var localizedName = Localizer.TranslateWith(localized, key, null, null);
 
         if (OptionalTextExtensions.IsPresent(localizedName))
         {
             item.Text = OptionalText.ToText(localizedName);
-            var localizedTT = Localizer.TranslateWith(localized, sit, StringTable.Get(1847), string.Empty);
-            if (OptionalTextExtensions.IsPresent(localizedTT))
+            var localizedToolTip = Localizer.TranslateWith(localized, key, StringTable.Get(1847), string.Empty);
+            if (OptionalTextExtensions.IsPresent(localizedToolTip))
             {
-                item.ToolTipText = OptionalText.ToText(localizedTT);
+                item.ToolTipText = OptionalText.ToText(localizedToolTip);
             }
             else if (item.ToolTipText != null)
             {
@@ -794,14 +794,14 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
             }
         }
 
-        if (item is not ToolStripDropDownItem p)
+        if (item is not ToolStripDropDownItem dropDown)
         {
             return;
         }
 
-        for (int i = 0; i < p.DropDownItems.Count; i++)
+        for (int i = 0; i < dropDown.DropDownItems.Count; i++)
         {
-            TranslateItem(localized, p.DropDownItems[i]);
+            TranslateItem(localized, dropDown.DropDownItems[i]);
         }
     }
 
@@ -963,7 +963,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         this.SetFontIndex(config.FontIndex);
     }
 
-    private static Icon DecryptResource()
+    private static Icon LoadMainIcon()
     {
         return ImageResources.MainIcon;
     }
@@ -997,8 +997,8 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
             return;
         }
 
-        this.knownNames.Add(message);
-        this.searchBox.Text = string.Join(Environment.NewLine, this.knownNames);
+        this.reportedMessages.Add(message);
+        this.searchBox.Text = string.Join(Environment.NewLine, this.reportedMessages);
     }
 
     /// <summary>
@@ -1043,10 +1043,10 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
     {
         if (AppMode.Window.Bounds.HasValue && this.WindowState == FormWindowState.Normal && Screen.PrimaryScreen != null)
         {
-            var r = AppMode.Window.Bounds.Value;
-            if (Screen.PrimaryScreen.Bounds.Contains(r.X, r.Y))
+            var bounds = AppMode.Window.Bounds.Value;
+            if (Screen.PrimaryScreen.Bounds.Contains(bounds.X, bounds.Y))
             {
-                this.Location = r.Location;
+                this.Location = bounds.Location;
             }
         }
     }
@@ -1151,7 +1151,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         return this.windowTitle;
     }
 
-    public int GetNodeCount()
+    public int GetRowCount()
     {
         return this.dataGrid?.RowCount ?? 0;
     }

@@ -911,9 +911,9 @@ internal sealed partial class MainForm
 				first--;
 			}
 
-			if (!columnIndexById.TryGetValue(entry.GroupId, out var known) || first < known)
+			if (!firstRowByGroupId.TryGetValue(entry.GroupId, out var known) || first < known)
 			{
-				columnIndexById[entry.GroupId] = first;
+				firstRowByGroupId[entry.GroupId] = first;
 			}
 		}
 	}

@@ -774,7 +774,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         };
         this.dataGrid.Paint += delegate (object arg0, PaintEventArgs arg1)
         {
-            if (this.columnIndexById.Count <= 0)
+            if (this.firstRowByGroupId.Count <= 0)
             {
                 return;
             }
@@ -783,11 +783,11 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
                 Rectangle cellDisplayRectangle = this.dataGrid.GetCellDisplayRectangle(this.ColumnOne.Index, 0, false);
                 arg1.Graphics.ExcludeClip(cellDisplayRectangle);
             }
-            foreach (KeyValuePair<uint, int> keyValuePair in this.columnIndexById)
+            foreach (KeyValuePair<uint, int> keyValuePair in this.firstRowByGroupId)
             {
                 this.PaintRow(keyValuePair.Value, arg1.Graphics);
             }
-            this.columnIndexById.Clear();
+            this.firstRowByGroupId.Clear();
         };
         this.dataGrid.KeyDown += this.OnGridKeyDown;
         this.dataGrid.MouseClick += delegate (object arg0, MouseEventArgs arg1)
@@ -1813,10 +1813,10 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
             if (this.memoryLabel.Visible)
             {
                 int collectionCount = GC.CollectionCount(0);
-                if (collectionCount != this.selectedRow)
+                if (collectionCount != this.lastCollectionCount)
                 {
                     this.memoryLabel.Text = string.Format(CultureInfo.InvariantCulture, StringTable.Get(1987), GC.CollectionCount(2), GC.CollectionCount(1), collectionCount, GC.GetTotalMemory(false) / 1024L);
-                    this.selectedRow = collectionCount;
+                    this.lastCollectionCount = collectionCount;
                 }
             }
             base.Text = this.windowTitle;
@@ -1856,7 +1856,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
 
         this.searchBox.TextChanged += delegate (object arg0, EventArgs arg1)
         {
-            bool flag = this.knownNames.Count == 0;
+            bool flag = this.reportedMessages.Count == 0;
             if (this.splitContainer.Panel2Collapsed && !flag)
             {
                 this.splitContainer.SplitterDistance = Math.Max(0, this.splitContainer.Height - 50);
@@ -1983,7 +1983,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         this.clearFiltersItem.Click += delegate (object arg0, EventArgs arg1)
         {
             this.OnHideClick(arg0, arg1);
-            foreach (ConfigItem item in this.columnSet.GetAll())
+            foreach (ConfigItem item in this.columnFilters.GetAll())
             {
                 item.Value = null;
                 item.Kind = ((item is TextConfigItem) ? ValueKind.Equal : ValueKind.None);
@@ -2382,7 +2382,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
 
         this.clearSearchButton.Click += delegate (object arg0, EventArgs arg1)
         {
-            this.knownNames.Clear();
+            this.reportedMessages.Clear();
             this.searchBox.Text = string.Empty;
             this.splitContainer.Panel2Collapsed = true;
         };
@@ -2470,7 +2470,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         {
             if (this.updateButton.Text == Labels.mds)
             {
-                this.updateButton.ToolTipText = string.Format(CultureInfo.InvariantCulture, Labels.mdu, CoreExtensions.VersionToString(this.dataSource.NewVersion));
+                this.updateButton.ToolTipText = string.Format(CultureInfo.InvariantCulture, Labels.mdu, CoreExtensions.VersionToString(this.updateManager.NewVersion));
             }
         };
         this.toolStrip.GripStyle = ToolStripGripStyle.Hidden;
@@ -3460,11 +3460,11 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
                 {
                     folder = AppLocations.UserData;
                 }
-                if (StringUtil.IsEmpty(this.configPath))
+                if (StringUtil.IsEmpty(this.shortcutsPath))
                 {
-                    this.configPath = Path.Combine(NativePath.ToPathString(folder), StringTable.Get(1969));
+                    this.shortcutsPath = Path.Combine(NativePath.ToPathString(folder), StringTable.Get(1969));
                 }
-                File.WriteAllLines(this.configPath, contents);
+                File.WriteAllLines(this.shortcutsPath, contents);
             }
         };
         this.toolsOptionItem.Name = StringTable.Get(820);
@@ -3908,10 +3908,10 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
                         this.mainToolStrip.Parent?.Tag, this.mainToolStrip.Left, this.mainToolStrip.Top);
                 }
                 UserSettings.ConfirmActions = this.confirmItem.Checked;
-                UserSettings.PendingNames = this.pendingNames;
+                UserSettings.PendingNames = this.recentFiles;
                 this.UpdateLayoutState();
                 UserSettings.Save();
-                this.dataSource.SaveGuidData();
+                this.updateManager.SaveGuidData();
             }
             catch (Exception ex)
             {
@@ -3931,8 +3931,8 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
             this.CheckUpdateSchedule();
             InvokeSafely(new Action(delegate ()
             {
-                this.dataSource.CheckWebView2Runtime();
-                if (this.dataSource.RuntimeAvailable || DateTime.Today > new DateTime(2024, 5, 14))
+                this.updateManager.CheckWebView2Runtime();
+                if (this.updateManager.RuntimeAvailable || DateTime.Today > new DateTime(2024, 5, 14))
                 {
                     this.documentationItem.Visible = false;
                 }
