@@ -105,32 +105,32 @@ internal sealed partial class MainForm
 				return;
 			}
 
-			var actualRows = ListPool<ChangeEntry>.Shared.Rent();
+			var groupRows = ListPool<ChangeEntry>.Shared.Rent();
 			var rowIndex = currentRow;
-			var rowData = filter.Reference;
+			var entry = filter.Reference;
 
 			// Collects consecutive rows from currentRow onward and ends only when IsSameGroup
 			// returns false. Null rows stay out of the list.
-			while (filter.Reference.IsSameGroup(rowData))
+			while (filter.Reference.IsSameGroup(entry))
 			{
-				if (rowData is not null)
+				if (entry is not null)
 				{
-					actualRows.Add(rowData);
+					groupRows.Add(entry);
 				}
 
 				rowIndex++;
-				rowData = GetEntry(rowIndex);
+				entry = GetEntry(rowIndex);
 			}
 
-			var connectedRows = EnumerableExtensions.ToPooledList(actualRows.Where(filter.MatchesReference));
+			var connectedRows = EnumerableExtensions.ToPooledList(groupRows.Where(filter.MatchesReference));
 
-			var nextRowIndex = actualRows.Count;
+			var groupRowCount = groupRows.Count;
 			// Bracket height spans all rows of the group minus a 4 px margin. Example: 3 rows of
 			// 22 px give 62.
-			var nextRowCalcurateTopY = dataGrid.RowTemplate.Height * nextRowIndex - 4;
+			var bracketHeight = dataGrid.RowTemplate.Height * groupRowCount - 4;
 
 			Rectangle cellRectangle;
-			var tempRectangle = Rectangle.Empty;
+			var firstVisibleRectangle = Rectangle.Empty;
 			if (FirstDisplayedRow <= currentRow)
 			{
 				cellRectangle = dataGrid.GetCellDisplayRectangle(ColumnOne.Index, currentRow, false);
@@ -139,41 +139,41 @@ internal sealed partial class MainForm
 			{
 				// For a group starting above the viewport, the row rectangle is projected upward
 				// from the first visible row. tempRectangle keeps the visible one for clipping.
-				tempRectangle = cellRectangle = dataGrid.GetCellDisplayRectangle(ColumnOne.Index, FirstDisplayedRow, false);
+				firstVisibleRectangle = cellRectangle = dataGrid.GetCellDisplayRectangle(ColumnOne.Index, FirstDisplayedRow, false);
 				cellRectangle.Offset(0, (currentRow - FirstDisplayedRow) * cellRectangle.Height);
 			}
 
 			// A single-row group gets no bracket. A group with connected rows gets a wider one, 10
 			// px instead of 5, to leave room for the range brackets.
-			if (nextRowIndex > 1)
+			if (groupRowCount > 1)
 			{
-				var rectangle = 5;
+				var bracketWidth = 5;
 				if (connectedRows.Any())
 				{
-					rectangle = 10;
+					bracketWidth = 10;
 				}
 
-				var left = cellRectangle.Top + 2;
+				var top = cellRectangle.Top + 2;
 				var right = cellRectangle.Right - 17;
-				var rx = right - rectangle;
-				var ty = left + nextRowCalcurateTopY;
-				var my = left + (nextRowCalcurateTopY / 2);
+				var bracketX = right - bracketWidth;
+				var bottom = top + bracketHeight;
+				var middle = top + (bracketHeight / 2);
 				Point[] points = new Point[]
 				{
-					new(right, left),
-					new(rx, left),
-					new(rx, my - 4),
-					new(rx - 4, my),
-					new(rx, my + 4),
-					new(rx, ty),
-					new(right, ty),
+					new(right, top),
+					new(bracketX, top),
+					new(bracketX, middle - 4),
+					new(bracketX - 4, middle),
+					new(bracketX, middle + 4),
+					new(bracketX, bottom),
+					new(right, bottom),
 				};
 
-				if (tempRectangle.Height > 0)
+				if (firstVisibleRectangle.Height > 0)
 				{
 					// If even the bracket's bottom end is above the first visible row, nothing of
 					// it would show.
-					if (points.Last().Y < tempRectangle.Y)
+					if (points.Last().Y < firstVisibleRectangle.Y)
 					{
 						return;
 					}
@@ -183,11 +183,11 @@ internal sealed partial class MainForm
 					// leaving no stray segment above the grid.
 					for (var i = points.Length - 1; i >= 1; i--)
 					{
-						if (points[i - 1].Y < tempRectangle.Y)
+						if (points[i - 1].Y < firstVisibleRectangle.Y)
 						{
-							points[i - 1] = points[i].Y == tempRectangle.Y
+							points[i - 1] = points[i].Y == firstVisibleRectangle.Y
 								? points[i]
-								: new(points[i].X, tempRectangle.Y);
+								: new(points[i].X, firstVisibleRectangle.Y);
 						}
 					}
 				}
@@ -199,30 +199,30 @@ internal sealed partial class MainForm
 			if (filter.Reference.IsGroupRootRow && HasHiddenItems)
 			{
 				var arrowBitmap = filter.Reference.IsMarked ? helpBitmap : searchBitmap;
-				var any = connectedRows.Any();
+				var hasConnectedRows = connectedRows.Any();
 
 				// The bounds stored here are hit-tested as StateKind.Hidden by HitTestIcon.
-				var measure = (TextRegionState)(object)logEntries[currentRow];
-				if (any is false)
+				var rowState = (TextRegionState)(object)logEntries[currentRow];
+				if (hasConnectedRows is false)
 				{
-					measure.SecondaryBounds = new(cellRectangle.Left, cellRectangle.Top + (nextRowCalcurateTopY / 2 + 2) - arrowBitmap.Height / 2, arrowBitmap.Width, arrowBitmap.Height);
-					GdiDraw.DrawImage(graphics, arrowBitmap, measure.SecondaryBounds);
+					rowState.SecondaryBounds = new(cellRectangle.Left, cellRectangle.Top + (bracketHeight / 2 + 2) - arrowBitmap.Height / 2, arrowBitmap.Width, arrowBitmap.Height);
+					GdiDraw.DrawImage(graphics, arrowBitmap, rowState.SecondaryBounds);
 
 					// For an even row count the icon's centre falls on a row boundary, so it
 					// overlaps the next row too. Copying the bounds lets the hit test succeed from
 					// either row. Example: 2 rows of 22 px give a centre at Top + 20 + 2 = Top +
 					// 22.
-					if (nextRowIndex % 2 == 0)
+					if (groupRowCount % 2 == 0)
 					{
-						((TextRegionState)(object)logEntries[currentRow + 1]).SecondaryBounds = measure.SecondaryBounds;
+						((TextRegionState)(object)logEntries[currentRow + 1]).SecondaryBounds = rowState.SecondaryBounds;
 					}
 				}
 				else
 				{
 					var rectangle = dataGrid.GetCellDisplayRectangle(ColumnOne.Index, currentRow, false);
 					var arrowTop = rectangle.Y + ((rectangle.Height - arrowBitmap.Height) / 2);
-					measure.SecondaryBounds = new(rectangle.X, arrowTop, arrowBitmap.Width, arrowBitmap.Height);
-					GdiDraw.DrawImage(graphics, arrowBitmap, measure.SecondaryBounds);
+					rowState.SecondaryBounds = new(rectangle.X, arrowTop, arrowBitmap.Width, arrowBitmap.Height);
+					GdiDraw.DrawImage(graphics, arrowBitmap, rowState.SecondaryBounds);
 				}
 			}
 
@@ -230,20 +230,20 @@ internal sealed partial class MainForm
 			{
 				var related = new RelatedFilter();
 				related.Target = connectedRow;
-				var equalsRow = actualRows.FirstOrDefault(related.IsRelatedTo);
-				if (equalsRow is not null)
+				var linkedRow = groupRows.FirstOrDefault(related.IsRelatedTo);
+				if (linkedRow is not null)
 				{
-					var equalsIndex = actualRows.IndexOf(equalsRow);
-					var connectedRowIndex = actualRows.IndexOf(related.Target);
+					var linkedIndex = groupRows.IndexOf(linkedRow);
+					var connectedRowIndex = groupRows.IndexOf(related.Target);
 					// List positions become grid rows by adding currentRow, since the list was
 					// filled from currentRow downward.
-					DrawRangeBracket(equalsIndex + currentRow, connectedRowIndex + currentRow, graphics);
+					DrawRangeBracket(linkedIndex + currentRow, connectedRowIndex + currentRow, graphics);
 				}
 			}
 
 			// Release to pool.
 			ListPool<ChangeEntry>.Shared.Return(ref connectedRows);
-			ListPool<ChangeEntry>.Shared.Return(ref actualRows);
+			ListPool<ChangeEntry>.Shared.Return(ref groupRows);
 		}
 		catch (Exception ex)
 		{
@@ -255,36 +255,36 @@ internal sealed partial class MainForm
 	{
 		try
 		{
-			var fileRow = GetEntry(currentRow);
-			if (fileRow is null || fileRow.GroupId == 0u)
+			var entry = GetEntry(currentRow);
+			if (entry is null || entry.GroupId == 0u)
 			{
 				return;
 			}
 
 			// Rows spanned, inclusive. Rows 5 and 8 give 4, so the bracket runs 3 row heights from
 			// the middle of row 5 to the middle of row 8.
-			var relativeIndex = Math.Abs(targetRow - currentRow) + 1;
-			var selectedRow = Math.Min(currentRow, targetRow);
+			var rowSpan = Math.Abs(targetRow - currentRow) + 1;
+			var upperRow = Math.Min(currentRow, targetRow);
 			var rowHeight = dataGrid.RowTemplate.Height;
-			var verticalTopPoint = rowHeight * (relativeIndex - 1);
+			var bracketHeight = rowHeight * (rowSpan - 1);
 			Rectangle cellRectangle;
-			if (FirstDisplayedRow <= selectedRow)
+			if (FirstDisplayedRow <= upperRow)
 			{
-				cellRectangle = dataGrid.GetCellDisplayRectangle(ColumnOne.Index, selectedRow, false);
+				cellRectangle = dataGrid.GetCellDisplayRectangle(ColumnOne.Index, upperRow, false);
 			}
 			else
 			{
 				cellRectangle = dataGrid.GetCellDisplayRectangle(ColumnOne.Index, FirstDisplayedRow, false);
-				cellRectangle.Offset(0, (selectedRow - FirstDisplayedRow) * cellRectangle.Height);
+				cellRectangle.Offset(0, (upperRow - FirstDisplayedRow) * cellRectangle.Height);
 			}
 
-			if (relativeIndex <= 1)
+			if (rowSpan <= 1)
 			{
 				return;
 			}
 
 			var top = cellRectangle.Top + (rowHeight / 2);
-			var bottom = top + verticalTopPoint;
+			var bottom = top + bracketHeight;
 			var right = cellRectangle.Right - 16;
 			var middle = right - 6;
 			Point[] points = new Point[]
@@ -299,7 +299,7 @@ internal sealed partial class MainForm
 			using var pen = (Pen)Pens.BlueViolet.Clone();
 			// The cap always marks currentRow's end. When the target is the upper row the path
 			// ends at currentRow, otherwise it starts there.
-			if (selectedRow == targetRow)
+			if (upperRow == targetRow)
 			{
 				pen.CustomEndCap = GetArrowCap();
 			}
@@ -324,12 +324,12 @@ internal sealed partial class MainForm
 		{
 			var arrowPath = new GraphicsPath();
 
-			const int Num = 2;
+			const int ArrowSize = 2;
 			Point[] arrowPoints = new Point[]
 			{
 				Point.Empty,
-				new(Num, -Num),
-				new(-Num, -Num),
+				new(ArrowSize, -ArrowSize),
+				new(-ArrowSize, -ArrowSize),
 				Point.Empty,
 			};
 			arrowPath.AddLines(arrowPoints);
@@ -341,18 +341,18 @@ internal sealed partial class MainForm
 
 	private void PaintStatusIcons(ImageRegionState? measure, DataGridViewCellPaintingEventArgs e)
 	{
-		var forEach = measure?.SourceImage;
-		if (forEach is null)
+		var entries = measure?.SourceImage;
+		if (entries is null)
 		{
 			return;
 		}
 		// Indexing the first element requires at least one entry. Mixed check states show one
 		// icon, all checked another and none checked a third.
-		var firstChecked = forEach[0].IsChecked;
-		var any = forEach.Any(s => s.IsChecked != firstChecked);
+		var firstChecked = entries[0].IsChecked;
+		var mixed = entries.Any(s => s.IsChecked != firstChecked);
 
 		var icon = folderBitmap;
-		if (any)
+		if (mixed)
 		{
 			// Mixed check states.
 			icon = saveBitmap;
@@ -503,8 +503,8 @@ internal sealed partial class MainForm
 		CurrentColumnState?.Hide();
 		if (e.ColumnIndex == ColumnOne.Index)
 		{
-			var flag = HitTestIcon(e);
-			if (flag == StateKind.Collapse)
+			var icon = HitTestIcon(e);
+			if (icon == StateKind.Collapse)
 			{
 				var group = GetGroup(e.RowIndex);
 				if (group is not null)
@@ -512,7 +512,7 @@ internal sealed partial class MainForm
 					SetRowCollapsed(e.RowIndex, !group.IsCollapsed);
 				}
 			}
-			else if (flag == StateKind.CheckGroup)
+			else if (icon == StateKind.CheckGroup)
 			{
 				var group = GetGroup(e.RowIndex);
 				if (group is not null)
@@ -523,12 +523,12 @@ internal sealed partial class MainForm
 					SetGroupChecked(e.RowIndex, !any);
 				}
 			}
-			else if (flag == StateKind.Hidden)
+			else if (icon == StateKind.Hidden)
 			{
 				var isHidden = !IsItemPinned(e.RowIndex);
 				SetItemFlagAndRefresh(e.RowIndex, isHidden);
 			}
-			else if (flag == StateKind.Select)
+			else if (icon == StateKind.Select)
 			{
 				// Shift extends the check only for a single selection. Multiple selected rows are
 				// each toggled on their own.
@@ -582,31 +582,31 @@ internal sealed partial class MainForm
 		{
 			if (e.ColumnIndex == ColumnOne.Index)
 			{
-				var flag = HitTestIcon(e);
-				string str;
-				switch (flag)
+				var icon = HitTestIcon(e);
+				string hint;
+				switch (icon)
 				{
 					case StateKind.Collapse:
-						str = Labels.ExpandOrCollapseGroup;
+						hint = Labels.ExpandOrCollapseGroup;
 						break;
 
 					case StateKind.CheckGroup:
-						str = Labels.SelectAllInSameGroup;
+						hint = Labels.SelectAllInSameGroup;
 						break;
 
 					case StateKind.Hidden:
-						str = HasHiddenItems ? Labels.DisplayCurrentRow : Labels.HideCurrentRow;
+						hint = HasHiddenItems ? Labels.DisplayCurrentRow : Labels.HideCurrentRow;
 						break;
 
 					case StateKind.Select:
-						str = Labels.SelectCurrentRow;
+						hint = Labels.SelectCurrentRow;
 						break;
 
 					default:
-						str = string.Empty;
+						hint = string.Empty;
 						break;
 				}
-				return str;
+				return hint;
 			}
 
 			var fileRow = GetEntry(e.RowIndex);
@@ -617,10 +617,10 @@ internal sealed partial class MainForm
 
 			if (e.ColumnIndex == ColumnTwo.Index)
 			{
-				var clientPoint = e.X;
+				var x = e.X;
 				// The strip between 16 and 24 px holds the hard link hint. Positions at exactly 24
 				// or at 16 and below get no hint.
-				if (clientPoint > 16 && clientPoint < 24)
+				if (x > 16 && x < 24)
 				{
 					if (fileRow.IsMultipleHardLink)
 					{
@@ -709,9 +709,9 @@ internal sealed partial class MainForm
 			}
 		}
 
-		var firstGroupRow = GetItemOfRow(SelectedRow);
+		var selectedEntry = GetItemOfRow(SelectedRow);
 		AppSettings.SelectedItems = GetSelectedItems(false);
-		var enabled = firstGroupRow is not null;
+		var enabled = selectedEntry is not null;
 
 		includeOnlyItem.Available = enabled;
 		selectIncludeItem.Available = enabled;
@@ -730,13 +730,13 @@ internal sealed partial class MainForm
 		unselectExtraOne.Available = true;
 		unselectExtraTwo.Available = true;
 
-		if (firstGroupRow is not null)
+		if (selectedEntry is not null)
 		{
-			var text = StringUtil.Format(Labels.TargetFormat, firstGroupRow.DisplayName);
+			var text = StringUtil.Format(Labels.TargetFormat, selectedEntry.DisplayName);
 			includeOnlyItem.Text = text;
 			selectIncludeItem.Text = text;
 
-			text = StringUtil.Format(Labels.ExcludeFormat, firstGroupRow.DisplayName);
+			text = StringUtil.Format(Labels.ExcludeFormat, selectedEntry.DisplayName);
 			excludeOnlyItem.Text = text;
 			unselectIncludeItem.Text = text;
 		}
@@ -752,38 +752,38 @@ internal sealed partial class MainForm
 
 	private void UpdateMenuState()
 	{
-		var existsRow = visibleEntries.Any();
-		var isRowNonEmpty = dataGrid.RowCount > 1;
+		var hasEntries = visibleEntries.Any();
+		var hasRows = dataGrid.RowCount > 1;
 
-		IList<EntryGroup> forEach;
-		if (isRowNonEmpty is false)
+		IList<EntryGroup> groups;
+		if (hasRows is false)
 		{
-			forEach = Array.Empty<EntryGroup>();
+			groups = Array.Empty<EntryGroup>();
 		}
 		else
 		{
-			forEach = GetGroups();
+			groups = GetGroups();
 		}
 
-		var anyMarked = existsRow && EnumerableExtensions.FlattenLists<ChangeEntry>(forEach).Any(arg0 => arg0.IsMarked);
-		saveListItem.Enabled = existsRow;
+		var anyMarked = hasEntries && EnumerableExtensions.FlattenLists<ChangeEntry>(groups).Any(entry => entry.IsMarked);
+		saveListItem.Enabled = hasEntries;
 
-		removeItem.Enabled = existsRow && visibleEntries.Any(arg0 => !arg0.IsExcluded);
+		removeItem.Enabled = hasEntries && visibleEntries.Any(entry => !entry.IsExcluded);
 		removeSelectedItem.Enabled = removeItem.Enabled;
 
-		deleteCheckedItem.Enabled = existsRow;
+		deleteCheckedItem.Enabled = hasEntries;
 
-		copyMenu.Enabled = existsRow || dataGrid.SelectedRows.Count > 0;
+		copyMenu.Enabled = hasEntries || dataGrid.SelectedRows.Count > 0;
 
-		exportItem.Enabled = (anyMarked && ActiveTool == ToggleState.Basic) & existsRow;
+		exportItem.Enabled = (anyMarked && ActiveTool == ToggleState.Basic) & hasEntries;
 		applyOptionsItem.Visible = FileAttributeHelper.IsSupported;
-		applyOptionsItem.Enabled = (anyMarked && ActiveTool == ToggleState.Advanced && FileAttributeHelper.IsEnabled) & existsRow;
+		applyOptionsItem.Enabled = (anyMarked && ActiveTool == ToggleState.Advanced && FileAttributeHelper.IsEnabled) & hasEntries;
 
 		confirmResetItem.Enabled = false;
 		confirmResetAltItem.Enabled = false;
-		confirmResetItem.Enabled = visibleEntries.Any(arg0 => arg0.GroupId > 0u && arg0.LinkCount > 1);
-		undoItem.Available = undoItem.Enabled = AppSettings.CanUndo || visibleEntries.Any(arg0 => arg0.GroupId > 0u && arg0.IsPending);
-		confirmResetAltItem.Enabled = visibleEntries.Any(arg0 => FileSecurityHelper.SupportsCompression(arg0.TargetDirectory) && arg0.Size > FileAttributeHelper.GetMaxFileSize(arg0.TargetDirectory.GetRealRoot().Name));
+		confirmResetItem.Enabled = visibleEntries.Any(entry => entry.GroupId > 0u && entry.LinkCount > 1);
+		undoItem.Available = undoItem.Enabled = AppSettings.CanUndo || visibleEntries.Any(entry => entry.GroupId > 0u && entry.IsPending);
+		confirmResetAltItem.Enabled = visibleEntries.Any(entry => FileSecurityHelper.SupportsCompression(entry.TargetDirectory) && entry.Size > FileAttributeHelper.GetMaxFileSize(entry.TargetDirectory.GetRealRoot().Name));
 		openItem.Available = openFolderItem.Available = AppSettings.SelectedItems.Count == 1 && dataGrid.SelectedRows.Count == 1;
 		batchRenameItem.Available = !openItem.Available && dataGrid.SelectedRows.Count == 1;
 		renameItem.Available = openItem.Available;
@@ -795,15 +795,15 @@ internal sealed partial class MainForm
 			openItem.Image = openFolderItem.Image = null;
 		}
 
-		filterModeItem.Enabled = isRowNonEmpty && forEach.Any(arg0 => !arg0.IsCollapsed);
-		filterModeAltItem.Enabled = isRowNonEmpty && forEach.Any(arg0 => arg0.IsCollapsed);
+		filterModeItem.Enabled = hasRows && groups.Any(group => !group.IsCollapsed);
+		filterModeAltItem.Enabled = hasRows && groups.Any(group => group.IsCollapsed);
 
 		scanDropDown.Visible = FileAttributeHelper.IsSupported;
 		locationLabel.Visible = scanDropDown.Visible;
 		scanRemovableItem.Enabled = FileAttributeHelper.IsEnabled;
 
-		themeMenuItem.Enabled = isRowNonEmpty;
-		titleButton.Enabled = isRowNonEmpty;
+		themeMenuItem.Enabled = hasRows;
+		titleButton.Enabled = hasRows;
 		// Must follow the assignment of scanRemovableItem.Enabled above, since UpdateMenuTexts
 		// reads it.
 		UpdateMenuTexts();
