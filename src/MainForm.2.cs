@@ -109,8 +109,8 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
 
     public void ExportControlTexts(TranslationContext context)
     {
-        foreach (var ti in new ToolStripDropDownItem[] { fileMenu, optionsMenu, aboutMenu, selectMenu, unselectMenu, themeMenuItem, helpDropDown })
-            ExportToolItemTexts(ti, context);
+        foreach (var menu in new ToolStripDropDownItem[] { fileMenu, optionsMenu, aboutMenu, selectMenu, unselectMenu, themeMenuItem, helpDropDown })
+            ExportToolItemTexts(menu, context);
         for (int i = 0, loopTo = toolStrip.Items.Count - 1; i <= loopTo; i++)
             ExportToolItemTexts(toolStrip.Items[i], context);
         for (int i = 0, loopTo1 = contextMenu.Items.Count - 1; i <= loopTo1; i++)
@@ -145,10 +145,10 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
     public List<KeyBinding> GetShortcutDefinitions()
     {
         var result = new List<KeyBinding>();
-        foreach (var ti in shortcutMenu.Items.OfType<ToolStripItem>())
-            CollectShortcuts(ti, result);
-        foreach (var ti in new ToolStripItem[] { selectMenu, unselectMenu, themeMenuItem, helpDropDown })
-            CollectShortcuts(ti, result);
+        foreach (var item in shortcutMenu.Items.OfType<ToolStripItem>())
+            CollectShortcuts(item, result);
+        foreach (var item in new ToolStripItem[] { selectMenu, unselectMenu, themeMenuItem, helpDropDown })
+            CollectShortcuts(item, result);
         for (int i = 0, loopTo = contextMenu.Items.Count - 1; i <= loopTo; i++)
             CollectShortcuts(contextMenu.Items[i], result);
         var excluded = new string[] { StringTable.Get(673) };
@@ -199,13 +199,13 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         // Stored first so that RefreshToolTips reads the new list.
         this.shortcuts = bindings.ToList();
         // Ids must be unique, or ToDictionary throws before any menu is updated.
-        var d = bindings.ToDictionary(p => p.Id, s => s.Shortcut);
-        foreach (var ti in shortcutMenu.Items.OfType<ToolStripItem>())
-            ApplyShortcuts(ti, d);
-        foreach (var ti in new ToolStripItem[] { selectMenu, unselectMenu, themeMenuItem, helpDropDown })
-            ApplyShortcuts(ti, d);
+        var shortcutsById = bindings.ToDictionary(binding => binding.Id, binding => binding.Shortcut);
+        foreach (var item in shortcutMenu.Items.OfType<ToolStripItem>())
+            ApplyShortcuts(item, shortcutsById);
+        foreach (var item in new ToolStripItem[] { selectMenu, unselectMenu, themeMenuItem, helpDropDown })
+            ApplyShortcuts(item, shortcutsById);
         for (int i = 0, loopTo = contextMenu.Items.Count - 1; i <= loopTo; i++)
-            ApplyShortcuts(contextMenu.Items[i], d);
+            ApplyShortcuts(contextMenu.Items[i], shortcutsById);
         RefreshToolTips();
     }
 
@@ -221,25 +221,25 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         {
             // Runs before the append, so the shortcut goes onto the translated tooltip.
             TranslateItem(translations, button);
-            string k = StringUtil.AsText(button.Tag);
+            string id = StringUtil.AsText(button.Tag);
             if (StringUtil.HasText(button.ToolTipText))
             {
-                var b = bindings.FirstOrDefault(s => s.Id == k);
-                if (b is not null)
+                var binding = bindings.FirstOrDefault(s => s.Id == id);
+                if (binding is not null)
                 {
                     // A binding without keys adds nothing. A button can show both its own and its
                     // alternate shortcut.
-                    if (b.Shortcut != Keys.None)
-                        button.ToolTipText = button.ToolTipText + StringTable.Get(988) + b.ShortcutText + ")";
+                    if (binding.Shortcut != Keys.None)
+                        button.ToolTipText = button.ToolTipText + StringTable.Get(988) + binding.ShortcutText + ")";
                 }
 
-                string k2 = k + StringTable.Get(1975);
+                string alternateId = id + StringTable.Get(1975);
                 {
-                    var b2 = bindings.FirstOrDefault(t => t.Id == k2);
-                    if (b2 is not null)
+                    var alternate = bindings.FirstOrDefault(t => t.Id == alternateId);
+                    if (alternate is not null)
                     {
-                        if (b2.Shortcut != Keys.None)
-                            button.ToolTipText = button.ToolTipText + StringTable.Get(988) + b2.ShortcutText + ")";
+                        if (alternate.Shortcut != Keys.None)
+                            button.ToolTipText = button.ToolTipText + StringTable.Get(988) + alternate.ShortcutText + ")";
                     }
                 }
             }
@@ -248,16 +248,16 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
 
     private void ResetGridState(bool refresh = true)
     {
-        this.pendingCount = 0;
+        this.topGroupNumber = 0;
         // Remembers which group was at the top, by its first entry's group number, so RebuildGrid
         // can scroll back to it. Nothing is kept when already at row 0.
         if (this.FirstDisplayedRow > 0)
         {
-            int rw = this.FindGroupRowIndex(this.FirstDisplayedRow);
-            EntryGroup group = this.GetGroup(rw);
+            int groupRow = this.FindGroupRowIndex(this.FirstDisplayedRow);
+            EntryGroup group = this.GetGroup(groupRow);
             if (group?.Count > 0)
             {
-                this.pendingCount = group[0].GroupNumber;
+                this.topGroupNumber = group[0].GroupNumber;
             }
         }
 
@@ -267,7 +267,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         this.cachedValues.Clear();
         this.CurrentColumnState?.Hide();
         DisplayCache.GetInstance().Reset();
-        columnCount = 0;
+        groupsLaidOut = 0;
         lastSelectedIndex = 0;
         this._loaded = false;
         if (refresh)
@@ -302,7 +302,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
             {
                 var groups = pooled.List;
                 var items = ListPool<ChangeEntry>.Shared.RentAndAddRange(EnumerableExtensions.FlattenLists<ChangeEntry>(groups));
-                var hasSymlinks = items.Select(b => b.Category).Any(b => b.ContainsSymlink);
+                var hasSymlinks = items.Select(entry => entry.Category).Any(category => category.ContainsSymlink);
                 var hasExtraInfo = items.Any(b => b.IsFlagged);
                 ListPool<ChangeEntry>.Shared.Return(ref items);
                 firstOptionCheck.Enabled = hasSymlinks;
@@ -319,7 +319,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
                 // One row per visible group header plus the item rows of expanded groups. With
                 // offset 1 and groups of 2, 5 and a collapsed 4, this is 1 + 3 + 7 = 11.
                 int rowCount = this.FirstDataRow + groups.Count + groups.Where(s => !s.IsCollapsed).Sum(s => s.Count);
-                int selectRow = this.FirstDisplayedRow;
+                int topRow = this.FirstDisplayedRow;
                 // Scrolls to the first data row before RowCount changes so the first visible row
                 // stays in range. selectRow holds the old position for restoring.
                 if (dataGrid.RowCount > this.FirstDataRow)
@@ -375,7 +375,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
                 int rowIndex = this.FirstDataRow;
                 // columnCount counts the groups already laid out. ResetGridState sets it to 0, so
                 // a full rebuild starts at the first group.
-                for (int i = columnCount; i < groups.Count; i++)
+                for (int i = groupsLaidOut; i < groups.Count; i++)
                 {
                     var group = groups[i];
                     if (group.Count > 0)
@@ -383,14 +383,14 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
                         // pendingCount is the group number saved by ResetGridState for the group
                         // that was at the top. The first match becomes the scroll target and
                         // clears it.
-                        if (pendingCount > 0 && group.GroupNumber == pendingCount)
+                        if (topGroupNumber > 0 && group.GroupNumber == topGroupNumber)
                         {
-                            selectRow = rowIndex;
-                            pendingCount = 0;
+                            topRow = rowIndex;
+                            topGroupNumber = 0;
                         }
 
                         rowIndex = this.AddGroupRows(rowIndex, group, false);
-                        columnCount += 1;
+                        groupsLaidOut += 1;
                     }
                 }
 
@@ -404,14 +404,14 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
                 if (this.dataGrid.RowCount > this.FirstDataRow)
                 {
                     // Clamps the saved position to the last row when the grid has shrunk.
-                    if (dataGrid.RowCount <= selectRow)
+                    if (dataGrid.RowCount <= topRow)
                     {
-                        selectRow = this.dataGrid.RowCount - 1;
+                        topRow = this.dataGrid.RowCount - 1;
                     }
 
-                    if (selectRow >= 0)
+                    if (topRow >= 0)
                     {
-                        this.FirstDisplayedRow = selectRow;
+                        this.FirstDisplayedRow = topRow;
                     }
                 }
 
@@ -421,10 +421,10 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
                     // in AddGroupRows), not a text length. Only that one cell is measured here.
                     measuredWidths[this.ColumnSeven.Index] = this.dataGrid[this.ColumnSeven.Index, longestLengths[this.ColumnSeven.Index]].PreferredSize.Width;
                     // Columns from index 1 on are only ever widened, never narrowed.
-                    for (int count = 1, loopTo = dataGrid.ColumnCount - 1; count <= loopTo; count++)
+                    for (int column = 1, loopTo = dataGrid.ColumnCount - 1; column <= loopTo; column++)
                     {
-                        if (measuredWidths[count] > dataGrid.Columns[count].Width)
-                            dataGrid.Columns[count].Width = measuredWidths[count];
+                        if (measuredWidths[column] > dataGrid.Columns[column].Width)
+                            dataGrid.Columns[column].Width = measuredWidths[column];
                     }
                 }
 
@@ -988,26 +988,26 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         // to the last row.
         if (this.logEntries.Count != dataGrid.RowCount)
         {
-            int rw = this.FirstDisplayedRow;
+            int firstRow = this.FirstDisplayedRow;
             if (dataGrid.RowCount > this.FirstDataRow)
             {
                 this.FirstDisplayedRow = this.FirstDataRow;
             }
 
             dataGrid.RowCount = this.logEntries.Count;
-            if (rw > this.FirstDataRow && dataGrid.RowCount > this.FirstDataRow)
+            if (firstRow > this.FirstDataRow && dataGrid.RowCount > this.FirstDataRow)
             {
-                this.FirstDisplayedRow = rw < dataGrid.RowCount ? rw : dataGrid.RowCount - 1;
+                this.FirstDisplayedRow = firstRow < dataGrid.RowCount ? firstRow : dataGrid.RowCount - 1;
             }
         }
     }
 
-    private int pendingCount;
+    private int topGroupNumber;
 
     /// <summary>
     /// The number of groups laid out in the grid; groups after it are appended by UpdateGroupDisplay.
     /// </summary>
-    private int columnCount;
+    private int groupsLaidOut;
 
     /// <summary>
     /// The row of the last match of the find popup; the next search starts after it.
@@ -1030,7 +1030,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
     /// <summary>
     /// The entries of the groups the grid shows, collapsed groups included.
     /// </summary>
-    private IList<ChangeEntry> visibleEntries => EnumerableExtensions.FlattenLists<ChangeEntry>(GetDisplayedGroups()).ToList();
+    private IList<ChangeEntry> VisibleEntries => EnumerableExtensions.FlattenLists<ChangeEntry>(GetDisplayedGroups()).ToList();
 
     /// <summary>
     /// The group shown for each stored group by the last GetDisplayedGroups call.
@@ -1044,7 +1044,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
     /// </summary>
     private List<EntryGroup> GetDisplayedGroups()
     {
-        var filters = GetVisibleColumns().ToList();
+        var filters = GetActiveFilters().ToList();
         var result = new List<EntryGroup>();
         var views = new Dictionary<EntryGroup, EntryGroup>();
         foreach (var group in this.AppSettings.GetVisibleGroups())
@@ -1156,16 +1156,16 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
             return;
         }
 
-        if (columnCount >= groups.Count)
+        if (groupsLaidOut >= groups.Count)
         {
             return;
         }
 
         int rowIndex = logEntries.Count;
-        for (int i = columnCount; i < groups.Count; i++)
+        for (int i = groupsLaidOut; i < groups.Count; i++)
         {
             rowIndex = this.AddGroupRows(rowIndex, groups[i], false);
-            columnCount += 1;
+            groupsLaidOut += 1;
         }
 
         this.AssignRowLabels();
@@ -1285,7 +1285,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
     /// <summary>
     /// The filters that hide rows: those set on a visible column while the filter row is shown.
     /// </summary>
-    private IEnumerable<ConfigItem> GetVisibleColumns()
+    private IEnumerable<ConfigItem> GetActiveFilters()
     {
         if (!FilterRowVisible)
         {
@@ -1398,7 +1398,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
     /// <summary>
     /// Applies the filters: the grid is rebuilt with the rows that match.
     /// </summary>
-    private void SaveRowHeight()
+    private void ApplyFilters()
     {
         this.PreserveSelection(false);
         UpdateFilterStatus();
@@ -1435,7 +1435,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
             valueCombo.SelectedItem = ValueKindText.Describe(selectedItem.Kind);
         }
 
-        SaveRowHeight();
+        ApplyFilters();
     }
 
     /// <summary>

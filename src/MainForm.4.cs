@@ -108,7 +108,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         }
         actionButton.Enabled = AppSettings.LogBuffer.Count > 0;
         // With no TOC entries the button is forced off and AppSettings.PreviewEnabled is saved as false.
-        if(!visibleEntries.Any()) {
+        if(!VisibleEntries.Any()) {
             toolbarButton.Checked = false;
             AppSettings.PreviewEnabled = false;
             toolbarButton.Enabled = false;

@@ -53,7 +53,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
     private void OnFilterToggled(object sender, EventArgs e) {
         filterButton.Image = filterButton.Checked ? ImageResources.nyd : ImageResources.nyc;
         FilterRowVisible = filterButton.Checked;
-        SaveRowHeight();
+        ApplyFilters();
     }
 
     private void OnScanClicked(object sender, EventArgs e) {

@@ -752,7 +752,7 @@ internal sealed partial class MainForm
 
 	private void UpdateMenuState()
 	{
-		var hasEntries = visibleEntries.Any();
+		var hasEntries = VisibleEntries.Any();
 		var hasRows = dataGrid.RowCount > 1;
 
 		IList<EntryGroup> groups;
@@ -768,7 +768,7 @@ internal sealed partial class MainForm
 		var anyMarked = hasEntries && EnumerableExtensions.FlattenLists<ChangeEntry>(groups).Any(entry => entry.IsMarked);
 		saveListItem.Enabled = hasEntries;
 
-		removeItem.Enabled = hasEntries && visibleEntries.Any(entry => !entry.IsExcluded);
+		removeItem.Enabled = hasEntries && VisibleEntries.Any(entry => !entry.IsExcluded);
 		removeSelectedItem.Enabled = removeItem.Enabled;
 
 		deleteCheckedItem.Enabled = hasEntries;
@@ -781,9 +781,9 @@ internal sealed partial class MainForm
 
 		confirmResetItem.Enabled = false;
 		confirmResetAltItem.Enabled = false;
-		confirmResetItem.Enabled = visibleEntries.Any(entry => entry.GroupId > 0u && entry.LinkCount > 1);
-		undoItem.Available = undoItem.Enabled = AppSettings.CanUndo || visibleEntries.Any(entry => entry.GroupId > 0u && entry.IsPending);
-		confirmResetAltItem.Enabled = visibleEntries.Any(entry => FileSecurityHelper.SupportsCompression(entry.TargetDirectory) && entry.Size > FileAttributeHelper.GetMaxFileSize(entry.TargetDirectory.GetRealRoot().Name));
+		confirmResetItem.Enabled = VisibleEntries.Any(entry => entry.GroupId > 0u && entry.LinkCount > 1);
+		undoItem.Available = undoItem.Enabled = AppSettings.CanUndo || VisibleEntries.Any(entry => entry.GroupId > 0u && entry.IsPending);
+		confirmResetAltItem.Enabled = VisibleEntries.Any(entry => FileSecurityHelper.SupportsCompression(entry.TargetDirectory) && entry.Size > FileAttributeHelper.GetMaxFileSize(entry.TargetDirectory.GetRealRoot().Name));
 		openItem.Available = openFolderItem.Available = AppSettings.SelectedItems.Count == 1 && dataGrid.SelectedRows.Count == 1;
 		batchRenameItem.Available = !openItem.Available && dataGrid.SelectedRows.Count == 1;
 		renameItem.Available = openItem.Available;

@@ -1222,7 +1222,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         this.deleteCheckedItem.Text = StringTable.Get(668);
         this.deleteCheckedItem.Click += delegate (object arg0, EventArgs arg1)
         {
-            int num = this.visibleEntries.Count((ChangeEntry i) => i.CopyCount > 1 && i.IsChecked);
+            int num = this.VisibleEntries.Count((ChangeEntry i) => i.CopyCount > 1 && i.IsChecked);
             if (num == 0)
             {
                 return;
@@ -1251,7 +1251,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         this.deleteMarkedItem.Click += delegate (object arg0, EventArgs arg1)
         {
             this.CommitEdits();
-            int num = this.visibleEntries.Count((ChangeEntry i) => i.IsMarked && i.IsChecked);
+            int num = this.VisibleEntries.Count((ChangeEntry i) => i.IsMarked && i.IsChecked);
             if (num == 0)
             {
                 return;
@@ -1261,7 +1261,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
             {
                 return;
             }
-            this.AppSettings.DeleteEntries(this.visibleEntries.Where((ChangeEntry i) => i.IsMarked && i.IsChecked).ToList(), false, AppMode.Current.nuv);
+            this.AppSettings.DeleteEntries(this.VisibleEntries.Where((ChangeEntry i) => i.IsMarked && i.IsChecked).ToList(), false, AppMode.Current.nuv);
         };
         this.separatorFour.Name = "";
         this.separatorFour.Size = new Size(415, 6);
@@ -1298,7 +1298,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         {
             this.CommitEdits();
             List<ChangeEntry> list = new List<ChangeEntry>();
-            Dictionary<string, ChangeEntry> dictionary = new Dictionary<string, ChangeEntry>(this.visibleEntries.Count);
+            Dictionary<string, ChangeEntry> dictionary = new Dictionary<string, ChangeEntry>(this.VisibleEntries.Count);
             HashSet<string> hashSet = new HashSet<string>();
             foreach (EntryGroup group in this.GetGroups())
             {
@@ -1971,7 +1971,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
 
         this.editorMenu.Opening += delegate (object arg0, CancelEventArgs arg1)
         {
-            this.clearFiltersItem.Enabled = this.GetVisibleColumns().Any<ConfigItem>();
+            this.clearFiltersItem.Enabled = this.GetActiveFilters().Any<ConfigItem>();
         };
 
         this.clearFiltersItem.Image = ImageResources.nyb;
@@ -1988,7 +1988,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
                 item.Value = null;
                 item.Kind = ((item is TextConfigItem) ? ValueKind.Equal : ValueKind.None);
             }
-            this.SaveRowHeight();
+            this.ApplyFilters();
         };
 
         this.editorIcon.ContextMenuStrip = this.editorMenu;
@@ -2092,7 +2092,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
             if (this.selectedItem.Kind != kind)
             {
                 this.selectedItem.Kind = kind;
-                this.SaveRowHeight();
+                this.ApplyFilters();
             }
         };
         this.textBox.Anchor = (AnchorStyles.Top | AnchorStyles.Left | AnchorStyles.Right);
@@ -2123,7 +2123,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
                     this.selectedItem.Kind = ValueKind.Equal;
                     this.valueCombo.SelectedItem = ValueKindText.Describe(this.selectedItem.Kind);
                 }
-                this.SaveRowHeight();
+                this.ApplyFilters();
             }
         };
         this.sizePanel.AutoSize = true;
@@ -2192,7 +2192,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
             if (!((num.GetValueOrDefault() == d2.GetValueOrDefault()) & (num != null == (d2 != null))))
             {
                 this.selectedItem.Value = (long)d;
-                this.SaveRowHeight();
+                this.ApplyFilters();
             }
         };
 
@@ -2250,7 +2250,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
             }
             DateTime value = this.datePicker.Value;
             this.selectedItem.Value = value;
-            this.SaveRowHeight();
+            this.ApplyFilters();
         };
         this.optionCombo.DropDownStyle = ComboBoxStyle.DropDownList;
 
@@ -2275,7 +2275,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
             }
             string s = StringUtil.ToSafeString(this.optionCombo.SelectedItem);
             this.selectedItem.Value = s;
-            this.SaveRowHeight();
+            this.ApplyFilters();
         };
         this.optionCombo.TextUpdate += this.OnEditorTextChanged;
 
@@ -2314,7 +2314,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
                 return;
             }
             this.selectedItem.Clear();
-            this.SaveRowHeight();
+            this.ApplyFilters();
             this.UpdateFilterStatus();
             this.HideEditor();
         };
@@ -3680,7 +3680,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         this.groupingCombo.TabIndex = 1;
         this.groupingCombo.SelectedIndexChanged += delegate (object arg0, EventArgs arg1)
         {
-            HashSet<ChangeEntry> all = this.visibleEntries.ToHashSet<ChangeEntry>();
+            HashSet<ChangeEntry> all = this.VisibleEntries.ToHashSet<ChangeEntry>();
             this.AppSettings.ResetSelection(false);
             GroupingMode mode = (GroupingMode)this.groupingCombo.SelectedIndex;
             this.AppSettings.Grouping = mode;
