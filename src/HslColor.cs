@@ -51,7 +51,6 @@ public struct HslColor
 			hue,
 			hue - (1.0 / 3.0)
 		};
-		var array2 = array;
 		for (var i = 0; i < 3; i++)
 		{
 			var num4 = array[i];
@@ -59,15 +58,15 @@ public struct HslColor
 			else if (num4 > 1.0) num4 -= 1.0;
 
 			var num5 = 6.0 * num4;
-			if (num5 < 1.0) array2[i] = num3 + ((num2 - num3) * num5);
-			else if (num5 < 3.0) array2[i] = num2;
-			else if (num5 < 4.0) array2[i] = num3 + ((num2 - num3) * (4.0 - num5));
-			else array2[i] = num3;
+			if (num5 < 1.0) array[i] = num3 + ((num2 - num3) * num5);
+			else if (num5 < 3.0) array[i] = num2;
+			else if (num5 < 4.0) array[i] = num3 + ((num2 - num3) * (4.0 - num5));
+			else array[i] = num3;
 		}
 
-		var num6 = array2[0];
-		var num7 = array2[1];
-		var num8 = array2[2];
+		var num6 = array[0];
+		var num7 = array[1];
+		var num8 = array[2];
 		return Color.FromArgb((int)(255.0 * num6), (int)(255.0 * num7), (int)(255.0 * num8));
 	}
 }
