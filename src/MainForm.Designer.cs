@@ -640,10 +640,9 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
     private void ShowUpdateStatus(object? arguments)
     {
         // If not on UI thread, get back to it (thread that owns control).
-        object? arg0 = arguments;
         if (this.InvokeRequired)
         {
-            this.InvokeSafely(delegate { this.ShowUpdateStatus(arg0); });
+            this.InvokeSafely(delegate { this.ShowUpdateStatus(arguments); });
 
             return;
         }
@@ -663,13 +662,13 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
                 this.toolTip.Show(this.updateButton.Text, this, point, 5000);
             }
 
-            if (arg0 != null)
+            if (arguments != null)
             {
                 ShowReleaseNotes();
             }
         }
 
-        if (arg0 != this.checkUpdateItem.Tag)
+        if (arguments != this.checkUpdateItem.Tag)
         {
             return;
         }
@@ -739,7 +738,6 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
     {
         this.updateManager.DownloadSelfUpdate(new Action<bool>((succ) =>
         {
-            bool success = succ;
             this.InvokeSafely(() =>
             {
                 this.hintLabel.Text = string.Empty;
@@ -747,7 +745,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
                 this.toolStrip.Enabled = true;
                 EndBusyState();
 
-                if (success)
+                if (succ)
                 {
                     this.InvokeSafely(this.ConfirmExit);
                 }
