@@ -108,9 +108,9 @@ internal sealed class AppSettings
     /// </summary>
     public List<EntryGroup> GetVisibleGroups()
     {
-        if (RecentItems.nhq)
+        if (RecentItems.HasChanged)
         {
-            RecentItems.nhq = false;
+            RecentItems.HasChanged = false;
             EntryGroup.SortGroups(RecentItems.Groups, sortOrder.Item1, sortOrder.Item2);
         }
 
@@ -369,7 +369,7 @@ internal sealed class AppSettings
     /// Runs the search of the folders of the last search again (F5, after its confirmation). No caller
     /// passes per-path choices (LoadFromResult, which would, has no caller).
     /// </summary>
-    public void SearchAgain(IDictionary<string, ll> overrides, bool remember) => MainForm.Instance?.SearchAgain();
+    public void SearchAgain(IDictionary<string, PairChoice> overrides, bool remember) => MainForm.Instance?.SearchAgain();
 
     /// <summary>Hands the file to the desktop, which opens it with its program.</summary>
     public void OpenFile(ChangeEntry entry) => FileOpener.OpenWithDesktop(NativePath.ToPathString(entry.NativeFullPath));

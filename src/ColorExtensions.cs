@@ -2,15 +2,15 @@ using System.Drawing;
 
 public static class ColorExtensions
 {
-	public static Color AdjustBrightness(this Color arg0, int arg1)
+	public static Color AdjustBrightness(this Color color, int percent)
 	{
-		return WithLightness(arg0, arg0.GetBrightness() + (arg1 * 0.01));
+		return WithLightness(color, color.GetBrightness() + (percent * 0.01));
 	}
 
-	private static Color WithLightness(Color arg0, double arg1)
+	private static Color WithLightness(Color color, double lightness)
 	{
-		var hsl = new HslColor(arg0);
-		hsl.Lightness = arg1;
+		var hsl = new HslColor(color);
+		hsl.Lightness = lightness;
 		return hsl.ToColor();
 	}
 }

@@ -6,7 +6,7 @@ internal sealed class ImageRegionState : LogEntry
     private Rectangle outerBounds;
     private Rectangle innerBounds;
 
-    public EntryGroup SourceImage
+    public EntryGroup Group
     {
         get
         {
@@ -50,7 +50,7 @@ internal sealed class TextRegionState : LogEntry
     private Rectangle primaryBounds;
     private Rectangle secondaryBounds;
 
-    public ChangeEntry SourceText
+    public ChangeEntry Entry
     {
         get
         {

@@ -22,7 +22,7 @@ partial class MainForm
             {
                 List<EntryGroup> groups = ReadGroups(FileName);
                 Owner.ClearAllGridData();
-                Owner.RecentItemList.eva();
+                Owner.RecentItemList.Clear();
                 Owner.RecentItemList.Groups.AddRange(groups);
                 Owner.AppSettings.IsDirty = true;
                 Owner.RefreshRows();

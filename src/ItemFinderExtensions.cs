@@ -3,23 +3,23 @@ using System.Linq;
 
 public static class ItemFinderExtensions
 {
-	public static EntryGroup? FindLink(this IList<EntryGroup> aljs, ChangeEntry socr)
+	public static EntryGroup? FindGroup(this IList<EntryGroup> groups, ChangeEntry entry)
 	{
-		EntryGroup? song = null;
+		EntryGroup? group = null;
 
-		if (socr == null) { return null; }
+		if (entry == null) { return null; }
 
-		if (socr.IsFlagged == true)
+		if (entry.IsFlagged == true)
 		{
-			song = aljs.FirstOrDefault((ix) => ix.GroupNumber == socr.GroupNumber);
+			group = groups.FirstOrDefault((candidate) => candidate.GroupNumber == entry.GroupNumber);
 		}
 
-		if (song != null) { return song; }
+		if (group != null) { return group; }
 
-		song = aljs.FirstOrDefault((ix) => ix.HashGroup == socr.HashGroup);
-		if (song != null) { return song; }
+		group = groups.FirstOrDefault((candidate) => candidate.HashGroup == entry.HashGroup);
+		if (group != null) { return group; }
 
-		song = aljs.FirstOrDefault((ix) => ix.IndexOf(socr) >= 0);
-		return song;
+		group = groups.FirstOrDefault((candidate) => candidate.IndexOf(entry) >= 0);
+		return group;
 	}
 }

@@ -8,7 +8,7 @@ using System.Windows.Forms;
 /// </summary>
 internal sealed class LabelTranslator : Form, ILocalizable
 {
-    public LabelTranslator(List<ff> values)
+    public LabelTranslator(List<EntryPair> values)
     {
         this.values = values;
         ClientSize = new Size(640, 320);
@@ -17,28 +17,28 @@ internal sealed class LabelTranslator : Form, ILocalizable
         MainForm.ApplyMainStyle(this);
     }
 
-    private readonly List<ff> values;
+    private readonly List<EntryPair> values;
 
     protected override void OnLoad(EventArgs e)
     {
-        // One row per pair: the two paths and the choice, from the values of ll.
+        // One row per pair: the two paths and the choice, from the values of PairChoice.
         var pairsTable = new TableLayoutPanel();
         pairsTable.AutoScroll = true;
         pairsTable.ColumnCount = 3;
         pairsTable.Dock = DockStyle.Fill;
-        foreach (ff pair in values)
+        foreach (EntryPair pair in values)
         {
             var choiceBox = new ComboBox();
             choiceBox.DropDownStyle = ComboBoxStyle.DropDownList;
-            foreach (ll choice in Enum.GetValues(typeof(ll)))
+            foreach (PairChoice choice in Enum.GetValues(typeof(PairChoice)))
             {
                 choiceBox.Items.Add(choice);
             }
 
-            choiceBox.SelectedItem = pair.dyu;
-            choiceBox.SelectedIndexChanged += (sender, e) => pair.dyu = (ll)choiceBox.SelectedItem;
+            choiceBox.SelectedItem = pair.Choice;
+            choiceBox.SelectedIndexChanged += (sender, e) => pair.Choice = (PairChoice)choiceBox.SelectedItem;
             pairsTable.Controls.Add(new Label { AutoSize = true, Text = NativePath.ToPathString(pair.First.NativeFullPath) });
-            pairsTable.Controls.Add(new Label { AutoSize = true, Text = NativePath.ToPathString(pair.ncx.NativeFullPath) });
+            pairsTable.Controls.Add(new Label { AutoSize = true, Text = NativePath.ToPathString(pair.Second.NativeFullPath) });
             pairsTable.Controls.Add(choiceBox);
         }
 

@@ -485,15 +485,15 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         var scrollOffset = dataGrid.HorizontalScrollingOffset;
         int targetRow = this.FirstDisplayedRow;
         var filter = new RangeFilter();
-        filter.SecondLine = null;
-        filter.SecondRecord = null;
-        filter.FirstLine = null;
-        filter.FirstRecord = null;
+        filter.SelectedGroup = null;
+        filter.SelectedEntry = null;
+        filter.TopGroup = null;
+        filter.TopEntry = null;
         var selected = this.SelectedRow;
         if (selected is not null)
         {
-            filter.SecondLine = this.GetRowGroup(selected);
-            filter.SecondRecord = this.GetItemOfRow(selected);
+            filter.SelectedGroup = this.GetRowGroup(selected);
+            filter.SelectedEntry = this.GetItemOfRow(selected);
         }
 
         // CurSelectionFirstDisplayedScrollingRowIndex can be negative when the grid is empty (0 on
@@ -501,8 +501,8 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         if (targetRow >= 0 && targetRow < dataGrid.RowCount)
         {
             var firstRow = dataGrid.Rows[targetRow];
-            filter.FirstLine = this.GetRowGroup(firstRow);
-            filter.FirstRecord = this.GetItemOfRow(firstRow);
+            filter.TopGroup = this.GetRowGroup(firstRow);
+            filter.TopEntry = this.GetItemOfRow(firstRow);
         }
 
         this.ResetGridState(false);
@@ -511,9 +511,9 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         if (dataGrid.RowCount > 0)
         {
             targetRow = -1;
-            if (filter.FirstLine is not null)
+            if (filter.TopGroup is not null)
             {
-                var firstGroup = groups.FirstOrDefault(filter.MatchesFirstLine);
+                var firstGroup = groups.FirstOrDefault(filter.MatchesTopGroup);
                 if (firstGroup is not null)
                 {
                     int index = this.IndexOfGroup(firstGroup);
@@ -523,9 +523,9 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
                     }
                 }
             }
-            else if (filter.FirstRecord is not null)
+            else if (filter.TopEntry is not null)
             {
-                var firstItem = EnumerableExtensions.FlattenLists<ChangeEntry>(groups).FirstOrDefault(filter.MatchesFirstRecord);
+                var firstItem = EnumerableExtensions.FlattenLists<ChangeEntry>(groups).FirstOrDefault(filter.MatchesTopEntry);
                 if (firstItem is not null)
                 {
                     int index = this.IndexOfItem(firstItem);
@@ -542,9 +542,9 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
                 }
             }
 
-            if (filter.SecondLine is not null)
+            if (filter.SelectedGroup is not null)
             {
-                var selectedGroup = groups.FirstOrDefault(filter.MatchesSecondLine);
+                var selectedGroup = groups.FirstOrDefault(filter.MatchesSelectedGroup);
                 if (selectedGroup is not null)
                 {
                     int index = this.IndexOfGroup(selectedGroup);
@@ -559,9 +559,9 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
                     }
                 }
             }
-            else if (filter.SecondRecord is not null)
+            else if (filter.SelectedEntry is not null)
             {
-                var selectedItem = EnumerableExtensions.FlattenLists<ChangeEntry>(groups).FirstOrDefault(filter.MatchesSecondRecord);
+                var selectedItem = EnumerableExtensions.FlattenLists<ChangeEntry>(groups).FirstOrDefault(filter.MatchesSelectedEntry);
                 if (selectedItem is not null)
                 {
                     int index = this.IndexOfItem(selectedItem);
@@ -837,7 +837,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
 
     private EntryGroup FindGroupOf(ChangeEntry item)
     {
-        return ItemFinderExtensions.FindLink(GetDisplayedGroups(), item);
+        return ItemFinderExtensions.FindGroup(GetDisplayedGroups(), item);
     }
 
     private EntryGroup GetRowGroup(DataGridViewRow row)

@@ -539,7 +539,7 @@ internal sealed partial class MainForm : System.Windows.Forms.Form, ILocalizable
         ApplyOverrides(null);
     }
 
-    private void ApplyOverrides(System.Collections.Generic.Dictionary<string, ll> overrides)
+    private void ApplyOverrides(System.Collections.Generic.Dictionary<string, PairChoice> overrides)
     {
         AppSettings.SearchAgain(overrides, AppMode.Current.nuw);
     }
@@ -644,12 +644,12 @@ internal sealed partial class MainForm : System.Windows.Forms.Form, ILocalizable
         return !entry.IsSuspended && string.Equals(NativePath.ToPathString(entry.NativeFullPath), path, System.StringComparison.OrdinalIgnoreCase);
     }
 
-    private void LoadFromResult(ei.el result)
+    private void LoadFromResult(ResultHolder.Result result)
     {
         this.cachedValues.Clear();
         try
         {
-            this.kap(result.ncb);
+            this.kap(result.Groups);
             this.PreserveSelection(false);
             this.ShowOverridesDialog(result);
         }
@@ -664,18 +664,18 @@ internal sealed partial class MainForm : System.Windows.Forms.Form, ILocalizable
     /// </summary>
     private void kap(System.Collections.Generic.List<EntryGroup> groups)
     {
-        RecentItemList.eva();
+        RecentItemList.Clear();
         RecentItemList.Groups.AddRange(groups);
     }
 
-    private void ShowOverridesDialog(ei.el result)
+    private void ShowOverridesDialog(ResultHolder.Result result)
     {
-        if (result.ncj.Count > 0)
+        if (result.Pairs.Count > 0)
         {
-            System.Collections.Generic.List<ff> listValues = System.Linq.Enumerable.ToList(
+            System.Collections.Generic.List<EntryPair> listValues = System.Linq.Enumerable.ToList(
                 System.Linq.Enumerable.Select(
-                    System.Linq.Enumerable.Where(result.ncj, (System.Collections.Generic.KeyValuePair<ChangeEntry, ChangeEntry> p) => p.Key != null && p.Value != null),
-                    (System.Collections.Generic.KeyValuePair<ChangeEntry, ChangeEntry> s) => new ff(s.Key, s.Value)
+                    System.Linq.Enumerable.Where(result.Pairs, (System.Collections.Generic.KeyValuePair<ChangeEntry, ChangeEntry> p) => p.Key != null && p.Value != null),
+                    (System.Collections.Generic.KeyValuePair<ChangeEntry, ChangeEntry> s) => new EntryPair(s.Key, s.Value)
                     )
                 );
 
@@ -687,16 +687,16 @@ internal sealed partial class MainForm : System.Windows.Forms.Form, ILocalizable
             }
 
             bool allDefault = true;
-            System.Collections.Generic.Dictionary<string, ll> dictionary = new System.Collections.Generic.Dictionary<string, ll>(listValues.Count);
+            System.Collections.Generic.Dictionary<string, PairChoice> dictionary = new System.Collections.Generic.Dictionary<string, PairChoice>(listValues.Count);
             
-            foreach (ff kvp in listValues)
+            foreach (EntryPair kvp in listValues)
             {
-                if (kvp.dyu != 0)
+                if (kvp.Choice != 0)
                 {
                     allDefault = false;
                 }
 
-                dictionary[NativePath.PathOf(kvp.ncx.NativeFullPath)] = kvp.dyu;
+                dictionary[NativePath.PathOf(kvp.Second.NativeFullPath)] = kvp.Choice;
             }
 
             if (!allDefault)

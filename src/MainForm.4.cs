@@ -581,7 +581,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
                 // The current grid and list are released and collected before the new file is
                 // read, so two lists are not held at once.
                 ClearAllGridData();
-                RecentItemList.eva();
+                RecentItemList.Clear();
                 GC.Collect();
                 LoadList(path);
                 AddRecentFile(path);

@@ -93,7 +93,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
     }
 
     private void RefreshFromStore(object sender, EventArgs e) {
-        if (RecentItemList.nhq) {
+        if (RecentItemList.HasChanged) {
             using (PooledList<EntryGroup> pooled = RecentItemList.RentList()) {
                 UpdateGroupDisplay(pooled.List, true);
             }

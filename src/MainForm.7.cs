@@ -91,7 +91,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
             AppSettings.LogBuffer.Add(new LogEntry2(ProcessStep.error, error));
         }
         ClearAllGridData();
-        RecentItemList.eva();
+        RecentItemList.Clear();
         RecentItemList.Groups.AddRange(job.Groups);
         AppSettings.IsDirty = true;
         RefreshRows();

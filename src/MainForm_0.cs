@@ -48,7 +48,7 @@ internal sealed partial class MainForm
 		var text = string.Empty;
 		if (!RowTextFormatter.IsBlank(columnItem.Kind) && !columnItem.IsActive)
 		{
-			text = RowTextFormatter.Normalize(columnItem.Kind);
+			text = RowTextFormatter.GetOperatorText(columnItem.Kind);
 		}
 
 		var header = StringUtil.FormatHeader(columnItem.Label);
@@ -341,7 +341,7 @@ internal sealed partial class MainForm
 
 	private void PaintStatusIcons(ImageRegionState? measure, DataGridViewCellPaintingEventArgs e)
 	{
-		var entries = measure?.SourceImage;
+		var entries = measure?.Group;
 		if (entries is null)
 		{
 			return;
@@ -877,7 +877,7 @@ internal sealed partial class MainForm
 		}
 
 		var bounds = e.CellBounds;
-		if (row is ImageRegionState header && header.SourceImage is EntryGroup group && group.Count > 0)
+		if (row is ImageRegionState header && header.Group is EntryGroup group && group.Count > 0)
 		{
 			var glyph = new Rectangle(bounds.X + 4, bounds.Y + (bounds.Height - 9) / 2, 9, 9);
 			e.Graphics.FillRectangle(Brushes.White, glyph);
@@ -898,7 +898,7 @@ internal sealed partial class MainForm
 
 			ControlPaint.DrawCheckBox(e.Graphics, Rectangle.Inflate(header.InnerBounds, -1, -1), state | ButtonState.Flat);
 		}
-		else if (row is TextRegionState item && item.SourceText is ChangeEntry entry)
+		else if (row is TextRegionState item && item.Entry is ChangeEntry entry)
 		{
 			var box = new Rectangle(bounds.X + 4, bounds.Y + (bounds.Height - 13) / 2, 13, 13);
 			ControlPaint.DrawCheckBox(e.Graphics, box, (entry.IsChecked ? ButtonState.Checked : ButtonState.Normal) | ButtonState.Flat);

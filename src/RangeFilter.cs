@@ -5,32 +5,32 @@
 /// </summary>
 internal sealed class RangeFilter
 {
-    public EntryGroup FirstLine { get; set; }
+    public EntryGroup TopGroup { get; set; }
 
-    public ChangeEntry FirstRecord { get; set; }
+    public ChangeEntry TopEntry { get; set; }
 
-    public EntryGroup SecondLine { get; set; }
+    public EntryGroup SelectedGroup { get; set; }
 
-    public ChangeEntry SecondRecord { get; set; }
+    public ChangeEntry SelectedEntry { get; set; }
 
-    public bool MatchesFirstLine(EntryGroup group)
+    public bool MatchesTopGroup(EntryGroup group)
     {
-        return IsSameGroup(FirstLine, group);
+        return IsSameGroup(TopGroup, group);
     }
 
-    public bool MatchesFirstRecord(ChangeEntry entry)
+    public bool MatchesTopEntry(ChangeEntry entry)
     {
-        return entry == FirstRecord;
+        return entry == TopEntry;
     }
 
-    public bool MatchesSecondLine(EntryGroup group)
+    public bool MatchesSelectedGroup(EntryGroup group)
     {
-        return IsSameGroup(SecondLine, group);
+        return IsSameGroup(SelectedGroup, group);
     }
 
-    public bool MatchesSecondRecord(ChangeEntry entry)
+    public bool MatchesSelectedEntry(ChangeEntry entry)
     {
-        return entry == SecondRecord;
+        return entry == SelectedEntry;
     }
 
     private static bool IsSameGroup(EntryGroup remembered, EntryGroup group)

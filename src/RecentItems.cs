@@ -13,7 +13,7 @@ internal sealed class RecentItems : IDisposable
     public List<EntryGroup> Groups => groups;
 
     /// <summary>True after the groups have changed and before the grid has shown them.</summary>
-    public bool nhq { get; set; }
+    public bool HasChanged { get; set; }
 
     public PooledList<EntryGroup> RentList()
     {
@@ -26,10 +26,10 @@ internal sealed class RecentItems : IDisposable
     }
 
     /// <summary>Empties the store.</summary>
-    public void eva()
+    public void Clear()
     {
         groups.Clear();
-        nhq = true;
+        HasChanged = true;
     }
 
     public void Dispose()

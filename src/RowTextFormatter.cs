@@ -8,7 +8,7 @@ internal static class RowTextFormatter
         return kind == ValueKind.None;
     }
 
-    public static string Normalize(ValueKind kind)
+    public static string GetOperatorText(ValueKind kind)
     {
         switch (kind)
         {

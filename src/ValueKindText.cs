@@ -5,6 +5,6 @@ internal static class ValueKindText
 {
     public static string Describe(ValueKind kind)
     {
-        return RowTextFormatter.Normalize(kind);
+        return RowTextFormatter.GetOperatorText(kind);
     }
 }

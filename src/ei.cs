@@ -3,15 +3,15 @@ using System.Collections.Generic;
 /// <summary>
 /// Holder of the result that MainForm.LoadFromResult shows.
 /// </summary>
-internal static class ei
+internal static class ResultHolder
 {
     /// <summary>
     /// A result: its groups and the pairs of entries the user chooses for.
     /// </summary>
-    internal sealed class el
+    internal sealed class Result
     {
-        public List<EntryGroup> ncb { get; set; } = new List<EntryGroup>();
+        public List<EntryGroup> Groups { get; set; } = new List<EntryGroup>();
 
-        public List<KeyValuePair<ChangeEntry, ChangeEntry>> ncj { get; set; } = new List<KeyValuePair<ChangeEntry, ChangeEntry>>();
+        public List<KeyValuePair<ChangeEntry, ChangeEntry>> Pairs { get; set; } = new List<KeyValuePair<ChangeEntry, ChangeEntry>>();
     }
 }

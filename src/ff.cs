@@ -1,19 +1,19 @@
 /// <summary>
 /// A pair of entries of a result, with the choice made for it in LabelTranslator.
 /// </summary>
-internal sealed class ff
+internal sealed class EntryPair
 {
-    public ff(ChangeEntry first, ChangeEntry ncx)
+    public EntryPair(ChangeEntry first, ChangeEntry ncx)
     {
         First = first;
-        this.ncx = ncx;
+        this.Second = ncx;
     }
 
     public ChangeEntry First { get; }
 
     /// <summary>The entry whose path the choice is kept for.</summary>
-    public ChangeEntry ncx { get; }
+    public ChangeEntry Second { get; }
 
     /// <summary>The choice; 0 keeps the default.</summary>
-    public ll dyu { get; set; }
+    public PairChoice Choice { get; set; }
 }
