@@ -87,9 +87,9 @@ internal sealed class ExternalToolStore
                 {
                     foreach (Dictionary<string, string> item in list)
                     {
-                        System.Enum.TryParse<ToolKind>(DictionaryExtensions.GetValueOrNull(item, StringTable.Get(358)), out var result);
-                        ExternalTool item2 = new ExternalTool(DictionaryExtensions.GetValueOrNull(item, StringTable.Get(916)), DictionaryExtensions.GetValueOrNull(item, StringTable.Get(712)), DictionaryExtensions.GetValueOrNull(item, StringTable.Get(1735)), result);
-                        Tools.Add(item2);
+                        System.Enum.TryParse<ToolKind>(DictionaryExtensions.GetValueOrNull(item, StringTable.Get(358)), out var kind);
+                        ExternalTool tool = new ExternalTool(DictionaryExtensions.GetValueOrNull(item, StringTable.Get(916)), DictionaryExtensions.GetValueOrNull(item, StringTable.Get(712)), DictionaryExtensions.GetValueOrNull(item, StringTable.Get(1735)), kind);
+                        Tools.Add(tool);
                     }
                 }
             }

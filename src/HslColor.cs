@@ -38,14 +38,14 @@ public struct HslColor
 		if (lightness <= 0.0) return Color.Black;
 		if (saturation < 0.001)
 		{
-			var num = (int)(255.0 * lightness);
+			var gray = (int)(255.0 * lightness);
 
-			return Color.FromArgb(num, num, num);
+			return Color.FromArgb(gray, gray, gray);
 		}
 
-		var num2 = lightness <= 0.5 ? lightness * (1.0 + saturation) : lightness + saturation - (lightness * saturation);
-		var num3 = 2.0 * lightness - num2;
-		var array = new[]
+		var upper = lightness <= 0.5 ? lightness * (1.0 + saturation) : lightness + saturation - (lightness * saturation);
+		var lower = 2.0 * lightness - upper;
+		var channels = new[]
 		{
 			hue + (1.0 / 3.0),
 			hue,
@@ -53,20 +53,20 @@ public struct HslColor
 		};
 		for (var i = 0; i < 3; i++)
 		{
-			var num4 = array[i];
-			if (num4 < 0.0) num4 += 1.0;
-			else if (num4 > 1.0) num4 -= 1.0;
+			var channel = channels[i];
+			if (channel < 0.0) channel += 1.0;
+			else if (channel > 1.0) channel -= 1.0;
 
-			var num5 = 6.0 * num4;
-			if (num5 < 1.0) array[i] = num3 + ((num2 - num3) * num5);
-			else if (num5 < 3.0) array[i] = num2;
-			else if (num5 < 4.0) array[i] = num3 + ((num2 - num3) * (4.0 - num5));
-			else array[i] = num3;
+			var sector = 6.0 * channel;
+			if (sector < 1.0) channels[i] = lower + ((upper - lower) * sector);
+			else if (sector < 3.0) channels[i] = upper;
+			else if (sector < 4.0) channels[i] = lower + ((upper - lower) * (4.0 - sector));
+			else channels[i] = lower;
 		}
 
-		var num6 = array[0];
-		var num7 = array[1];
-		var num8 = array[2];
-		return Color.FromArgb((int)(255.0 * num6), (int)(255.0 * num7), (int)(255.0 * num8));
+		var red = channels[0];
+		var green = channels[1];
+		var blue = channels[2];
+		return Color.FromArgb((int)(255.0 * red), (int)(255.0 * green), (int)(255.0 * blue));
 	}
 }

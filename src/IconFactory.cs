@@ -42,8 +42,8 @@ internal static class IconFactory
 				// The shell needs an existing folder to return the folder icon, so a unique empty
 				// one is created and deleted after.
 				var path       = NativePath.TEMP();
-				var uud        = Guid.NewGuid(); // 生成唯一编码文件名
-				var pathFolder = path.Join(uud.ToString());
+				var folderName        = Guid.NewGuid(); // 生成唯一编码文件名
+				var pathFolder = path.Join(folderName.ToString());
 				Directory.CreateDirectory(NativePath.GetFullPath(pathFolder));
 				m_DefaultFolderIcon = ExtractIcon(NativePath.GetFullPath(pathFolder), out _, false);
 				Directory.Delete(NativePath.GetFullPath(pathFolder));

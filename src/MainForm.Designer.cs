@@ -736,7 +736,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
 
     private void RunSync(bool start)
     {
-        this.updateManager.DownloadSelfUpdate(new Action<bool>((succ) =>
+        this.updateManager.DownloadSelfUpdate(new Action<bool>((success) =>
         {
             this.InvokeSafely(() =>
             {
@@ -745,7 +745,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
                 this.toolStrip.Enabled = true;
                 EndBusyState();
 
-                if (succ)
+                if (success)
                 {
                     this.InvokeSafely(this.ConfirmExit);
                 }
