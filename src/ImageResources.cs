@@ -40,129 +40,129 @@ public static class ImageResources
 
 	public static Bitmap key_16 => Blank();
 
-	public static Bitmap nvl => Blank();
+	public static Bitmap UpdateDialogItem => Blank();
 
-	public static Bitmap nvm => Blank();
+	public static Bitmap HelpDropDown => Blank();
 
-	public static Bitmap nvp => Blank();
+	public static Bitmap AutoOptionItem => Blank();
 
-	public static Bitmap nwg => Blank();
+	public static Bitmap ModeItem => Blank();
 
-	public static Bitmap nwh => Blank();
+	public static Bitmap ToggleHiddenItem => Blank();
 
-	public static Bitmap nwi => Blank();
+	public static Bitmap ColumnsItem => Blank();
 
-	public static Bitmap nwj => Blank();
+	public static Bitmap SelectSortItem => Blank();
 
-	public static Bitmap nwl => Blank();
+	public static Bitmap SelectSortAltItem => Blank();
 
-	public static Bitmap nwm => Blank();
+	public static Bitmap SelectGroupItem => Blank();
 
-	public static Bitmap nwt => Blank();
+	public static Bitmap UnselectMenu => Blank();
 
-	public static Bitmap nwu => Blank();
+	public static Bitmap SelectMenu => Blank();
 
-	public static Bitmap nww => Blank();
+	public static Bitmap ClearSearchButton => Blank();
 
-	public static Bitmap nwx => Blank();
+	public static Bitmap FilterModeItem => Blank();
 
-	public static Bitmap nwz => Blank();
+	public static Bitmap ApplyOptionsItem => Blank();
 
-	public static Bitmap nxa => Blank();
+	public static Bitmap CopyMenu => Blank();
 
-	public static Bitmap nxb => Blank();
+	public static Bitmap CopyThirdItem => Blank();
 
-	public static Bitmap nxc => Blank();
+	public static Bitmap CopyAltItem => Blank();
 
-	public static Bitmap nxe => Blank();
+	public static Bitmap RemoveSelectedItem => Blank();
 
-	public static Bitmap nxf => Blank();
+	public static Bitmap DeleteCheckedItem => Blank();
 
-	public static Bitmap nxg => Blank();
+	public static Bitmap FileMenu => Blank();
 
-	public static Bitmap nxh => Blank();
+	public static Bitmap SupportItem => Blank();
 
-	public static Bitmap nxj => Blank();
+	public static Bitmap RenameItem => Blank();
 
-	public static Bitmap nxl => Blank();
+	public static Bitmap AboutItem => Blank();
 
-	public static Bitmap nxm => Blank();
+	public static Bitmap UpdateButton => Blank();
 
-	public static Bitmap nxn => Blank();
+	public static Bitmap UndoItem => Blank();
 
-	public static Bitmap nxo => Blank();
+	public static Bitmap FilterModeAltItem => Blank();
 
-	public static Bitmap nxq => Blank();
+	public static Bitmap ToolbarButton => Blank();
 
-	public static Bitmap nxr => Blank();
+	public static Bitmap ToolbarButtonChecked => Blank();
 
-	public static Bitmap nxv => Blank();
+	public static Bitmap FindButton => Blank();
 
-	public static Bitmap nxw => Blank();
+	public static Bitmap IncludeMenu => Blank();
 
-	public static Bitmap nxx => Blank();
+	public static Bitmap ExcludeMenu => Blank();
 
-	public static Bitmap nxy => Blank();
+	public static Bitmap SelectFolderItem => Blank();
 
-	public static Bitmap nxz => Blank();
+	public static Bitmap UnselectFolderItem => Blank();
 
-	public static Bitmap nya => Blank();
+	public static Bitmap CloseButton => Blank();
 
-	public static Bitmap nyb => Blank();
+	public static Bitmap ClearFiltersItem => Blank();
 
-	public static Bitmap nyc => Blank();
+	public static Bitmap FilterButton => Blank();
 
-	public static Bitmap nyd => Blank();
+	public static Bitmap FilterButtonChecked => Blank();
 
-	public static Bitmap nye => Blank();
+	public static Bitmap ScanDropDown => Blank();
 
-	public static Bitmap nyh => Blank();
+	public static Bitmap RefreshItem => Blank();
 
-	public static Bitmap nyk => Blank();
+	public static Bitmap ActionButton => Blank();
 
-	public static Bitmap nyl => Blank();
+	public static Bitmap DocumentationItem => Blank();
 
-	public static Bitmap nym => Blank();
+	public static Bitmap ExportItem => Blank();
 
-	public static Bitmap nyu => Blank();
+	public static Bitmap OpenListItem => Blank();
 
-	public static Bitmap nyw => Blank();
+	public static Bitmap ThemeMenuItem => Blank();
 
-	public static Bitmap nzc => Blank();
+	public static Bitmap RemoveItem => Blank();
 
-	public static Bitmap nzd => Blank();
+	public static Bitmap ConfirmResetItem => Blank();
 
-	public static Bitmap nzg => Blank();
+	public static Bitmap DeleteMarkedItem => Blank();
 
-	public static Bitmap nzh => Blank();
+	public static Bitmap ConfirmResetAltItem => Blank();
 
-	public static Bitmap nzm => Blank();
+	public static Bitmap SaveListItem => Blank();
 
-	public static Bitmap nzo => Blank();
+	public static Bitmap FileExtraOne => Blank();
 
-	public static Bitmap nzp => Blank();
+	public static Bitmap TitleButton => Blank();
 
-	public static Bitmap nzr => Blank();
+	public static Bitmap OpenButton => Blank();
 
-	public static Bitmap nzs => Blank();
+	public static Bitmap OptionsMenu => Blank();
 
-	public static Bitmap nzt => Blank();
+	public static Bitmap ScanRemovableItem => Blank();
 
-	public static Bitmap nzv => Blank();
+	public static Bitmap DisplayModeItem => Blank();
 
-	public static Bitmap nzw => Blank();
+	public static Bitmap ToggleHiddenAltItem => Blank();
 
-	public static Bitmap nzx => Blank();
+	public static Bitmap SortItem => Blank();
 
-	public static Bitmap nzz => Blank();
+	public static Bitmap SortAltItem => Blank();
 
-	public static Bitmap oaa => Blank();
+	public static Bitmap GroupItem => Blank();
 
-	public static Bitmap oab => Blank();
+	public static Bitmap CheckUpdateItem => Blank();
 
-	public static Bitmap oac => Blank();
+	public static Bitmap InstalledAppItem => Blank();
 
-	public static Bitmap oad => Blank();
+	public static Bitmap OkButton => Blank();
 
 	public static Bitmap shield_16 => Blank();
 

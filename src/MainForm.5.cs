@@ -51,7 +51,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
     }
 
     private void OnFilterToggled(object sender, EventArgs e) {
-        filterButton.Image = filterButton.Checked ? ImageResources.nyd : ImageResources.nyc;
+        filterButton.Image = filterButton.Checked ? ImageResources.FilterButtonChecked : ImageResources.FilterButton;
         FilterRowVisible = filterButton.Checked;
         ApplyFilters();
     }

@@ -981,7 +981,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
 
     private void UpdateItemIcons()
     {
-        this.toolbarButton.Image = this.toolbarButton.Checked ? ImageResources.nxr : ImageResources.nxq;
+        this.toolbarButton.Image = this.toolbarButton.Checked ? ImageResources.ToolbarButtonChecked : ImageResources.ToolbarButton;
     }
 
     /// <summary>

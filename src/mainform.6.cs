@@ -1088,7 +1088,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
                 this.AppSettings.OpenFolder(entry);
             }
         };
-        this.renameItem.Image = ImageResources.nxj;
+        this.renameItem.Image = ImageResources.RenameItem;
         this.renameItem.Name = "";
 
         this.renameItem.Size = new Size(418, 26);
@@ -1162,14 +1162,14 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
 
         this.separatorOne.Name = "";
         this.separatorOne.Size = new Size(415, 6);
-        this.filterModeItem.Image = ImageResources.nwx;
+        this.filterModeItem.Image = ImageResources.FilterModeItem;
         this.filterModeItem.Name = "";
 
         this.filterModeItem.Size = new Size(418, 26);
         this.filterModeItem.Tag = StringTable.Get(657);
         this.filterModeItem.Text = StringTable.Get(658);
         this.filterModeItem.Click += this.OnModeItemClicked;
-        this.filterModeAltItem.Image = ImageResources.nxo;
+        this.filterModeAltItem.Image = ImageResources.FilterModeAltItem;
         this.filterModeAltItem.Name = "";
 
         this.filterModeAltItem.Size = new Size(418, 26);
@@ -1179,7 +1179,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
 
         this.separatorTwo.Name = "";
         this.separatorTwo.Size = new Size(415, 6);
-        this.undoItem.Image = ImageResources.nxn;
+        this.undoItem.Image = ImageResources.UndoItem;
         this.undoItem.Name = "";
 
         this.undoItem.ShortcutKeys = (Keys.Control | Keys.E);
@@ -1193,7 +1193,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         };
         this.separatorThree.Name = "";
         this.separatorThree.Size = new Size(415, 6);
-        this.confirmResetItem.Image = ImageResources.nzd;
+        this.confirmResetItem.Image = ImageResources.ConfirmResetItem;
         this.confirmResetItem.ImageTransparentColor = Color.Lime;
         this.confirmResetItem.Name = "";
 
@@ -1203,14 +1203,14 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         this.confirmResetItem.Tag = StringTable.Get(663);
         this.confirmResetItem.Text = StringTable.Get(664);
         this.confirmResetItem.Click += this.OnConfirmResetClicked;
-        this.confirmResetAltItem.Image = ImageResources.nzh;
+        this.confirmResetAltItem.Image = ImageResources.ConfirmResetAltItem;
         this.confirmResetAltItem.Name = "";
 
         this.confirmResetAltItem.Size = new Size(418, 26);
         this.confirmResetAltItem.Tag = StringTable.Get(665);
         this.confirmResetAltItem.Text = StringTable.Get(666);
         this.confirmResetAltItem.Click += this.OnConfirmResetClicked;
-        this.deleteCheckedItem.Image = ImageResources.nxf;
+        this.deleteCheckedItem.Image = ImageResources.DeleteCheckedItem;
 
         this.deleteCheckedItem.ImageTransparentColor = Color.Lime;
         this.deleteCheckedItem.Name = "";
@@ -1243,7 +1243,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
             }
         };
 
-        this.deleteMarkedItem.Image = ImageResources.nzg;
+        this.deleteMarkedItem.Image = ImageResources.DeleteMarkedItem;
         this.deleteMarkedItem.Name = "";
         this.deleteMarkedItem.Size = new Size(418, 26);
         this.deleteMarkedItem.Tag = StringTable.Get(669);
@@ -1265,7 +1265,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         };
         this.separatorFour.Name = "";
         this.separatorFour.Size = new Size(415, 6);
-        this.removeSelectedItem.Image = ImageResources.nxe;
+        this.removeSelectedItem.Image = ImageResources.RemoveSelectedItem;
         this.removeSelectedItem.ImageTransparentColor = Color.Lime;
         this.removeSelectedItem.Name = "";
 
@@ -1275,7 +1275,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         this.removeSelectedItem.Tag = StringTable.Get(425);
         this.removeSelectedItem.Text = StringTable.Get(425);
         this.removeSelectedItem.Click += this.OnRemoveSelectedClicked;
-        this.removeItem.Image = ImageResources.nzc;
+        this.removeItem.Image = ImageResources.RemoveItem;
         this.removeItem.ImageTransparentColor = Color.Lime;
         this.removeItem.Name = "";
 
@@ -1285,7 +1285,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         this.removeItem.Tag = StringTable.Get(428);
         this.removeItem.Text = StringTable.Get(1958);
         this.removeItem.Click += this.OnRemoveSelectedClicked;
-        this.exportItem.Image = ImageResources.nym;
+        this.exportItem.Image = ImageResources.ExportItem;
         this.exportItem.ImageTransparentColor = Color.Lime;
         this.exportItem.Name = "";
 
@@ -1337,7 +1337,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
             }
         };
         this.applyOptionsItem.ForeColor = Color.Blue;
-        this.applyOptionsItem.Image = ImageResources.nwz;
+        this.applyOptionsItem.Image = ImageResources.ApplyOptionsItem;
         this.applyOptionsItem.Name = "";
 
         this.applyOptionsItem.ShortcutKeys = Keys.F4;
@@ -1402,14 +1402,14 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
             this.copyThirdItem,
             this.copyTableItem
         });
-        this.copyMenu.Image = ImageResources.nxa;
+        this.copyMenu.Image = ImageResources.CopyMenu;
         this.copyMenu.ImageTransparentColor = Color.Lime;
         this.copyMenu.Name = "";
 
         this.copyMenu.Size = new Size(418, 26);
         this.copyMenu.Tag = StringTable.Get(675);
         this.copyMenu.Text = StringTable.Get(676);
-        this.copyItem.Image = ImageResources.nxa;
+        this.copyItem.Image = ImageResources.CopyMenu;
         this.copyItem.ImageTransparentColor = Color.Lime;
         this.copyItem.Name = "";
 
@@ -1420,7 +1420,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         this.copyItem.Text = StringTable.Get(678);
         this.copyItem.ToolTipText = StringTable.Get(2039);
         this.copyItem.Click += this.OnCopyClicked;
-        this.copyAltItem.Image = ImageResources.nxc;
+        this.copyAltItem.Image = ImageResources.CopyAltItem;
         this.copyAltItem.ImageTransparentColor = Color.Lime;
         this.copyAltItem.Name = "";
 
@@ -1431,7 +1431,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         this.copyAltItem.Text = StringTable.Get(682);
         this.copyAltItem.ToolTipText = StringTable.Get(684);
         this.copyAltItem.Click += this.OnCopyClicked;
-        this.copyThirdItem.Image = ImageResources.nxb;
+        this.copyThirdItem.Image = ImageResources.CopyThirdItem;
         this.copyThirdItem.ImageTransparentColor = Color.Lime;
         this.copyThirdItem.Name = "";
 
@@ -1502,7 +1502,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         };
         this.separatorSix.Name = "";
         this.separatorSix.Size = new Size(415, 6);
-        this.modeItem.Image = ImageResources.nwg;
+        this.modeItem.Image = ImageResources.ModeItem;
         this.modeItem.Name = "";
 
         this.modeItem.ShortcutKeys = (Keys.Control | Keys.A);
@@ -1515,7 +1515,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         {
             this.includeOnlyItem
         });
-        this.includeMenu.Image = ImageResources.nxw;
+        this.includeMenu.Image = ImageResources.IncludeMenu;
         this.includeMenu.Name = "";
 
         this.includeMenu.ShortcutKeys = (Keys.Control | Keys.D);
@@ -1531,14 +1531,14 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         this.includeOnlyItem.Text = StringTable.Get(2041);
 
         this.includeOnlyItem.Click += this.OnApplyFlagClicked;
-        this.toggleHiddenItem.Image = ImageResources.nwh;
+        this.toggleHiddenItem.Image = ImageResources.ToggleHiddenItem;
         this.toggleHiddenItem.Name = "";
 
         this.toggleHiddenItem.Size = new Size(418, 26);
         this.toggleHiddenItem.Tag = "1";
         this.toggleHiddenItem.Text = StringTable.Get(521);
         this.toggleHiddenItem.Click += this.OnToggleHiddenClicked;
-        this.columnsItem.Image = ImageResources.nwi;
+        this.columnsItem.Image = ImageResources.ColumnsItem;
         this.columnsItem.Name = "";
 
         this.columnsItem.ShortcutKeys = (Keys.Control | Keys.Alt | Keys.F);
@@ -1547,7 +1547,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         this.columnsItem.Tag = StringTable.Get(522);
         this.columnsItem.Text = StringTable.Get(523);
         this.columnsItem.Click += this.OnColumnsClicked;
-        this.displayModeItem.Image = ImageResources.nzv;
+        this.displayModeItem.Image = ImageResources.DisplayModeItem;
         this.displayModeItem.Name = "";
 
         this.displayModeItem.ShortcutKeys = (Keys.Control | Keys.Shift | Keys.A);
@@ -1556,7 +1556,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         this.displayModeItem.Tag = StringTable.Get(547);
         this.displayModeItem.Text = StringTable.Get(548);
         this.displayModeItem.Click += this.OnDisplayModeClicked;
-        this.sortItem.Image = ImageResources.nzx;
+        this.sortItem.Image = ImageResources.SortItem;
         this.sortItem.Name = "";
 
         this.sortItem.ShortcutKeys = (Keys.Control | Keys.Shift | Keys.D1);
@@ -1565,7 +1565,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         this.sortItem.Tag = StringTable.Get(551);
         this.sortItem.Text = StringTable.Get(2042);
         this.sortItem.Click += this.OnSortOrderClicked;
-        this.sortAltItem.Image = ImageResources.nzz;
+        this.sortAltItem.Image = ImageResources.SortAltItem;
         this.sortAltItem.Name = "";
 
         this.sortAltItem.ShortcutKeys = (Keys.Control | Keys.Shift | Keys.D2);
@@ -1574,14 +1574,14 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         this.sortAltItem.Tag = StringTable.Get(555);
         this.sortAltItem.Text = StringTable.Get(2043);
         this.sortAltItem.Click += this.OnSortOrderClicked;
-        this.toggleHiddenAltItem.Image = ImageResources.nzw;
+        this.toggleHiddenAltItem.Image = ImageResources.ToggleHiddenAltItem;
         this.toggleHiddenAltItem.Name = "";
 
         this.toggleHiddenAltItem.Size = new Size(418, 26);
         this.toggleHiddenAltItem.Tag = StringTable.Get(200);
         this.toggleHiddenAltItem.Text = StringTable.Get(566);
         this.toggleHiddenAltItem.Click += this.OnToggleHiddenClicked;
-        this.groupItem.Image = ImageResources.oaa;
+        this.groupItem.Image = ImageResources.GroupItem;
         this.groupItem.Name = "";
 
         this.groupItem.ShortcutKeys = (Keys.Control | Keys.L);
@@ -1594,7 +1594,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         {
             this.excludeOnlyItem
         });
-        this.excludeMenu.Image = ImageResources.nxx;
+        this.excludeMenu.Image = ImageResources.ExcludeMenu;
         this.excludeMenu.Name = "";
 
         this.excludeMenu.ShortcutKeys = (Keys.Control | Keys.Shift | Keys.D);
@@ -1610,7 +1610,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         this.excludeOnlyItem.Text = StringTable.Get(2046);
 
         this.excludeOnlyItem.Click += this.OnApplyFlagClicked;
-        this.refreshItem.Image = ImageResources.nyh;
+        this.refreshItem.Image = ImageResources.RefreshItem;
         this.refreshItem.Name = "";
 
         this.refreshItem.ShortcutKeys = (Keys.Control | Keys.I);
@@ -1974,7 +1974,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
             this.clearFiltersItem.Enabled = this.GetActiveFilters().Any<ConfigItem>();
         };
 
-        this.clearFiltersItem.Image = ImageResources.nyb;
+        this.clearFiltersItem.Image = ImageResources.ClearFiltersItem;
         this.clearFiltersItem.Name = "";
 
         this.clearFiltersItem.Size = new Size(152, 26);
@@ -1992,7 +1992,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         };
 
         this.editorIcon.ContextMenuStrip = this.editorMenu;
-        this.editorIcon.Image = ImageResources.nyc;
+        this.editorIcon.Image = ImageResources.FilterButton;
 
         this.editorIcon.Location = new Point(8, 0);
         this.editorIcon.Name = StringTable.Get(755);
@@ -2282,7 +2282,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         this.closeButton.AutoSize = true;
         this.closeButton.AutoSizeMode = AutoSizeMode.GrowAndShrink;
         this.closeButton.FlatStyle = FlatStyle.Flat;
-        this.closeButton.Image = ImageResources.nya;
+        this.closeButton.Image = ImageResources.CloseButton;
 
         this.closeButton.ImageAlign = ContentAlignment.TopLeft;
 
@@ -2322,7 +2322,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         this.okButton.AutoSizeMode = AutoSizeMode.GrowAndShrink;
 
         this.okButton.FlatStyle = FlatStyle.Flat;
-        this.okButton.Image = ImageResources.oad;
+        this.okButton.Image = ImageResources.OkButton;
 
         this.okButton.Location = new Point(558, 2);
         this.okButton.Margin = new Padding(4, 2, 4, 3);
@@ -2355,7 +2355,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         this.toolbarButton.CheckOnClick = true;
         this.toolbarButton.DisplayStyle = ToolStripItemDisplayStyle.Image;
 
-        this.toolbarButton.Image = ImageResources.nxq;
+        this.toolbarButton.Image = ImageResources.ToolbarButton;
         this.toolbarButton.ImageTransparentColor = Color.Magenta;
 
         this.toolbarButton.Name = StringTable.Get(776);
@@ -2367,11 +2367,11 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         this.toolbarButton.CheckedChanged += delegate (object arg0, EventArgs arg1)
         {
             bool flag = this.toolbarButton.Checked;
-            this.toolbarButton.Image = (flag ? ImageResources.nxr : ImageResources.nxq);
+            this.toolbarButton.Image = (flag ? ImageResources.ToolbarButtonChecked : ImageResources.ToolbarButton);
             this.AppSettings.PreviewEnabled = flag;
         };
         this.clearSearchButton.Anchor = (AnchorStyles.Top | AnchorStyles.Right);
-        this.clearSearchButton.Image = ImageResources.nww;
+        this.clearSearchButton.Image = ImageResources.ClearSearchButton;
 
         this.clearSearchButton.Location = new Point(801, 2);
         this.clearSearchButton.Name = StringTable.Get(779);
@@ -2410,7 +2410,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         this.saveDialog.Filter = StringTable.Get(2059) + "|*";
         this.openDialog.Filter = StringTable.Get(2060) + "|*";
 
-        this.openButton.Image = ImageResources.nzr;
+        this.openButton.Image = ImageResources.OpenButton;
         this.openButton.ImageTransparentColor = Color.White;
 
         this.openButton.Name = StringTable.Get(123);
@@ -2422,7 +2422,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         this.toolSeparatorOne.Name = StringTable.Get(788);
 
         this.toolSeparatorOne.Size = new Size(6, 27);
-        this.findButton.Image = ImageResources.nxv;
+        this.findButton.Image = ImageResources.FindButton;
 
         this.findButton.ImageTransparentColor = Color.Magenta;
         this.findButton.Name = StringTable.Get(2037);
@@ -2451,7 +2451,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         this.toolSeparatorTwo.Size = new Size(6, 27);
         this.updateButton.Alignment = ToolStripItemAlignment.Right;
 
-        this.updateButton.Image = ImageResources.nxm;
+        this.updateButton.Image = ImageResources.UpdateButton;
 
         this.updateButton.ImageTransparentColor = Color.White;
         this.updateButton.Name = StringTable.Get(107);
@@ -2508,7 +2508,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         this.toolSeparatorStart.Size = new Size(6, 27);
 
         this.filterButton.CheckOnClick = true;
-        this.filterButton.Image = ImageResources.nyc;
+        this.filterButton.Image = ImageResources.FilterButton;
 
         this.filterButton.ImageTransparentColor = Color.Magenta;
         this.filterButton.Name = StringTable.Get(793);
@@ -2534,7 +2534,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         });
         this.scanDropDown.ForeColor = Color.Blue;
 
-        this.scanDropDown.Image = ImageResources.nye;
+        this.scanDropDown.Image = ImageResources.ScanDropDown;
         this.scanDropDown.ImageTransparentColor = Color.Magenta;
 
         this.scanDropDown.Name = StringTable.Get(796);
@@ -2544,7 +2544,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         this.scanDropDown.Text = StringTable.Get(635);
         this.scanItem.ForeColor = Color.Blue;
 
-        this.scanItem.Image = ImageResources.nye;
+        this.scanItem.Image = ImageResources.ScanDropDown;
 
         this.scanItem.Name = StringTable.Get(797);
 
@@ -2557,7 +2557,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         this.scanItem.Click += this.OnScanClicked;
         this.scanRemovableItem.ForeColor = Color.Red;
 
-        this.scanRemovableItem.Image = ImageResources.nzt;
+        this.scanRemovableItem.Image = ImageResources.ScanRemovableItem;
 
         this.scanRemovableItem.Name = StringTable.Get(798);
         this.scanRemovableItem.Size = new Size(124, 22);
@@ -2571,7 +2571,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
 
         this.toolSeparatorFour.Size = new Size(6, 27);
 
-        this.actionButton.Image = ImageResources.nyk;
+        this.actionButton.Image = ImageResources.ActionButton;
 
         this.actionButton.ImageTransparentColor = Color.Magenta;
         this.actionButton.Name = "";
@@ -2583,7 +2583,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         this.toolSeparatorFive.Name = StringTable.Get(1556);
 
         this.toolSeparatorFive.Size = new Size(6, 27);
-        this.titleButton.Image = ImageResources.nzp;
+        this.titleButton.Image = ImageResources.TitleButton;
 
         this.titleButton.ImageTransparentColor = Color.Magenta;
         this.titleButton.Name = StringTable.Get(799);
@@ -2644,7 +2644,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
             this.exitItem
         });
 
-        this.fileMenu.Image = ImageResources.nxg;
+        this.fileMenu.Image = ImageResources.FileMenu;
 
         this.fileMenu.ImageTransparentColor = Color.Magenta;
         this.fileMenu.Name = StringTable.Get(805);
@@ -2670,7 +2670,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         };
 
         this.saveListItem.Enabled = false;
-        this.saveListItem.Image = ImageResources.nzm;
+        this.saveListItem.Image = ImageResources.SaveListItem;
         this.saveListItem.Name = "";
 
         this.saveListItem.ShortcutKeys = (Keys.Control | Keys.S);
@@ -2679,7 +2679,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         this.saveListItem.Tag = StringTable.Get(447);
         this.saveListItem.Text = StringTable.Get(448);
         this.saveListItem.Click += this.OnSaveListClicked;
-        this.openListItem.Image = ImageResources.nyu;
+        this.openListItem.Image = ImageResources.OpenListItem;
         this.openListItem.Name = "";
 
         this.openListItem.ShortcutKeys = (Keys.Control | Keys.O);
@@ -2688,7 +2688,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         this.openListItem.Tag = StringTable.Get(449);
         this.openListItem.Text = StringTable.Get(450);
         this.openListItem.Click += this.OnOpenListClicked;
-        this.fileExtraOne.Image = ImageResources.nzo;
+        this.fileExtraOne.Image = ImageResources.FileExtraOne;
         this.fileExtraOne.Name = "";
 
         this.fileExtraOne.Size = new Size(192, 22);
@@ -2753,7 +2753,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
             this.selectExtraTwo,
             this.selectAllItem
         });
-        this.selectMenu.Image = ImageResources.nwu;
+        this.selectMenu.Image = ImageResources.SelectMenu;
 
         this.selectMenu.ImageTransparentColor = Color.Lime;
         this.selectMenu.Name = StringTable.Get(806);
@@ -2805,7 +2805,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         };
         this.selectMenu.MouseHover += this.OnMenuHover;
 
-        this.selectModeItem.Image = ImageResources.nwg;
+        this.selectModeItem.Image = ImageResources.ModeItem;
         this.selectModeItem.Name = "";
 
         this.selectModeItem.ShortcutKeys = (Keys.Control | Keys.A);
@@ -2815,7 +2815,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         this.selectModeItem.Text = StringTable.Get(497);
         this.selectModeItem.ToolTipText = StringTable.Get(499);
         this.selectModeItem.Click += this.OnDisplayModeClicked;
-        this.selectSortItem.Image = ImageResources.nwj;
+        this.selectSortItem.Image = ImageResources.SelectSortItem;
         this.selectSortItem.Name = "";
 
         this.selectSortItem.ShortcutKeys = (Keys.Control | Keys.D1);
@@ -2825,7 +2825,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         this.selectSortItem.Text = StringTable.Get(501);
         this.selectSortItem.ToolTipText = StringTable.Get(2068);
         this.selectSortItem.Click += this.OnSortOrderClicked;
-        this.selectSortAltItem.Image = ImageResources.nwl;
+        this.selectSortAltItem.Image = ImageResources.SelectSortAltItem;
         this.selectSortAltItem.Name = "";
 
         this.selectSortAltItem.ShortcutKeys = (Keys.Control | Keys.D2);
@@ -2835,7 +2835,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         this.selectSortAltItem.Text = StringTable.Get(505);
         this.selectSortAltItem.ToolTipText = StringTable.Get(2069);
         this.selectSortAltItem.Click += this.OnSortOrderClicked;
-        this.selectIncludeItem.Image = ImageResources.nxw;
+        this.selectIncludeItem.Image = ImageResources.IncludeMenu;
         this.selectIncludeItem.Name = "";
 
         this.selectIncludeItem.ShortcutKeys = (Keys.Control | Keys.D);
@@ -2845,21 +2845,21 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         this.selectIncludeItem.Text = StringTable.Get(2041);
         this.selectIncludeItem.ToolTipText = StringTable.Get(511);
         this.selectIncludeItem.Click += this.OnApplyFlagClicked;
-        this.selectFolderItem.Image = ImageResources.nxy;
+        this.selectFolderItem.Image = ImageResources.SelectFolderItem;
         this.selectFolderItem.Name = "";
 
         this.selectFolderItem.Size = new Size(338, 22);
         this.selectFolderItem.Tag = StringTable.Get(514);
         this.selectFolderItem.Text = StringTable.Get(2040);
         this.selectFolderItem.Click += this.OnFilterItemClicked;
-        this.selectHiddenItem.Image = ImageResources.nwh;
+        this.selectHiddenItem.Image = ImageResources.ToggleHiddenItem;
         this.selectHiddenItem.Name = "";
 
         this.selectHiddenItem.Size = new Size(338, 22);
         this.selectHiddenItem.Tag = "1";
         this.selectHiddenItem.Text = StringTable.Get(521);
         this.selectHiddenItem.Click += this.OnToggleHiddenClicked;
-        this.selectGroupItem.Image = ImageResources.nwm;
+        this.selectGroupItem.Image = ImageResources.SelectGroupItem;
         this.selectGroupItem.Name = "";
 
         this.selectGroupItem.ShortcutKeys = (Keys.Control | Keys.L);
@@ -2869,7 +2869,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         this.selectGroupItem.Text = StringTable.Get(517);
         this.selectGroupItem.ToolTipText = StringTable.Get(2070);
         this.selectGroupItem.Click += this.OnGroupClicked;
-        this.selectColumnsItem.Image = ImageResources.nwi;
+        this.selectColumnsItem.Image = ImageResources.ColumnsItem;
         this.selectColumnsItem.Name = "";
 
         this.selectColumnsItem.ShortcutKeys = (Keys.Control | Keys.Alt | Keys.F);
@@ -2879,7 +2879,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         this.selectColumnsItem.Text = StringTable.Get(523);
         this.selectColumnsItem.ToolTipText = StringTable.Get(525);
         this.selectColumnsItem.Click += this.OnColumnsClicked;
-        this.selectRefreshItem.Image = ImageResources.nyh;
+        this.selectRefreshItem.Image = ImageResources.RefreshItem;
         this.selectRefreshItem.Name = "";
 
         this.selectRefreshItem.ShortcutKeys = (Keys.Control | Keys.I);
@@ -2955,7 +2955,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
             this.unselectNoneItem
         });
 
-        this.unselectMenu.Image = ImageResources.nwt;
+        this.unselectMenu.Image = ImageResources.UnselectMenu;
 
         this.unselectMenu.ImageTransparentColor = Color.Lime;
         this.unselectMenu.Name = StringTable.Get(807);
@@ -3007,7 +3007,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         };
         this.unselectMenu.MouseHover += this.OnMenuHover;
 
-        this.unselectModeItem.Image = ImageResources.nzv;
+        this.unselectModeItem.Image = ImageResources.DisplayModeItem;
         this.unselectModeItem.Name = "";
 
         this.unselectModeItem.ShortcutKeys = (Keys.Control | Keys.Shift | Keys.A);
@@ -3017,7 +3017,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         this.unselectModeItem.Text = StringTable.Get(548);
         this.unselectModeItem.ToolTipText = StringTable.Get(550);
         this.unselectModeItem.Click += this.OnDisplayModeClicked;
-        this.unselectSortItem.Image = ImageResources.nzx;
+        this.unselectSortItem.Image = ImageResources.SortItem;
         this.unselectSortItem.Name = "";
 
         this.unselectSortItem.ShortcutKeys = (Keys.Control | Keys.Shift | Keys.D1);
@@ -3027,7 +3027,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         this.unselectSortItem.Text = StringTable.Get(552);
         this.unselectSortItem.ToolTipText = StringTable.Get(2072);
         this.unselectSortItem.Click += this.OnSortOrderClicked;
-        this.unselectSortAltItem.Image = ImageResources.nzz;
+        this.unselectSortAltItem.Image = ImageResources.SortAltItem;
         this.unselectSortAltItem.Name = "";
 
         this.unselectSortAltItem.ShortcutKeys = (Keys.Control | Keys.Shift | Keys.D2);
@@ -3037,7 +3037,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         this.unselectSortAltItem.Text = StringTable.Get(556);
         this.unselectSortAltItem.ToolTipText = StringTable.Get(2073);
         this.unselectSortAltItem.Click += this.OnSortOrderClicked;
-        this.unselectIncludeItem.Image = ImageResources.nxx;
+        this.unselectIncludeItem.Image = ImageResources.ExcludeMenu;
         this.unselectIncludeItem.Name = "";
 
         this.unselectIncludeItem.ShortcutKeys = (Keys.Control | Keys.Shift | Keys.D);
@@ -3047,21 +3047,21 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         this.unselectIncludeItem.Text = StringTable.Get(2046);
         this.unselectIncludeItem.ToolTipText = StringTable.Get(562);
         this.unselectIncludeItem.Click += this.OnApplyFlagClicked;
-        this.unselectFolderItem.Image = ImageResources.nxz;
+        this.unselectFolderItem.Image = ImageResources.UnselectFolderItem;
         this.unselectFolderItem.Name = "";
 
         this.unselectFolderItem.Size = new Size(398, 22);
         this.unselectFolderItem.Tag = StringTable.Get(563);
         this.unselectFolderItem.Text = StringTable.Get(2045);
         this.unselectFolderItem.Click += this.OnFilterItemClicked;
-        this.unselectHiddenItem.Image = ImageResources.nzw;
+        this.unselectHiddenItem.Image = ImageResources.ToggleHiddenAltItem;
         this.unselectHiddenItem.Name = "";
 
         this.unselectHiddenItem.Size = new Size(398, 22);
         this.unselectHiddenItem.Tag = StringTable.Get(2);
         this.unselectHiddenItem.Text = StringTable.Get(566);
         this.unselectHiddenItem.Click += this.OnToggleHiddenClicked;
-        this.unselectGroupItem.Image = ImageResources.oaa;
+        this.unselectGroupItem.Image = ImageResources.GroupItem;
         this.unselectGroupItem.Name = "";
 
         this.unselectGroupItem.ShortcutKeys = (Keys.Control | Keys.Shift | Keys.L);
@@ -3071,7 +3071,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         this.unselectGroupItem.Text = StringTable.Get(568);
         this.unselectGroupItem.ToolTipText = StringTable.Get(2074);
         this.unselectGroupItem.Click += this.OnGroupClicked;
-        this.unselectGroupAltItem.Image = ImageResources.oaa;
+        this.unselectGroupAltItem.Image = ImageResources.GroupItem;
         this.unselectGroupAltItem.Name = "";
 
         this.unselectGroupAltItem.Size = new Size(398, 22);
@@ -3161,7 +3161,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
             this.markFiveItem,
             this.translateMarksItem
         });
-        this.themeMenuItem.Image = ImageResources.nyw;
+        this.themeMenuItem.Image = ImageResources.ThemeMenuItem;
 
         this.themeMenuItem.Name = StringTable.Get(797);
 
@@ -3318,7 +3318,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
             }
             this.AppSettings.MarkWhere(new Func<ChangeEntry, bool>(this._menuTranslator.Matches));
         };
-        this.helpDropDown.Image = ImageResources.nvm;
+        this.helpDropDown.Image = ImageResources.HelpDropDown;
         this.helpDropDown.ImageTransparentColor = Color.Magenta;
         this.helpDropDown.Name = StringTable.Get(623);
 
@@ -3339,7 +3339,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
             this.shortcutsItem,
             this.toolsOptionItem
         });
-        this.optionsMenu.Image = ImageResources.nzs;
+        this.optionsMenu.Image = ImageResources.OptionsMenu;
         this.optionsMenu.ImageTransparentColor = Color.Magenta;
         this.optionsMenu.Name = StringTable.Get(809);
 
@@ -3427,7 +3427,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
             this.confirmItem.Checked = !this.confirmItem.Checked;
         };
 
-        this.autoOptionItem.Image = ImageResources.nvp;
+        this.autoOptionItem.Image = ImageResources.AutoOptionItem;
 
         this.autoOptionItem.Name = StringTable.Get(816);
         this.autoOptionItem.Size = new Size(313, 22);
@@ -3498,7 +3498,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         this.aboutMenu.Tag = StringTable.Get(454);
 
         this.aboutMenu.Text = StringTable.Get(454);
-        this.aboutItem.Image = ImageResources.nxl;
+        this.aboutItem.Image = ImageResources.AboutItem;
 
         this.aboutItem.Name = StringTable.Get(823);
         this.aboutItem.Size = new Size(285, 22);
@@ -3511,7 +3511,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         this.installedAppItem.Font = new Font(StringTable.Get(2081), 9f, FontStyle.Underline);
         this.installedAppItem.ForeColor = Color.Blue;
 
-        this.installedAppItem.Image = ImageResources.oac;
+        this.installedAppItem.Image = ImageResources.InstalledAppItem;
 
         this.installedAppItem.Name = StringTable.Get(824);
         this.installedAppItem.Size = new Size(285, 22);
@@ -3525,7 +3525,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         this.documentationItem.Font = new Font(StringTable.Get(2081), 9f, FontStyle.Underline);
         this.documentationItem.ForeColor = Color.Blue;
 
-        this.documentationItem.Image = ImageResources.nyl;
+        this.documentationItem.Image = ImageResources.DocumentationItem;
 
         this.documentationItem.Name = StringTable.Get(825);
         this.documentationItem.Size = new Size(285, 22);
@@ -3544,7 +3544,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
                 MessageBox.Show(ex.Message);
             }
         };
-        this.supportItem.Image = ImageResources.nxh;
+        this.supportItem.Image = ImageResources.SupportItem;
 
         this.supportItem.Name = StringTable.Get(826);
         this.supportItem.Size = new Size(285, 22);
@@ -3556,7 +3556,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         {
             UpdateManager.OpenSupportRequest();
         };
-        this.checkUpdateItem.Image = ImageResources.oab;
+        this.checkUpdateItem.Image = ImageResources.CheckUpdateItem;
 
         this.checkUpdateItem.Name = StringTable.Get(827);
         this.checkUpdateItem.Size = new Size(285, 22);
@@ -3581,7 +3581,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         this.aboutSeparator.Name = StringTable.Get(828);
 
         this.aboutSeparator.Size = new Size(282, 6);
-        this.updateDialogItem.Image = ImageResources.nvl;
+        this.updateDialogItem.Image = ImageResources.UpdateDialogItem;
 
         this.updateDialogItem.Name = StringTable.Get(829);
 
