@@ -336,7 +336,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
                 if (rowCount > this.logEntries.Capacity)
                     this.logEntries.Capacity = rowCount;
                 // In read-only mode row 0 is frozen and gets its LogEntry here, before the group
-                // rows are added from ListForGroupManualPreferenceModeTag.
+                // rows are added from FirstDataRow.
                 if (this.FilterRowVisible)
                 {
                     dataGrid.Rows[0].Frozen = true;
@@ -373,14 +373,14 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
                 }
 
                 int rowIndex = this.FirstDataRow;
-                // columnCount counts the groups already laid out. ResetGridState sets it to 0, so
+                // groupsLaidOut counts the groups already laid out. ResetGridState sets it to 0, so
                 // a full rebuild starts at the first group.
                 for (int i = groupsLaidOut; i < groups.Count; i++)
                 {
                     var group = groups[i];
                     if (group.Count > 0)
                     {
-                        // pendingCount is the group number saved by ResetGridState for the group
+                        // topGroupNumber is the group number saved by ResetGridState for the group
                         // that was at the top. The first match becomes the scroll target and
                         // clears it.
                         if (topGroupNumber > 0 && group.GroupNumber == topGroupNumber)
@@ -417,7 +417,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
 
                 if (measureColumns && dataGrid.RowCount > this.FirstDataRow)
                 {
-                    // For ColumnSeven, columnWidths holds the row index of the widest entry (set
+                    // For ColumnSeven, longestLengths holds the row index of the widest entry (set
                     // in AddGroupRows), not a text length. Only that one cell is measured here.
                     measuredWidths[this.ColumnSeven.Index] = this.dataGrid[this.ColumnSeven.Index, longestLengths[this.ColumnSeven.Index]].PreferredSize.Width;
                     // Columns from index 1 on are only ever widened, never narrowed.
@@ -496,7 +496,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
             filter.SelectedEntry = this.GetItemOfRow(selected);
         }
 
-        // CurSelectionFirstDisplayedScrollingRowIndex can be negative when the grid is empty (0 on
+        // FirstDisplayedRow can be negative when the grid is empty (0 on
         // Mono).
         if (targetRow >= 0 && targetRow < dataGrid.RowCount)
         {
@@ -793,7 +793,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
 
     private void SetRowCollapsed(int rowIndex, bool collapsed)
     {
-        // Rows above ListForGroupManualPreferenceModeTag, rows out of range and unchanged states are ignored. A real
+        // Rows above FirstDataRow, rows out of range and unchanged states are ignored. A real
         // change rebuilds through PreserveSelection.
         if (rowIndex < this.FirstDataRow || rowIndex >= dataGrid.RowCount)
         {
