@@ -14,8 +14,6 @@ internal sealed class ExternalTool
 
     public string Name { get; set; }
 
-    public string oag => Name;
-
     public string Path { get; set; }
 
     public string Arguments { get; set; }

@@ -20,14 +20,6 @@ internal sealed class ExternalToolStore
         }
     }
 
-    public List<ExternalTool> oak
-    {
-        get => Tools;
-        set => Tools = value;
-    }
-
-    public void hnh() => Save();
-
     public void Save()
     {
         List<object> list = new List<object>();

@@ -20,11 +20,6 @@ internal sealed class RecentItems : IDisposable
         return EnumerableExtensions.ToPooledWrapper(groups);
     }
 
-    public PooledList<EntryGroup> eve()
-    {
-        return RentList();
-    }
-
     /// <summary>Empties the store.</summary>
     public void Clear()
     {
