@@ -202,7 +202,7 @@ internal sealed partial class MainForm
 				var hasConnectedRows = connectedRows.Any();
 
 				// The bounds stored here are hit-tested as StateKind.Hidden by HitTestIcon.
-				var rowState = (TextRegionState)(object)logEntries[currentRow];
+				var rowState = (TextRegionState)logEntries[currentRow];
 				if (hasConnectedRows is false)
 				{
 					rowState.SecondaryBounds = new(cellRectangle.Left, cellRectangle.Top + (bracketHeight / 2 + 2) - arrowBitmap.Height / 2, arrowBitmap.Width, arrowBitmap.Height);
@@ -214,7 +214,7 @@ internal sealed partial class MainForm
 					// 22.
 					if (groupRowCount % 2 == 0)
 					{
-						((TextRegionState)(object)logEntries[currentRow + 1]).SecondaryBounds = rowState.SecondaryBounds;
+						((TextRegionState)logEntries[currentRow + 1]).SecondaryBounds = rowState.SecondaryBounds;
 					}
 				}
 				else
@@ -389,7 +389,7 @@ internal sealed partial class MainForm
 		var clientPoint = dataGrid.PointToClient(Cursor.Position);
 		if (IsGroupRow(e.RowIndex))
 		{
-			var item = (ImageRegionState)(object)logEntries[e.RowIndex];
+			var item = (ImageRegionState)logEntries[e.RowIndex];
 			if (item.InnerBounds.Contains(clientPoint))
 			{
 				return StateKind.CheckGroup;
@@ -402,7 +402,7 @@ internal sealed partial class MainForm
 		}
 		else
 		{
-			var rowMeasure = (TextRegionState)(object)logEntries[e.RowIndex];
+			var rowMeasure = (TextRegionState)logEntries[e.RowIndex];
 			if (rowMeasure.PrimaryBounds.Contains(clientPoint))
 			{
 				return StateKind.Select;

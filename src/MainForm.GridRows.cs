@@ -875,7 +875,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         for (int i = 0, loopTo = logEntries.Count - 1; i <= loopTo; i++)
         {
             // Matches by reference, not by value. Linear in the number of rows.
-            if (logEntries[i].Item == (object)item)
+            if (logEntries[i].Item == item)
             {
                 return i;
             }
@@ -888,7 +888,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
     {
         for (int i = 0, loopTo = logEntries.Count - 1; i <= loopTo; i++)
         {
-            if (logEntries[i].Item == (object)group)
+            if (logEntries[i].Item == group)
             {
                 return i;
             }
