@@ -32,7 +32,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
 
         if (item is ToolStripDropDownItem dropDown)
         {
-            for (int i = 0, loopTo = dropDown.DropDownItems.Count - 1; i <= loopTo; i++)
+            for (int i = 0, last = dropDown.DropDownItems.Count - 1; i <= last; i++)
                 ExportToolItemTexts(dropDown.DropDownItems[i], context);
         }
     }
@@ -66,7 +66,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
             }
 
 
-            for (int i = 0, loopTo = dropDown.DropDownItems.Count - 1; i <= loopTo; i++)
+            for (int i = 0, last = dropDown.DropDownItems.Count - 1; i <= last; i++)
                 CollectShortcuts(dropDown.DropDownItems[i], bindings);
         }
     }
@@ -97,7 +97,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
             }
 
 
-            for (int i = 0, loopTo = dropDown.DropDownItems.Count - 1; i <= loopTo; i++)
+            for (int i = 0, last = dropDown.DropDownItems.Count - 1; i <= last; i++)
                 ApplyShortcuts(dropDown.DropDownItems[i], shortcutsById);
         }
     }
@@ -111,14 +111,14 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
     {
         foreach (var menu in new ToolStripDropDownItem[] { fileMenu, optionsMenu, aboutMenu, selectMenu, unselectMenu, themeMenuItem, helpDropDown })
             ExportToolItemTexts(menu, context);
-        for (int i = 0, loopTo = toolStrip.Items.Count - 1; i <= loopTo; i++)
+        for (int i = 0, last = toolStrip.Items.Count - 1; i <= last; i++)
             ExportToolItemTexts(toolStrip.Items[i], context);
-        for (int i = 0, loopTo1 = contextMenu.Items.Count - 1; i <= loopTo1; i++)
+        for (int i = 0, last = contextMenu.Items.Count - 1; i <= last; i++)
             ExportToolItemTexts(contextMenu.Items[i], context);
         ExportToolItemTexts(toolbarButton, context);
-        for (int i = 0, loopTo2 = statusStrip.Items.Count - 1; i <= loopTo2; i++)
+        for (int i = 0, last = statusStrip.Items.Count - 1; i <= last; i++)
             context.AddText(statusStrip.Items[i].Tag as string, statusStrip.Items[i].Text);
-        for (int i = 0, loopTo3 = dataGrid.ColumnCount - 1; i <= loopTo3; i++)
+        for (int i = 0, last = dataGrid.ColumnCount - 1; i <= last; i++)
         {
             string tag = dataGrid.Columns[i].Tag as string;
             if (!StringUtil.IsBlank(tag))
@@ -129,7 +129,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
             }
         }
 
-        for (int i = 0, loopTo4 = editorMenu.Items.Count - 1; i <= loopTo4; i++)
+        for (int i = 0, last = editorMenu.Items.Count - 1; i <= last; i++)
             ExportToolItemTexts(editorMenu.Items[i], context);
         foreach (var control in GetLocalizableControls())
         {
@@ -149,7 +149,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
             CollectShortcuts(item, result);
         foreach (var item in new ToolStripItem[] { selectMenu, unselectMenu, themeMenuItem, helpDropDown })
             CollectShortcuts(item, result);
-        for (int i = 0, loopTo = contextMenu.Items.Count - 1; i <= loopTo; i++)
+        for (int i = 0, last = contextMenu.Items.Count - 1; i <= last; i++)
             CollectShortcuts(contextMenu.Items[i], result);
         var excluded = new string[] { StringTable.Get(673) };
         // Ids starting with "-" or "+" and the excluded names never appear in the shortcut list.
@@ -204,7 +204,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
             ApplyShortcuts(item, shortcutsById);
         foreach (var item in new ToolStripItem[] { selectMenu, unselectMenu, themeMenuItem, helpDropDown })
             ApplyShortcuts(item, shortcutsById);
-        for (int i = 0, loopTo = contextMenu.Items.Count - 1; i <= loopTo; i++)
+        for (int i = 0, last = contextMenu.Items.Count - 1; i <= last; i++)
             ApplyShortcuts(contextMenu.Items[i], shortcutsById);
         RefreshToolTips();
     }
@@ -421,7 +421,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
                     // in AddGroupRows), not a text length. Only that one cell is measured here.
                     measuredWidths[this.ColumnSeven.Index] = this.dataGrid[this.ColumnSeven.Index, longestLengths[this.ColumnSeven.Index]].PreferredSize.Width;
                     // Columns from index 1 on are only ever widened, never narrowed.
-                    for (int column = 1, loopTo = dataGrid.ColumnCount - 1; column <= loopTo; column++)
+                    for (int column = 1, last = dataGrid.ColumnCount - 1; column <= last; column++)
                     {
                         if (measuredWidths[column] > dataGrid.Columns[column].Width)
                             dataGrid.Columns[column].Width = measuredWidths[column];
@@ -462,7 +462,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
     private void AssignRowLabels()
     {
         int counter = 0;
-        for (int i = 0, loopTo = this.logEntries.Count - 1; i <= loopTo; i++)
+        for (int i = 0, last = this.logEntries.Count - 1; i <= last; i++)
         {
             if (this.IsDataRow(i))
             {
@@ -659,7 +659,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         int maxShade = colors.Length / 2 - 1;
         int toggle = 0;
         int shade = 0;
-        for (int i = 0, loopTo = group.Count - 1; i <= loopTo; i++)
+        for (int i = 0, last = group.Count - 1; i <= last; i++)
         {
             var entry = group[i];
             if (i > 0)
@@ -872,7 +872,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
 
     private int IndexOfItem(ChangeEntry item)
     {
-        for (int i = 0, loopTo = logEntries.Count - 1; i <= loopTo; i++)
+        for (int i = 0, last = logEntries.Count - 1; i <= last; i++)
         {
             // Matches by reference, not by value. Linear in the number of rows.
             if (logEntries[i].Item == item)
@@ -886,7 +886,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
 
     private int IndexOfGroup(EntryGroup group)
     {
-        for (int i = 0, loopTo = logEntries.Count - 1; i <= loopTo; i++)
+        for (int i = 0, last = logEntries.Count - 1; i <= last; i++)
         {
             if (logEntries[i].Item == group)
             {
@@ -959,7 +959,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         SetItemFlag(item, flagged);
         // Walks the item rows after the group's header until the next non-item row and repaints
         // the flag cell of each flagged one and of the row just changed.
-        for (int i = FindGroupRowIndex(rowIndex) + 1, loopTo = dataGrid.RowCount - 1; i <= loopTo; i++)
+        for (int i = FindGroupRowIndex(rowIndex) + 1, last = dataGrid.RowCount - 1; i <= last; i++)
         {
             var other = GetEntry(i);
             if (other is null)
