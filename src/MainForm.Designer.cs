@@ -243,11 +243,11 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         string[] languages = Localizer.GetAvailableLanguages().ToArray();
         var onClickCb = new EventHandler(OnLanguageClicked);
 
-        foreach (var cn in languages)
+        foreach (var language in languages)
         {
-            string langName = cn;
+            string langName = language;
 
-            string cultureName = TextUtilities.ExtractBracketed(cn);
+            string cultureName = TextUtilities.ExtractBracketed(language);
             if (StringUtil.HasText(cultureName) && cultureName != StringTable.Get(1851))
             {
                 try
@@ -261,7 +261,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
                 }
             }
 
-            this.languageMenu.DropDownItems.Add(langName, null, onClickCb).Name = cn;
+            this.languageMenu.DropDownItems.Add(langName, null, onClickCb).Name = language;
         }
 
         this.statusIconLabel.Visible = config.ShowStatusIcon;

@@ -465,8 +465,8 @@ internal sealed partial class MainForm
 
 		if (e.ColumnIndex == ColumnTen.Index)
 		{
-			var src = AppSettings.SelectedItems.FirstOrDefault();
-			if (src?.LinkageList is not null)
+			var entry = AppSettings.SelectedItems.FirstOrDefault();
+			if (entry?.LinkageList is not null)
 			{
 				if (CurrentColumnState is null)
 				{
@@ -494,7 +494,7 @@ internal sealed partial class MainForm
 				}
 
 				CurrentColumnState.Show();
-				CurrentColumnState.FileHashAndLengthText = $"{src.Hash}{NewLineText}{NewLineText}{src.LinkageList.Length}";
+				CurrentColumnState.FileHashAndLengthText = $"{entry.Hash}{NewLineText}{NewLineText}{entry.LinkageList.Length}";
 				return;
 			}
 		}
@@ -517,10 +517,10 @@ internal sealed partial class MainForm
 				var group = GetGroup(e.RowIndex);
 				if (group is not null)
 				{
-					var any = group.Any(s => s.IsChecked);
+					var anyChecked = group.Any(s => s.IsChecked);
 					// Any checked entry makes the click uncheck the whole group. Only a fully
 					// unchecked group gets checked.
-					SetGroupChecked(e.RowIndex, !any);
+					SetGroupChecked(e.RowIndex, !anyChecked);
 				}
 			}
 			else if (icon == StateKind.Hidden)
