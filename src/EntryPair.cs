@@ -3,10 +3,10 @@
 /// </summary>
 internal sealed class EntryPair
 {
-    public EntryPair(ChangeEntry first, ChangeEntry ncx)
+    public EntryPair(ChangeEntry first, ChangeEntry second)
     {
         First = first;
-        this.Second = ncx;
+        this.Second = second;
     }
 
     public ChangeEntry First { get; }

@@ -26,11 +26,11 @@ public struct HslColor
 		set => this.lightness = value <= 1.0 ? value >= 0.0 ? value : 0.0 : 1.0;
 	}
 
-	public HslColor(Color c)
+	public HslColor(Color color)
 	{
-		hue = c.GetHue() / 360.0;
-		lightness = c.GetBrightness();
-		saturation = c.GetSaturation();
+		hue = color.GetHue() / 360.0;
+		lightness = color.GetBrightness();
+		saturation = color.GetSaturation();
 	}
 
 	public Color ToColor()

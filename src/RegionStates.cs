@@ -39,8 +39,8 @@ internal sealed class ImageRegionState : LogEntry
     }
 
 
-    public ImageRegionState(EntryGroup obj)
-        : base(obj)
+    public ImageRegionState(EntryGroup group)
+        : base(group)
     {
     }
 }
@@ -81,8 +81,8 @@ internal sealed class TextRegionState : LogEntry
         }
     }
 
-    public TextRegionState(ChangeEntry obj)
-        : base(obj)
+    public TextRegionState(ChangeEntry entry)
+        : base(entry)
     {
     }
 
