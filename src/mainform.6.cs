@@ -367,40 +367,40 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         this.dataGrid.TabIndex = 5;
         this.dataGrid.VirtualMode = true;
 
-        this.dataGrid.CellBeginEdit += delegate (object arg0, DataGridViewCellCancelEventArgs arg1)
+        this.dataGrid.CellBeginEdit += delegate (object sender, DataGridViewCellCancelEventArgs e)
         {
-            if (!allowEdit || this.IsGroupRow(arg1.RowIndex))
+            if (!allowEdit || this.IsGroupRow(e.RowIndex))
             {
-                arg1.Cancel = true;
+                e.Cancel = true;
                 return;
             }
             this.cellValueChanged = false;
             this.isEditingCell = true;
         };
 
-        this.dataGrid.CellEndEdit += delegate (object arg0, DataGridViewCellEventArgs arg1)
+        this.dataGrid.CellEndEdit += delegate (object sender, DataGridViewCellEventArgs e)
         {
             this.isEditingCell = false;
             if (!this.cellValueChanged || this.dataGrid.VirtualMode)
             {
                 return;
             }
-            int rowIndex = arg1.RowIndex;
-            if (arg1.ColumnIndex == this.ColumnTwo.Index)
+            int rowIndex = e.RowIndex;
+            if (e.ColumnIndex == this.ColumnTwo.Index)
             {
-                string s = (this.dataGrid[arg1.ColumnIndex, rowIndex].Value as string);
+                string s = (this.dataGrid[e.ColumnIndex, rowIndex].Value as string);
                 this.RenameEntry(rowIndex, s + String.Empty);
-                this.dataGrid.InvalidateColumn(arg1.ColumnIndex);
-                this.dataGrid[arg1.ColumnIndex, rowIndex].Value = null;
+                this.dataGrid.InvalidateColumn(e.ColumnIndex);
+                this.dataGrid[e.ColumnIndex, rowIndex].Value = null;
                 this.dataGrid.Rows[rowIndex].Selected = true;
                 return;
             }
-            this.dataGrid[arg1.ColumnIndex, rowIndex].Value = null;
+            this.dataGrid[e.ColumnIndex, rowIndex].Value = null;
         };
 
-        this.dataGrid.CellFormatting += delegate (object arg0, DataGridViewCellFormattingEventArgs arg1)
+        this.dataGrid.CellFormatting += delegate (object sender, DataGridViewCellFormattingEventArgs e)
         {
-            if (this.FilterRowVisible && arg1.RowIndex == 0)
+            if (this.FilterRowVisible && e.RowIndex == 0)
             {
                 ConfigItem filterItem = this.GetColumnItem(this.ColumnTwo.Index);
                 if (filterItem != null && filterItem.Kind != ValueKind.None && filterItem.Value != null)
@@ -408,106 +408,106 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
                     object obj = filterItem.Value;
                     if (StringUtil.IsNotEmpty(obj.ToString()))
                     {
-                        ConvertEventArgs formatArgs = arg1;
+                        ConvertEventArgs formatArgs = e;
                         ValueKind kind = filterItem.Kind;
                         formatArgs.Value = kind.ToString() + " " + ((obj != null) ? obj.ToString() : null);
                     }
                 }
             }
-            if (arg1.ColumnIndex == this.ColumnOne.Index)
+            if (e.ColumnIndex == this.ColumnOne.Index)
             {
-                arg1.Value = null;
+                e.Value = null;
                 return;
             }
-            ChangeEntry entry = this.GetEntry(arg1.RowIndex);
+            ChangeEntry entry = this.GetEntry(e.RowIndex);
             if (entry != null)
             {
-                if (arg1.ColumnIndex == this.ColumnTwo.Index)
+                if (e.ColumnIndex == this.ColumnTwo.Index)
                 {
-                    arg1.Value = entry.Name;
+                    e.Value = entry.Name;
                     return;
                 }
-                if (arg1.ColumnIndex == this.ColumnThree.Index)
+                if (e.ColumnIndex == this.ColumnThree.Index)
                 {
-                    arg1.Value = entry.Extension;
+                    e.Value = entry.Extension;
                     return;
                 }
-                if (arg1.ColumnIndex == this.ColumnFour.Index)
+                if (e.ColumnIndex == this.ColumnFour.Index)
                 {
-                    arg1.Value = entry.ParentDirectory.ToString();
+                    e.Value = entry.ParentDirectory.ToString();
                     return;
                 }
-                if (arg1.ColumnIndex == this.ColumnSix.Index)
+                if (e.ColumnIndex == this.ColumnSix.Index)
                 {
-                    arg1.Value = FormatSize(entry.Size, entry.IsSizeExact);
+                    e.Value = FormatSize(entry.Size, entry.IsSizeExact);
                     return;
                 }
-                if (arg1.ColumnIndex == this.ColumnSeven.Index)
+                if (e.ColumnIndex == this.ColumnSeven.Index)
                 {
-                    arg1.Value = (entry.IsDirectory ? null : ((entry.LinkCount >= 0) ? FormatCount(entry.LinkCount) : "-"));
+                    e.Value = (entry.IsDirectory ? null : ((entry.LinkCount >= 0) ? FormatCount(entry.LinkCount) : "-"));
                     return;
                 }
-                if (arg1.ColumnIndex == this.ColumnEight.Index)
+                if (e.ColumnIndex == this.ColumnEight.Index)
                 {
                     if (!entry.IsDirectory)
                     {
                         int copyCount = entry.CopyCount;
-                        arg1.Value = ((copyCount >= 0) ? FormatCount(copyCount) : "?");
+                        e.Value = ((copyCount >= 0) ? FormatCount(copyCount) : "?");
                         return;
                     }
-                    arg1.Value = null;
+                    e.Value = null;
                     return;
                 }
-                else if (arg1.ColumnIndex == this.ColumnNine.Index)
+                else if (e.ColumnIndex == this.ColumnNine.Index)
                 {
-                    arg1.Value = (!DateTimeExtensions.IsDefault(entry.ModifiedTime) ? FormatDate(entry.ModifiedTime) : StringTable.Get(2008));
+                    e.Value = (!DateTimeExtensions.IsDefault(entry.ModifiedTime) ? FormatDate(entry.ModifiedTime) : StringTable.Get(2008));
                     return;
                 }
-                else if (arg1.ColumnIndex == this.ColumnFive.Index)
+                else if (e.ColumnIndex == this.ColumnFive.Index)
                 {
                     if (entry.ParentDirectory.ContainsSymlink)
                     {
                         string text = entry.TargetDirectory.ToString();
-                        arg1.Value = text;
+                        e.Value = text;
                         if (text == StringTable.Get(2009))
                         {
-                            arg1.Value = Labels.mbl;
+                            e.Value = Labels.mbl;
                             return;
                         }
                     }
                 }
-                else if (arg1.ColumnIndex == this.ColumnTen.Index)
+                else if (e.ColumnIndex == this.ColumnTen.Index)
                 {
                     if (entry.Metadata != null && StringUtil.IsNotEmpty(entry.Metadata.Comment))
                     {
-                        arg1.Value = entry.Metadata.Comment.Replace(StringTable.Get(1459), StringTable.Get(2010));
+                        e.Value = entry.Metadata.Comment.Replace(StringTable.Get(1459), StringTable.Get(2010));
                         return;
                     }
                 }
             }
             else
             {
-                EntryGroup group = this.GetGroup(arg1.RowIndex);
+                EntryGroup group = this.GetGroup(e.RowIndex);
                 if (group != null && group.Count > 0)
                 {
-                    if (arg1.ColumnIndex == this.ColumnTwo.Index)
+                    if (e.ColumnIndex == this.ColumnTwo.Index)
                     {
                         string title = FormatGroupTitle(group.Count);
                         if (group.TotalSize >= SizeLimits.HashThreshold && group[0].IsHashed)
                         {
                             title = title + StringTable.Get(988) + Labels.mjn + ")";
                         }
-                        arg1.Value = title;
+                        e.Value = title;
                         return;
                     }
-                    if (arg1.ColumnIndex == this.ColumnSix.Index)
+                    if (e.ColumnIndex == this.ColumnSix.Index)
                     {
-                        arg1.Value = FormatNumber(group[0].Size);
+                        e.Value = FormatNumber(group[0].Size);
                         return;
                     }
-                    if (arg1.ColumnIndex == this.ColumnEleven.Index)
+                    if (e.ColumnIndex == this.ColumnEleven.Index)
                     {
-                        arg1.Value = FormatCount(group.Count);
+                        e.Value = FormatCount(group.Count);
                         return;
                     }
                 }
@@ -516,18 +516,18 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         this.dataGrid.CellMouseClick += this.OnGridCellMouseClick;
         this.dataGrid.CellMouseDoubleClick += this.OnGridCellMouseClick;
 
-        this.dataGrid.CellMouseEnter += delegate (object arg0, DataGridViewCellEventArgs arg1)
+        this.dataGrid.CellMouseEnter += delegate (object sender, DataGridViewCellEventArgs e)
         {
-            if (Type.GetType("Mono.Runtime") != null && arg1.RowIndex >= 0)
+            if (Type.GetType("Mono.Runtime") != null && e.RowIndex >= 0)
             {
                 // Mono's DataGridView never asks for cell tooltips (it shows only error texts), so they are asked for here.
-                var tipArgs = (DataGridViewCellToolTipTextNeededEventArgs)Activator.CreateInstance(typeof(DataGridViewCellToolTipTextNeededEventArgs), System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public, null, new object[] { string.Empty, arg1.RowIndex, arg1.ColumnIndex }, null);
+                var tipArgs = (DataGridViewCellToolTipTextNeededEventArgs)Activator.CreateInstance(typeof(DataGridViewCellToolTipTextNeededEventArgs), System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public, null, new object[] { string.Empty, e.RowIndex, e.ColumnIndex }, null);
                 typeof(DataGridView).GetMethod("OnCellToolTipTextNeeded", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Invoke(this.dataGrid, new object[] { tipArgs });
                 this.toolTip.SetToolTip(this.dataGrid, tipArgs.ToolTipText);
             }
-            if (arg1.ColumnIndex == this.ColumnTwo.Index)
+            if (e.ColumnIndex == this.ColumnTwo.Index)
             {
-                ChangeEntry entry = this.GetEntry(arg1.RowIndex);
+                ChangeEntry entry = this.GetEntry(e.RowIndex);
                 if (entry == null)
                 {
                     return;
@@ -542,17 +542,17 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
             }
         };
 
-        this.dataGrid.CellMouseLeave += delegate (object arg0, DataGridViewCellEventArgs arg1)
+        this.dataGrid.CellMouseLeave += delegate (object sender, DataGridViewCellEventArgs e)
         {
             this.hintLabel.Text = string.Empty;
             EntryPreview.GetInstance().HidePreview();
         };
 
-        this.dataGrid.CellMouseMove += delegate (object arg0, DataGridViewCellMouseEventArgs arg1)
+        this.dataGrid.CellMouseMove += delegate (object sender, DataGridViewCellMouseEventArgs e)
         {
             try
             {
-                this.hintLabel.Text = this.GetHintText(arg1);
+                this.hintLabel.Text = this.GetHintText(e);
             }
             catch (Exception ex)
             {
@@ -560,40 +560,40 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
             }
         };
 
-        this.dataGrid.CellPainting += delegate (object arg0, DataGridViewCellPaintingEventArgs arg1)
+        this.dataGrid.CellPainting += delegate (object sender, DataGridViewCellPaintingEventArgs e)
         {
-            if (arg1.RowIndex < 0)
+            if (e.RowIndex < 0)
             {
                 return;
             }
             try
             {
-                if (this.FilterRowVisible && arg1.RowIndex == 0)
+                if (this.FilterRowVisible && e.RowIndex == 0)
                 {
-                    this.PaintFilterCell(arg1);
+                    this.PaintFilterCell(e);
                     return;
                 }
-                this.PaintCell(arg1);
+                this.PaintCell(e);
             }
             catch (Exception ex)
             {
                 ErrorLogger.Log(ex, StringTable.Get(1988));
-                this.PaintError(arg1, ex);
+                this.PaintError(e, ex);
             }
         };
 
-        this.dataGrid.CellToolTipTextNeeded += delegate (object arg0, DataGridViewCellToolTipTextNeededEventArgs arg1)
+        this.dataGrid.CellToolTipTextNeeded += delegate (object sender, DataGridViewCellToolTipTextNeededEventArgs e)
         {
-            if (!this.IsDataRow(arg1.RowIndex))
+            if (!this.IsDataRow(e.RowIndex))
             {
                 return;
             }
-            if (arg1.ColumnIndex > this.ColumnTwo.Index)
+            if (e.ColumnIndex > this.ColumnTwo.Index)
             {
-                arg1.ToolTipText = StringUtil.ToSafeString(this.dataGrid.Rows[arg1.RowIndex].Cells[arg1.ColumnIndex].FormattedValue);
+                e.ToolTipText = StringUtil.ToSafeString(this.dataGrid.Rows[e.RowIndex].Cells[e.ColumnIndex].FormattedValue);
                 return;
             }
-            ChangeEntry entry = this.GetEntry(arg1.RowIndex);
+            ChangeEntry entry = this.GetEntry(e.RowIndex);
             if (entry == null)
             {
                 return;
@@ -604,7 +604,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
             DateTime cachedTime = cached.Item2;
             if (StringUtil.IsNotEmpty(item) && cachedTime == entry.ModifiedTime)
             {
-                arg1.ToolTipText = item;
+                e.ToolTipText = item;
                 return;
             }
             try
@@ -621,94 +621,94 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
                     {
                         text2 = text2.TrimEnd() + NewLineText + StringTable.Get(1994) + Labels.mcy;
                     }
-                    arg1.ToolTipText = (text2 + NewLineText + text).Trim();
+                    e.ToolTipText = (text2 + NewLineText + text).Trim();
                 }
                 else
                 {
                     FileVersionInfo versionInfo = entry.VersionInfo;
-                    arg1.ToolTipText = CoreExtensions.DescribeFileVersion(versionInfo, entry.Description);
+                    e.ToolTipText = CoreExtensions.DescribeFileVersion(versionInfo, entry.Description);
                     if (entry.IsReadOnly)
                     {
-                        arg1.ToolTipText = arg1.ToolTipText + NewLineText + StringTable.Get(1994) + Labels.mcy;
+                        e.ToolTipText = e.ToolTipText + NewLineText + StringTable.Get(1994) + Labels.mcy;
                     }
                 }
-                this.cachedValues[NativePath.ToPathString(entry.NativeFullPath)] = new ValueTuple<string, DateTime>(arg1.ToolTipText, entry.ModifiedTime);
+                this.cachedValues[NativePath.ToPathString(entry.NativeFullPath)] = new ValueTuple<string, DateTime>(e.ToolTipText, entry.ModifiedTime);
             }
             catch
             {
-                arg1.ToolTipText = NativePath.ToPathString(entry.NativeFullPath);
+                e.ToolTipText = NativePath.ToPathString(entry.NativeFullPath);
             }
         };
 
-        this.dataGrid.CellValueChanged += delegate (object arg0, DataGridViewCellEventArgs arg1)
+        this.dataGrid.CellValueChanged += delegate (object sender, DataGridViewCellEventArgs e)
         {
             this.cellValueChanged = true;
         };
 
-        this.dataGrid.CellValueNeeded += delegate (object arg0, DataGridViewCellValueEventArgs arg1)
+        this.dataGrid.CellValueNeeded += delegate (object sender, DataGridViewCellValueEventArgs e)
         {
-            if (arg1.ColumnIndex != this.ColumnTwo.Index)
+            if (e.ColumnIndex != this.ColumnTwo.Index)
             {
                 return;
             }
-            ChangeEntry entry = this.GetEntry(arg1.RowIndex);
+            ChangeEntry entry = this.GetEntry(e.RowIndex);
             if (entry != null)
             {
-                arg1.Value = entry.Name;
+                e.Value = entry.Name;
             }
         };
 
-        this.dataGrid.CellValuePushed += delegate (object arg0, DataGridViewCellValueEventArgs arg1)
+        this.dataGrid.CellValuePushed += delegate (object sender, DataGridViewCellValueEventArgs e)
         {
-            if (arg1.Value == null || !this.isEditingCell)
+            if (e.Value == null || !this.isEditingCell)
             {
                 return;
             }
-            string s = arg1.Value as string;
-            int rowIndex = arg1.RowIndex;
+            string s = e.Value as string;
+            int rowIndex = e.RowIndex;
             this.RenameEntry(rowIndex, s);
-            this.dataGrid.InvalidateColumn(arg1.ColumnIndex);
+            this.dataGrid.InvalidateColumn(e.ColumnIndex);
         };
 
-        this.dataGrid.ColumnHeaderMouseClick += delegate (object arg0, DataGridViewCellMouseEventArgs arg1)
+        this.dataGrid.ColumnHeaderMouseClick += delegate (object sender, DataGridViewCellMouseEventArgs e)
         {
-            if (Control.ModifierKeys == Keys.Control || arg1.Button != MouseButtons.Left)
+            if (Control.ModifierKeys == Keys.Control || e.Button != MouseButtons.Left)
             {
                 return;
             }
-            if (arg1.ColumnIndex == this.ColumnSix.Index)
+            if (e.ColumnIndex == this.ColumnSix.Index)
             {
                 this.SortByColumn(this.ColumnSix, SortOrder.Descending);
                 return;
             }
-            if (ValueExtensions.ContainsValue(arg1.ColumnIndex, new int[] { this.ColumnEight.Index, this.ColumnSeven.Index, this.ColumnTwo.Index, this.ColumnThree.Index, this.ColumnFour.Index, this.ColumnNine.Index, this.ColumnEleven.Index }))
+            if (ValueExtensions.ContainsValue(e.ColumnIndex, new int[] { this.ColumnEight.Index, this.ColumnSeven.Index, this.ColumnTwo.Index, this.ColumnThree.Index, this.ColumnFour.Index, this.ColumnNine.Index, this.ColumnEleven.Index }))
             {
-                this.SortByColumn(this.dataGrid.Columns[arg1.ColumnIndex], SortOrder.Ascending);
+                this.SortByColumn(this.dataGrid.Columns[e.ColumnIndex], SortOrder.Ascending);
             }
         };
 
-        this.dataGrid.ColumnHeaderMouseDoubleClick += delegate (object arg0, DataGridViewCellMouseEventArgs arg1)
+        this.dataGrid.ColumnHeaderMouseDoubleClick += delegate (object sender, DataGridViewCellMouseEventArgs e)
         {
-            if (Control.ModifierKeys == Keys.Control && arg1.ColumnIndex != this.ColumnSix.Index && arg1.Button == MouseButtons.Left)
+            if (Control.ModifierKeys == Keys.Control && e.ColumnIndex != this.ColumnSix.Index && e.Button == MouseButtons.Left)
             {
                 this.ResetColumnOrder();
             }
         };
 
-        this.dataGrid.ColumnWidthChanged += delegate (object arg0, DataGridViewColumnEventArgs arg1)
+        this.dataGrid.ColumnWidthChanged += delegate (object sender, DataGridViewColumnEventArgs e)
         {
             this.LayoutEditor();
         };
 
-        this.dataGrid.Scroll += delegate (object arg0, ScrollEventArgs arg1)
+        this.dataGrid.Scroll += delegate (object sender, ScrollEventArgs e)
         {
-            if (arg1.NewValue == 0 || arg1.OldValue == 0)
+            if (e.NewValue == 0 || e.OldValue == 0)
             {
                 this.dataGrid.InvalidateColumn(this.ColumnOne.Index);
             }
         };
 
-        this.dataGrid.SelectionChanged += delegate (object arg0, EventArgs arg1)
+        this.dataGrid.SelectionChanged += delegate (object sender, EventArgs e)
         {
             if (this.selectionUpdating)
             {
@@ -724,9 +724,9 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
                 this.selectionUpdating = false;
             }
         };
-        this.dataGrid.DragDrop += delegate (object arg0, DragEventArgs arg1)
+        this.dataGrid.DragDrop += delegate (object sender, DragEventArgs e)
         {
-            string[] array = (arg1.Data?.GetData(DataFormats.FileDrop) as string[]) ?? Array.Empty<string>();
+            string[] array = (e.Data?.GetData(DataFormats.FileDrop) as string[]) ?? Array.Empty<string>();
             if (array.Length < 1)
             {
                 return;
@@ -764,15 +764,15 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
                 this.AddFolders(array, string.Empty, string.Empty);
             }
         };
-        this.dataGrid.DragOver += delegate (object arg0, DragEventArgs arg1)
+        this.dataGrid.DragOver += delegate (object sender, DragEventArgs e)
         {
-            if (!(arg1.Data?.GetData(DataFormats.FileDrop) is string[]))
+            if (!(e.Data?.GetData(DataFormats.FileDrop) is string[]))
             {
                 return;
             }
-            arg1.Effect = DragDropEffects.Scroll | DragDropEffects.Copy | DragDropEffects.Move;
+            e.Effect = DragDropEffects.Scroll | DragDropEffects.Copy | DragDropEffects.Move;
         };
-        this.dataGrid.Paint += delegate (object arg0, PaintEventArgs arg1)
+        this.dataGrid.Paint += delegate (object sender, PaintEventArgs e)
         {
             if (this.firstRowByGroupId.Count <= 0)
             {
@@ -781,27 +781,27 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
             if (this.FirstDataRow > 0)
             {
                 Rectangle cellDisplayRectangle = this.dataGrid.GetCellDisplayRectangle(this.ColumnOne.Index, 0, false);
-                arg1.Graphics.ExcludeClip(cellDisplayRectangle);
+                e.Graphics.ExcludeClip(cellDisplayRectangle);
             }
             foreach (KeyValuePair<uint, int> keyValuePair in this.firstRowByGroupId)
             {
-                this.PaintRow(keyValuePair.Value, arg1.Graphics);
+                this.PaintRow(keyValuePair.Value, e.Graphics);
             }
             this.firstRowByGroupId.Clear();
         };
         this.dataGrid.KeyDown += this.OnGridKeyDown;
-        this.dataGrid.MouseClick += delegate (object arg0, MouseEventArgs arg1)
+        this.dataGrid.MouseClick += delegate (object sender, MouseEventArgs e)
         {
-            if (arg1.Button != MouseButtons.Right)
+            if (e.Button != MouseButtons.Right)
             {
                 return;
             }
-            DataGridView.HitTestInfo hitTestInfo = this.dataGrid.HitTest(arg1.X, arg1.Y);
+            DataGridView.HitTestInfo hitTestInfo = this.dataGrid.HitTest(e.X, e.Y);
             if (hitTestInfo.Type == DataGridViewHitTestType.ColumnHeader || (hitTestInfo.RowIndex >= 0 && hitTestInfo.RowIndex < this.FirstDataRow))
             {
                 if (hitTestInfo.Type == DataGridViewHitTestType.ColumnHeader)
                 {
-                    this.OnGridCellMouseClick(arg0, new DataGridViewCellMouseEventArgs(hitTestInfo.ColumnIndex, -1, arg1.X, arg1.Y, arg1));
+                    this.OnGridCellMouseClick(sender, new DataGridViewCellMouseEventArgs(hitTestInfo.ColumnIndex, -1, e.X, e.Y, e));
                 }
                 return;
             }
@@ -809,7 +809,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
             {
                 this.SelectRow(hitTestInfo.RowIndex);
             }
-            this.contextMenu.Show(this.dataGrid, arg1.X, arg1.Y);
+            this.contextMenu.Show(this.dataGrid, e.X, e.Y);
         };
         this.ColumnOne.AutoSizeMode = DataGridViewAutoSizeColumnMode.ColumnHeader;
         dataGridViewCellStyle4.Padding = new Padding(0, 0, 16, 0);
@@ -1009,18 +1009,18 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
 
         this.contextMenu.Size = new Size(419, 904);
 
-        this.contextMenu.Opening += delegate (object arg0, CancelEventArgs arg1)
+        this.contextMenu.Opening += delegate (object sender, CancelEventArgs e)
         {
             if (this.dataGrid.RowCount < 2)
             {
-                arg1.Cancel = true;
+                e.Cancel = true;
             }
             this.UpdateContextMenu();
             this.RebuildFilterMenus();
             DataGridViewRow row = this.SelectedRow;
             if (row == null)
             {
-                arg1.Cancel = true;
+                e.Cancel = true;
                 return;
             }
             if (this.IsDataRow(row.Index))
@@ -1057,7 +1057,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
             }
             else if (row.Index < this.FirstDataRow)
             {
-                arg1.Cancel = true;
+                e.Cancel = true;
             }
         };
 
@@ -1066,7 +1066,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         this.openItem.Size = new Size(418, 26);
         this.openItem.Tag = StringTable.Get(647);
         this.openItem.Text = StringTable.Get(648);
-        this.openItem.Click += delegate (object arg0, EventArgs arg1)
+        this.openItem.Click += delegate (object sender, EventArgs e)
         {
             ChangeEntry entry = this.AppSettings.CurrentEntry;
             if (entry == null)
@@ -1080,7 +1080,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         this.openFolderItem.Size = new Size(418, 26);
         this.openFolderItem.Tag = StringTable.Get(649);
         this.openFolderItem.Text = StringTable.Get(650);
-        this.openFolderItem.Click += delegate (object arg0, EventArgs arg1)
+        this.openFolderItem.Click += delegate (object sender, EventArgs e)
         {
             ChangeEntry entry = this.AppSettings.CurrentEntry;
             if (entry != null)
@@ -1095,7 +1095,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         this.renameItem.Tag = StringTable.Get(651);
         this.renameItem.ShortcutKeys = Keys.F2;
         this.renameItem.Text = StringTable.Get(652);
-        this.renameItem.Click += delegate (object arg0, EventArgs arg1)
+        this.renameItem.Click += delegate (object sender, EventArgs e)
         {
             allowEdit = true;
             this.dataGrid.CurrentCell = this.dataGrid[this.ColumnTwo.Index, this.dataGrid.CurrentCell.RowIndex];
@@ -1109,7 +1109,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         this.batchRenameItem.Tag = StringTable.Get(653);
         this.batchRenameItem.Text = StringTable.Get(654);
         this.batchRenameItem.ToolTipText = StringTable.Get(656);
-        this.batchRenameItem.Click += delegate (object arg0, EventArgs arg1)
+        this.batchRenameItem.Click += delegate (object sender, EventArgs e)
         {
             DataGridViewRow row = this.SelectedRow;
             if (row == null || !this.IsGroupRow(row.Index))
@@ -1187,7 +1187,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         this.undoItem.Size = new Size(418, 26);
         this.undoItem.Tag = StringTable.Get(661);
         this.undoItem.Text = StringTable.Get(662);
-        this.undoItem.Click += delegate (object arg0, EventArgs arg1)
+        this.undoItem.Click += delegate (object sender, EventArgs e)
         {
             this.AppSettings.Undo();
         };
@@ -1220,7 +1220,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         this.deleteCheckedItem.Size = new Size(418, 26);
         this.deleteCheckedItem.Tag = StringTable.Get(667);
         this.deleteCheckedItem.Text = StringTable.Get(668);
-        this.deleteCheckedItem.Click += delegate (object arg0, EventArgs arg1)
+        this.deleteCheckedItem.Click += delegate (object sender, EventArgs e)
         {
             int num = this.VisibleEntries.Count((ChangeEntry i) => i.CopyCount > 1 && i.IsChecked);
             if (num == 0)
@@ -1248,7 +1248,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         this.deleteMarkedItem.Size = new Size(418, 26);
         this.deleteMarkedItem.Tag = StringTable.Get(669);
         this.deleteMarkedItem.Text = StringTable.Get(670);
-        this.deleteMarkedItem.Click += delegate (object arg0, EventArgs arg1)
+        this.deleteMarkedItem.Click += delegate (object sender, EventArgs e)
         {
             this.CommitEdits();
             int num = this.VisibleEntries.Count((ChangeEntry i) => i.IsMarked && i.IsChecked);
@@ -1294,7 +1294,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         this.exportItem.Size = new Size(418, 26);
         this.exportItem.Tag = StringTable.Get(671);
         this.exportItem.Text = StringTable.Get(672);
-        this.exportItem.Click += delegate (object arg0, EventArgs arg1)
+        this.exportItem.Click += delegate (object sender, EventArgs e)
         {
             this.CommitEdits();
             List<ChangeEntry> list = new List<ChangeEntry>();
@@ -1345,7 +1345,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         this.applyOptionsItem.Size = new Size(418, 26);
         this.applyOptionsItem.Tag = StringTable.Get(432);
         this.applyOptionsItem.Text = StringTable.Get(432);
-        this.applyOptionsItem.Click += delegate (object arg0, EventArgs arg1)
+        this.applyOptionsItem.Click += delegate (object sender, EventArgs e)
         {
             bool firstOption = UserSettings.ApplyFirstOption;
             bool secondOption = UserSettings.ApplySecondOption;
@@ -1445,7 +1445,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         this.copyTableItem.Size = new Size(375, 22);
         this.copyTableItem.Tag = StringTable.Get(689);
         this.copyTableItem.Text = StringTable.Get(690);
-        this.copyTableItem.Click += delegate (object arg0, EventArgs arg1)
+        this.copyTableItem.Click += delegate (object sender, EventArgs e)
         {
             List<StringBuilder> list = new List<StringBuilder>();
             StringBuilder stringBuilder = new StringBuilder(256);
@@ -1638,7 +1638,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         this.propertiesItem.Size = new Size(418, 26);
         this.propertiesItem.Tag = StringTable.Get(691);
         this.propertiesItem.Text = StringTable.Get(691);
-        this.propertiesItem.Click += delegate (object arg0, EventArgs arg1)
+        this.propertiesItem.Click += delegate (object sender, EventArgs e)
         {
             ChangeEntry entry = this.AppSettings.CurrentEntry;
             if (entry != null)
@@ -1647,7 +1647,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
             }
         };
         this.secondTimer.Interval = 1000;
-        this.secondTimer.Tick += delegate (object arg0, EventArgs arg1)
+        this.secondTimer.Tick += delegate (object sender, EventArgs e)
         {
             long elapsedMilliseconds = this.loadTimer.ElapsedMilliseconds;
             if (elapsedMilliseconds < 10L)
@@ -1746,11 +1746,11 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
 
         this.groupLabel.Size = new Size(23, 29);
         this.groupLabel.Text = StringTable.Get(2047);
-        this.groupLabel.Click += delegate (object arg0, EventArgs arg1)
+        this.groupLabel.Click += delegate (object sender, EventArgs e)
         {
             this.ShowGroupHint(20000);
         };
-        this.groupLabel.MouseHover += delegate (object arg0, EventArgs arg1)
+        this.groupLabel.MouseHover += delegate (object sender, EventArgs e)
         {
             this.ShowGroupHint(6000);
         };
@@ -1804,7 +1804,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
 
         this.refreshTimer.Enabled = true;
         this.refreshTimer.Interval = 500;
-        this.refreshTimer.Tick += delegate (object arg0, EventArgs arg1)
+        this.refreshTimer.Tick += delegate (object sender, EventArgs e)
         {
             if (this.AppSettings.IsDirty && this.dataGrid.RowCount > 0)
             {
@@ -1854,7 +1854,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         this.searchBox.Size = new Size(836, 57);
         this.searchBox.TabIndex = 9;
 
-        this.searchBox.TextChanged += delegate (object arg0, EventArgs arg1)
+        this.searchBox.TextChanged += delegate (object sender, EventArgs e)
         {
             bool flag = this.reportedMessages.Count == 0;
             if (this.splitContainer.Panel2Collapsed && !flag)
@@ -1886,7 +1886,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         this.splitContainer.SplitterWidth = 5;
         this.splitContainer.TabIndex = 10;
 
-        this.splitContainer.SplitterMoved += delegate (object arg0, SplitterEventArgs arg1)
+        this.splitContainer.SplitterMoved += delegate (object sender, SplitterEventArgs e)
         {
             if (!this.splitContainer.Panel2Collapsed)
             {
@@ -1969,7 +1969,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
 
         this.editorMenu.Size = new Size(153, 30);
 
-        this.editorMenu.Opening += delegate (object arg0, CancelEventArgs arg1)
+        this.editorMenu.Opening += delegate (object sender, CancelEventArgs e)
         {
             this.clearFiltersItem.Enabled = this.GetActiveFilters().Any<ConfigItem>();
         };
@@ -1980,9 +1980,9 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         this.clearFiltersItem.Size = new Size(152, 26);
         this.clearFiltersItem.Tag = StringTable.Get(736);
         this.clearFiltersItem.Text = StringTable.Get(737);
-        this.clearFiltersItem.Click += delegate (object arg0, EventArgs arg1)
+        this.clearFiltersItem.Click += delegate (object sender, EventArgs e)
         {
-            this.OnHideClick(arg0, arg1);
+            this.OnHideClick(sender, e);
             foreach (ConfigItem item in this.columnFilters.GetAll())
             {
                 item.Value = null;
@@ -2004,7 +2004,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         this.editorIcon.TabIndex = 4;
         this.editorIcon.TabStop = false;
 
-        this.editorIcon.Click += delegate (object arg0, EventArgs arg1)
+        this.editorIcon.Click += delegate (object sender, EventArgs e)
         {
             ToolStripDropDown toolStripDropDown = this.editorIcon.ContextMenuStrip as ToolStripDropDown;
             if (toolStripDropDown == null)
@@ -2082,7 +2082,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         this.valueCombo.Size = new Size(50, 21);
         this.valueCombo.TabIndex = 3;
 
-        this.valueCombo.SelectedIndexChanged += delegate (object arg0, EventArgs arg1)
+        this.valueCombo.SelectedIndexChanged += delegate (object sender, EventArgs e)
         {
             if (this.selectedItem == null)
             {
@@ -2109,7 +2109,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
 
         this.textBox.Tag = StringTable.Get(2053);
         this.textBox.Text = StringTable.Get(2054);
-        this.textBox.TextChanged += delegate (object arg0, EventArgs arg1)
+        this.textBox.TextChanged += delegate (object sender, EventArgs e)
         {
             if (this.selectedItem == null)
             {
@@ -2172,7 +2172,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         this.numberBox.TabIndex = 1;
         this.numberBox.ThousandsSeparator = true;
 
-        this.numberBox.ValueChanged += delegate (object arg0, EventArgs arg1)
+        this.numberBox.ValueChanged += delegate (object sender, EventArgs e)
         {
             if (this.selectedItem == null || this.unitCombo.SelectedIndex < 0)
             {
@@ -2214,7 +2214,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         this.unitCombo.TabIndex = 2;
 
         this.unitCombo.Tag = StringTable.Get(2055);
-        this.unitCombo.SelectedIndexChanged += delegate (object arg0, EventArgs arg1)
+        this.unitCombo.SelectedIndexChanged += delegate (object sender, EventArgs e)
         {
             if (this.selectedItem == null || this.unitCombo.SelectedIndex < 0)
             {
@@ -2242,7 +2242,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         this.datePicker.Size = new Size(138, 20);
         this.datePicker.TabIndex = 1;
 
-        this.datePicker.ValueChanged += delegate (object arg0, EventArgs arg1)
+        this.datePicker.ValueChanged += delegate (object sender, EventArgs e)
         {
             if (this.selectedItem == null)
             {
@@ -2262,7 +2262,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         this.optionCombo.Size = new Size(70, 21);
         this.optionCombo.TabIndex = 1;
 
-        this.optionCombo.SelectedIndexChanged += delegate (object arg0, EventArgs arg1)
+        this.optionCombo.SelectedIndexChanged += delegate (object sender, EventArgs e)
         {
             if (this.selectedItem == null || this.optionCombo.SelectedIndex < 0)
             {
@@ -2270,7 +2270,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
             }
             if (this.selectedItem is ListConfigItem)
             {
-                this.OnEditorTextChanged(arg0, arg1);
+                this.OnEditorTextChanged(sender, e);
                 return;
             }
             string s = StringUtil.ToSafeString(this.optionCombo.SelectedItem);
@@ -2299,7 +2299,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         this.closeButton.TextImageRelation = TextImageRelation.ImageBeforeText;
         this.closeButton.UseVisualStyleBackColor = true;
 
-        this.closeButton.SizeChanged += delegate (object arg0, EventArgs arg1)
+        this.closeButton.SizeChanged += delegate (object sender, EventArgs e)
         {
             this.okButton.Height = this.closeButton.Height;
             this.textBox.MinimumSize = new Size(this.textBox.MinimumSize.Width, this.closeButton.Height - 2);
@@ -2307,7 +2307,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
             this.datePicker.MinimumSize = new Size(0, this.closeButton.Height);
             this.numberBox.MinimumSize = new Size(0, this.closeButton.Height);
         };
-        this.closeButton.Click += delegate (object arg0, EventArgs arg1)
+        this.closeButton.Click += delegate (object sender, EventArgs e)
         {
             if (this.selectedItem == null)
             {
@@ -2364,7 +2364,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         this.toolbarButton.Tag = StringTable.Get(692);
         this.toolbarButton.Text = StringTable.Get(693);
 
-        this.toolbarButton.CheckedChanged += delegate (object arg0, EventArgs arg1)
+        this.toolbarButton.CheckedChanged += delegate (object sender, EventArgs e)
         {
             bool flag = this.toolbarButton.Checked;
             this.toolbarButton.Image = (flag ? ImageResources.ToolbarButtonChecked : ImageResources.ToolbarButton);
@@ -2380,7 +2380,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         this.clearSearchButton.TabIndex = 10;
         this.clearSearchButton.UseVisualStyleBackColor = true;
 
-        this.clearSearchButton.Click += delegate (object arg0, EventArgs arg1)
+        this.clearSearchButton.Click += delegate (object sender, EventArgs e)
         {
             this.reportedMessages.Clear();
             this.searchBox.Text = string.Empty;
@@ -2432,7 +2432,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         this.findButton.Text = StringTable.Get(642);
         this.findButton.ToolTipText = StringTable.Get(644);
         this.findButton.Click += this.OnFindClicked;
-        this.findButton.MouseEnter += delegate (object arg0, EventArgs arg1)
+        this.findButton.MouseEnter += delegate (object sender, EventArgs e)
         {
             TypeConverter converter = TypeDescriptor.GetConverter(typeof(Keys));
             string value = "(" + converter.ConvertToString(Keys.Control | Keys.F) + ")";
@@ -2462,11 +2462,11 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         this.updateButton.Text = StringTable.Get(2061);
 
         this.updateButton.TextDirection = ToolStripTextDirection.Horizontal;
-        this.updateButton.Click += delegate (object arg0, EventArgs arg1)
+        this.updateButton.Click += delegate (object sender, EventArgs e)
         {
             this.ShowReleaseNotes();
         };
-        this.updateButton.TextChanged += delegate (object arg0, EventArgs arg1)
+        this.updateButton.TextChanged += delegate (object sender, EventArgs e)
         {
             if (this.updateButton.Text == Labels.mds)
             {
@@ -2592,7 +2592,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         this.titleButton.Tag = StringTable.Get(411);
 
         this.titleButton.Text = StringTable.Get(411);
-        this.titleButton.Click += delegate (object arg0, EventArgs arg1)
+        this.titleButton.Click += delegate (object sender, EventArgs e)
         {
             if (this.titleTranslator == null)
             {
@@ -2654,7 +2654,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         this.fileMenu.Tag = StringTable.Get(445);
         this.fileMenu.Text = StringTable.Get(445);
 
-        this.fileMenu.DropDownOpening += delegate (object arg0, EventArgs arg1)
+        this.fileMenu.DropDownOpening += delegate (object sender, EventArgs e)
         {
             if (this.GlobalState != null)
             {
@@ -2693,14 +2693,14 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
 
         this.fileExtraOne.Size = new Size(192, 22);
         this.fileExtraOne.Text = StringTable.Get(2065);
-        this.fileExtraOne.Click += delegate (object arg0, EventArgs arg1)
+        this.fileExtraOne.Click += delegate (object sender, EventArgs e)
         {
         };
         this.fileExtraTwo.Name = "";
         this.fileExtraTwo.Size = new Size(192, 22);
 
         this.fileExtraTwo.Text = StringTable.Get(2066);
-        this.fileExtraTwo.Click += delegate (object arg0, EventArgs arg1)
+        this.fileExtraTwo.Click += delegate (object sender, EventArgs e)
         {
         };
         this.fileExtraThree.Name = "";
@@ -2708,7 +2708,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
 
         this.fileExtraThree.Text = StringTable.Get(2067);
         this.fileExtraThree.Visible = false;
-        this.fileExtraThree.Click += delegate (object arg0, EventArgs arg1)
+        this.fileExtraThree.Click += delegate (object sender, EventArgs e)
         {
         };
         this.fileSeparatorOne.Name = "";
@@ -2728,7 +2728,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         this.exitItem.Tag = StringTable.Get(453);
 
         this.exitItem.Text = StringTable.Get(453);
-        this.exitItem.Click += delegate (object arg0, EventArgs arg1)
+        this.exitItem.Click += delegate (object sender, EventArgs e)
         {
             base.Close();
         };
@@ -2763,7 +2763,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         this.selectMenu.Text = StringTable.Get(494);
 
         this.selectMenu.ToolTipText = StringTable.Get(494);
-        this.selectMenu.DropDownOpening += delegate (object arg0, EventArgs arg1)
+        this.selectMenu.DropDownOpening += delegate (object sender, EventArgs e)
         {
             ChangeEntry current = this.AppSettings.CurrentEntry;
             if (current == null)
@@ -2931,7 +2931,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
 
         this.selectAllItem.Tag = StringTable.Get(542);
         this.selectAllItem.Text = StringTable.Get(543);
-        this.selectAllItem.Click += delegate (object arg0, EventArgs arg1)
+        this.selectAllItem.Click += delegate (object sender, EventArgs e)
         {
             this.AppSettings.SelectAll();
         };
@@ -2965,7 +2965,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         this.unselectMenu.Tag = StringTable.Get(544);
         this.unselectMenu.Text = StringTable.Get(545);
 
-        this.unselectMenu.DropDownOpening += delegate (object arg0, EventArgs arg1)
+        this.unselectMenu.DropDownOpening += delegate (object sender, EventArgs e)
         {
             ChangeEntry current = this.AppSettings.CurrentEntry;
             if (current == null)
@@ -3077,7 +3077,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         this.unselectGroupAltItem.Size = new Size(398, 22);
         this.unselectGroupAltItem.Tag = StringTable.Get(571);
         this.unselectGroupAltItem.Text = StringTable.Get(572);
-        this.unselectGroupAltItem.Click += delegate (object arg0, EventArgs arg1)
+        this.unselectGroupAltItem.Click += delegate (object sender, EventArgs e)
         {
             this.AppSettings.UnselectGroups();
         };
@@ -3105,7 +3105,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         this.unselectAllItem.Text = StringTable.Get(584);
 
         this.unselectAllItem.ToolTipText = componentResourceManager.GetString(StringTable.Get(2076));
-        this.unselectAllItem.Click += delegate (object arg0, EventArgs arg1)
+        this.unselectAllItem.Click += delegate (object sender, EventArgs e)
         {
             this.AppSettings.UnselectAll();
         };
@@ -3144,7 +3144,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
 
         this.unselectNoneItem.Tag = StringTable.Get(595);
         this.unselectNoneItem.Text = StringTable.Get(596);
-        this.unselectNoneItem.Click += delegate (object arg0, EventArgs arg1)
+        this.unselectNoneItem.Click += delegate (object sender, EventArgs e)
         {
             this.AppSettings.UnselectNone();
         };
@@ -3169,7 +3169,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
 
         this.themeMenuItem.Tag = StringTable.Get(597);
         this.themeMenuItem.Text = StringTable.Get(598);
-        this.themeMenuItem.DropDownOpening += delegate (object arg0, EventArgs arg1)
+        this.themeMenuItem.DropDownOpening += delegate (object sender, EventArgs e)
         {
             ChangeEntry current = this.AppSettings.CurrentEntry;
             if (current == null)
@@ -3189,9 +3189,9 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
                     try
                     {
                         ToolStripItem item = this.markCategoryItem.DropDownItems.Add(StringUtil.FormatText(format, category));
-                        item.Click += delegate (object o, EventArgs p)
+                        item.Click += delegate (object sender, EventArgs e)
                         {
-                            ToolStripMenuItem toolStripMenuItem = o as ToolStripMenuItem;
+                            ToolStripMenuItem toolStripMenuItem = sender as ToolStripMenuItem;
                             if (toolStripMenuItem == null)
                             {
                                 return;
@@ -3218,7 +3218,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
 
         this.markAllItem.Tag = StringTable.Get(601);
         this.markAllItem.Text = StringTable.Get(602);
-        this.markAllItem.Click += delegate (object arg0, EventArgs arg1)
+        this.markAllItem.Click += delegate (object sender, EventArgs e)
         {
             this.AppSettings.MarkAll();
         };
@@ -3227,7 +3227,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
 
         this.unmarkAllItem.Tag = StringTable.Get(603);
         this.unmarkAllItem.Text = StringTable.Get(604);
-        this.unmarkAllItem.Click += delegate (object arg0, EventArgs arg1)
+        this.unmarkAllItem.Click += delegate (object sender, EventArgs e)
         {
             this.AppSettings.UnmarkAll();
         };
@@ -3237,7 +3237,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         this.markCategoryItem.Tag = StringTable.Get(607);
         this.markCategoryItem.Text = StringTable.Get(2078);
 
-        this.markCategoryItem.Click += delegate (object arg0, EventArgs arg1)
+        this.markCategoryItem.Click += delegate (object sender, EventArgs e)
         {
             ChangeEntry current = this.AppSettings.CurrentEntry;
             if (current != null)
@@ -3251,7 +3251,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
 
         this.invertMarksItem.Tag = StringTable.Get(605);
         this.invertMarksItem.Text = StringTable.Get(606);
-        this.invertMarksItem.Click += delegate (object arg0, EventArgs arg1)
+        this.invertMarksItem.Click += delegate (object sender, EventArgs e)
         {
             this.AppSettings.InvertMarks();
         };
@@ -3260,7 +3260,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
 
         this.markOneItem.Tag = StringTable.Get(611);
         this.markOneItem.Text = StringTable.Get(612);
-        this.markOneItem.Click += delegate (object arg0, EventArgs arg1)
+        this.markOneItem.Click += delegate (object sender, EventArgs e)
         {
             this.AppSettings.MarkFirst();
         };
@@ -3269,7 +3269,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
 
         this.markTwoItem.Tag = StringTable.Get(613);
         this.markTwoItem.Text = StringTable.Get(614);
-        this.markTwoItem.Click += delegate (object arg0, EventArgs arg1)
+        this.markTwoItem.Click += delegate (object sender, EventArgs e)
         {
             this.AppSettings.MarkSecond();
         };
@@ -3278,7 +3278,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
 
         this.markThreeItem.Tag = StringTable.Get(615);
         this.markThreeItem.Text = StringTable.Get(616);
-        this.markThreeItem.Click += delegate (object arg0, EventArgs arg1)
+        this.markThreeItem.Click += delegate (object sender, EventArgs e)
         {
             this.AppSettings.MarkThird();
         };
@@ -3287,7 +3287,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
 
         this.markFourItem.Tag = StringTable.Get(617);
         this.markFourItem.Text = StringTable.Get(618);
-        this.markFourItem.Click += delegate (object arg0, EventArgs arg1)
+        this.markFourItem.Click += delegate (object sender, EventArgs e)
         {
             this.AppSettings.MarkFourth();
         };
@@ -3296,7 +3296,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
 
         this.markFiveItem.Tag = StringTable.Get(619);
         this.markFiveItem.Text = StringTable.Get(620);
-        this.markFiveItem.Click += delegate (object arg0, EventArgs arg1)
+        this.markFiveItem.Click += delegate (object sender, EventArgs e)
         {
             this.AppSettings.MarkFifth();
         };
@@ -3305,7 +3305,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
 
         this.translateMarksItem.Tag = StringTable.Get(621);
         this.translateMarksItem.Text = StringTable.Get(622);
-        this.translateMarksItem.Click += delegate (object arg0, EventArgs arg1)
+        this.translateMarksItem.Click += delegate (object sender, EventArgs e)
         {
             if (this._menuTranslator == null)
             {
@@ -3422,7 +3422,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
 
         this.confirmItem.Text = StringTable.Get(482);
         this.confirmItem.ToolTipText = componentResourceManager.GetString(StringTable.Get(2080));
-        this.confirmItem.Click += delegate (object arg0, EventArgs arg1)
+        this.confirmItem.Click += delegate (object sender, EventArgs e)
         {
             this.confirmItem.Checked = !this.confirmItem.Checked;
         };
@@ -3434,7 +3434,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
 
         this.autoOptionItem.Tag = StringTable.Get(485);
         this.autoOptionItem.Text = StringTable.Get(486);
-        this.autoOptionItem.Click += delegate (object arg0, EventArgs arg1)
+        this.autoOptionItem.Click += delegate (object sender, EventArgs e)
         {
             this.autoOptionItem.Checked = !this.autoOptionItem.Checked;
             AppMode.AutoCheck = this.autoOptionItem.Checked;
@@ -3447,7 +3447,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
 
         this.shortcutsItem.Text = StringTable.Get(490);
 
-        this.shortcutsItem.Click += delegate (object arg0, EventArgs arg1)
+        this.shortcutsItem.Click += delegate (object sender, EventArgs e)
         {
             using FormTranslator dialog = new FormTranslator(this.GetShortcutDefinitions());
             if (dialog.ShowDialog() == DialogResult.OK)
@@ -3518,7 +3518,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
 
         this.installedAppItem.Tag = StringTable.Get(460);
         this.installedAppItem.Text = StringTable.Get(461);
-        this.installedAppItem.Click += delegate (object arg0, EventArgs arg1)
+        this.installedAppItem.Click += delegate (object sender, EventArgs e)
         {
             UpdateManager.OpenInstalledApp();
         };
@@ -3533,7 +3533,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         this.documentationItem.Tag = StringTable.Get(2082);
         this.documentationItem.Text = StringTable.Get(2083);
 
-        this.documentationItem.Click += delegate (object arg0, EventArgs arg1)
+        this.documentationItem.Click += delegate (object sender, EventArgs e)
         {
             try
             {
@@ -3552,7 +3552,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         this.supportItem.Tag = StringTable.Get(462);
         this.supportItem.Text = StringTable.Get(463);
 
-        this.supportItem.Click += delegate (object arg0, EventArgs arg1)
+        this.supportItem.Click += delegate (object sender, EventArgs e)
         {
             UpdateManager.OpenSupportRequest();
         };
@@ -3564,9 +3564,9 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         this.checkUpdateItem.Tag = StringTable.Get(464);
         this.checkUpdateItem.Text = StringTable.Get(465);
 
-        this.checkUpdateItem.Click += delegate (object arg0, EventArgs arg1)
+        this.checkUpdateItem.Click += delegate (object sender, EventArgs e)
         {
-            ToolStripItem toolStripItem = arg0 as ToolStripItem;
+            ToolStripItem toolStripItem = sender as ToolStripItem;
             if (toolStripItem == null)
             {
                 return;
@@ -3591,7 +3591,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         this.updateDialogItem.Text = StringTable.Get(467);
 
         this.updateDialogItem.ToolTipText = StringTable.Get(467);
-        this.updateDialogItem.Click += delegate (object arg0, EventArgs arg1)
+        this.updateDialogItem.Click += delegate (object sender, EventArgs e)
         {
             using (UpdateDialog dialog = new UpdateDialog())
             {
@@ -3616,7 +3616,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         this.debugItemOne.Size = new Size(133, 22);
 
         this.debugItemOne.Text = StringTable.Get(2085);
-        this.debugItemOne.Click += delegate (object arg0, EventArgs arg1)
+        this.debugItemOne.Click += delegate (object sender, EventArgs e)
         {
         };
         this.debugItemTwo.Name = StringTable.Get(834);
@@ -3624,7 +3624,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         this.debugItemTwo.Size = new Size(133, 22);
 
         this.debugItemTwo.Text = StringTable.Get(2086);
-        this.debugItemTwo.Click += delegate (object arg0, EventArgs arg1)
+        this.debugItemTwo.Click += delegate (object sender, EventArgs e)
         {
         };
         this.bottomPanel.Controls.Add(this.bottomLabel);
@@ -3678,7 +3678,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         this.groupingCombo.Name = StringTable.Get(841);
         this.groupingCombo.Size = new Size(156, 21);
         this.groupingCombo.TabIndex = 1;
-        this.groupingCombo.SelectedIndexChanged += delegate (object arg0, EventArgs arg1)
+        this.groupingCombo.SelectedIndexChanged += delegate (object sender, EventArgs e)
         {
             HashSet<ChangeEntry> all = this.VisibleEntries.ToHashSet<ChangeEntry>();
             this.AppSettings.ResetSelection(false);
@@ -3791,7 +3791,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
 
         this.shortcutActionItem.Click += this.OnActionClicked;
         this.estimateTimer.Interval = 10000;
-        this.estimateTimer.Tick += delegate (object arg0, EventArgs arg1)
+        this.estimateTimer.Tick += delegate (object sender, EventArgs e)
         {
             Logger progress = this.runningJob?.Progress;
             if (progress == null || progress.IsPaused)
@@ -3884,7 +3884,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         base.Activated += this.OnActivationChanged;
         base.Deactivate += this.OnActivationChanged;
 
-        base.FormClosing += delegate (object arg0, FormClosingEventArgs arg1)
+        base.FormClosing += delegate (object sender, FormClosingEventArgs e)
         {
             try
             {
@@ -3918,12 +3918,12 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
                 ErrorLogger.Log(ex, StringTable.Get(2007));
             }
         };
-        base.FormClosed += delegate (object arg0, FormClosedEventArgs arg1)
+        base.FormClosed += delegate (object sender, FormClosedEventArgs e)
         {
             this.isClosed = true;
             this.activeDocument = null;
         };
-        base.Shown += delegate (object arg0, EventArgs arg1)
+        base.Shown += delegate (object sender, EventArgs e)
         {
             bool flag = LicenseValidator.IsValid(KeyFileLoader.LoadTokenRecord());
             this.fileMenu.Available = flag;
@@ -3940,7 +3940,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
             this.RestoreLayout();
             this.StartInitialScan();
         };
-        base.SizeChanged += delegate (object arg0, EventArgs arg1)
+        base.SizeChanged += delegate (object sender, EventArgs e)
         {
 
             this.OnProgressVisibleChanged(null, null);
@@ -3965,9 +3965,9 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
             }
             this.clearSearchButton.Location = new Point(this.searchBox.Right - 34, 2);
         };
-        base.KeyDown += delegate (object arg0, KeyEventArgs arg1)
+        base.KeyDown += delegate (object sender, KeyEventArgs e)
         {
-            KeyEventArgs keyEventArgs = arg1;
+            KeyEventArgs keyEventArgs = e;
             if (keyEventArgs.KeyData == Keys.Escape)
             {
                 if (this.editPanel.Visible)
