@@ -7,39 +7,39 @@ internal sealed partial class MainForm : System.Windows.Forms.Form, ILocalizable
         TrimDropDownToFirst(includeMenu); 
         TrimDropDownToFirst(excludeMenu);
 
-        ChangeEntry? row = AppSettings.CurrentEntry;
+        ChangeEntry? entry = AppSettings.CurrentEntry;
 
-        if (row != null)
+        if (entry != null)
         {
-            ((System.Windows.Forms.ToolStripMenuItem)(object)includeMenu).Text = StringUtil.FormatWith(Labels.mmj, row.ParentDirectory);
-            ((System.Windows.Forms.ToolStripMenuItem)(object)excludeMenu).Text = StringUtil.FormatWith(Labels.mni, row.ParentDirectory);
+            ((System.Windows.Forms.ToolStripMenuItem)(object)includeMenu).Text = StringUtil.FormatWith(Labels.mmj, entry.ParentDirectory);
+            ((System.Windows.Forms.ToolStripMenuItem)(object)excludeMenu).Text = StringUtil.FormatWith(Labels.mni, entry.ParentDirectory);
 
-            ((System.Windows.Forms.ToolStripMenuItem)(object)includeOnlyItem).Text = StringUtil.FormatWith(Labels.mmg, row.ParentDirectory);
-            ((System.Windows.Forms.ToolStripMenuItem)(object)excludeOnlyItem).Text = StringUtil.FormatWith(Labels.mng, row.ParentDirectory);
+            ((System.Windows.Forms.ToolStripMenuItem)(object)includeOnlyItem).Text = StringUtil.FormatWith(Labels.mmg, entry.ParentDirectory);
+            ((System.Windows.Forms.ToolStripMenuItem)(object)excludeOnlyItem).Text = StringUtil.FormatWith(Labels.mng, entry.ParentDirectory);
 
-            System.Collections.Generic.List<Category> groups = System.Linq.Enumerable.ToList(
-                ParentChainExtensions.EnumerateChain(row.ParentDirectory)
+            System.Collections.Generic.List<Category> folders = System.Linq.Enumerable.ToList(
+                ParentChainExtensions.EnumerateChain(entry.ParentDirectory)
             );
 
             if (AppSettings.SelectedItems.Count > 1)
             {
-                foreach (ChangeEntry skip in System.Linq.Enumerable.Skip(AppSettings.SelectedItems, 1))
+                foreach (ChangeEntry other in System.Linq.Enumerable.Skip(AppSettings.SelectedItems, 1))
                 {
-                    if (Category.PathsEqual(row.ParentDirectory, skip.ParentDirectory))
+                    if (Category.PathsEqual(entry.ParentDirectory, other.ParentDirectory))
                     {
-                        if (!groups.Contains(skip.ParentDirectory))
+                        if (!folders.Contains(other.ParentDirectory))
                         {
-                            groups.Add(skip.ParentDirectory);
+                            folders.Add(other.ParentDirectory);
                         }
                     }
                     System.Collections.Generic.List<Category> others = System.Linq.Enumerable.ToList(
-                        System.Linq.Enumerable.Except(ParentChainExtensions.EnumerateChain(skip.ParentDirectory), groups)
+                        System.Linq.Enumerable.Except(ParentChainExtensions.EnumerateChain(other.ParentDirectory), folders)
                     );
-                    groups.AddRange(others);
+                    folders.AddRange(others);
                 }
             }
 
-            foreach (Category group in groups)
+            foreach (Category folder in folders)
             {
                 try
                 {
@@ -47,15 +47,15 @@ internal sealed partial class MainForm : System.Windows.Forms.Form, ILocalizable
                     {
                         System.Windows.Forms.ToolStripMenuItem exc = (System.Windows.Forms.ToolStripMenuItem)((System.Windows.Forms.ToolStripDropDownItem)(object)includeMenu).DropDownItems.Add
                         (
-                           StringUtil.FormatWith(Labels.mmj, group)
+                           StringUtil.FormatWith(Labels.mmj, folder)
                         );
                         exc.Click += OnFilterItemClicked;
 
                         System.Windows.Forms.ToolStripMenuItem taggedItem = exc;
                         string prefix = "+";
-                        Category? category = group;
+                        Category? category = folder;
                         string categoryText;
-                        if (group is null) 
+                        if (folder is null) 
                         {
                             categoryText = (string)null;
                         }
@@ -70,15 +70,15 @@ internal sealed partial class MainForm : System.Windows.Forms.Form, ILocalizable
                     {
                         System.Windows.Forms.ToolStripMenuItem exc = (System.Windows.Forms.ToolStripMenuItem)(((System.Windows.Forms.ToolStripDropDownItem)(object)excludeMenu).DropDownItems.Add
                         (
-                            StringUtil.FormatWith(Labels.mni, group)
+                            StringUtil.FormatWith(Labels.mni, folder)
                         ));
                         exc.Click += OnFilterItemClicked;
 
                         System.Windows.Forms.ToolStripMenuItem taggedItem = exc;
                         string prefix = "-";
-                        Category? category = group;
+                        Category? category = folder;
                         string categoryText;
-                        if (group is null)
+                        if (folder is null)
                         {
                             categoryText = (string)null;
                         }
@@ -107,44 +107,44 @@ internal sealed partial class MainForm : System.Windows.Forms.Form, ILocalizable
         }
     }
 
-    private void OnModeItemClicked(object sender, System.EventArgs args)
+    private void OnModeItemClicked(object sender, System.EventArgs e)
     {
-        if (sender is System.Windows.Forms.ToolStripItem p)
+        if (sender is System.Windows.Forms.ToolStripItem item)
         {
-            bool isModified = ((System.Windows.Forms.ToolStripItem)(object)filterModeItem).Tag == p.Tag;
-            foreach (EntryGroup item in this.GetDisplayedGroups())
+            bool collapse = ((System.Windows.Forms.ToolStripItem)(object)filterModeItem).Tag == item.Tag;
+            foreach (EntryGroup group in this.GetDisplayedGroups())
             {
-                item.IsCollapsed = isModified;
+                group.IsCollapsed = collapse;
             }
             this.PreserveSelection(false);
         }
     }
 
-    private void PositionClearButton(object sender, System.EventArgs args)
+    private void PositionClearButton(object sender, System.EventArgs e)
     {
         ((System.Windows.Forms.Control)(object)clearSearchButton).Location = new System.Drawing.Point(((System.Windows.Forms.Control)(object)searchBox).Right - 34, 2);
     }
 
-    private void OnDisplayModeClicked(object sender, System.EventArgs args)
+    private void OnDisplayModeClicked(object sender, System.EventArgs e)
     {
-        if (sender is System.Windows.Forms.ToolStripItem p)
+        if (sender is System.Windows.Forms.ToolStripItem item)
         {
-            bool selected = ((System.Windows.Forms.ToolStripItem)(object)modeItem).Tag == p.Tag;
+            bool selected = ((System.Windows.Forms.ToolStripItem)(object)modeItem).Tag == item.Tag;
             AppSettings.SetAllButFirstChecked(selected);
         }
     }
 
-    private void OnRefreshClicked(object sender, System.EventArgs args)
+    private void OnRefreshClicked(object sender, System.EventArgs e)
     {
         AppSettings.InvertChecks();
     }
 
-    private void OnApplyFlagClicked(object sender, System.EventArgs args)
+    private void OnApplyFlagClicked(object sender, System.EventArgs e)
     {
         ((System.Windows.Forms.Control)(object)contextMenu).Hide();
-        if (sender is System.Windows.Forms.ToolStripItem p)
+        if (sender is System.Windows.Forms.ToolStripItem item)
         {
-            string tagText = StringUtil.TextOrEmpty(p.Tag);
+            string tagText = StringUtil.TextOrEmpty(item.Tag);
             bool enabled = tagText == "1" || tagText == StringTable.gab(508);
 
             ChangeEntry entry = AppSettings.CurrentEntry;
@@ -156,11 +156,11 @@ internal sealed partial class MainForm : System.Windows.Forms.Form, ILocalizable
         }
     }
 
-    private void OnFilterItemClicked(object sender, System.EventArgs args)
+    private void OnFilterItemClicked(object sender, System.EventArgs e)
     {
-        if (sender is System.Windows.Forms.ToolStripItem p)
+        if (sender is System.Windows.Forms.ToolStripItem item)
         {
-            string tagText = StringUtil.TextOrEmpty(p.Tag);
+            string tagText = StringUtil.TextOrEmpty(item.Tag);
             bool include = tagText == StringTable.gab(514) || tagText == "1" || tagText.StartsWith("+");
             ChangeEntry entry = AppSettings.CurrentEntry;
             string path = System.String.Empty;
@@ -183,11 +183,11 @@ internal sealed partial class MainForm : System.Windows.Forms.Form, ILocalizable
         }
     }
 
-    private void OnToggleHiddenClicked(object sender, System.EventArgs args)
+    private void OnToggleHiddenClicked(object sender, System.EventArgs e)
     {
-        if (sender is System.Windows.Forms.ToolStripItem p)
+        if (sender is System.Windows.Forms.ToolStripItem item)
         {
-            bool enabled = StringUtil.TextOrEmpty(p.Tag) == "1";
+            bool enabled = StringUtil.TextOrEmpty(item.Tag) == "1";
             ChangeEntry entry = AppSettings.CurrentEntry;
             if (entry != null)
             {
@@ -196,100 +196,100 @@ internal sealed partial class MainForm : System.Windows.Forms.Form, ILocalizable
         }
     }
 
-    private void OnSortOrderClicked(object sender, System.EventArgs args)
+    private void OnSortOrderClicked(object sender, System.EventArgs e)
     {
-        if (sender is System.Windows.Forms.ToolStripItem p)
+        if (sender is System.Windows.Forms.ToolStripItem item)
         {
-            bool flag2 = p.Tag == ((System.Windows.Forms.ToolStripItem)(object)selectSortItem).Tag || p.Tag == ((System.Windows.Forms.ToolStripItem)(object)selectSortAltItem).Tag;
-            bool flag3 = p.Tag == ((System.Windows.Forms.ToolStripItem)(object)selectSortItem).Tag || p.Tag == ((System.Windows.Forms.ToolStripItem)(object)sortItem).Tag;
-            bool flag4 = !flag3 && ((p.Tag == ((System.Windows.Forms.ToolStripItem)(object)selectSortAltItem).Tag) | (p.Tag == ((System.Windows.Forms.ToolStripItem)(object)sortAltItem).Tag));
-            if (flag3)
+            bool select = item.Tag == ((System.Windows.Forms.ToolStripItem)(object)selectSortItem).Tag || item.Tag == ((System.Windows.Forms.ToolStripItem)(object)selectSortAltItem).Tag;
+            bool isFirstItem = item.Tag == ((System.Windows.Forms.ToolStripItem)(object)selectSortItem).Tag || item.Tag == ((System.Windows.Forms.ToolStripItem)(object)sortItem).Tag;
+            bool isSecondItem = !isFirstItem && ((item.Tag == ((System.Windows.Forms.ToolStripItem)(object)selectSortAltItem).Tag) | (item.Tag == ((System.Windows.Forms.ToolStripItem)(object)sortAltItem).Tag));
+            if (isFirstItem)
             {
-                AppSettings.SetAllButNewestChecked(flag2);
+                AppSettings.SetAllButNewestChecked(select);
             }
-            else if (flag4)
+            else if (isSecondItem)
             {
-                AppSettings.SetAllButOldestChecked(flag2);
+                AppSettings.SetAllButOldestChecked(select);
             }
         }
     }
 
-    private void OnResetClicked(object sender, System.EventArgs args)
+    private void OnResetClicked(object sender, System.EventArgs e)
     {
         AppSettings.UncheckVisible();
     }
 
-    private void OnPinClicked(object sender, System.EventArgs args)
+    private void OnPinClicked(object sender, System.EventArgs e)
     {
-        if (sender is System.Windows.Forms.ToolStripItem p)
+        if (sender is System.Windows.Forms.ToolStripItem item)
         {
-            bool enabled = p.Tag == ((System.Windows.Forms.ToolStripItem)(object)selectPinItem).Tag;
+            bool enabled = item.Tag == ((System.Windows.Forms.ToolStripItem)(object)selectPinItem).Tag;
             AppSettings.SetPinnedChecked(enabled);
         }
     }
 
-    private void OnLockClicked(object sender, System.EventArgs args)
+    private void OnLockClicked(object sender, System.EventArgs e)
     {
-        if (sender is System.Windows.Forms.ToolStripItem p)
+        if (sender is System.Windows.Forms.ToolStripItem item)
         {
-            bool enabled = p.Tag == ((System.Windows.Forms.ToolStripItem)(object)selectLockItem).Tag;
+            bool enabled = item.Tag == ((System.Windows.Forms.ToolStripItem)(object)selectLockItem).Tag;
             AppSettings.SetReadOnlyChecked(enabled);
         }
     }
 
-    private void OnGroupClicked(object sender, System.EventArgs args)
+    private void OnGroupClicked(object sender, System.EventArgs e)
     {
-        if (sender is System.Windows.Forms.ToolStripItem p)
+        if (sender is System.Windows.Forms.ToolStripItem item)
         {
-            bool selected = ((System.Windows.Forms.ToolStripItem)(object)selectGroupItem).Tag == p.Tag;
+            bool selected = ((System.Windows.Forms.ToolStripItem)(object)selectGroupItem).Tag == item.Tag;
             AppSettings.SetSelectedGroupsChecked(selected);
         }
     }
 
-    private void OnViewClicked(object sender, System.EventArgs args)
+    private void OnViewClicked(object sender, System.EventArgs e)
     {
-        if (sender is System.Windows.Forms.ToolStripItem p)
+        if (sender is System.Windows.Forms.ToolStripItem item)
         {
-            bool enabled = p.Tag == ((System.Windows.Forms.ToolStripItem)(object)selectViewItem).Tag;
+            bool enabled = item.Tag == ((System.Windows.Forms.ToolStripItem)(object)selectViewItem).Tag;
             AppSettings.SetSelectedChecked(enabled);
         }
     }
 
-    private void OnRemoveSelectedClicked(object sender, System.EventArgs args)
+    private void OnRemoveSelectedClicked(object sender, System.EventArgs e)
     {
-        if (sender is System.Windows.Forms.ToolStripItem p)
+        if (sender is System.Windows.Forms.ToolStripItem item)
         {
             this.CommitEdits();
 
             bool rememberChoice = false;
             
             System.Collections.Generic.List<ChangeEntry> list = new System.Collections.Generic.List<ChangeEntry>();
-            bool isRemove = p.Tag == ((System.Windows.Forms.ToolStripItem)(object)removeItem).Tag;
+            bool isRemove = item.Tag == ((System.Windows.Forms.ToolStripItem)(object)removeItem).Tag;
             try
             {
                 System.Windows.Forms.DialogResult choice = System.Windows.Forms.DialogResult.None;
-                foreach (EntryGroup item in GetDisplayedGroups())
+                foreach (EntryGroup group in GetDisplayedGroups())
                 {
-                    bool flag = false;
-                    if (item.Count > 0)
+                    bool skipGroup = false;
+                    if (group.Count > 0)
                     {
-                        if (System.Linq.Enumerable.Count(item, (ChangeEntry ns) => ns.IsChecked) == item.Count)
+                        if (System.Linq.Enumerable.Count(group, (ChangeEntry entry) => entry.IsChecked) == group.Count)
                         {
                             if (rememberChoice)
                             {
-                                flag = choice == System.Windows.Forms.DialogResult.No;
+                                skipGroup = choice == System.Windows.Forms.DialogResult.No;
                             }
 
-                            ChangeEntry firstEntry = item[0];
+                            ChangeEntry firstEntry = group[0];
                             System.Text.StringBuilder message = new System.Text.StringBuilder(256);
                             message.AppendLine(Labels.mfi);
                             
-                            for (System.Int32 x = 0; x < System.Math.Min(5, item.Count); x++)
+                            for (System.Int32 i = 0; i < System.Math.Min(5, group.Count); i++)
                             {
-                                message.AppendLine(FileAttributeHelper.CompactPath(NativePath.PathOf(item[x].NativeFullPath), 65));
+                                message.AppendLine(FileAttributeHelper.CompactPath(NativePath.PathOf(group[i].NativeFullPath), 65));
                             }
 
-                            if (item.Count > 5)
+                            if (group.Count > 5)
                             {
                                 message.AppendLine(StringTable.gab(1996));
                             }
@@ -300,14 +300,14 @@ internal sealed partial class MainForm : System.Windows.Forms.Form, ILocalizable
                             // подсвечиваем строку относящуюся к собщению
                             if (false == rememberChoice)
                             {
-                                for(System.Int32 x = 0; x < logEntries.Count; x++)
+                                for(System.Int32 i = 0; i < logEntries.Count; i++)
                                 {
-                                    if (CoreExtensions.IsSameReference(GetEntry(x), firstEntry))
+                                    if (CoreExtensions.IsSameReference(GetEntry(i), firstEntry))
                                     {
                                         dataGrid.ClearSelection();
                                         // выделяем
-                                        dataGrid.Rows[x].Selected = true;
-                                        FirstDisplayedRow = x - 1;
+                                        dataGrid.Rows[i].Selected = true;
+                                        FirstDisplayedRow = i - 1;
                                         break;
                                     }
                                 }
@@ -328,25 +328,25 @@ internal sealed partial class MainForm : System.Windows.Forms.Form, ILocalizable
                                 }
                                 if (choice == System.Windows.Forms.DialogResult.No)
                                 {
-                                    flag = true;
+                                    skipGroup = true;
                                 }
                             }
                         }
                     }
 
-                    var originBlocks = System.Linq.Enumerable.ToList(
+                    var kept = System.Linq.Enumerable.ToList(
                         System.Linq.Enumerable.Select(
                             System.Linq.Enumerable.ToLookup(
-                                System.Linq.Enumerable.Where(item, (ChangeEntry obj) => obj.IsChecked),
-                                (ChangeEntry pv) => pv.Identity
+                                System.Linq.Enumerable.Where(group, (ChangeEntry entry) => entry.IsChecked),
+                                (ChangeEntry entry) => entry.Identity
                             ),
-                            (da) => System.Linq.Enumerable.First(System.Linq.Enumerable.OrderBy(da, (ChangeEntry a) => a.ParentDirectory.ContainsSymlink))
+                            (sameFile) => System.Linq.Enumerable.First(System.Linq.Enumerable.OrderBy(sameFile, (ChangeEntry entry) => entry.ParentDirectory.ContainsSymlink))
                         )
                     );
 
-                    if (!flag && originBlocks.Count > 0)
+                    if (!skipGroup && kept.Count > 0)
                     {
-                        list.AddRange(originBlocks);
+                        list.AddRange(kept);
                     }
                 }
                 
@@ -361,23 +361,23 @@ internal sealed partial class MainForm : System.Windows.Forms.Form, ILocalizable
                 string description = !isRemove ? Labels.mfm : System.String.Empty;
                 int max = 25;
 
-                System.Text.StringBuilder exceptMessage = new System.Text.StringBuilder(System.String.Format(System.Globalization.CultureInfo.CurrentCulture, Labels.mcl, ((System.Collections.Generic.ICollection<ChangeEntry>)list).Count));
-                exceptMessage.AppendLine(":");
-                exceptMessage.AppendLine();
+                System.Text.StringBuilder confirmMessage = new System.Text.StringBuilder(System.String.Format(System.Globalization.CultureInfo.CurrentCulture, Labels.mcl, ((System.Collections.Generic.ICollection<ChangeEntry>)list).Count));
+                confirmMessage.AppendLine(":");
+                confirmMessage.AppendLine();
 
-                foreach (var iv in System.Linq.Enumerable.Take(list, max))
+                foreach (var entry in System.Linq.Enumerable.Take(list, max))
                 {
-                    exceptMessage.AppendLine(NativePath.PathOf(iv.NativeFullPath));
+                    confirmMessage.AppendLine(NativePath.PathOf(entry.NativeFullPath));
                 }
 
                 if (list.Count > max)
                 {
-                    exceptMessage.AppendLine(StringTable.gab(1997));
-                    exceptMessage.AppendLine($"+{list.Count - max} {Labels.mbw}");
+                    confirmMessage.AppendLine(StringTable.gab(1997));
+                    confirmMessage.AppendLine($"+{list.Count - max} {Labels.mbw}");
                 } 
                 var result = ClassicOptionMessageBox.Show
                 (
-                    exceptMessage.ToString(),
+                    confirmMessage.ToString(),
                     isRemove ? Labels.mko : Labels.mkm,
                     description,
                     ref rememberFlag,
@@ -405,13 +405,13 @@ internal sealed partial class MainForm : System.Windows.Forms.Form, ILocalizable
         }
     }
 
-    private void OnCopyClicked(object sender, System.EventArgs args)
+    private void OnCopyClicked(object sender, System.EventArgs e)
     {
-        if (sender is System.Windows.Forms.ToolStripItem p)
+        if (sender is System.Windows.Forms.ToolStripItem item)
         {
-            bool asFiles = p.Tag == ((System.Windows.Forms.ToolStripItem)(object)copyItem).Tag;
-            bool asPaths = p.Tag == ((System.Windows.Forms.ToolStripItem)(object)copyAltItem).Tag;
-            bool asFolders = p.Tag == ((System.Windows.Forms.ToolStripItem)(object)copyThirdItem).Tag;
+            bool asFiles = item.Tag == ((System.Windows.Forms.ToolStripItem)(object)copyItem).Tag;
+            bool asPaths = item.Tag == ((System.Windows.Forms.ToolStripItem)(object)copyAltItem).Tag;
+            bool asFolders = item.Tag == ((System.Windows.Forms.ToolStripItem)(object)copyThirdItem).Tag;
             try
             {
                 CopyRowsToClipboard(asFiles, asPaths, asFolders);
@@ -425,7 +425,7 @@ internal sealed partial class MainForm : System.Windows.Forms.Form, ILocalizable
 
     private void CopyRowsToClipboard(bool asFiles, bool asPaths, bool asFolders)
     {
-        System.Collections.Specialized.StringCollection list = new System.Collections.Specialized.StringCollection();
+        System.Collections.Specialized.StringCollection paths = new System.Collections.Specialized.StringCollection();
         try
         {
             for (int i = 0; i < dataGrid.RowCount; i++)
@@ -433,7 +433,7 @@ internal sealed partial class MainForm : System.Windows.Forms.Form, ILocalizable
                 ChangeEntry? entry = this.GetEntry(i);
                 if (entry != null && entry.IsChecked)
                 {
-                    list.Add(NativePath.PathOf(entry.NativeFullPath));
+                    paths.Add(NativePath.PathOf(entry.NativeFullPath));
                 }
             }
         }
@@ -444,11 +444,11 @@ internal sealed partial class MainForm : System.Windows.Forms.Form, ILocalizable
 
         try
         {
-            if (((System.Collections.Specialized.StringCollection)list).Count == 0)
+            if (((System.Collections.Specialized.StringCollection)paths).Count == 0)
             {
-                foreach (ChangeEntry original in AppSettings.SelectedItems)
+                foreach (ChangeEntry entry in AppSettings.SelectedItems)
                 {
-                    list.Add(NativePath.PathOf(original.NativeFullPath));
+                    paths.Add(NativePath.PathOf(entry.NativeFullPath));
                 }
             }
         }
@@ -457,33 +457,33 @@ internal sealed partial class MainForm : System.Windows.Forms.Form, ILocalizable
             throw new System.Exception($"{StringTable.gab(2001)}{AppSettings.SelectedItems.Count}", ex);
         }
 
-        if (((System.Collections.Specialized.StringCollection)list).Count > 0)
+        if (((System.Collections.Specialized.StringCollection)paths).Count > 0)
         {
             try
             {
                 if (asFiles)
                 {
-                    for (int i = ((System.Collections.Specialized.StringCollection)list).Count - 1; i >= 0; i--)
+                    for (int i = ((System.Collections.Specialized.StringCollection)paths).Count - 1; i >= 0; i--)
                     {
-                        if (StringUtil.IsUnset((string?)list[i]) || list[i].Length >= 260)
+                        if (StringUtil.IsUnset((string?)paths[i]) || paths[i].Length >= 260)
                         {
-                            list.RemoveAt(i);
+                            paths.RemoveAt(i);
                         }
                     }
 
-                    if (null != list && list.Count > 0)
+                    if (null != paths && paths.Count > 0)
                     {
-                        System.Windows.Forms.Clipboard.SetFileDropList(list);
+                        System.Windows.Forms.Clipboard.SetFileDropList(paths);
                     }
                 }
                 else if (asPaths)
                 {
-                    System.Windows.Forms.Clipboard.SetText(StringUtil.JoinWith(System.Linq.Enumerable.OfType<string>(list), NewLineText), System.Windows.Forms.TextDataFormat.UnicodeText);
+                    System.Windows.Forms.Clipboard.SetText(StringUtil.JoinWith(System.Linq.Enumerable.OfType<string>(paths), NewLineText), System.Windows.Forms.TextDataFormat.UnicodeText);
 
                 }
                 else if (asFolders)
                 {
-                    System.Windows.Forms.Clipboard.SetText(StringUtil.JoinWith(System.Linq.Enumerable.ToList(EnumerableExtensions.OrderByIdentity(System.Linq.Enumerable.Distinct(System.Linq.Enumerable.Select(System.Linq.Enumerable.OfType<string>(list), (string p) => NativePath.GetParentFolder(p, true))))), NewLineText), System.Windows.Forms.TextDataFormat.UnicodeText);
+                    System.Windows.Forms.Clipboard.SetText(StringUtil.JoinWith(System.Linq.Enumerable.ToList(EnumerableExtensions.OrderByIdentity(System.Linq.Enumerable.Distinct(System.Linq.Enumerable.Select(System.Linq.Enumerable.OfType<string>(paths), (string path) => NativePath.GetParentFolder(path, true))))), NewLineText), System.Windows.Forms.TextDataFormat.UnicodeText);
                 }
             }
             catch (System.Exception ex)
@@ -499,12 +499,12 @@ internal sealed partial class MainForm : System.Windows.Forms.Form, ILocalizable
     /// </summary>
     private bool odw;
 
-    private void OnConfirmResetClicked(object sender, System.EventArgs args)
+    private void OnConfirmResetClicked(object sender, System.EventArgs e)
     {
         CommitEdits();
         string message = StringUtil.FormatWith(odw ? Labels.mcm : Labels.mcn, ((System.Windows.Forms.ToolStripItem)(object)statusLabel).Text);
         System.Windows.Forms.DialogResult result;
-        bool flag = AppMode.Current.nuw;
+        bool optionChecked = AppMode.Current.nuw;
         bool withDescription = FeatureFlags.IsQuaternaryEnabled(GlobalState);
         if (!withDescription)
         {
@@ -523,7 +523,7 @@ internal sealed partial class MainForm : System.Windows.Forms.Form, ILocalizable
                 message,
                 odw ? Labels.mpj : Labels.mpk,
                 Labels.mec,
-                ref flag,
+                ref optionChecked,
                 Labels.med,
                 System.Windows.Forms.MessageBoxButtons.YesNo,
                 System.Windows.Forms.MessageBoxIcon.Question
@@ -535,7 +535,7 @@ internal sealed partial class MainForm : System.Windows.Forms.Form, ILocalizable
             return;
         }
 
-        AppMode.Current.nuw = flag;
+        AppMode.Current.nuw = optionChecked;
         ApplyOverrides(null);
     }
 
@@ -672,14 +672,14 @@ internal sealed partial class MainForm : System.Windows.Forms.Form, ILocalizable
     {
         if (result.Pairs.Count > 0)
         {
-            System.Collections.Generic.List<EntryPair> listValues = System.Linq.Enumerable.ToList(
+            System.Collections.Generic.List<EntryPair> pairs = System.Linq.Enumerable.ToList(
                 System.Linq.Enumerable.Select(
-                    System.Linq.Enumerable.Where(result.Pairs, (System.Collections.Generic.KeyValuePair<ChangeEntry, ChangeEntry> p) => p.Key != null && p.Value != null),
-                    (System.Collections.Generic.KeyValuePair<ChangeEntry, ChangeEntry> s) => new EntryPair(s.Key, s.Value)
+                    System.Linq.Enumerable.Where(result.Pairs, (System.Collections.Generic.KeyValuePair<ChangeEntry, ChangeEntry> pair) => pair.Key != null && pair.Value != null),
+                    (System.Collections.Generic.KeyValuePair<ChangeEntry, ChangeEntry> pair) => new EntryPair(pair.Key, pair.Value)
                     )
                 );
 
-            using LabelTranslator dialog = new LabelTranslator(listValues);
+            using LabelTranslator dialog = new LabelTranslator(pairs);
             System.Windows.Forms.DialogResult dialogResult = dialog.ShowDialog();
             if (dialogResult != System.Windows.Forms.DialogResult.OK)
             {
@@ -687,26 +687,26 @@ internal sealed partial class MainForm : System.Windows.Forms.Form, ILocalizable
             }
 
             bool allDefault = true;
-            System.Collections.Generic.Dictionary<string, PairChoice> dictionary = new System.Collections.Generic.Dictionary<string, PairChoice>(listValues.Count);
+            System.Collections.Generic.Dictionary<string, PairChoice> overrides = new System.Collections.Generic.Dictionary<string, PairChoice>(pairs.Count);
             
-            foreach (EntryPair kvp in listValues)
+            foreach (EntryPair pair in pairs)
             {
-                if (kvp.Choice != 0)
+                if (pair.Choice != 0)
                 {
                     allDefault = false;
                 }
 
-                dictionary[NativePath.PathOf(kvp.Second.NativeFullPath)] = kvp.Choice;
+                overrides[NativePath.PathOf(pair.Second.NativeFullPath)] = pair.Choice;
             }
 
             if (!allDefault)
             {
-                ApplyOverrides(dictionary);
+                ApplyOverrides(overrides);
             }
         }
     }
 
-    private void OnColumnsClicked(object sender, System.EventArgs args)
+    private void OnColumnsClicked(object sender, System.EventArgs e)
     {
         this._menuTranslator ??= new MenuTranslator();
         _menuTranslator.SetTarget(default(TranslationTarget));
@@ -751,12 +751,12 @@ internal sealed partial class MainForm : System.Windows.Forms.Form, ILocalizable
         }
         if (SharedEvents.SharedHandler == null)
         {
-            SharedEvents.SharedHandler = (object cb, System.EventArgs clickArgs) =>
+            SharedEvents.SharedHandler = (object sender, System.EventArgs e) =>
             {
-                System.Windows.Forms.ToolStripItem target = (cb as System.Windows.Forms.ToolStripItem)?.Tag as System.Windows.Forms.ToolStripItem;
+                System.Windows.Forms.ToolStripItem target = (sender as System.Windows.Forms.ToolStripItem)?.Tag as System.Windows.Forms.ToolStripItem;
                 if (target != null)
                 {
-                    clickInvoker?.Invoke(target, ArgumentHelper.PackObjects(clickArgs));
+                    clickInvoker?.Invoke(target, ArgumentHelper.PackObjects(e));
                 }
             };
         }
@@ -812,7 +812,7 @@ internal sealed partial class MainForm : System.Windows.Forms.Form, ILocalizable
         return result;
     }
 
-    private static void OnDropDownButtonHover(object sender, System.EventArgs args)
+    private static void OnDropDownButtonHover(object sender, System.EventArgs e)
     {
         System.Windows.Forms.ToolStripDropDownButton button = sender as System.Windows.Forms.ToolStripDropDownButton;
         if (button != null)
