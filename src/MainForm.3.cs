@@ -497,12 +497,12 @@ internal sealed partial class MainForm : System.Windows.Forms.Form, ILocalizable
     /// <summary>
     /// Picks the second wording of the re-run question and its caption. Nothing sets it.
     /// </summary>
-    private bool odw;
+    private bool useAlternateWording;
 
     private void OnConfirmResetClicked(object sender, System.EventArgs e)
     {
         CommitEdits();
-        string message = StringUtil.FormatWith(odw ? Labels.mcm : Labels.mcn, ((System.Windows.Forms.ToolStripItem)(object)statusLabel).Text);
+        string message = StringUtil.FormatWith(useAlternateWording ? Labels.mcm : Labels.mcn, ((System.Windows.Forms.ToolStripItem)(object)statusLabel).Text);
         System.Windows.Forms.DialogResult result;
         bool optionChecked = AppMode.Current.nuw;
         bool withDescription = FeatureFlags.IsQuaternaryEnabled(GlobalState);
@@ -511,7 +511,7 @@ internal sealed partial class MainForm : System.Windows.Forms.Form, ILocalizable
             result = System.Windows.Forms.MessageBox.Show
             (
                 text: message,
-                caption: odw ? Labels.mpj : Labels.mpk,
+                caption: useAlternateWording ? Labels.mpj : Labels.mpk,
                 buttons: System.Windows.Forms.MessageBoxButtons.YesNo,
                 icon: System.Windows.Forms.MessageBoxIcon.Question
             );
@@ -521,7 +521,7 @@ internal sealed partial class MainForm : System.Windows.Forms.Form, ILocalizable
             result = ClassicOptionMessageBox.Show
             (
                 message,
-                odw ? Labels.mpj : Labels.mpk,
+                useAlternateWording ? Labels.mpj : Labels.mpk,
                 Labels.mec,
                 ref optionChecked,
                 Labels.med,
@@ -649,7 +649,7 @@ internal sealed partial class MainForm : System.Windows.Forms.Form, ILocalizable
         this.cachedValues.Clear();
         try
         {
-            this.kap(result.Groups);
+            this.StoreGroups(result.Groups);
             this.PreserveSelection(false);
             this.ShowOverridesDialog(result);
         }
@@ -662,7 +662,7 @@ internal sealed partial class MainForm : System.Windows.Forms.Form, ILocalizable
     /// <summary>
     /// Puts the groups of a result in the store; the caller rebuilds the grid from it.
     /// </summary>
-    private void kap(System.Collections.Generic.List<EntryGroup> groups)
+    private void StoreGroups(System.Collections.Generic.List<EntryGroup> groups)
     {
         RecentItemList.Clear();
         RecentItemList.Groups.AddRange(groups);
