@@ -39,66 +39,66 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
             item.ToolTipText = tag.ToolTipText;
             item.Text = tag.Text;
 
-            var tag_value = StringUtil.TextOrEmpty(tag.Tag);
+            var tagText = StringUtil.TextOrEmpty(tag.Tag);
             if(item.Enabled) {
                 item.Text = tag.Text;
                 // Only items whose menu Tag text passes StringUtil.HasNoValue or equals "1" get the menu
                 // text as a tooltip plus the shortcut key. When disabled, their text and tooltip
                 // are cleared.
-                if(StringUtil.HasNoValue(tag_value) || tag_value == "1") {
+                if(StringUtil.HasNoValue(tagText) || tagText == "1") {
                     item.ToolTipText = tag.Text;
-                    if((tag is ToolStripMenuItem itemmenu) && itemmenu.ShortcutKeys != Keys.None) {
-                        item.ToolTipText += StringTable.gab(2004) + converter?.ConvertToString(itemmenu.ShortcutKeys) + ")";
+                    if((tag is ToolStripMenuItem menuItem) && menuItem.ShortcutKeys != Keys.None) {
+                        item.ToolTipText += StringTable.gab(2004) + converter?.ConvertToString(menuItem.ShortcutKeys) + ")";
                     }
                 }
             } else {
-                if(StringUtil.HasNoValue(tag_value) || tag_value == "1") {
+                if(StringUtil.HasNoValue(tagText) || tagText == "1") {
                     item.Text = null;
                     item.ToolTipText = null;
                 }
             }
         }
 
-        var comparer = AppSettings.CurrentEntry;
-        var operatingDirStripItem = mainToolStrip.Items.OfType<ToolStripItem>().FirstOrDefault(x => x.Tag == includeMenu);
-        if(operatingDirStripItem != null) {
+        var entry = AppSettings.CurrentEntry;
+        var includeButton = mainToolStrip.Items.OfType<ToolStripItem>().FirstOrDefault(x => x.Tag == includeMenu);
+        if(includeButton != null) {
             var path = string.Empty;
             // The text stays empty while the button is disabled or AppSettings.CurrentEntry is null, which
             // clears any earlier path.
-            if(operatingDirStripItem.Enabled && comparer != null) {
-                path = StringUtil.FormatWith(Labels.mmj, comparer.ParentDirectory);
+            if(includeButton.Enabled && entry != null) {
+                path = StringUtil.FormatWith(Labels.mmj, entry.ParentDirectory);
             }
-            operatingDirStripItem.ToolTipText = path;
-            operatingDirStripItem.Text = path;
-            if(operatingDirStripItem is ToolStripDropDownButton x) {
-                x.DropDownItems.Clear();
+            includeButton.ToolTipText = path;
+            includeButton.Text = path;
+            if(includeButton is ToolStripDropDownButton dropDown) {
+                dropDown.DropDownItems.Clear();
             }
         }
-        var operatingFileStripItem = mainToolStrip.Items.OfType<ToolStripItem>().FirstOrDefault(x => x.Tag == excludeMenu);
-        if(operatingFileStripItem != null) {
+        var excludeButton = mainToolStrip.Items.OfType<ToolStripItem>().FirstOrDefault(x => x.Tag == excludeMenu);
+        if(excludeButton != null) {
             var path = string.Empty;
-            if(operatingFileStripItem.Enabled && comparer != null) {
-                path = StringUtil.FormatWith(Labels.mni, comparer.ParentDirectory);
+            if(excludeButton.Enabled && entry != null) {
+                path = StringUtil.FormatWith(Labels.mni, entry.ParentDirectory);
             }
-            operatingFileStripItem.ToolTipText = path;
-            operatingFileStripItem.Text = path;
-            if(operatingFileStripItem is ToolStripDropDownButton x) {
-                x.DropDownItems.Clear();
+            excludeButton.ToolTipText = path;
+            excludeButton.Text = path;
+            if(excludeButton is ToolStripDropDownButton dropDown) {
+                dropDown.DropDownItems.Clear();
             }
         }
-        var enable = dataGrid.RowCount > FirstDataRow;
-        scanDropDown.Enabled = enable;
-        filterButton.Enabled = enable;
-        selectMenu.Enabled = enable;
-        unselectMenu.Enabled = enable;
-        helpDropDown.Enabled = enable;
-        saveListItem.Enabled = FeatureFlagExtensions.IsTertiaryFlagSet(GlobalState) && enable;
+        var hasRows = dataGrid.RowCount > FirstDataRow;
+        scanDropDown.Enabled = hasRows;
+        filterButton.Enabled = hasRows;
+        selectMenu.Enabled = hasRows;
+        unselectMenu.Enabled = hasRows;
+        helpDropDown.Enabled = hasRows;
+        saveListItem.Enabled = FeatureFlagExtensions.IsTertiaryFlagSet(GlobalState) && hasRows;
         if(helpDropDown.Enabled) {
-            foreach(ToolStripItem childitem in helpDropDown.DropDownItems) {
-                if(!(childitem.Tag is ToolStripItem childitemMenu)) {
+            foreach(ToolStripItem child in helpDropDown.DropDownItems) {
+                if(!(child.Tag is ToolStripItem source)) {
                     continue;
                 }
-                childitem.Enabled = childitemMenu.Enabled;
+                child.Enabled = source.Enabled;
             }
         }
         findButton.Enabled = dataGrid.RowCount > FirstDataRow;
@@ -117,9 +117,9 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         }
         // This runs after the loop above and replaces its Available values, hiding every disabled
         // toolbar item while auto-save is on.
-        if(IsAutoSaveEnabled && enable) {
-            foreach(ToolStripItem rt in mainToolStrip.Items) {
-                rt.Available = rt.Enabled;
+        if(IsAutoSaveEnabled && hasRows) {
+            foreach(ToolStripItem item in mainToolStrip.Items) {
+                item.Available = item.Enabled;
             }
         }
         secondOptionCheck.Enabled = AppSettings.HasHiddenItems;
@@ -128,10 +128,10 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
     /// <summary>
     /// Ctrl+Shift+Alt が押されている場合、ステータスラベルの表示を切り替えます。
     /// </summary>
-    private void OnHintLabelClicked(object arg0, EventArgs arg1) {
-        var controlKeys = ModifierKeys;
+    private void OnHintLabelClicked(object sender, EventArgs e) {
+        var modifiers = ModifierKeys;
         // All three modifiers must be held, and any other combination does nothing.
-        if((controlKeys & Keys.Control) != 0 && (controlKeys & Keys.Shift) != 0 && (controlKeys & Keys.Alt) != 0) {
+        if((modifiers & Keys.Control) != 0 && (modifiers & Keys.Shift) != 0 && (modifiers & Keys.Alt) != 0) {
             memoryLabel.Visible = !memoryLabel.Visible;
             return;
         }
@@ -141,9 +141,9 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
     /// <summary>
     /// 言語メニューの選択を切り替えます。
     /// </summary>
-    private void OnLanguageClicked(object arg0, EventArgs arg1) {
+    private void OnLanguageClicked(object sender, EventArgs e) {
         // Clicking the already checked language does nothing, so the dictionary is not reloaded.
-        if(!(arg0 is ToolStripMenuItem item) || item.Checked) {
+        if(!(sender is ToolStripMenuItem item) || item.Checked) {
             return;
 
         }
@@ -191,30 +191,30 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
     /// <summary>
     /// データグリッドビューのキー入力
     /// </summary>
-    private void OnGridKeyDown(object arg0, KeyEventArgs arg1) {
-        var controlKeys = ModifierKeys;
-        if(controlKeys == Keys.Control && (arg1.KeyCode == Keys.PageUp || arg1.KeyCode == Keys.Home)) {
+    private void OnGridKeyDown(object sender, KeyEventArgs e) {
+        var modifiers = ModifierKeys;
+        if(modifiers == Keys.Control && (e.KeyCode == Keys.PageUp || e.KeyCode == Keys.Home)) {
             FirstDisplayedRow = 0;
             SelectRow(FirstDisplayedRow);
-            arg1.Handled = true;
+            e.Handled = true;
             return;
         }
-        if(controlKeys == Keys.Control && (arg1.KeyCode == Keys.PageDown || arg1.KeyCode == Keys.End)) {
+        if(modifiers == Keys.Control && (e.KeyCode == Keys.PageDown || e.KeyCode == Keys.End)) {
             FirstDisplayedRow = dataGrid.RowCount - 1;
             SelectRow(dataGrid.RowCount - 1);
-            arg1.Handled = true;
+            e.Handled = true;
             return;
         }
 
         // ctrl+up
-        if(controlKeys == Keys.Control && arg1.KeyCode == Keys.Up) {
+        if(modifiers == Keys.Control && e.KeyCode == Keys.Up) {
             if(dataGrid.CurrentCell is not null) {
-                var row_index = dataGrid.CurrentCell.RowIndex;
-                row_index = FindGroupRowIndex(row_index);
+                var rowIndex = dataGrid.CurrentCell.RowIndex;
+                rowIndex = FindGroupRowIndex(rowIndex);
                 // The search walks up from the row index returned by FindGroupRowIndex to the previous group row
                 // and selects the row after it. If no group row is found, the selection does not
                 // change.
-                for(var index = row_index - 1; index >= FirstDataRow; index--) {
+                for(var index = rowIndex - 1; index >= FirstDataRow; index--) {
                     if(IsGroupRow(index)) {
                         SelectRow(index + 1);
                         break;
@@ -222,19 +222,19 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
                     }
 
                 }
-                arg1.Handled = true;
+                e.Handled = true;
                 return;
 
             }
             // Ctrl+Up is consumed even without a current cell, so the grid never applies its own
             // movement.
-            arg1.Handled = true;
+            e.Handled = true;
             return;
 
         }
 
         // ctrl+down
-        if(controlKeys == Keys.Control && arg1.KeyCode == Keys.Down) {
+        if(modifiers == Keys.Control && e.KeyCode == Keys.Down) {
             if(dataGrid.CurrentCell is not null) {
                 // If the next group row is the last row, index + 1 equals RowCount and SelectRow
                 // ignores it.
@@ -246,17 +246,17 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
                     }
 
                 }
-                arg1.Handled = true;
+                e.Handled = true;
                 return;
 
             }
-            arg1.Handled = true;
+            e.Handled = true;
             return;
 
         }
 
         // home
-        if(arg1.KeyCode == Keys.Home && controlKeys == Keys.None) {
+        if(e.KeyCode == Keys.Home && modifiers == Keys.None) {
             // Handled stays false for Home and End, so the grid still does its own handling after
             // the scroll.
             dataGrid.HorizontalScrollingOffset = 0;
@@ -264,14 +264,14 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
 
         } // end
 
-        if(arg1.KeyCode == Keys.End && controlKeys == Keys.None) {
+        if(e.KeyCode == Keys.End && modifiers == Keys.None) {
             dataGrid.HorizontalScrollingOffset = int.MaxValue;
             return;
 
         }
 
         // スペース
-        if(arg1.KeyCode == Keys.Space) {
+        if(e.KeyCode == Keys.Space) {
             if(dataGrid.SelectedRows.Count == 1) {
                 var currentRow = dataGrid.CurrentRow;
                 if(currentRow is null) {
@@ -279,39 +279,39 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
 
                 }
                 if(IsGroupRow(currentRow.Index)) {
-                    if((controlKeys & Keys.Control) == 0) {
-                        var fillingBoxToolStripMenuItem = GetRowGroup(currentRow);
-                        if(fillingBoxToolStripMenuItem is not null) {
+                    if((modifiers & Keys.Control) == 0) {
+                        var group = GetRowGroup(currentRow);
+                        if(group is not null) {
                             // The group toggles as a whole: if any item is checked, the whole
                             // group is unchecked, otherwise it is checked.
-                            var mst = fillingBoxToolStripMenuItem.Any(x => x.IsChecked);
-                            SetGroupChecked(currentRow.Index, !mst);
-                            arg1.Handled = true;
+                            var anyChecked = group.Any(x => x.IsChecked);
+                            SetGroupChecked(currentRow.Index, !anyChecked);
+                            e.Handled = true;
 
                         }
 
                     }
 
-                } else if((controlKeys & Keys.Control) == 0) {
+                } else if((modifiers & Keys.Control) == 0) {
                     SetItemChecked(currentRow.Index, GetEntry(currentRow.Index)?.IsChecked != true);
-                    arg1.Handled = true;
+                    e.Handled = true;
 
                 } else if(IsItemFlagged(currentRow.Index)) {
                     SetItemFlagAndRefresh(currentRow.Index, !IsItemPinned(currentRow.Index));
-                    arg1.Handled = true;
+                    e.Handled = true;
 
                 }
 
-            } else if((controlKeys & Keys.Control) == 0) {
+            } else if((modifiers & Keys.Control) == 0) {
                 // The HashSet drops rows that map to the same item before AppSettings.ApplyCheckAction applies
                 // GroupingAction.Toggle.
-                var datas = GetSelectedItems(true).ToHashSet();
-                AppSettings.ApplyCheckAction(datas, GroupingAction.Toggle);
-                arg1.Handled = true;
+                var entries = GetSelectedItems(true).ToHashSet();
+                AppSettings.ApplyCheckAction(entries, GroupingAction.Toggle);
+                e.Handled = true;
 
             }
 
-            if(arg1.Handled) {
+            if(e.Handled) {
                 return;
 
             }
@@ -319,18 +319,18 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         }
         // Any key other than + and - that does not append a letter (an Alt combination, Space,
         // arrows, F3 and so on) empties the letter buffer.
-        var ctrlkey_offReset = true;
-        if(arg1.KeyCode == Keys.Add || arg1.KeyCode == Keys.Subtract) {
+        var clearLetters = true;
+        if(e.KeyCode == Keys.Add || e.KeyCode == Keys.Subtract) {
             var currentRow = dataGrid.CurrentRow;
             if(currentRow is not null) {
                 if(IsGroupRow(currentRow.Index)) {
-                    if(arg1.KeyCode == Keys.Subtract && !IsGroupCollapsed(currentRow.Index)) {
+                    if(e.KeyCode == Keys.Subtract && !IsGroupCollapsed(currentRow.Index)) {
                         SetRowCollapsed(currentRow.Index, true);
-                        arg1.Handled = true;
+                        e.Handled = true;
 
-                    } else if(arg1.KeyCode == Keys.Add && IsGroupCollapsed(currentRow.Index)) {
+                    } else if(e.KeyCode == Keys.Add && IsGroupCollapsed(currentRow.Index)) {
                         SetRowCollapsed(currentRow.Index, false);
-                        arg1.Handled = true;
+                        e.Handled = true;
 
                     }
 
@@ -339,12 +339,12 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
             }
 
         } else {
-            if((controlKeys & Keys.Alt) == 0) {
-                var iansi = arg1.KeyValue;
+            if((modifiers & Keys.Alt) == 0) {
+                var keyValue = e.KeyValue;
                 // Key values 65 to 90 are A to Z. Only Alt stops a letter from being appended, so
                 // Ctrl+F also lands in the buffer before the Ctrl+F check below.
-                if(iansi >= 65 && iansi <= 90) {
-                    ctrlkey_offReset = false;
+                if(keyValue >= 65 && keyValue <= 90) {
+                    clearLetters = false;
                     // The letter buffer is a sliding window as long as StringTable.gab(2011). For
                     // a length of 4, the fifth letter drops the first, and fileMenu appears only
                     // when the last letters match exactly.
@@ -352,57 +352,57 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
                         _ = textBuilder.Remove(0, 1);
                     }
 
-                    _ = textBuilder.Append((char)arg1.KeyValue);
+                    _ = textBuilder.Append((char)e.KeyValue);
                     if(textBuilder.Length == StringTable.gab(2011).Length && textBuilder.ToString() == StringTable.gab(2011)) {
                         fileMenu.Visible = true;
-                        arg1.Handled = true;
+                        e.Handled = true;
                         return;
                     }
                 }
             }
 
         }
-        if(arg1.KeyData == (Keys.Control | Keys.F)) {
+        if(e.KeyData == (Keys.Control | Keys.F)) {
             ShowPopupPanel();
-            arg1.Handled = true;
+            e.Handled = true;
         }
 
         // F3 is always consumed, even when the popup is hidden.
-        if(arg1.KeyData == Keys.F3) {
+        if(e.KeyData == Keys.F3) {
             if(FindWindow is not null && FindWindow.Visible) {
                 FindWindow.FindNext();
             }
-            arg1.Handled = true;
+            e.Handled = true;
         }
 
-        if(ctrlkey_offReset) {
+        if(clearLetters) {
             _ = textBuilder.Remove(0, textBuilder.Length);
 
         }
 
         // コンテキストメニューのアイテムに対して、ショートカットキー処理を行う
         foreach(ToolStripItem item in contextMenu.Items) {
-            if(!(item is ToolStripMenuItem itemMenu)) {
+            if(!(item is ToolStripMenuItem menuItem)) {
                 continue;
             }
-            if(!itemMenu.Enabled || !itemMenu.Available) {
+            if(!menuItem.Enabled || !menuItem.Available) {
                 continue;
             }
-            if(itemMenu.ShortcutKeys == arg1.KeyData) {
-                clickInvoker?.Invoke(itemMenu, ArgumentHelper.SharedArgs);
-                arg1.Handled = true;
+            if(menuItem.ShortcutKeys == e.KeyData) {
+                clickInvoker?.Invoke(menuItem, ArgumentHelper.SharedArgs);
+                e.Handled = true;
                 return;
             }
 
-            foreach(ToolStripItem sitem in itemMenu.DropDownItems) {
-                if(!(sitem is ToolStripMenuItem ritem)) {
+            foreach(ToolStripItem child in menuItem.DropDownItems) {
+                if(!(child is ToolStripMenuItem childMenuItem)) {
                     continue;
                 }
-                if(!ritem.Enabled || !ritem.Available || ritem.ShortcutKeys != arg1.KeyData) {
+                if(!childMenuItem.Enabled || !childMenuItem.Available || childMenuItem.ShortcutKeys != e.KeyData) {
                     continue;
                 }
-                clickInvoker?.Invoke(ritem, ArgumentHelper.SharedArgs);
-                arg1.Handled = true;
+                clickInvoker?.Invoke(childMenuItem, ArgumentHelper.SharedArgs);
+                e.Handled = true;
                 return;
 
             }
@@ -410,8 +410,8 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         }
     }
 
-    private void SelectRow(int arg0) {
-        if(dataGrid.Rows.Count <= arg0) {
+    private void SelectRow(int rowIndex) {
+        if(dataGrid.Rows.Count <= rowIndex) {
             return;
         }
         try {
@@ -424,15 +424,15 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
             }
 
             _loaded = true;
-            dataGrid.Rows[arg0].Selected = true;
-            dataGrid.CurrentCell = dataGrid.Rows[arg0].Cells[0];
+            dataGrid.Rows[rowIndex].Selected = true;
+            dataGrid.CurrentCell = dataGrid.Rows[rowIndex].Cells[0];
 
         } finally {
             _loaded = true;
         }
     }
 
-    private void OnProgressVisibleChanged(object arg0, EventArgs arg1) {
+    private void OnProgressVisibleChanged(object sender, EventArgs e) {
         if(progressBar.Visible) {
             // Width is never negative, so Math.Min(0, Width) yields 0 and the bar ends up at the
             // label width minus 50. A 300-pixel label gives a 250-pixel bar.
@@ -440,64 +440,64 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
             progressBar.Width += hintLabel.Width - 50;
         }
 
-        ToolStripItem[] mis = { sizeCaptionLabel, statusLabel, selectedLabel, groupCaptionLabel, groupLabel, };
-        foreach(var item in mis) {
+        ToolStripItem[] labels = { sizeCaptionLabel, statusLabel, selectedLabel, groupCaptionLabel, groupLabel, };
+        foreach(var item in labels) {
             item.Visible = !progressBar.Visible;
         }
 
     }
 
-    private void SortByColumn(DataGridViewColumn arg0, SortOrder arg1) {
+    private void SortByColumn(DataGridViewColumn sortColumn, SortOrder arg1) {
         // ソート済み
-        var new_order = arg1;
+        var order = arg1;
         // A column that is already sorted flips its direction, so arg1 applies only to an unsorted
         // column.
-        if(arg0.HeaderCell.SortGlyphDirection != SortOrder.None) {
-            new_order = arg0.HeaderCell.SortGlyphDirection == SortOrder.Descending ? SortOrder.Ascending : SortOrder.Descending;
+        if(sortColumn.HeaderCell.SortGlyphDirection != SortOrder.None) {
+            order = sortColumn.HeaderCell.SortGlyphDirection == SortOrder.Descending ? SortOrder.Ascending : SortOrder.Descending;
         }
 
-        arg0.HeaderCell.SortGlyphDirection = new_order;
-        arg0.HeaderCell.Style.Font = FontHelper.WithStyle(dataGrid.Font, Drawing.FontStyle.Bold);
+        sortColumn.HeaderCell.SortGlyphDirection = order;
+        sortColumn.HeaderCell.Style.Font = FontHelper.WithStyle(dataGrid.Font, Drawing.FontStyle.Bold);
         foreach(DataGridViewColumn column in dataGrid.Columns) {
-            if(column.SortMode != DataGridViewColumnSortMode.NotSortable && column != arg0) {
+            if(column.SortMode != DataGridViewColumnSortMode.NotSortable && column != sortColumn) {
                 column.HeaderCell.SortGlyphDirection = SortOrder.None;
                 column.HeaderCell.Style.Font = null;
             }
         }
 
-        AppSettings.Sorting = (kindsByColumn[arg0], new_order);
+        AppSettings.Sorting = (kindsByColumn[sortColumn], order);
     }
 
     /// <summary>
     /// 	保存ダイアログを開き、一覧を保存します
     /// </summary>
-    private void OnSaveListClicked(object arg0, EventArgs arg1) {
+    private void OnSaveListClicked(object sender, EventArgs e) {
         var rti = true;
         try {
             // The name comes from the current time through Labels.mdf. Characters not allowed in
             // file names become '_', so a ':' in the time turns into '_'.
-            var filename_suffix = string.Format(CultureInfo.CurrentCulture, Labels.mdf, DateTime.Now);
+            var fileName = string.Format(CultureInfo.CurrentCulture, Labels.mdf, DateTime.Now);
             // ファイル名として使えない文字を_で置換
-            filename_suffix = Path.GetInvalidFileNameChars().Aggregate(filename_suffix, (y, z) => y.Replace(z, '_'));
+            fileName = Path.GetInvalidFileNameChars().Aggregate(fileName, (y, z) => y.Replace(z, '_'));
 
             saveDialog.FilterIndex = 1;
-            saveDialog.FileName = filename_suffix;
-            var ret = DialogResult.Cancel;
+            saveDialog.FileName = fileName;
+            var result = DialogResult.Cancel;
             try {
-                ret = saveDialog.ShowDialog();
+                result = saveDialog.ShowDialog();
                 // rti stays true only when ShowDialog threw, and it drives the fallback below.
                 rti = false;
-            } catch(Exception em) {
-                var exception_message = em.Message;
+            } catch(Exception ex) {
+                var errorMessage = ex.Message;
                 // The retry with AutoUpgradeEnabled off happens only for exceptions whose message
                 // contains the StringTable.gab(2012) text.
-                if(em.Message.Contains(StringTable.gab(2012), StringComparison.Ordinal)) {
+                if(ex.Message.Contains(StringTable.gab(2012), StringComparison.Ordinal)) {
                     try {
                         saveDialog.AutoUpgradeEnabled = false;
-                        ret = saveDialog.ShowDialog();
+                        result = saveDialog.ShowDialog();
                         rti = false;
-                    } catch(Exception en) {
-                        exception_message = exception_message + "/" + en.Message;
+                    } catch(Exception retryEx) {
+                        errorMessage = errorMessage + "/" + retryEx.Message;
                     }
                 }
 
@@ -505,18 +505,18 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
                 // the temp path, and the message tells the user that folder.
                 if(rti) {
                     var dir = Path.Combine(Path.GetTempPath(), StringTable.gab(2013));
-                    var path = Path.Combine(dir, filename_suffix);
-                    using var dc = RecentItemList.RentList();
-                    kar(path, dc.List);
+                    var path = Path.Combine(dir, fileName);
+                    using var pooled = RecentItemList.RentList();
+                    kar(path, pooled.List);
 
-                    _ = MessageBox.Show(StringTable.gab(2014) + exception_message + StringTable.gab(2015) + dir + "\"");
+                    _ = MessageBox.Show(StringTable.gab(2014) + errorMessage + StringTable.gab(2015) + dir + "\"");
                     return;
                 }
             }
 
-            if(ret == DialogResult.OK) {
-                using var dc = RecentItemList.RentList();
-                kar(saveDialog.FileName, dc.List);
+            if(result == DialogResult.OK) {
+                using var pooled = RecentItemList.RentList();
+                kar(saveDialog.FileName, pooled.List);
                 AddRecentFile(saveDialog.FileName);
             }
         } catch(Exception ex) {
@@ -549,30 +549,30 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
     /// <summary>
     /// 	比較対象リストをダイアログから開く
     /// </summary>
-    private void OnOpenListClicked(object arg0, EventArgs arg1) {
+    private void OnOpenListClicked(object sender, EventArgs e) {
         try {
             string path = null;
             // Recent-file entries reach this handler too and pass their text as the path.
-            if(arg0 == openListItem) {
-                var ret = DialogResult.Cancel;
+            if(sender == openListItem) {
+                var result = DialogResult.Cancel;
                 try {
-                    ret = openDialog.ShowDialog();
+                    result = openDialog.ShowDialog();
 
-                } catch(Exception em) {
-                    ErrorLogger.LogFailure(em, StringTable.gab(2017));
+                } catch(Exception ex) {
+                    ErrorLogger.LogFailure(ex, StringTable.gab(2017));
                     // The retry has no catch of its own, so a second failure is logged and shown
                     // by the outer handler.
                     openDialog.AutoUpgradeEnabled = false;
-                    ret = openDialog.ShowDialog();
+                    result = openDialog.ShowDialog();
 
                 }
 
-                if(ret == DialogResult.OK) {
+                if(result == DialogResult.OK) {
                     path = openDialog.FileName;
 
                 }
 
-            } else if(arg0 is ToolStripItem item) {
+            } else if(sender is ToolStripItem item) {
                 path = item.Text;
 
             }
@@ -587,9 +587,9 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
                 AddRecentFile(path);
             }
 
-        } catch(Exception em) {
-            ErrorLogger.LogFailure(em, StringTable.gab(2018));
-            _ = MessageBox.Show(em.Message);
+        } catch(Exception ex) {
+            ErrorLogger.LogFailure(ex, StringTable.gab(2018));
+            _ = MessageBox.Show(ex.Message);
         }
 
     }
@@ -597,8 +597,8 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
     /// <summary>
     /// 	比較対象リストファイルの履歴を記憶します
     /// </summary>
-    private void AddRecentFile(string arg0) {
-        if(StringUtil.HasNoValue(arg0)) {
+    private void AddRecentFile(string path) {
+        if(StringUtil.HasNoValue(path)) {
             return;
 
         }
@@ -607,7 +607,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
             // index-- after RemoveAt keeps the next entry from being skipped. Duplicates are
             // matched ignoring case.
             for(var index = 0; index < recentFiles.Count; index++) {
-                if(recentFiles[index].Equals(arg0, StringComparison.CurrentCultureIgnoreCase)) {
+                if(recentFiles[index].Equals(path, StringComparison.CurrentCultureIgnoreCase)) {
                     recentFiles.RemoveAt(index--);
 
                 }
@@ -616,7 +616,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
 
             // The newest entry goes first and the list is capped at 8, so a ninth file pushes out
             // the oldest.
-            recentFiles.Insert(0, arg0);
+            recentFiles.Insert(0, path);
             while(recentFiles.Count > 8) {
                 recentFiles.RemoveAt(8);
 
@@ -624,8 +624,8 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
 
             UpdateRecentFiles();
 
-        } catch(Exception exp) {
-            ErrorLogger.LogFailure(exp, StringTable.gab(2019));
+        } catch(Exception ex) {
+            ErrorLogger.LogFailure(ex, StringTable.gab(2019));
         }
 
     }
@@ -677,16 +677,16 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
     /// <summary>
     /// 	セルのテキストを更新します。
     /// </summary>
-    private void RenameEntry(int arg0, string arg1) {
-        var del_col = GetEntry(arg0);
-        var del_row = GetGroup(FindGroupRowIndex(arg0));
-        AppSettings.RenameInGroup(del_row, del_col, arg1);
+    private void RenameEntry(int rowIndex, string newName) {
+        var entry = GetEntry(rowIndex);
+        var group = GetGroup(FindGroupRowIndex(rowIndex));
+        AppSettings.RenameInGroup(group, entry, newName);
     }
 
     /// <summary>
     /// 	製品サイトを開きます
     /// </summary>
-    public void OnHelpClick(object arg0, EventArgs arg1) {
+    public void OnHelpClick(object sender, EventArgs e) {
         UpdateManager.OpenProductSite();
 
     }
@@ -707,21 +707,21 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
 
         var path = updateManager.NewVersionName;
         string title;
-        var message_list = updateManager.ReleaseNotes;
+        var notes = updateManager.ReleaseNotes;
         // A single note starting with StringTable.gab(1453) is used as the title unchanged.
-        if(message_list.Count == 1 && message_list[0].StartsWith(StringTable.gab(1453), StringComparison.Ordinal)) {
-            title = message_list[0];
+        if(notes.Count == 1 && notes[0].StartsWith(StringTable.gab(1453), StringComparison.Ordinal)) {
+            title = notes[0];
 
         } else {
             var text = new StringBuilder(256);
             // When every note is blank, the title stays empty.
-            if(message_list.Any(x => StringUtil.IsNotBlank(x.Trim()))) {
-                var count = message_list.Count;
+            if(notes.Any(x => StringUtil.IsNotBlank(x.Trim()))) {
+                var count = notes.Count;
                 _ = text.AppendLine(Labels.mdv);
                 _ = text.AppendLine();
                 for(var index = 0; index < count; index++) {
                     _ = text.Append(StringTable.gab(2020));
-                    _ = text.AppendLine(message_list[index]);
+                    _ = text.AppendLine(notes[index]);
                 }
 
             }
@@ -744,10 +744,10 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
 
         }
 
-        var df = DateTime.Now - AppMode.Current.LastUpdateCheck;
+        var sinceLastCheck = DateTime.Now - AppMode.Current.LastUpdateCheck;
         // A negative difference, as after the clock is set back, also triggers a check. Otherwise
         // a check runs at most once every 24 hours, so a last check 30 hours ago triggers one.
-        if(df.Ticks < 0 || df.TotalHours >= 24) {
+        if(sinceLastCheck.Ticks < 0 || sinceLastCheck.TotalHours >= 24) {
             CheckForUpdates(null);
 
         }
@@ -766,7 +766,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
 
         }
 
-        var output_dir = string.Empty;
+        var outputFile = string.Empty;
         var param = arguments[1];
         if(new[] { "?", StringTable.gab(2021), StringTable.gab(2022), StringTable.gab(2023), StringTable.gab(2024) }.Any(x => x == param)) {
             var dialog = new UpdateDialog();
@@ -781,8 +781,8 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
             return;
         }
 
-        var path_list = new List<string>();
-        var continueAsSingleSlotPattern = false;
+        var paths = new List<string>();
+        var cancelled = false;
         var pattern = string.Empty;
         // The loop stops one short of the last argument, so arguments[index + 1] is always in
         // range. An option given as the very last argument is ignored.
@@ -792,8 +792,8 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
             if(item.Equals(StringTable.gab(2026), StringComparison.OrdinalIgnoreCase)) {
                 // Surrounding quotes and '*' are trimmed and the value is split on ';'. For
                 // example "C:\a;D:\b" adds two paths, and repeated options accumulate.
-                var cs = arguments[index + 1].Trim().Trim('"', '*').Split(';');
-                path_list.AddRange(cs);
+                var values = arguments[index + 1].Trim().Trim('"', '*').Split(';');
+                paths.AddRange(values);
                 continue;
 
             }
@@ -804,9 +804,9 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
                 // For an unknown pattern the user chooses. No cancels the whole comparison at the
                 // end, while Yes keeps the unknown pattern.
                 if(connector is null) {
-                    var separator = StringUtil.JoinWith(AppMode.Current.Options.Patterns.Items.Select(x => "'" + x.Name + "'"), StringTable.gab(1220));
-                    if(MessageBox.Show(StringUtil.FormatWith(Labels.mhp, pattern) + NewLineText + StringUtil.FormatWith(Labels.mhq, separator) + NewLineText + Labels.mhr, UpdateDialog.AssemblyProduct, MessageBoxButtons.YesNo, MessageBoxIcon.Warning) == DialogResult.No) {
-                        continueAsSingleSlotPattern = true;
+                    var knownPatterns = StringUtil.JoinWith(AppMode.Current.Options.Patterns.Items.Select(x => "'" + x.Name + "'"), StringTable.gab(1220));
+                    if(MessageBox.Show(StringUtil.FormatWith(Labels.mhp, pattern) + NewLineText + StringUtil.FormatWith(Labels.mhq, knownPatterns) + NewLineText + Labels.mhr, UpdateDialog.AssemblyProduct, MessageBoxButtons.YesNo, MessageBoxIcon.Warning) == DialogResult.No) {
+                        cancelled = true;
 
                     }
 
@@ -822,7 +822,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
                 if(KeyFileLoader.IsLoaded) {
                     var file = arguments[index + 1];
                     if(File.Exists(file)) {
-                        output_dir = file;
+                        outputFile = file;
                     } else {
                         ReportError(StringTable.gab(1778) + file + StringTable.gab(2031));
                     }
@@ -830,13 +830,13 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
             }
         }
 
-        if(path_list.Count > 0 && !continueAsSingleSlotPattern) {
-            AddFolders(path_list.ToArray(), pattern, output_dir);
+        if(paths.Count > 0 && !cancelled) {
+            AddFolders(paths.ToArray(), pattern, outputFile);
         }
     }
 
-    private void CheckForUpdates(object arg0) {
-        updateManager.DownloadAndInstall(arg0, LanguageCode, ShowUpdateStatus);
+    private void CheckForUpdates(object state) {
+        updateManager.DownloadAndInstall(state, LanguageCode, ShowUpdateStatus);
         var token = KeyFileLoader.LoadTokenRecord();
         // The GUID list is fetched only when fileMenu is available and the token is not of the
         // session kind.
@@ -850,15 +850,15 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
     /// <summary>
     /// <para>ファイルを読み込みます。</para>
     /// </summary>
-    private void LoadList(string arg0) {
+    private void LoadList(string path) {
         var runner = new ImportRunner();
         runner.Owner = this;
-        runner.FileName = arg0;
+        runner.FileName = path;
         InvokeSafely(runner.RunImport);
 
     }
 
-    private void OnFindClicked(object arg0, EventArgs arg1) {
+    private void OnFindClicked(object sender, EventArgs e) {
         ShowPopupPanel();
     }
 
@@ -883,7 +883,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         FindWindow.Show();
     }
 
-    private void OnActivationChanged(object arg0, EventArgs arg1) {
+    private void OnActivationChanged(object sender, EventArgs e) {
         if(FindWindow != null && FindWindow.Visible && ActiveForm != FindWindow) {
             // The popup fades to 70% opacity while another window is active.
             FindWindow.Opacity = 0.7;
@@ -902,8 +902,8 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
     private void DisposeToolTips() {
         try {
             // Exceptions are swallowed so disposing tooltips never interrupts shutdown.
-            foreach(var tips in components.Components.OfType<ToolTip>()) {
-                tips.Dispose();
+            foreach(var tip in components.Components.OfType<ToolTip>()) {
+                tip.Dispose();
             }
         } catch {
         }
@@ -912,14 +912,14 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
     /// <summary>
     /// 親のdropdown boxの表示
     /// </summary>
-    private void OnMenuHover(object arg0, EventArgs arg1) {
-        (arg0 as ToolStripDropDownItem)?.ShowDropDown();
+    private void OnMenuHover(object sender, EventArgs e) {
+        (sender as ToolStripDropDownItem)?.ShowDropDown();
     }
 
     /// <summary>
     /// ログウィンドウの表示を切り替えます。
     /// </summary>
-    private void OnActionClicked(object arg0, EventArgs arg1) {
+    private void OnActionClicked(object sender, EventArgs e) {
         // The log window is recreated when it is missing or was closed by SetFontIndex.
         if(LogWindow == null || LogWindow.Handle == IntPtr.Zero) {
             LogWindow = new HeaderTranslator();
@@ -942,35 +942,35 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
     /// <summary>
     /// フォントサイズメニューの選択インデックス番目をチェックし、フォント設定、グリッドビュー行の調整を行う
     /// </summary>
-    public void SetFontIndex(int arg0) {
+    public void SetFontIndex(int index) {
         // The index is clamped into range, for example -3 becomes 0 and 99 becomes the last index.
-        arg0 = Math.Min(Math.Max(arg0, 0), formFonts.Length - 1);
+        index = Math.Min(Math.Max(index, 0), formFonts.Length - 1);
         // Choosing the current size changes nothing, and the open dialogs are kept.
-        if(arg0 == GetFontIndex()) {
+        if(index == GetFontIndex()) {
             return;
 
         }
 
         var fontsize = fontMenuItems;
-        ContentFont = toolboxFonts[arg0];
+        ContentFont = toolboxFonts[index];
         menuStrip.Font = ContentFont;
         toolStrip.Font = ContentFont;
         mainToolStrip.Font = ContentFont;
         editPanel.Visible = false;
-        Font = formFonts[arg0];
-        UserSettings.FontIndex = arg0;
+        Font = formFonts[index];
+        UserSettings.FontIndex = index;
 
         boldFont = FontHelper.WithStyle(dataGrid.DefaultCellStyle.Font, Drawing.FontStyle.Bold);
 
         // fontMenuItems, toolboxFonts and formFonts are indexed with the same value, so the three
         // must have the same length. The clamp only uses formFonts.Length.
-        for(var index = 0; index < fontsize.Length; index++) {
-            fontsize[index].Checked = false;
-            fontsize[index].Font = toolboxFonts[index];
+        for(var i = 0; i < fontsize.Length; i++) {
+            fontsize[i].Checked = false;
+            fontsize[i].Font = toolboxFonts[i];
 
         }
 
-        fontsize[arg0].Checked = true;
+        fontsize[index].Checked = true;
 
         ApplyToolbarFonts();
 
