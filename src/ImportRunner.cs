@@ -8,7 +8,7 @@ using System.Windows.Forms;
 partial class MainForm
 {
     /// <summary>
-    /// Reads a saved result list (written by kar) into the owner's grid. Run on the UI thread through BeginInvoke.
+    /// Reads a saved result list (written by WriteListFile) into the owner's grid. Run on the UI thread through BeginInvoke.
     /// </summary>
     private sealed class ImportRunner
     {

@@ -447,10 +447,10 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
 
     }
 
-    private void SortByColumn(DataGridViewColumn sortColumn, SortOrder arg1) {
+    private void SortByColumn(DataGridViewColumn sortColumn, SortOrder initialOrder) {
         // ソート済み
-        var order = arg1;
-        // A column that is already sorted flips its direction, so arg1 applies only to an unsorted
+        var order = initialOrder;
+        // A column that is already sorted flips its direction, so initialOrder applies only to an unsorted
         // column.
         if(sortColumn.HeaderCell.SortGlyphDirection != SortOrder.None) {
             order = sortColumn.HeaderCell.SortGlyphDirection == SortOrder.Descending ? SortOrder.Ascending : SortOrder.Descending;
@@ -472,7 +472,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
     /// 	保存ダイアログを開き、一覧を保存します
     /// </summary>
     private void OnSaveListClicked(object sender, EventArgs e) {
-        var rti = true;
+        var dialogFailed = true;
         try {
             // The name comes from the current time through Labels.mdf. Characters not allowed in
             // file names become '_', so a ':' in the time turns into '_'.
@@ -485,8 +485,8 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
             var result = DialogResult.Cancel;
             try {
                 result = saveDialog.ShowDialog();
-                // rti stays true only when ShowDialog threw, and it drives the fallback below.
-                rti = false;
+                // dialogFailed stays true only when ShowDialog threw, and it drives the fallback below.
+                dialogFailed = false;
             } catch(Exception ex) {
                 var errorMessage = ex.Message;
                 // The retry with AutoUpgradeEnabled off happens only for exceptions whose message
@@ -495,7 +495,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
                     try {
                         saveDialog.AutoUpgradeEnabled = false;
                         result = saveDialog.ShowDialog();
-                        rti = false;
+                        dialogFailed = false;
                     } catch(Exception retryEx) {
                         errorMessage = errorMessage + "/" + retryEx.Message;
                     }
@@ -503,11 +503,11 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
 
                 // If both dialog attempts fail, the list is still written to a fixed folder under
                 // the temp path, and the message tells the user that folder.
-                if(rti) {
+                if(dialogFailed) {
                     var dir = Path.Combine(Path.GetTempPath(), StringTable.gab(2013));
                     var path = Path.Combine(dir, fileName);
                     using var pooled = RecentItemList.RentList();
-                    kar(path, pooled.List);
+                    WriteListFile(path, pooled.List);
 
                     _ = MessageBox.Show(StringTable.gab(2014) + errorMessage + StringTable.gab(2015) + dir + "\"");
                     return;
@@ -516,7 +516,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
 
             if(result == DialogResult.OK) {
                 using var pooled = RecentItemList.RentList();
-                kar(saveDialog.FileName, pooled.List);
+                WriteListFile(saveDialog.FileName, pooled.List);
                 AddRecentFile(saveDialog.FileName);
             }
         } catch(Exception ex) {
@@ -529,7 +529,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
     /// <summary>
     /// Writes the groups to a list file that the open list command reads back.
     /// </summary>
-    private void kar(string path, List<EntryGroup> groups) {
+    private void WriteListFile(string path, List<EntryGroup> groups) {
         // JSON: one array per group, one object per entry (read back by ImportRunner).
         var list = groups.Select(group => group.Select(entry => new Dictionary<string, object> {
             { nameof(ChangeEntry.FilePath), entry.FilePath },

@@ -100,7 +100,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         {
             using (var groups = RecentItemList.RentList())
             {
-                kar(outputFile, groups.List);
+                WriteListFile(outputFile, groups.List);
             }
         }
     }
