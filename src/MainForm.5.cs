@@ -147,8 +147,8 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         resolver.MenuItem.DropDownItems.Clear();
         foreach (ExternalTool tool in tools) {
             MenuItemClickHandler handler = new MenuItemClickHandler();
-            handler.Menu = resolver;
-            handler.Record = tool;
+            handler.Resolver = resolver;
+            handler.Tool = tool;
             ToolStripMenuItem toolItem = new ToolStripMenuItem(tool.Name);
             // Spaces and '=' in the name become '_'. For example, "My Tool=1" gives the prefix
             // followed by "My_Tool_1".

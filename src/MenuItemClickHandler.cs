@@ -7,13 +7,13 @@ partial class MainForm
     /// </summary>
     private sealed class MenuItemClickHandler
     {
-        public MenuItemResolver Menu = null!;
+        public MenuItemResolver Resolver = null!;
 
-        public ExternalTool Record = null!;
+        public ExternalTool Tool = null!;
 
         public void OnClick(object sender, EventArgs e)
         {
-            Menu.Host.ApplyProfile(Record);
+            Resolver.Host.ApplyProfile(Tool);
         }
     }
 }
