@@ -388,8 +388,8 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
             int rowIndex = e.RowIndex;
             if (e.ColumnIndex == this.ColumnTwo.Index)
             {
-                string s = (this.dataGrid[e.ColumnIndex, rowIndex].Value as string);
-                this.RenameEntry(rowIndex, s + String.Empty);
+                string newName = (this.dataGrid[e.ColumnIndex, rowIndex].Value as string);
+                this.RenameEntry(rowIndex, newName + String.Empty);
                 this.dataGrid.InvalidateColumn(e.ColumnIndex);
                 this.dataGrid[e.ColumnIndex, rowIndex].Value = null;
                 this.dataGrid.Rows[rowIndex].Selected = true;
@@ -405,12 +405,12 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
                 ConfigItem filterItem = this.GetColumnItem(this.ColumnTwo.Index);
                 if (filterItem != null && filterItem.Kind != ValueKind.None && filterItem.Value != null)
                 {
-                    object obj = filterItem.Value;
-                    if (StringUtil.IsNotEmpty(obj.ToString()))
+                    object filterValue = filterItem.Value;
+                    if (StringUtil.IsNotEmpty(filterValue.ToString()))
                     {
                         ConvertEventArgs formatArgs = e;
                         ValueKind kind = filterItem.Kind;
-                        formatArgs.Value = kind.ToString() + " " + ((obj != null) ? obj.ToString() : null);
+                        formatArgs.Value = kind.ToString() + " " + ((filterValue != null) ? filterValue.ToString() : null);
                     }
                 }
             }
@@ -600,28 +600,28 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
             }
             ValueTuple<string, DateTime> cached = DictionaryExtensions.GetValueOrFallback<string, ValueTuple<string, DateTime>>(this.cachedValues, NativePath.ToPathString(entry.NativeFullPath),
                 default(ValueTuple<string, DateTime>));
-            string item = cached.Item1;
+            string cachedText = cached.Item1;
             DateTime cachedTime = cached.Item2;
-            if (StringUtil.IsNotEmpty(item) && cachedTime == entry.ModifiedTime)
+            if (StringUtil.IsNotEmpty(cachedText) && cachedTime == entry.ModifiedTime)
             {
-                e.ToolTipText = item;
+                e.ToolTipText = cachedText;
                 return;
             }
             try
             {
                 if (TagFile.IsTagged(entry.Extension))
                 {
-                    string text = TagFile.ReadTags(entry);
-                    string text2 = NativePath.ToPathString(entry.NativeFullPath) + NewLineText;
+                    string tags = TagFile.ReadTags(entry);
+                    string header = NativePath.ToPathString(entry.NativeFullPath) + NewLineText;
                     if (StringUtil.IsNotEmpty(entry.Description))
                     {
-                        text2 = text2 + "." + StringUtil.FormatText(Labels.meb, entry.Description) + NewLineText;
+                        header = header + "." + StringUtil.FormatText(Labels.meb, entry.Description) + NewLineText;
                     }
                     if (entry.IsReadOnly)
                     {
-                        text2 = text2.TrimEnd() + NewLineText + StringTable.Get(1994) + Labels.mcy;
+                        header = header.TrimEnd() + NewLineText + StringTable.Get(1994) + Labels.mcy;
                     }
-                    e.ToolTipText = (text2 + NewLineText + text).Trim();
+                    e.ToolTipText = (header + NewLineText + tags).Trim();
                 }
                 else
                 {
@@ -664,9 +664,9 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
             {
                 return;
             }
-            string s = e.Value as string;
+            string newName = e.Value as string;
             int rowIndex = e.RowIndex;
-            this.RenameEntry(rowIndex, s);
+            this.RenameEntry(rowIndex, newName);
             this.dataGrid.InvalidateColumn(e.ColumnIndex);
         };
 
@@ -726,31 +726,31 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         };
         this.dataGrid.DragDrop += delegate (object sender, DragEventArgs e)
         {
-            string[] array = (e.Data?.GetData(DataFormats.FileDrop) as string[]) ?? Array.Empty<string>();
-            if (array.Length < 1)
+            string[] paths = (e.Data?.GetData(DataFormats.FileDrop) as string[]) ?? Array.Empty<string>();
+            if (paths.Length < 1)
             {
                 return;
             }
-            string text = StringUtil.Normalize(array.FirstOrDefault<string>());
-            if (text.EndsWith(StringTable.Get(2025), StringComparison.OrdinalIgnoreCase) && File.Exists(text))
+            string path = StringUtil.Normalize(paths.FirstOrDefault<string>());
+            if (path.EndsWith(StringTable.Get(2025), StringComparison.OrdinalIgnoreCase) && File.Exists(path))
             {
-                this.LoadList(text);
+                this.LoadList(path);
                 return;
             }
-            if (text.EndsWith(StringTable.Get(1912), StringComparison.OrdinalIgnoreCase) && File.Exists(text))
+            if (path.EndsWith(StringTable.Get(1912), StringComparison.OrdinalIgnoreCase) && File.Exists(path))
             {
-                FileInfo fileInfo = new FileInfo(text);
+                FileInfo fileInfo = new FileInfo(path);
                 if (fileInfo.Length > 1000000L)
                 {
                     MessageBox.Show(Labels.mig);
                     return;
                 }
-                string text2 = Path.Combine(AppMode.SettingsFolder, Path.GetFileName(text));
-                if (!File.Exists(text2))
+                string target = Path.Combine(AppMode.SettingsFolder, Path.GetFileName(path));
+                if (!File.Exists(target))
                 {
                     try
                     {
-                        File.Copy(text, text2);
+                        File.Copy(path, target);
                         this.InitializeMenus();
                     }
                     catch (Exception ex)
@@ -761,7 +761,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
             }
             else
             {
-                this.AddFolders(array, string.Empty, string.Empty);
+                this.AddFolders(paths, string.Empty, string.Empty);
             }
         };
         this.dataGrid.DragOver += delegate (object sender, DragEventArgs e)
@@ -1050,9 +1050,9 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
                         this.openFolderItem.Image = folderIcon.ToBitmap();
                     }
                 }
-                catch (Exception ex2)
+                catch (Exception ex)
                 {
-                    ErrorLogger.Log(ex2, StringTable.Get(1995));
+                    ErrorLogger.Log(ex, StringTable.Get(1995));
                 }
             }
             else if (row.Index < this.FirstDataRow)
@@ -1222,13 +1222,13 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         this.deleteCheckedItem.Text = StringTable.Get(668);
         this.deleteCheckedItem.Click += delegate (object sender, EventArgs e)
         {
-            int num = this.VisibleEntries.Count((ChangeEntry i) => i.CopyCount > 1 && i.IsChecked);
-            if (num == 0)
+            int count = this.VisibleEntries.Count((ChangeEntry i) => i.CopyCount > 1 && i.IsChecked);
+            if (count == 0)
             {
                 return;
             }
             this.CommitEdits();
-            DialogResult dialogResult = MessageBox.Show(string.Format(CultureInfo.CurrentCulture, Labels.mdb, num), Labels.mpl, MessageBoxButtons.YesNo, MessageBoxIcon.Question);
+            DialogResult dialogResult = MessageBox.Show(string.Format(CultureInfo.CurrentCulture, Labels.mdb, count), Labels.mpl, MessageBoxButtons.YesNo, MessageBoxIcon.Question);
             if (DialogResult.No == dialogResult)
             {
                 return;
@@ -1251,12 +1251,12 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         this.deleteMarkedItem.Click += delegate (object sender, EventArgs e)
         {
             this.CommitEdits();
-            int num = this.VisibleEntries.Count((ChangeEntry i) => i.IsMarked && i.IsChecked);
-            if (num == 0)
+            int count = this.VisibleEntries.Count((ChangeEntry i) => i.IsMarked && i.IsChecked);
+            if (count == 0)
             {
                 return;
             }
-            DialogResult dialogResult = MessageBox.Show(string.Format(CultureInfo.CurrentCulture, Labels.mdc, num), Labels.mpm, MessageBoxButtons.YesNo, MessageBoxIcon.Question);
+            DialogResult dialogResult = MessageBox.Show(string.Format(CultureInfo.CurrentCulture, Labels.mdc, count), Labels.mpm, MessageBoxButtons.YesNo, MessageBoxIcon.Question);
             if (DialogResult.No == dialogResult)
             {
                 return;
@@ -1297,35 +1297,35 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         this.exportItem.Click += delegate (object sender, EventArgs e)
         {
             this.CommitEdits();
-            List<ChangeEntry> list = new List<ChangeEntry>();
-            Dictionary<string, ChangeEntry> dictionary = new Dictionary<string, ChangeEntry>(this.VisibleEntries.Count);
-            HashSet<string> hashSet = new HashSet<string>();
+            List<ChangeEntry> selected = new List<ChangeEntry>();
+            Dictionary<string, ChangeEntry> byTarget = new Dictionary<string, ChangeEntry>(this.VisibleEntries.Count);
+            HashSet<string> roots = new HashSet<string>();
             foreach (EntryGroup group in this.GetGroups())
             {
                 foreach (ChangeEntry entry in group)
                 {
-                    hashSet.Add(entry.ParentRoot.ToString());
+                    roots.Add(entry.ParentRoot.ToString());
                     if (entry.IsSelected && !entry.IsDirectory)
                     {
                         string key = entry.LinkTargetItem.ToString();
-                        if (DictionaryExtensions.ContainsKeySafe(dictionary, key))
+                        if (DictionaryExtensions.ContainsKeySafe(byTarget, key))
                         {
                             if (entry.ParentDirectory.ContainsSymlink)
                             {
                                 continue;
                             }
-                            list.Remove(dictionary[key]);
+                            selected.Remove(byTarget[key]);
                         }
-                        list.Add(entry);
-                        dictionary[key] = entry;
+                        selected.Add(entry);
+                        byTarget[key] = entry;
                     }
                 }
             }
-            if (list.Count <= 0)
+            if (selected.Count <= 0)
             {
                 return;
             }
-            using (ExportDialog dialog = new ExportDialog(list, EnumerableExtensions.OrderByIdentity<string>(hashSet).ToArray<string>()))
+            using (ExportDialog dialog = new ExportDialog(selected, EnumerableExtensions.OrderByIdentity<string>(roots).ToArray<string>()))
             {
                 dialog.Font = this.Font;
                 List<KeyValuePair<ChangeEntry, string>> targets = dialog.ShowAndGetTargets();
@@ -1350,12 +1350,12 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
             bool firstOption = UserSettings.ApplyFirstOption;
             bool secondOption = UserSettings.ApplySecondOption;
 
-            string lineTextLabel = String.Format(CultureInfo.CurrentCulture, Labels.mib, this.statusLabel.Text);
+            string message = String.Format(CultureInfo.CurrentCulture, Labels.mib, this.statusLabel.Text);
             DialogResult dialogResult;
             if (Environment.OSVersion.Version >= new Version(6, 2))
             {
                 dialogResult = OptionMessageBox.Show(
-                lineTextLabel,
+                message,
                 Labels.mkq,
                 Labels.mku,
                 ref secondOption,
@@ -1366,7 +1366,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
             }
             else
             {
-                dialogResult = ClassicOptionMessageBox.Show(lineTextLabel, Labels.mkq, Labels.mic, ref firstOption, StringUtil.FormatNamed(Labels.mid, StringTable.Get(1593), UserSettings.Edition.Name), MessageBoxButtons.YesNo, MessageBoxIcon.Question);
+                dialogResult = ClassicOptionMessageBox.Show(message, Labels.mkq, Labels.mic, ref firstOption, StringUtil.FormatNamed(Labels.mid, StringTable.Get(1593), UserSettings.Edition.Name), MessageBoxButtons.YesNo, MessageBoxIcon.Question);
             }
             if (DialogResult.Yes == dialogResult)
             {
@@ -1449,11 +1449,11 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         {
             List<StringBuilder> list = new List<StringBuilder>();
             StringBuilder stringBuilder = new StringBuilder(256);
-            foreach (DataGridViewColumn dataGridViewColumn in this.dataGrid.Columns.OfType<DataGridViewColumn>().Skip(1))
+            foreach (DataGridViewColumn column in this.dataGrid.Columns.OfType<DataGridViewColumn>().Skip(1))
             {
-                if (dataGridViewColumn.Visible)
+                if (column.Visible)
                 {
-                    stringBuilder.Append(dataGridViewColumn.HeaderText);
+                    stringBuilder.Append(column.HeaderText);
                     stringBuilder.Append(";");
                 }
             }
@@ -1463,12 +1463,12 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
                 ChangeEntry entry = this.GetEntry(row.Index);
                 if (entry != null && entry.IsSelected)
                 {
-                    StringBuilder stringBuilder2 = new StringBuilder(256);
-                    foreach (DataGridViewCell dataGridViewCell in row.Cells.OfType<DataGridViewCell>().Skip(1))
+                    StringBuilder line = new StringBuilder(256);
+                    foreach (DataGridViewCell cell in row.Cells.OfType<DataGridViewCell>().Skip(1))
                     {
-                        if (dataGridViewCell.Visible)
+                        if (cell.Visible)
                         {
-                            string text = StringUtil.ToSafeString(dataGridViewCell.FormattedValue);
+                            string text = StringUtil.ToSafeString(cell.FormattedValue);
                             if (text.Contains("\n"))
                             {
                                 text = text.Replace(StringTable.Get(1459), StringTable.Get(2035)).Replace("\n", StringTable.Get(2035));
@@ -1477,18 +1477,18 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
                             {
                                 text = "\"" + text.Replace("\"", "\"\"") + "\"";
                             }
-                            stringBuilder2.Append(text);
-                            stringBuilder2.Append(";");
+                            line.Append(text);
+                            line.Append(";");
                         }
                     }
-                    list.Add(stringBuilder2);
+                    list.Add(line);
                 }
             }
-            stringBuilder = new StringBuilder(list.Sum((StringBuilder cb) => cb.Length + 1));
-            foreach (StringBuilder stringBuilder3 in list)
+            stringBuilder = new StringBuilder(list.Sum((StringBuilder line) => line.Length + 1));
+            foreach (StringBuilder line in list)
             {
-                stringBuilder3.Length--;
-                stringBuilder.AppendLine(stringBuilder3.ToString());
+                line.Length--;
+                stringBuilder.AppendLine(line.ToString());
             }
             try
             {
@@ -1659,8 +1659,8 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
             this.UpdateStatus();
             if (!this.currentScan.Progress.IsPaused)
             {
-                int num = (int)this.currentScan.Progress.Clock.Elapsed.TotalSeconds;
-                this.elapsedLabel.Text = TimeSpan.FromSeconds(num).ToString();
+                int seconds = (int)this.currentScan.Progress.Clock.Elapsed.TotalSeconds;
+                this.elapsedLabel.Text = TimeSpan.FromSeconds(seconds).ToString();
             }
             this.UpdateProgress();
             this.loadTimer.Restart();
@@ -1856,12 +1856,12 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
 
         this.searchBox.TextChanged += delegate (object sender, EventArgs e)
         {
-            bool flag = this.reportedMessages.Count == 0;
-            if (this.splitContainer.Panel2Collapsed && !flag)
+            bool noNames = this.reportedMessages.Count == 0;
+            if (this.splitContainer.Panel2Collapsed && !noNames)
             {
                 this.splitContainer.SplitterDistance = Math.Max(0, this.splitContainer.Height - 50);
             }
-            this.splitContainer.Panel2Collapsed = flag;
+            this.splitContainer.Panel2Collapsed = noNames;
         };
 
         this.splitContainer.Dock = DockStyle.Fill;
@@ -2178,20 +2178,20 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
             {
                 return;
             }
-            decimal d = this.numberBox.Value;
-            int[] array = new int[]
+            decimal bytes = this.numberBox.Value;
+            int[] unitSizes = new int[]
             {
                 1,
                 1024,
                 1048576,
                 1073741824
             };
-            d *= array[Math.Min(this.unitCombo.SelectedIndex, array.Length - 1)];
-            decimal? num = this.selectedItem.Value as long?;
-            decimal? d2 = d;
-            if (!((num.GetValueOrDefault() == d2.GetValueOrDefault()) & (num != null == (d2 != null))))
+            bytes *= unitSizes[Math.Min(this.unitCombo.SelectedIndex, unitSizes.Length - 1)];
+            decimal? storedBytes = this.selectedItem.Value as long?;
+            decimal? d2 = bytes;
+            if (!((storedBytes.GetValueOrDefault() == d2.GetValueOrDefault()) & (storedBytes != null == (d2 != null))))
             {
-                this.selectedItem.Value = (long)d;
+                this.selectedItem.Value = (long)bytes;
                 this.ApplyFilters();
             }
         };
@@ -2220,17 +2220,17 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
             {
                 return;
             }
-            int[] array = new int[]
+            int[] unitSizes = new int[]
             {
                 1,
                 1024,
                 1048576,
                 1073741824
             };
-            decimal d = array[Math.Min(this.unitCombo.SelectedIndex, array.Length - 1)];
-            long num = (this.selectedItem.Value as long?) ?? 0L;
-            this.numberBox.DecimalPlaces = ((d == 1m) ? 0 : 3);
-            this.numberBox.Value = num / d;
+            decimal unitSize = unitSizes[Math.Min(this.unitCombo.SelectedIndex, unitSizes.Length - 1)];
+            long storedBytes = (this.selectedItem.Value as long?) ?? 0L;
+            this.numberBox.DecimalPlaces = ((unitSize == 1m) ? 0 : 3);
+            this.numberBox.Value = storedBytes / unitSize;
         };
         this.datePicker.CustomFormat = StringTable.Get(2056);
         this.datePicker.Format = DateTimePickerFormat.Custom;
@@ -2366,9 +2366,9 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
 
         this.toolbarButton.CheckedChanged += delegate (object sender, EventArgs e)
         {
-            bool flag = this.toolbarButton.Checked;
-            this.toolbarButton.Image = (flag ? ImageResources.ToolbarButtonChecked : ImageResources.ToolbarButton);
-            this.AppSettings.PreviewEnabled = flag;
+            bool isChecked = this.toolbarButton.Checked;
+            this.toolbarButton.Image = (isChecked ? ImageResources.ToolbarButtonChecked : ImageResources.ToolbarButton);
+            this.AppSettings.PreviewEnabled = isChecked;
         };
         this.clearSearchButton.Anchor = (AnchorStyles.Top | AnchorStyles.Right);
         this.clearSearchButton.Image = ImageResources.ClearSearchButton;
@@ -2435,11 +2435,11 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         this.findButton.MouseEnter += delegate (object sender, EventArgs e)
         {
             TypeConverter converter = TypeDescriptor.GetConverter(typeof(Keys));
-            string value = "(" + converter.ConvertToString(Keys.Control | Keys.F) + ")";
-            if (StringUtil.IsNotEmpty(this.findButton.ToolTipText) && !this.findButton.ToolTipText.Contains(value))
+            string shortcutText = "(" + converter.ConvertToString(Keys.Control | Keys.F) + ")";
+            if (StringUtil.IsNotEmpty(this.findButton.ToolTipText) && !this.findButton.ToolTipText.Contains(shortcutText))
             {
                 ToolStripItem toolStripItem = this.findButton;
-                toolStripItem.ToolTipText = toolStripItem.ToolTipText + " " + value;
+                toolStripItem.ToolTipText = toolStripItem.ToolTipText + " " + shortcutText;
             }
         };
         this.pauseButton.Visible = false;
@@ -3191,19 +3191,19 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
                         ToolStripItem item = this.markCategoryItem.DropDownItems.Add(StringUtil.FormatText(format, category));
                         item.Click += delegate (object sender, EventArgs e)
                         {
-                            ToolStripMenuItem toolStripMenuItem = sender as ToolStripMenuItem;
-                            if (toolStripMenuItem == null)
+                            ToolStripMenuItem menuItem = sender as ToolStripMenuItem;
+                            if (menuItem == null)
                             {
                                 return;
                             }
-                            string text = StringUtil.ToSafeString(toolStripMenuItem.Tag);
+                            string path = StringUtil.ToSafeString(menuItem.Tag);
                             ChangeEntry selected = this.AppSettings.CurrentEntry;
-                            text = NativePath.Clean(text);
-                            if (StringUtil.IsEmpty(text) && selected != null)
+                            path = NativePath.Clean(path);
+                            if (StringUtil.IsEmpty(path) && selected != null)
                             {
-                                text = NativePath.ToPathString(selected.ParentDirectory.ToDirectoryValue().GetParent());
+                                path = NativePath.ToPathString(selected.ParentDirectory.ToDirectoryValue().GetParent());
                             }
-                            this.AppSettings.MarkPath(text);
+                            this.AppSettings.MarkPath(path);
                         };
                         item.Tag = category;
                     }
@@ -3454,7 +3454,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
             {
                 this.ApplyShortcuts(dialog.Bindings);
                 TypeConverter converter = TypeDescriptor.GetConverter(typeof(Keys));
-                IEnumerable<string> contents = dialog.Bindings.Select((KeyBinding o) => o.CommandTag + StringTable.Get(2276) + converter.ConvertToInvariantString(o.Keys));
+                IEnumerable<string> lines = dialog.Bindings.Select((KeyBinding binding) => binding.CommandTag + StringTable.Get(2276) + converter.ConvertToInvariantString(binding.Keys));
                 NativePath folder = AppMode.DocumentsFolder;
                 if (AppMode.IsPortable())
                 {
@@ -3464,7 +3464,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
                 {
                     this.shortcutsPath = Path.Combine(NativePath.ToPathString(folder), StringTable.Get(1969));
                 }
-                File.WriteAllLines(this.shortcutsPath, contents);
+                File.WriteAllLines(this.shortcutsPath, lines);
             }
         };
         this.toolsOptionItem.Name = StringTable.Get(820);
@@ -3566,16 +3566,16 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
 
         this.checkUpdateItem.Click += delegate (object sender, EventArgs e)
         {
-            ToolStripItem toolStripItem = sender as ToolStripItem;
-            if (toolStripItem == null)
+            ToolStripItem item = sender as ToolStripItem;
+            if (item == null)
             {
                 return;
             }
-            if (toolStripItem == this.checkUpdateItem)
+            if (item == this.checkUpdateItem)
             {
                 this.checkUpdateItem.Enabled = false;
             }
-            object tag = toolStripItem.Tag;
+            object tag = item.Tag;
             this.CheckForUpdates(tag);
         };
         this.aboutSeparator.Name = StringTable.Get(828);
@@ -3803,60 +3803,60 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
                 this.remainingLabel.Text = "-";
                 return;
             }
-            float num = progress.Clock.ElapsedMilliseconds - progress.WorkStartMilliseconds;
-            if (num <= 10000f)
+            float elapsedMs = progress.Clock.ElapsedMilliseconds - progress.WorkStartMilliseconds;
+            if (elapsedMs <= 10000f)
             {
                 this.remainingLabel.Text = "-";
                 return;
             }
-            double num2 = 1000.0 * progress.WorkDone.Value / num;
-            int num3 = (int)((progress.TotalWork - progress.WorkDone.Value) / num2);
-            int num4 = num3 / 60;
-            int num5 = num3 / 3600;
-            if (this.remainingLabel.Text == "-" && num3 <= 10)
+            double perSecond = 1000.0 * progress.WorkDone.Value / elapsedMs;
+            int seconds = (int)((progress.TotalWork - progress.WorkDone.Value) / perSecond);
+            int minutes = seconds / 60;
+            int hours = seconds / 3600;
+            if (this.remainingLabel.Text == "-" && seconds <= 10)
             {
                 return;
             }
             string text;
-            if (num3 < 60)
+            if (seconds < 60)
             {
-                if (num3 >= 30)
+                if (seconds >= 30)
                 {
-                    num3 = this.RoundTo(num3, 10);
+                    seconds = this.RoundTo(seconds, 10);
                 }
-                text = StringUtil.FormatText((num3 == 1) ? Labels.mjl : Labels.mjm, num3);
+                text = StringUtil.FormatText((seconds == 1) ? Labels.mjl : Labels.mjm, seconds);
             }
-            else if (num3 < 120)
+            else if (seconds < 120)
             {
                 text = Labels.mjj;
-                num3 = this.RoundTo(num3 - 60, 10);
-                if (num3 > 0)
+                seconds = this.RoundTo(seconds - 60, 10);
+                if (seconds > 0)
                 {
                     string format = Labels.mjm;
-                    text = text + " " + StringUtil.FormatText(format, num3);
+                    text = text + " " + StringUtil.FormatText(format, seconds);
                 }
             }
-            else if (num3 < 3600)
+            else if (seconds < 3600)
             {
-                if (num4 >= 20)
+                if (minutes >= 20)
                 {
-                    num4 = this.RoundTo(num4, 5);
+                    minutes = this.RoundTo(minutes, 5);
                 }
-                text = StringUtil.FormatText(Labels.mjk, num4);
+                text = StringUtil.FormatText(Labels.mjk, minutes);
             }
-            else if (num3 < 7200)
+            else if (seconds < 7200)
             {
                 text = Labels.mjh;
-                num4 = this.RoundTo(num4 - 60, 5);
-                if (num4 > 0)
+                minutes = this.RoundTo(minutes - 60, 5);
+                if (minutes > 0)
                 {
                     string format = Labels.mjk;
-                    text = text + " " + StringUtil.FormatText(format, num4);
+                    text = text + " " + StringUtil.FormatText(format, minutes);
                 }
             }
             else
             {
-                text = StringUtil.FormatText(Labels.mji, num5);
+                text = StringUtil.FormatText(Labels.mji, hours);
             }
             this.remainingLabel.Text = StringUtil.FormatText(Labels.mjg, "~" + text);
         };
@@ -3894,13 +3894,13 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
                 DataGridViewColumn[] columns = this.dataGrid.Columns.OfType<DataGridViewColumn>().ToArray<DataGridViewColumn>();
                 if (columns.Any((DataGridViewColumn s) => s.DisplayIndex != s.Index))
                 {
-                    IEnumerable<string> values = from t in columns
+                    IEnumerable<string> displayIndexes = from t in columns
                                                  select ValueExtensions.ToInvariantString(t.DisplayIndex);
-                    UserSettings.ColumnOrder = string.Join(",", values);
+                    UserSettings.ColumnOrder = string.Join(",", displayIndexes);
                 }
-                IEnumerable<string> values2 = from v in columns
+                IEnumerable<string> widths = from v in columns
                                               select ValueExtensions.ToInvariantString(v.Width);
-                UserSettings.ColumnWidths = string.Join(",", values2);
+                UserSettings.ColumnWidths = string.Join(",", widths);
                 UserSettings.ToolbarPlacement = string.Empty;
                 if (!this.toolStripContainer.LeftToolStripPanel.Controls.Contains(this.mainToolStrip) || this.mainToolStrip.Top != 3 || this.mainToolStrip.Left != 0)
                 {
@@ -3979,17 +3979,17 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
             KeyBinding binding = this.shortcuts.FirstOrDefault((KeyBinding o) => o.Keys == keyEventArgs.KeyData);
             if (binding != null)
             {
-                string s = binding.CommandTag;
-                if (s.EndsWith(StringTable.Get(1975)))
+                string tag = binding.CommandTag;
+                if (tag.EndsWith(StringTable.Get(1975)))
                 {
-                    s = s.Substring(0, s.Length - 2);
+                    tag = tag.Substring(0, tag.Length - 2);
                 }
-                ToolStripMenuItem toolStripMenuItem = (from p in this.shortcutMenu.Items.OfType<ToolStripMenuItem>().Concat(this.contextMenu.Items.OfType<ToolStripMenuItem>())
-                                                       where StringUtil.ToSafeString(p.Tag) == s
+                ToolStripMenuItem item = (from p in this.shortcutMenu.Items.OfType<ToolStripMenuItem>().Concat(this.contextMenu.Items.OfType<ToolStripMenuItem>())
+                                                       where StringUtil.ToSafeString(p.Tag) == tag
                                                        select p).FirstOrDefault<ToolStripMenuItem>();
-                if (toolStripMenuItem != null && toolStripMenuItem.Enabled)
+                if (item != null && item.Enabled)
                 {
-                    clickInvoker?.Invoke(toolStripMenuItem, new object[]
+                    clickInvoker?.Invoke(item, new object[]
                     {
                         EventArgs.Empty
                     });
