@@ -11,11 +11,11 @@ internal sealed partial class MainForm : System.Windows.Forms.Form, ILocalizable
 
         if (entry != null)
         {
-            ((System.Windows.Forms.ToolStripMenuItem)(object)includeMenu).Text = StringUtil.FormatWith(Labels.mmj, entry.ParentDirectory);
-            ((System.Windows.Forms.ToolStripMenuItem)(object)excludeMenu).Text = StringUtil.FormatWith(Labels.mni, entry.ParentDirectory);
+            includeMenu.Text = StringUtil.FormatWith(Labels.mmj, entry.ParentDirectory);
+            excludeMenu.Text = StringUtil.FormatWith(Labels.mni, entry.ParentDirectory);
 
-            ((System.Windows.Forms.ToolStripMenuItem)(object)includeOnlyItem).Text = StringUtil.FormatWith(Labels.mmg, entry.ParentDirectory);
-            ((System.Windows.Forms.ToolStripMenuItem)(object)excludeOnlyItem).Text = StringUtil.FormatWith(Labels.mng, entry.ParentDirectory);
+            includeOnlyItem.Text = StringUtil.FormatWith(Labels.mmg, entry.ParentDirectory);
+            excludeOnlyItem.Text = StringUtil.FormatWith(Labels.mng, entry.ParentDirectory);
 
             System.Collections.Generic.List<Category> folders = System.Linq.Enumerable.ToList(
                 ParentChainExtensions.EnumerateChain(entry.ParentDirectory)
@@ -43,9 +43,9 @@ internal sealed partial class MainForm : System.Windows.Forms.Form, ILocalizable
             {
                 try
                 {
-                    if (((System.Windows.Forms.ToolStripItem)(object)includeMenu).Enabled)
+                    if (includeMenu.Enabled)
                     {
-                        System.Windows.Forms.ToolStripMenuItem exc = (System.Windows.Forms.ToolStripMenuItem)((System.Windows.Forms.ToolStripDropDownItem)(object)includeMenu).DropDownItems.Add
+                        System.Windows.Forms.ToolStripMenuItem exc = (System.Windows.Forms.ToolStripMenuItem)includeMenu.DropDownItems.Add
                         (
                            StringUtil.FormatWith(Labels.mmj, folder)
                         );
@@ -66,9 +66,9 @@ internal sealed partial class MainForm : System.Windows.Forms.Form, ILocalizable
                         taggedItem.Tag = prefix + categoryText;
                     }
 
-                    if (((System.Windows.Forms.ToolStripItem)(object)excludeMenu).Enabled)
+                    if (excludeMenu.Enabled)
                     {
-                        System.Windows.Forms.ToolStripMenuItem exc = (System.Windows.Forms.ToolStripMenuItem)(((System.Windows.Forms.ToolStripDropDownItem)(object)excludeMenu).DropDownItems.Add
+                        System.Windows.Forms.ToolStripMenuItem exc = (System.Windows.Forms.ToolStripMenuItem)(excludeMenu.DropDownItems.Add
                         (
                             StringUtil.FormatWith(Labels.mni, folder)
                         ));
@@ -111,7 +111,7 @@ internal sealed partial class MainForm : System.Windows.Forms.Form, ILocalizable
     {
         if (sender is System.Windows.Forms.ToolStripItem item)
         {
-            bool collapse = ((System.Windows.Forms.ToolStripItem)(object)filterModeItem).Tag == item.Tag;
+            bool collapse = filterModeItem.Tag == item.Tag;
             foreach (EntryGroup group in this.GetDisplayedGroups())
             {
                 group.IsCollapsed = collapse;
@@ -122,14 +122,14 @@ internal sealed partial class MainForm : System.Windows.Forms.Form, ILocalizable
 
     private void PositionClearButton(object sender, System.EventArgs e)
     {
-        ((System.Windows.Forms.Control)(object)clearSearchButton).Location = new System.Drawing.Point(((System.Windows.Forms.Control)(object)searchBox).Right - 34, 2);
+        clearSearchButton.Location = new System.Drawing.Point(searchBox.Right - 34, 2);
     }
 
     private void OnDisplayModeClicked(object sender, System.EventArgs e)
     {
         if (sender is System.Windows.Forms.ToolStripItem item)
         {
-            bool selected = ((System.Windows.Forms.ToolStripItem)(object)modeItem).Tag == item.Tag;
+            bool selected = modeItem.Tag == item.Tag;
             AppSettings.SetAllButFirstChecked(selected);
         }
     }
@@ -141,7 +141,7 @@ internal sealed partial class MainForm : System.Windows.Forms.Form, ILocalizable
 
     private void OnApplyFlagClicked(object sender, System.EventArgs e)
     {
-        ((System.Windows.Forms.Control)(object)contextMenu).Hide();
+        contextMenu.Hide();
         if (sender is System.Windows.Forms.ToolStripItem item)
         {
             string tagText = StringUtil.TextOrEmpty(item.Tag);
@@ -200,9 +200,9 @@ internal sealed partial class MainForm : System.Windows.Forms.Form, ILocalizable
     {
         if (sender is System.Windows.Forms.ToolStripItem item)
         {
-            bool select = item.Tag == ((System.Windows.Forms.ToolStripItem)(object)selectSortItem).Tag || item.Tag == ((System.Windows.Forms.ToolStripItem)(object)selectSortAltItem).Tag;
-            bool isFirstItem = item.Tag == ((System.Windows.Forms.ToolStripItem)(object)selectSortItem).Tag || item.Tag == ((System.Windows.Forms.ToolStripItem)(object)sortItem).Tag;
-            bool isSecondItem = !isFirstItem && ((item.Tag == ((System.Windows.Forms.ToolStripItem)(object)selectSortAltItem).Tag) | (item.Tag == ((System.Windows.Forms.ToolStripItem)(object)sortAltItem).Tag));
+            bool select = item.Tag == selectSortItem.Tag || item.Tag == selectSortAltItem.Tag;
+            bool isFirstItem = item.Tag == selectSortItem.Tag || item.Tag == sortItem.Tag;
+            bool isSecondItem = !isFirstItem && ((item.Tag == selectSortAltItem.Tag) | (item.Tag == sortAltItem.Tag));
             if (isFirstItem)
             {
                 AppSettings.SetAllButNewestChecked(select);
@@ -223,7 +223,7 @@ internal sealed partial class MainForm : System.Windows.Forms.Form, ILocalizable
     {
         if (sender is System.Windows.Forms.ToolStripItem item)
         {
-            bool enabled = item.Tag == ((System.Windows.Forms.ToolStripItem)(object)selectPinItem).Tag;
+            bool enabled = item.Tag == selectPinItem.Tag;
             AppSettings.SetPinnedChecked(enabled);
         }
     }
@@ -232,7 +232,7 @@ internal sealed partial class MainForm : System.Windows.Forms.Form, ILocalizable
     {
         if (sender is System.Windows.Forms.ToolStripItem item)
         {
-            bool enabled = item.Tag == ((System.Windows.Forms.ToolStripItem)(object)selectLockItem).Tag;
+            bool enabled = item.Tag == selectLockItem.Tag;
             AppSettings.SetReadOnlyChecked(enabled);
         }
     }
@@ -241,7 +241,7 @@ internal sealed partial class MainForm : System.Windows.Forms.Form, ILocalizable
     {
         if (sender is System.Windows.Forms.ToolStripItem item)
         {
-            bool selected = ((System.Windows.Forms.ToolStripItem)(object)selectGroupItem).Tag == item.Tag;
+            bool selected = selectGroupItem.Tag == item.Tag;
             AppSettings.SetSelectedGroupsChecked(selected);
         }
     }
@@ -250,7 +250,7 @@ internal sealed partial class MainForm : System.Windows.Forms.Form, ILocalizable
     {
         if (sender is System.Windows.Forms.ToolStripItem item)
         {
-            bool enabled = item.Tag == ((System.Windows.Forms.ToolStripItem)(object)selectViewItem).Tag;
+            bool enabled = item.Tag == selectViewItem.Tag;
             AppSettings.SetSelectedChecked(enabled);
         }
     }
@@ -264,7 +264,7 @@ internal sealed partial class MainForm : System.Windows.Forms.Form, ILocalizable
             bool rememberChoice = false;
             
             System.Collections.Generic.List<ChangeEntry> list = new System.Collections.Generic.List<ChangeEntry>();
-            bool isRemove = item.Tag == ((System.Windows.Forms.ToolStripItem)(object)removeItem).Tag;
+            bool isRemove = item.Tag == removeItem.Tag;
             try
             {
                 System.Windows.Forms.DialogResult choice = System.Windows.Forms.DialogResult.None;
@@ -361,7 +361,7 @@ internal sealed partial class MainForm : System.Windows.Forms.Form, ILocalizable
                 string description = !isRemove ? Labels.mfm : System.String.Empty;
                 int max = 25;
 
-                System.Text.StringBuilder confirmMessage = new System.Text.StringBuilder(System.String.Format(System.Globalization.CultureInfo.CurrentCulture, Labels.mcl, ((System.Collections.Generic.ICollection<ChangeEntry>)list).Count));
+                System.Text.StringBuilder confirmMessage = new System.Text.StringBuilder(System.String.Format(System.Globalization.CultureInfo.CurrentCulture, Labels.mcl, list.Count));
                 confirmMessage.AppendLine(":");
                 confirmMessage.AppendLine();
 
@@ -409,9 +409,9 @@ internal sealed partial class MainForm : System.Windows.Forms.Form, ILocalizable
     {
         if (sender is System.Windows.Forms.ToolStripItem item)
         {
-            bool asFiles = item.Tag == ((System.Windows.Forms.ToolStripItem)(object)copyItem).Tag;
-            bool asPaths = item.Tag == ((System.Windows.Forms.ToolStripItem)(object)copyAltItem).Tag;
-            bool asFolders = item.Tag == ((System.Windows.Forms.ToolStripItem)(object)copyThirdItem).Tag;
+            bool asFiles = item.Tag == copyItem.Tag;
+            bool asPaths = item.Tag == copyAltItem.Tag;
+            bool asFolders = item.Tag == copyThirdItem.Tag;
             try
             {
                 CopyRowsToClipboard(asFiles, asPaths, asFolders);
@@ -444,7 +444,7 @@ internal sealed partial class MainForm : System.Windows.Forms.Form, ILocalizable
 
         try
         {
-            if (((System.Collections.Specialized.StringCollection)paths).Count == 0)
+            if (paths.Count == 0)
             {
                 foreach (ChangeEntry entry in AppSettings.SelectedItems)
                 {
@@ -457,15 +457,15 @@ internal sealed partial class MainForm : System.Windows.Forms.Form, ILocalizable
             throw new System.Exception($"{StringTable.gab(2001)}{AppSettings.SelectedItems.Count}", ex);
         }
 
-        if (((System.Collections.Specialized.StringCollection)paths).Count > 0)
+        if (paths.Count > 0)
         {
             try
             {
                 if (asFiles)
                 {
-                    for (int i = ((System.Collections.Specialized.StringCollection)paths).Count - 1; i >= 0; i--)
+                    for (int i = paths.Count - 1; i >= 0; i--)
                     {
-                        if (StringUtil.IsUnset((string?)paths[i]) || paths[i].Length >= 260)
+                        if (StringUtil.IsUnset(paths[i]) || paths[i].Length >= 260)
                         {
                             paths.RemoveAt(i);
                         }
@@ -502,7 +502,7 @@ internal sealed partial class MainForm : System.Windows.Forms.Form, ILocalizable
     private void OnConfirmResetClicked(object sender, System.EventArgs e)
     {
         CommitEdits();
-        string message = StringUtil.FormatWith(useAlternateWording ? Labels.mcm : Labels.mcn, ((System.Windows.Forms.ToolStripItem)(object)statusLabel).Text);
+        string message = StringUtil.FormatWith(useAlternateWording ? Labels.mcm : Labels.mcn, statusLabel.Text);
         System.Windows.Forms.DialogResult result;
         bool optionChecked = AppMode.Current.nuw;
         bool withDescription = FeatureFlags.IsQuaternaryEnabled(GlobalState);
@@ -731,7 +731,7 @@ internal sealed partial class MainForm : System.Windows.Forms.Form, ILocalizable
 
         mainToolStrip.Items.Clear();
         mainToolStrip.Items.Add(toolbarButton);
-        foreach (System.Windows.Forms.ToolStripMenuItem item in System.Linq.Enumerable.Except(System.Linq.Enumerable.OfType<System.Windows.Forms.ToolStripMenuItem>(((System.Windows.Forms.ToolStrip)(object)contextMenu).Items), ignore))
+        foreach (System.Windows.Forms.ToolStripMenuItem item in System.Linq.Enumerable.Except(System.Linq.Enumerable.OfType<System.Windows.Forms.ToolStripMenuItem>(contextMenu.Items), ignore))
         {
             mainToolStrip.Items.Add(CreateToolStripItem(item));
         }
