@@ -45,13 +45,13 @@ internal sealed partial class MainForm : System.Windows.Forms.Form, ILocalizable
                 {
                     if (includeMenu.Enabled)
                     {
-                        System.Windows.Forms.ToolStripMenuItem exc = (System.Windows.Forms.ToolStripMenuItem)includeMenu.DropDownItems.Add
+                        System.Windows.Forms.ToolStripMenuItem item = (System.Windows.Forms.ToolStripMenuItem)includeMenu.DropDownItems.Add
                         (
                            StringUtil.FormatWith(Labels.mmj, folder)
                         );
-                        exc.Click += OnFilterItemClicked;
+                        item.Click += OnFilterItemClicked;
 
-                        System.Windows.Forms.ToolStripMenuItem taggedItem = exc;
+                        System.Windows.Forms.ToolStripMenuItem taggedItem = item;
                         string prefix = "+";
                         Category? category = folder;
                         string categoryText;
@@ -68,13 +68,13 @@ internal sealed partial class MainForm : System.Windows.Forms.Form, ILocalizable
 
                     if (excludeMenu.Enabled)
                     {
-                        System.Windows.Forms.ToolStripMenuItem exc = (System.Windows.Forms.ToolStripMenuItem)(excludeMenu.DropDownItems.Add
+                        System.Windows.Forms.ToolStripMenuItem item = (System.Windows.Forms.ToolStripMenuItem)(excludeMenu.DropDownItems.Add
                         (
                             StringUtil.FormatWith(Labels.mni, folder)
                         ));
-                        exc.Click += OnFilterItemClicked;
+                        item.Click += OnFilterItemClicked;
 
-                        System.Windows.Forms.ToolStripMenuItem taggedItem = exc;
+                        System.Windows.Forms.ToolStripMenuItem taggedItem = item;
                         string prefix = "-";
                         Category? category = folder;
                         string categoryText;
