@@ -51,19 +51,7 @@ internal sealed partial class MainForm : System.Windows.Forms.Form, ILocalizable
                         );
                         item.Click += OnFilterItemClicked;
 
-                        System.Windows.Forms.ToolStripMenuItem taggedItem = item;
-                        string prefix = "+";
-                        Category? category = folder;
-                        string categoryText;
-                        if (folder is null) 
-                        {
-                            categoryText = (string)null;
-                        }
-                        else
-                        {
-                            categoryText = category.ToString();
-                        }
-                        taggedItem.Tag = prefix + categoryText;
+                        item.Tag = "+" + folder?.ToString();
                     }
 
                     if (excludeMenu.Enabled)
@@ -74,19 +62,7 @@ internal sealed partial class MainForm : System.Windows.Forms.Form, ILocalizable
                         ));
                         item.Click += OnFilterItemClicked;
 
-                        System.Windows.Forms.ToolStripMenuItem taggedItem = item;
-                        string prefix = "-";
-                        Category? category = folder;
-                        string categoryText;
-                        if (folder is null)
-                        {
-                            categoryText = (string)null;
-                        }
-                        else
-                        {
-                            categoryText = category.ToString();
-                        }
-                        taggedItem.Tag = prefix + categoryText;
+                        item.Tag = "-" + folder?.ToString();
                     }
                 }
                 catch
