@@ -752,15 +752,14 @@ internal sealed partial class MainForm : System.Windows.Forms.Form, ILocalizable
                 System.Windows.Forms.ToolStripMenuItem childCopy = new System.Windows.Forms.ToolStripMenuItem(child.Text, child.Image, SharedEvents.SharedHandler);
                 childCopy.Tag = child;
 
-                System.Windows.Forms.ToolStripMenuItem childItem = childCopy;
                 string childToolTip = StringUtil.TextOrEmpty(child.Text);
                 if (child is System.Windows.Forms.ToolStripMenuItem childMenuItem && childMenuItem.ShortcutKeys != System.Windows.Forms.Keys.None)
                 {
                     childToolTip = childToolTip + StringTable.gab(2004) + keysConverter.ConvertToString(childMenuItem.ShortcutKeys) + ")";
-                    childItem.ShortcutKeys = childMenuItem.ShortcutKeys;
+                    childCopy.ShortcutKeys = childMenuItem.ShortcutKeys;
                 }
 
-                childItem.ToolTipText = childToolTip.Replace("&", System.String.Empty);
+                childCopy.ToolTipText = childToolTip.Replace("&", System.String.Empty);
                 childCopy.AutoToolTip = true;
                 childCopy.Available = child.Available;
                 dropDown.DropDownItems.Add(childCopy);
@@ -810,14 +809,14 @@ internal sealed partial class MainForm : System.Windows.Forms.Form, ILocalizable
             return new System.Windows.Forms.ToolStripSeparator();
         }
 
-        System.Windows.Forms.ToolStripItem result = new System.Windows.Forms.ToolStripMenuItem(source.Text, source.Image, SharedEvents.SharedHandler);
+        System.Windows.Forms.ToolStripMenuItem result = new System.Windows.Forms.ToolStripMenuItem(source.Text, source.Image, SharedEvents.SharedHandler);
         result.Tag = source;
         result.ToolTipText = source.ToolTipText;
 
         result.Available = source.Available; 
         if (source is System.Windows.Forms.ToolStripMenuItem menuItem)
         {
-            ((System.Windows.Forms.ToolStripMenuItem)result).ShortcutKeys = menuItem.ShortcutKeys;
+            result.ShortcutKeys = menuItem.ShortcutKeys;
             for (System.Int32 x = 0; x < menuItem.DropDownItems.Count; x++)
             {
                 System.Windows.Forms.ToolStripItem child = menuItem.DropDownItems[x];
@@ -826,15 +825,14 @@ internal sealed partial class MainForm : System.Windows.Forms.Form, ILocalizable
                 childCopy.Tag = child;
                 childCopy.ToolTipText = child.ToolTipText;
 
-                System.Windows.Forms.ToolStripMenuItem childItem = childCopy;
                 if (child is System.Windows.Forms.ToolStripMenuItem childMenuItem && childMenuItem.ShortcutKeys != System.Windows.Forms.Keys.None)
                 {
-                    childItem.ShortcutKeys = childMenuItem.ShortcutKeys;
+                    childCopy.ShortcutKeys = childMenuItem.ShortcutKeys;
                 }
 
                 childCopy.Available = child.Available;
 
-                ((System.Windows.Forms.ToolStripMenuItem)result).DropDownItems.Add(childCopy);
+                result.DropDownItems.Add(childCopy);
             }
         }
         
