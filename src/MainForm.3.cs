@@ -817,9 +817,9 @@ internal sealed partial class MainForm : System.Windows.Forms.Form, ILocalizable
         if (source is System.Windows.Forms.ToolStripMenuItem menuItem)
         {
             result.ShortcutKeys = menuItem.ShortcutKeys;
-            for (System.Int32 x = 0; x < menuItem.DropDownItems.Count; x++)
+            for (System.Int32 i = 0; i < menuItem.DropDownItems.Count; i++)
             {
-                System.Windows.Forms.ToolStripItem child = menuItem.DropDownItems[x];
+                System.Windows.Forms.ToolStripItem child = menuItem.DropDownItems[i];
 
                 System.Windows.Forms.ToolStripMenuItem childCopy = new System.Windows.Forms.ToolStripMenuItem(child.Text, child.Image, SharedEvents.SharedHandler);
                 childCopy.Tag = child;
