@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
-using System.Diagnostics;
 using System.Drawing;
 using System.Globalization;
 using System.IO;
@@ -408,9 +407,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
                     object filterValue = filterItem.Value;
                     if (StringUtil.IsNotEmpty(filterValue.ToString()))
                     {
-                        ConvertEventArgs formatArgs = e;
-                        ValueKind kind = filterItem.Kind;
-                        formatArgs.Value = kind.ToString() + " " + ((filterValue != null) ? filterValue.ToString() : null);
+                        e.Value = filterItem.Kind.ToString() + " " + filterValue?.ToString();
                     }
                 }
             }
@@ -625,8 +622,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
                 }
                 else
                 {
-                    FileVersionInfo versionInfo = entry.VersionInfo;
-                    e.ToolTipText = CoreExtensions.DescribeFileVersion(versionInfo, entry.Description);
+                    e.ToolTipText = CoreExtensions.DescribeFileVersion(entry.VersionInfo, entry.Description);
                     if (entry.IsReadOnly)
                     {
                         e.ToolTipText = e.ToolTipText + NewLineText + StringTable.Get(1994) + Labels.mcy;
@@ -2188,8 +2184,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
             };
             bytes *= unitSizes[Math.Min(this.unitCombo.SelectedIndex, unitSizes.Length - 1)];
             decimal? storedBytes = this.selectedItem.Value as long?;
-            decimal? d2 = bytes;
-            if (!((storedBytes.GetValueOrDefault() == d2.GetValueOrDefault()) & (storedBytes != null == (d2 != null))))
+            if (storedBytes != bytes)
             {
                 this.selectedItem.Value = (long)bytes;
                 this.ApplyFilters();
@@ -2248,8 +2243,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
             {
                 return;
             }
-            DateTime value = this.datePicker.Value;
-            this.selectedItem.Value = value;
+            this.selectedItem.Value = this.datePicker.Value;
             this.ApplyFilters();
         };
         this.optionCombo.DropDownStyle = ComboBoxStyle.DropDownList;
@@ -2438,8 +2432,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
             string shortcutText = "(" + converter.ConvertToString(Keys.Control | Keys.F) + ")";
             if (StringUtil.IsNotEmpty(this.findButton.ToolTipText) && !this.findButton.ToolTipText.Contains(shortcutText))
             {
-                ToolStripItem toolStripItem = this.findButton;
-                toolStripItem.ToolTipText = toolStripItem.ToolTipText + " " + shortcutText;
+                this.findButton.ToolTipText += " " + shortcutText;
             }
         };
         this.pauseButton.Visible = false;
@@ -3242,8 +3235,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
             ChangeEntry current = this.AppSettings.CurrentEntry;
             if (current != null)
             {
-                Category root = current.ParentRoot;
-                this.AppSettings.MarkCategory(root);
+                this.AppSettings.MarkCategory(current.ParentRoot);
             }
         };
         this.invertMarksItem.Name = "";
@@ -3575,8 +3567,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
             {
                 this.checkUpdateItem.Enabled = false;
             }
-            object tag = item.Tag;
-            this.CheckForUpdates(tag);
+            this.CheckForUpdates(item.Tag);
         };
         this.aboutSeparator.Name = StringTable.Get(828);
 
@@ -3682,8 +3673,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         {
             HashSet<ChangeEntry> all = this.VisibleEntries.ToHashSet<ChangeEntry>();
             this.AppSettings.ResetSelection(false);
-            GroupingMode mode = (GroupingMode)this.groupingCombo.SelectedIndex;
-            this.AppSettings.Grouping = mode;
+            this.AppSettings.Grouping = (GroupingMode)this.groupingCombo.SelectedIndex;
             if (all.Any<ChangeEntry>())
             {
                 this.AppSettings.SelectWhere((ChangeEntry i) => all.Contains(i));
@@ -3967,8 +3957,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         };
         base.KeyDown += delegate (object sender, KeyEventArgs e)
         {
-            KeyEventArgs keyEventArgs = e;
-            if (keyEventArgs.KeyData == Keys.Escape)
+            if (e.KeyData == Keys.Escape)
             {
                 if (this.editPanel.Visible)
                 {
@@ -3976,7 +3965,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
                 }
                 return;
             }
-            KeyBinding binding = this.shortcuts.FirstOrDefault((KeyBinding o) => o.Keys == keyEventArgs.KeyData);
+            KeyBinding binding = this.shortcuts.FirstOrDefault((KeyBinding o) => o.Keys == e.KeyData);
             if (binding != null)
             {
                 string tag = binding.CommandTag;
