@@ -951,7 +951,6 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
 
         }
 
-        var fontsize = fontMenuItems;
         ContentFont = toolboxFonts[index];
         menuStrip.Font = ContentFont;
         toolStrip.Font = ContentFont;
@@ -964,13 +963,13 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
 
         // fontMenuItems, toolboxFonts and formFonts are indexed with the same value, so the three
         // must have the same length. The clamp only uses formFonts.Length.
-        for(var i = 0; i < fontsize.Length; i++) {
-            fontsize[i].Checked = false;
-            fontsize[i].Font = toolboxFonts[i];
+        for(var i = 0; i < fontMenuItems.Length; i++) {
+            fontMenuItems[i].Checked = false;
+            fontMenuItems[i].Font = toolboxFonts[i];
 
         }
 
-        fontsize[index].Checked = true;
+        fontMenuItems[index].Checked = true;
 
         ApplyToolbarFonts();
 
