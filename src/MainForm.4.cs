@@ -117,7 +117,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         }
         // This runs after the loop above and replaces its Available values, hiding every disabled
         // toolbar item while auto-save is on.
-        if(IsAutoSaveEnabled && hasRows) {
+        if(HideDisabledToolbarItems && hasRows) {
             foreach(ToolStripItem item in mainToolStrip.Items) {
                 item.Available = item.Enabled;
             }
@@ -172,19 +172,19 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         selectedLanguageItem = item;
     }
 
-    private bool isResizing;
+    private bool suppressUpdates;
 
     /// <summary>
     /// While true, disabled toolbar items are hidden. Nothing in the program turns it on.
     /// </summary>
-    private bool IsAutoSaveEnabled { get; }
+    private bool HideDisabledToolbarItems { get; }
 
     private bool SuppressUpdates {
         get {
-            return isResizing;
+            return suppressUpdates;
         }
         set {
-            isResizing = value;
+            suppressUpdates = value;
         }
     }
 
