@@ -116,7 +116,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
             toolbarButton.Enabled = true;
         }
         // This runs after the loop above and replaces its Available values, hiding every disabled
-        // toolbar item while auto-save is on.
+        // toolbar item while HideDisabledToolbarItems is on.
         if(HideDisabledToolbarItems && hasRows) {
             foreach(ToolStripItem item in mainToolStrip.Items) {
                 item.Available = item.Enabled;
