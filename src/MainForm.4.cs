@@ -478,7 +478,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
             // file names become '_', so a ':' in the time turns into '_'.
             var fileName = string.Format(CultureInfo.CurrentCulture, Labels.mdf, DateTime.Now);
             // ファイル名として使えない文字を_で置換
-            fileName = Path.GetInvalidFileNameChars().Aggregate(fileName, (y, z) => y.Replace(z, '_'));
+            fileName = Path.GetInvalidFileNameChars().Aggregate(fileName, (name, invalidChar) => name.Replace(invalidChar, '_'));
 
             saveDialog.FilterIndex = 1;
             saveDialog.FileName = fileName;
@@ -705,7 +705,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
 
         }
 
-        var path = updateManager.NewVersionName;
+        var versionName = updateManager.NewVersionName;
         string title;
         var notes = updateManager.ReleaseNotes;
         // A single note starting with StringTable.gab(1453) is used as the title unchanged.
@@ -730,8 +730,8 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
 
         }
 
-        var message = StringUtil.FormatWith(Labels.mdu, path) + NewLineText + Labels.mdw;
-        if(TooltipTranslator.ShowUpdatePrompt(title, message, path, updateManager.NewVersion) == DialogResult.Yes) {
+        var message = StringUtil.FormatWith(Labels.mdu, versionName) + NewLineText + Labels.mdw;
+        if(TooltipTranslator.ShowUpdatePrompt(title, message, versionName, updateManager.NewVersion) == DialogResult.Yes) {
             // _closing is set before RunSync so the sync treats the form as closing.
             _closing = true;
             RunSync(false);
@@ -800,10 +800,10 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
 
             if(item.Equals(StringTable.gab(2027), StringComparison.OrdinalIgnoreCase) || item.Equals(StringTable.gab(2028), StringComparison.OrdinalIgnoreCase)) {
                 pattern = arguments[index + 1];
-                var connector = AppMode.Current.Options.Patterns.Find(pattern);
+                var knownPattern = AppMode.Current.Options.Patterns.Find(pattern);
                 // For an unknown pattern the user chooses. No cancels the whole comparison at the
                 // end, while Yes keeps the unknown pattern.
-                if(connector is null) {
+                if(knownPattern is null) {
                     var knownPatterns = StringUtil.JoinWith(AppMode.Current.Options.Patterns.Items.Select(x => "'" + x.Name + "'"), StringTable.gab(1220));
                     if(MessageBox.Show(StringUtil.FormatWith(Labels.mhp, pattern) + NewLineText + StringUtil.FormatWith(Labels.mhq, knownPatterns) + NewLineText + Labels.mhr, UpdateDialog.AssemblyProduct, MessageBoxButtons.YesNo, MessageBoxIcon.Warning) == DialogResult.No) {
                         cancelled = true;
