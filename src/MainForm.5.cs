@@ -26,7 +26,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         if (row == null) {
             return;
         }
-        bool isEdge = item.Tag == selectExtraOne.Tag || item.Tag == selectExtraTwo.Tag;
+        bool select = item.Tag == selectExtraOne.Tag || item.Tag == selectExtraTwo.Tag;
         // A set, so an entry returned for several rows is passed on only once.
         HashSet<ChangeEntry> entries = new HashSet<ChangeEntry>();
         // The default range is the rows from index 1 up to, but not including, the selected row,
@@ -46,7 +46,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         }
         // An empty range makes no call to SetEntriesChecked.
         if (entries.Count > 0) {
-            AppSettings.SetEntriesChecked(entries, isEdge);
+            AppSettings.SetEntriesChecked(entries, select);
         }
     }
 
@@ -178,7 +178,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         using (PooledList<EntryGroup> pooled = RecentItemList.RentList()) {
             List<EntryGroup> groups = pooled.List;
             bool anyFlagged = EnumerableExtensions.FlattenLists<ChangeEntry>(groups).Any(entry => entry.IsFlagged);
-            bool anyDetail = EnumerableExtensions.FlattenLists<ChangeEntry>(groups).Any(entry => entry.ParentDirectory.ContainsSymlink);
+            bool anySymlinkFolder = EnumerableExtensions.FlattenLists<ChangeEntry>(groups).Any(entry => entry.ParentDirectory.ContainsSymlink);
             columnMenu.Items.Clear();
             foreach (DataGridViewColumn column in dataGrid.Columns.OfType<DataGridViewColumn>()) {
                 ColumnVisibilityToggle toggle = new ColumnVisibilityToggle();
@@ -196,7 +196,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
                     // ColumnFive and ColumnTen override that rule and are enabled only when some
                     // entry carries the matching flag.
                     if (column == ColumnFive) {
-                        toggle.Item.Enabled = anyDetail;
+                        toggle.Item.Enabled = anySymlinkFolder;
                     } else if (column == ColumnTen) {
                         toggle.Item.Enabled = anyFlagged;
                     }
