@@ -779,9 +779,9 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
                 Rectangle cellDisplayRectangle = this.dataGrid.GetCellDisplayRectangle(this.ColumnOne.Index, 0, false);
                 e.Graphics.ExcludeClip(cellDisplayRectangle);
             }
-            foreach (KeyValuePair<uint, int> keyValuePair in this.firstRowByGroupId)
+            foreach (KeyValuePair<uint, int> pair in this.firstRowByGroupId)
             {
-                this.PaintRow(keyValuePair.Value, e.Graphics);
+                this.PaintRow(pair.Value, e.Graphics);
             }
             this.firstRowByGroupId.Clear();
         };
@@ -1119,17 +1119,17 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
             }
             List<string> names = new List<string>(group.Count);
             names.AddRange(
-                from v in @group
-                select v.Name);
+                from entry in @group
+                select entry.Name);
             using (ErrorTranslator dialog = new ErrorTranslator(names))
             {
                 if (dialog.ShowDialog() == DialogResult.OK && StringUtil.IsNotEmpty(dialog.SelectedFileName))
                 {
                     string newName = dialog.SelectedFileName;
                     bool applyToAll = dialog.PrimaryOptionSelected;
-                    foreach (ChangeEntry entry in from x in @group
-                                                  where (applyToAll || x.IsSelected) && x.Name != newName
-                                                  select x)
+                    foreach (ChangeEntry entry in from member in @group
+                                                  where (applyToAll || member.IsSelected) && member.Name != newName
+                                                  select member)
                     {
                         this.AppSettings.RenameInGroup(group, entry, newName);
                     }
@@ -1218,7 +1218,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         this.deleteCheckedItem.Text = StringTable.Get(668);
         this.deleteCheckedItem.Click += delegate (object sender, EventArgs e)
         {
-            int count = this.VisibleEntries.Count((ChangeEntry i) => i.CopyCount > 1 && i.IsChecked);
+            int count = this.VisibleEntries.Count((ChangeEntry entry) => entry.CopyCount > 1 && entry.IsChecked);
             if (count == 0)
             {
                 return;
@@ -1247,7 +1247,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         this.deleteMarkedItem.Click += delegate (object sender, EventArgs e)
         {
             this.CommitEdits();
-            int count = this.VisibleEntries.Count((ChangeEntry i) => i.IsMarked && i.IsChecked);
+            int count = this.VisibleEntries.Count((ChangeEntry entry) => entry.IsMarked && entry.IsChecked);
             if (count == 0)
             {
                 return;
@@ -1257,7 +1257,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
             {
                 return;
             }
-            this.AppSettings.DeleteEntries(this.VisibleEntries.Where((ChangeEntry i) => i.IsMarked && i.IsChecked).ToList(), false, AppMode.Current.nuv);
+            this.AppSettings.DeleteEntries(this.VisibleEntries.Where((ChangeEntry entry) => entry.IsMarked && entry.IsChecked).ToList(), false, AppMode.Current.nuv);
         };
         this.separatorFour.Name = "";
         this.separatorFour.Size = new Size(415, 6);
@@ -2084,7 +2084,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
             {
                 return;
             }
-            ValueKind kind = this.selectedItem.AllowedKinds.FirstOrDefault((ValueKind c) => ValueKindText.Describe(c) == StringUtil.ToSafeString(this.valueCombo.SelectedItem));
+            ValueKind kind = this.selectedItem.AllowedKinds.FirstOrDefault((ValueKind allowed) => ValueKindText.Describe(allowed) == StringUtil.ToSafeString(this.valueCombo.SelectedItem));
             if (this.selectedItem.Kind != kind)
             {
                 this.selectedItem.Kind = kind;
@@ -3676,7 +3676,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
             this.AppSettings.Grouping = (GroupingMode)this.groupingCombo.SelectedIndex;
             if (all.Any<ChangeEntry>())
             {
-                this.AppSettings.SelectWhere((ChangeEntry i) => all.Contains(i));
+                this.AppSettings.SelectWhere((ChangeEntry entry) => all.Contains(entry));
             }
         };
         this.groupingLabel.AutoSize = true;
@@ -3882,14 +3882,14 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
                 FileAttributeHelper.NativeMethods.Cleanup();
                 UserSettings.Language = ((this.selectedLanguageItem != null && !CoreExtensions.IsSameReference(this.selectedLanguageItem, this.defaultLanguageItem)) ? (TextUtilities.ExtractBracketed(this.selectedLanguageItem.Text ?? "") is { Length: > 0 } code ? code : TextUtilities.FirstToken(this.selectedLanguageItem.Name)) : StringTable.Get(1058));
                 DataGridViewColumn[] columns = this.dataGrid.Columns.OfType<DataGridViewColumn>().ToArray<DataGridViewColumn>();
-                if (columns.Any((DataGridViewColumn s) => s.DisplayIndex != s.Index))
+                if (columns.Any((DataGridViewColumn column) => column.DisplayIndex != column.Index))
                 {
-                    IEnumerable<string> displayIndexes = from t in columns
-                                                 select ValueExtensions.ToInvariantString(t.DisplayIndex);
+                    IEnumerable<string> displayIndexes = from column in columns
+                                                 select ValueExtensions.ToInvariantString(column.DisplayIndex);
                     UserSettings.ColumnOrder = string.Join(",", displayIndexes);
                 }
-                IEnumerable<string> widths = from v in columns
-                                              select ValueExtensions.ToInvariantString(v.Width);
+                IEnumerable<string> widths = from column in columns
+                                              select ValueExtensions.ToInvariantString(column.Width);
                 UserSettings.ColumnWidths = string.Join(",", widths);
                 UserSettings.ToolbarPlacement = string.Empty;
                 if (!this.toolStripContainer.LeftToolStripPanel.Controls.Contains(this.mainToolStrip) || this.mainToolStrip.Top != 3 || this.mainToolStrip.Left != 0)
@@ -3965,7 +3965,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
                 }
                 return;
             }
-            KeyBinding binding = this.shortcuts.FirstOrDefault((KeyBinding o) => o.Keys == e.KeyData);
+            KeyBinding binding = this.shortcuts.FirstOrDefault((KeyBinding shortcut) => shortcut.Keys == e.KeyData);
             if (binding != null)
             {
                 string tag = binding.CommandTag;
@@ -3973,9 +3973,9 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
                 {
                     tag = tag.Substring(0, tag.Length - 2);
                 }
-                ToolStripMenuItem item = (from p in this.shortcutMenu.Items.OfType<ToolStripMenuItem>().Concat(this.contextMenu.Items.OfType<ToolStripMenuItem>())
-                                                       where StringUtil.ToSafeString(p.Tag) == tag
-                                                       select p).FirstOrDefault<ToolStripMenuItem>();
+                ToolStripMenuItem item = (from menuItem in this.shortcutMenu.Items.OfType<ToolStripMenuItem>().Concat(this.contextMenu.Items.OfType<ToolStripMenuItem>())
+                                                       where StringUtil.ToSafeString(menuItem.Tag) == tag
+                                                       select menuItem).FirstOrDefault<ToolStripMenuItem>();
                 if (item != null && item.Enabled)
                 {
                     clickInvoker?.Invoke(item, new object[]
