@@ -636,7 +636,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
     private void UpdateRecentFiles() {
         recentItem.DropDownItems.Clear();
         // The loop runs over a copy because entries whose file no longer exists are removed from
-        // pendingNames as it goes.
+        // the recent-file list as it goes.
         foreach(var item in recentFiles.ToArray()) {
             if(File.Exists(item)) {
                 _ = recentItem.DropDownItems.Add(item, null, OnOpenListClicked);
