@@ -177,13 +177,13 @@ internal sealed partial class MainForm : System.Windows.Forms.Form, ILocalizable
         if (sender is System.Windows.Forms.ToolStripItem item)
         {
             bool select = item.Tag == selectSortItem.Tag || item.Tag == selectSortAltItem.Tag;
-            bool isFirstItem = item.Tag == selectSortItem.Tag || item.Tag == sortItem.Tag;
-            bool isSecondItem = !isFirstItem && ((item.Tag == selectSortAltItem.Tag) | (item.Tag == sortAltItem.Tag));
-            if (isFirstItem)
+            bool keepNewest = item.Tag == selectSortItem.Tag || item.Tag == sortItem.Tag;
+            bool keepOldest = !keepNewest && ((item.Tag == selectSortAltItem.Tag) | (item.Tag == sortAltItem.Tag));
+            if (keepNewest)
             {
                 AppSettings.SetAllButNewestChecked(select);
             }
-            else if (isSecondItem)
+            else if (keepOldest)
             {
                 AppSettings.SetAllButOldestChecked(select);
             }
@@ -332,7 +332,7 @@ internal sealed partial class MainForm : System.Windows.Forms.Form, ILocalizable
                 }
 
                 var config = AppMode.Current;
-                bool rememberFlag = config.nuv || isRemove;
+                bool toTrash = config.nuv || isRemove;
 
                 string description = !isRemove ? Labels.mfm : System.String.Empty;
                 int max = 25;
@@ -356,7 +356,7 @@ internal sealed partial class MainForm : System.Windows.Forms.Form, ILocalizable
                     confirmMessage.ToString(),
                     isRemove ? Labels.mko : Labels.mkm,
                     description,
-                    ref rememberFlag,
+                    ref toTrash,
                     Labels.mfn,
                     System.Windows.Forms.MessageBoxButtons.YesNo,
                     System.Windows.Forms.MessageBoxIcon.Exclamation
@@ -369,9 +369,9 @@ internal sealed partial class MainForm : System.Windows.Forms.Form, ILocalizable
 
                 if (!isRemove)
                 {
-                    config.nuv = rememberFlag;
+                    config.nuv = toTrash;
                 }
-                AppSettings.DeleteEntries(list, isRemove, rememberFlag);
+                AppSettings.DeleteEntries(list, isRemove, toTrash);
             }
             catch (System.Exception ex)
             {
