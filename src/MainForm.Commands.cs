@@ -919,7 +919,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
     /// <summary>
     /// ログウィンドウの表示を切り替えます。
     /// </summary>
-    private void OnActionClicked(object sender, EventArgs e) {
+    private void OnLogWindowClicked(object sender, EventArgs e) {
         // The log window is recreated when it is missing or was closed by SetFontIndex.
         if(LogWindow == null || LogWindow.Handle == IntPtr.Zero) {
             LogWindow = new HeaderTranslator();

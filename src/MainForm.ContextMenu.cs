@@ -49,7 +49,7 @@ internal sealed partial class MainForm : System.Windows.Forms.Form, ILocalizable
                         (
                            StringUtil.FormatWith(Labels.mmj, folder)
                         );
-                        item.Click += OnFilterItemClicked;
+                        item.Click += OnFolderClicked;
 
                         item.Tag = "+" + folder?.ToString();
                     }
@@ -60,7 +60,7 @@ internal sealed partial class MainForm : System.Windows.Forms.Form, ILocalizable
                         (
                             StringUtil.FormatWith(Labels.mni, folder)
                         ));
-                        item.Click += OnFilterItemClicked;
+                        item.Click += OnFolderClicked;
 
                         item.Tag = "-" + folder?.ToString();
                     }
@@ -83,7 +83,7 @@ internal sealed partial class MainForm : System.Windows.Forms.Form, ILocalizable
         }
     }
 
-    private void OnModeItemClicked(object sender, System.EventArgs e)
+    private void OnCollapseAllClicked(object sender, System.EventArgs e)
     {
         if (sender is System.Windows.Forms.ToolStripItem item)
         {
@@ -101,7 +101,7 @@ internal sealed partial class MainForm : System.Windows.Forms.Form, ILocalizable
         clearSearchButton.Location = new System.Drawing.Point(searchBox.Right - 34, 2);
     }
 
-    private void OnDisplayModeClicked(object sender, System.EventArgs e)
+    private void OnAllButFirstClicked(object sender, System.EventArgs e)
     {
         if (sender is System.Windows.Forms.ToolStripItem item)
         {
@@ -110,12 +110,12 @@ internal sealed partial class MainForm : System.Windows.Forms.Form, ILocalizable
         }
     }
 
-    private void OnRefreshClicked(object sender, System.EventArgs e)
+    private void OnInvertChecksClicked(object sender, System.EventArgs e)
     {
         AppSettings.InvertChecks();
     }
 
-    private void OnApplyFlagClicked(object sender, System.EventArgs e)
+    private void OnFolderTreeClicked(object sender, System.EventArgs e)
     {
         contextMenu.Hide();
         if (sender is System.Windows.Forms.ToolStripItem item)
@@ -132,7 +132,7 @@ internal sealed partial class MainForm : System.Windows.Forms.Form, ILocalizable
         }
     }
 
-    private void OnFilterItemClicked(object sender, System.EventArgs e)
+    private void OnFolderClicked(object sender, System.EventArgs e)
     {
         if (sender is System.Windows.Forms.ToolStripItem item)
         {
@@ -159,7 +159,7 @@ internal sealed partial class MainForm : System.Windows.Forms.Form, ILocalizable
         }
     }
 
-    private void OnToggleHiddenClicked(object sender, System.EventArgs e)
+    private void OnExtensionClicked(object sender, System.EventArgs e)
     {
         if (sender is System.Windows.Forms.ToolStripItem item)
         {
@@ -172,7 +172,7 @@ internal sealed partial class MainForm : System.Windows.Forms.Form, ILocalizable
         }
     }
 
-    private void OnSortOrderClicked(object sender, System.EventArgs e)
+    private void OnAllButNewestOrOldestClicked(object sender, System.EventArgs e)
     {
         if (sender is System.Windows.Forms.ToolStripItem item)
         {
@@ -190,7 +190,7 @@ internal sealed partial class MainForm : System.Windows.Forms.Form, ILocalizable
         }
     }
 
-    private void OnResetClicked(object sender, System.EventArgs e)
+    private void OnUncheckAllClicked(object sender, System.EventArgs e)
     {
         AppSettings.UncheckVisible();
     }
@@ -222,7 +222,7 @@ internal sealed partial class MainForm : System.Windows.Forms.Form, ILocalizable
         }
     }
 
-    private void OnViewClicked(object sender, System.EventArgs e)
+    private void OnSelectedRowsClicked(object sender, System.EventArgs e)
     {
         if (sender is System.Windows.Forms.ToolStripItem item)
         {

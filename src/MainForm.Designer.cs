@@ -318,7 +318,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
 
             selIndex = Math.Max(0, Math.Min(selIndex, menuItems.Length - 1));
 
-            OnUnitClicked(menuItems[selIndex], e);
+            OnFontSizeClicked(menuItems[selIndex], e);
         };
 
         this.ApplyBackColors();

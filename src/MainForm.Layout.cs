@@ -1142,19 +1142,19 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         this.extraItemOne.Tag = StringTable.Get(493);
 
         this.extraItemOne.Text = StringTable.Get(493);
-        this.extraItemOne.Click += this.OnExtraMenuClicked;
+        this.extraItemOne.Click += this.OnCheckSelectedClicked;
         this.extraItemTwo.Name = "";
         this.extraItemTwo.Size = new Size(418, 26);
         this.extraItemTwo.Tag = StringTable.Get(544);
 
         this.extraItemTwo.Text = StringTable.Get(544);
-        this.extraItemTwo.Click += this.OnExtraMenuClicked;
+        this.extraItemTwo.Click += this.OnCheckSelectedClicked;
         this.extraItemThree.Name = "";
         this.extraItemThree.Size = new Size(418, 26);
         this.extraItemThree.Tag = StringTable.Get(526);
 
         this.extraItemThree.Text = StringTable.Get(527);
-        this.extraItemThree.Click += this.OnExtraMenuClicked;
+        this.extraItemThree.Click += this.OnCheckSelectedClicked;
 
         this.separatorOne.Name = "";
         this.separatorOne.Size = new Size(415, 6);
@@ -1164,14 +1164,14 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         this.filterModeItem.Size = new Size(418, 26);
         this.filterModeItem.Tag = StringTable.Get(657);
         this.filterModeItem.Text = StringTable.Get(658);
-        this.filterModeItem.Click += this.OnModeItemClicked;
+        this.filterModeItem.Click += this.OnCollapseAllClicked;
         this.filterModeAltItem.Image = ImageResources.FilterModeAltItem;
         this.filterModeAltItem.Name = "";
 
         this.filterModeAltItem.Size = new Size(418, 26);
         this.filterModeAltItem.Tag = StringTable.Get(659);
         this.filterModeAltItem.Text = StringTable.Get(660);
-        this.filterModeAltItem.Click += this.OnModeItemClicked;
+        this.filterModeAltItem.Click += this.OnCollapseAllClicked;
 
         this.separatorTwo.Name = "";
         this.separatorTwo.Size = new Size(415, 6);
@@ -1506,7 +1506,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         this.modeItem.Size = new Size(418, 26);
         this.modeItem.Tag = StringTable.Get(496);
         this.modeItem.Text = StringTable.Get(497);
-        this.modeItem.Click += this.OnDisplayModeClicked;
+        this.modeItem.Click += this.OnAllButFirstClicked;
         this.includeMenu.DropDownItems.AddRange(new ToolStripItem[]
         {
             this.includeOnlyItem
@@ -1519,21 +1519,21 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         this.includeMenu.Size = new Size(418, 26);
         this.includeMenu.Tag = StringTable.Get(514);
         this.includeMenu.Text = StringTable.Get(2040);
-        this.includeMenu.Click += this.OnFilterItemClicked;
+        this.includeMenu.Click += this.OnFolderClicked;
         this.includeOnlyItem.Name = "";
         this.includeOnlyItem.Size = new Size(244, 22);
 
         this.includeOnlyItem.Tag = StringTable.Get(508);
         this.includeOnlyItem.Text = StringTable.Get(2041);
 
-        this.includeOnlyItem.Click += this.OnApplyFlagClicked;
+        this.includeOnlyItem.Click += this.OnFolderTreeClicked;
         this.toggleHiddenItem.Image = ImageResources.ToggleHiddenItem;
         this.toggleHiddenItem.Name = "";
 
         this.toggleHiddenItem.Size = new Size(418, 26);
         this.toggleHiddenItem.Tag = "1";
         this.toggleHiddenItem.Text = StringTable.Get(521);
-        this.toggleHiddenItem.Click += this.OnToggleHiddenClicked;
+        this.toggleHiddenItem.Click += this.OnExtensionClicked;
         this.columnsItem.Image = ImageResources.ColumnsItem;
         this.columnsItem.Name = "";
 
@@ -1551,7 +1551,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         this.displayModeItem.Size = new Size(418, 26);
         this.displayModeItem.Tag = StringTable.Get(547);
         this.displayModeItem.Text = StringTable.Get(548);
-        this.displayModeItem.Click += this.OnDisplayModeClicked;
+        this.displayModeItem.Click += this.OnAllButFirstClicked;
         this.sortItem.Image = ImageResources.SortItem;
         this.sortItem.Name = "";
 
@@ -1560,7 +1560,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         this.sortItem.Size = new Size(418, 26);
         this.sortItem.Tag = StringTable.Get(551);
         this.sortItem.Text = StringTable.Get(2042);
-        this.sortItem.Click += this.OnSortOrderClicked;
+        this.sortItem.Click += this.OnAllButNewestOrOldestClicked;
         this.sortAltItem.Image = ImageResources.SortAltItem;
         this.sortAltItem.Name = "";
 
@@ -1569,14 +1569,14 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         this.sortAltItem.Size = new Size(418, 26);
         this.sortAltItem.Tag = StringTable.Get(555);
         this.sortAltItem.Text = StringTable.Get(2043);
-        this.sortAltItem.Click += this.OnSortOrderClicked;
+        this.sortAltItem.Click += this.OnAllButNewestOrOldestClicked;
         this.toggleHiddenAltItem.Image = ImageResources.ToggleHiddenAltItem;
         this.toggleHiddenAltItem.Name = "";
 
         this.toggleHiddenAltItem.Size = new Size(418, 26);
         this.toggleHiddenAltItem.Tag = StringTable.Get(200);
         this.toggleHiddenAltItem.Text = StringTable.Get(566);
-        this.toggleHiddenAltItem.Click += this.OnToggleHiddenClicked;
+        this.toggleHiddenAltItem.Click += this.OnExtensionClicked;
         this.groupItem.Image = ImageResources.GroupItem;
         this.groupItem.Name = "";
 
@@ -1598,14 +1598,14 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         this.excludeMenu.Size = new Size(418, 26);
         this.excludeMenu.Tag = StringTable.Get(563);
         this.excludeMenu.Text = StringTable.Get(2045);
-        this.excludeMenu.Click += this.OnFilterItemClicked;
+        this.excludeMenu.Click += this.OnFolderClicked;
         this.excludeOnlyItem.Name = "";
         this.excludeOnlyItem.Size = new Size(258, 22);
 
         this.excludeOnlyItem.Tag = StringTable.Get(559);
         this.excludeOnlyItem.Text = StringTable.Get(2046);
 
-        this.excludeOnlyItem.Click += this.OnApplyFlagClicked;
+        this.excludeOnlyItem.Click += this.OnFolderTreeClicked;
         this.refreshItem.Image = ImageResources.RefreshItem;
         this.refreshItem.Name = "";
 
@@ -1615,7 +1615,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         this.refreshItem.Tag = StringTable.Get(526);
         this.refreshItem.Text = StringTable.Get(527);
 
-        this.refreshItem.Click += this.OnRefreshClicked;
+        this.refreshItem.Click += this.OnInvertChecksClicked;
         this.resetItem.Name = "";
         this.resetItem.ShortcutKeys = (Keys.Alt | Keys.D1);
 
@@ -1625,7 +1625,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         this.resetItem.Text = StringTable.Get(576);
         this.resetItem.Visible = false;
 
-        this.resetItem.Click += this.OnResetClicked;
+        this.resetItem.Click += this.OnUncheckAllClicked;
 
         this.separatorSeven.Name = "";
         this.separatorSeven.Size = new Size(415, 6);
@@ -2572,7 +2572,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         this.actionButton.Size = new Size(51, 24);
         this.actionButton.Tag = StringTable.Get(645);
         this.actionButton.Text = StringTable.Get(645);
-        this.actionButton.Click += this.OnActionClicked;
+        this.actionButton.Click += this.OnLogWindowClicked;
         this.toolSeparatorFive.Name = StringTable.Get(1556);
 
         this.toolSeparatorFive.Size = new Size(6, 27);
@@ -2787,7 +2787,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
                     try
                     {
                         ToolStripItem item = this.selectFolderItem.DropDownItems.Add(StringUtil.FormatText(Labels.mmj, category));
-                        item.Click += this.OnFilterItemClicked;
+                        item.Click += this.OnFolderClicked;
                         item.Tag = "+" + category?.ToString();
                     }
                     catch
@@ -2807,7 +2807,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         this.selectModeItem.Tag = StringTable.Get(496);
         this.selectModeItem.Text = StringTable.Get(497);
         this.selectModeItem.ToolTipText = StringTable.Get(499);
-        this.selectModeItem.Click += this.OnDisplayModeClicked;
+        this.selectModeItem.Click += this.OnAllButFirstClicked;
         this.selectSortItem.Image = ImageResources.SelectSortItem;
         this.selectSortItem.Name = "";
 
@@ -2817,7 +2817,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         this.selectSortItem.Tag = StringTable.Get(500);
         this.selectSortItem.Text = StringTable.Get(501);
         this.selectSortItem.ToolTipText = StringTable.Get(2068);
-        this.selectSortItem.Click += this.OnSortOrderClicked;
+        this.selectSortItem.Click += this.OnAllButNewestOrOldestClicked;
         this.selectSortAltItem.Image = ImageResources.SelectSortAltItem;
         this.selectSortAltItem.Name = "";
 
@@ -2827,7 +2827,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         this.selectSortAltItem.Tag = StringTable.Get(504);
         this.selectSortAltItem.Text = StringTable.Get(505);
         this.selectSortAltItem.ToolTipText = StringTable.Get(2069);
-        this.selectSortAltItem.Click += this.OnSortOrderClicked;
+        this.selectSortAltItem.Click += this.OnAllButNewestOrOldestClicked;
         this.selectIncludeItem.Image = ImageResources.IncludeMenu;
         this.selectIncludeItem.Name = "";
 
@@ -2837,21 +2837,21 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         this.selectIncludeItem.Tag = StringTable.Get(508);
         this.selectIncludeItem.Text = StringTable.Get(2041);
         this.selectIncludeItem.ToolTipText = StringTable.Get(511);
-        this.selectIncludeItem.Click += this.OnApplyFlagClicked;
+        this.selectIncludeItem.Click += this.OnFolderTreeClicked;
         this.selectFolderItem.Image = ImageResources.SelectFolderItem;
         this.selectFolderItem.Name = "";
 
         this.selectFolderItem.Size = new Size(338, 22);
         this.selectFolderItem.Tag = StringTable.Get(514);
         this.selectFolderItem.Text = StringTable.Get(2040);
-        this.selectFolderItem.Click += this.OnFilterItemClicked;
+        this.selectFolderItem.Click += this.OnFolderClicked;
         this.selectHiddenItem.Image = ImageResources.ToggleHiddenItem;
         this.selectHiddenItem.Name = "";
 
         this.selectHiddenItem.Size = new Size(338, 22);
         this.selectHiddenItem.Tag = "1";
         this.selectHiddenItem.Text = StringTable.Get(521);
-        this.selectHiddenItem.Click += this.OnToggleHiddenClicked;
+        this.selectHiddenItem.Click += this.OnExtensionClicked;
         this.selectGroupItem.Image = ImageResources.SelectGroupItem;
         this.selectGroupItem.Name = "";
 
@@ -2881,7 +2881,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         this.selectRefreshItem.Tag = StringTable.Get(526);
         this.selectRefreshItem.Text = StringTable.Get(527);
         this.selectRefreshItem.ToolTipText = StringTable.Get(529);
-        this.selectRefreshItem.Click += this.OnRefreshClicked;
+        this.selectRefreshItem.Click += this.OnInvertChecksClicked;
         this.selectPinItem.Name = "";
         this.selectPinItem.Size = new Size(338, 22);
 
@@ -2902,7 +2902,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         this.selectViewItem.Text = StringTable.Get(535);
 
         this.selectViewItem.ToolTipText = StringTable.Get(537);
-        this.selectViewItem.Click += this.OnViewClicked;
+        this.selectViewItem.Click += this.OnSelectedRowsClicked;
         this.selectExtraOne.Name = "";
         this.selectExtraOne.Size = new Size(338, 22);
 
@@ -2910,7 +2910,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         this.selectExtraOne.Text = StringTable.Get(539);
         this.selectExtraOne.Visible = false;
 
-        this.selectExtraOne.Click += this.OnExtraSelectClicked;
+        this.selectExtraOne.Click += this.OnRowsAboveOrBelowClicked;
         this.selectExtraTwo.Name = "";
         this.selectExtraTwo.Size = new Size(338, 22);
 
@@ -2918,7 +2918,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         this.selectExtraTwo.Text = StringTable.Get(541);
         this.selectExtraTwo.Visible = false;
 
-        this.selectExtraTwo.Click += this.OnExtraSelectClicked;
+        this.selectExtraTwo.Click += this.OnRowsAboveOrBelowClicked;
         this.selectAllItem.Name = "";
         this.selectAllItem.Size = new Size(338, 22);
 
@@ -2989,7 +2989,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
                     try
                     {
                         ToolStripItem item = this.unselectFolderItem.DropDownItems.Add(StringUtil.FormatText(Labels.mni, category));
-                        item.Click += this.OnFilterItemClicked;
+                        item.Click += this.OnFolderClicked;
                         item.Tag = "-" + category?.ToString();
                     }
                     catch
@@ -3009,7 +3009,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         this.unselectModeItem.Tag = StringTable.Get(547);
         this.unselectModeItem.Text = StringTable.Get(548);
         this.unselectModeItem.ToolTipText = StringTable.Get(550);
-        this.unselectModeItem.Click += this.OnDisplayModeClicked;
+        this.unselectModeItem.Click += this.OnAllButFirstClicked;
         this.unselectSortItem.Image = ImageResources.SortItem;
         this.unselectSortItem.Name = "";
 
@@ -3019,7 +3019,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         this.unselectSortItem.Tag = StringTable.Get(551);
         this.unselectSortItem.Text = StringTable.Get(552);
         this.unselectSortItem.ToolTipText = StringTable.Get(2072);
-        this.unselectSortItem.Click += this.OnSortOrderClicked;
+        this.unselectSortItem.Click += this.OnAllButNewestOrOldestClicked;
         this.unselectSortAltItem.Image = ImageResources.SortAltItem;
         this.unselectSortAltItem.Name = "";
 
@@ -3029,7 +3029,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         this.unselectSortAltItem.Tag = StringTable.Get(555);
         this.unselectSortAltItem.Text = StringTable.Get(556);
         this.unselectSortAltItem.ToolTipText = StringTable.Get(2073);
-        this.unselectSortAltItem.Click += this.OnSortOrderClicked;
+        this.unselectSortAltItem.Click += this.OnAllButNewestOrOldestClicked;
         this.unselectIncludeItem.Image = ImageResources.ExcludeMenu;
         this.unselectIncludeItem.Name = "";
 
@@ -3039,21 +3039,21 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         this.unselectIncludeItem.Tag = StringTable.Get(559);
         this.unselectIncludeItem.Text = StringTable.Get(2046);
         this.unselectIncludeItem.ToolTipText = StringTable.Get(562);
-        this.unselectIncludeItem.Click += this.OnApplyFlagClicked;
+        this.unselectIncludeItem.Click += this.OnFolderTreeClicked;
         this.unselectFolderItem.Image = ImageResources.UnselectFolderItem;
         this.unselectFolderItem.Name = "";
 
         this.unselectFolderItem.Size = new Size(398, 22);
         this.unselectFolderItem.Tag = StringTable.Get(563);
         this.unselectFolderItem.Text = StringTable.Get(2045);
-        this.unselectFolderItem.Click += this.OnFilterItemClicked;
+        this.unselectFolderItem.Click += this.OnFolderClicked;
         this.unselectHiddenItem.Image = ImageResources.ToggleHiddenAltItem;
         this.unselectHiddenItem.Name = "";
 
         this.unselectHiddenItem.Size = new Size(398, 22);
         this.unselectHiddenItem.Tag = StringTable.Get(2);
         this.unselectHiddenItem.Text = StringTable.Get(566);
-        this.unselectHiddenItem.Click += this.OnToggleHiddenClicked;
+        this.unselectHiddenItem.Click += this.OnExtensionClicked;
         this.unselectGroupItem.Image = ImageResources.GroupItem;
         this.unselectGroupItem.Name = "";
 
@@ -3080,7 +3080,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         this.unselectResetItem.Tag = StringTable.Get(575);
         this.unselectResetItem.Text = StringTable.Get(576);
         this.unselectResetItem.ToolTipText = componentResourceManager.GetString(StringTable.Get(2075));
-        this.unselectResetItem.Click += this.OnResetClicked;
+        this.unselectResetItem.Click += this.OnUncheckAllClicked;
         this.unselectViewItem.Name = "";
         this.unselectViewItem.ShortcutKeys = (Keys.Control | Keys.Shift | Keys.R);
         this.unselectViewItem.Size = new Size(398, 22);
@@ -3088,7 +3088,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         this.unselectViewItem.Tag = StringTable.Get(579);
         this.unselectViewItem.Text = StringTable.Get(580);
         this.unselectViewItem.ToolTipText = StringTable.Get(582);
-        this.unselectViewItem.Click += this.OnViewClicked;
+        this.unselectViewItem.Click += this.OnSelectedRowsClicked;
         this.unselectAllItem.Name = "";
         this.unselectAllItem.ShortcutKeys = (Keys.Control | Keys.Shift | Keys.P);
         this.unselectAllItem.Size = new Size(398, 22);
@@ -3123,7 +3123,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         this.unselectExtraOne.Text = StringTable.Get(592);
         this.unselectExtraOne.Visible = false;
 
-        this.unselectExtraOne.Click += this.OnExtraSelectClicked;
+        this.unselectExtraOne.Click += this.OnRowsAboveOrBelowClicked;
         this.unselectExtraTwo.Name = "";
         this.unselectExtraTwo.Size = new Size(398, 22);
 
@@ -3131,7 +3131,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         this.unselectExtraTwo.Text = StringTable.Get(594);
         this.unselectExtraTwo.Visible = false;
 
-        this.unselectExtraTwo.Click += this.OnExtraSelectClicked;
+        this.unselectExtraTwo.Click += this.OnRowsAboveOrBelowClicked;
         this.unselectNoneItem.Name = "";
         this.unselectNoneItem.Size = new Size(398, 22);
 
@@ -3387,7 +3387,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
 
         this.unitOneItem.Text = StringTable.Get(476);
 
-        this.unitOneItem.Click += this.OnUnitClicked;
+        this.unitOneItem.Click += this.OnFontSizeClicked;
         this.unitTwoItem.Name = StringTable.Get(813);
 
         this.unitTwoItem.Size = new Size(119, 22);
@@ -3395,7 +3395,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
 
         this.unitTwoItem.Text = StringTable.Get(478);
 
-        this.unitTwoItem.Click += this.OnUnitClicked;
+        this.unitTwoItem.Click += this.OnFontSizeClicked;
         this.unitThreeItem.Name = StringTable.Get(814);
 
         this.unitThreeItem.Size = new Size(119, 22);
@@ -3403,7 +3403,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
 
         this.unitThreeItem.Text = StringTable.Get(480);
 
-        this.unitThreeItem.Click += this.OnUnitClicked;
+        this.unitThreeItem.Click += this.OnFontSizeClicked;
         this.confirmItem.Checked = true;
 
         this.confirmItem.CheckState = CheckState.Checked;
@@ -3779,7 +3779,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
 
         this.shortcutActionItem.Text = StringTable.Get(645);
 
-        this.shortcutActionItem.Click += this.OnActionClicked;
+        this.shortcutActionItem.Click += this.OnLogWindowClicked;
         this.estimateTimer.Interval = 10000;
         this.estimateTimer.Tick += delegate (object sender, EventArgs e)
         {

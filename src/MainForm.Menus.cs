@@ -5,7 +5,7 @@ using System.Text;
 using System.Windows.Forms;
 
 internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortcutHost {
-    private void OnUnitClicked(object sender, EventArgs e) {
+    private void OnFontSizeClicked(object sender, EventArgs e) {
         ToolStripMenuItem menuItem = sender as ToolStripMenuItem;
         // Clicking the item that is already checked does nothing.
         if (menuItem == null || menuItem.Checked) {
@@ -17,7 +17,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         SetFontIndex(index);
     }
 
-    private void OnExtraSelectClicked(object sender, EventArgs e) {
+    private void OnRowsAboveOrBelowClicked(object sender, EventArgs e) {
         ToolStripItem item = sender as ToolStripItem;
         if (item == null) {
             return;
@@ -170,7 +170,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         }
     }
 
-    private void ApplyProfile(ExternalTool tool) {
+    private void RunExternalTool(ExternalTool tool) {
         AppSettings.RunTool(tool);
     }
 
@@ -209,7 +209,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         }
     }
 
-    private void OnExtraMenuClicked(object sender, EventArgs e) {
+    private void OnCheckSelectedClicked(object sender, EventArgs e) {
         HashSet<ChangeEntry> entries = GetSelectedItems(true).ToHashSet();
         // Any sender other than the group and ungroup items toggles grouping.
         GroupingAction action = GroupingAction.Toggle;
@@ -243,7 +243,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         return entries;
     }
 
-    private void OnProfilesChanged(object sender, EventArgs e) {
+    private void OnToolsChanged(object sender, EventArgs e) {
         RebuildProfileMenu();
     }
 

@@ -13,7 +13,7 @@ partial class MainForm
 
         public void OnClick(object sender, EventArgs e)
         {
-            Resolver.Host.ApplyProfile(Tool);
+            Resolver.Host.RunExternalTool(Tool);
         }
     }
 }
