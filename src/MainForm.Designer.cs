@@ -137,7 +137,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         this.initialized = true;
         loadTimer.Start();
         UpdateRecentFiles();
-        RebuildProfileMenu();
+        RebuildToolsMenu();
         this.layoutReady = true;
     }
 
@@ -932,7 +932,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
 
         UpdateItemIcons();
         RebuildToolStrip();
-        RebuildProfileMenu();
+        RebuildToolsMenu();
     }
 
     private static Font GetOwnerFont(ToolStripItem item)

@@ -131,12 +131,12 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         if (dialog.ShowDialog() == DialogResult.OK) {
             // The tool list is replaced and the menus rebuilt only when the dialog returns OK.
             ExternalTools.Tools = dialog.Tools;
-            RebuildProfileMenu();
+            RebuildToolsMenu();
             ExternalTools.Save();
         }
     }
 
-    private void RebuildProfileMenu() {
+    private void RebuildToolsMenu() {
         MenuItemResolver resolver = new MenuItemResolver();
         resolver.Host = this;
         resolver.MenuItem = toolsItem;
@@ -244,7 +244,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
     }
 
     private void OnToolsChanged(object sender, EventArgs e) {
-        RebuildProfileMenu();
+        RebuildToolsMenu();
     }
 
     protected override void Dispose(bool disposing) {

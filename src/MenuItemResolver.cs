@@ -3,7 +3,7 @@ using System.Windows.Forms;
 partial class MainForm
 {
     /// <summary>
-    /// State of RebuildProfileMenu: finds the mirror of the tools menu and copies items into it.
+    /// State of RebuildToolsMenu: finds the mirror of the tools menu and copies items into it.
     /// </summary>
     private sealed class MenuItemResolver
     {
