@@ -83,7 +83,7 @@ internal sealed partial class MainForm : System.Windows.Forms.Form, ILocalizable
         }
     }
 
-    private void OnCollapseAllClicked(object sender, System.EventArgs e)
+    private void OnCollapseOrExpandAllClicked(object sender, System.EventArgs e)
     {
         if (sender is System.Windows.Forms.ToolStripItem item)
         {

@@ -1164,14 +1164,14 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         this.filterModeItem.Size = new Size(418, 26);
         this.filterModeItem.Tag = StringTable.Get(657);
         this.filterModeItem.Text = StringTable.Get(658);
-        this.filterModeItem.Click += this.OnCollapseAllClicked;
+        this.filterModeItem.Click += this.OnCollapseOrExpandAllClicked;
         this.filterModeAltItem.Image = ImageResources.FilterModeAltItem;
         this.filterModeAltItem.Name = "";
 
         this.filterModeAltItem.Size = new Size(418, 26);
         this.filterModeAltItem.Tag = StringTable.Get(659);
         this.filterModeAltItem.Text = StringTable.Get(660);
-        this.filterModeAltItem.Click += this.OnCollapseAllClicked;
+        this.filterModeAltItem.Click += this.OnCollapseOrExpandAllClicked;
 
         this.separatorTwo.Name = "";
         this.separatorTwo.Size = new Size(415, 6);
