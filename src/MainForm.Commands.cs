@@ -340,10 +340,10 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
 
         } else {
             if((modifiers & Keys.Alt) == 0) {
-                var keyValue = e.KeyValue;
+                var iansi = e.KeyValue;
                 // Key values 65 to 90 are A to Z. Only Alt stops a letter from being appended, so
                 // Ctrl+F also lands in the buffer before the Ctrl+F check below.
-                if(keyValue >= 65 && keyValue <= 90) {
+                if(iansi >= 65 && iansi <= 90) {
                     clearLetters = false;
                     // The letter buffer is a sliding window as long as StringTable.gab(2011). For
                     // a length of 4, the fifth letter drops the first, and fileMenu appears only
