@@ -363,7 +363,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
 
         }
         if(e.KeyData == (Keys.Control | Keys.F)) {
-            ShowPopupPanel();
+            ShowFindWindow();
             e.Handled = true;
         }
 
@@ -859,10 +859,10 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
     }
 
     private void OnFindClicked(object sender, EventArgs e) {
-        ShowPopupPanel();
+        ShowFindWindow();
     }
 
-    private void ShowPopupPanel() {
+    private void ShowFindWindow() {
         // findButton is enabled only while the grid has rows, so the popup never opens on an
         // empty list.
         if(!findButton.Enabled) {

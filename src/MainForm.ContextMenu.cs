@@ -475,7 +475,7 @@ internal sealed partial class MainForm : System.Windows.Forms.Form, ILocalizable
     /// </summary>
     private bool useAlternateWording;
 
-    private void OnConfirmResetClicked(object sender, System.EventArgs e)
+    private void OnSearchAgainClicked(object sender, System.EventArgs e)
     {
         CommitEdits();
         string message = StringUtil.FormatWith(useAlternateWording ? Labels.mcm : Labels.mcn, statusLabel.Text);
@@ -682,7 +682,7 @@ internal sealed partial class MainForm : System.Windows.Forms.Form, ILocalizable
         }
     }
 
-    private void OnColumnsClicked(object sender, System.EventArgs e)
+    private void OnSelectByCriteriaClicked(object sender, System.EventArgs e)
     {
         this._menuTranslator ??= new MenuTranslator();
         _menuTranslator.SetTarget(default(TranslationTarget));

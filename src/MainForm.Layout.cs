@@ -1198,14 +1198,14 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         this.confirmResetItem.Size = new Size(418, 26);
         this.confirmResetItem.Tag = StringTable.Get(663);
         this.confirmResetItem.Text = StringTable.Get(664);
-        this.confirmResetItem.Click += this.OnConfirmResetClicked;
+        this.confirmResetItem.Click += this.OnSearchAgainClicked;
         this.confirmResetAltItem.Image = ImageResources.ConfirmResetAltItem;
         this.confirmResetAltItem.Name = "";
 
         this.confirmResetAltItem.Size = new Size(418, 26);
         this.confirmResetAltItem.Tag = StringTable.Get(665);
         this.confirmResetAltItem.Text = StringTable.Get(666);
-        this.confirmResetAltItem.Click += this.OnConfirmResetClicked;
+        this.confirmResetAltItem.Click += this.OnSearchAgainClicked;
         this.deleteCheckedItem.Image = ImageResources.DeleteCheckedItem;
 
         this.deleteCheckedItem.ImageTransparentColor = Color.Lime;
@@ -1542,7 +1542,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         this.columnsItem.Size = new Size(418, 26);
         this.columnsItem.Tag = StringTable.Get(522);
         this.columnsItem.Text = StringTable.Get(523);
-        this.columnsItem.Click += this.OnColumnsClicked;
+        this.columnsItem.Click += this.OnSelectByCriteriaClicked;
         this.displayModeItem.Image = ImageResources.DisplayModeItem;
         this.displayModeItem.Name = "";
 
@@ -2871,7 +2871,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         this.selectColumnsItem.Tag = StringTable.Get(522);
         this.selectColumnsItem.Text = StringTable.Get(523);
         this.selectColumnsItem.ToolTipText = StringTable.Get(525);
-        this.selectColumnsItem.Click += this.OnColumnsClicked;
+        this.selectColumnsItem.Click += this.OnSelectByCriteriaClicked;
         this.selectRefreshItem.Image = ImageResources.RefreshItem;
         this.selectRefreshItem.Name = "";
 
