@@ -109,7 +109,7 @@ internal sealed class ArchiveHeader
 		var frame = new ArchiveHeader();
 		frame.FrameId = frameId;
 		frame.FormatVersion = majorVersion;
-		if (frame.FrameId == StringTable.gab(1242) || frame.FrameId == StringTable.gab(1243))
+		if (frame.FrameId == StringTable.Get(1242) || frame.FrameId == StringTable.Get(1243))
 		{
 			frame.IsPadding = true;
 			return frame;
@@ -148,7 +148,7 @@ internal sealed class ArchiveHeader
 			dataLen = plainSize;
 			if (dataLen + reader.BaseStream.Position > tag.DataEnd)
 			{
-				throw new Exception(StringTable.gab(1244));
+				throw new Exception(StringTable.Get(1244));
 			}
 		}
 

@@ -41,7 +41,7 @@ HashComparers.FindFirstDifference(arr,arr2,arr.Length);
 val.Stop();
 // Ticks become milliseconds as ticks × 1000 / frequency. For example, 2,500,000 ticks at a
 // frequency of 10,000,000 gives 250 ms for all 80,000 calls together.
-line1 = $"{StringTable.GetString(975)}{StringTable.GetString(976)}{StringTable.GetString(977)}{1000.0 * val.ElapsedTicks / Stopwatch.Frequency}";
+line1 = $"{StringTable.Get(975)}{StringTable.Get(976)}{StringTable.Get(977)}{1000.0 * val.ElapsedTicks / Stopwatch.Frequency}";
 results.Add(line1);
 ErrorLogger.Logger.Info(line1);
 Console.WriteLine(line1);
@@ -53,7 +53,7 @@ for (num2 = 0; num2 < iterations; num2++)
 HashComparers.SpanEqualsLength(arr,arr2,arr.Length);
 }
 val2.Stop();
-line2 = $"{StringTable.GetString(975)}{StringTable.GetString(978)}{StringTable.GetString(977)}{1000.0 * val2.ElapsedTicks / Stopwatch.Frequency}";
+line2 = $"{StringTable.Get(975)}{StringTable.Get(978)}{StringTable.Get(977)}{1000.0 * val2.ElapsedTicks / Stopwatch.Frequency}";
 results.Add(line2);
 ErrorLogger.Logger.Info(line2);
 Console.WriteLine(line2);
@@ -73,7 +73,7 @@ for (num3 = 0; num3 < iterations; num3++)
 HashComparers.Equals20Span(arr,arr2);
 }
 val3.Stop();
-line3 = $"{StringTable.GetString(975)}{StringTable.GetString(979)}{StringTable.GetString(977)}{1000.0 * val3.ElapsedTicks / Stopwatch.Frequency}";
+line3 = $"{StringTable.Get(975)}{StringTable.Get(979)}{StringTable.Get(977)}{1000.0 * val3.ElapsedTicks / Stopwatch.Frequency}";
 results.Add(line3);
 ErrorLogger.Logger.Info(line3);
 Console.WriteLine(line3);
@@ -85,7 +85,7 @@ for (num4 = 0; num4 < iterations; num4++)
 HashComparers.SpanSequenceEqual(arr,arr2);
 }
 val4.Stop();
-line4 = $"{StringTable.GetString(975)}{StringTable.GetString(978)}{StringTable.GetString(977)}{1000.0 * val4.ElapsedTicks / Stopwatch.Frequency}";
+line4 = $"{StringTable.Get(975)}{StringTable.Get(978)}{StringTable.Get(977)}{1000.0 * val4.ElapsedTicks / Stopwatch.Frequency}";
 results.Add(line4);
 ErrorLogger.Logger.Info(line4);
 Console.WriteLine(line4);
@@ -97,7 +97,7 @@ for (num5 = 0; num5 < iterations; num5++)
 HashComparers.CompareBytes(arr,arr2,20);
 }
 val5.Stop();
-line5 = $"{StringTable.GetString(975)}{StringTable.GetString(980)}{StringTable.GetString(981)}{1000.0 * val5.ElapsedTicks / Stopwatch.Frequency}";
+line5 = $"{StringTable.Get(975)}{StringTable.Get(980)}{StringTable.Get(981)}{1000.0 * val5.ElapsedTicks / Stopwatch.Frequency}";
 results.Add(line5);
 ErrorLogger.Logger.Info(line5);
 Console.WriteLine(line5);
@@ -109,7 +109,7 @@ for (num6 = 0; num6 < iterations; num6++)
 HashComparers.FindFirstDifference(arr,arr2,20);
 }
 val6.Stop();
-line6 = $"{StringTable.GetString(975)}{StringTable.GetString(976)}{StringTable.GetString(981)}{1000.0 * val6.ElapsedTicks / Stopwatch.Frequency}";
+line6 = $"{StringTable.Get(975)}{StringTable.Get(976)}{StringTable.Get(981)}{1000.0 * val6.ElapsedTicks / Stopwatch.Frequency}";
 results.Add(line6);
 ErrorLogger.Logger.Info(line6);
 Console.WriteLine(line6);
@@ -129,7 +129,7 @@ for (num7 = 0; num7 < iterations; num7++)
 HashComparers.Equals32Vector(arr,arr2);
 }
 val7.Stop();
-line7 = $"{StringTable.GetString(975)}{StringTable.GetString(982)}{StringTable.GetString(983)}{1000.0 * val7.ElapsedTicks / Stopwatch.Frequency}";
+line7 = $"{StringTable.Get(975)}{StringTable.Get(982)}{StringTable.Get(983)}{1000.0 * val7.ElapsedTicks / Stopwatch.Frequency}";
 results.Add(line7);
 ErrorLogger.Logger.Info(line7);
 Console.WriteLine(line7);
@@ -141,7 +141,7 @@ for (num8 = 0; num8 < iterations; num8++)
 HashComparers.Equals32Span(arr,arr2);
 }
 val8.Stop();
-line8 = $"{StringTable.GetString(975)}{StringTable.GetString(984)}{StringTable.GetString(983)}{1000.0 * val8.ElapsedTicks / Stopwatch.Frequency}";
+line8 = $"{StringTable.Get(975)}{StringTable.Get(984)}{StringTable.Get(983)}{1000.0 * val8.ElapsedTicks / Stopwatch.Frequency}";
 results.Add(line8);
 ErrorLogger.Logger.Info(line8);
 Console.WriteLine(line8);
@@ -153,7 +153,7 @@ for (num9 = 0; num9 < iterations; num9++)
 HashComparers.SpanSequenceEqual(arr,arr2);
 }
 val9.Stop();
-msg = $"{StringTable.GetString(975)}{StringTable.GetString(978)}{StringTable.GetString(983)}{1000.0 * val9.ElapsedTicks / Stopwatch.Frequency}";
+msg = $"{StringTable.Get(975)}{StringTable.Get(978)}{StringTable.Get(983)}{1000.0 * val9.ElapsedTicks / Stopwatch.Frequency}";
 results.Add(msg);
 ErrorLogger.Logger.Info(msg);
 Console.WriteLine(msg);
@@ -165,7 +165,7 @@ for (num10 = 0; num10 < iterations; num10++)
 HashComparers.PrefixEquals(arr,arr2);
 }
 val10.Stop();
-msg2 = $"{StringTable.GetString(975)}{StringTable.GetString(985)}{StringTable.GetString(986)}{1000.0 * val10.ElapsedTicks / Stopwatch.Frequency}";
+msg2 = $"{StringTable.Get(975)}{StringTable.Get(985)}{StringTable.Get(986)}{1000.0 * val10.ElapsedTicks / Stopwatch.Frequency}";
 results.Add(msg2);
 ErrorLogger.Logger.Info(msg2);
 Console.WriteLine(msg2);
@@ -182,7 +182,7 @@ array[array.Length-1] = ChunkReader.Delimiter[1];
 Stopwatch stopwatch = Stopwatch.StartNew();
 long count = ChunkReader.CountDelimiters(array, array.Length, ChunkReader.Delimiter);
 stopwatch.Stop();
-string msg = $"{StringTable.GetString(987)}{1000.0 * stopwatch.ElapsedTicks / Stopwatch.Frequency}{StringTable.GetString(988)}{count})";
+string msg = $"{StringTable.Get(987)}{1000.0 * stopwatch.ElapsedTicks / Stopwatch.Frequency}{StringTable.Get(988)}{count})";
 results.Add(msg);
 ErrorLogger.Logger.Info(msg);
 Console.WriteLine(msg);

@@ -32,8 +32,8 @@ public static class CoreExtensions
 			var dotCount = text.Count((i) => i == '.');
 
 			//.NET6対応に変更。補われたいない物は補う
-			if (dotCount == 1) { text += StringTable.gab(1364); }
-			else if (dotCount == 2) { text += StringTable.gab(1365); }
+			if (dotCount == 1) { text += StringTable.Get(1364); }
+			else if (dotCount == 2) { text += StringTable.Get(1365); }
 
 			try
 			{
@@ -41,7 +41,7 @@ public static class CoreExtensions
 			}
 			catch (Exception ex)
 			{
-				ErrorLogger.LogFailure(ex, StringTable.gab(1366));
+				ErrorLogger.LogFailure(ex, StringTable.Get(1366));
 			}
 		}
 
@@ -72,42 +72,42 @@ public static class CoreExtensions
 
 		if (StringUtil.IsNotBlank(fvi.InternalName))
 		{
-			sb.Append(StringTable.gab(1367));
+			sb.Append(StringTable.Get(1367));
 			sb.AppendLine(fvi.InternalName);
 		}
 
 		if (StringUtil.IsNotBlank(fvi.OriginalFilename))
 		{
-			sb.Append(StringTable.gab(1368));
+			sb.Append(StringTable.Get(1368));
 			sb.AppendLine(fvi.OriginalFilename);
 		}
 
 		if (StringUtil.IsNotBlank(fvi.FileVersion))
 		{
-			sb.Append(StringTable.gab(1369));
+			sb.Append(StringTable.Get(1369));
 			sb.AppendLine(fvi.FileVersion);
 		}
 
 		if (StringUtil.IsNotBlank(fvi.FileDescription))
 		{
-			sb.Append(StringTable.gab(1370));
+			sb.Append(StringTable.Get(1370));
 			sb.AppendLine(fvi.FileDescription);
 		}
 
 		if (StringUtil.IsNotBlank(fvi.ProductName))
 		{
-			sb.Append(StringTable.gab(1371));
+			sb.Append(StringTable.Get(1371));
 			sb.AppendLine(fvi.ProductName);
 		}
 
 		if (StringUtil.IsNotBlank(fvi.ProductVersion))
 		{
-			sb.Append(StringTable.gab(1372));
+			sb.Append(StringTable.Get(1372));
 			sb.AppendLine(fvi.ProductVersion);
 		}
 		if (StringUtil.IsNotBlank(fvi.Language))
 		{
-			sb.Append(StringTable.gab(1373));
+			sb.Append(StringTable.Get(1373));
 			sb.Append(fvi.Language);
 		}
 

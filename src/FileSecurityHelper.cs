@@ -23,9 +23,9 @@ public static bool SupportsHardLinks(Category category)
 if (category.DriveKind == System.IO.DriveType.Network)
 {
 string volumeLabel = category.VolumeLabel;
-if (volumeLabel.StartsWith(StringTable.GetString(989))||volumeLabel== StringTable.GetString(990))
+if (volumeLabel.StartsWith(StringTable.Get(989))||volumeLabel== StringTable.Get(990))
 {
-ErrorLogger.WriteInfo($"{category}{StringTable.GetString(991)}{volumeLabel}");
+ErrorLogger.WriteInfo($"{category}{StringTable.Get(991)}{volumeLabel}");
 return true;
 }
 }
@@ -39,9 +39,9 @@ string msg;
 if (category.DriveKind == System.IO.DriveType.Network)
 {
 string volumeLabel = category.VolumeLabel;
-if (volumeLabel.StartsWith(StringTable.GetString(989))||volumeLabel==StringTable.GetString(990))
+if (volumeLabel.StartsWith(StringTable.Get(989))||volumeLabel==StringTable.Get(990))
 {
-ErrorLogger.WriteInfo($"{category}{StringTable.GetString(992)}{volumeLabel}");
+ErrorLogger.WriteInfo($"{category}{StringTable.Get(992)}{volumeLabel}");
 return true;
 }
 }
@@ -49,11 +49,11 @@ flags = category.Attributes;
 supported = flags.HasFlag(FileAttributeHelper.AccessFlags.SupportsReparsePoints);
 if (!supported)
 {
-msg = $"{category}{StringTable.GetString(993)}{category.DescribeFlags()}";
+msg = $"{category}{StringTable.Get(993)}{category.DescribeFlags()}";
 }
 else
 {
-msg = $"{category}{StringTable.GetString(994)}{category.DescribeFlags()}";
+msg = $"{category}{StringTable.Get(994)}{category.DescribeFlags()}";
 }
 ErrorLogger.WriteInfo(msg);
 return supported;
@@ -121,7 +121,7 @@ return list;
 catch (Exception ex)
 {
 // The empty result is not cached, so the next call tries again.
-ErrorLogger.WriteError(ex, StringTable.GetString(995));
+ErrorLogger.WriteError(ex, StringTable.Get(995));
 return Array.Empty<AclEntry>();
 }
 }
@@ -164,7 +164,7 @@ new FileInfo(path).SetAccessControl(security);
 }
 catch (Exception ex)
 {
-ErrorLogger.WriteError(ex, StringTable.GetString(996));
+ErrorLogger.WriteError(ex, StringTable.Get(996));
 throw;
 }
 }

@@ -62,8 +62,8 @@ public static class HashComparers
 
 	public static unsafe bool Equals16(byte[] first, byte[] second)
 	{
-		if (first.Length < 16) throw new ArgumentException(StringTable.gab(1245));
-		if (second.Length < 16) throw new ArgumentException(StringTable.gab(1246));
+		if (first.Length < 16) throw new ArgumentException(StringTable.Get(1245));
+		if (second.Length < 16) throw new ArgumentException(StringTable.Get(1246));
 
 		fixed (byte* left = first, right = second)
 		{
@@ -75,8 +75,8 @@ public static class HashComparers
 
 	public static unsafe bool Equals20(byte[] first, byte[] second)
 	{
-		if (first.Length < 20) throw new ArgumentException(StringTable.gab(1247));
-		if (second.Length < 20) throw new ArgumentException(StringTable.gab(1248));
+		if (first.Length < 20) throw new ArgumentException(StringTable.Get(1247));
+		if (second.Length < 20) throw new ArgumentException(StringTable.Get(1248));
 
 		fixed (byte* left = first, right = second)
 		{
@@ -90,8 +90,8 @@ public static class HashComparers
 
 	public static unsafe bool Equals32(byte[] first, byte[] second)
 	{
-		if (first.Length < 32) throw new ArgumentException(StringTable.gab(1249));
-		if (second.Length < 32) throw new ArgumentException(StringTable.gab(1250));
+		if (first.Length < 32) throw new ArgumentException(StringTable.Get(1249));
+		if (second.Length < 32) throw new ArgumentException(StringTable.Get(1250));
 
 		fixed (byte* left = first, right = second)
 		{
@@ -188,8 +188,8 @@ public static class HashComparers
 	[Obsolete("Use SequenceEqual instead")]
 	public static int FindFirstMismatch(byte[] first, byte[] second, int length)
 	{
-		if (length > first.Length) throw new IndexOutOfRangeException(StringTable.gab(1251));
-		if (length > second.Length) throw new IndexOutOfRangeException(StringTable.gab(1252));
+		if (length > first.Length) throw new IndexOutOfRangeException(StringTable.Get(1251));
+		if (length > second.Length) throw new IndexOutOfRangeException(StringTable.Get(1252));
 
 		var vectorEnd = length / Vector<byte>.Count * Vector<byte>.Count;
 		for (var offset = 0; offset < vectorEnd; offset += Vector<byte>.Count)

@@ -48,7 +48,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
                 if(StringUtil.HasNoValue(tagText) || tagText == "1") {
                     item.ToolTipText = tag.Text;
                     if((tag is ToolStripMenuItem menuItem) && menuItem.ShortcutKeys != Keys.None) {
-                        item.ToolTipText += StringTable.gab(2004) + converter?.ConvertToString(menuItem.ShortcutKeys) + ")";
+                        item.ToolTipText += StringTable.Get(2004) + converter?.ConvertToString(menuItem.ShortcutKeys) + ")";
                     }
                 }
             } else {
@@ -158,7 +158,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
             // below.
             if(dictionary.Count > 0) {
                 Localizer.SetLanguage(dictionary, StringUtil.TextOrEmpty(item.Text));
-                item.ToolTipText = DictionaryExtensions.GetValueOrFallback(dictionary, StringTable.gab(2005), null);
+                item.ToolTipText = DictionaryExtensions.GetValueOrFallback(dictionary, StringTable.Get(2005), null);
             }
         }
 
@@ -345,15 +345,15 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
                 // Ctrl+F also lands in the buffer before the Ctrl+F check below.
                 if(iansi >= 65 && iansi <= 90) {
                     clearLetters = false;
-                    // The letter buffer is a sliding window as long as StringTable.gab(2011). For
+                    // The letter buffer is a sliding window as long as StringTable.Get(2011). For
                     // a length of 4, the fifth letter drops the first, and fileMenu appears only
                     // when the last letters match exactly.
-                    if(textBuilder.Length == StringTable.gab(2011).Length) {
+                    if(textBuilder.Length == StringTable.Get(2011).Length) {
                         _ = textBuilder.Remove(0, 1);
                     }
 
                     _ = textBuilder.Append((char)e.KeyValue);
-                    if(textBuilder.Length == StringTable.gab(2011).Length && textBuilder.ToString() == StringTable.gab(2011)) {
+                    if(textBuilder.Length == StringTable.Get(2011).Length && textBuilder.ToString() == StringTable.Get(2011)) {
                         fileMenu.Visible = true;
                         e.Handled = true;
                         return;
@@ -490,8 +490,8 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
             } catch(Exception ex) {
                 var errorMessage = ex.Message;
                 // The retry with AutoUpgradeEnabled off happens only for exceptions whose message
-                // contains the StringTable.gab(2012) text.
-                if(ex.Message.Contains(StringTable.gab(2012), StringComparison.Ordinal)) {
+                // contains the StringTable.Get(2012) text.
+                if(ex.Message.Contains(StringTable.Get(2012), StringComparison.Ordinal)) {
                     try {
                         saveDialog.AutoUpgradeEnabled = false;
                         result = saveDialog.ShowDialog();
@@ -504,12 +504,12 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
                 // If both dialog attempts fail, the list is still written to a fixed folder under
                 // the temp path, and the message tells the user that folder.
                 if(dialogFailed) {
-                    var dir = Path.Combine(Path.GetTempPath(), StringTable.gab(2013));
+                    var dir = Path.Combine(Path.GetTempPath(), StringTable.Get(2013));
                     var path = Path.Combine(dir, fileName);
                     using var pooled = RecentItemList.RentList();
                     WriteListFile(path, pooled.List);
 
-                    _ = MessageBox.Show(StringTable.gab(2014) + errorMessage + StringTable.gab(2015) + dir + "\"");
+                    _ = MessageBox.Show(StringTable.Get(2014) + errorMessage + StringTable.Get(2015) + dir + "\"");
                     return;
                 }
             }
@@ -520,7 +520,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
                 AddRecentFile(saveDialog.FileName);
             }
         } catch(Exception ex) {
-            ErrorLogger.LogFailure(ex, StringTable.gab(2016));
+            ErrorLogger.LogFailure(ex, StringTable.Get(2016));
             _ = MessageBox.Show(ex.Message);
         }
 
@@ -559,7 +559,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
                     result = openDialog.ShowDialog();
 
                 } catch(Exception ex) {
-                    ErrorLogger.LogFailure(ex, StringTable.gab(2017));
+                    ErrorLogger.LogFailure(ex, StringTable.Get(2017));
                     // The retry has no catch of its own, so a second failure is logged and shown
                     // by the outer handler.
                     openDialog.AutoUpgradeEnabled = false;
@@ -588,7 +588,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
             }
 
         } catch(Exception ex) {
-            ErrorLogger.LogFailure(ex, StringTable.gab(2018));
+            ErrorLogger.LogFailure(ex, StringTable.Get(2018));
             _ = MessageBox.Show(ex.Message);
         }
 
@@ -625,7 +625,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
             UpdateRecentFiles();
 
         } catch(Exception ex) {
-            ErrorLogger.LogFailure(ex, StringTable.gab(2019));
+            ErrorLogger.LogFailure(ex, StringTable.Get(2019));
         }
 
     }
@@ -708,8 +708,8 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         var versionName = updateManager.NewVersionName;
         string title;
         var notes = updateManager.ReleaseNotes;
-        // A single note starting with StringTable.gab(1453) is used as the title unchanged.
-        if(notes.Count == 1 && notes[0].StartsWith(StringTable.gab(1453), StringComparison.Ordinal)) {
+        // A single note starting with StringTable.Get(1453) is used as the title unchanged.
+        if(notes.Count == 1 && notes[0].StartsWith(StringTable.Get(1453), StringComparison.Ordinal)) {
             title = notes[0];
 
         } else {
@@ -720,7 +720,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
                 _ = text.AppendLine(Labels.mdv);
                 _ = text.AppendLine();
                 for(var index = 0; index < count; index++) {
-                    _ = text.Append(StringTable.gab(2020));
+                    _ = text.Append(StringTable.Get(2020));
                     _ = text.AppendLine(notes[index]);
                 }
 
@@ -768,7 +768,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
 
         var outputFile = string.Empty;
         var param = arguments[1];
-        if(new[] { "?", StringTable.gab(2021), StringTable.gab(2022), StringTable.gab(2023), StringTable.gab(2024) }.Any(x => x == param)) {
+        if(new[] { "?", StringTable.Get(2021), StringTable.Get(2022), StringTable.Get(2023), StringTable.Get(2024) }.Any(x => x == param)) {
             var dialog = new UpdateDialog();
             _ = dialog.ShowDialog();
 
@@ -776,7 +776,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
 
         // A first argument naming a file ends processing here, so the option loop never runs for
         // it.
-        if(arguments[1].EndsWith(StringTable.gab(2025), StringComparison.Ordinal) || File.Exists(arguments[1])) {
+        if(arguments[1].EndsWith(StringTable.Get(2025), StringComparison.Ordinal) || File.Exists(arguments[1])) {
             LoadList(arguments[1]);
             return;
         }
@@ -789,7 +789,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         for(var index = 1; index < arguments.Length - 1; index++) {
             var item = arguments[index];
 
-            if(item.Equals(StringTable.gab(2026), StringComparison.OrdinalIgnoreCase)) {
+            if(item.Equals(StringTable.Get(2026), StringComparison.OrdinalIgnoreCase)) {
                 // Surrounding quotes and '*' are trimmed and the value is split on ';'. For
                 // example "C:\a;D:\b" adds two paths, and repeated options accumulate.
                 var values = arguments[index + 1].Trim().Trim('"', '*').Split(';');
@@ -798,13 +798,13 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
 
             }
 
-            if(item.Equals(StringTable.gab(2027), StringComparison.OrdinalIgnoreCase) || item.Equals(StringTable.gab(2028), StringComparison.OrdinalIgnoreCase)) {
+            if(item.Equals(StringTable.Get(2027), StringComparison.OrdinalIgnoreCase) || item.Equals(StringTable.Get(2028), StringComparison.OrdinalIgnoreCase)) {
                 pattern = arguments[index + 1];
                 var knownPattern = AppMode.Current.Options.Patterns.Find(pattern);
                 // For an unknown pattern the user chooses. No cancels the whole comparison at the
                 // end, while Yes keeps the unknown pattern.
                 if(knownPattern is null) {
-                    var knownPatterns = StringUtil.JoinWith(AppMode.Current.Options.Patterns.Items.Select(x => "'" + x.Name + "'"), StringTable.gab(1220));
+                    var knownPatterns = StringUtil.JoinWith(AppMode.Current.Options.Patterns.Items.Select(x => "'" + x.Name + "'"), StringTable.Get(1220));
                     if(MessageBox.Show(StringUtil.FormatWith(Labels.mhp, pattern) + NewLineText + StringUtil.FormatWith(Labels.mhq, knownPatterns) + NewLineText + Labels.mhr, UpdateDialog.AssemblyProduct, MessageBoxButtons.YesNo, MessageBoxIcon.Warning) == DialogResult.No) {
                         cancelled = true;
 
@@ -816,7 +816,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
 
             }
 
-            if(item.Equals(StringTable.gab(2029), StringComparison.OrdinalIgnoreCase) || item.Equals(StringTable.gab(2030), StringComparison.OrdinalIgnoreCase)) {
+            if(item.Equals(StringTable.Get(2029), StringComparison.OrdinalIgnoreCase) || item.Equals(StringTable.Get(2030), StringComparison.OrdinalIgnoreCase)) {
                 // The output option is read only while KeyFileLoader.IsLoaded is true. A missing file
                 // is reported through ReportError and the option is dropped.
                 if(KeyFileLoader.IsLoaded) {
@@ -824,7 +824,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
                     if(File.Exists(file)) {
                         outputFile = file;
                     } else {
-                        ReportError(StringTable.gab(1778) + file + StringTable.gab(2031));
+                        ReportError(StringTable.Get(1778) + file + StringTable.Get(2031));
                     }
                 }
             }

@@ -121,7 +121,7 @@ internal sealed partial class MainForm : System.Windows.Forms.Form, ILocalizable
         if (sender is System.Windows.Forms.ToolStripItem item)
         {
             string tagText = StringUtil.TextOrEmpty(item.Tag);
-            bool enabled = tagText == "1" || tagText == StringTable.gab(508);
+            bool enabled = tagText == "1" || tagText == StringTable.Get(508);
 
             ChangeEntry entry = AppSettings.CurrentEntry;
             if (entry != null)
@@ -137,7 +137,7 @@ internal sealed partial class MainForm : System.Windows.Forms.Form, ILocalizable
         if (sender is System.Windows.Forms.ToolStripItem item)
         {
             string tagText = StringUtil.TextOrEmpty(item.Tag);
-            bool include = tagText == StringTable.gab(514) || tagText == "1" || tagText.StartsWith("+");
+            bool include = tagText == StringTable.Get(514) || tagText == "1" || tagText.StartsWith("+");
             ChangeEntry entry = AppSettings.CurrentEntry;
             string path = System.String.Empty;
             if (tagText.StartsWith("+") || tagText.StartsWith("-"))
@@ -267,7 +267,7 @@ internal sealed partial class MainForm : System.Windows.Forms.Form, ILocalizable
 
                             if (group.Count > 5)
                             {
-                                message.AppendLine(StringTable.gab(1996));
+                                message.AppendLine(StringTable.Get(1996));
                             }
 
                             message.AppendLine();
@@ -348,7 +348,7 @@ internal sealed partial class MainForm : System.Windows.Forms.Form, ILocalizable
 
                 if (list.Count > max)
                 {
-                    confirmMessage.AppendLine(StringTable.gab(1997));
+                    confirmMessage.AppendLine(StringTable.Get(1997));
                     confirmMessage.AppendLine($"+{list.Count - max} {Labels.mbw}");
                 } 
                 var result = ClassicOptionMessageBox.Show
@@ -375,7 +375,7 @@ internal sealed partial class MainForm : System.Windows.Forms.Form, ILocalizable
             }
             catch (System.Exception ex)
             {
-                ErrorLogger.LogFailure(ex, StringTable.gab(1998));
+                ErrorLogger.LogFailure(ex, StringTable.Get(1998));
                 this.ReportError(ex.Message);
             }
         }
@@ -394,7 +394,7 @@ internal sealed partial class MainForm : System.Windows.Forms.Form, ILocalizable
             }
             catch (System.Exception ex)
             {
-                ErrorLogger.LogFailure(ex, StringTable.gab(1999));
+                ErrorLogger.LogFailure(ex, StringTable.Get(1999));
             }
         }
     }
@@ -415,7 +415,7 @@ internal sealed partial class MainForm : System.Windows.Forms.Form, ILocalizable
         }
         catch (System.NullReferenceException ex)
         {
-            throw new System.Exception($"{StringTable.gab(2000)}{dataGrid?.RowCount}.", ex);
+            throw new System.Exception($"{StringTable.Get(2000)}{dataGrid?.RowCount}.", ex);
         }
 
         try
@@ -430,7 +430,7 @@ internal sealed partial class MainForm : System.Windows.Forms.Form, ILocalizable
         }
         catch (System.NullReferenceException ex)
         {
-            throw new System.Exception($"{StringTable.gab(2001)}{AppSettings.SelectedItems.Count}", ex);
+            throw new System.Exception($"{StringTable.Get(2001)}{AppSettings.SelectedItems.Count}", ex);
         }
 
         if (paths.Count > 0)
@@ -464,7 +464,7 @@ internal sealed partial class MainForm : System.Windows.Forms.Form, ILocalizable
             }
             catch (System.Exception ex)
             {
-                ErrorLogger.LogFailure(ex, StringTable.gab(675));
+                ErrorLogger.LogFailure(ex, StringTable.Get(675));
                 System.Windows.Forms.MessageBox.Show(ex.Message);
             }
         }
@@ -755,7 +755,7 @@ internal sealed partial class MainForm : System.Windows.Forms.Form, ILocalizable
                 string childToolTip = StringUtil.TextOrEmpty(child.Text);
                 if (child is System.Windows.Forms.ToolStripMenuItem childMenuItem && childMenuItem.ShortcutKeys != System.Windows.Forms.Keys.None)
                 {
-                    childToolTip = childToolTip + StringTable.gab(2004) + keysConverter.ConvertToString(childMenuItem.ShortcutKeys) + ")";
+                    childToolTip = childToolTip + StringTable.Get(2004) + keysConverter.ConvertToString(childMenuItem.ShortcutKeys) + ")";
                     childCopy.ShortcutKeys = childMenuItem.ShortcutKeys;
                 }
 
@@ -774,7 +774,7 @@ internal sealed partial class MainForm : System.Windows.Forms.Form, ILocalizable
         string toolTip = source.ToolTipText ?? StringUtil.TextOrEmpty(source.Text);
         if (menuItem != null && menuItem.ShortcutKeys != System.Windows.Forms.Keys.None)
         {
-            toolTip = toolTip + StringTable.gab(988) + keysConverter.ConvertToString(menuItem.ShortcutKeys) + ")";
+            toolTip = toolTip + StringTable.Get(988) + keysConverter.ConvertToString(menuItem.ShortcutKeys) + ")";
         }
 
         result.ToolTipText = toolTip.Replace("&", System.String.Empty);

@@ -122,7 +122,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
             // in milliseconds.
             _toolTip.Show(message, statusStrip, 0, -50, duration);
         } catch (Exception ex) {
-            ErrorLogger.LogFailure(ex, StringTable.gab(2034));
+            ErrorLogger.LogFailure(ex, StringTable.Get(2034));
         }
     }
 
@@ -152,7 +152,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
             ToolStripMenuItem toolItem = new ToolStripMenuItem(tool.Name);
             // Spaces and '=' in the name become '_'. For example, "My Tool=1" gives the prefix
             // followed by "My_Tool_1".
-            toolItem.Tag = StringTable.gab(1973) + tool.Name.Replace(' ', '_').Replace('=', '_');
+            toolItem.Tag = StringTable.Get(1973) + tool.Name.Replace(' ', '_').Replace('=', '_');
             toolItem.Click += handler.OnClick;
             items.Add(toolItem);
         }

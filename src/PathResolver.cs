@@ -48,7 +48,7 @@ text=FileAttributeHelper.GetReparseTarget(NativePath.ToText(path));
 if(text!=null)
 {
 // A target containing this marker is cached and returned as it is, with no further resolution.
-if(text.IndexOf(StringTable.GetString(997),StringComparison.Ordinal)>=0)
+if(text.IndexOf(StringTable.Get(997),StringComparison.Ordinal)>=0)
 {
 resolvedPaths[NativePath.ToText(path)]=text;
 return NativePath.FromText(text);
@@ -72,9 +72,9 @@ var mappings=driveMappings??=FileAttributeHelper.GetDosDeviceMappings();
 text=NativePath.ToText(path);
 foreach(var mapping in mappings)
 {
-if(pathText.StartsWith(mapping.Item1,StringComparison.OrdinalIgnoreCase)&&mapping.Item2.StartsWith(StringTable.GetString(998),StringComparison.Ordinal))
+if(pathText.StartsWith(mapping.Item1,StringComparison.OrdinalIgnoreCase)&&mapping.Item2.StartsWith(StringTable.Get(998),StringComparison.Ordinal))
 {
-text=mapping.Item2[StringTable.GetString(998).Length..];
+text=mapping.Item2[StringTable.Get(998).Length..];
 break;
 }
 }

@@ -14,7 +14,7 @@ public static class RegexHelpers
 		{
 			if (item == '*')
 			{
-				sb.Append(StringTable.gab(1362));
+				sb.Append(StringTable.Get(1362));
 			}
 			else if (item == '?')
 			{

@@ -195,7 +195,7 @@ public sealed class Rule
         catch (Exception e)
         {
             ErrorLogger.LogFailure(e,
-                        StringTable.gab(1253));
+                        StringTable.Get(1253));
         }
     }
 

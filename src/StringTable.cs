@@ -7,8 +7,4 @@ public static class StringTable
 	private static readonly Dictionary<int, string> formatSlots = new Dictionary<int, string> { [1356] = " {0} {1}", [1357] = " {0}", [1358] = " {1}", [1360] = " {0} {1}", [1224] = " 0.00 " };
 
 	public static string Get(int id) => strings.GetOrAdd(id, key => "S" + key + (formatSlots.TryGetValue(key, out string slots) ? slots : string.Empty));
-
-	public static string GetString(int id) => Get(id);
-
-	public static string gab(int id) => Get(id);
 }

@@ -29,11 +29,11 @@ internal sealed class LicenseChecker2
 	public bool NeedsLicense = true;
 
 	private Dictionary<string, string> DocumentKey = new Dictionary<string, string>();
-	private string data = StringTable.gab(1855);
+	private string data = StringTable.Get(1855);
 
 	/// <summary>The embedded key that licences are sealed with; null without it.</summary>
-	public static byte[] KeyData => new System.Resources.ResourceManager(StringTable.gab(1856), typeof(LicenseChecker2).Assembly)
-		.GetObject(StringTable.gab(1857), System.Globalization.CultureInfo.InvariantCulture) as byte[];
+	public static byte[] KeyData => new System.Resources.ResourceManager(StringTable.Get(1856), typeof(LicenseChecker2).Assembly)
+		.GetObject(StringTable.Get(1857), System.Globalization.CultureInfo.InvariantCulture) as byte[];
 
 	public LicenseChecker2()
 	{
@@ -112,7 +112,7 @@ internal sealed class LicenseChecker2
 			var xmlDocument = new XmlDocument { PreserveWhitespace = true, XmlResolver = null };
 			xmlDocument.LoadXml(xml);
 			var values = new Dictionary<string, string>();
-			var elements = xmlDocument.GetElementsByTagName(StringTable.gab(1858));
+			var elements = xmlDocument.GetElementsByTagName(StringTable.Get(1858));
 			if (elements.Count > 0)
 			{
 				var access = elements[0]?.Attributes;
@@ -134,11 +134,11 @@ internal sealed class LicenseChecker2
 
 	public bool HasRequiredFields()
 	{
-		return DocumentKey.ContainsKey(StringTable.gab(1852)) && DocumentKey.ContainsKey(StringTable.gab(1853));
+		return DocumentKey.ContainsKey(StringTable.Get(1852)) && DocumentKey.ContainsKey(StringTable.Get(1853));
 	}
 
 	public bool IsExpired()
 	{
-		return DocumentKey.ContainsKey(StringTable.gab(1854)) && DateTime.ParseExact(DocumentKey[StringTable.gab(1854)], StringTable.gab(1431), System.Globalization.CultureInfo.InvariantCulture) < DateTime.Now;
+		return DocumentKey.ContainsKey(StringTable.Get(1854)) && DateTime.ParseExact(DocumentKey[StringTable.Get(1854)], StringTable.Get(1431), System.Globalization.CultureInfo.InvariantCulture) < DateTime.Now;
 	}
 }
