@@ -713,7 +713,7 @@ public sealed class FileComparer
         {
             bufferSize = (int)byteCount;
         }
-        // A hash is only gathered for a compare file that has no WritePriority yet.
+        // A hash is only gathered for a compare file that has no FullHash yet.
         bool storeCompareHash = StoreHashes && !compareContext.FullHash.HasValue;
         if (storeCompareHash && byteCount <= HUNDRED_AND_TWENTY_EIGHT_KIB)
         {

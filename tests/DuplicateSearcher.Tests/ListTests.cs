@@ -171,7 +171,7 @@ public class ListTests
                 Pump(() => Model(form).GetAllGroups().Count == 2, 60000);
                 var group = Model(form).GetAllGroups().Single(g => g[0].Name.StartsWith("a"));
                 Model(form).SetGroupChecked(group, true);
-                // The export item is enabled while some entry is marked (MainForm_0 UpdateMenuState).
+                // The export item is enabled while some entry is marked (UpdateMenuState in MainForm.GridCells.cs).
                 Model(form).MarkWhere(e => group.Contains(e));
                 // A click on a row brings the menus up to date with the checks.
                 Grid(form).CurrentCell = Grid(form)[1, 1];
