@@ -225,7 +225,7 @@ public class GridTests
             Write(dir, "a/unique.txt", 10, 5);
             File.SetLastWriteTime(Path.Combine(dir, "c/photo.jpg"), OldDate);
             File.SetLastWriteTime(Path.Combine(dir, "c/notes_old.txt"), OldDate);
-            ListForGroupManualPreferenceModeOff();
+            HideFilterRow();
             StartTests.RunProgram(form =>
             {
                 var grid = Get<DataGridView>(form, "dataGrid");
@@ -254,7 +254,7 @@ public class GridTests
     }
 
     // The filter row is kept across starts; every test starts without it.
-    private static void ListForGroupManualPreferenceModeOff() => AppMode.Default.ChkBxManualMode = false;
+    private static void HideFilterRow() => AppMode.Default.ChkBxManualMode = false;
 
     // Opens the editor the way a click on the column's filter cell does.
     private static void OpenFilter(MainForm form, DataGridView grid, string column)
