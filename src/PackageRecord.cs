@@ -12,20 +12,20 @@ public sealed class PackageRecord
     }
 
     public string ElementName = string.Empty;
-    public string Label = string.Empty;
-    public string DisplayName = string.Empty;
+    public string FileName = string.Empty;
+    public string LocalFileName = string.Empty;
     public string Branch = string.Empty;
     public string Version = string.Empty;
     public long Size;
     public string Sha1 = string.Empty;
     public DateTime Timestamp;
     public bool IsMonitored;
-    public bool IsRequired;
-    public bool IsLocked;
-    public bool IsExcluded;
+    public bool IsObsolete;
+    public bool IsForced;
+    public bool SkipIfMissing;
     public string Url = string.Empty;
     public long FileSize = 1;
-    public RecordKind Category;
+    public RecordKind Kind;
 
     public static PackageRecord? FromXml(XElement? element)
     {
@@ -62,20 +62,20 @@ public sealed class PackageRecord
 
         var r = new PackageRecord();
         r.ElementName = s7;
-        r.Label = s1;
-        r.DisplayName = s2 ?? string.Empty;
+        r.FileName = s1;
+        r.LocalFileName = s2 ?? string.Empty;
         r.Branch = s3 ?? string.Empty;
         r.Version = s4 ?? string.Empty;
         r.Size = l;
         r.Sha1 = s5 ?? string.Empty;
         r.IsMonitored = b1;
-        r.IsRequired = b2;
-        r.IsLocked = b3;
+        r.IsObsolete = b2;
+        r.IsForced = b3;
         r.Timestamp = dt;
-        r.IsExcluded = b4;
+        r.SkipIfMissing = b4;
         r.Url = s6 ?? string.Empty;
         r.FileSize = l2;
-        r.Category = n;
+        r.Kind = n;
         return r;
     }
 
@@ -91,6 +91,6 @@ public sealed class PackageRecord
 
     public override string ToString()
     {
-        return $"'{Label}' {Size} {Timestamp} Version={Version} [{ElementName}] Sha1={Sha1}";
+        return $"'{FileName}' {Size} {Timestamp} Version={Version} [{ElementName}] Sha1={Sha1}";
     }
 }

@@ -226,14 +226,14 @@ public sealed class UpdateManager
             new PathKindPair<NativePath, PackageRecord.RecordKind>(AppLocations.UserDataFolder, PackageRecord.RecordKind.App)
         };
         PackageRecord.RecordKind anyKind = PackageRecord.RecordKind.Auto;
-        foreach (PackageRecord file in info.Records.Where(arg0 => arg0.IsRequired).ToArray())
+        foreach (PackageRecord file in info.Records.Where(arg0 => arg0.IsObsolete).ToArray())
         {
             foreach (PathKindPair<NativePath, PackageRecord.RecordKind> location in locations)
             {
                 try
                 {
-                    NativePath path = location.Path.Combine(file.Label);
-                    if (file.Category == anyKind || file.Category == location.Kind)
+                    NativePath path = location.Path.Combine(file.FileName);
+                    if (file.Kind == anyKind || file.Kind == location.Kind)
                     {
                         if (File.Exists(NativePath.GetPath(path)))
                         {
@@ -252,7 +252,7 @@ public sealed class UpdateManager
 
     private async Task ProcessKeyfileUpdatesAsync(UpdateManifest info)
     {
-        PackageRecord file = info.Records.FirstOrDefault(arg0 => !arg0.IsRequired && arg0.Label.EndsWith(StringTable.Get(1912), StringComparison.OrdinalIgnoreCase));
+        PackageRecord file = info.Records.FirstOrDefault(arg0 => !arg0.IsObsolete && arg0.FileName.EndsWith(StringTable.Get(1912), StringComparison.OrdinalIgnoreCase));
         if (file == null)
             return;
         TokenRecord token = KeyFileLoader.LoadTokenRecord();
@@ -278,10 +278,10 @@ public sealed class UpdateManager
     {
         try
         {
-            NativePath path = folder.Combine(file.DisplayName);
+            NativePath path = folder.Combine(file.LocalFileName);
             FileInfo info = new FileInfo(NativePath.GetPath(path));
             if (!info.Exists)
-                return file.IsExcluded;
+                return file.SkipIfMissing;
             if (file.FileSize >= 0L && file.FileSize != info.Length)
                 return false;
             string hash = ComputeFileHash(NativePath.GetPath(path));
@@ -305,7 +305,7 @@ public sealed class UpdateManager
         if (ShouldSkipFile(file, Into))
         {
             ErrorLogger.LogInfo($"Update skipped for file {file}");
-            return NativePath.GetPath(Into.Combine(file.Label));
+            return NativePath.GetPath(Into.Combine(file.FileName));
         }
         try
         {
@@ -313,7 +313,7 @@ public sealed class UpdateManager
             if (tempFile?.Data != null)
             {
                 ErrorLogger.LogInfo($"loaded file {file}");
-                string path = NativePath.GetPath(Into.Combine(file.DisplayName));
+                string path = NativePath.GetPath(Into.Combine(file.LocalFileName));
                 ErrorLogger.LogInfo("saving file into '" + path + "'");
                 // Before the first close has saved the settings, the data folder does not exist yet.
                 Directory.CreateDirectory(NativePath.GetPath(Into));
@@ -331,7 +331,7 @@ public sealed class UpdateManager
     private async Task ProcessLanguageUpdatesAsync(UpdateManifest info)
     {
         ErrorLogger.LogInfo("ProcessLangUpdatesAsync()");
-        PackageRecord[] languageFiles = info.Records.Where(arg0 => !arg0.IsRequired && arg0.Label.EndsWith(StringTable.Get(2253), StringComparison.OrdinalIgnoreCase)).ToArray();
+        PackageRecord[] languageFiles = info.Records.Where(arg0 => !arg0.IsObsolete && arg0.FileName.EndsWith(StringTable.Get(2253), StringComparison.OrdinalIgnoreCase)).ToArray();
         if (languageFiles.Length > 0)
         {
             HashSet<string> cultures = new HashSet<string>
@@ -361,7 +361,7 @@ public sealed class UpdateManager
             } while (n > 0 && StringUtil.HasText(CI.Name) && StringUtil.HasText(CI2.Name));
 
             PackageRecord[] matching = languageFiles
-                .Select(arg0 => new LanguageFile<string, PackageRecord>(Path.GetFileNameWithoutExtension(arg0.Label), arg0))
+                .Select(arg0 => new LanguageFile<string, PackageRecord>(Path.GetFileNameWithoutExtension(arg0.FileName), arg0))
                 .ToArray()
                 .Where(arg0 => cultures.Any(culture => arg0.Lang.Contains(culture) || culture.Contains(arg0.Lang) || arg0.FileInfo.Branch == culture))
                 .Select(arg0 => arg0.FileInfo)
@@ -370,7 +370,7 @@ public sealed class UpdateManager
                 await UpdateLanguageAsync(file);
         }
 
-        PackageRecord archive = info.Records.FirstOrDefault(arg0 => !arg0.IsRequired && arg0.Label.EndsWith(Localizer.TranslationsArchive, StringComparison.OrdinalIgnoreCase));
+        PackageRecord archive = info.Records.FirstOrDefault(arg0 => !arg0.IsObsolete && arg0.FileName.EndsWith(Localizer.TranslationsArchive, StringComparison.OrdinalIgnoreCase));
         await UpdateFileAsync(archive);
     }
 
@@ -384,17 +384,17 @@ public sealed class UpdateManager
     {
         if (file == null)
             return false;
-        ErrorLogger.LogInfo("Updating " + file.Label);
+        ErrorLogger.LogInfo("Updating " + file.FileName);
         FileInfo LocalFile = Localizer.NewestTranslationFile;
         if (LocalFile != null && LocalFile.Exists && LocalFile.LastWriteTimeUtc >= file.Timestamp)
         {
-            ErrorLogger.LogInfo($"Updating {file.Label} skipped because {LocalFile.LastWriteTimeUtc:s} > {file.Timestamp:s}");
+            ErrorLogger.LogInfo($"Updating {file.FileName} skipped because {LocalFile.LastWriteTimeUtc:s} > {file.Timestamp:s}");
             return false;
         }
         NativePath Into = AppMode.DataFolder;
         if (CanWriteInstallFolder() && AppMode.IsPortable())
         {
-            if (file.Category == PackageRecord.RecordKind.App || file.Category == PackageRecord.RecordKind.Auto)
+            if (file.Kind == PackageRecord.RecordKind.App || file.Kind == PackageRecord.RecordKind.Auto)
                 Into = AppLocations.ProgramFolder;
         }
         ErrorLogger.LogInfo($"Target dir: '{Into}'");
@@ -411,7 +411,7 @@ public sealed class UpdateManager
     private async Task<bool> UpdateLanguageAsync(PackageRecord file)
     {
         ErrorLogger.LogInfo($"UpdateLanguageAsync({file})");
-        LanguageInfo LangFileVersion = Localizer.LoadTranslationInfo(Path.GetFileNameWithoutExtension(file.Label));
+        LanguageInfo LangFileVersion = Localizer.LoadTranslationInfo(Path.GetFileNameWithoutExtension(file.FileName));
         if (LangFileVersion?.Version != null
             && !(LangFileVersion.Version < TryParseVersion(file.Version))
             && !(LangFileVersion.Timestamp < file.Timestamp))
@@ -419,7 +419,7 @@ public sealed class UpdateManager
         NativePath Into = AppMode.DataFolder;
         if (CanWriteInstallFolder() && AppMode.IsPortable())
         {
-            if (file.Category == PackageRecord.RecordKind.App || file.Category == PackageRecord.RecordKind.Auto)
+            if (file.Kind == PackageRecord.RecordKind.App || file.Kind == PackageRecord.RecordKind.Auto)
                 Into = AppLocations.ProgramFolder;
         }
         try
@@ -435,15 +435,15 @@ public sealed class UpdateManager
     private async Task UpdateFilesAsync(UpdateManifest info)
     {
         PackageRecord[] files = info.Records
-            .Where(arg0 => !arg0.IsRequired)
-            .Where(arg0 => !arg0.Label.EndsWith(StringTable.Get(1912), StringComparison.OrdinalIgnoreCase))
-            .Where(arg0 => !arg0.Label.EndsWith(StringTable.Get(2253), StringComparison.OrdinalIgnoreCase))
-            .Where(arg0 => !arg0.Label.EndsWith(Localizer.TranslationsArchive, StringComparison.OrdinalIgnoreCase))
+            .Where(arg0 => !arg0.IsObsolete)
+            .Where(arg0 => !arg0.FileName.EndsWith(StringTable.Get(1912), StringComparison.OrdinalIgnoreCase))
+            .Where(arg0 => !arg0.FileName.EndsWith(StringTable.Get(2253), StringComparison.OrdinalIgnoreCase))
+            .Where(arg0 => !arg0.FileName.EndsWith(Localizer.TranslationsArchive, StringComparison.OrdinalIgnoreCase))
             .ToArray();
         foreach (PackageRecord file in files)
         {
             NativePath Into = AppMode.DataFolder;
-            if (file.Category == PackageRecord.RecordKind.App)
+            if (file.Kind == PackageRecord.RecordKind.App)
             {
                 if (!CanWriteInstallFolder())
                     continue;
@@ -458,7 +458,7 @@ public sealed class UpdateManager
     /// </summary>
     private async Task ProcessForcedZipPackageUpdatesAsync(UpdateManifest info)
     {
-        if (info.ZipPackageUpdate == null || !(TryParseVersion(info.ZipPackageUpdate.Version) > Bootstrapper.AssemblyVersion) || !info.ZipPackageUpdate.IsLocked)
+        if (info.ZipPackageUpdate == null || !(TryParseVersion(info.ZipPackageUpdate.Version) > Bootstrapper.AssemblyVersion) || !info.ZipPackageUpdate.IsForced)
             return;
         if (!CanWriteInstallFolder())
             return;
@@ -486,7 +486,7 @@ public sealed class UpdateManager
         Dictionary<string, string> values = new Dictionary<string, string>
         {
             ["appId"] = StringUtil.ToSafeString(GetAssemblyGuid()),
-            ["Filename"] = file.Label,
+            ["Filename"] = file.FileName,
             ["Sha1"] = file.Sha1,
             ["Version"] = file.Version,
             ["Type"] = file.ElementName
