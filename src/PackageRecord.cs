@@ -34,56 +34,56 @@ public sealed class PackageRecord
             return null;
         }
 
-        string? s1 = XmlHelper.GetValue(element.Attribute((XName)"p"), null);
-        if (StringUtil.IsNullOrEmpty(s1))
+        string? fileName = XmlHelper.GetValue(element.Attribute((XName)"p"), null);
+        if (StringUtil.IsNullOrEmpty(fileName))
         {
             return null;
         }
 
-        string? s2 = XmlHelper.GetValue(element.Attribute((XName)"s1"), null);
-        string? s3 = XmlHelper.GetValue(element.Attribute((XName)"s256"), null);
-        string? s4 = XmlHelper.GetValue(element.Attribute((XName)"ver"), null);
-        long l = StringUtil.ParseLong(XmlHelper.GetValue(element.Attribute((XName)"size"), null), -1);
-        string? s5 = XmlHelper.GetValue(element.Attribute((XName)"date"), null);
-        bool b1 = StringUtil.ParseBool(XmlHelper.GetValue(element.Attribute((XName)"mon"), null), false);
-        bool b2 = StringUtil.ParseBool(XmlHelper.GetValue(element.Attribute((XName)"dont"), null), false);
-        bool b3 = StringUtil.ParseBool(XmlHelper.GetValue(element.Attribute((XName)"mir"), null), false);
-        bool b4 = StringUtil.ParseBool(XmlHelper.GetValue(element.Attribute((XName)"scan"), null), false);
-        DateTime dt = ParseDate(XmlHelper.GetValue(element.Attribute((XName)"mt"), null));
-        string? s6 = XmlHelper.GetValue(element.Attribute((XName)"arch"), null);
-        long l2 = StringUtil.ParseLong(XmlHelper.GetValue(element.Attribute((XName)"seen"), null), -1);
-        var n = (RecordKind)StringUtil.ParseInt(XmlHelper.GetValue(element.Attribute((XName)"h"), null), 0);
-        string? s7 = element.Name.LocalName;
+        string? localFileName = XmlHelper.GetValue(element.Attribute((XName)"s1"), null);
+        string? branch = XmlHelper.GetValue(element.Attribute((XName)"s256"), null);
+        string? version = XmlHelper.GetValue(element.Attribute((XName)"ver"), null);
+        long size = StringUtil.ParseLong(XmlHelper.GetValue(element.Attribute((XName)"size"), null), -1);
+        string? sha1 = XmlHelper.GetValue(element.Attribute((XName)"date"), null);
+        bool isMonitored = StringUtil.ParseBool(XmlHelper.GetValue(element.Attribute((XName)"mon"), null), false);
+        bool isObsolete = StringUtil.ParseBool(XmlHelper.GetValue(element.Attribute((XName)"dont"), null), false);
+        bool isForced = StringUtil.ParseBool(XmlHelper.GetValue(element.Attribute((XName)"mir"), null), false);
+        bool skipIfMissing = StringUtil.ParseBool(XmlHelper.GetValue(element.Attribute((XName)"scan"), null), false);
+        DateTime timestamp = ParseDate(XmlHelper.GetValue(element.Attribute((XName)"mt"), null));
+        string? url = XmlHelper.GetValue(element.Attribute((XName)"arch"), null);
+        long fileSize = StringUtil.ParseLong(XmlHelper.GetValue(element.Attribute((XName)"seen"), null), -1);
+        var kind = (RecordKind)StringUtil.ParseInt(XmlHelper.GetValue(element.Attribute((XName)"h"), null), 0);
+        string? elementName = element.Name.LocalName;
 
-        if (StringUtil.IsNullOrWhiteSpace(s2))
+        if (StringUtil.IsNullOrWhiteSpace(localFileName))
         {
-            s2 = s1;
+            localFileName = fileName;
         }
 
-        var r = new PackageRecord();
-        r.ElementName = s7;
-        r.FileName = s1;
-        r.LocalFileName = s2 ?? string.Empty;
-        r.Branch = s3 ?? string.Empty;
-        r.Version = s4 ?? string.Empty;
-        r.Size = l;
-        r.Sha1 = s5 ?? string.Empty;
-        r.IsMonitored = b1;
-        r.IsObsolete = b2;
-        r.IsForced = b3;
-        r.Timestamp = dt;
-        r.SkipIfMissing = b4;
-        r.Url = s6 ?? string.Empty;
-        r.FileSize = l2;
-        r.Kind = n;
-        return r;
+        var record = new PackageRecord();
+        record.ElementName = elementName;
+        record.FileName = fileName;
+        record.LocalFileName = localFileName ?? string.Empty;
+        record.Branch = branch ?? string.Empty;
+        record.Version = version ?? string.Empty;
+        record.Size = size;
+        record.Sha1 = sha1 ?? string.Empty;
+        record.IsMonitored = isMonitored;
+        record.IsObsolete = isObsolete;
+        record.IsForced = isForced;
+        record.Timestamp = timestamp;
+        record.SkipIfMissing = skipIfMissing;
+        record.Url = url ?? string.Empty;
+        record.FileSize = fileSize;
+        record.Kind = kind;
+        return record;
     }
 
-    private static DateTime ParseDate(string? dts)
+    private static DateTime ParseDate(string? text)
     {
-        if (!StringUtil.IsBlank(dts) && DateTime.TryParseExact(dts, new[] { "yyyy-MM-dd HH:mm:ss.fff", "yyyyMMddHHmmss" }, CultureInfo.InvariantCulture, DateTimeStyles.None, out var d))
+        if (!StringUtil.IsBlank(text) && DateTime.TryParseExact(text, new[] { "yyyy-MM-dd HH:mm:ss.fff", "yyyyMMddHHmmss" }, CultureInfo.InvariantCulture, DateTimeStyles.None, out var date))
         {
-            return d;
+            return date;
         }
 
         return default;
