@@ -34,25 +34,25 @@ public sealed class PackageRecord
             return null;
         }
 
-        string? fileName = XmlHelper.GetValue(element.Attribute((XName)"p"), null);
+        string? fileName = XmlHelper.GetValue(element.Attribute("p"), null);
         if (StringUtil.IsNullOrEmpty(fileName))
         {
             return null;
         }
 
-        string? localFileName = XmlHelper.GetValue(element.Attribute((XName)"s1"), null);
-        string? branch = XmlHelper.GetValue(element.Attribute((XName)"s256"), null);
-        string? version = XmlHelper.GetValue(element.Attribute((XName)"ver"), null);
-        long size = StringUtil.ParseLong(XmlHelper.GetValue(element.Attribute((XName)"size"), null), -1);
-        string? sha1 = XmlHelper.GetValue(element.Attribute((XName)"date"), null);
-        bool isMonitored = StringUtil.ParseBool(XmlHelper.GetValue(element.Attribute((XName)"mon"), null), false);
-        bool isObsolete = StringUtil.ParseBool(XmlHelper.GetValue(element.Attribute((XName)"dont"), null), false);
-        bool isForced = StringUtil.ParseBool(XmlHelper.GetValue(element.Attribute((XName)"mir"), null), false);
-        bool skipIfMissing = StringUtil.ParseBool(XmlHelper.GetValue(element.Attribute((XName)"scan"), null), false);
-        DateTime timestamp = ParseDate(XmlHelper.GetValue(element.Attribute((XName)"mt"), null));
-        string? url = XmlHelper.GetValue(element.Attribute((XName)"arch"), null);
-        long fileSize = StringUtil.ParseLong(XmlHelper.GetValue(element.Attribute((XName)"seen"), null), -1);
-        var kind = (RecordKind)StringUtil.ParseInt(XmlHelper.GetValue(element.Attribute((XName)"h"), null), 0);
+        string? localFileName = XmlHelper.GetValue(element.Attribute("s1"), null);
+        string? branch = XmlHelper.GetValue(element.Attribute("s256"), null);
+        string? version = XmlHelper.GetValue(element.Attribute("ver"), null);
+        long size = StringUtil.ParseLong(XmlHelper.GetValue(element.Attribute("size"), null), -1);
+        string? sha1 = XmlHelper.GetValue(element.Attribute("date"), null);
+        bool isMonitored = StringUtil.ParseBool(XmlHelper.GetValue(element.Attribute("mon"), null), false);
+        bool isObsolete = StringUtil.ParseBool(XmlHelper.GetValue(element.Attribute("dont"), null), false);
+        bool isForced = StringUtil.ParseBool(XmlHelper.GetValue(element.Attribute("mir"), null), false);
+        bool skipIfMissing = StringUtil.ParseBool(XmlHelper.GetValue(element.Attribute("scan"), null), false);
+        DateTime timestamp = ParseDate(XmlHelper.GetValue(element.Attribute("mt"), null));
+        string? url = XmlHelper.GetValue(element.Attribute("arch"), null);
+        long fileSize = StringUtil.ParseLong(XmlHelper.GetValue(element.Attribute("seen"), null), -1);
+        var kind = (RecordKind)StringUtil.ParseInt(XmlHelper.GetValue(element.Attribute("h"), null), 0);
         string? elementName = element.Name.LocalName;
 
         if (StringUtil.IsNullOrWhiteSpace(localFileName))
