@@ -25,37 +25,37 @@ public sealed class UpdateManifest
         Records = new PackageRecord[0];
     }
 
-    public static UpdateManifest FromXml(XElement Parent)
+    public static UpdateManifest FromXml(XElement parent)
     {
-        if (Parent == null)
+        if (parent == null)
         {
             // A missing parent yields no manifest at all, not an empty one.
             return null;
         }
-        UpdateManifest V = new UpdateManifest();
+        UpdateManifest manifest = new UpdateManifest();
         // Element returns null for an absent tag, so zip and exe are optional.
-        V.ZipPackageUpdate = PackageRecord.FromXml(Parent.Element("zip"));
-        V.InstallerUpdate = PackageRecord.FromXml(Parent.Element("exe"));
+        manifest.ZipPackageUpdate = PackageRecord.FromXml(parent.Element("zip"));
+        manifest.InstallerUpdate = PackageRecord.FromXml(parent.Element("exe"));
         // Entries that parse to null are dropped, so Records never holds null.
-        V.Records = Parent.Elements("file").Select(m => PackageRecord.FromXml(m)).Where(n => n != null).ToArray();
-        return V;
+        manifest.Records = parent.Elements("file").Select(element => PackageRecord.FromXml(element)).Where(record => record != null).ToArray();
+        return manifest;
     }
 
     public override string ToString()
     {
-        var b = new System.Text.StringBuilder();
+        var builder = new System.Text.StringBuilder();
         if (ZipPackageUpdate != null)
         {
-            b.AppendLine($"{nameof(ZipPackageUpdate)} = {ZipPackageUpdate}");
+            builder.AppendLine($"{nameof(ZipPackageUpdate)} = {ZipPackageUpdate}");
         }
         if (InstallerUpdate != null)
         {
-            b.AppendLine($"{nameof(InstallerUpdate)} = {InstallerUpdate}");
+            builder.AppendLine($"{nameof(InstallerUpdate)} = {InstallerUpdate}");
         }
         foreach (var file in Records)
         {
-            b.AppendLine($"File = {file}");
+            builder.AppendLine($"File = {file}");
         }
-        return b.ToString();
+        return builder.ToString();
     }
 }
