@@ -836,7 +836,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
     }
 
     private void CheckForUpdates(object state) {
-        updateManager.DownloadAndInstall(state, LanguageCode, ShowUpdateStatus);
+        updateManager.RequestHistory(state, LanguageCode, ShowUpdateStatus);
         var token = KeyFileLoader.LoadTokenRecord();
         // The GUID list is fetched only when fileMenu is available and the token is not of the
         // session kind.

@@ -23,7 +23,7 @@ public sealed class UpdateManager
     private static bool licenseValid;
     private const string TEMP_DIR_NAME = "DuplicateSameFilesSearcher";
     private static bool? canWriteInstallFolder;
-    private static readonly string _WebHost = StringTable.Get(1522);
+    private static readonly string defaultServer = StringTable.Get(1522);
 
     public static readonly string ProductSiteUrl = StringTable.Get(1525);
     public static readonly string HomeUrl = StringTable.Get(1525);
@@ -32,7 +32,7 @@ public sealed class UpdateManager
     public bool RuntimeAvailable { get; private set; } = true;
 
     // Every request to the update server starts from this base address; the settings file may name another server.
-    private static string ServerBase => StringUtil.HasText(UserSettings.UpdateServer) ? UserSettings.UpdateServer : _WebHost;
+    private static string ServerBase => StringUtil.HasText(UserSettings.UpdateServer) ? UserSettings.UpdateServer : defaultServer;
 
     private static string HistoryPath => StringTable.Get(1433);
 
@@ -91,20 +91,20 @@ public sealed class UpdateManager
         return CombineUrl(ServerAddress, HistoryPath);
     }
 
-    public void DownloadAndInstall(object obj, string resourceId, Action<object> endAction)
+    public void RequestHistory(object tag, string resourceId, Action<object> endAction)
     {
-        FaultLoggingTasks.RunWithFaultLogging(async () => await RunRequestHistoryInBackgroundAsync(obj, resourceId, endAction));
+        FaultLoggingTasks.RunWithFaultLogging(async () => await RunRequestHistoryInBackgroundAsync(tag, resourceId, endAction));
     }
 
-    private async Task RunRequestHistoryInBackgroundAsync(object obj, string resourceId, Action<object> endAction)
+    private async Task RunRequestHistoryInBackgroundAsync(object tag, string resourceId, Action<object> endAction)
     {
         try
         {
-            string txt = await PostRequestAsync(GetMainVersionUrl(resourceId, out Dictionary<string, string> parameters), parameters);
-            if (StringUtil.HasText(txt))
+            string response = await PostRequestAsync(GetMainVersionUrl(resourceId, out Dictionary<string, string> parameters), parameters);
+            if (StringUtil.HasText(response))
             {
-                AnalyzeUpdateInfo(txt, obj);
-                endAction?.Invoke(obj);
+                AnalyzeUpdateInfo(response, tag);
+                endAction?.Invoke(tag);
             }
         }
         catch (WebException webex)
@@ -300,24 +300,24 @@ public sealed class UpdateManager
         }
     }
 
-    private async Task<string> DownloadAndSaveUpdateFileAsync(PackageRecord file, NativePath Into)
+    private async Task<string> DownloadAndSaveUpdateFileAsync(PackageRecord file, NativePath folder)
     {
-        if (ShouldSkipFile(file, Into))
+        if (ShouldSkipFile(file, folder))
         {
             ErrorLogger.LogInfo($"Update skipped for file {file}");
-            return NativePath.GetPath(Into.Combine(file.FileName));
+            return NativePath.GetPath(folder.Combine(file.FileName));
         }
         try
         {
-            DownloadResult tempFile = await GetFileAsync(file);
-            if (tempFile?.Data != null)
+            DownloadResult download = await GetFileAsync(file);
+            if (download?.Data != null)
             {
                 ErrorLogger.LogInfo($"loaded file {file}");
-                string path = NativePath.GetPath(Into.Combine(file.LocalFileName));
+                string path = NativePath.GetPath(folder.Combine(file.LocalFileName));
                 ErrorLogger.LogInfo("saving file into '" + path + "'");
                 // Before the first close has saved the settings, the data folder does not exist yet.
-                Directory.CreateDirectory(NativePath.GetPath(Into));
-                File.WriteAllBytes(path, tempFile.Data);
+                Directory.CreateDirectory(NativePath.GetPath(folder));
+                File.WriteAllBytes(path, download.Data);
                 return path;
             }
         }
@@ -338,27 +338,27 @@ public sealed class UpdateManager
             {
                 Localizer.RequestedLanguage
             };
-            CultureInfo CI = CultureInfo.CurrentCulture;
-            CultureInfo CI2 = CultureInfo.CurrentUICulture;
-            int n = 10;
+            CultureInfo currentCulture = CultureInfo.CurrentCulture;
+            CultureInfo currentUICulture = CultureInfo.CurrentUICulture;
+            int remaining = 10;
             do
             {
-                cultures.Add(CI.EnglishName);
-                cultures.Add(CI.ThreeLetterISOLanguageName);
-                cultures.Add(CI.ThreeLetterWindowsLanguageName);
-                cultures.Add(CI.Name);
-                cultures.Add(CI.NativeName);
-                cultures.Add(CI.TwoLetterISOLanguageName);
-                cultures.Add(CI2.EnglishName);
-                cultures.Add(CI2.ThreeLetterISOLanguageName);
-                cultures.Add(CI2.ThreeLetterWindowsLanguageName);
-                cultures.Add(CI2.Name);
-                cultures.Add(CI2.NativeName);
-                cultures.Add(CI2.TwoLetterISOLanguageName);
-                CI = CI.Parent;
-                CI2 = CI2.Parent;
-                n--;
-            } while (n > 0 && StringUtil.HasText(CI.Name) && StringUtil.HasText(CI2.Name));
+                cultures.Add(currentCulture.EnglishName);
+                cultures.Add(currentCulture.ThreeLetterISOLanguageName);
+                cultures.Add(currentCulture.ThreeLetterWindowsLanguageName);
+                cultures.Add(currentCulture.Name);
+                cultures.Add(currentCulture.NativeName);
+                cultures.Add(currentCulture.TwoLetterISOLanguageName);
+                cultures.Add(currentUICulture.EnglishName);
+                cultures.Add(currentUICulture.ThreeLetterISOLanguageName);
+                cultures.Add(currentUICulture.ThreeLetterWindowsLanguageName);
+                cultures.Add(currentUICulture.Name);
+                cultures.Add(currentUICulture.NativeName);
+                cultures.Add(currentUICulture.TwoLetterISOLanguageName);
+                currentCulture = currentCulture.Parent;
+                currentUICulture = currentUICulture.Parent;
+                remaining--;
+            } while (remaining > 0 && StringUtil.HasText(currentCulture.Name) && StringUtil.HasText(currentUICulture.Name));
 
             PackageRecord[] matching = languageFiles
                 .Select(arg0 => new LanguageFile<string, PackageRecord>(Path.GetFileNameWithoutExtension(arg0.FileName), arg0))
@@ -385,22 +385,22 @@ public sealed class UpdateManager
         if (file == null)
             return false;
         ErrorLogger.LogInfo("Updating " + file.FileName);
-        FileInfo LocalFile = Localizer.NewestTranslationFile;
-        if (LocalFile != null && LocalFile.Exists && LocalFile.LastWriteTimeUtc >= file.Timestamp)
+        FileInfo localFile = Localizer.NewestTranslationFile;
+        if (localFile != null && localFile.Exists && localFile.LastWriteTimeUtc >= file.Timestamp)
         {
-            ErrorLogger.LogInfo($"Updating {file.FileName} skipped because {LocalFile.LastWriteTimeUtc:s} > {file.Timestamp:s}");
+            ErrorLogger.LogInfo($"Updating {file.FileName} skipped because {localFile.LastWriteTimeUtc:s} > {file.Timestamp:s}");
             return false;
         }
-        NativePath Into = AppMode.DataFolder;
+        NativePath folder = AppMode.DataFolder;
         if (CanWriteInstallFolder() && AppMode.IsPortable())
         {
             if (file.Kind == PackageRecord.RecordKind.App || file.Kind == PackageRecord.RecordKind.Auto)
-                Into = AppLocations.ProgramFolder;
+                folder = AppLocations.ProgramFolder;
         }
-        ErrorLogger.LogInfo($"Target dir: '{Into}'");
+        ErrorLogger.LogInfo($"Target dir: '{folder}'");
         try
         {
-            await DownloadAndSaveUpdateFileAsync(file, Into);
+            await DownloadAndSaveUpdateFileAsync(file, folder);
             return true;
         }
         catch (Exception ex)
@@ -411,20 +411,20 @@ public sealed class UpdateManager
     private async Task<bool> UpdateLanguageAsync(PackageRecord file)
     {
         ErrorLogger.LogInfo($"UpdateLanguageAsync({file})");
-        LanguageInfo LangFileVersion = Localizer.LoadTranslationInfo(Path.GetFileNameWithoutExtension(file.FileName));
-        if (LangFileVersion?.Version != null
-            && !(LangFileVersion.Version < TryParseVersion(file.Version))
-            && !(LangFileVersion.Timestamp < file.Timestamp))
+        LanguageInfo languageInfo = Localizer.LoadTranslationInfo(Path.GetFileNameWithoutExtension(file.FileName));
+        if (languageInfo?.Version != null
+            && !(languageInfo.Version < TryParseVersion(file.Version))
+            && !(languageInfo.Timestamp < file.Timestamp))
             return false;
-        NativePath Into = AppMode.DataFolder;
+        NativePath folder = AppMode.DataFolder;
         if (CanWriteInstallFolder() && AppMode.IsPortable())
         {
             if (file.Kind == PackageRecord.RecordKind.App || file.Kind == PackageRecord.RecordKind.Auto)
-                Into = AppLocations.ProgramFolder;
+                folder = AppLocations.ProgramFolder;
         }
         try
         {
-            await DownloadAndSaveUpdateFileAsync(file, Into);
+            await DownloadAndSaveUpdateFileAsync(file, folder);
             return true;
         }
         catch (Exception ex)
@@ -442,14 +442,14 @@ public sealed class UpdateManager
             .ToArray();
         foreach (PackageRecord file in files)
         {
-            NativePath Into = AppMode.DataFolder;
+            NativePath folder = AppMode.DataFolder;
             if (file.Kind == PackageRecord.RecordKind.App)
             {
                 if (!CanWriteInstallFolder())
                     continue;
-                Into = AppLocations.ProgramFolder;
+                folder = AppLocations.ProgramFolder;
             }
-            await DownloadAndSaveUpdateFileAsync(file, Into);
+            await DownloadAndSaveUpdateFileAsync(file, folder);
         }
     }
 
@@ -483,7 +483,7 @@ public sealed class UpdateManager
     {
         if (file == null)
             return null;
-        Dictionary<string, string> values = new Dictionary<string, string>
+        Dictionary<string, string> parameters = new Dictionary<string, string>
         {
             ["appId"] = StringUtil.ToSafeString(GetAssemblyGuid()),
             ["Filename"] = file.FileName,
@@ -491,10 +491,10 @@ public sealed class UpdateManager
             ["Version"] = file.Version,
             ["Type"] = file.ElementName
         };
-        string response = CombineUrl(ServerAddress, FilePath);
+        string url = CombineUrl(ServerAddress, FilePath);
         try
         {
-            DownloadResult result = await SendRequestAsync(response, values);
+            DownloadResult result = await SendRequestAsync(url, parameters);
             if (result.Data != null && result.Data.Length == file.Size && StringUtil.HasText(result.FileName) && StringUtil.EqualsIgnoreCase(ComputeHash(result.Data), file.Sha1))
                 return result;
         }
@@ -505,27 +505,27 @@ public sealed class UpdateManager
         return null;
     }
 
-    private void AnalyzeUpdateInfo(string str, object obj)
+    private void AnalyzeUpdateInfo(string response, object tag)
     {
-        bool IsMyself = obj == null;
+        bool isAutomaticCheck = tag == null;
         try
         {
-            if (str.StartsWith(StringTable.Get(1453), StringComparison.Ordinal))
+            if (response.StartsWith(StringTable.Get(1453), StringComparison.Ordinal))
             {
-                AnalyzeUpdateKeysInfo(str, IsMyself);
+                AnalyzeUpdateKeysInfo(response, isAutomaticCheck);
             }
             else
             {
-                AnalyzeUpdateVersionInfo(str, IsMyself);
+                AnalyzeUpdateVersionInfo(response, isAutomaticCheck);
             }
 
             if (NewVersion == null)
             {
-                string TempDir = NativePath.GetPath(NativePath.GetTempFolder().Combine(StringTable.Get(1454)));
-                if (Directory.Exists(TempDir))
+                string downloadFolder = NativePath.GetPath(NativePath.GetTempFolder().Combine(StringTable.Get(1454)));
+                if (Directory.Exists(downloadFolder))
                 {
                     try
-                    { Directory.Delete(TempDir, true); }
+                    { Directory.Delete(downloadFolder, true); }
                     catch (Exception ex)
                     { ErrorLogger.LogWarning(StringTable.Get(939) + ex.Message); }
                 }
@@ -539,50 +539,50 @@ public sealed class UpdateManager
         }
     }
 
-    private void AnalyzeUpdateVersionInfo(string str, bool IsMyself)
+    private void AnalyzeUpdateVersionInfo(string changelog, bool isAutomaticCheck)
     {
-        Version LatestVersion = null;
-        string LatestVersionSource = null;
-        Version MyVersion = Assembly.GetExecutingAssembly().GetName().Version;
-        List<string> trueUpdateInfo = new List<string>();
+        Version latestVersion = null;
+        string latestVersionText = null;
+        Version currentVersion = Assembly.GetExecutingAssembly().GetName().Version;
+        List<string> notes = new List<string>();
 
-        string informationStartString = StringTable.Get(1421);
-        if (str.Contains(StringTable.Get(1456)))
-            informationStartString = StringTable.Get(1457);
+        string headerPrefix = StringTable.Get(1421);
+        if (changelog.Contains(StringTable.Get(1456)))
+            headerPrefix = StringTable.Get(1457);
 
-        if (str.StartsWith("#"))
-            informationStartString = StringTable.Get(1458);
+        if (changelog.StartsWith("#"))
+            headerPrefix = StringTable.Get(1458);
 
-        if (StringUtil.HasText(str))
+        if (StringUtil.HasText(changelog))
         {
-            string[] strarr = StringUtil.SplitBy(str, StringTable.Get(1459), "\n", StringSplitOptions.None);
+            string[] lines = StringUtil.SplitBy(changelog, StringTable.Get(1459), "\n", StringSplitOptions.None);
             char[] separators = new char[] { ' ' };
-            foreach (string st in strarr)
+            foreach (string line in lines)
             {
-                if (st.StartsWith(informationStartString, StringComparison.OrdinalIgnoreCase))
+                if (line.StartsWith(headerPrefix, StringComparison.OrdinalIgnoreCase))
                 {
-                    string field = st.Split(separators).FirstOrDefault(s => s.Contains("."));
+                    string versionText = line.Split(separators).FirstOrDefault(word => word.Contains("."));
 
-                    if (StringUtil.HasText(field))
+                    if (StringUtil.HasText(versionText))
                     {
                         try
                         {
-                            Version tempVer = CoreExtensions.ParseVersion(field);
+                            Version version = CoreExtensions.ParseVersion(versionText);
 
-                            if (tempVer <= MyVersion)
+                            if (version <= currentVersion)
                             {
                                 break;
                             }
-                            if (LatestVersion == null)
+                            if (latestVersion == null)
                             {
-                                if (IsMyself && CoreExtensions.VersionToString(tempVer) == AppMode.Current.SkippedVersion)
+                                if (isAutomaticCheck && CoreExtensions.VersionToString(version) == AppMode.Current.SkippedVersion)
                                     break;
 
-                                LatestVersionSource = field;
-                                LatestVersion = tempVer;
-                                if (st.EndsWith("*"))
+                                latestVersionText = versionText;
+                                latestVersion = version;
+                                if (line.EndsWith("*"))
                                 {
-                                    LatestVersionSource += "*";
+                                    latestVersionText += "*";
                                 }
                             }
                         }
@@ -591,44 +591,44 @@ public sealed class UpdateManager
                     }
                 }
 
-                if (LatestVersion != null)
+                if (latestVersion != null)
                 {
-                    string sttemp = st.Trim().Replace(StringTable.Get(1461), string.Empty);
-                    trueUpdateInfo.Add(sttemp);
+                    string note = line.Trim().Replace(StringTable.Get(1461), string.Empty);
+                    notes.Add(note);
                 }
             }
         }
 
-        if (LatestVersion != null)
+        if (latestVersion != null)
         {
-            ReleaseNotes = trueUpdateInfo;
-            NewVersion = LatestVersion;
-            NewVersionName = StringUtil.AsString(LatestVersionSource);
+            ReleaseNotes = notes;
+            NewVersion = latestVersion;
+            NewVersionName = StringUtil.AsString(latestVersionText);
         }
     }
 
-    private void AnalyzeUpdateKeysInfo(string str, bool IsMyself)
+    private void AnalyzeUpdateKeysInfo(string changelog, bool isAutomaticCheck)
     {
-        Version LatestVersion = null;
-        Version MyVersion = Assembly.GetExecutingAssembly().GetName().Version;
-        List<string> trueUpdateInfo = new List<string>();
+        Version latestVersion = null;
+        Version currentVersion = Assembly.GetExecutingAssembly().GetName().Version;
+        List<string> notes = new List<string>();
 
-        int index = str.IndexOf(StringTable.Get(1462), StringComparison.Ordinal);
+        int index = changelog.IndexOf(StringTable.Get(1462), StringComparison.Ordinal);
         if (index > 0)
         {
-            int indexEnd = str.IndexOf("]", index + StringTable.Get(1462).Length, StringComparison.Ordinal);
+            int indexEnd = changelog.IndexOf("]", index + StringTable.Get(1462).Length, StringComparison.Ordinal);
             if (indexEnd > 0)
             {
                 try
                 {
                     index += StringTable.Get(1462).Length;
-                    Version tempVer = CoreExtensions.ParseVersion(str.Substring(index, indexEnd - index));
-                    if (tempVer > MyVersion)
+                    Version version = CoreExtensions.ParseVersion(changelog.Substring(index, indexEnd - index));
+                    if (version > currentVersion)
                     {
-                        if (!IsMyself || CoreExtensions.VersionToString(tempVer) != AppMode.Current.SkippedVersion)
+                        if (!isAutomaticCheck || CoreExtensions.VersionToString(version) != AppMode.Current.SkippedVersion)
                         {
-                            LatestVersion = tempVer;
-                            trueUpdateInfo.Add(str);
+                            latestVersion = version;
+                            notes.Add(changelog);
                         }
                     }
                 }
@@ -637,10 +637,10 @@ public sealed class UpdateManager
             }
         }
 
-        if (LatestVersion != null)
+        if (latestVersion != null)
         {
-            ReleaseNotes = trueUpdateInfo;
-            NewVersion = LatestVersion;
+            ReleaseNotes = notes;
+            NewVersion = latestVersion;
         }
     }
 
@@ -650,26 +650,26 @@ public sealed class UpdateManager
         {
             return false;
         }
-        string TempDir = NativePath.GetPath(NativePath.GetTempFolder().Combine(StringTable.Get(1454)));
-        if (!Directory.Exists(TempDir))
+        string downloadFolder = NativePath.GetPath(NativePath.GetTempFolder().Combine(StringTable.Get(1454)));
+        if (!Directory.Exists(downloadFolder))
         {
             return false;
         }
 
-        string[] strings = Directory.GetDirectories(TempDir);
-        string vers = CoreExtensions.VersionToString(NewVersion);
+        string[] folders = Directory.GetDirectories(downloadFolder);
+        string version = CoreExtensions.VersionToString(NewVersion);
 
-        string str = strings.FirstOrDefault(arg0 => Path.GetFileName(arg0) == vers);
-        if (str == null)
+        string versionFolder = folders.FirstOrDefault(arg0 => Path.GetFileName(arg0) == version);
+        if (versionFolder == null)
         {
             return false;
         }
-        foreach (string st in Directory.GetFiles(str))
+        foreach (string file in Directory.GetFiles(versionFolder))
         {
-            if (st.EndsWith(StringTable.Get(1464), StringComparison.OrdinalIgnoreCase) ||
-                st.EndsWith(StringTable.Get(1465), StringComparison.OrdinalIgnoreCase))
+            if (file.EndsWith(StringTable.Get(1464), StringComparison.OrdinalIgnoreCase) ||
+                file.EndsWith(StringTable.Get(1465), StringComparison.OrdinalIgnoreCase))
             {
-                DownloadedFilePath = st;
+                DownloadedFilePath = file;
                 return true;
             }
         }
@@ -678,10 +678,10 @@ public sealed class UpdateManager
 
     public void DownloadSelfUpdate(Action<bool> endAction)
     {
-        string UpdateRequestHeader = StringTable.Get(1466);
+        string updateRequestHeader = StringTable.Get(1466);
         if (AppMode.IsPortable() && CanWriteInstallFolder())
-            UpdateRequestHeader = StringTable.Get(954);
-        string url = ServerBase + StringTable.Get(1467) + UpdateRequestHeader + StringTable.Get(1468) + UpdateDialog.AssemblyVersion +
+            updateRequestHeader = StringTable.Get(954);
+        string url = ServerBase + StringTable.Get(1467) + updateRequestHeader + StringTable.Get(1468) + UpdateDialog.AssemblyVersion +
                      StringTable.Get(1469) + Environment.Version;
         FaultLoggingTasks.RunWithFaultLogging(async () =>
         {
@@ -1310,22 +1310,22 @@ public sealed class UpdateManager
         StatusChanged?.Invoke(message);
     }
 
-    public static async Task<DownloadResult> SendRequestAsync(string RequestString, IDictionary<string, string> parameters = null)
+    public static async Task<DownloadResult> SendRequestAsync(string url, IDictionary<string, string> parameters = null)
     {
         // Without an absolute server address (the hidden base is a placeholder) there is no server to ask.
-        if (!Uri.TryCreate(RequestString, UriKind.Absolute, out _))
+        if (!Uri.TryCreate(url, UriKind.Absolute, out _))
             return DownloadResult.Empty;
         using (HttpClient client = new HttpClient())
         {
             if (parameters == null)
             {
-                using (HttpResponseMessage resp = await client.GetAsync(RequestString))
-                    return await ReadResponseAsync(resp);
+                using (HttpResponseMessage response = await client.GetAsync(url))
+                    return await ReadResponseAsync(response);
             }
             using (FormUrlEncodedContent content = new FormUrlEncodedContent(parameters))
             {
-                using (HttpResponseMessage resp = await client.PostAsync(RequestString, content))
-                    return await ReadResponseAsync(resp);
+                using (HttpResponseMessage response = await client.PostAsync(url, content))
+                    return await ReadResponseAsync(response);
             }
         }
     }

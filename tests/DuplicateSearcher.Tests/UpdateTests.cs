@@ -274,7 +274,7 @@ public class UpdateTests
         var manager = new UpdateManager();
         using (var done = new ManualResetEventSlim())
         {
-            manager.DownloadAndInstall(tag, "en", _ => done.Set());
+            manager.RequestHistory(tag, "en", _ => done.Set());
             Assert.True(done.Wait(TimeSpan.FromSeconds(20)), "no answer from the update server");
         }
 
