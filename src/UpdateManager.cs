@@ -226,7 +226,7 @@ public sealed class UpdateManager
             new PathKindPair<NativePath, PackageRecord.RecordKind>(AppLocations.UserDataFolder, PackageRecord.RecordKind.App)
         };
         PackageRecord.RecordKind anyKind = PackageRecord.RecordKind.Auto;
-        foreach (PackageRecord file in info.Records.Where(arg0 => arg0.IsObsolete).ToArray())
+        foreach (PackageRecord file in info.Records.Where(record => record.IsObsolete).ToArray())
         {
             foreach (PathKindPair<NativePath, PackageRecord.RecordKind> location in locations)
             {
@@ -331,7 +331,7 @@ public sealed class UpdateManager
     private async Task ProcessLanguageUpdatesAsync(UpdateManifest info)
     {
         ErrorLogger.LogInfo("ProcessLangUpdatesAsync()");
-        PackageRecord[] languageFiles = info.Records.Where(arg0 => !arg0.IsObsolete && arg0.FileName.EndsWith(StringTable.Get(2253), StringComparison.OrdinalIgnoreCase)).ToArray();
+        PackageRecord[] languageFiles = info.Records.Where(record => !record.IsObsolete && record.FileName.EndsWith(StringTable.Get(2253), StringComparison.OrdinalIgnoreCase)).ToArray();
         if (languageFiles.Length > 0)
         {
             HashSet<string> cultures = new HashSet<string>
@@ -361,16 +361,16 @@ public sealed class UpdateManager
             } while (remaining > 0 && StringUtil.HasText(currentCulture.Name) && StringUtil.HasText(currentUICulture.Name));
 
             PackageRecord[] matching = languageFiles
-                .Select(arg0 => new LanguageFile<string, PackageRecord>(Path.GetFileNameWithoutExtension(arg0.FileName), arg0))
+                .Select(record => new LanguageFile<string, PackageRecord>(Path.GetFileNameWithoutExtension(record.FileName), record))
                 .ToArray()
-                .Where(arg0 => cultures.Any(culture => arg0.Lang.Contains(culture) || culture.Contains(arg0.Lang) || arg0.FileInfo.Branch == culture))
-                .Select(arg0 => arg0.FileInfo)
+                .Where(language => cultures.Any(culture => language.Lang.Contains(culture) || culture.Contains(language.Lang) || language.FileInfo.Branch == culture))
+                .Select(language => language.FileInfo)
                 .ToArray();
             foreach (PackageRecord file in matching)
                 await UpdateLanguageAsync(file);
         }
 
-        PackageRecord archive = info.Records.FirstOrDefault(arg0 => !arg0.IsObsolete && arg0.FileName.EndsWith(Localizer.TranslationsArchive, StringComparison.OrdinalIgnoreCase));
+        PackageRecord archive = info.Records.FirstOrDefault(record => !record.IsObsolete && record.FileName.EndsWith(Localizer.TranslationsArchive, StringComparison.OrdinalIgnoreCase));
         await UpdateFileAsync(archive);
     }
 
@@ -435,10 +435,10 @@ public sealed class UpdateManager
     private async Task UpdateFilesAsync(UpdateManifest info)
     {
         PackageRecord[] files = info.Records
-            .Where(arg0 => !arg0.IsObsolete)
-            .Where(arg0 => !arg0.FileName.EndsWith(StringTable.Get(1912), StringComparison.OrdinalIgnoreCase))
-            .Where(arg0 => !arg0.FileName.EndsWith(StringTable.Get(2253), StringComparison.OrdinalIgnoreCase))
-            .Where(arg0 => !arg0.FileName.EndsWith(Localizer.TranslationsArchive, StringComparison.OrdinalIgnoreCase))
+            .Where(record => !record.IsObsolete)
+            .Where(record => !record.FileName.EndsWith(StringTable.Get(1912), StringComparison.OrdinalIgnoreCase))
+            .Where(record => !record.FileName.EndsWith(StringTable.Get(2253), StringComparison.OrdinalIgnoreCase))
+            .Where(record => !record.FileName.EndsWith(Localizer.TranslationsArchive, StringComparison.OrdinalIgnoreCase))
             .ToArray();
         foreach (PackageRecord file in files)
         {
@@ -659,7 +659,7 @@ public sealed class UpdateManager
         string[] folders = Directory.GetDirectories(downloadFolder);
         string version = CoreExtensions.VersionToString(NewVersion);
 
-        string versionFolder = folders.FirstOrDefault(arg0 => Path.GetFileName(arg0) == version);
+        string versionFolder = folders.FirstOrDefault(path => Path.GetFileName(path) == version);
         if (versionFolder == null)
         {
             return false;
@@ -841,7 +841,7 @@ public sealed class UpdateManager
             if (Directory.Exists(NativePath.GetPath(oldFilesFolder)))
             {
                 DateTime now = DateTime.UtcNow;
-                foreach (string file in Directory.EnumerateFiles(NativePath.GetPath(oldFilesFolder)).Where(arg0 => (now - File.GetLastWriteTimeUtc(arg0)).TotalDays > 15d))
+                foreach (string file in Directory.EnumerateFiles(NativePath.GetPath(oldFilesFolder)).Where(path => (now - File.GetLastWriteTimeUtc(path)).TotalDays > 15d))
                     FileCleaner.DeleteFile(file);
             }
             NativePath listFile = programFolder.Combine(StringTable.Get(1477));
@@ -1048,7 +1048,7 @@ public sealed class UpdateManager
                     NativePath target = backupFolder.Combine(NativePath.GetPath(source.GetName()));
                     File.Move(NativePath.GetPath(source), NativePath.GetPath(target));
                 }
-                foreach (string directory in directories.Where(arg0 => arg0 != NativePath.GetPath(backupFolder)))
+                foreach (string directory in directories.Where(path => path != NativePath.GetPath(backupFolder)))
                 {
                     NativePath source = NativePath.FromString(directory);
                     if (!source.GetName().ToString().Equals(StringTable.Get(469)))
@@ -1139,7 +1139,7 @@ public sealed class UpdateManager
         if (guids == null || guids.Count <= 0)
             return;
         MemoryStream data = new MemoryStream();
-        foreach (byte[] bytes in Guids.Where(arg0 => arg0.Value).Select(arg0 => arg0.Key.ToByteArray()))
+        foreach (byte[] bytes in Guids.Where(pair => pair.Value).Select(arg0 => arg0.Key.ToByteArray()))
             data.Write(bytes, 0, bytes.Length);
         DateTime lastWrite = default(DateTime);
         foreach (string file in targets)
@@ -1190,7 +1190,7 @@ public sealed class UpdateManager
                         IList<string> streams = FileAttributeHelper.GetStreamNames(file);
                         if (streams.Count == 1)
                             continue;
-                        suffix = StringUtil.OrEmpty(streams.FirstOrDefault(arg0 => arg0.EndsWith(GuidStreamSuffix)));
+                        suffix = StringUtil.OrEmpty(streams.FirstOrDefault(name => name.EndsWith(GuidStreamSuffix)));
                         if (StringUtil.IsNullOrEmpty(suffix))
                             continue;
                     }
@@ -1222,7 +1222,7 @@ public sealed class UpdateManager
     {
         Dictionary<Guid, bool> guids = Guids;
         if (guids != null && guids.Count > 0)
-            return Guids.Where(arg0 => arg0.Value).Select(arg0 => arg0.Key).ToList();
+            return Guids.Where(pair => pair.Value).Select(arg0 => arg0.Key).ToList();
         return Enumerable.Empty<Guid>();
     }
 
@@ -1254,7 +1254,7 @@ public sealed class UpdateManager
                 return;
             string[] lines = StringUtil.SplitBy(response, StringTable.Get(1459), "\n", StringSplitOptions.RemoveEmptyEntries);
             Dictionary<Guid, bool> guids = new Dictionary<Guid, bool>();
-            foreach (string line in lines.Select(arg0 => arg0.Trim()).Where(arg0 => arg0.Length >= 32))
+            foreach (string line in lines.Select(text => text.Trim()).Where(arg0 => arg0.Length >= 32))
             {
                 try
                 {
@@ -1268,7 +1268,7 @@ public sealed class UpdateManager
             }
             bool changed = false;
             if (Guids != null)
-                changed = Guids.Count != guids.Count || guids.Keys.Any(arg0 => !Guids.ContainsKey(arg0));
+                changed = Guids.Count != guids.Count || guids.Keys.Any(key => !Guids.ContainsKey(key));
             Guids = guids;
             if (changed)
                 PendingGuidTargets = GetGuidFileCandidates();
@@ -1338,18 +1338,18 @@ public sealed class UpdateManager
         if (data.Length == 0)
             return DownloadResult.Empty;
         string fileName = response.Headers
-            .Where(arg0 => arg0.Key == StringTable.Get(1418))
-            .Select(arg0 => arg0.Value.FirstOrDefault())
+            .Where(header => header.Key == StringTable.Get(1418))
+            .Select(header => header.Value.FirstOrDefault())
             .FirstOrDefault();
         if (StringUtil.IsBlank(fileName))
         {
             fileName = EnumerableExtensions.FirstOrEmpty(response.Content.Headers
-                    .Where(arg0 => arg0.Key == StringTable.Get(2254))
-                    .Select(arg0 => arg0.Value.FirstOrDefault()))
+                    .Where(header => header.Key == StringTable.Get(2254))
+                    .Select(header => header.Value.FirstOrDefault()))
                 .Split(';', StringSplitOptions.None)
-                .Select(arg0 => arg0.Trim())
-                .Where(arg0 => arg0.StartsWith(StringTable.Get(2255)))
-                .Select(arg0 => arg0.Replace(StringTable.Get(2255), string.Empty))
+                .Select(part => part.Trim())
+                .Where(part => part.StartsWith(StringTable.Get(2255)))
+                .Select(part => part.Replace(StringTable.Get(2255), string.Empty))
                 .FirstOrDefault();
         }
         return new DownloadResult(data, StringUtil.ToSafeString(fileName));
