@@ -1139,7 +1139,7 @@ public sealed class UpdateManager
         if (guids == null || guids.Count <= 0)
             return;
         MemoryStream data = new MemoryStream();
-        foreach (byte[] bytes in Guids.Where(pair => pair.Value).Select(arg0 => arg0.Key.ToByteArray()))
+        foreach (byte[] bytes in Guids.Where(pair => pair.Value).Select(pair => pair.Key.ToByteArray()))
             data.Write(bytes, 0, bytes.Length);
         DateTime lastWrite = default(DateTime);
         foreach (string file in targets)
@@ -1222,7 +1222,7 @@ public sealed class UpdateManager
     {
         Dictionary<Guid, bool> guids = Guids;
         if (guids != null && guids.Count > 0)
-            return Guids.Where(pair => pair.Value).Select(arg0 => arg0.Key).ToList();
+            return Guids.Where(pair => pair.Value).Select(pair => pair.Key).ToList();
         return Enumerable.Empty<Guid>();
     }
 
@@ -1254,7 +1254,7 @@ public sealed class UpdateManager
                 return;
             string[] lines = StringUtil.SplitBy(response, StringTable.Get(1459), "\n", StringSplitOptions.RemoveEmptyEntries);
             Dictionary<Guid, bool> guids = new Dictionary<Guid, bool>();
-            foreach (string line in lines.Select(text => text.Trim()).Where(arg0 => arg0.Length >= 32))
+            foreach (string line in lines.Select(text => text.Trim()).Where(text => text.Length >= 32))
             {
                 try
                 {
