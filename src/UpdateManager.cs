@@ -879,7 +879,7 @@ public sealed class UpdateManager
     {
         if (DownloadedFilePath.EndsWith(StringTable.Get(1465), StringComparison.OrdinalIgnoreCase) && Path.GetFileName(DownloadedFilePath).StartsWith(StringTable.Get(1479), StringComparison.OrdinalIgnoreCase))
         {
-            using (ZipPackage package = new ZipPackage(DownloadedFilePath))
+            using (ZipArchive package = ZipFile.OpenRead(DownloadedFilePath))
             {
                 foreach (ZipArchiveEntry entry in package.Entries)
                 {
@@ -973,7 +973,7 @@ public sealed class UpdateManager
         try
         {
             string programFolder = NativePath.GetPath(AppLocations.ProgramFolder);
-            using (ZipPackage package = new ZipPackage(file))
+            using (ZipArchive package = ZipFile.OpenRead(file))
             {
                 if (BackupInstallFolder())
                 {
