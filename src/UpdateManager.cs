@@ -593,8 +593,7 @@ public sealed class UpdateManager
 
                 if (latestVersion != null)
                 {
-                    string note = line.Trim().Replace(StringTable.Get(1461), string.Empty);
-                    notes.Add(note);
+                    notes.Add(line.Trim().Replace(StringTable.Get(1461), string.Empty));
                 }
             }
         }
