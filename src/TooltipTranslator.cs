@@ -66,18 +66,18 @@ internal sealed class TooltipTranslator : Form, ILocalizable
         if (newData == null)
             return;
 
-        foreach (var c in GetLocalizableControls())
+        foreach (var control in GetLocalizableControls())
         {
-            var s = Localizer.TranslateWith(newData, c.Tag as string, null, null);
-            if (s.IsPresent())
-                c.Text = OptionalText.GetValue(s);
+            var translation = Localizer.TranslateWith(newData, control.Tag as string, null, null);
+            if (translation.IsPresent())
+                control.Text = OptionalText.GetValue(translation);
         }
     }
 
-    public void ExportControlTexts(TranslationContext assembler)
+    public void ExportControlTexts(TranslationContext context)
     {
-        foreach (var c in GetLocalizableControls())
-            assembler.AddText(c.Tag as string, c.Text);
+        foreach (var control in GetLocalizableControls())
+            context.AddText(control.Tag as string, control.Text);
     }
 
     #endregion
@@ -86,45 +86,45 @@ internal sealed class TooltipTranslator : Form, ILocalizable
     /// Displays the dialog
     /// </summary>
     /// <param name="changelog">The changelog text to show.</param>
-    /// <param name="channel">The associated channel</param>
+    /// <param name="message">The associated channel</param>
     /// <param name="version">The version that has been found.</param>
     /// <param name="updateVersion">The update version, or <value>null</value> if unknown</param>
     /// <returns>DialogResult.Yes if the update should be installed, DialogResult.Cancel otherwise</returns>
-    public static DialogResult ShowUpdatePrompt(string changelog, string channel, string version, Version updateVersion)
+    public static DialogResult ShowUpdatePrompt(string changelog, string message, string version, Version updateVersion)
     {
         // Removes only trailing '*' and '.', so "2.1.0*" becomes "2.1.0". This form is compared
         // with and stored in SkippedVersion.
-        var channelversion = version.TrimEnd(new char[]{'*', '.'});
-        using var frm = new TooltipTranslator(false);
-        frm.m_typeLabel.Text = channel;
+        var trimmedVersion = version.TrimEnd(new char[]{'*', '.'});
+        using var dialog = new TooltipTranslator(false);
+        dialog.m_typeLabel.Text = message;
         // Must be set before Checked is touched below. Setting Checked raises CheckedChanged,
         // which writes m_version into the settings.
-        frm.m_version = channelversion;
+        dialog.m_version = trimmedVersion;
 
         // The title trims '*' and '.' from both ends, unlike the stored version.
-        frm.Text = string.Format(System.Globalization.CultureInfo.InvariantCulture, Labels.UpdateTitleFormat, version.Trim(new char[] { '*', '.' }));
-        frm.m_skipAlwaysBtn.Checked = AppMode.Current.SkippedVersion == channelversion;
+        dialog.Text = string.Format(System.Globalization.CultureInfo.InvariantCulture, Labels.UpdateTitleFormat, version.Trim(new char[] { '*', '.' }));
+        dialog.m_skipAlwaysBtn.Checked = AppMode.Current.SkippedVersion == trimmedVersion;
         // Install stays disabled unless the version comparison below enables it.
-        frm.m_installBtn.Enabled = false;
+        dialog.m_installBtn.Enabled = false;
         // Text that starts with the string-table prefix is loaded as rich text; anything else is
         // shown as plain text.
         if (changelog.StartsWith(StringTable.Get(1453), StringComparison.Ordinal))
-            frm.m_changelog.Rtf = changelog;
+            dialog.m_changelog.Rtf = changelog;
         else
-            frm.m_changelog.Text = changelog;
+            dialog.m_changelog.Text = changelog;
 
         var exeVersion = System.Reflection.Assembly.GetExecutingAssembly().GetName().Version;
         // Install is enabled only if both versions are known, the update's major is above 1, their
         // major.minor strings match, and the version has no trailing '*'. For example, 2.1.5
         // against 2.1.0 gives "2.1" == "2.1", which is enabled. 3.0 against 2.1 is disabled.
         if (updateVersion != null && exeVersion != null && updateVersion.Major > 1)
-            frm.m_installBtn.Enabled =
+            dialog.m_installBtn.Enabled =
                 updateVersion.ToString(2) == exeVersion.ToString(2)
                 && !version.EndsWith("*", StringComparison.Ordinal);
 
         // Returns Yes through the install button's DialogResult and Cancel through the cancel
         // button or Escape.
-        return frm.ShowDialog();
+        return dialog.ShowDialog();
     }
 
     /// <summary>
