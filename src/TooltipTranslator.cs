@@ -86,7 +86,7 @@ internal sealed class TooltipTranslator : Form, ILocalizable
     /// Displays the dialog
     /// </summary>
     /// <param name="changelog">The changelog text to show.</param>
-    /// <param name="message">The associated channel</param>
+    /// <param name="message">The text shown above the changelog.</param>
     /// <param name="version">The version that has been found.</param>
     /// <param name="updateVersion">The update version, or <value>null</value> if unknown</param>
     /// <returns>DialogResult.Yes if the update should be installed, DialogResult.Cancel otherwise</returns>
