@@ -221,18 +221,18 @@ internal sealed partial class UpdateDialog : Form, ILocalizable
         }
     }
 
-    public void ApplyTranslations(Dictionary<string, string> d)
+    public void ApplyTranslations(Dictionary<string, string> translations)
     {
-        foreach (Control c in GetTranslatableControls())
+        foreach (Control control in GetTranslatableControls())
         {
-            OptionalText ts = Localizer.TranslateWith(d, c.Tag as string, null, null);
-            if (ts.IsPresent()) c.Text = OptionalText.GetText(ts);
+            OptionalText translation = Localizer.TranslateWith(translations, control.Tag as string, null, null);
+            if (translation.IsPresent()) control.Text = OptionalText.GetText(translation);
         }
     }
 
-    public void ExportControlTexts(TranslationContext lang)
+    public void ExportControlTexts(TranslationContext context)
     {
-        foreach (Control c in GetTranslatableControls()) lang.AddText(c.Tag as string, c.Text);
+        foreach (Control control in GetTranslatableControls()) context.AddText(control.Tag as string, control.Text);
     }
 
     /// <summary>
