@@ -102,7 +102,7 @@ internal static class Localizer
 					if (File.Exists(NativePath.GetPath(zipFile)))
 					{
 						translationArchives.Add(new FileInfo(NativePath.GetPath(zipFile)));
-						using (var zipArchive = new ZipPackage(NativePath.GetPath(zipFile)))
+						using (var zipArchive = ZipFile.OpenRead(NativePath.GetPath(zipFile)))
 						{
 							var entries = zipArchive.Entries.Where(k => k.Name.EndsWith(StringTable.Get(2253), StringComparison.OrdinalIgnoreCase)).ToList();
 							foreach (var entry in entries)
@@ -337,7 +337,7 @@ internal static class Localizer
 				var zipName = Regex.Matches(found.path, StringTable.Get(1362) + Regex.Escape(TranslationsArchive)).OfType<Match>().Select(match => match.Value).FirstOrDefault(File.Exists);
 				if (zipName != null)
 				{
-					using (var archive = new ZipPackage(zipName))
+					using (var archive = ZipFile.OpenRead(zipName))
 					{
 						var translationFile = Path.GetFileName(found.path.Replace(zipName, string.Empty));
 						var entry = archive.GetEntry(translationFile);
