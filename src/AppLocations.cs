@@ -11,7 +11,7 @@ internal static class AppLocations
     /// <summary>The folder of the program files.</summary>
     public static NativePath ProgramFolder => NativePath.FromString(AppDomain.CurrentDomain.BaseDirectory);
 
-    public static NativePath mwe => ProgramFolder;
+    public static NativePath ProgramDirectory => ProgramFolder;
 
     public static NativePath InstalledDirectory => ProgramFolder;
 
@@ -53,5 +53,5 @@ internal static class AppLocations
 
     public static string GetPortablePath(string name, bool searchPath) => FindExecutable(name, searchPath);
 
-    public static string buf(string name) => FindExecutable(name, false);
+    public static string FindInProgramFolder(string name) => FindExecutable(name, false);
 }

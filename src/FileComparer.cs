@@ -33,7 +33,7 @@ public sealed class FileComparer
     private HashComputer? _hashWrapperA;
     private HashComputer? _hashWrapperB;
     private HashAlg _hashAlg;
-    private readonly Logger _scanThreadInterface;
+    private readonly Logger _progress;
     private readonly FileOptions _fileOptions;
     private readonly ScanStatistics _scanStatistics;
     public HashAlg SelectedHashAlgorithm
@@ -54,7 +54,7 @@ public sealed class FileComparer
     public HashAlg DefaultHashAlgorithm => _hashAlg == HashAlg.Auto ? (!PreferSha256 ? HashAlg.XxHash128 : HashAlg.SHA256) : _hashAlg;
     /// <summary>The file that is currently being opened or read.</summary>
     public string? CurrentFileName { get; private set; }
-    public bool SkipDirectoryContents { get; set; }
+    public bool SkipAlternateStreams { get; set; }
     public bool UseChunkedComparison { get; set; }
     /// <summary>
     /// 262144000 bytes is 250 MiB; smaller files are never sampled.
@@ -71,9 +71,9 @@ public sealed class FileComparer
     private const int SIXTY_FOUR_KIB = 1024 * 64;
     private const int HUNDRED_AND_TWENTY_EIGHT_KIB = 1024 * 128;
 
-    public FileComparer(Logger scanThreadInterface, ScanStatistics scanStatistics)
+    public FileComparer(Logger progress, ScanStatistics scanStatistics)
     {
-        _scanThreadInterface = scanThreadInterface;
+        _progress = progress;
         _scanStatistics = scanStatistics;
         // On Windows versions with a major version below 6, files are opened for random access;
         // everywhere else _fileOptions stays at FileOptions.None.
@@ -110,18 +110,18 @@ public sealed class FileComparer
         }
         if (fileContext.IsExtended)
         {
-            if (!FileCleaner.FileExists(fileContext.ExtendedName))
+            if (!FileCleaner.FileExists(fileContext.ContainerPath))
             {
                 return null;
             }
             // This names the file before the open, so an open that hangs or fails can still be
             // traced to it.
-            CurrentFileName = fileContext.Hash; //Set this as our last file before the "seek"
-            fileContext.Stream = FileSystemHelper.OpenExtendedStream(fileContext.ExtendedName, fileContext.FullName, bufferSize);
+            CurrentFileName = fileContext.FullPath; //Set this as our last file before the "seek"
+            fileContext.Stream = FileSystemHelper.OpenExtendedStream(fileContext.ContainerPath, fileContext.EntryPath, bufferSize);
             return fileContext.Stream;
         }
-        CurrentFileName = fileContext.Hash; //Set this as our last file before the "seek"
-        fileContext.Stream = GetInputFileStreamForHashing(fileContext.Hash);
+        CurrentFileName = fileContext.FullPath; //Set this as our last file before the "seek"
+        fileContext.Stream = GetInputFileStreamForHashing(fileContext.FullPath);
         CurrentFileName = null;
         return fileContext.Stream;
     }
@@ -179,18 +179,18 @@ public sealed class FileComparer
     {
         // Full-content hashes are checked before header hashes because only they can prove a
         // match.
-        if (second.WritePriority.HasValue && first.WritePriority.HasValue)
+        if (second.FullHash.HasValue && first.FullHash.HasValue)
         {
-            if (!FileHash.Equals(first.WritePriority, second.WritePriority))
+            if (!FileHash.Equals(first.FullHash, second.FullHash))
             {
                 _scanStatistics.HashesNotEqualsHits.Increment();
                 return CompareResult.ComparisonFailure;
             }
-            second.WritePriority = first.WritePriority;
+            second.FullHash = first.FullHash;
             // Equal full hashes are trusted without reading bytes when quick mode is Yes, or when
             // it is Auto and the hash length is 32, which is the size of a SHA-256 digest while
             // XxHash128 gives 16. They are also trusted when either side is extended.
-            if (QuickCompareMode == AutoBool.Yes || (QuickCompareMode == AutoBool.Auto && first.WritePriority.Length == 32) || first.IsExtended || second.IsExtended)
+            if (QuickCompareMode == AutoBool.Yes || (QuickCompareMode == AutoBool.Auto && first.FullHash.Length == 32) || first.IsExtended || second.IsExtended)
             {
                 _scanStatistics.HashesEqualsHits.Increment();
                 return CompareResult.Match;
@@ -200,14 +200,14 @@ public sealed class FileComparer
         }
         // An equal header hash covers only the first 4 KiB, so it can rule a pair out but never
         // prove a match.
-        if (second.ReadPriority.HasValue && first.ReadPriority.HasValue)
+        if (second.HeaderHash.HasValue && first.HeaderHash.HasValue)
         {
-            if (!FileHash.Equals(first.ReadPriority, second.ReadPriority))
+            if (!FileHash.Equals(first.HeaderHash, second.HeaderHash))
             {
                 _scanStatistics.HashesNotEqualsHits.Increment();
                 return CompareResult.ComparisonFailure;
             }
-            second.ReadPriority = first.ReadPriority;
+            second.HeaderHash = first.HeaderHash;
             _scanStatistics.Hashes4KEqualsHits.Increment();
         }
         return CompareResult.UnableToCompare;
@@ -218,11 +218,11 @@ public sealed class FileComparer
         {
             return;
         }
-        if (fileContext.IsHidden)
+        if (fileContext.IsSymlink)
         {
             return;
         }
-        if (fileContext.ReadPriority.HasValue)
+        if (fileContext.HeaderHash.HasValue)
         {
             return;
         }
@@ -235,7 +235,7 @@ public sealed class FileComparer
         }
         // When the whole file would be read and a full hash already exists, there is nothing left
         // to add.
-        if (readSize >= fileContext.Size && fileContext.WritePriority.HasValue)
+        if (readSize >= fileContext.Size && fileContext.FullHash.HasValue)
         {
             return;
         }
@@ -268,7 +268,7 @@ public sealed class FileComparer
         }
         catch (Exception exception)
         {
-            ErrorLogger.LogException(exception, StringTable.Get(1255) + fileContext.Hash + StringTable.Get(1256));
+            ErrorLogger.LogException(exception, StringTable.Get(1255) + fileContext.FullPath + StringTable.Get(1256));
             AddError(exception.Message);
         }
         finally
@@ -326,7 +326,7 @@ public sealed class FileComparer
             }
             // Files whose alternate streams differ are not duplicates, even when their main
             // content is identical.
-            if (!SkipDirectoryContents && CompareAlternateStreams(first.Hash, second.Hash).IsNotEqual())
+            if (!SkipAlternateStreams && CompareAlternateStreams(first.FullPath, second.FullPath).IsNotEqual())
             {
                 ErrorLogger.TraceFormat(StringTable.Get(1260), Thread.CurrentThread.ManagedThreadId, first, second);
                 return CompareResult.ComparisonFailure;
@@ -349,21 +349,21 @@ public sealed class FileComparer
     }
     private static bool IsSameLinkedFile(FileContext first, FileContext second)
     {
-        if (first.IsHidden)
+        if (first.IsSymlink)
         {
             string target = first.Record.TargetPath;
-            if (NativePath.Compare(NativePath.Normalize(target), NativePath.Normalize(second.Hash)) == 0)
+            if (NativePath.Compare(NativePath.Normalize(target), NativePath.Normalize(second.FullPath)) == 0)
             {
-                ErrorLogger.TraceFormat(StringTable.Get(1262), Thread.CurrentThread.ManagedThreadId, first.Hash, target);
+                ErrorLogger.TraceFormat(StringTable.Get(1262), Thread.CurrentThread.ManagedThreadId, first.FullPath, target);
                 return true;
             }
         }
-        if (second.IsHidden)
+        if (second.IsSymlink)
         {
             string target = second.Record.TargetPath;
-            if (NativePath.Compare(NativePath.Normalize(target), NativePath.Normalize(first.Hash)) == 0)
+            if (NativePath.Compare(NativePath.Normalize(target), NativePath.Normalize(first.FullPath)) == 0)
             {
-                ErrorLogger.TraceFormat(StringTable.Get(1262), Thread.CurrentThread.ManagedThreadId, second.Hash, target);
+                ErrorLogger.TraceFormat(StringTable.Get(1262), Thread.CurrentThread.ManagedThreadId, second.FullPath, target);
                 return true;
             }
         }
@@ -371,7 +371,7 @@ public sealed class FileComparer
     }
     private CompareResult CompareAlternateStreams(string firstPath, string secondPath)
     {
-        if (SkipDirectoryContents)
+        if (SkipAlternateStreams)
         {
             return CompareResult.UnableToCompare;
         }
@@ -527,8 +527,8 @@ public sealed class FileComparer
             {
                 return CompareResult.ComparisonFailure;
             }
-            long firstLength = firstState.GetTagLength();
-            long secondLength = secondState.GetTagLength();
+            long firstLength = firstState.GetPayloadLength();
+            long secondLength = secondState.GetPayloadLength();
             if (firstLength - secondLength != 0L)
             {
                 return CompareResult.ComparisonFailure;
@@ -544,8 +544,8 @@ public sealed class FileComparer
             {
                 // Each section is read from its state's Offset for Length bytes, so the comparison
                 // covers that range only.
-                firstSection = new SectionStream(OpenStream(first, FOUR_KIB), firstState.TagStart, firstLength, false);
-                secondSection = new SectionStream(OpenStream(second, FOUR_KIB), secondState.TagStart, secondLength, false);
+                firstSection = new SectionStream(OpenStream(first, FOUR_KIB), firstState.PayloadStart, firstLength, false);
+                secondSection = new SectionStream(OpenStream(second, FOUR_KIB), secondState.PayloadStart, secondLength, false);
             }
             catch (Exception exception)
             {
@@ -579,8 +579,8 @@ public sealed class FileComparer
         {
             return CompareResult.ComparisonFailure;
         }
-        long firstLength = firstState.GetTagLength();
-        long secondLength = secondState.GetTagLength();
+        long firstLength = firstState.GetPayloadLength();
+        long secondLength = secondState.GetPayloadLength();
         if (firstLength - secondLength != 0L)
         {
             return CompareResult.ComparisonFailure;
@@ -590,8 +590,8 @@ public sealed class FileComparer
         try
         {
             // Extended sources are opened with a 16 MiB buffer instead of 4 KiB.
-            firstSection = new SectionStream(OpenStream(first, 16 * 1024 * 1024), firstState.TagStart, firstLength, false);
-            secondSection = new SectionStream(OpenStream(second, 16 * 1024 * 1024), secondState.TagStart, secondLength, false);
+            firstSection = new SectionStream(OpenStream(first, 16 * 1024 * 1024), firstState.PayloadStart, firstLength, false);
+            secondSection = new SectionStream(OpenStream(second, 16 * 1024 * 1024), secondState.PayloadStart, secondLength, false);
         }
         catch (Exception exception)
         {
@@ -648,34 +648,34 @@ public sealed class FileComparer
     private HashComputer GetHashInstanceFromPool()
     {
         // _hashWrapperB is a one-slot pool. Swap empties the slot so no two users hold the same
-        // wrapper, and Reset3 clears the state left by its previous use.
-        HashComputer? hWrapper = CoreExtensions.Swap(ref _hashWrapperB, null);
-        if (hWrapper != null)
+        // wrapper, and Reset clears the state left by its previous use.
+        HashComputer? hashWrapper = CoreExtensions.Swap(ref _hashWrapperB, null);
+        if (hashWrapper != null)
         {
-            hWrapper.Reset3();
-            return hWrapper;
+            hashWrapper.Reset();
+            return hashWrapper;
         }
         return GetHashInstance();
     }
-    private void ReleaseHashWrapperToPoolA(ref HashComputer? hWrapper)
+    private void ReleaseHashWrapperToPool(ref HashComputer? hashWrapper)
     {
         // The wrapper returns to the slot when it is empty and is disposed otherwise. The caller's
         // reference is always cleared.
-        if (hWrapper == null) { return; }
+        if (hashWrapper == null) { return; }
         //if the pool spot is taken then dispose of this hash otherwise put it back into the pool.
         if (_hashWrapperB == null)
         {
-            _hashWrapperB = hWrapper;
+            _hashWrapperB = hashWrapper;
         }
         else
         {
-            hWrapper.Dispose();
+            hashWrapper.Dispose();
         }
-        hWrapper = null;
+        hashWrapper = null;
     }
-    private CompareResult CompareFilesByLeastToMostIO(FileContext hashFMD, FileContext compareFMD, long byteCount)
+    private CompareResult CompareFilesByLeastToMostIO(FileContext hashContext, FileContext compareContext, long byteCount)
     {
-        if (hashFMD.Stream == null || compareFMD.Stream == null)
+        if (hashContext.Stream == null || compareContext.Stream == null)
         {
             return CompareResult.UnableToCompare;
         }
@@ -683,15 +683,15 @@ public sealed class FileComparer
         {
             return CompareResult.Match;
         }
-        Stream hashFileStream = hashFMD.Stream;
-        Stream compareFileStream = compareFMD.Stream;
+        Stream hashFileStream = hashContext.Stream;
+        Stream compareFileStream = compareContext.Stream;
         // The positions are saved because the sampled comparison seeks around; they are restored
         // when its result is not conclusive.
         long oldHashPosition = hashFileStream.CanSeek ? hashFileStream.Position : 0;
         long oldComparePosition = compareFileStream.CanSeek ? compareFileStream.Position : 0;
         if (UseChunkedComparison && hashFileStream.CanSeek && compareFileStream.CanSeek)
         {
-            CompareResult result = TryCompareFilesExtremeMode(hashFMD, compareFMD, byteCount);
+            CompareResult result = TryCompareFilesExtremeMode(hashContext, compareContext, byteCount);
             if (result.IsConclusive())
             {
                 return result;
@@ -708,19 +708,19 @@ public sealed class FileComparer
         int bufferSize = FOUR_KIB;
         // Progress is only reported while less than 75% has been read; for a 1 GiB file that is
         // below 805306368 bytes.
-        double t = byteCount * .75;
+        double reportLimit = byteCount * .75;
         if (byteCount <= SIXTY_FOUR_KIB)
         {
             bufferSize = (int)byteCount;
         }
-        // A hash is only gathered for a compare file that has no WritePriority yet.
-        bool storeCompareHash = StoreHashes && !compareFMD.WritePriority.HasValue;
+        // A hash is only gathered for a compare file that has no FullHash yet.
+        bool storeCompareHash = StoreHashes && !compareContext.FullHash.HasValue;
         if (storeCompareHash && byteCount <= HUNDRED_AND_TWENTY_EIGHT_KIB)
         {
             bufferSize = (int)byteCount;
         }
         HashComputer? hashWrapper = null;
-        byte[] rentedBufferA2 = _bufferA;
+        byte[] rentedBufferA = _bufferA;
         byte[] rentedBufferB = _bufferB;
         double percentModifier = 100d / byteCount;
         ulong startTime = FileAttributeHelper.TickCount;
@@ -732,17 +732,17 @@ public sealed class FileComparer
         try
         {
             //Reuse the first block when the same stream was read with the same size last time
-            if (ReferenceEquals(_vectorRentedBufferStreamA, hashFMD.Stream) && _vectorRentedBufferCountA == bufferSize && hashFileStream.CanSeek)
+            if (ReferenceEquals(_vectorRentedBufferStreamA, hashContext.Stream) && _vectorRentedBufferCountA == bufferSize && hashFileStream.CanSeek)
             {
                 hashFileStream.Position += bufferSize;
                 bytesRead = bufferSize;
             }
             else
             {
-                bytesRead = GetDataFromFileStream(hashFileStream, rentedBufferA2, bufferSize);
+                bytesRead = GetDataFromFileStream(hashFileStream, rentedBufferA, bufferSize);
                 if (hashFileStream.CanSeek)
                 {
-                    _vectorRentedBufferStreamA = hashFMD.Stream;
+                    _vectorRentedBufferStreamA = hashContext.Stream;
                     _vectorRentedBufferCountA = bytesRead;
                 }
                 // A freshly read first block invalidates the chunk cache, because that cache is
@@ -750,35 +750,35 @@ public sealed class FileComparer
                 _vectorRentedBufferStreamB = null;
                 _vectorRentedBufferCountB = 0;
             }
-            int bytesReadFile2 = GetDataFromFileStream(compareFileStream, rentedBufferB, bufferSize);
-            totalPositionRead = bytesReadFile2;
-            int commonByteCount = bytesReadFile2;
-            if (bytesRead != bytesReadFile2)
+            int compareBytesRead = GetDataFromFileStream(compareFileStream, rentedBufferB, bufferSize);
+            totalPositionRead = compareBytesRead;
+            int commonByteCount = compareBytesRead;
+            if (bytesRead != compareBytesRead)
             {
-                if (bytesRead == 0 || bytesReadFile2 == 0)
+                if (bytesRead == 0 || compareBytesRead == 0)
                 {
                     ErrorLogger.LogDebug($"{StringTable.Get(1267)}{bytesRemaining}{StringTable.Get(1268)}{totalPositionRead}");
                 }
                 return CompareResult.ComparisonFailure;
             }
-            bool firstBlockMatches = BlocksMatch(rentedBufferA2, rentedBufferB, bytesRead);
+            bool firstBlockMatches = BlocksMatch(rentedBufferA, rentedBufferB, bytesRead);
             // The hash file's header is always hashed. The compare file gets its own hash only
             // when the blocks differ; otherwise identical bytes give an identical hash, so it
             // takes a copy.
             if (storeCompareHash)
             {
-                PopulateHeaderAndSignature(hashFMD, rentedBufferA2, bytesRead, byteCount);
+                PopulateHeaderAndSignature(hashContext, rentedBufferA, bytesRead, byteCount);
                 if (!firstBlockMatches)
                 {
-                    PopulateHeaderAndSignature(compareFMD, rentedBufferB, bytesRead, byteCount);
+                    PopulateHeaderAndSignature(compareContext, rentedBufferB, bytesRead, byteCount);
                 }
-                else if (hashFMD.WritePriority.HasValue && bytesRead == byteCount && !compareFMD.WritePriority.HasValue)
+                else if (hashContext.FullHash.HasValue && bytesRead == byteCount && !compareContext.FullHash.HasValue)
                 {
-                    compareFMD.WritePriority = hashFMD.WritePriority;
+                    compareContext.FullHash = hashContext.FullHash;
                 }
-                else if (hashFMD.ReadPriority.HasValue && !compareFMD.ReadPriority.HasValue)
+                else if (hashContext.HeaderHash.HasValue && !compareContext.HeaderHash.HasValue)
                 {
-                    compareFMD.ReadPriority = hashFMD.ReadPriority;
+                    compareContext.HeaderHash = hashContext.HeaderHash;
                 }
             }
             if (!firstBlockMatches)
@@ -800,22 +800,22 @@ public sealed class FileComparer
             // The second chunk is reused on the same terms as the first block: same hash stream,
             // same chunk size, and _vectorRentedBufferA still holding that chunk from the previous
             // call.
-            if (_vectorRentedBufferA != null && ReferenceEquals(_vectorRentedBufferStreamB, hashFMD.Stream) && _vectorRentedBufferCountB == chunkSize && hashFileStream.CanSeek)
+            if (_vectorRentedBufferA != null && ReferenceEquals(_vectorRentedBufferStreamB, hashContext.Stream) && _vectorRentedBufferCountB == chunkSize && hashFileStream.CanSeek)
             {
-                rentedBufferA2 = _vectorRentedBufferA;
+                rentedBufferA = _vectorRentedBufferA;
                 hashFileStream.Position += chunkSize;
                 bytesRead = chunkSize;
             }
             else
             {
-                rentedBufferA2 = GetRentedBufferA(chunkSize);
-                bytesRead = GetDataFromFileStream(hashFileStream, rentedBufferA2, chunkSize);
+                rentedBufferA = GetRentedBufferA(chunkSize);
+                bytesRead = GetDataFromFileStream(hashFileStream, rentedBufferA, chunkSize);
                 // chunksRead starts at 0 after a fresh read and at 1 after a cached one, and its
                 // parity decides which stream the loop reads first.
                 chunksRead = 0u;
                 if (hashFileStream.CanSeek)
                 {
-                    _vectorRentedBufferStreamB = hashFMD.Stream;
+                    _vectorRentedBufferStreamB = hashContext.Stream;
                     _vectorRentedBufferCountB = bytesRead;
                 }
             }
@@ -829,19 +829,19 @@ public sealed class FileComparer
                 }
                 return CompareResult.ComparisonFailure;
             }
-            if (!BlocksMatch(rentedBufferA2, rentedBufferB, bytesRead))
+            if (!BlocksMatch(rentedBufferA, rentedBufferB, bytesRead))
             {
                 // The full hash starts from the compare file's first block, which is still in
                 // _bufferB because rentedBufferB was switched to a pooled buffer. It only starts
                 // here if this mismatching chunk was the last one, so that every byte has already
                 // been read.
-                StartFullHash(bytesRemaining == 0 & storeCompareHash, compareFMD, _bufferB, commonByteCount, ref hashWrapper);
+                StartFullHash(bytesRemaining == 0 & storeCompareHash, compareContext, _bufferB, commonByteCount, ref hashWrapper);
                 return CompareResult.ComparisonFailure;
             }
             // The hash is seeded with the first block and then given the second chunk. Later
             // chunks are appended in the loop, except the final one, which the finally block
             // appends, so a matching file gets its full hash too.
-            StartFullHash(storeCompareHash, compareFMD, _bufferB, commonByteCount, ref hashWrapper);
+            StartFullHash(storeCompareHash, compareContext, _bufferB, commonByteCount, ref hashWrapper);
             if (bytesRemaining == 0)
             {
                 return CompareResult.Match;
@@ -850,12 +850,12 @@ public sealed class FileComparer
             chunkSize = FOUR_MIB;
             while (bytesRemaining > 0)
             {
-                // The loop overwrites rentedBufferA2, which may be _vectorRentedBufferA, so the
+                // The loop overwrites rentedBufferA, which may be _vectorRentedBufferA, so the
                 // cached second chunk is no longer valid from here on.
                 _vectorRentedBufferStreamB = null;
                 _vectorRentedBufferCountB = 0;
                 chunkSize = (int)Math.Min(chunkSize, bytesRemaining);
-                if (LoggerExtensions.SucceededOrFalse(_scanThreadInterface))
+                if (LoggerExtensions.CancelRequestedOrFalse(_progress))
                 {
                     return CompareResult.UnableToCompare;
                 }
@@ -863,13 +863,13 @@ public sealed class FileComparer
                 // stream first, so the read order alternates on every chunk.
                 if ((chunksRead & 1u) == 0u)
                 {
-                    bytesRead = GetDataFromFileStream(hashFileStream, rentedBufferA2, chunkSize);
+                    bytesRead = GetDataFromFileStream(hashFileStream, rentedBufferA, chunkSize);
                     bytesReadMain = GetDataFromFileStream(compareFileStream, rentedBufferB, chunkSize);
                 }
                 else
                 {
                     bytesReadMain = GetDataFromFileStream(compareFileStream, rentedBufferB, chunkSize);
-                    bytesRead = GetDataFromFileStream(hashFileStream, rentedBufferA2, chunkSize);
+                    bytesRead = GetDataFromFileStream(hashFileStream, rentedBufferA, chunkSize);
                 }
                 if (bytesRead != bytesReadMain)
                 {
@@ -881,7 +881,7 @@ public sealed class FileComparer
                 }
                 totalPositionRead += bytesRead;
                 bytesRemaining = byteCount - totalPositionRead;
-                if (!BlocksMatch(rentedBufferA2, rentedBufferB, bytesRead))
+                if (!BlocksMatch(rentedBufferA, rentedBufferB, bytesRead))
                 {
                     return CompareResult.ComparisonFailure;
                 }
@@ -894,11 +894,11 @@ public sealed class FileComparer
                 UpdateHash(rentedBufferB, bytesRead, hashWrapper);
                 chunksRead++;
                 // The |= makes reporting stick once 200 ms have passed while still below 75%.
-                isTimeToReportProgress |= totalPositionRead < t && FileAttributeHelper.TickCount - startTime > 200ul;
+                isTimeToReportProgress |= totalPositionRead < reportLimit && FileAttributeHelper.TickCount - startTime > 200ul;
                 if (isTimeToReportProgress)
                 {
                     // For example, 500 MiB read of a 1000 MiB file gives an indent of 50.
-                    _scanThreadInterface?.SetThreadIndent((int)(totalPositionRead * percentModifier));
+                    _progress?.SetThreadPercent((int)(totalPositionRead * percentModifier));
                 }
             }
             return CompareResult.Match;
@@ -917,7 +917,7 @@ public sealed class FileComparer
             // appended yet.
             if (bytesRemaining == 0 && StoreHashes && !fullHashHandled)
             {
-                CheckAndApplyFullFileHash(compareFMD, rentedBufferB, bytesRead, hashWrapper);
+                CheckAndApplyFullFileHash(compareContext, rentedBufferB, bytesRead, hashWrapper);
             }
             // Every buffer except _bufferB came from the pool and has to go back. This runs on
             // every exit, early returns included.
@@ -928,7 +928,7 @@ public sealed class FileComparer
             // Buffer A is kept while _vectorRentedBufferStreamB still points at a cached chunk,
             // since the next call may reuse its contents.
             FreeRentedBufferAFromVectorComparison();
-            ReleaseHashWrapperToPoolA(ref hashWrapper);
+            ReleaseHashWrapperToPool(ref hashWrapper);
         }
     }
     private CompareResult CompareFilesByMostToLeastIo(Stream hashFileStream, Stream compareFileStream, long length)
@@ -939,7 +939,7 @@ public sealed class FileComparer
         }
         CurrentFileName = null;
         int bufferSize = FOUR_KIB;
-        double t = length * .75;
+        double reportLimit = length * .75;
         if (length <= SIXTY_FOUR_KIB)
         {
             bufferSize = (int)length;
@@ -957,7 +957,7 @@ public sealed class FileComparer
             // blocks are 4 MiB.
             while (bytesRemaining > 0)
             {
-                if (LoggerExtensions.SucceededOrFalse(_scanThreadInterface))
+                if (LoggerExtensions.CancelRequestedOrFalse(_progress))
                 {
                     return CompareResult.UnableToCompare;
                 }
@@ -1000,11 +1000,11 @@ public sealed class FileComparer
                 bufferSize = FOUR_MIB;
                 if (!isTimeToReportProgress)
                 {
-                    isTimeToReportProgress = positionRead < t && FileAttributeHelper.TickCount - startTime > 200ul;
+                    isTimeToReportProgress = positionRead < reportLimit && FileAttributeHelper.TickCount - startTime > 200ul;
                 }
                 if (isTimeToReportProgress)
                 {
-                    _scanThreadInterface?.SetThreadIndent((int)(positionRead * percentModifier));
+                    _progress?.SetThreadPercent((int)(positionRead * percentModifier));
                 }
             }
             return CompareResult.Match;
@@ -1015,7 +1015,7 @@ public sealed class FileComparer
             BufferPool.Return(rentedBufferB, false);
         }
     }
-    private CompareResult TryCompareFilesExtremeMode(FileContext hashFMD, FileContext compareFMD, long byteCount)
+    private CompareResult TryCompareFilesExtremeMode(FileContext hashContext, FileContext compareContext, long byteCount)
     {
         if (!UseChunkedComparison || byteCount < ChunkedMinimumSize)
         {
@@ -1023,7 +1023,7 @@ public sealed class FileComparer
         }
         // The extension is lower-cased before the lookup, so ChunkedExtensions must hold
         // lower-case entries.
-        if (!ChunkedExtensions.Contains(hashFMD.Record.Extension.ToLowerInvariant()))
+        if (!ChunkedExtensions.Contains(hashContext.Record.Extension.ToLowerInvariant()))
         {
             return CompareResult.UnableToCompare;
         }
@@ -1036,37 +1036,37 @@ public sealed class FileComparer
         {
             chunkSpacing = byteCount / maxChunks;
         }
-        return CompareFilesExtremeMode(hashFMD, compareFMD, byteCount, chunkSpacing);
+        return CompareFilesExtremeMode(hashContext, compareContext, byteCount, chunkSpacing);
     }
     /// <summary>
     /// Compares evenly spaced samples of both files as an early result for very large files
     /// </summary>
-    private CompareResult CompareFilesExtremeMode(FileContext hashFMD, FileContext compareFMD, long byteCount, long chunkSpacing)
+    private CompareResult CompareFilesExtremeMode(FileContext hashContext, FileContext compareContext, long byteCount, long chunkSpacing)
     {
-        if (!hashFMD.Stream.CanSeek || !compareFMD.Stream.CanSeek)
+        if (!hashContext.Stream.CanSeek || !compareContext.Stream.CanSeek)
         {
             return CompareResult.UnableToCompare;
         }
         int currentThreadId = Thread.CurrentThread.ManagedThreadId;
-        ErrorLogger.TraceFormat(StringTable.Get(1270), currentThreadId, hashFMD, compareFMD);
-        string sizeText = FileSizeFormatter.FormatByteSize(hashFMD.Record.Size);
-        _scanThreadInterface?.AddFormatted(Labels.SampledComparison, hashFMD.Hash, compareFMD.Hash, sizeText, null);
+        ErrorLogger.TraceFormat(StringTable.Get(1270), currentThreadId, hashContext, compareContext);
+        string sizeText = FileSizeFormatter.FormatByteSize(hashContext.Record.Size);
+        _progress?.AddFormatted(Labels.SampledComparison, hashContext.FullPath, compareContext.FullPath, sizeText, null);
         CurrentFileName = null;
         // Fewer than four spacings are widened to a quarter of the file minus 4 KiB, with a 4 MiB
         // minimum. For 314572800 bytes, 314572800 / 104857600 is 3, so the spacing becomes
         // 78642176.
         if (byteCount / chunkSpacing < 4L)
         {
-            chunkSpacing = Math.Max(FOUR_MIB, (int)(byteCount - 4096L) / 4);
+            chunkSpacing = Math.Max(FOUR_MIB, (int)(byteCount - FOUR_KIB) / 4);
         }
-        double t = byteCount * 0.75;
+        double reportLimit = byteCount * 0.75;
         double percentModifier = 100d / byteCount;
         ulong startTime = FileAttributeHelper.TickCount;
-        bool progress = false;
+        bool isTimeToReportProgress = false;
         // Offsets are relative to where each stream stands on entry, so a section stream is
         // sampled inside its own range.
-        long offsetStartHash = hashFMD.Stream.Position;
-        long offsetStartCompare = compareFMD.Stream.Position;
+        long offsetStartHash = hashContext.Stream.Position;
+        long offsetStartCompare = compareContext.Stream.Position;
         byte[] bufferHash = BufferPool.Rent(FOUR_MIB);
         byte[] bufferRef = BufferPool.Rent(FOUR_MIB);
         try
@@ -1082,16 +1082,16 @@ public sealed class FileComparer
                     // The offset is clamped to byteCount minus 4 MiB so that a full-size sample
                     // stays inside the file.
                     long offsetPosition = Math.Min(i * chunkSpacing, byteCount - FOUR_MIB);
-                    CoreExtensions.SeekTo(hashFMD.Stream, offsetStartHash + offsetPosition);
-                    CoreExtensions.SeekTo(compareFMD.Stream, offsetStartCompare + offsetPosition);
-                    if (LoggerExtensions.SucceededOrFalse(_scanThreadInterface))
+                    CoreExtensions.SeekTo(hashContext.Stream, offsetStartHash + offsetPosition);
+                    CoreExtensions.SeekTo(compareContext.Stream, offsetStartCompare + offsetPosition);
+                    if (LoggerExtensions.CancelRequestedOrFalse(_progress))
                     {
                         return CompareResult.UnableToCompare;
                     }
                     // The first sample reads 4 KiB and every later one 4 MiB. The loop ends once a
                     // sample reaches the end.
-                    bytesReadHash = GetDataFromFileStream(hashFMD.Stream, bufferHash, bufferSize);
-                    bytesReadRef = GetDataFromFileStream(compareFMD.Stream, bufferRef, bufferSize);
+                    bytesReadHash = GetDataFromFileStream(hashContext.Stream, bufferHash, bufferSize);
+                    bytesReadRef = GetDataFromFileStream(compareContext.Stream, bufferRef, bufferSize);
                     pos = offsetStartHash + offsetPosition + bytesReadHash;
                 }
                 catch (Exception e)
@@ -1106,21 +1106,21 @@ public sealed class FileComparer
                 {
                     return CompareResult.ComparisonFailure;
                 }
-                bool bPass = true;
+                bool headersMatch = true;
                 // The sample at offset 0 also fills the header hashes, and if both exist, unequal
                 // ones end the comparison.
                 if (i == 0L && StoreHashes)
                 {
-                    PopulateHeaderAndSignature(hashFMD, bufferHash, bytesReadHash, byteCount);
+                    PopulateHeaderAndSignature(hashContext, bufferHash, bytesReadHash, byteCount);
                     // bytesReadHash is used for both sides because the two counts were just
                     // checked to be equal.
-                    PopulateHeaderAndSignature(compareFMD, bufferRef, bytesReadHash, byteCount);
-                    if (hashFMD.ReadPriority.HasValue && compareFMD.ReadPriority.HasValue)
+                    PopulateHeaderAndSignature(compareContext, bufferRef, bytesReadHash, byteCount);
+                    if (hashContext.HeaderHash.HasValue && compareContext.HeaderHash.HasValue)
                     {
-                        bPass = FileHash.Equals(hashFMD.ReadPriority, compareFMD.ReadPriority);
+                        headersMatch = FileHash.Equals(hashContext.HeaderHash, compareContext.HeaderHash);
                     }
                 }
-                if (!bPass || !BlocksMatch(bufferHash, bufferRef, bytesReadHash))
+                if (!headersMatch || !BlocksMatch(bufferHash, bufferRef, bytesReadHash))
                 {
                     return CompareResult.ComparisonFailure;
                 }
@@ -1129,13 +1129,13 @@ public sealed class FileComparer
                     break;
                 }
                 bufferSize = FOUR_MIB;
-                if (!progress)
+                if (!isTimeToReportProgress)
                 {
-                    progress = pos < t && FileAttributeHelper.TickCount - startTime > 200ul;
+                    isTimeToReportProgress = pos < reportLimit && FileAttributeHelper.TickCount - startTime > 200ul;
                 }
-                if (progress)
+                if (isTimeToReportProgress)
                 {
-                    _scanThreadInterface?.SetThreadIndent((int)(pos * percentModifier));
+                    _progress?.SetThreadPercent((int)(pos * percentModifier));
                 }
             }
             ErrorLogger.TraceFormat(StringTable.Get(1271), currentThreadId);
@@ -1159,7 +1159,7 @@ public sealed class FileComparer
     }
     private void StartFullHash(bool start, FileContext fileContext, byte[] data, int count, ref HashComputer? hashWrapper)
     {
-        if (!start || fileContext.WritePriority.HasValue)
+        if (!start || fileContext.FullHash.HasValue)
         {
             return;
         }
@@ -1179,13 +1179,13 @@ public sealed class FileComparer
     }
     private void CheckAndApplyFullFileHash(FileContext fileContext, byte[] data, int count, HashComputer? hashWrapper)
     {
-        if (hashWrapper == null || fileContext.WritePriority.HasValue)
+        if (hashWrapper == null || fileContext.FullHash.HasValue)
         {
             return;
         }
         IoMeter meter = IoMeter.StartNew();
         hashWrapper.Append(data, count);
-        fileContext.WritePriority = FileHash.Create(hashWrapper.FinishHash());
+        fileContext.FullHash = FileHash.Create(hashWrapper.FinishHash());
         _scanStatistics.OpenTimer.Add(meter.ElapsedTicks);
         _scanStatistics.BytesHashed.Add(count);
     }
@@ -1195,7 +1195,7 @@ public sealed class FileComparer
         // as a full hash.
         if (fileLength == byteCount)
         {
-            if (fileContext.WritePriority.HasValue)
+            if (fileContext.FullHash.HasValue)
             {
                 return;
             }
@@ -1203,7 +1203,7 @@ public sealed class FileComparer
             // A block that covers the whole file gives the full hash, computed with the selected
             // algorithm through _hashWrapperA.
             byte[] chunkHash = _hashWrapperA!.HashBytes(data, 0, byteCount);
-            fileContext.WritePriority = FileHash.Create(chunkHash);
+            fileContext.FullHash = FileHash.Create(chunkHash);
             _scanStatistics.OpenTimer.Add(meter.ElapsedTicks);
             _scanStatistics.BytesHashed.Add(byteCount);
             return;
@@ -1211,11 +1211,11 @@ public sealed class FileComparer
         // A partial block only yields the header hash: XxHash128 over the first 4 KiB, whatever
         // algorithm is selected, so header hashes stay comparable across settings. In this branch
         // data must hold at least 4096 bytes, or the Slice throws.
-        if (!fileContext.ReadPriority.HasValue)
+        if (!fileContext.HeaderHash.HasValue)
         {
             IoMeter meter = IoMeter.StartNew();
             byte[] xxHash = XxHash128.Hash(new ReadOnlySpan<byte>(data).Slice(0, FOUR_KIB), 0L);
-            fileContext.ReadPriority = FileHash.Create(xxHash);
+            fileContext.HeaderHash = FileHash.Create(xxHash);
             _scanStatistics.OpenTimer.Add(meter.ElapsedTicks);
             _scanStatistics.BytesHashed.Add(byteCount);
         }
@@ -1297,11 +1297,11 @@ public sealed class FileComparer
             // The stream is opened into a temporary context, which is disposed when the method
             // returns.
             using var fileContext = new FileContext(hashState.Source);
-            var section = new SectionStream(OpenStream(fileContext, FOUR_KIB), hashState.TagStart, hashState.GetTagLength(), false);
+            var section = new SectionStream(OpenStream(fileContext, FOUR_KIB), hashState.PayloadStart, hashState.GetPayloadLength(), false);
             IoMeter meter = IoMeter.StartNew();
             FileHash value = FileHash.Create(hash.HashStream(section));
             _scanStatistics.OpenTimer.Add(meter.ElapsedTicks);
-            _scanStatistics.BytesHashed.Add(hashState.GetTagLength());
+            _scanStatistics.BytesHashed.Add(hashState.GetPayloadLength());
             return value;
         }
         catch (Exception exception)
@@ -1325,24 +1325,24 @@ public sealed class FileComparer
         {
             return;
         }
-        int len = 65536;
-        byte[] array = new byte[len];
-        byte[] array2 = new byte[len];
-        int num = HashComparers.GetAlignmentRemainder(array);
-        int num2 = HashComparers.GetAlignmentRemainder(array2);
+        int length = SIXTY_FOUR_KIB;
+        byte[] firstArray = new byte[length];
+        byte[] secondArray = new byte[length];
+        int firstRemainder = HashComparers.GetAlignmentRemainder(firstArray);
+        int secondRemainder = HashComparers.GetAlignmentRemainder(secondArray);
         // One untimed call each warms both paths so JIT compilation is not measured.
-        HashComparers.FindFirstDifference(array, array2, len);
-        HashComparers.SpanEqualsLength(array, array2, len);
+        HashComparers.FindFirstDifference(firstArray, secondArray, length);
+        HashComparers.SpanEqualsLength(firstArray, secondArray, length);
         IoMeter scalarMeter = IoMeter.StartNew();
         for (int counter = 0; counter < 16000; counter++)
         {
-            HashComparers.FindFirstDifference(array, array2, len);
+            HashComparers.FindFirstDifference(firstArray, secondArray, length);
         }
         scalarMeter.Stop();
         IoMeter vectorMeter = IoMeter.StartNew();
         for (int counter = 0; counter < 16000; counter++)
         {
-            HashComparers.SpanEqualsLength(array, array2, len);
+            HashComparers.SpanEqualsLength(firstArray, secondArray, length);
         }
         vectorMeter.Stop();
         double scalarSpeedTestValue = scalarMeter.ElapsedMilliseconds;
@@ -1350,43 +1350,43 @@ public sealed class FileComparer
         // The vector path is only chosen when it beat the scalar one. Without hardware
         // acceleration the method returns early and the flag stays false.
         _isVectorSupported = vectorSpeedTestValue < scalarSpeedTestValue;
-        bool isAligned = num == 0 && num2 == 0;
+        bool isAligned = firstRemainder == 0 && secondRemainder == 0;
         string vectorStatus = isAligned ? StringTable.Get(1275) : StringTable.Get(1274);
-        string str = $"{vectorStatus}{StringTable.Get(1035)}{StringTable.Get(976)}{StringTable.Get(1035)}{scalarSpeedTestValue}{StringTable.Get(1276)}"
+        string message = $"{vectorStatus}{StringTable.Get(1035)}{StringTable.Get(976)}{StringTable.Get(1035)}{scalarSpeedTestValue}{StringTable.Get(1276)}"
             + $"{StringTable.Get(978)}{StringTable.Get(1035)}{vectorSpeedTestValue}{StringTable.Get(1277)}"
-            + $"{StringTable.Get(1278)}{num},{num2}{StringTable.Get(1279)}{StringTable.Get(1280)}{_isVectorSupported}.";
-        ErrorLogger.Logger.Info(str);
+            + $"{StringTable.Get(1278)}{firstRemainder},{secondRemainder}{StringTable.Get(1279)}{StringTable.Get(1280)}{_isVectorSupported}.";
+        ErrorLogger.Logger.Info(message);
         // With misaligned arrays, new ones are tried up to 10 times each. The second run is only
         // logged and does not change _isVectorSupported.
         if (!isAligned)
         {
             int attempts = 0;
-            while (num != 0 && attempts < 10)
+            while (firstRemainder != 0 && attempts < 10)
             {
                 attempts++;
-                array = new byte[len];
-                num = HashComparers.GetAlignmentRemainder(array);
+                firstArray = new byte[length];
+                firstRemainder = HashComparers.GetAlignmentRemainder(firstArray);
             }
             attempts = 0;
-            while (num2 != 0 && attempts < 10)
+            while (secondRemainder != 0 && attempts < 10)
             {
                 attempts++;
-                array2 = new byte[len];
-                num2 = HashComparers.GetAlignmentRemainder(array2);
+                secondArray = new byte[length];
+                secondRemainder = HashComparers.GetAlignmentRemainder(secondArray);
             }
-            if (num == 0 && num2 == 0)
+            if (firstRemainder == 0 && secondRemainder == 0)
             {
-                HashComparers.FindFirstDifference(array, array2, len);
+                HashComparers.FindFirstDifference(firstArray, secondArray, length);
                 scalarMeter = IoMeter.StartNew();
                 for (int counter = 0; counter < 16000; counter++)
                 {
-                    HashComparers.FindFirstDifference(array, array2, len);
+                    HashComparers.FindFirstDifference(firstArray, secondArray, length);
                 }
                 scalarMeter.Stop();
                 vectorMeter = IoMeter.StartNew();
                 for (int counter = 0; counter < 16000; counter++)
                 {
-                    HashComparers.SpanEqualsLength(array, array2, len);
+                    HashComparers.SpanEqualsLength(firstArray, secondArray, length);
                 }
                 vectorMeter.Stop();
                 scalarSpeedTestValue = scalarMeter.ElapsedMilliseconds;
@@ -1394,11 +1394,11 @@ public sealed class FileComparer
                 string header = StringTable.Get(1281);
                 string scalarText = $"{StringTable.Get(976)}{StringTable.Get(1035)}{scalarSpeedTestValue.ToString(StringTable.Get(1282))}{StringTable.Get(1276)}";
                 string vectorText = $"{StringTable.Get(978)}{StringTable.Get(1035)}{vectorSpeedTestValue.ToString(StringTable.Get(1282))}{StringTable.Get(1277)}";
-                str = header + scalarText + vectorText + $"{StringTable.Get(1278)}{num},{num2}{StringTable.Get(1283)}";
-                ErrorLogger.Logger.Info(str);
+                message = header + scalarText + vectorText + $"{StringTable.Get(1278)}{firstRemainder},{secondRemainder}{StringTable.Get(1283)}";
+                ErrorLogger.Logger.Info(message);
             }
         }
-        byte[] bytes = new byte[65536];
+        byte[] bytes = new byte[SIXTY_FOUR_KIB];
         new Random().NextBytes(bytes);
         TestXXHashingSpeed(bytes);
         TestShaHashingSpeed(bytes);
@@ -1418,7 +1418,7 @@ public sealed class FileComparer
             }
         }
 
-        IoMeter sha1SpeedTester1 = IoMeter.StartNew();
+        IoMeter sha1Meter = IoMeter.StartNew();
         {
             int i = 0;
             while (i++ < 1000)
@@ -1426,8 +1426,8 @@ public sealed class FileComparer
                 sha1Hasher.ComputeHash(bytes, 0, bytes.Length);
             }
         }
-        sha1SpeedTester1.Stop();
-        IoMeter sha256SpeedTester1 = IoMeter.StartNew();
+        sha1Meter.Stop();
+        IoMeter sha256Meter = IoMeter.StartNew();
         {
             int i = 0;
             while (i++ < 1000)
@@ -1435,9 +1435,9 @@ public sealed class FileComparer
                 sha256Hasher.ComputeHash(bytes, 0, bytes.Length);
             }
         }
-        sha256SpeedTester1.Stop();
-        double sha256Speed = sha256SpeedTester1.ElapsedMilliseconds;
-        double sha1Speed = sha1SpeedTester1.ElapsedMilliseconds;
+        sha256Meter.Stop();
+        double sha256Speed = sha256Meter.ElapsedMilliseconds;
+        double sha1Speed = sha1Meter.ElapsedMilliseconds;
         // SHA-256 is preferred when it takes less than 110% of SHA-1's time; for example, SHA-1 at
         // 100 ms needs SHA-256 below 110 ms. The flag is never set back to false here.
         if (sha256Speed < sha1Speed * 1.1)
@@ -1445,8 +1445,8 @@ public sealed class FileComparer
             PreferSha256 = true;
         }
 
-        string str = $"{StringTable.Get(1284)}{sha1Speed}{StringTable.Get(1285)}{sha256Speed}{StringTable.Get(1286)}{PreferSha256}";
-        ErrorLogger.Logger.Info(str);
+        string message = $"{StringTable.Get(1284)}{sha1Speed}{StringTable.Get(1285)}{sha256Speed}{StringTable.Get(1286)}{PreferSha256}";
+        ErrorLogger.Logger.Info(message);
     }
 
     private static void TestXXHashingSpeed(byte[] bytes)
@@ -1471,7 +1471,7 @@ public sealed class FileComparer
             }
         }
         xxHash64Speed.Stop();
-        IoMeter xxHash32Speed2 = IoMeter.StartNew();
+        IoMeter xxHash32Speed = IoMeter.StartNew();
         {
             int i = 0;
             while (i++ < 1000)
@@ -1479,7 +1479,7 @@ public sealed class FileComparer
                 XxHash32.Hash(bytes);
             }
         }
-        xxHash32Speed2.Stop();
+        xxHash32Speed.Stop();
         IoMeter xxHash128Speed = IoMeter.StartNew();
         {
             int i = 0;
@@ -1490,9 +1490,9 @@ public sealed class FileComparer
         }
         xxHash128Speed.Stop();
         double hash64Time = xxHash64Speed.ElapsedMilliseconds;
-        double hash32Time = xxHash32Speed2.ElapsedMilliseconds;
+        double hash32Time = xxHash32Speed.ElapsedMilliseconds;
         double hash128Time = xxHash128Speed.ElapsedMilliseconds;
-        string str = $"{StringTable.Get(1287)}{hash128Time}{StringTable.Get(1288)}{hash64Time}{StringTable.Get(1289)}{hash32Time}{StringTable.Get(1290)}";
-        ErrorLogger.Logger.Info(str);
+        string message = $"{StringTable.Get(1287)}{hash128Time}{StringTable.Get(1288)}{hash64Time}{StringTable.Get(1289)}{hash32Time}{StringTable.Get(1290)}";
+        ErrorLogger.Logger.Info(message);
     }
 }

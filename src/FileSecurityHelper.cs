@@ -16,53 +16,51 @@ using System.Security.Principal;
 public static class FileSecurityHelper
 {
 private static readonly Dictionary<string, IList<AclEntry>> accessRuleCache = new Dictionary<string, IList<AclEntry>>();
-public static bool IsSkippedNetworkDrive(Category category)
+public static bool SupportsHardLinks(Category category)
 {
 // Only a network drive with a matching label short-circuits to true. Every other drive is decided
 // by the hard-link flag.
 if (category.DriveKind == System.IO.DriveType.Network)
 {
 string volumeLabel = category.VolumeLabel;
-if (volumeLabel.StartsWith(StringTable.GetString(989))||volumeLabel== StringTable.GetString(990))
+if (volumeLabel.StartsWith(StringTable.Get(989))||volumeLabel== StringTable.Get(990))
 {
-ErrorLogger.WriteInfo($"{category}{StringTable.GetString(991)}{volumeLabel}");
+ErrorLogger.WriteInfo($"{category}{StringTable.Get(991)}{volumeLabel}");
 return true;
 }
 }
-FileAttributeHelper.AccessFlags flags = category.Attributes;
-return flags.HasFlag(FileAttributeHelper.AccessFlags.SupportsHardLinks);
+return category.Attributes.HasFlag(FileAttributeHelper.AccessFlags.SupportsHardLinks);
 }
-public static bool CheckFlagAndLog(Category category)
+public static bool SupportsReparsePoints(Category category)
 {
 FileAttributeHelper.AccessFlags flags;
-bool num;
+bool supported;
 string msg;
 if (category.DriveKind == System.IO.DriveType.Network)
 {
 string volumeLabel = category.VolumeLabel;
-if (volumeLabel.StartsWith(StringTable.GetString(989))||volumeLabel==StringTable.GetString(990))
+if (volumeLabel.StartsWith(StringTable.Get(989))||volumeLabel==StringTable.Get(990))
 {
-ErrorLogger.WriteInfo($"{category}{StringTable.GetString(992)}{volumeLabel}");
+ErrorLogger.WriteInfo($"{category}{StringTable.Get(992)}{volumeLabel}");
 return true;
 }
 }
 flags = category.Attributes;
-num = flags.HasFlag(FileAttributeHelper.AccessFlags.SupportsReparsePoints);
-if (!num)
+supported = flags.HasFlag(FileAttributeHelper.AccessFlags.SupportsReparsePoints);
+if (!supported)
 {
-msg = $"{category}{StringTable.GetString(993)}{category.DescribeFlags()}";
+msg = $"{category}{StringTable.Get(993)}{category.DescribeFlags()}";
 }
 else
 {
-msg = $"{category}{StringTable.GetString(994)}{category.DescribeFlags()}";
+msg = $"{category}{StringTable.Get(994)}{category.DescribeFlags()}";
 }
 ErrorLogger.WriteInfo(msg);
-return num;
+return supported;
 }
-public static bool IsFlagSet(Category category)
+public static bool SupportsCompression(Category category)
 {
-FileAttributeHelper.AccessFlags flags = category.Attributes;
-return flags.HasFlag(FileAttributeHelper.AccessFlags.FileCompression);
+return category.Attributes.HasFlag(FileAttributeHelper.AccessFlags.FileCompression);
 }
 public static void ClearAccessCache()
 {
@@ -93,17 +91,17 @@ for (int i = 0; i < accessRules.Count; i++)
 {
 if (accessRules[i] is FileSystemAccessRule fileSystemAccessRule)
 {
-AclEntry val = new AclEntry(fileSystemAccessRule);
+AclEntry aclEntry = new AclEntry(fileSystemAccessRule);
 // Rules naming the same identity are merged into the first entry for it, which leaves one entry
 // per identity.
-AclEntry val2 = FindMatchingRule(list, val);
-if (val2 != null)
+AclEntry existing = FindMatchingRule(list, aclEntry);
+if (existing != null)
 {
-val2.Merge(fileSystemAccessRule);
+existing.Merge(fileSystemAccessRule);
 }
 else
 {
-list.Add(val);
+list.Add(aclEntry);
 }
 }
 }
@@ -123,50 +121,50 @@ return list;
 catch (Exception ex)
 {
 // The empty result is not cached, so the next call tries again.
-ErrorLogger.WriteError(ex, StringTable.GetString(995));
+ErrorLogger.WriteError(ex, StringTable.Get(995));
 return Array.Empty<AclEntry>();
 }
 }
 public static FileSecurity GetFileSecurity(this ChangeEntry entry)
 {
-string text = NativePath.ToText(entry.Path);
+string path = NativePath.ToText(entry.Path);
 // A path of 260 characters or more is replaced by the entry's short path, or by a computed one,
 // when that is shorter. Only a path that is still too long is opened through PathHandle, which is
 // disposed once the security object is built.
-if (text.Length >= 260)
+if (path.Length >= 260)
 {
-text=(entry.ShortPath.Length < 260) ? NativePath.ToText(entry.ShortPath) : FileAttributeHelper.GetShortPath(text);
+path=(entry.ShortPath.Length < 260) ? NativePath.ToText(entry.ShortPath) : FileAttributeHelper.GetShortPath(path);
 }
-if (text.Length < 260)
+if (path.Length < 260)
 {
-return new FileSecurity(text, AccessControlSections.All);
+return new FileSecurity(path, AccessControlSections.All);
 }
-PathHandle val = new PathHandle(NativePath.FromText(text));
+PathHandle handle = new PathHandle(NativePath.FromText(path));
 try
 {
-return new FileSecurity(NativePath.ToText(val.Path), AccessControlSections.All);
+return new FileSecurity(NativePath.ToText(handle.Path), AccessControlSections.All);
 }
 finally
 {
-val?.Dispose();
+handle?.Dispose();
 }
 }
 public static void SetFileSecurity(this ChangeEntry entry, FileSecurity security)
 {
 try
 {
-string text = NativePath.ToText(entry.Path);
-if (text.Length >= 260)
+string path = NativePath.ToText(entry.Path);
+if (path.Length >= 260)
 {
-text=(entry.ShortPath.Length < 260) ? NativePath.ToText(entry.ShortPath) : FileAttributeHelper.GetShortPath(text);
+path=(entry.ShortPath.Length < 260) ? NativePath.ToText(entry.ShortPath) : FileAttributeHelper.GetShortPath(path);
 }
 // Unlike GetFileSecurity, this method has no PathHandle fallback, and any error is logged and
 // rethrown.
-new FileInfo(text).SetAccessControl(security);
+new FileInfo(path).SetAccessControl(security);
 }
 catch (Exception ex)
 {
-ErrorLogger.WriteError(ex, StringTable.GetString(996));
+ErrorLogger.WriteError(ex, StringTable.Get(996));
 throw;
 }
 }

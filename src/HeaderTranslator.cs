@@ -35,7 +35,7 @@ internal sealed partial class HeaderTranslator : Form, ILocalizable {
 			[ProcessStep.trace] = cbTrace,
 			[ProcessStep.canceled] = cbCanceled,
 			[ProcessStep.excluded] = cbExcluded,
-			[ProcessStep.ephemeral] = cbephemeral,
+			[ProcessStep.ephemeral] = cbEphemeral,
 			[ProcessStep.fatal_error] = cbFatal,
 		};
 
@@ -54,27 +54,27 @@ internal sealed partial class HeaderTranslator : Form, ILocalizable {
 	Dictionary<ProcessStep, CheckBox> LevelCheckbox => levelCheckbox;
 
 	IEnumerable<Control> ControlsToLocalize =>
-		new Control[] { this, cbError, cbWarn, cbInfo, cbWait, cbDebug, cbTrace, cbCanceled, cbExcluded, cbephemeral, cbFatal, btnSaveAs, grbDisplayLevels };
+		new Control[] { this, cbError, cbWarn, cbInfo, cbWait, cbDebug, cbTrace, cbCanceled, cbExcluded, cbEphemeral, cbFatal, btnSaveAs, grbDisplayLevels };
 
 	#endregion
 
 
 	#region public methods
 
-	public void ApplyTranslations(Dictionary<string, string> vars) {
-		foreach(var c in ControlsToLocalize) {
+	public void ApplyTranslations(Dictionary<string, string> newData) {
+		foreach(var control in ControlsToLocalize) {
 			// The Tag is the translation key. An empty result keeps the designer caption.
-			var s = Localizer.TranslateWith(vars, c.Tag as string, null, null);
-			if(s.IsPresent()) {
-				c.Text = OptionalText.GetValue(s);
+			var translation = Localizer.TranslateWith(newData, control.Tag as string, null, null);
+			if(translation.IsPresent()) {
+				control.Text = OptionalText.GetValue(translation);
 			}
 		}
 	}
 
-	public void ExportControlTexts(TranslationContext ini) {
-		foreach(var c in ControlsToLocalize) {
+	public void ExportControlTexts(TranslationContext context) {
+		foreach(var control in ControlsToLocalize) {
 			// Writes the current captions, which include any translations already applied.
-			ini.AddText(c.Tag as string, c.Text);
+			context.AddText(control.Tag as string, control.Text);
 		}
 	}
 
@@ -110,10 +110,10 @@ internal sealed partial class HeaderTranslator : Form, ILocalizable {
 	/// <summary>Place messages at the appropriate place in the status window.</summary>
 	void PostMessages() {
 		//remember where we placed cursor and how long text was
-		int addr = rtbStatus.SelectionStart;
-		int prevLength = rtbStatus.Text.Length;
+		int caretPosition = txtStatus.SelectionStart;
+		int prevLength = txtStatus.Text.Length;
 
-		rtbStatus.Clear();
+		txtStatus.Clear();
 		try {
 			//examine all events in current iteration
 			var current = CurrentIteration;
@@ -121,35 +121,35 @@ internal sealed partial class HeaderTranslator : Form, ILocalizable {
 			//put message on status bar
 			if(current.Count > 0) {
 				StringBuilder sb = new(4096);      //make it bigger than default right away
-				foreach(var m in current.EventMessages()) {
+				foreach(var message in current.EventMessages()) {
 					//only display if level is checked
-					var cb = GetCheckBoxAssociatedWithLevel(m.DisplayLevel);
+					var cb = GetCheckBoxAssociatedWithLevel(message.DisplayLevel);
 					// Messages whose level has no checkbox are never shown, whatever is checked.
 					if(cb is not null && cb.Checked) {
-						sb.Append(m.EventTime.ToLongTimeString());
+						sb.Append(message.EventTime.ToLongTimeString());
 						sb.Append(" => ");
-						sb.AppendLine(m.ToString());
+						sb.AppendLine(message.ToString());
 					}
 				}
 				// With an empty iteration the box stays cleared.
-				rtbStatus.Text = sb.ToString();
+				txtStatus.Text = sb.ToString();
 			}
 
 			//restore cursor - if was placed at end of previous text, place at the end of this text (if it's larger)
-			if(addr > 0) {
+			if(caretPosition > 0) {
 				// A caret at the old end keeps following the end. A caret past the new, shorter
 				// text is clamped to its end. A caret at 0 stays at the top.
-				if(addr == prevLength || addr >= rtbStatus.Text.Length) {
-					rtbStatus.SelectionStart = rtbStatus.Text.Length;
+				if(caretPosition == prevLength || caretPosition >= txtStatus.Text.Length) {
+					txtStatus.SelectionStart = txtStatus.Text.Length;
 				} else {
-					rtbStatus.SelectionStart = addr;
+					txtStatus.SelectionStart = caretPosition;
 				}
-				rtbStatus.ScrollToCaret();
+				txtStatus.ScrollToCaret();
 			}
 
 			//cancel selection of text
-			rtbStatus.SelectionLength = 1;
-			rtbStatus.SelectionLength = 0;
+			txtStatus.SelectionLength = 1;
+			txtStatus.SelectionLength = 0;
 
 			// Stores the last entry of the whole iteration, including hidden levels, so the timer
 			// check does not depend on which boxes are checked.
@@ -171,7 +171,7 @@ internal sealed partial class HeaderTranslator : Form, ILocalizable {
 		//select/deselect all boxes
 		flpStatus.Controls.OfType<CheckBox>().
 			Where(c => c.Enabled).
-			ForEach(i => i.Checked = selectAll || !i.Checked);
+			ForEach(box => box.Checked = selectAll || !box.Checked);
 	}
 
 	/// <summary>
@@ -202,7 +202,7 @@ internal sealed partial class HeaderTranslator : Form, ILocalizable {
 
 		if(svfdMain.ShowDialog() == DialogResult.OK) {
 			try {
-				File.WriteAllText(svfdMain.FileName, rtbStatus.Text, System.Text.Encoding.UTF8);
+				File.WriteAllText(svfdMain.FileName, txtStatus.Text, System.Text.Encoding.UTF8);
 			} catch(Exception ex) {
 				_ = MessageBox.Show(ex.Message);
 			}

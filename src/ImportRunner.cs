@@ -8,7 +8,7 @@ using System.Windows.Forms;
 partial class MainForm
 {
     /// <summary>
-    /// Reads a saved result list (written by kar) into the owner's grid. Run on the UI thread through BeginInvoke.
+    /// Reads a saved result list (written by WriteListFile) into the owner's grid. Run on the UI thread through BeginInvoke.
     /// </summary>
     private sealed class ImportRunner
     {
@@ -22,7 +22,7 @@ partial class MainForm
             {
                 List<EntryGroup> groups = ReadGroups(FileName);
                 Owner.ClearAllGridData();
-                Owner.RecentItemList.eva();
+                Owner.RecentItemList.Clear();
                 Owner.RecentItemList.Groups.AddRange(groups);
                 Owner.AppSettings.IsDirty = true;
                 Owner.RefreshRows();
@@ -94,7 +94,7 @@ partial class MainForm
         /// </summary>
         private static FileHash ParseHash(string text)
         {
-            string hex = StringUtil.gbl(text);
+            string hex = StringUtil.TextOrEmpty(text);
             hex = hex.Substring(hex.LastIndexOf(' ') + 1);
             if (hex.Length == 0)
             {

@@ -13,8 +13,8 @@ using System.Threading;
 /// </summary>
 public sealed class Logger : IDisposable
 {
-   private readonly EventWaitHandle InDoEvent = new EventWaitHandle(true, EventResetMode.ManualReset);
-   private bool InQuitFlag;
+   private readonly EventWaitHandle ResumeEvent = new EventWaitHandle(true, EventResetMode.ManualReset);
+   private bool CancelFlag;
    private Func<string>? OutMessageExpression;
    private string InMessageFormat = string.Empty;
    private readonly object?[] InMessageParameter = new object?[4];
@@ -23,195 +23,192 @@ public sealed class Logger : IDisposable
    public bool Enabled { get; set; } = true;
    public int Level { get; set; }
    public double Ratio { get; set; } = -1;
-   public long MaxDepth { get; set; } = 2;
-   public LongMetric Buffered { get; private set; } = new LongMetric();
-   public float Scale { get; set; }
+   public long TotalWork { get; set; } = 2;
+   public LongMetric WorkDone { get; private set; } = new LongMetric();
+   public float WorkStartMilliseconds { get; set; }
    public bool AutoFlush { get; set; } = true;
    public bool Silent { get; set; }
-   private string PrevMessageFormat = string.Empty;
+   private string CachedMessage = string.Empty;
    private readonly StringBuilder PrevMessageBuilder = new StringBuilder();
    /// <summary>ブロック代入用のスレッドごとProgress配列。</summary>
    private readonly ConcurrentDictionary<int, ThreadBuffer> BlockList = new ConcurrentDictionary<int, ThreadBuffer>();
    /// <summary>表示用specificBlock配列</summary>
    private readonly List<ThreadBuffer> BlockShowList = new List<ThreadBuffer>();
    public Stopwatch Clock = Stopwatch.StartNew();
-   private bool PendingFlag;
-   public event Action? Started;
-   public event Action? Finished;
+   private bool PausedFlag;
+   public event Action? Paused;
+   public event Action? Resumed;
 
    public void Dispose()
    {
-      InDoEvent.Dispose();
+      ResumeEvent.Dispose();
    }
-   public void Begin()
+   public void Pause()
    {
-      if (InQuitFlag)
+      if (CancelFlag)
          return;
-      InDoEvent.Reset();
-      IsPending = true;
-      Started?.Invoke();
+      ResumeEvent.Reset();
+      IsPaused = true;
+      Paused?.Invoke();
    }
-   public bool IsPending
+   public bool IsPaused
    {
-      get => PendingFlag;
+      get => PausedFlag;
       private set
       {
-         PendingFlag = value;
+         PausedFlag = value;
       }
    }
-   public void End()
+   public void Resume()
    {
-      if (IsPending)
+      if (IsPaused)
       {
-         IsPending = false;
-         InDoEvent.Set();
-         Finished?.Invoke();
+         IsPaused = false;
+         ResumeEvent.Set();
+         Resumed?.Invoke();
       }
    }
-   public bool Succeeded
+   public bool CancelRequested
    {
       get
       {
-         if (IsPending)
+         if (IsPaused)
          {
-            InDoEvent.WaitOne();
+            ResumeEvent.WaitOne();
          }
-         return InQuitFlag;
+         return CancelFlag;
       }
       set
       {
-         InQuitFlag = value; End();
+         CancelFlag = value; Resume();
       }
    }
-   public void SetFormatWithLevel(string arg0, int arg1)
+   public void SetFormatWithLevel(string format, int level)
    {
-      Reset(arg0); Level = arg1;
+      Reset(format); Level = level;
    }
-   public void SetLevelAndRatio(double arg0)
+   public void SetLevelAndRatio(double ratio)
    {
-      Level = (int)arg0; Ratio = arg0;
+      Level = (int)ratio; Ratio = ratio;
    }
-   public void SetFormatWithRatio(string arg0, double arg1, double arg2)
+   public void SetFormatWithRatio(string format, double level, double ratio)
    {
-      Reset(arg0);
-      Level = (int)arg1;
-      Ratio = arg2;
+      Reset(format);
+      Level = (int)level;
+      Ratio = ratio;
    }
-   public void SetMessageFactory(Func<string> arg0)
+   public void SetMessageFactory(Func<string> factory)
    {
       lock (InMessageParameter.SyncRoot)
       {
-         OutMessageExpression = arg0;
-         PrevMessageFormat = string.Empty;
+         OutMessageExpression = factory;
+         CachedMessage = string.Empty;
       }
    }
-   public void Reset(string arg0 = "")
+   public void Reset(string format = "")
    {
       lock (InMessageParameter.SyncRoot)
       {
          BlockList.Clear();
-         PrevMessageFormat = arg0;
-         InMessageFormat = arg0;
+         CachedMessage = format;
+         InMessageFormat = format;
          InMessageParameter[3] = InMessageParameter[0] = InMessageParameter[1] = InMessageParameter[2] = null!;
          OutMessageExpression = null;
       }
    }
-   public void SetFormatWithArgs(string arg0, object? arg1, object? arg2, object? arg3 = null, object? arg4 = null)
+   public void SetFormatWithArgs(string format, object? first, object? second, object? third = null, object? fourth = null)
    {
       lock (InMessageParameter.SyncRoot)
       {
          BlockList.Clear();
-         PrevMessageFormat = string.Empty;
-         InMessageFormat = arg0;
-         InMessageParameter[3] = arg4;
-         InMessageParameter[0] = arg1;
-         InMessageParameter[1] = arg2;
-         InMessageParameter[2] = arg3;
+         CachedMessage = string.Empty;
+         InMessageFormat = format;
+         InMessageParameter[3] = fourth;
+         InMessageParameter[0] = first;
+         InMessageParameter[1] = second;
+         InMessageParameter[2] = third;
       }
    }
    /// <summary>ブロック用メッセージ文字列を設定する。
    /// </summary>
-   public void AddMessage(string arg0)
+   public void AddMessage(string message)
    {
-      var InKey = Environment.CurrentManagedThreadId;
-      var specificBlock = BlockList.GetOrAdd(InKey, c => new ThreadBuffer(c));
-      specificBlock.SetMessage(arg0);
+      var threadId = Environment.CurrentManagedThreadId;
+      var buffer = BlockList.GetOrAdd(threadId, c => new ThreadBuffer(c));
+      buffer.SetMessage(message);
    }
    /// <summary>
    /// ブロック用メッセージ文字列を設定する。１番目は文字列書式（ブランクもしくはnullの場合は表示されない）、２番目以降は表示変数
    /// </summary>
-   public void AddFormatted(string arg0, object? arg1, object? arg2 = null, object? arg3 = null, object? arg4 = null)
+   public void AddFormatted(string format, object? first, object? second = null, object? third = null, object? fourth = null)
    {
-      var InKey = Environment.CurrentManagedThreadId;
-      var specificBlock = BlockList.GetOrAdd(InKey, c => new ThreadBuffer(c));
-      specificBlock.SetFormat(arg0, arg1, arg2, arg3, arg4);
+      var threadId = Environment.CurrentManagedThreadId;
+      var buffer = BlockList.GetOrAdd(threadId, c => new ThreadBuffer(c));
+      buffer.SetFormat(format, first, second, third, fourth);
    }
    /// <summary>
    /// ブロック用メッセージ文字列を設定する。文字列は関数内で評価される
    /// </summary>
-   public void AddMessageFactory(Func<string> arg0)
+   public void AddMessageFactory(Func<string> factory)
    {
-      var InKey = Environment.CurrentManagedThreadId;
-      var specificBlock = BlockList.GetOrAdd(InKey, c => new ThreadBuffer(c));
-      specificBlock.SetMessageFactory(arg0);
+      var threadId = Environment.CurrentManagedThreadId;
+      var buffer = BlockList.GetOrAdd(threadId, c => new ThreadBuffer(c));
+      buffer.SetMessageFactory(factory);
    }
    /// <summary>ブロック割合を設定する</summary>
-   public void SetThreadIndent(int arg0)
+   public void SetThreadPercent(int percent)
    {
-      if (arg0 < 0 || arg0 > 100)
-         ErrorLogger.LogMessage($"{StringTable.Get(1067)}{arg0}{StringTable.Get(1068)}" + Environment.StackTrace);
+      if (percent < 0 || percent > 100)
+         ErrorLogger.LogMessage($"{StringTable.Get(1067)}{percent}{StringTable.Get(1068)}" + Environment.StackTrace);
 
-      var InKey = Environment.CurrentManagedThreadId;
-      if (BlockList.TryGetValue(InKey, out var specificBlock))
-         specificBlock.Indent = arg0;
+      var threadId = Environment.CurrentManagedThreadId;
+      if (BlockList.TryGetValue(threadId, out var buffer))
+         buffer.Percent = percent;
    }
    public void ResetThread()
    {
-      var InKey = Environment.CurrentManagedThreadId;
-      if (BlockList.TryGetValue(InKey, out var specificBlock))
+      var threadId = Environment.CurrentManagedThreadId;
+      if (BlockList.TryGetValue(threadId, out var buffer))
       {
-         specificBlock.SetMessage(string.Empty);
-         specificBlock.Indent = 0;
+         buffer.SetMessage(string.Empty);
+         buffer.Percent = 0;
       }
    }
    public void ClearThreads() => BlockList.Clear();
    public string BuildMessage()
    {
       PrevMessageBuilder.Clear();
-      List<ThreadBuffer> InShow = GetActiveBuffers();
-      if (InShow.Count == 0)
+      List<ThreadBuffer> activeBuffers = GetActiveBuffers();
+      if (activeBuffers.Count == 0)
       {
-         var InMessage = PrevMessageFormat;
-         if (!StringUtil.IsEmpty(InMessage))
-            return InMessage;
+         var message = CachedMessage;
+         if (!StringUtil.IsEmpty(message))
+            return message;
          lock (InMessageParameter.SyncRoot)
-            InMessage =
+            message =
              OutMessageExpression != null
-               ? PrevMessageFormat = OutMessageExpression()
-               : PrevMessageFormat = string.Format(CultureInfo.CurrentCulture, InMessageFormat, InMessageParameter);
-         return InMessage;
+               ? CachedMessage = OutMessageExpression()
+               : CachedMessage = string.Format(CultureInfo.CurrentCulture, InMessageFormat, InMessageParameter);
+         return message;
       }
       else
       {
-         foreach (var specificBlock in InShow)
+         foreach (var buffer in activeBuffers)
          {
-            var InMessageLength = PrevMessageBuilder.Length;
-            specificBlock.AppendTo(PrevMessageBuilder);
-            if (PrevMessageBuilder.Length <= InMessageLength)
+            var lengthBefore = PrevMessageBuilder.Length;
+            buffer.AppendTo(PrevMessageBuilder);
+            if (PrevMessageBuilder.Length <= lengthBefore)
                continue;
             PrevMessageBuilder.AppendLine();
-            var IntBlockMax = Math.Min(specificBlock.Indent, 100);
-            if (IntBlockMax > 0)
+            var percent = Math.Min(buffer.Percent, 100);
+            if (percent > 0)
             {
-               {
-                  var withBlock = PrevMessageBuilder;
-                  withBlock.AppendFormat(StringTable.Get(1069), IntBlockMax);
-                  char InMark = '■';
-                  withBlock.Append(InMark, IntBlockMax / 2);
-                  char InNone = '□';
-                  withBlock.Append(InNone, 50 - IntBlockMax / 2);
-                  withBlock.AppendLine(string.Empty);
-               }
+               PrevMessageBuilder.AppendFormat(StringTable.Get(1069), percent);
+               char filled = '■';
+               PrevMessageBuilder.Append(filled, percent / 2);
+               char empty = '□';
+               PrevMessageBuilder.Append(empty, 50 - percent / 2);
+               PrevMessageBuilder.AppendLine(string.Empty);
             }
             PrevMessageBuilder.AppendLine();
          }
@@ -221,7 +218,7 @@ public sealed class Logger : IDisposable
    public List<ThreadBuffer> GetActiveBuffers()
    {
       BlockShowList.Clear();
-      foreach (var kv in BlockList.Where(static arg0 => arg0.Value.HasContent))
+      foreach (var kv in BlockList.Where(static pair => pair.Value.HasContent))
          BlockShowList.Add(kv.Value);
       return BlockShowList;
    }

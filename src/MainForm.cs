@@ -19,50 +19,50 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
     public int ClearIconCaches()
     {
         // The lookup maps are emptied before any icon is disposed, so lookups stop handing out
-        // icons that the loop below is about to dispose. Each value in jjo is an instance held in
-        // jjq, so those values are disposed through jjq. The icons in jjr are IconFactory's cached
-        // instances, so jjr is only emptied.
-        jjo.Clear();
-        jjp.Clear();
-        lock (CoreExtensions.GetSyncRoot(jjr))
+        // icons that the loop below is about to dispose. Each value in iconsByPath is an instance held in
+        // iconsByHash, so those values are disposed through iconsByHash. The icons in categoryIconsByHash are IconFactory's cached
+        // instances, so categoryIconsByHash is only emptied.
+        iconsByPath.Clear();
+        iconsByCategory.Clear();
+        lock (CoreExtensions.GetSyncRoot(categoryIconsByHash))
         {
-            jjr.Clear();
+            categoryIconsByHash.Clear();
         }
-        lock (CoreExtensions.GetSyncRoot(jjq))
+        lock (CoreExtensions.GetSyncRoot(iconsByHash))
         {
-            foreach (var couple in jjq)
+            foreach (var pair in iconsByHash)
             {
                 try
                 {
                     // A failing Dispose is swallowed so the remaining icons are still disposed,
-                    // jjq is still cleared and the count is still returned.
-                    couple.Value?.Dispose();
+                    // iconsByHash is still cleared and the count is still returned.
+                    pair.Value?.Dispose();
                 }
                 catch {}
             }
 
-            // The returned value is the number of jjq entries before clearing.
-            var result = jjq.Count;
-            jjq.Clear();
+            // The returned value is the number of iconsByHash entries before clearing.
+            var result = iconsByHash.Count;
+            iconsByHash.Clear();
             return result;
         }
     }
 
-    private bool NeedClearIcons
+    private bool IconCachesFull
     {
         get
         {
-            // jjq is read first under its own lock; when it alone exceeds the limit, the getter
-            // returns without touching jjr.
+            // iconsByHash is read first under its own lock; when it alone exceeds the limit, the getter
+            // returns without touching categoryIconsByHash.
             var count = 0;
-            var lockObj1 = CoreExtensions.GetSyncRoot(jjq);
-            var lockTaken1 = false;
+            var iconsLock = CoreExtensions.GetSyncRoot(iconsByHash);
+            var iconsLockTaken = false;
             try
             {
                 // Passing lockTaken lets the finally release the lock only when it was actually
                 // acquired.
-                Monitor.Enter(lockObj1, ref lockTaken1);
-                count = jjq.Count;
+                Monitor.Enter(iconsLock, ref iconsLockTaken);
+                count = iconsByHash.Count;
                 if (count > _iconCacheMaxEntries)
                 {
                     return true;
@@ -70,31 +70,31 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
             }
             finally
             {
-                if (lockTaken1)
+                if (iconsLockTaken)
                 {
-                    Monitor.Exit(lockObj1);
+                    Monitor.Exit(iconsLock);
                 }
             }
 
             // The two locks are taken one after the other and never held together, and each Add
             // method holds only one, so no lock ordering arises. The sum is a snapshot: either
             // count may change between the two reads.
-            var lockObj2 = CoreExtensions.GetSyncRoot(jjr);
-            var lockTaken2 = false;
+            var categoryIconsLock = CoreExtensions.GetSyncRoot(categoryIconsByHash);
+            var categoryIconsLockTaken = false;
             try
             {
-                Monitor.Enter(lockObj2, ref lockTaken2);
-                count += jjr.Count;
+                Monitor.Enter(categoryIconsLock, ref categoryIconsLockTaken);
+                count += categoryIconsByHash.Count;
             }
             finally
             {
-                if (lockTaken2)
+                if (categoryIconsLockTaken)
                 {
-                    Monitor.Exit(lockObj2);
+                    Monitor.Exit(categoryIconsLock);
                 }
             }
 
-            // Example: 1500 entries in jjq and 600 in jjr give 2100 > 2000, so true; 1400 and 600
+            // Example: 1500 entries in iconsByHash and 600 in categoryIconsByHash give 2100 > 2000, so true; 1400 and 600
             // give exactly 2000, so false.
             return count > _iconCacheMaxEntries;
         }
@@ -103,16 +103,16 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
     #region Fields
 
     /// <summary>
-    /// Bound on the combined entry count of jjq and jjr, compared with &gt;. The check runs before
+    /// Bound on the combined entry count of iconsByHash and categoryIconsByHash, compared with &gt;. The check runs before
     /// an add, so the caches settle at 2001 entries, or a few more when calls race.
     /// </summary>
     private const int _iconCacheMaxEntries = 2000;
-    private static string? _sizeStringAB;
-    private static readonly LastValueMemo<long, string> jji = new LastValueMemo<long, string>();
-    private static long jjj;
-    private static long jjk;
-    private static readonly LastValueMemo<DateTime, string> jjm = new LastValueMemo<DateTime, string>();
-    private readonly LastValueMemo<int, string> jjn = new LastValueMemo<int, string>();
+    private static string? _sizePairText;
+    private static readonly LastValueMemo<long, string> sizeTextMemo = new LastValueMemo<long, string>();
+    private static long lastSizeSum;
+    private static long lastFileSize;
+    private static readonly LastValueMemo<DateTime, string> dateTextMemo = new LastValueMemo<DateTime, string>();
+    private readonly LastValueMemo<int, string> groupTitleMemo = new LastValueMemo<int, string>();
 
     private Pen? _arrowPen;
     private Icon? _appIcon;
@@ -123,7 +123,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
     private const string COLORS_CFG = "1";
     private bool _turboMode;
 
-    private static MainForm? _this;
+    private static MainForm? _instance;
 
     private string? _tempWindowMode;
     private bool _initiallyMaximized;
@@ -141,7 +141,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
     private int _modeGroupFileMenuCount;
     private int _groupColorCounter;
     private int _iconOpacity;
-    private PathResolver2? _pathResolver;
+    private GridPathResolver? _pathResolver;
     private int _rowCount;
 
     private readonly Color[] _colorBg = new Color[2];
@@ -450,8 +450,8 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
     [DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]
     public static MainForm? Instance
     {
-        get => _this;
-        private set => _this = value;
+        get => _instance;
+        private set => _instance = value;
     }
 
     [DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]
@@ -465,7 +465,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
 
     private AppSettings AppSettings { get; } = new AppSettings();
 
-    private IList<ChangeEntry> GroupPaths => AppSettings.GroupPaths;
+    private IList<ChangeEntry> GroupPaths => AppSettings.AllEntries;
 
     private Statistics ItemDataBaseCache => AppSettings.ItemDataBaseCache;
 
@@ -473,9 +473,9 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
 
     private ExternalToolStore ExternalTools => AppSettings.ExternalTools;
 
-    public bool IsColumnVisible => ColumnFive.Visible;
+    public bool IsLinkTargetColumnVisible => ColumnFive.Visible;
 
-    private int CurSelectionFirstDisplayedScrollingRowIndex
+    private int FirstDisplayedRow
     {
         get => dataGrid.Rows.GetFirstRow(DataGridViewElementStates.Displayed, DataGridViewElementStates.Frozen);
         set
@@ -486,30 +486,30 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
             {
                 // Scrolling is applied only when there are more rows than the offset; with a
                 // single row in manual mode nothing is scrolled.
-                if (dataGrid.RowCount > ListForGroupManualPreferenceModeTag)
+                if (dataGrid.RowCount > FirstDataRow)
                 {
                     // In manual mode the value is raised to at least 1, so row 0 is never made the
                     // first displayed row: 0 becomes 1, while 5 stays 5.
-                    dataGrid.FirstDisplayedScrollingRowIndex = Math.Max(value, ListForGroupManualPreferenceModeTag);
+                    dataGrid.FirstDisplayedScrollingRowIndex = Math.Max(value, FirstDataRow);
                 }
             }
             catch (Exception) {}
         }
     }
 
-    private bool ListForGroupManualPreferenceMode
+    private bool FilterRowVisible
     {
         get => StaticSettings.ChkBxManualMode;
         set => StaticSettings.ChkBxManualMode = value;
     }
 
-    private static bool ListForGroupManualPreferenceModeVisible => StaticSettings.ChkBxRemoveByDoga;
+    private static bool MediaMode => StaticSettings.ChkBxRemoveByDoga;
 
     /// <summary>
     /// Offset of the first row that scrolling may show: 1 while manual mode is on, 0 otherwise.
     /// </summary>
-    private int ListForGroupManualPreferenceModeTag =>
-        ListForGroupManualPreferenceMode ? 1 : 0;
+    private int FirstDataRow =>
+        FilterRowVisible ? 1 : 0;
 
     private static string LanguageCode => Localizer.CurrentLanguageCode;
 
@@ -526,9 +526,9 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
 
     private IEnumerable<DataGridViewColumn> VisibleColumns =>
         dataGrid.Columns.OfType<DataGridViewColumn>()
-            .Where(static dgvc => dgvc.Visible);
+            .Where(static column => column.Visible);
 
-    private bool GotDataToRemove => AppSettings.IsVisible;
+    private bool GotDataToRemove => AppSettings.HasResults;
 
     [DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]
     public ToggleState ActiveTool
@@ -544,14 +544,14 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
     public RecentItems RecentItemList => AppSettings.RecentItems;
 
     [DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]
-    public StatusTranslator? ToolRegistryProperty
+    public StatusTranslator? SettingsWindow
     {
         get => _statusTranslator;
         private set => _statusTranslator = value;
     }
 
     [DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]
-    public DialogTranslator? ToolOptionsProperty
+    public DialogTranslator? ToolOptionsWindow
     {
         get => _dialogTranslator;
         // Unlike the other translator properties, this setter is public, so code outside the form
@@ -560,28 +560,28 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
     }
 
     [DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]
-    public MenuTranslator? CommandRouterProperty
+    public MenuTranslator? CriteriaWindow
     {
         get => _menuTranslator;
         private set => _menuTranslator = value;
     }
 
     [DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]
-    public ButtonTranslator? ToolRunnerProperty
+    public ButtonTranslator? FindWindow
     {
         get => _buttonTranslator;
         private set => _buttonTranslator = value;
     }
 
     [DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]
-    public HeaderTranslator? ThemeSettingsProperty
+    public HeaderTranslator? LogWindow
     {
         get => _headerTranslator;
         private set => _headerTranslator = value;
     }
 
     [DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]
-    public TitleTranslator? ToolCatalogProperty
+    public TitleTranslator? RestoreWindow
     {
         get => titleTranslator;
         private set => titleTranslator = value;
@@ -596,73 +596,73 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
 
     #region Methods
 
-    public static string GetPathName(long itemSize)
+    public static string GetSizeText(long size)
     {
         // One-entry cache: it hits only when consecutive calls pass the same size, and any other
         // size replaces the entry.
-        if (jji.Key != itemSize)
+        if (sizeTextMemo.Key != size)
         {
-            var result = FileSizeFormatter.FormatByteSize(itemSize);
-            jji.Set(itemSize, result);
+            var result = FileSizeFormatter.FormatByteSize(size);
+            sizeTextMemo.Set(size, result);
             return result;
         }
 
-        return jji.Value ?? string.Empty;
+        return sizeTextMemo.Value ?? string.Empty;
     }
 
-    private static string FetchRowStringC(long folderSizeSum, long fileSize)
+    private static string FormatSizePair(long folderSizeSum, long fileSize)
     {
         // A hit needs both sizes to match the last call and a non-empty stored string, so the
         // initial state is never served as a result.
-        if (jjj == folderSizeSum && jjk == fileSize && StringUtil.IsNeitherNullNorEmpty(_sizeStringAB))
+        if (lastSizeSum == folderSizeSum && lastFileSize == fileSize && StringUtil.IsNeitherNullNorEmpty(_sizePairText))
         {
-            return _sizeStringAB!;
+            return _sizePairText!;
         }
 
         // The result is the two formatted sizes joined by "/". Example: (3072, 1024) twice formats
         // once; (3072, 2048) next formats again and replaces the entry.
         var result = FileSizeFormatter.FormatByteSize(folderSizeSum) + "/" +
                      FileSizeFormatter.FormatByteSize(fileSize);
-        jjj = folderSizeSum;
-        jjk = fileSize;
-        _sizeStringAB = result;
+        lastSizeSum = folderSizeSum;
+        lastFileSize = fileSize;
+        _sizePairText = result;
 
         return result;
     }
 
-    private static string FormatDate(DateTime timeSpanString)
+    private static string FormatDate(DateTime date)
     {
-        if (jjm.Key != timeSpanString)
+        if (dateTextMemo.Key != date)
         {
             // ToLocalTime treats an Unspecified Kind as UTC and leaves a Local value unchanged.
             // The stored string keeps the culture in effect when it was built until a different
             // date is requested.
-            jjm.Set(timeSpanString, timeSpanString.ToLocalTime().ToString(CultureInfo.CurrentCulture));
+            dateTextMemo.Set(date, date.ToLocalTime().ToString(CultureInfo.CurrentCulture));
         }
 
-        return jjm.Value ?? string.Empty;
+        return dateTextMemo.Value ?? string.Empty;
     }
 
-    private string FormatGroupTitle(int index)
+    private string FormatGroupTitle(int count)
     {
-        if (jjn.Key != index)
+        if (groupTitleMemo.Key != count)
         {
             // Single entry keyed by index only; the label text is read when the entry is built, so
             // a changed Labels.Row or string-table text shows up only after the index changes.
-            jjn.Set(index, Labels.Row + StringTable.Get(1035) + FormatCount(index));
+            groupTitleMemo.Set(count, Labels.Row + StringTable.Get(1035) + FormatCount(count));
         }
 
-        return jjn.Value ?? string.Empty;
+        return groupTitleMemo.Value ?? string.Empty;
     }
 
     private Brush GetOrCreateBrush(Color color)
     {
         // One brush is created per color and kept; the returned brush is shared with later
         // callers, so disposing it breaks them.
-        if (!jjs.TryGetValue(color, out var brush))
+        if (!brushesByColor.TryGetValue(color, out var brush))
         {
             brush = new SolidBrush(color);
-            jjs[color] = brush;
+            brushesByColor[color] = brush;
         }
 
         return brush;
@@ -684,14 +684,14 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
             key = StringTable.Get(1966);
         }
 
-        if (jjo.TryGetValue(key, out var cachedIcon))
+        if (iconsByPath.TryGetValue(key, out var cachedIcon))
         {
             return new DisposableIcon(cachedIcon, false);
         }
 
         // The limit is checked only after the lookup, so icons already cached keep being served; a
         // full cache stops growing rather than evicting.
-        if (NeedClearIcons)
+        if (IconCachesFull)
         {
             // Past the limit the icon is loaded for this call only. The wrapper flag is true only
             // for such icons that are held in no cache, while every cached icon is wrapped with
@@ -700,7 +700,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         }
 
         // The loader receives the lowercased key, not the original path.
-        var icon = jjo.GetOrAdd(key, m => AddToPrimaryIconCache(IconFactory.GetShellIcon(m, out _)));
+        var icon = iconsByPath.GetOrAdd(key, path => AddToPrimaryIconCache(IconFactory.GetShellIcon(path, out _)));
         return new DisposableIcon(icon, false);
     }
 
@@ -717,17 +717,17 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         // Icons are keyed by an XxHash128 of their saved bytes, not by path, so many paths whose
         // icons have identical images resolve to one shared Icon instance.
         var hash = FileHash.Create(XxHash128.Hash(memoryStream.GetBuffer()));
-        lock (CoreExtensions.GetSyncRoot(jjq))
+        lock (CoreExtensions.GetSyncRoot(iconsByHash))
         {
             // When identical bytes are already cached, the earlier instance wins and is returned,
             // and the icon passed in is disposed.
-            if (jjq.TryGetValue(hash, out var value))
+            if (iconsByHash.TryGetValue(hash, out var value))
             {
                 icon.Dispose();
                 return value;
             }
 
-            jjq[hash] = icon;
+            iconsByHash[hash] = icon;
         }
 
         return icon;
@@ -744,14 +744,14 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         icon.Save(memoryStream);
         memoryStream.Position = 0;
         var hash = FileHash.Create(XxHash128.Hash(memoryStream.GetBuffer()));
-        lock (CoreExtensions.GetSyncRoot(jjr))
+        lock (CoreExtensions.GetSyncRoot(categoryIconsByHash))
         {
-            if (jjr.TryGetValue(hash, out var value))
+            if (categoryIconsByHash.TryGetValue(hash, out var value))
             {
                 return value;
             }
 
-            jjr[hash] = icon;
+            categoryIconsByHash[hash] = icon;
         }
 
         return icon;
@@ -759,30 +759,30 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
 
     private DisposableIcon GetCategoryIcon(Category key)
     {
-        if (jjp.TryGetValue(key, out var cachedIcon))
+        if (iconsByCategory.TryGetValue(key, out var cachedIcon))
         {
             return new DisposableIcon(cachedIcon, false);
         }
 
         // Same rule as GetFileIcon: uncached icons are wrapped with true, cached ones with false.
-        if (NeedClearIcons)
+        if (IconCachesFull)
         {
             return new DisposableIcon(IconFactory.GetIcon(key.ToString(), true), true);
         }
 
-        // A null load result passes through AddToSecondaryIconCache as null and is stored in jjp,
+        // A null load result passes through AddToSecondaryIconCache as null and is stored in iconsByCategory,
         // so that category afterwards returns a null icon from the lookup without loading again.
-        var icon = jjp.GetOrAdd(key, k => AddToSecondaryIconCache(IconFactory.GetIcon(k.ToString(), false)));
+        var icon = iconsByCategory.GetOrAdd(key, category => AddToSecondaryIconCache(IconFactory.GetIcon(category.ToString(), false)));
         return new DisposableIcon(icon, false);
     }
 
-    private string FormatCount(int key)
+    private string FormatCount(int number)
     {
         // Once made, a string stays in textById, formatted with the culture current at its first use.
-        if (!textById.TryGetValue(key, out var value))
+        if (!textById.TryGetValue(number, out var value))
         {
-            value = key.ToString(CultureInfo.CurrentCulture);
-            textById[key] = value;
+            value = number.ToString(CultureInfo.CurrentCulture);
+            textById[number] = value;
         }
 
         return value;

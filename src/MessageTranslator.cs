@@ -34,7 +34,7 @@ internal sealed class MessageTranslator : Form, ILocalizable
         MainForm.ApplyMainStyle(this);
         
         m_textbox.Text = profileName;
-        m_okBtn.Enabled = verifyInput();
+        m_okBtn.Enabled = VerifyInput();
         if (Localizer.CustomTranslations != null)
             ApplyTranslations(Localizer.CustomTranslations);
 
@@ -52,7 +52,7 @@ internal sealed class MessageTranslator : Form, ILocalizable
     /// Checks if the input value is valid
     /// </summary>
     /// <returns></returns>
-    private bool verifyInput()
+    private bool VerifyInput()
     {
         // Trimmed before the checks, so "  abc  " is judged as "abc". Text set from code is not
         // capped by the textbox MaxLength of 32, so the length limit is enforced here too.
@@ -84,29 +84,29 @@ internal sealed class MessageTranslator : Form, ILocalizable
 
     public void ApplyTranslations(Dictionary<string, string> newData)
     {
-        foreach (var c in GetLocalizableControls())
+        foreach (var control in GetLocalizableControls())
         {
             // A control without a string Tag is looked up with a null key. It keeps its designer
             // text when nothing is found.
-            var s = Localizer.TranslateWith(newData, c.Tag as string, null, null);
-            if (s.IsPresent())
-                c.Text = OptionalText.GetValue(s);
+            var translation = Localizer.TranslateWith(newData, control.Tag as string, null, null);
+            if (translation.IsPresent())
+                control.Text = OptionalText.GetValue(translation);
         }
     }
 
-    public void ExportControlTexts(TranslationContext assembler)
+    public void ExportControlTexts(TranslationContext context)
     {
         // Records each control's current text under its Tag key.
-        foreach (var c in GetLocalizableControls())
-            assembler.AddText(c.Tag as string, c.Text);
+        foreach (var control in GetLocalizableControls())
+            context.AddText(control.Tag as string, control.Text);
     }
 
     #endregion
 
     private void m_textbox_TextChanged(object sender, EventArgs e)
     {
-        // OK stays enabled only while the current text passes verifyInput.
-        m_okBtn.Enabled = verifyInput();
+        // OK stays enabled only while the current text passes VerifyInput.
+        m_okBtn.Enabled = VerifyInput();
     }
 
     private void m_textbox_Validating(object sender, CancelEventArgs e)
@@ -116,7 +116,7 @@ internal sealed class MessageTranslator : Form, ILocalizable
         if (string.IsNullOrWhiteSpace(m_textbox.Text.Trim()))
             return;
 
-        m_okBtn.Enabled = verifyInput();
+        m_okBtn.Enabled = VerifyInput();
         if (!m_okBtn.Enabled)
             m_errorProvider.SetError(m_textbox, Labels.InvalidProfileName);
     }

@@ -23,7 +23,7 @@ public sealed class UpdateManager
     private static bool licenseValid;
     private const string TEMP_DIR_NAME = "DuplicateSameFilesSearcher";
     private static bool? canWriteInstallFolder;
-    private static readonly string _WebHost = StringTable.Get(1522);
+    private static readonly string defaultServer = StringTable.Get(1522);
 
     public static readonly string ProductSiteUrl = StringTable.Get(1525);
     public static readonly string HomeUrl = StringTable.Get(1525);
@@ -32,7 +32,7 @@ public sealed class UpdateManager
     public bool RuntimeAvailable { get; private set; } = true;
 
     // Every request to the update server starts from this base address; the settings file may name another server.
-    private static string ServerBase => StringUtil.HasText(UserSettings.UpdateServer) ? UserSettings.UpdateServer : _WebHost;
+    private static string ServerBase => StringUtil.HasText(UserSettings.UpdateServer) ? UserSettings.UpdateServer : defaultServer;
 
     private static string HistoryPath => StringTable.Get(1433);
 
@@ -91,20 +91,20 @@ public sealed class UpdateManager
         return CombineUrl(ServerAddress, HistoryPath);
     }
 
-    public void DownloadAndInstall(object obj, string resourceId, Action<object> endAction)
+    public void RequestHistory(object tag, string resourceId, Action<object> endAction)
     {
-        FaultLoggingTasks.RunWithFaultLogging(async () => await RunRequestHistoryInBackgroundAsync(obj, resourceId, endAction));
+        FaultLoggingTasks.RunWithFaultLogging(async () => await RunRequestHistoryInBackgroundAsync(tag, resourceId, endAction));
     }
 
-    private async Task RunRequestHistoryInBackgroundAsync(object obj, string resourceId, Action<object> endAction)
+    private async Task RunRequestHistoryInBackgroundAsync(object tag, string resourceId, Action<object> endAction)
     {
         try
         {
-            string txt = await PostRequestAsync(GetMainVersionUrl(resourceId, out Dictionary<string, string> parameters), parameters);
-            if (StringUtil.HasText(txt))
+            string response = await PostRequestAsync(GetMainVersionUrl(resourceId, out Dictionary<string, string> parameters), parameters);
+            if (StringUtil.HasText(response))
             {
-                AnalyzeUpdateInfo(txt, obj);
-                endAction?.Invoke(obj);
+                AnalyzeUpdateInfo(response, tag);
+                endAction?.Invoke(tag);
             }
         }
         catch (WebException webex)
@@ -226,14 +226,14 @@ public sealed class UpdateManager
             new PathKindPair<NativePath, PackageRecord.RecordKind>(AppLocations.UserDataFolder, PackageRecord.RecordKind.App)
         };
         PackageRecord.RecordKind anyKind = PackageRecord.RecordKind.Auto;
-        foreach (PackageRecord file in info.Records.Where(arg0 => arg0.IsRequired).ToArray())
+        foreach (PackageRecord file in info.Records.Where(record => record.IsObsolete).ToArray())
         {
             foreach (PathKindPair<NativePath, PackageRecord.RecordKind> location in locations)
             {
                 try
                 {
-                    NativePath path = location.Path.Combine(file.Label);
-                    if (file.Category == anyKind || file.Category == location.Type)
+                    NativePath path = location.Path.Combine(file.FileName);
+                    if (file.Kind == anyKind || file.Kind == location.Kind)
                     {
                         if (File.Exists(NativePath.GetPath(path)))
                         {
@@ -252,7 +252,7 @@ public sealed class UpdateManager
 
     private async Task ProcessKeyfileUpdatesAsync(UpdateManifest info)
     {
-        PackageRecord file = info.Records.FirstOrDefault(arg0 => !arg0.IsRequired && arg0.Label.EndsWith(StringTable.Get(1912), StringComparison.OrdinalIgnoreCase));
+        PackageRecord file = info.Records.FirstOrDefault(arg0 => !arg0.IsObsolete && arg0.FileName.EndsWith(StringTable.Get(1912), StringComparison.OrdinalIgnoreCase));
         if (file == null)
             return;
         TokenRecord token = KeyFileLoader.LoadTokenRecord();
@@ -278,10 +278,10 @@ public sealed class UpdateManager
     {
         try
         {
-            NativePath path = folder.Combine(file.DisplayName);
+            NativePath path = folder.Combine(file.LocalFileName);
             FileInfo info = new FileInfo(NativePath.GetPath(path));
             if (!info.Exists)
-                return file.IsExcluded;
+                return file.SkipIfMissing;
             if (file.FileSize >= 0L && file.FileSize != info.Length)
                 return false;
             string hash = ComputeFileHash(NativePath.GetPath(path));
@@ -300,24 +300,24 @@ public sealed class UpdateManager
         }
     }
 
-    private async Task<string> DownloadAndSaveUpdateFileAsync(PackageRecord file, NativePath Into)
+    private async Task<string> DownloadAndSaveUpdateFileAsync(PackageRecord file, NativePath folder)
     {
-        if (ShouldSkipFile(file, Into))
+        if (ShouldSkipFile(file, folder))
         {
             ErrorLogger.LogInfo($"Update skipped for file {file}");
-            return NativePath.GetPath(Into.Combine(file.Label));
+            return NativePath.GetPath(folder.Combine(file.FileName));
         }
         try
         {
-            DownloadResult tempFile = await GetFileAsync(file);
-            if (tempFile?.Data != null)
+            DownloadResult download = await GetFileAsync(file);
+            if (download?.Data != null)
             {
                 ErrorLogger.LogInfo($"loaded file {file}");
-                string path = NativePath.GetPath(Into.Combine(file.DisplayName));
+                string path = NativePath.GetPath(folder.Combine(file.LocalFileName));
                 ErrorLogger.LogInfo("saving file into '" + path + "'");
                 // Before the first close has saved the settings, the data folder does not exist yet.
-                Directory.CreateDirectory(NativePath.GetPath(Into));
-                File.WriteAllBytes(path, tempFile.Data);
+                Directory.CreateDirectory(NativePath.GetPath(folder));
+                File.WriteAllBytes(path, download.Data);
                 return path;
             }
         }
@@ -331,46 +331,46 @@ public sealed class UpdateManager
     private async Task ProcessLanguageUpdatesAsync(UpdateManifest info)
     {
         ErrorLogger.LogInfo("ProcessLangUpdatesAsync()");
-        PackageRecord[] languageFiles = info.Records.Where(arg0 => !arg0.IsRequired && arg0.Label.EndsWith(StringTable.Get(2253), StringComparison.OrdinalIgnoreCase)).ToArray();
+        PackageRecord[] languageFiles = info.Records.Where(record => !record.IsObsolete && record.FileName.EndsWith(StringTable.Get(2253), StringComparison.OrdinalIgnoreCase)).ToArray();
         if (languageFiles.Length > 0)
         {
             HashSet<string> cultures = new HashSet<string>
             {
                 Localizer.RequestedLanguage
             };
-            CultureInfo CI = CultureInfo.CurrentCulture;
-            CultureInfo CI2 = CultureInfo.CurrentUICulture;
-            int n = 10;
+            CultureInfo currentCulture = CultureInfo.CurrentCulture;
+            CultureInfo currentUICulture = CultureInfo.CurrentUICulture;
+            int remaining = 10;
             do
             {
-                cultures.Add(CI.EnglishName);
-                cultures.Add(CI.ThreeLetterISOLanguageName);
-                cultures.Add(CI.ThreeLetterWindowsLanguageName);
-                cultures.Add(CI.Name);
-                cultures.Add(CI.NativeName);
-                cultures.Add(CI.TwoLetterISOLanguageName);
-                cultures.Add(CI2.EnglishName);
-                cultures.Add(CI2.ThreeLetterISOLanguageName);
-                cultures.Add(CI2.ThreeLetterWindowsLanguageName);
-                cultures.Add(CI2.Name);
-                cultures.Add(CI2.NativeName);
-                cultures.Add(CI2.TwoLetterISOLanguageName);
-                CI = CI.Parent;
-                CI2 = CI2.Parent;
-                n--;
-            } while (n > 0 && StringUtil.HasText(CI.Name) && StringUtil.HasText(CI2.Name));
+                cultures.Add(currentCulture.EnglishName);
+                cultures.Add(currentCulture.ThreeLetterISOLanguageName);
+                cultures.Add(currentCulture.ThreeLetterWindowsLanguageName);
+                cultures.Add(currentCulture.Name);
+                cultures.Add(currentCulture.NativeName);
+                cultures.Add(currentCulture.TwoLetterISOLanguageName);
+                cultures.Add(currentUICulture.EnglishName);
+                cultures.Add(currentUICulture.ThreeLetterISOLanguageName);
+                cultures.Add(currentUICulture.ThreeLetterWindowsLanguageName);
+                cultures.Add(currentUICulture.Name);
+                cultures.Add(currentUICulture.NativeName);
+                cultures.Add(currentUICulture.TwoLetterISOLanguageName);
+                currentCulture = currentCulture.Parent;
+                currentUICulture = currentUICulture.Parent;
+                remaining--;
+            } while (remaining > 0 && StringUtil.HasText(currentCulture.Name) && StringUtil.HasText(currentUICulture.Name));
 
             PackageRecord[] matching = languageFiles
-                .Select(arg0 => new LanguageFile<string, PackageRecord>(Path.GetFileNameWithoutExtension(arg0.Label), arg0))
+                .Select(record => new LanguageFile<string, PackageRecord>(Path.GetFileNameWithoutExtension(record.FileName), record))
                 .ToArray()
-                .Where(arg0 => cultures.Any(culture => arg0.Lang.Contains(culture) || culture.Contains(arg0.Lang) || arg0.FileInfo.Branch == culture))
-                .Select(arg0 => arg0.FileInfo)
+                .Where(language => cultures.Any(culture => language.Lang.Contains(culture) || culture.Contains(language.Lang) || language.FileInfo.Branch == culture))
+                .Select(language => language.FileInfo)
                 .ToArray();
             foreach (PackageRecord file in matching)
                 await UpdateLanguageAsync(file);
         }
 
-        PackageRecord archive = info.Records.FirstOrDefault(arg0 => !arg0.IsRequired && arg0.Label.EndsWith(Localizer.TranslationsArchive, StringComparison.OrdinalIgnoreCase));
+        PackageRecord archive = info.Records.FirstOrDefault(record => !record.IsObsolete && record.FileName.EndsWith(Localizer.TranslationsArchive, StringComparison.OrdinalIgnoreCase));
         await UpdateFileAsync(archive);
     }
 
@@ -384,23 +384,23 @@ public sealed class UpdateManager
     {
         if (file == null)
             return false;
-        ErrorLogger.LogInfo("Updating " + file.Label);
-        FileInfo LocalFile = Localizer.NewestTranslationFile;
-        if (LocalFile != null && LocalFile.Exists && LocalFile.LastWriteTimeUtc >= file.Timestamp)
+        ErrorLogger.LogInfo("Updating " + file.FileName);
+        FileInfo localFile = Localizer.NewestTranslationFile;
+        if (localFile != null && localFile.Exists && localFile.LastWriteTimeUtc >= file.Timestamp)
         {
-            ErrorLogger.LogInfo($"Updating {file.Label} skipped because {LocalFile.LastWriteTimeUtc:s} > {file.Timestamp:s}");
+            ErrorLogger.LogInfo($"Updating {file.FileName} skipped because {localFile.LastWriteTimeUtc:s} > {file.Timestamp:s}");
             return false;
         }
-        NativePath Into = AppMode.DataFolder;
+        NativePath folder = AppMode.DataFolder;
         if (CanWriteInstallFolder() && AppMode.IsPortable())
         {
-            if (file.Category == PackageRecord.RecordKind.App || file.Category == PackageRecord.RecordKind.Auto)
-                Into = AppLocations.ProgramFolder;
+            if (file.Kind == PackageRecord.RecordKind.App || file.Kind == PackageRecord.RecordKind.Auto)
+                folder = AppLocations.ProgramFolder;
         }
-        ErrorLogger.LogInfo($"Target dir: '{Into}'");
+        ErrorLogger.LogInfo($"Target dir: '{folder}'");
         try
         {
-            await DownloadAndSaveUpdateFileAsync(file, Into);
+            await DownloadAndSaveUpdateFileAsync(file, folder);
             return true;
         }
         catch (Exception ex)
@@ -411,20 +411,20 @@ public sealed class UpdateManager
     private async Task<bool> UpdateLanguageAsync(PackageRecord file)
     {
         ErrorLogger.LogInfo($"UpdateLanguageAsync({file})");
-        LanguageInfo LangFileVersion = Localizer.LoadTranslationInfo(Path.GetFileNameWithoutExtension(file.Label));
-        if (LangFileVersion?.Version != null
-            && !(LangFileVersion.Version < TryParseVersion(file.Version))
-            && !(LangFileVersion.Timestamp < file.Timestamp))
+        LanguageInfo languageInfo = Localizer.LoadTranslationInfo(Path.GetFileNameWithoutExtension(file.FileName));
+        if (languageInfo?.Version != null
+            && !(languageInfo.Version < TryParseVersion(file.Version))
+            && !(languageInfo.Timestamp < file.Timestamp))
             return false;
-        NativePath Into = AppMode.DataFolder;
+        NativePath folder = AppMode.DataFolder;
         if (CanWriteInstallFolder() && AppMode.IsPortable())
         {
-            if (file.Category == PackageRecord.RecordKind.App || file.Category == PackageRecord.RecordKind.Auto)
-                Into = AppLocations.ProgramFolder;
+            if (file.Kind == PackageRecord.RecordKind.App || file.Kind == PackageRecord.RecordKind.Auto)
+                folder = AppLocations.ProgramFolder;
         }
         try
         {
-            await DownloadAndSaveUpdateFileAsync(file, Into);
+            await DownloadAndSaveUpdateFileAsync(file, folder);
             return true;
         }
         catch (Exception ex)
@@ -435,21 +435,21 @@ public sealed class UpdateManager
     private async Task UpdateFilesAsync(UpdateManifest info)
     {
         PackageRecord[] files = info.Records
-            .Where(arg0 => !arg0.IsRequired)
-            .Where(arg0 => !arg0.Label.EndsWith(StringTable.Get(1912), StringComparison.OrdinalIgnoreCase))
-            .Where(arg0 => !arg0.Label.EndsWith(StringTable.Get(2253), StringComparison.OrdinalIgnoreCase))
-            .Where(arg0 => !arg0.Label.EndsWith(Localizer.TranslationsArchive, StringComparison.OrdinalIgnoreCase))
+            .Where(record => !record.IsObsolete)
+            .Where(record => !record.FileName.EndsWith(StringTable.Get(1912), StringComparison.OrdinalIgnoreCase))
+            .Where(record => !record.FileName.EndsWith(StringTable.Get(2253), StringComparison.OrdinalIgnoreCase))
+            .Where(record => !record.FileName.EndsWith(Localizer.TranslationsArchive, StringComparison.OrdinalIgnoreCase))
             .ToArray();
         foreach (PackageRecord file in files)
         {
-            NativePath Into = AppMode.DataFolder;
-            if (file.Category == PackageRecord.RecordKind.App)
+            NativePath folder = AppMode.DataFolder;
+            if (file.Kind == PackageRecord.RecordKind.App)
             {
                 if (!CanWriteInstallFolder())
                     continue;
-                Into = AppLocations.ProgramFolder;
+                folder = AppLocations.ProgramFolder;
             }
-            await DownloadAndSaveUpdateFileAsync(file, Into);
+            await DownloadAndSaveUpdateFileAsync(file, folder);
         }
     }
 
@@ -458,7 +458,7 @@ public sealed class UpdateManager
     /// </summary>
     private async Task ProcessForcedZipPackageUpdatesAsync(UpdateManifest info)
     {
-        if (info.ZipPackageUpdate == null || !(TryParseVersion(info.ZipPackageUpdate.Version) > Bootstrapper.AssemblyVersion) || !info.ZipPackageUpdate.IsLocked)
+        if (info.ZipPackageUpdate == null || !(TryParseVersion(info.ZipPackageUpdate.Version) > Bootstrapper.AssemblyVersion) || !info.ZipPackageUpdate.IsForced)
             return;
         if (!CanWriteInstallFolder())
             return;
@@ -483,18 +483,18 @@ public sealed class UpdateManager
     {
         if (file == null)
             return null;
-        Dictionary<string, string> values = new Dictionary<string, string>
+        Dictionary<string, string> parameters = new Dictionary<string, string>
         {
             ["appId"] = StringUtil.ToSafeString(GetAssemblyGuid()),
-            ["Filename"] = file.Label,
+            ["Filename"] = file.FileName,
             ["Sha1"] = file.Sha1,
             ["Version"] = file.Version,
             ["Type"] = file.ElementName
         };
-        string response = CombineUrl(ServerAddress, FilePath);
+        string url = CombineUrl(ServerAddress, FilePath);
         try
         {
-            DownloadResult result = await SendRequestAsync(response, values);
+            DownloadResult result = await SendRequestAsync(url, parameters);
             if (result.Data != null && result.Data.Length == file.Size && StringUtil.HasText(result.FileName) && StringUtil.EqualsIgnoreCase(ComputeHash(result.Data), file.Sha1))
                 return result;
         }
@@ -505,27 +505,27 @@ public sealed class UpdateManager
         return null;
     }
 
-    private void AnalyzeUpdateInfo(string str, object obj)
+    private void AnalyzeUpdateInfo(string response, object tag)
     {
-        bool IsMyself = obj == null;
+        bool isAutomaticCheck = tag == null;
         try
         {
-            if (str.StartsWith(StringTable.Get(1453), StringComparison.Ordinal))
+            if (response.StartsWith(StringTable.Get(1453), StringComparison.Ordinal))
             {
-                AnalyzeUpdateKeysInfo(str, IsMyself);
+                AnalyzeUpdateKeysInfo(response, isAutomaticCheck);
             }
             else
             {
-                AnalyzeUpdateVersionInfo(str, IsMyself);
+                AnalyzeUpdateVersionInfo(response, isAutomaticCheck);
             }
 
             if (NewVersion == null)
             {
-                string TempDir = NativePath.GetPath(NativePath.GetTempFolder().Combine(StringTable.Get(1454)));
-                if (Directory.Exists(TempDir))
+                string downloadFolder = NativePath.GetPath(NativePath.GetTempFolder().Combine(StringTable.Get(1454)));
+                if (Directory.Exists(downloadFolder))
                 {
                     try
-                    { Directory.Delete(TempDir, true); }
+                    { Directory.Delete(downloadFolder, true); }
                     catch (Exception ex)
                     { ErrorLogger.LogWarning(StringTable.Get(939) + ex.Message); }
                 }
@@ -539,50 +539,50 @@ public sealed class UpdateManager
         }
     }
 
-    private void AnalyzeUpdateVersionInfo(string str, bool IsMyself)
+    private void AnalyzeUpdateVersionInfo(string changelog, bool isAutomaticCheck)
     {
-        Version LatestVersion = null;
-        string LatestVersionSource = null;
-        Version MyVersion = Assembly.GetExecutingAssembly().GetName().Version;
-        List<string> trueUpdateInfo = new List<string>();
+        Version latestVersion = null;
+        string latestVersionText = null;
+        Version currentVersion = Assembly.GetExecutingAssembly().GetName().Version;
+        List<string> notes = new List<string>();
 
-        string informationStartString = StringTable.Get(1421);
-        if (str.Contains(StringTable.Get(1456)))
-            informationStartString = StringTable.Get(1457);
+        string headerPrefix = StringTable.Get(1421);
+        if (changelog.Contains(StringTable.Get(1456)))
+            headerPrefix = StringTable.Get(1457);
 
-        if (str.StartsWith("#"))
-            informationStartString = StringTable.Get(1458);
+        if (changelog.StartsWith("#"))
+            headerPrefix = StringTable.Get(1458);
 
-        if (StringUtil.HasText(str))
+        if (StringUtil.HasText(changelog))
         {
-            string[] strarr = StringUtil.SplitBy(str, StringTable.Get(1459), "\n", StringSplitOptions.None);
+            string[] lines = StringUtil.SplitBy(changelog, StringTable.Get(1459), "\n", StringSplitOptions.None);
             char[] separators = new char[] { ' ' };
-            foreach (string st in strarr)
+            foreach (string line in lines)
             {
-                if (st.StartsWith(informationStartString, StringComparison.OrdinalIgnoreCase))
+                if (line.StartsWith(headerPrefix, StringComparison.OrdinalIgnoreCase))
                 {
-                    string field = st.Split(separators).FirstOrDefault(s => s.Contains("."));
+                    string versionText = line.Split(separators).FirstOrDefault(word => word.Contains("."));
 
-                    if (StringUtil.HasText(field))
+                    if (StringUtil.HasText(versionText))
                     {
                         try
                         {
-                            Version tempVer = CoreExtensions.ParseVersion(field);
+                            Version version = CoreExtensions.ParseVersion(versionText);
 
-                            if (tempVer <= MyVersion)
+                            if (version <= currentVersion)
                             {
                                 break;
                             }
-                            if (LatestVersion == null)
+                            if (latestVersion == null)
                             {
-                                if (IsMyself && CoreExtensions.VersionToString(tempVer) == AppMode.Current.SkippedVersion)
+                                if (isAutomaticCheck && CoreExtensions.VersionToString(version) == AppMode.Current.SkippedVersion)
                                     break;
 
-                                LatestVersionSource = field;
-                                LatestVersion = tempVer;
-                                if (st.EndsWith("*"))
+                                latestVersionText = versionText;
+                                latestVersion = version;
+                                if (line.EndsWith("*"))
                                 {
-                                    LatestVersionSource += "*";
+                                    latestVersionText += "*";
                                 }
                             }
                         }
@@ -591,44 +591,43 @@ public sealed class UpdateManager
                     }
                 }
 
-                if (LatestVersion != null)
+                if (latestVersion != null)
                 {
-                    string sttemp = st.Trim().Replace(StringTable.Get(1461), string.Empty);
-                    trueUpdateInfo.Add(sttemp);
+                    notes.Add(line.Trim().Replace(StringTable.Get(1461), string.Empty));
                 }
             }
         }
 
-        if (LatestVersion != null)
+        if (latestVersion != null)
         {
-            ReleaseNotes = trueUpdateInfo;
-            NewVersion = LatestVersion;
-            NewVersionName = StringUtil.AsString(LatestVersionSource);
+            ReleaseNotes = notes;
+            NewVersion = latestVersion;
+            NewVersionName = StringUtil.AsString(latestVersionText);
         }
     }
 
-    private void AnalyzeUpdateKeysInfo(string str, bool IsMyself)
+    private void AnalyzeUpdateKeysInfo(string changelog, bool isAutomaticCheck)
     {
-        Version LatestVersion = null;
-        Version MyVersion = Assembly.GetExecutingAssembly().GetName().Version;
-        List<string> trueUpdateInfo = new List<string>();
+        Version latestVersion = null;
+        Version currentVersion = Assembly.GetExecutingAssembly().GetName().Version;
+        List<string> notes = new List<string>();
 
-        int index = str.IndexOf(StringTable.Get(1462), StringComparison.Ordinal);
+        int index = changelog.IndexOf(StringTable.Get(1462), StringComparison.Ordinal);
         if (index > 0)
         {
-            int indexEnd = str.IndexOf("]", index + StringTable.Get(1462).Length, StringComparison.Ordinal);
+            int indexEnd = changelog.IndexOf("]", index + StringTable.Get(1462).Length, StringComparison.Ordinal);
             if (indexEnd > 0)
             {
                 try
                 {
                     index += StringTable.Get(1462).Length;
-                    Version tempVer = CoreExtensions.ParseVersion(str.Substring(index, indexEnd - index));
-                    if (tempVer > MyVersion)
+                    Version version = CoreExtensions.ParseVersion(changelog.Substring(index, indexEnd - index));
+                    if (version > currentVersion)
                     {
-                        if (!IsMyself || CoreExtensions.VersionToString(tempVer) != AppMode.Current.SkippedVersion)
+                        if (!isAutomaticCheck || CoreExtensions.VersionToString(version) != AppMode.Current.SkippedVersion)
                         {
-                            LatestVersion = tempVer;
-                            trueUpdateInfo.Add(str);
+                            latestVersion = version;
+                            notes.Add(changelog);
                         }
                     }
                 }
@@ -637,10 +636,10 @@ public sealed class UpdateManager
             }
         }
 
-        if (LatestVersion != null)
+        if (latestVersion != null)
         {
-            ReleaseNotes = trueUpdateInfo;
-            NewVersion = LatestVersion;
+            ReleaseNotes = notes;
+            NewVersion = latestVersion;
         }
     }
 
@@ -650,26 +649,26 @@ public sealed class UpdateManager
         {
             return false;
         }
-        string TempDir = NativePath.GetPath(NativePath.GetTempFolder().Combine(StringTable.Get(1454)));
-        if (!Directory.Exists(TempDir))
+        string downloadFolder = NativePath.GetPath(NativePath.GetTempFolder().Combine(StringTable.Get(1454)));
+        if (!Directory.Exists(downloadFolder))
         {
             return false;
         }
 
-        string[] strings = Directory.GetDirectories(TempDir);
-        string vers = CoreExtensions.VersionToString(NewVersion);
+        string[] folders = Directory.GetDirectories(downloadFolder);
+        string version = CoreExtensions.VersionToString(NewVersion);
 
-        string str = strings.FirstOrDefault(arg0 => Path.GetFileName(arg0) == vers);
-        if (str == null)
+        string versionFolder = folders.FirstOrDefault(path => Path.GetFileName(path) == version);
+        if (versionFolder == null)
         {
             return false;
         }
-        foreach (string st in Directory.GetFiles(str))
+        foreach (string file in Directory.GetFiles(versionFolder))
         {
-            if (st.EndsWith(StringTable.Get(1464), StringComparison.OrdinalIgnoreCase) ||
-                st.EndsWith(StringTable.Get(1465), StringComparison.OrdinalIgnoreCase))
+            if (file.EndsWith(StringTable.Get(1464), StringComparison.OrdinalIgnoreCase) ||
+                file.EndsWith(StringTable.Get(1465), StringComparison.OrdinalIgnoreCase))
             {
-                DownloadedFilePath = st;
+                DownloadedFilePath = file;
                 return true;
             }
         }
@@ -678,10 +677,10 @@ public sealed class UpdateManager
 
     public void DownloadSelfUpdate(Action<bool> endAction)
     {
-        string UpdateRequestHeader = StringTable.Get(1466);
+        string updateRequestHeader = StringTable.Get(1466);
         if (AppMode.IsPortable() && CanWriteInstallFolder())
-            UpdateRequestHeader = StringTable.Get(954);
-        string url = ServerBase + StringTable.Get(1467) + UpdateRequestHeader + StringTable.Get(1468) + UpdateDialog.AssemblyVersion +
+            updateRequestHeader = StringTable.Get(954);
+        string url = ServerBase + StringTable.Get(1467) + updateRequestHeader + StringTable.Get(1468) + UpdateDialog.AssemblyVersion +
                      StringTable.Get(1469) + Environment.Version;
         FaultLoggingTasks.RunWithFaultLogging(async () =>
         {
@@ -841,7 +840,7 @@ public sealed class UpdateManager
             if (Directory.Exists(NativePath.GetPath(oldFilesFolder)))
             {
                 DateTime now = DateTime.UtcNow;
-                foreach (string file in Directory.EnumerateFiles(NativePath.GetPath(oldFilesFolder)).Where(arg0 => (now - File.GetLastWriteTimeUtc(arg0)).TotalDays > 15d))
+                foreach (string file in Directory.EnumerateFiles(NativePath.GetPath(oldFilesFolder)).Where(path => (now - File.GetLastWriteTimeUtc(path)).TotalDays > 15d))
                     FileCleaner.DeleteFile(file);
             }
             NativePath listFile = programFolder.Combine(StringTable.Get(1477));
@@ -879,7 +878,7 @@ public sealed class UpdateManager
     {
         if (DownloadedFilePath.EndsWith(StringTable.Get(1465), StringComparison.OrdinalIgnoreCase) && Path.GetFileName(DownloadedFilePath).StartsWith(StringTable.Get(1479), StringComparison.OrdinalIgnoreCase))
         {
-            using (ZipPackage package = new ZipPackage(DownloadedFilePath))
+            using (ZipArchive package = ZipFile.OpenRead(DownloadedFilePath))
             {
                 foreach (ZipArchiveEntry entry in package.Entries)
                 {
@@ -973,7 +972,7 @@ public sealed class UpdateManager
         try
         {
             string programFolder = NativePath.GetPath(AppLocations.ProgramFolder);
-            using (ZipPackage package = new ZipPackage(file))
+            using (ZipArchive package = ZipFile.OpenRead(file))
             {
                 if (BackupInstallFolder())
                 {
@@ -1048,7 +1047,7 @@ public sealed class UpdateManager
                     NativePath target = backupFolder.Combine(NativePath.GetPath(source.GetName()));
                     File.Move(NativePath.GetPath(source), NativePath.GetPath(target));
                 }
-                foreach (string directory in directories.Where(arg0 => arg0 != NativePath.GetPath(backupFolder)))
+                foreach (string directory in directories.Where(path => path != NativePath.GetPath(backupFolder)))
                 {
                     NativePath source = NativePath.FromString(directory);
                     if (!source.GetName().ToString().Equals(StringTable.Get(469)))
@@ -1139,7 +1138,7 @@ public sealed class UpdateManager
         if (guids == null || guids.Count <= 0)
             return;
         MemoryStream data = new MemoryStream();
-        foreach (byte[] bytes in Guids.Where(arg0 => arg0.Value).Select(arg0 => arg0.Key.ToByteArray()))
+        foreach (byte[] bytes in Guids.Where(pair => pair.Value).Select(pair => pair.Key.ToByteArray()))
             data.Write(bytes, 0, bytes.Length);
         DateTime lastWrite = default(DateTime);
         foreach (string file in targets)
@@ -1190,7 +1189,7 @@ public sealed class UpdateManager
                         IList<string> streams = FileAttributeHelper.GetStreamNames(file);
                         if (streams.Count == 1)
                             continue;
-                        suffix = StringUtil.OrEmpty(streams.FirstOrDefault(arg0 => arg0.EndsWith(GuidStreamSuffix)));
+                        suffix = StringUtil.OrEmpty(streams.FirstOrDefault(name => name.EndsWith(GuidStreamSuffix)));
                         if (StringUtil.IsNullOrEmpty(suffix))
                             continue;
                     }
@@ -1222,7 +1221,7 @@ public sealed class UpdateManager
     {
         Dictionary<Guid, bool> guids = Guids;
         if (guids != null && guids.Count > 0)
-            return Guids.Where(arg0 => arg0.Value).Select(arg0 => arg0.Key).ToList();
+            return Guids.Where(pair => pair.Value).Select(pair => pair.Key).ToList();
         return Enumerable.Empty<Guid>();
     }
 
@@ -1254,7 +1253,7 @@ public sealed class UpdateManager
                 return;
             string[] lines = StringUtil.SplitBy(response, StringTable.Get(1459), "\n", StringSplitOptions.RemoveEmptyEntries);
             Dictionary<Guid, bool> guids = new Dictionary<Guid, bool>();
-            foreach (string line in lines.Select(arg0 => arg0.Trim()).Where(arg0 => arg0.Length >= 32))
+            foreach (string line in lines.Select(text => text.Trim()).Where(text => text.Length >= 32))
             {
                 try
                 {
@@ -1268,7 +1267,7 @@ public sealed class UpdateManager
             }
             bool changed = false;
             if (Guids != null)
-                changed = Guids.Count != guids.Count || guids.Keys.Any(arg0 => !Guids.ContainsKey(arg0));
+                changed = Guids.Count != guids.Count || guids.Keys.Any(key => !Guids.ContainsKey(key));
             Guids = guids;
             if (changed)
                 PendingGuidTargets = GetGuidFileCandidates();
@@ -1310,22 +1309,22 @@ public sealed class UpdateManager
         StatusChanged?.Invoke(message);
     }
 
-    public static async Task<DownloadResult> SendRequestAsync(string RequestString, IDictionary<string, string> parameters = null)
+    public static async Task<DownloadResult> SendRequestAsync(string url, IDictionary<string, string> parameters = null)
     {
         // Without an absolute server address (the hidden base is a placeholder) there is no server to ask.
-        if (!Uri.TryCreate(RequestString, UriKind.Absolute, out _))
+        if (!Uri.TryCreate(url, UriKind.Absolute, out _))
             return DownloadResult.Empty;
         using (HttpClient client = new HttpClient())
         {
             if (parameters == null)
             {
-                using (HttpResponseMessage resp = await client.GetAsync(RequestString))
-                    return await ReadResponseAsync(resp);
+                using (HttpResponseMessage response = await client.GetAsync(url))
+                    return await ReadResponseAsync(response);
             }
             using (FormUrlEncodedContent content = new FormUrlEncodedContent(parameters))
             {
-                using (HttpResponseMessage resp = await client.PostAsync(RequestString, content))
-                    return await ReadResponseAsync(resp);
+                using (HttpResponseMessage response = await client.PostAsync(url, content))
+                    return await ReadResponseAsync(response);
             }
         }
     }
@@ -1338,18 +1337,18 @@ public sealed class UpdateManager
         if (data.Length == 0)
             return DownloadResult.Empty;
         string fileName = response.Headers
-            .Where(arg0 => arg0.Key == StringTable.Get(1418))
-            .Select(arg0 => arg0.Value.FirstOrDefault())
+            .Where(header => header.Key == StringTable.Get(1418))
+            .Select(header => header.Value.FirstOrDefault())
             .FirstOrDefault();
         if (StringUtil.IsBlank(fileName))
         {
             fileName = EnumerableExtensions.FirstOrEmpty(response.Content.Headers
-                    .Where(arg0 => arg0.Key == StringTable.Get(2254))
-                    .Select(arg0 => arg0.Value.FirstOrDefault()))
+                    .Where(header => header.Key == StringTable.Get(2254))
+                    .Select(header => header.Value.FirstOrDefault()))
                 .Split(';', StringSplitOptions.None)
-                .Select(arg0 => arg0.Trim())
-                .Where(arg0 => arg0.StartsWith(StringTable.Get(2255)))
-                .Select(arg0 => arg0.Replace(StringTable.Get(2255), string.Empty))
+                .Select(part => part.Trim())
+                .Where(part => part.StartsWith(StringTable.Get(2255)))
+                .Select(part => part.Replace(StringTable.Get(2255), string.Empty))
                 .FirstOrDefault();
         }
         return new DownloadResult(data, StringUtil.ToSafeString(fileName));

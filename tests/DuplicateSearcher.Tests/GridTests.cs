@@ -26,7 +26,7 @@ public class GridTests
             int row = RowOf(grid, "photo_copy.jpg");
             Assert.Equal(".jpg", Text(form, grid, row, "ColumnThree"));
             Assert.Equal(Path.Combine(dir, "b"), Text(form, grid, row, "ColumnFour"));
-            Assert.Equal(MainForm.GetPathName(5000), Text(form, grid, row, "ColumnSix"));
+            Assert.Equal(MainForm.GetSizeText(5000), Text(form, grid, row, "ColumnSix"));
             Assert.Contains(4.88.ToString(CultureInfo.CurrentCulture) + " " + Labels.KiB, Text(form, grid, row, "ColumnSix"));
             string old = Path.Combine(dir, "c", "photo.jpg");
             Assert.Equal(File.GetLastWriteTime(old).ToString(CultureInfo.CurrentCulture), Text(form, grid, RowOf(grid, "photo.jpg", 2), "ColumnNine"));
@@ -225,7 +225,7 @@ public class GridTests
             Write(dir, "a/unique.txt", 10, 5);
             File.SetLastWriteTime(Path.Combine(dir, "c/photo.jpg"), OldDate);
             File.SetLastWriteTime(Path.Combine(dir, "c/notes_old.txt"), OldDate);
-            ListForGroupManualPreferenceModeOff();
+            HideFilterRow();
             StartTests.RunProgram(form =>
             {
                 var grid = Get<DataGridView>(form, "dataGrid");
@@ -254,7 +254,7 @@ public class GridTests
     }
 
     // The filter row is kept across starts; every test starts without it.
-    private static void ListForGroupManualPreferenceModeOff() => AppMode.Default.ChkBxManualMode = false;
+    private static void HideFilterRow() => AppMode.Default.ChkBxManualMode = false;
 
     // Opens the editor the way a click on the column's filter cell does.
     private static void OpenFilter(MainForm form, DataGridView grid, string column)

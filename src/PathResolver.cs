@@ -48,7 +48,7 @@ text=FileAttributeHelper.GetReparseTarget(NativePath.ToText(path));
 if(text!=null)
 {
 // A target containing this marker is cached and returned as it is, with no further resolution.
-if(text.IndexOf(StringTable.GetString(997),StringComparison.Ordinal)>=0)
+if(text.IndexOf(StringTable.Get(997),StringComparison.Ordinal)>=0)
 {
 resolvedPaths[NativePath.ToText(path)]=text;
 return NativePath.FromText(text);
@@ -72,24 +72,24 @@ var mappings=driveMappings??=FileAttributeHelper.GetDosDeviceMappings();
 text=NativePath.ToText(path);
 foreach(var mapping in mappings)
 {
-if(pathText.StartsWith(mapping.Item1,StringComparison.OrdinalIgnoreCase)&&mapping.Item2.StartsWith(StringTable.GetString(998),StringComparison.Ordinal))
+if(pathText.StartsWith(mapping.Item1,StringComparison.OrdinalIgnoreCase)&&mapping.Item2.StartsWith(StringTable.Get(998),StringComparison.Ordinal))
 {
-text=mapping.Item2[StringTable.GetString(998).Length..];
+text=mapping.Item2[StringTable.Get(998).Length..];
 break;
 }
 }
 }
 else
 {
-NativePath pDir=path.GetParent(false);
-if(pDir.IsValid&&NativePath.ToText(pDir)!=NativePath.ToText(path))
+NativePath parentPath=path.GetParent(false);
+if(parentPath.IsValid&&NativePath.ToText(parentPath)!=NativePath.ToText(path))
 {
-NativePath parentResult=ResolveFinalPath(pDir);
+NativePath parentResult=ResolveFinalPath(parentPath);
 if(parentResult.IsValid)
 {
 text=NativePath.ToText(path);
 // The file name is re-attached only when the parent resolved to a different location.
-if(NativePath.ToText(parentResult)!=NativePath.ToText(pDir))
+if(NativePath.ToText(parentResult)!=NativePath.ToText(parentPath))
 {
 text=NativePath.ToText(parentResult.Combine(NativePath.ToText(path.GetFileName())));
 }
@@ -104,10 +104,10 @@ text=NativePath.ToText(path);
 if(text!=null)
 {
 // When the result is itself a cached key, its stored resolution is used instead, one hop further.
-var text2=DictionaryExtensions.GetConcurrentValueOrNull(resolvedPaths,text);
-if(text2!=null)
+var storedResolution=DictionaryExtensions.GetConcurrentValueOrNull(resolvedPaths,text);
+if(storedResolution!=null)
 {
-text=text2;
+text=storedResolution;
 }
 resolvedPaths[NativePath.ToText(path)]=text;
 }
@@ -117,17 +117,17 @@ return NativePath.FromText(text);
 public struct IoMeter
 {
 public static readonly bool IsHighResolution;
-public static readonly long frequency;
+public static readonly long Frequency;
 public static readonly double MillisecondsPerTick;
 static IoMeter()
 {
-if(!FileAttributeHelper.NativeMethods.QueryPerformanceFrequency(out frequency))
+if(!FileAttributeHelper.NativeMethods.QueryPerformanceFrequency(out Frequency))
 {
 MillisecondsPerTick=1.0;
 }
 IsHighResolution=true;
 // For example, a frequency of 10,000,000 gives 0.0001 ms per tick.
-MillisecondsPerTick=1000.0/frequency;
+MillisecondsPerTick=1000.0/Frequency;
 }
 [MethodImpl(MethodImplOptions.AggressiveInlining)]
 public static IoMeter StartNew()
@@ -180,6 +180,6 @@ public double ElapsedMicroseconds=>1000*ElapsedTicks*MillisecondsPerTick;
 public TimeSpan Elapsed=>TimeSpan.FromMilliseconds(ElapsedMilliseconds);
 public override string ToString()
 {
-return $"{"ElapsedTicks"}: {ElapsedTicks}, {"ElapsedMilliseconds"}: {ElapsedMilliseconds}, {"ElapsedMicroseconds"}: {ElapsedMicroseconds}, {"Elapsed"}: {Elapsed}";
+return $"{nameof(ElapsedTicks)}: {ElapsedTicks}, {nameof(ElapsedMilliseconds)}: {ElapsedMilliseconds}, {nameof(ElapsedMicroseconds)}: {ElapsedMicroseconds}, {nameof(Elapsed)}: {Elapsed}";
 }
 }

@@ -7,86 +7,62 @@ internal sealed partial class MainForm : System.Windows.Forms.Form, ILocalizable
         TrimDropDownToFirst(includeMenu); 
         TrimDropDownToFirst(excludeMenu);
 
-        ChangeEntry? row = AppSettings.CurrentEntry;
+        ChangeEntry? entry = AppSettings.CurrentEntry;
 
-        if (row != null)
+        if (entry != null)
         {
-            ((System.Windows.Forms.ToolStripMenuItem)(object)includeMenu).Text = StringUtil.gbx(Labels.mmj, row.ParentDirectory);
-            ((System.Windows.Forms.ToolStripMenuItem)(object)excludeMenu).Text = StringUtil.gbx(Labels.mni, row.ParentDirectory);
+            includeMenu.Text = StringUtil.FormatWith(Labels.mmj, entry.ParentDirectory);
+            excludeMenu.Text = StringUtil.FormatWith(Labels.mni, entry.ParentDirectory);
 
-            ((System.Windows.Forms.ToolStripMenuItem)(object)includeOnlyItem).Text = StringUtil.gbx(Labels.mmg, row.ParentDirectory);
-            ((System.Windows.Forms.ToolStripMenuItem)(object)excludeOnlyItem).Text = StringUtil.gbx(Labels.mng, row.ParentDirectory);
+            includeOnlyItem.Text = StringUtil.FormatWith(Labels.mmg, entry.ParentDirectory);
+            excludeOnlyItem.Text = StringUtil.FormatWith(Labels.mng, entry.ParentDirectory);
 
-            System.Collections.Generic.List<Category> groups = System.Linq.Enumerable.ToList(
-                ParentChainExtensions.EnumerateChain(row.ParentDirectory)
+            System.Collections.Generic.List<Category> folders = System.Linq.Enumerable.ToList(
+                ParentChainExtensions.EnumerateChain(entry.ParentDirectory)
             );
 
             if (AppSettings.SelectedItems.Count > 1)
             {
-                foreach (ChangeEntry skip in System.Linq.Enumerable.Skip(AppSettings.SelectedItems, 1))
+                foreach (ChangeEntry other in System.Linq.Enumerable.Skip(AppSettings.SelectedItems, 1))
                 {
-                    if (Category.PathsEqual(row.ParentDirectory, skip.ParentDirectory))
+                    if (Category.PathsEqual(entry.ParentDirectory, other.ParentDirectory))
                     {
-                        if (!groups.Contains(skip.ParentDirectory))
+                        if (!folders.Contains(other.ParentDirectory))
                         {
-                            groups.Add(skip.ParentDirectory);
+                            folders.Add(other.ParentDirectory);
                         }
                     }
                     System.Collections.Generic.List<Category> others = System.Linq.Enumerable.ToList(
-                        System.Linq.Enumerable.Except(ParentChainExtensions.EnumerateChain(skip.ParentDirectory), groups)
+                        System.Linq.Enumerable.Except(ParentChainExtensions.EnumerateChain(other.ParentDirectory), folders)
                     );
-                    groups.AddRange(others);
+                    folders.AddRange(others);
                 }
             }
 
-            foreach (Category group in groups)
+            foreach (Category folder in folders)
             {
                 try
                 {
-                    if (((System.Windows.Forms.ToolStripItem)(object)includeMenu).Enabled)
+                    if (includeMenu.Enabled)
                     {
-                        System.Windows.Forms.ToolStripMenuItem exc = (System.Windows.Forms.ToolStripMenuItem)((System.Windows.Forms.ToolStripDropDownItem)(object)includeMenu).DropDownItems.Add
+                        System.Windows.Forms.ToolStripMenuItem item = (System.Windows.Forms.ToolStripMenuItem)includeMenu.DropDownItems.Add
                         (
-                           StringUtil.gbx(Labels.mmj, group)
+                           StringUtil.FormatWith(Labels.mmj, folder)
                         );
-                        exc.Click += OnFilterItemClicked;
+                        item.Click += OnFolderClicked;
 
-                        System.Windows.Forms.ToolStripMenuItem taggedItem = exc;
-                        string prefix = "+";
-                        Category? category = group;
-                        string categoryText;
-                        if (group is null) 
-                        {
-                            categoryText = (string)null;
-                        }
-                        else
-                        {
-                            categoryText = category.ToString();
-                        }
-                        taggedItem.Tag = prefix + categoryText;
+                        item.Tag = "+" + folder?.ToString();
                     }
 
-                    if (((System.Windows.Forms.ToolStripItem)(object)excludeMenu).Enabled)
+                    if (excludeMenu.Enabled)
                     {
-                        System.Windows.Forms.ToolStripMenuItem exc = (System.Windows.Forms.ToolStripMenuItem)(((System.Windows.Forms.ToolStripDropDownItem)(object)excludeMenu).DropDownItems.Add
+                        System.Windows.Forms.ToolStripMenuItem item = (System.Windows.Forms.ToolStripMenuItem)(excludeMenu.DropDownItems.Add
                         (
-                            StringUtil.gbx(Labels.mni, group)
+                            StringUtil.FormatWith(Labels.mni, folder)
                         ));
-                        exc.Click += OnFilterItemClicked;
+                        item.Click += OnFolderClicked;
 
-                        System.Windows.Forms.ToolStripMenuItem taggedItem = exc;
-                        string prefix = "-";
-                        Category? category = group;
-                        string categoryText;
-                        if (group is null)
-                        {
-                            categoryText = (string)null;
-                        }
-                        else
-                        {
-                            categoryText = category.ToString();
-                        }
-                        taggedItem.Tag = prefix + categoryText;
+                        item.Tag = "-" + folder?.ToString();
                     }
                 }
                 catch
@@ -107,191 +83,191 @@ internal sealed partial class MainForm : System.Windows.Forms.Form, ILocalizable
         }
     }
 
-    private void OnModeItemClicked(object sender, System.EventArgs args)
+    private void OnCollapseOrExpandAllClicked(object sender, System.EventArgs e)
     {
-        if (sender is System.Windows.Forms.ToolStripItem p)
+        if (sender is System.Windows.Forms.ToolStripItem item)
         {
-            bool isModified = ((System.Windows.Forms.ToolStripItem)(object)filterModeItem).Tag == p.Tag;
-            foreach (EntryGroup item in this.GetDisplayedGroups())
+            bool collapse = filterModeItem.Tag == item.Tag;
+            foreach (EntryGroup group in this.GetDisplayedGroups())
             {
-                item.IsCollapsed = isModified;
+                group.IsCollapsed = collapse;
             }
             this.PreserveSelection(false);
         }
     }
 
-    private void PositionClearButton(object sender, System.EventArgs args)
+    private void PositionClearButton(object sender, System.EventArgs e)
     {
-        ((System.Windows.Forms.Control)(object)clearSearchButton).Location = new System.Drawing.Point(((System.Windows.Forms.Control)(object)searchBox).Right - 34, 2);
+        clearSearchButton.Location = new System.Drawing.Point(searchBox.Right - 34, 2);
     }
 
-    private void OnDisplayModeClicked(object sender, System.EventArgs args)
+    private void OnAllButFirstClicked(object sender, System.EventArgs e)
     {
-        if (sender is System.Windows.Forms.ToolStripItem p)
+        if (sender is System.Windows.Forms.ToolStripItem item)
         {
-            bool selected = ((System.Windows.Forms.ToolStripItem)(object)modeItem).Tag == p.Tag;
-            AppSettings.hru(selected);
+            bool selected = modeItem.Tag == item.Tag;
+            AppSettings.SetAllButFirstChecked(selected);
         }
     }
 
-    private void OnRefreshClicked(object sender, System.EventArgs args)
+    private void OnInvertChecksClicked(object sender, System.EventArgs e)
     {
-        AppSettings.hrx();
+        AppSettings.InvertChecks();
     }
 
-    private void OnApplyFlagClicked(object sender, System.EventArgs args)
+    private void OnFolderTreeClicked(object sender, System.EventArgs e)
     {
-        ((System.Windows.Forms.Control)(object)contextMenu).Hide();
-        if (sender is System.Windows.Forms.ToolStripItem p)
+        contextMenu.Hide();
+        if (sender is System.Windows.Forms.ToolStripItem item)
         {
-            string tagText = StringUtil.gbl(p.Tag);
-            bool enabled = tagText == "1" || tagText == StringTable.gab(508);
+            string tagText = StringUtil.TextOrEmpty(item.Tag);
+            bool enabled = tagText == "1" || tagText == StringTable.Get(508);
 
             ChangeEntry entry = AppSettings.CurrentEntry;
             if (entry != null)
             {
                 Category category = entry.Category;
-                AppSettings.hsc(enabled, category);
+                AppSettings.SetCategoryChecked(enabled, category);
             }
         }
     }
 
-    private void OnFilterItemClicked(object sender, System.EventArgs args)
+    private void OnFolderClicked(object sender, System.EventArgs e)
     {
-        if (sender is System.Windows.Forms.ToolStripItem p)
+        if (sender is System.Windows.Forms.ToolStripItem item)
         {
-            string tagText = StringUtil.gbl(p.Tag);
-            bool include = tagText == StringTable.gab(514) || tagText == "1" || tagText.StartsWith("+");
+            string tagText = StringUtil.TextOrEmpty(item.Tag);
+            bool include = tagText == StringTable.Get(514) || tagText == "1" || tagText.StartsWith("+");
             ChangeEntry entry = AppSettings.CurrentEntry;
             string path = System.String.Empty;
             if (tagText.StartsWith("+") || tagText.StartsWith("-"))
             {
-                path = NativePath.bsb(tagText.Substring(1));
-                if (StringUtil.gbh(path) && entry != null)
+                path = NativePath.TrimQuotes(tagText.Substring(1));
+                if (StringUtil.IsUnset(path) && entry != null)
                 {
-                    path = NativePath.bru(entry.ParentDirectory.ToPathValue().brq());
+                    path = NativePath.PathOf(entry.ParentDirectory.ToPathValue().GetParentPath());
                 }
             }
             else if (entry != null)
             {
                 path = entry.Category.ToDirectoryString();
             }
-            if (!StringUtil.gbh(path))
+            if (!StringUtil.IsUnset(path))
             {
-                AppSettings.hsd(include, path);
+                AppSettings.SetFolderChecked(include, path);
             }
         }
     }
 
-    private void OnToggleHiddenClicked(object sender, System.EventArgs args)
+    private void OnExtensionClicked(object sender, System.EventArgs e)
     {
-        if (sender is System.Windows.Forms.ToolStripItem p)
+        if (sender is System.Windows.Forms.ToolStripItem item)
         {
-            bool enabled = StringUtil.gbl(p.Tag) == "1";
+            bool enabled = StringUtil.TextOrEmpty(item.Tag) == "1";
             ChangeEntry entry = AppSettings.CurrentEntry;
             if (entry != null)
             {
-                AppSettings.hse(enabled, entry.Extension);
+                AppSettings.SetExtensionChecked(enabled, entry.Extension);
             }
         }
     }
 
-    private void OnSortOrderClicked(object sender, System.EventArgs args)
+    private void OnAllButNewestOrOldestClicked(object sender, System.EventArgs e)
     {
-        if (sender is System.Windows.Forms.ToolStripItem p)
+        if (sender is System.Windows.Forms.ToolStripItem item)
         {
-            bool flag2 = p.Tag == ((System.Windows.Forms.ToolStripItem)(object)selectSortItem).Tag || p.Tag == ((System.Windows.Forms.ToolStripItem)(object)selectSortAltItem).Tag;
-            bool flag3 = p.Tag == ((System.Windows.Forms.ToolStripItem)(object)selectSortItem).Tag || p.Tag == ((System.Windows.Forms.ToolStripItem)(object)sortItem).Tag;
-            bool flag4 = !flag3 && ((p.Tag == ((System.Windows.Forms.ToolStripItem)(object)selectSortAltItem).Tag) | (p.Tag == ((System.Windows.Forms.ToolStripItem)(object)sortAltItem).Tag));
-            if (flag3)
+            bool select = item.Tag == selectSortItem.Tag || item.Tag == selectSortAltItem.Tag;
+            bool keepNewest = item.Tag == selectSortItem.Tag || item.Tag == sortItem.Tag;
+            bool keepOldest = !keepNewest && ((item.Tag == selectSortAltItem.Tag) | (item.Tag == sortAltItem.Tag));
+            if (keepNewest)
             {
-                AppSettings.hsf(flag2);
+                AppSettings.SetAllButNewestChecked(select);
             }
-            else if (flag4)
+            else if (keepOldest)
             {
-                AppSettings.hsg(flag2);
+                AppSettings.SetAllButOldestChecked(select);
             }
         }
     }
 
-    private void OnResetClicked(object sender, System.EventArgs args)
+    private void OnUncheckAllClicked(object sender, System.EventArgs e)
     {
-        AppSettings.hsj();
+        AppSettings.UncheckVisible();
     }
 
-    private void OnPinClicked(object sender, System.EventArgs args)
+    private void OnPinClicked(object sender, System.EventArgs e)
     {
-        if (sender is System.Windows.Forms.ToolStripItem p)
+        if (sender is System.Windows.Forms.ToolStripItem item)
         {
-            bool enabled = p.Tag == ((System.Windows.Forms.ToolStripItem)(object)selectPinItem).Tag;
-            AppSettings.hsk(enabled);
+            bool enabled = item.Tag == selectPinItem.Tag;
+            AppSettings.SetPinnedChecked(enabled);
         }
     }
 
-    private void OnLockClicked(object sender, System.EventArgs args)
+    private void OnLockClicked(object sender, System.EventArgs e)
     {
-        if (sender is System.Windows.Forms.ToolStripItem p)
+        if (sender is System.Windows.Forms.ToolStripItem item)
         {
-            bool enabled = p.Tag == ((System.Windows.Forms.ToolStripItem)(object)selectLockItem).Tag;
-            AppSettings.hsl(enabled);
+            bool enabled = item.Tag == selectLockItem.Tag;
+            AppSettings.SetReadOnlyChecked(enabled);
         }
     }
 
-    private void OnGroupClicked(object sender, System.EventArgs args)
+    private void OnGroupClicked(object sender, System.EventArgs e)
     {
-        if (sender is System.Windows.Forms.ToolStripItem p)
+        if (sender is System.Windows.Forms.ToolStripItem item)
         {
-            bool selected = ((System.Windows.Forms.ToolStripItem)(object)selectGroupItem).Tag == p.Tag;
-            AppSettings.hsn(selected);
+            bool selected = selectGroupItem.Tag == item.Tag;
+            AppSettings.SetSelectedGroupsChecked(selected);
         }
     }
 
-    private void OnViewClicked(object sender, System.EventArgs args)
+    private void OnSelectedRowsClicked(object sender, System.EventArgs e)
     {
-        if (sender is System.Windows.Forms.ToolStripItem p)
+        if (sender is System.Windows.Forms.ToolStripItem item)
         {
-            bool enabled = p.Tag == ((System.Windows.Forms.ToolStripItem)(object)selectViewItem).Tag;
-            AppSettings.hsq(enabled);
+            bool enabled = item.Tag == selectViewItem.Tag;
+            AppSettings.SetSelectedChecked(enabled);
         }
     }
 
-    private void OnRemoveSelectedClicked(object sender, System.EventArgs args)
+    private void OnRemoveSelectedClicked(object sender, System.EventArgs e)
     {
-        if (sender is System.Windows.Forms.ToolStripItem p)
+        if (sender is System.Windows.Forms.ToolStripItem item)
         {
             this.CommitEdits();
 
             bool rememberChoice = false;
             
             System.Collections.Generic.List<ChangeEntry> list = new System.Collections.Generic.List<ChangeEntry>();
-            bool isRemove = p.Tag == ((System.Windows.Forms.ToolStripItem)(object)removeItem).Tag;
+            bool isRemove = item.Tag == removeItem.Tag;
             try
             {
                 System.Windows.Forms.DialogResult choice = System.Windows.Forms.DialogResult.None;
-                foreach (EntryGroup item in GetDisplayedGroups())
+                foreach (EntryGroup group in GetDisplayedGroups())
                 {
-                    bool flag = false;
-                    if (item.Count > 0)
+                    bool skipGroup = false;
+                    if (group.Count > 0)
                     {
-                        if (System.Linq.Enumerable.Count(item, (ChangeEntry ns) => ns.IsChecked) == item.Count)
+                        if (System.Linq.Enumerable.Count(group, (ChangeEntry entry) => entry.IsChecked) == group.Count)
                         {
                             if (rememberChoice)
                             {
-                                flag = choice == System.Windows.Forms.DialogResult.No;
+                                skipGroup = choice == System.Windows.Forms.DialogResult.No;
                             }
 
-                            ChangeEntry firstEntry = item[0];
+                            ChangeEntry firstEntry = group[0];
                             System.Text.StringBuilder message = new System.Text.StringBuilder(256);
                             message.AppendLine(Labels.mfi);
                             
-                            for (System.Int32 x = 0; x < System.Math.Min(5, item.Count); x++)
+                            for (System.Int32 i = 0; i < System.Math.Min(5, group.Count); i++)
                             {
-                                message.AppendLine(FileAttributeHelper.CompactPath(NativePath.bru(item[x].NativeFullPath), 65));
+                                message.AppendLine(FileAttributeHelper.CompactPath(NativePath.PathOf(group[i].NativeFullPath), 65));
                             }
 
-                            if (item.Count > 5)
+                            if (group.Count > 5)
                             {
-                                message.AppendLine(StringTable.gab(1996));
+                                message.AppendLine(StringTable.Get(1996));
                             }
 
                             message.AppendLine();
@@ -300,14 +276,14 @@ internal sealed partial class MainForm : System.Windows.Forms.Form, ILocalizable
                             // подсвечиваем строку относящуюся к собщению
                             if (false == rememberChoice)
                             {
-                                for(System.Int32 x = 0; x < logEntries.Count; x++)
+                                for(System.Int32 i = 0; i < logEntries.Count; i++)
                                 {
-                                    if (CoreExtensions.IsSameReference(GetEntry(x), firstEntry))
+                                    if (CoreExtensions.IsSameReference(GetEntry(i), firstEntry))
                                     {
                                         dataGrid.ClearSelection();
                                         // выделяем
-                                        dataGrid.Rows[x].Selected = true;
-                                        CurSelectionFirstDisplayedScrollingRowIndex = x - 1;
+                                        dataGrid.Rows[i].Selected = true;
+                                        FirstDisplayedRow = i - 1;
                                         break;
                                     }
                                 }
@@ -328,25 +304,25 @@ internal sealed partial class MainForm : System.Windows.Forms.Form, ILocalizable
                                 }
                                 if (choice == System.Windows.Forms.DialogResult.No)
                                 {
-                                    flag = true;
+                                    skipGroup = true;
                                 }
                             }
                         }
                     }
 
-                    var originBlocks = System.Linq.Enumerable.ToList(
+                    var kept = System.Linq.Enumerable.ToList(
                         System.Linq.Enumerable.Select(
                             System.Linq.Enumerable.ToLookup(
-                                System.Linq.Enumerable.Where(item, (ChangeEntry obj) => obj.IsChecked),
-                                (ChangeEntry pv) => pv.Identity
+                                System.Linq.Enumerable.Where(group, (ChangeEntry entry) => entry.IsChecked),
+                                (ChangeEntry entry) => entry.Identity
                             ),
-                            (da) => System.Linq.Enumerable.First(System.Linq.Enumerable.OrderBy(da, (ChangeEntry a) => a.ParentDirectory.ContainsSymlink))
+                            (sameFile) => System.Linq.Enumerable.First(System.Linq.Enumerable.OrderBy(sameFile, (ChangeEntry entry) => entry.ParentDirectory.ContainsSymlink))
                         )
                     );
 
-                    if (!flag && originBlocks.Count > 0)
+                    if (!skipGroup && kept.Count > 0)
                     {
-                        list.AddRange(originBlocks);
+                        list.AddRange(kept);
                     }
                 }
                 
@@ -356,31 +332,31 @@ internal sealed partial class MainForm : System.Windows.Forms.Form, ILocalizable
                 }
 
                 var config = AppMode.Current;
-                bool rememberFlag = config.nuv || isRemove;
+                bool toTrash = config.nuv || isRemove;
 
                 string description = !isRemove ? Labels.mfm : System.String.Empty;
                 int max = 25;
 
-                System.Text.StringBuilder exceptMessage = new System.Text.StringBuilder(System.String.Format(System.Globalization.CultureInfo.CurrentCulture, Labels.mcl, ((System.Collections.Generic.ICollection<ChangeEntry>)list).Count));
-                exceptMessage.AppendLine(":");
-                exceptMessage.AppendLine();
+                System.Text.StringBuilder confirmMessage = new System.Text.StringBuilder(System.String.Format(System.Globalization.CultureInfo.CurrentCulture, Labels.mcl, list.Count));
+                confirmMessage.AppendLine(":");
+                confirmMessage.AppendLine();
 
-                foreach (var iv in System.Linq.Enumerable.Take(list, max))
+                foreach (var entry in System.Linq.Enumerable.Take(list, max))
                 {
-                    exceptMessage.AppendLine(NativePath.bru(iv.NativeFullPath));
+                    confirmMessage.AppendLine(NativePath.PathOf(entry.NativeFullPath));
                 }
 
                 if (list.Count > max)
                 {
-                    exceptMessage.AppendLine(StringTable.gab(1997));
-                    exceptMessage.AppendLine($"+{list.Count - max} {Labels.mbw}");
+                    confirmMessage.AppendLine(StringTable.Get(1997));
+                    confirmMessage.AppendLine($"+{list.Count - max} {Labels.mbw}");
                 } 
                 var result = ClassicOptionMessageBox.Show
                 (
-                    exceptMessage.ToString(),
+                    confirmMessage.ToString(),
                     isRemove ? Labels.mko : Labels.mkm,
                     description,
-                    ref rememberFlag,
+                    ref toTrash,
                     Labels.mfn,
                     System.Windows.Forms.MessageBoxButtons.YesNo,
                     System.Windows.Forms.MessageBoxIcon.Exclamation
@@ -393,39 +369,39 @@ internal sealed partial class MainForm : System.Windows.Forms.Form, ILocalizable
 
                 if (!isRemove)
                 {
-                    config.nuv = rememberFlag;
+                    config.nuv = toTrash;
                 }
-                AppSettings.hua(list, isRemove, rememberFlag);
+                AppSettings.DeleteEntries(list, isRemove, toTrash);
             }
             catch (System.Exception ex)
             {
-                ErrorLogger.gcp(ex, StringTable.gab(1998));
+                ErrorLogger.LogFailure(ex, StringTable.Get(1998));
                 this.ReportError(ex.Message);
             }
         }
     }
 
-    private void OnCopyClicked(object sender, System.EventArgs args)
+    private void OnCopyClicked(object sender, System.EventArgs e)
     {
-        if (sender is System.Windows.Forms.ToolStripItem p)
+        if (sender is System.Windows.Forms.ToolStripItem item)
         {
-            bool asFiles = p.Tag == ((System.Windows.Forms.ToolStripItem)(object)copyItem).Tag;
-            bool asPaths = p.Tag == ((System.Windows.Forms.ToolStripItem)(object)copyAltItem).Tag;
-            bool asFolders = p.Tag == ((System.Windows.Forms.ToolStripItem)(object)copyThirdItem).Tag;
+            bool asFiles = item.Tag == copyItem.Tag;
+            bool asPaths = item.Tag == copyAltItem.Tag;
+            bool asFolders = item.Tag == copyThirdItem.Tag;
             try
             {
                 CopyRowsToClipboard(asFiles, asPaths, asFolders);
             }
             catch (System.Exception ex)
             {
-                ErrorLogger.gcp(ex, StringTable.gab(1999));
+                ErrorLogger.LogFailure(ex, StringTable.Get(1999));
             }
         }
     }
 
     private void CopyRowsToClipboard(bool asFiles, bool asPaths, bool asFolders)
     {
-        System.Collections.Specialized.StringCollection list = new System.Collections.Specialized.StringCollection();
+        System.Collections.Specialized.StringCollection paths = new System.Collections.Specialized.StringCollection();
         try
         {
             for (int i = 0; i < dataGrid.RowCount; i++)
@@ -433,62 +409,62 @@ internal sealed partial class MainForm : System.Windows.Forms.Form, ILocalizable
                 ChangeEntry? entry = this.GetEntry(i);
                 if (entry != null && entry.IsChecked)
                 {
-                    list.Add(NativePath.bru(entry.NativeFullPath));
+                    paths.Add(NativePath.PathOf(entry.NativeFullPath));
                 }
             }
         }
         catch (System.NullReferenceException ex)
         {
-            throw new System.Exception($"{StringTable.gab(2000)}{dataGrid?.RowCount}.", ex);
+            throw new System.Exception($"{StringTable.Get(2000)}{dataGrid?.RowCount}.", ex);
         }
 
         try
         {
-            if (((System.Collections.Specialized.StringCollection)list).Count == 0)
+            if (paths.Count == 0)
             {
-                foreach (ChangeEntry original in AppSettings.SelectedItems)
+                foreach (ChangeEntry entry in AppSettings.SelectedItems)
                 {
-                    list.Add(NativePath.bru(original.NativeFullPath));
+                    paths.Add(NativePath.PathOf(entry.NativeFullPath));
                 }
             }
         }
         catch (System.NullReferenceException ex)
         {
-            throw new System.Exception($"{StringTable.gab(2001)}{AppSettings.SelectedItems.Count}", ex);
+            throw new System.Exception($"{StringTable.Get(2001)}{AppSettings.SelectedItems.Count}", ex);
         }
 
-        if (((System.Collections.Specialized.StringCollection)list).Count > 0)
+        if (paths.Count > 0)
         {
             try
             {
                 if (asFiles)
                 {
-                    for (int i = ((System.Collections.Specialized.StringCollection)list).Count - 1; i >= 0; i--)
+                    for (int i = paths.Count - 1; i >= 0; i--)
                     {
-                        if (StringUtil.gbh((string?)list[i]) || list[i].Length >= 260)
+                        if (StringUtil.IsUnset(paths[i]) || paths[i].Length >= 260)
                         {
-                            list.RemoveAt(i);
+                            paths.RemoveAt(i);
                         }
                     }
 
-                    if (null != list && list.Count > 0)
+                    if (null != paths && paths.Count > 0)
                     {
-                        System.Windows.Forms.Clipboard.SetFileDropList(list);
+                        System.Windows.Forms.Clipboard.SetFileDropList(paths);
                     }
                 }
                 else if (asPaths)
                 {
-                    System.Windows.Forms.Clipboard.SetText(StringUtil.gbp(System.Linq.Enumerable.OfType<string>(list), NewLineText), System.Windows.Forms.TextDataFormat.UnicodeText);
+                    System.Windows.Forms.Clipboard.SetText(StringUtil.JoinWith(System.Linq.Enumerable.OfType<string>(paths), NewLineText), System.Windows.Forms.TextDataFormat.UnicodeText);
 
                 }
                 else if (asFolders)
                 {
-                    System.Windows.Forms.Clipboard.SetText(StringUtil.gbp(System.Linq.Enumerable.ToList(EnumerableExtensions.OrderByIdentity(System.Linq.Enumerable.Distinct(System.Linq.Enumerable.Select(System.Linq.Enumerable.OfType<string>(list), (string p) => NativePath.bry(p, true))))), NewLineText), System.Windows.Forms.TextDataFormat.UnicodeText);
+                    System.Windows.Forms.Clipboard.SetText(StringUtil.JoinWith(System.Linq.Enumerable.ToList(EnumerableExtensions.OrderByIdentity(System.Linq.Enumerable.Distinct(System.Linq.Enumerable.Select(System.Linq.Enumerable.OfType<string>(paths), (string path) => NativePath.GetParentFolder(path, true))))), NewLineText), System.Windows.Forms.TextDataFormat.UnicodeText);
                 }
             }
             catch (System.Exception ex)
             {
-                ErrorLogger.gcp(ex, StringTable.gab(675));
+                ErrorLogger.LogFailure(ex, StringTable.Get(675));
                 System.Windows.Forms.MessageBox.Show(ex.Message);
             }
         }
@@ -497,21 +473,21 @@ internal sealed partial class MainForm : System.Windows.Forms.Form, ILocalizable
     /// <summary>
     /// Picks the second wording of the re-run question and its caption. Nothing sets it.
     /// </summary>
-    private bool odw;
+    private bool useAlternateWording;
 
-    private void OnConfirmResetClicked(object sender, System.EventArgs args)
+    private void OnSearchAgainClicked(object sender, System.EventArgs e)
     {
         CommitEdits();
-        string message = StringUtil.gbx(odw ? Labels.mcm : Labels.mcn, ((System.Windows.Forms.ToolStripItem)(object)statusLabel).Text);
+        string message = StringUtil.FormatWith(useAlternateWording ? Labels.mcm : Labels.mcn, statusLabel.Text);
         System.Windows.Forms.DialogResult result;
-        bool flag = AppMode.Current.nuw;
+        bool optionChecked = AppMode.Current.nuw;
         bool withDescription = FeatureFlags.IsQuaternaryEnabled(GlobalState);
         if (!withDescription)
         {
             result = System.Windows.Forms.MessageBox.Show
             (
                 text: message,
-                caption: odw ? Labels.mpj : Labels.mpk,
+                caption: useAlternateWording ? Labels.mpj : Labels.mpk,
                 buttons: System.Windows.Forms.MessageBoxButtons.YesNo,
                 icon: System.Windows.Forms.MessageBoxIcon.Question
             );
@@ -521,9 +497,9 @@ internal sealed partial class MainForm : System.Windows.Forms.Form, ILocalizable
             result = ClassicOptionMessageBox.Show
             (
                 message,
-                odw ? Labels.mpj : Labels.mpk,
+                useAlternateWording ? Labels.mpj : Labels.mpk,
                 Labels.mec,
-                ref flag,
+                ref optionChecked,
                 Labels.med,
                 System.Windows.Forms.MessageBoxButtons.YesNo,
                 System.Windows.Forms.MessageBoxIcon.Question
@@ -535,13 +511,13 @@ internal sealed partial class MainForm : System.Windows.Forms.Form, ILocalizable
             return;
         }
 
-        AppMode.Current.nuw = flag;
+        AppMode.Current.nuw = optionChecked;
         ApplyOverrides(null);
     }
 
-    private void ApplyOverrides(System.Collections.Generic.Dictionary<string, ll> overrides)
+    private void ApplyOverrides(System.Collections.Generic.Dictionary<string, PairChoice> overrides)
     {
-        AppSettings.hty(overrides, AppMode.Current.nuw);
+        AppSettings.SearchAgain(overrides, AppMode.Current.nuw);
     }
 
     private bool isWatching;
@@ -561,10 +537,10 @@ internal sealed partial class MainForm : System.Windows.Forms.Form, ILocalizable
             isWatching = true;
         }
 
-        watcher.Reset2();
-        foreach (ChangeEntry entry in AppSettings.GroupPaths)
+        watcher.Reset();
+        foreach (ChangeEntry entry in AppSettings.AllEntries)
         {
-            watcher.ProcessEvent(entry);
+            watcher.Watch(entry);
         }
     }
 
@@ -592,7 +568,7 @@ internal sealed partial class MainForm : System.Windows.Forms.Form, ILocalizable
             return;
         }
 
-        System.Collections.Generic.List<ChangeEntry> gone = System.Linq.Enumerable.ToList(System.Linq.Enumerable.Where(AppSettings.GroupPaths, e => IsWatchedEntry(e, deleted.FullPath)));
+        System.Collections.Generic.List<ChangeEntry> gone = System.Linq.Enumerable.ToList(System.Linq.Enumerable.Where(AppSettings.AllEntries, e => IsWatchedEntry(e, deleted.FullPath)));
         if (gone.Count > 0)
         {
             AppSettings.TakeOffList(gone);
@@ -605,21 +581,21 @@ internal sealed partial class MainForm : System.Windows.Forms.Form, ILocalizable
     /// </summary>
     private string? FindRenamedFile(string path)
     {
-        ChangeEntry? entry = System.Linq.Enumerable.FirstOrDefault(AppSettings.GroupPaths, e => IsWatchedEntry(e, path));
+        ChangeEntry? entry = System.Linq.Enumerable.FirstOrDefault(AppSettings.AllEntries, e => IsWatchedEntry(e, path));
         string folder = System.IO.Path.GetDirectoryName(path);
         if (entry == null || entry.Identity.IsEmpty || !System.IO.Directory.Exists(folder))
         {
             return null;
         }
 
-        var listed = new System.Collections.Generic.HashSet<string>(System.Linq.Enumerable.Select(AppSettings.GroupPaths, e => NativePath.ToPathString(e.NativeFullPath)));
+        var listed = new System.Collections.Generic.HashSet<string>(System.Linq.Enumerable.Select(AppSettings.AllEntries, e => NativePath.ToPathString(e.NativeFullPath)));
         return System.Linq.Enumerable.FirstOrDefault(System.IO.Directory.EnumerateFiles(folder), p => !listed.Contains(p) && FileAttributeHelper.GetIdentity(p, false, entry.Identity.VolumeName).Equals(entry.Identity));
     }
 
     private void MoveWatchedEntries(string oldPath, string newPath)
     {
         string folder = System.IO.Path.GetDirectoryName(newPath);
-        foreach (ChangeEntry entry in System.Linq.Enumerable.Where(AppSettings.GroupPaths, e => IsWatchedEntry(e, oldPath)))
+        foreach (ChangeEntry entry in System.Linq.Enumerable.Where(AppSettings.AllEntries, e => IsWatchedEntry(e, oldPath)))
         {
             if (!string.Equals(System.IO.Path.GetDirectoryName(oldPath), folder, System.StringComparison.OrdinalIgnoreCase))
             {
@@ -644,12 +620,12 @@ internal sealed partial class MainForm : System.Windows.Forms.Form, ILocalizable
         return !entry.IsSuspended && string.Equals(NativePath.ToPathString(entry.NativeFullPath), path, System.StringComparison.OrdinalIgnoreCase);
     }
 
-    private void LoadFromResult(ei.el result)
+    private void LoadFromResult(ResultHolder.Result result)
     {
         this.cachedValues.Clear();
         try
         {
-            this.kap(result.ncb);
+            this.StoreGroups(result.Groups);
             this.PreserveSelection(false);
             this.ShowOverridesDialog(result);
         }
@@ -662,24 +638,24 @@ internal sealed partial class MainForm : System.Windows.Forms.Form, ILocalizable
     /// <summary>
     /// Puts the groups of a result in the store; the caller rebuilds the grid from it.
     /// </summary>
-    private void kap(System.Collections.Generic.List<EntryGroup> groups)
+    private void StoreGroups(System.Collections.Generic.List<EntryGroup> groups)
     {
-        RecentItemList.eva();
+        RecentItemList.Clear();
         RecentItemList.Groups.AddRange(groups);
     }
 
-    private void ShowOverridesDialog(ei.el result)
+    private void ShowOverridesDialog(ResultHolder.Result result)
     {
-        if (result.ncj.Count > 0)
+        if (result.Pairs.Count > 0)
         {
-            System.Collections.Generic.List<ff> listValues = System.Linq.Enumerable.ToList(
+            System.Collections.Generic.List<EntryPair> pairs = System.Linq.Enumerable.ToList(
                 System.Linq.Enumerable.Select(
-                    System.Linq.Enumerable.Where(result.ncj, (System.Collections.Generic.KeyValuePair<ChangeEntry, ChangeEntry> p) => p.Key != null && p.Value != null),
-                    (System.Collections.Generic.KeyValuePair<ChangeEntry, ChangeEntry> s) => new ff(s.Key, s.Value)
+                    System.Linq.Enumerable.Where(result.Pairs, (System.Collections.Generic.KeyValuePair<ChangeEntry, ChangeEntry> pair) => pair.Key != null && pair.Value != null),
+                    (System.Collections.Generic.KeyValuePair<ChangeEntry, ChangeEntry> pair) => new EntryPair(pair.Key, pair.Value)
                     )
                 );
 
-            using LabelTranslator dialog = new LabelTranslator(listValues);
+            using LabelTranslator dialog = new LabelTranslator(pairs);
             System.Windows.Forms.DialogResult dialogResult = dialog.ShowDialog();
             if (dialogResult != System.Windows.Forms.DialogResult.OK)
             {
@@ -687,26 +663,26 @@ internal sealed partial class MainForm : System.Windows.Forms.Form, ILocalizable
             }
 
             bool allDefault = true;
-            System.Collections.Generic.Dictionary<string, ll> dictionary = new System.Collections.Generic.Dictionary<string, ll>(listValues.Count);
+            System.Collections.Generic.Dictionary<string, PairChoice> overrides = new System.Collections.Generic.Dictionary<string, PairChoice>(pairs.Count);
             
-            foreach (ff kvp in listValues)
+            foreach (EntryPair pair in pairs)
             {
-                if (kvp.dyu != 0)
+                if (pair.Choice != 0)
                 {
                     allDefault = false;
                 }
 
-                dictionary[NativePath.bru(kvp.ncx.NativeFullPath)] = kvp.dyu;
+                overrides[NativePath.PathOf(pair.Second.NativeFullPath)] = pair.Choice;
             }
 
             if (!allDefault)
             {
-                ApplyOverrides(dictionary);
+                ApplyOverrides(overrides);
             }
         }
     }
 
-    private void OnColumnsClicked(object sender, System.EventArgs args)
+    private void OnSelectByCriteriaClicked(object sender, System.EventArgs e)
     {
         this._menuTranslator ??= new MenuTranslator();
         _menuTranslator.SetTarget(default(TranslationTarget));
@@ -714,7 +690,7 @@ internal sealed partial class MainForm : System.Windows.Forms.Form, ILocalizable
         {
             return;
         }
-        AppSettings.hsb(new System.Func<ChangeEntry, bool>(_menuTranslator.Matches), _menuTranslator.SelectMatches);
+        AppSettings.SetCheckedWhere(new System.Func<ChangeEntry, bool>(_menuTranslator.Matches), _menuTranslator.SelectMatches);
     }
 
     private void RebuildToolStrip()
@@ -731,7 +707,7 @@ internal sealed partial class MainForm : System.Windows.Forms.Form, ILocalizable
 
         mainToolStrip.Items.Clear();
         mainToolStrip.Items.Add(toolbarButton);
-        foreach (System.Windows.Forms.ToolStripMenuItem item in System.Linq.Enumerable.Except(System.Linq.Enumerable.OfType<System.Windows.Forms.ToolStripMenuItem>(((System.Windows.Forms.ToolStrip)(object)contextMenu).Items), ignore))
+        foreach (System.Windows.Forms.ToolStripMenuItem item in System.Linq.Enumerable.Except(System.Linq.Enumerable.OfType<System.Windows.Forms.ToolStripMenuItem>(contextMenu.Items), ignore))
         {
             mainToolStrip.Items.Add(CreateToolStripItem(item));
         }
@@ -751,12 +727,12 @@ internal sealed partial class MainForm : System.Windows.Forms.Form, ILocalizable
         }
         if (SharedEvents.SharedHandler == null)
         {
-            SharedEvents.SharedHandler = (object cb, System.EventArgs clickArgs) =>
+            SharedEvents.SharedHandler = (object sender, System.EventArgs e) =>
             {
-                System.Windows.Forms.ToolStripItem target = (cb as System.Windows.Forms.ToolStripItem)?.Tag as System.Windows.Forms.ToolStripItem;
+                System.Windows.Forms.ToolStripItem target = (sender as System.Windows.Forms.ToolStripItem)?.Tag as System.Windows.Forms.ToolStripItem;
                 if (target != null)
                 {
-                    clickInvoker?.Invoke(target, ArgumentHelper.PackObjects(clickArgs));
+                    clickInvoker?.Invoke(target, ArgumentHelper.PackObjects(e));
                 }
             };
         }
@@ -776,15 +752,14 @@ internal sealed partial class MainForm : System.Windows.Forms.Form, ILocalizable
                 System.Windows.Forms.ToolStripMenuItem childCopy = new System.Windows.Forms.ToolStripMenuItem(child.Text, child.Image, SharedEvents.SharedHandler);
                 childCopy.Tag = child;
 
-                System.Windows.Forms.ToolStripMenuItem childItem = childCopy;
-                string childToolTip = StringUtil.gbl(child.Text);
+                string childToolTip = StringUtil.TextOrEmpty(child.Text);
                 if (child is System.Windows.Forms.ToolStripMenuItem childMenuItem && childMenuItem.ShortcutKeys != System.Windows.Forms.Keys.None)
                 {
-                    childToolTip = childToolTip + StringTable.gab(2004) + keysConverter.ConvertToString(childMenuItem.ShortcutKeys) + ")";
-                    childItem.ShortcutKeys = childMenuItem.ShortcutKeys;
+                    childToolTip = childToolTip + StringTable.Get(2004) + keysConverter.ConvertToString(childMenuItem.ShortcutKeys) + ")";
+                    childCopy.ShortcutKeys = childMenuItem.ShortcutKeys;
                 }
 
-                childItem.ToolTipText = childToolTip.Replace("&", System.String.Empty);
+                childCopy.ToolTipText = childToolTip.Replace("&", System.String.Empty);
                 childCopy.AutoToolTip = true;
                 childCopy.Available = child.Available;
                 dropDown.DropDownItems.Add(childCopy);
@@ -796,10 +771,10 @@ internal sealed partial class MainForm : System.Windows.Forms.Form, ILocalizable
 
         result ??= new System.Windows.Forms.ToolStripMenuItem(source.Text, source.Image, SharedEvents.SharedHandler);
         result.Tag = source;
-        string toolTip = source.ToolTipText ?? StringUtil.gbl(source.Text);
+        string toolTip = source.ToolTipText ?? StringUtil.TextOrEmpty(source.Text);
         if (menuItem != null && menuItem.ShortcutKeys != System.Windows.Forms.Keys.None)
         {
-            toolTip = toolTip + StringTable.gab(988) + keysConverter.ConvertToString(menuItem.ShortcutKeys) + ")";
+            toolTip = toolTip + StringTable.Get(988) + keysConverter.ConvertToString(menuItem.ShortcutKeys) + ")";
         }
 
         result.ToolTipText = toolTip.Replace("&", System.String.Empty);
@@ -812,7 +787,7 @@ internal sealed partial class MainForm : System.Windows.Forms.Form, ILocalizable
         return result;
     }
 
-    private static void OnDropDownButtonHover(object sender, System.EventArgs args)
+    private static void OnDropDownButtonHover(object sender, System.EventArgs e)
     {
         System.Windows.Forms.ToolStripDropDownButton button = sender as System.Windows.Forms.ToolStripDropDownButton;
         if (button != null)
@@ -834,31 +809,30 @@ internal sealed partial class MainForm : System.Windows.Forms.Form, ILocalizable
             return new System.Windows.Forms.ToolStripSeparator();
         }
 
-        System.Windows.Forms.ToolStripItem result = new System.Windows.Forms.ToolStripMenuItem(source.Text, source.Image, SharedEvents.SharedHandler);
+        System.Windows.Forms.ToolStripMenuItem result = new System.Windows.Forms.ToolStripMenuItem(source.Text, source.Image, SharedEvents.SharedHandler);
         result.Tag = source;
         result.ToolTipText = source.ToolTipText;
 
         result.Available = source.Available; 
         if (source is System.Windows.Forms.ToolStripMenuItem menuItem)
         {
-            ((System.Windows.Forms.ToolStripMenuItem)result).ShortcutKeys = menuItem.ShortcutKeys;
-            for (System.Int32 x = 0; x < menuItem.DropDownItems.Count; x++)
+            result.ShortcutKeys = menuItem.ShortcutKeys;
+            for (System.Int32 i = 0; i < menuItem.DropDownItems.Count; i++)
             {
-                System.Windows.Forms.ToolStripItem child = menuItem.DropDownItems[x];
+                System.Windows.Forms.ToolStripItem child = menuItem.DropDownItems[i];
 
                 System.Windows.Forms.ToolStripMenuItem childCopy = new System.Windows.Forms.ToolStripMenuItem(child.Text, child.Image, SharedEvents.SharedHandler);
                 childCopy.Tag = child;
                 childCopy.ToolTipText = child.ToolTipText;
 
-                System.Windows.Forms.ToolStripMenuItem childItem = childCopy;
                 if (child is System.Windows.Forms.ToolStripMenuItem childMenuItem && childMenuItem.ShortcutKeys != System.Windows.Forms.Keys.None)
                 {
-                    childItem.ShortcutKeys = childMenuItem.ShortcutKeys;
+                    childCopy.ShortcutKeys = childMenuItem.ShortcutKeys;
                 }
 
                 childCopy.Available = child.Available;
 
-                ((System.Windows.Forms.ToolStripMenuItem)result).DropDownItems.Add(childCopy);
+                result.DropDownItems.Add(childCopy);
             }
         }
         

@@ -6,7 +6,7 @@ internal sealed class ImageRegionState : LogEntry
     private Rectangle outerBounds;
     private Rectangle innerBounds;
 
-    public EntryGroup SourceImage
+    public EntryGroup Group
     {
         get
         {
@@ -39,8 +39,8 @@ internal sealed class ImageRegionState : LogEntry
     }
 
 
-    public ImageRegionState(EntryGroup obj)
-        : base(obj)
+    public ImageRegionState(EntryGroup group)
+        : base(group)
     {
     }
 }
@@ -50,7 +50,7 @@ internal sealed class TextRegionState : LogEntry
     private Rectangle primaryBounds;
     private Rectangle secondaryBounds;
 
-    public ChangeEntry SourceText
+    public ChangeEntry Entry
     {
         get
         {
@@ -81,8 +81,8 @@ internal sealed class TextRegionState : LogEntry
         }
     }
 
-    public TextRegionState(ChangeEntry obj)
-        : base(obj)
+    public TextRegionState(ChangeEntry entry)
+        : base(entry)
     {
     }
 

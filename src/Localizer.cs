@@ -31,7 +31,7 @@ internal static class Localizer
 		}
 	}
 
-	public static FileInfo NewestTranslationFile { get { return temp.OrderByDescending(k => k.LastWriteTimeUtc).FirstOrDefault(); } }
+	public static FileInfo NewestTranslationFile { get { return translationArchives.OrderByDescending(k => k.LastWriteTimeUtc).FirstOrDefault(); } }
 
 	public static bool IsLoading { get { return isLoading; } private set { isLoading = value; } }
 
@@ -73,11 +73,10 @@ internal static class Localizer
 	{
 		try
 		{
-			NativePath applicationFolder = AppLocations.ProgramFolder;
-			var candidates = new NativePath[] { NativePath.FromString(AppLocations.FindExecutable(TranslationsFolder, false)), applicationFolder, AppMode.DataFolder.Combine(TranslationsFolder), AppMode.DataFolder };
-			var xmlFiles = new List<string>();
+			var candidates = new NativePath[] { NativePath.FromString(AppLocations.FindExecutable(TranslationsFolder, false)), AppLocations.ProgramFolder, AppMode.DataFolder.Combine(TranslationsFolder), AppMode.DataFolder };
+			var languageNames = new List<string>();
 
-			IoMeter context = IoMeter.StartNew();
+			IoMeter meter = IoMeter.StartNew();
 			foreach (var directory in candidates)
 			{
 				if (Directory.Exists(NativePath.GetPath(directory)))
@@ -87,7 +86,7 @@ internal static class Localizer
 					{
 						try
 						{
-							namedictionary[scanFile] = File.GetLastWriteTime(scanFile);
+							translationFileDates[scanFile] = File.GetLastWriteTime(scanFile);
 						}
 						catch (Exception ex)
 						{
@@ -97,29 +96,29 @@ internal static class Localizer
 					var translationNames = scanFiles
 						.Select(x => StringUtil.Normalize(Path.GetFileNameWithoutExtension(x)))
 						.Where(k => !k.StartsWith("_", StringComparison.Ordinal));
-					xmlFiles.AddRange(translationNames);
+					languageNames.AddRange(translationNames);
 
 					var zipFile = directory.Combine(TranslationsArchive);
 					if (File.Exists(NativePath.GetPath(zipFile)))
 					{
-						temp.Add(new FileInfo(NativePath.GetPath(zipFile)));
-						using (var zipArchive = new ZipPackage(NativePath.GetPath(zipFile)))
+						translationArchives.Add(new FileInfo(NativePath.GetPath(zipFile)));
+						using (var zipArchive = ZipFile.OpenRead(NativePath.GetPath(zipFile)))
 						{
 							var entries = zipArchive.Entries.Where(k => k.Name.EndsWith(StringTable.Get(2253), StringComparison.OrdinalIgnoreCase)).ToList();
 							foreach (var entry in entries)
 							{
-								namedictionary[NativePath.GetPath(zipFile.Combine(entry.Name))] = entry.LastWriteTime.DateTime;
+								translationFileDates[NativePath.GetPath(zipFile.Combine(entry.Name))] = entry.LastWriteTime.DateTime;
 							}
 							var zippedNames = entries.Select(k => StringUtil.Normalize(Path.GetFileNameWithoutExtension(k.Name)));
-							xmlFiles.AddRange(zippedNames);
+							languageNames.AddRange(zippedNames);
 						}
 					}
 				}
 			}
 
-			context.Stop();
-			RemoveOldNameDictionary();
-			return xmlFiles.Distinct(StringComparer.OrdinalIgnoreCase);
+			meter.Stop();
+			RemoveOldTranslationFiles();
+			return languageNames.Distinct(StringComparer.OrdinalIgnoreCase);
 		}
 		catch (Exception ex)
 		{
@@ -128,7 +127,7 @@ internal static class Localizer
 		return Enumerable.Empty<string>();
 	}
 
-	private static void RemoveOldNameDictionary()
+	private static void RemoveOldTranslationFiles()
 	{
 		try
 		{
@@ -149,17 +148,17 @@ internal static class Localizer
 			}
 
 			// Remove old entries from the Dictionary of files
-			var directoryFiles = namedictionary.Keys
+			var dataFolderFiles = translationFileDates.Keys
 				.Where(k => k.StartsWith(NativePath.GetPath(AppMode.DataFolder), StringComparison.OrdinalIgnoreCase))
 				.Where(k => k.IndexOf(StringTable.Get(2273), StringComparison.OrdinalIgnoreCase) < 0).ToList();
-			var filesGroup = namedictionary.Keys.ToLookup(k => Path.GetFileName(k), k => new DatedEntry<string, DateTime>(k, namedictionary[k]));
-			foreach (var file in directoryFiles)
+			var filesByName = translationFileDates.Keys.ToLookup(k => Path.GetFileName(k), k => new DatedEntry<string, DateTime>(k, translationFileDates[k]));
+			foreach (var file in dataFolderFiles)
 			{
 				var baseName = Path.GetFileName(file);
-				var fileDate = namedictionary[file];
-				if (filesGroup[baseName].OrderByDescending(k => k.Date).First().Date > fileDate.AddYears(1) && FileCleaner.DeleteFile(file))
+				var fileDate = translationFileDates[file];
+				if (filesByName[baseName].OrderByDescending(k => k.Date).First().Date > fileDate.AddYears(1) && FileCleaner.DeleteFile(file))
 				{
-					namedictionary.Remove(file);
+					translationFileDates.Remove(file);
 				}
 			}
 		}
@@ -173,7 +172,7 @@ internal static class Localizer
 	{
 		if (IsLoading)
 		{
-			return OptionalText.mwg;
+			return OptionalText.Empty;
 		}
 		CacheTranslate();
 		return TranslateWith(CustomTranslations ?? Translations, key, suffix, fallbackTranslation);
@@ -182,23 +181,23 @@ internal static class Localizer
 	public static OptionalText TranslateWith(Dictionary<string, string> translations, string key, string suffix = null, string fallbackTranslation = null)
 	{
 		if (key == null)
-			return OptionalText.mwg;
+			return OptionalText.Empty;
 		if (translations == null)
 			translations = Translations;
 		var arguments = Array.Empty<string>();
-		var lang = key;
-		if (lang.Contains('|'))
+		var lookupKey = key;
+		if (lookupKey.Contains('|'))
 		{
-			var parts = lang.Split('|', StringSplitOptions.None);
-			lang = parts[0];
+			var parts = lookupKey.Split('|', StringSplitOptions.None);
+			lookupKey = parts[0];
 			arguments = parts.Skip(1).ToArray();
 		}
 		if (StringUtil.HasText(suffix))
 		{
-			lang += suffix;
+			lookupKey += suffix;
 		}
 
-		if (translations.TryGetValue(lang, out var translation))
+		if (translations.TryGetValue(lookupKey, out var translation))
 		{
 			if (arguments.Length > 0)
 			{
@@ -214,12 +213,12 @@ internal static class Localizer
 
 		CacheTranslate();
 
-		if (defaultTranslations != null && !CoreExtensions.IsSameReference(translations, defaultTranslations) && defaultTranslations.TryGetValue(lang, out translation))
+		if (defaultTranslations != null && !CoreExtensions.IsSameReference(translations, defaultTranslations) && defaultTranslations.TryGetValue(lookupKey, out translation))
 		{
 			return OptionalText.FromText(translation);
 		}
 
-		return OptionalText.mwg;
+		return OptionalText.Empty;
 	}
 
 	public static LanguageInfo LoadTranslationInfo(string name)
@@ -227,15 +226,15 @@ internal static class Localizer
 		var fileText = ReadTranslationText(name, out var sourceFile);
 		if (StringUtil.IsNullOrEmpty(fileText)) { return null; }
 
-		IoMeter scope = IoMeter.StartNew();
-		Dictionary<string, string> ldic = ParseKeyValues(fileText);
-		scope.Stop();
-		if (ldic.Count > 0)
+		IoMeter meter = IoMeter.StartNew();
+		Dictionary<string, string> translations = ParseKeyValues(fileText);
+		meter.Stop();
+		if (translations.Count > 0)
 		{
-			var id = DictionaryExtensions.GetValueOrNull<string, string>(ldic, StringTable.Get(1840));
-			var languageCode = DictionaryExtensions.GetValueOrNull<string, string>(ldic, StringTable.Get(1841));
-			var text = DictionaryExtensions.GetValueOrNull<string, string>(ldic, StringTable.Get(1842));
-			return new LanguageInfo(sourceFile, name, languageCode, id, text);
+			var version = DictionaryExtensions.GetValueOrNull<string, string>(translations, StringTable.Get(1840));
+			var languageCode = DictionaryExtensions.GetValueOrNull<string, string>(translations, StringTable.Get(1841));
+			var date = DictionaryExtensions.GetValueOrNull<string, string>(translations, StringTable.Get(1842));
+			return new LanguageInfo(sourceFile, name, languageCode, version, date);
 		}
 
 		return null;
@@ -246,22 +245,22 @@ internal static class Localizer
 	/// <summary>
 	/// Reads all key=value translation records from a translation text.
 	/// </summary>
-	/// <param name="tsvFile">The translation text.</param>
+	/// <param name="fileText">The translation text.</param>
 	/// <returns>A dictionary of key/value where key is the translation key and value the translated text.</returns>
-	public static Dictionary<string, string> ParseKeyValues(string tsvFile)
+	public static Dictionary<string, string> ParseKeyValues(string fileText)
 	{
-		if (tsvFile == null)
+		if (fileText == null)
 		{
-			tsvFile = string.Empty;
+			fileText = string.Empty;
 		}
 		char[] trimChars = { '*', ' ', '+', '-' };
 		var translations = new Dictionary<string, string>(Translations.Count, StringComparer.OrdinalIgnoreCase);
 
 		try
 		{
-			var allLines = tsvFile.Split(new[] { StringTable.Get(1459), "\r", "\n" }, StringSplitOptions.RemoveEmptyEntries);
-			var charSeparator = StringTable.Get(1843).Split(',', StringSplitOptions.RemoveEmptyEntries);
-			foreach (var line in allLines.Select(by => by.Trim()))
+			var allLines = fileText.Split(new[] { StringTable.Get(1459), "\r", "\n" }, StringSplitOptions.RemoveEmptyEntries);
+			var newlineTokens = StringTable.Get(1843).Split(',', StringSplitOptions.RemoveEmptyEntries);
+			foreach (var line in allLines.Select(rawLine => rawLine.Trim()))
 			{
 				// Check we have a valid line
 				if (line.Length <= 3 || line[0] == ';')
@@ -278,26 +277,26 @@ internal static class Localizer
 				// Get the 2 parts: key and translation strings
 				var index = line.IndexOf('=');
 				if (index <= 0) { continue; }
-				var sKey = line[..index].Trim().TrimStart(trimChars);
+				var key = line[..index].Trim().TrimStart(trimChars);
 				// Trim and remove unwanted double quotes.
-				var tb = new StringBuilder(line[(index + 1)..].Trim());
-				if (tb.Length > 0 && tb[0] == '"' && tb[^1] == '"')
+				var value = new StringBuilder(line[(index + 1)..].Trim());
+				if (value.Length > 0 && value[0] == '"' && value[^1] == '"')
 				{
-					tb.Remove(0, 1);
-					tb.Remove(tb.Length - 1, 1);
+					value.Remove(0, 1);
+					value.Remove(value.Length - 1, 1);
 				}
 				// Trim and convert non code C readable chars.
-				tb = Transform(tb);
+				value = DecodeEscapes(value);
 
-				foreach (var s in charSeparator)
+				foreach (var token in newlineTokens)
 				{
-					tb = tb.Replace(s, "\n");
+					value = value.Replace(token, "\n");
 				}
 
-				if (sKey.Length > 0 && tb.Length > 0)
+				if (key.Length > 0 && value.Length > 0)
 				{
 					// Set the dictionary
-					translations[sKey] = tb.ToString();
+					translations[key] = value.ToString();
 				}
 			}
 		}
@@ -309,9 +308,9 @@ internal static class Localizer
 	}
 	#endregion
 
-	public static Dictionary<string, string> LoadTranslationDictionary(string args)
+	public static Dictionary<string, string> LoadTranslationDictionary(string name)
 	{
-		var dictionary = ParseKeyValues(ReadTranslationText(args, out var sourceFile));
+		var dictionary = ParseKeyValues(ReadTranslationText(name, out var sourceFile));
 		dictionary[StringTable.Get(1845)] = sourceFile ?? string.Empty;
 		return dictionary;
 	}
@@ -319,35 +318,35 @@ internal static class Localizer
 	// Finds the newest file registered for the given name and returns its text.
 	private static string ReadTranslationText(string name, out string sourceFile)
 	{
-		var found = namedictionary.Keys
-			.ToLookup(GetKeyFileName, id => (id, namedictionary[id]))[GetKeyFileName(name)]
-			.OrderByDescending(k => k.Item2)
+		var found = translationFileDates.Keys
+			.ToLookup(GetKeyFileName, path => (path, date: translationFileDates[path]))[GetKeyFileName(name)]
+			.OrderByDescending(k => k.date)
 			.FirstOrDefault();
-		if (found.Item1 == null && found.Item2 == default(DateTime))
+		if (found.path == null && found.date == default(DateTime))
 		{
 			sourceFile = null;
 			return null;
 		}
 
-		sourceFile = found.Item1;
+		sourceFile = found.path;
 
 		try
 		{
-			if (found.Item1.IndexOf(TranslationsArchive, StringComparison.OrdinalIgnoreCase) >= 0)
+			if (found.path.IndexOf(TranslationsArchive, StringComparison.OrdinalIgnoreCase) >= 0)
 			{
-				var zipName = Regex.Matches(found.Item1, StringTable.Get(1362) + Regex.Escape(TranslationsArchive)).OfType<Match>().Select(@in => @in.Value).FirstOrDefault(File.Exists);
+				var zipName = Regex.Matches(found.path, StringTable.Get(1362) + Regex.Escape(TranslationsArchive)).OfType<Match>().Select(match => match.Value).FirstOrDefault(File.Exists);
 				if (zipName != null)
 				{
-					using (var za = new ZipPackage(zipName))
+					using (var archive = ZipFile.OpenRead(zipName))
 					{
-						var translationFile = Path.GetFileName(found.Item1.Replace(zipName, string.Empty));
-						var entry = za.GetEntry(translationFile);
+						var translationFile = Path.GetFileName(found.path.Replace(zipName, string.Empty));
+						var entry = archive.GetEntry(translationFile);
 						if (entry == null)
 							return null;
-						string inside;
+						string entryText;
 						using (var reader = new StreamReader(entry.Open()))
-							inside = reader.ReadToEnd();
-						// Cache the xml file
+							entryText = reader.ReadToEnd();
+						// Cache the language file
 						try
 						{
 							var targetFolder = AppLocations.ProgramFolder.Combine(TranslationsFolder);
@@ -360,7 +359,7 @@ internal static class Localizer
 							var cachedFile = new FileInfo(Path.Combine(NativePath.GetPath(targetFolder), entry.Name));
 							if (!cachedFile.Exists || entry.LastWriteTime.UtcDateTime > cachedFile.LastWriteTimeUtc)
 							{
-								File.WriteAllText(cachedFile.FullName, inside);
+								File.WriteAllText(cachedFile.FullName, entryText);
 								cachedFile.LastWriteTimeUtc = entry.LastWriteTime.UtcDateTime.AddSeconds(2);
 							}
 						}
@@ -368,13 +367,13 @@ internal static class Localizer
 						{
 							// ignored
 						}
-						return inside;
+						return entryText;
 					}
 				}
 			}
-			else if (File.Exists(found.Item1))
+			else if (File.Exists(found.path))
 			{
-				using (var sr = File.OpenText(found.Item1)) { return sr.ReadToEnd(); }
+				using (var reader = File.OpenText(found.path)) { return reader.ReadToEnd(); }
 			}
 		}
 		catch (Exception ex)
@@ -394,7 +393,7 @@ internal static class Localizer
 	/// </summary>
 	/// <param name="sb">An input string with non code C characters</param>
 	/// <returns>string with C code readable tags</returns>
-	private static StringBuilder Transform(StringBuilder sb)
+	private static StringBuilder DecodeEscapes(StringBuilder sb)
 	{
 		for (var i = 0; i < sb.Length - 1; ++i)
 		{
@@ -428,13 +427,13 @@ internal static class Localizer
 					c = (char)0x0B;
 					break;
 				case 'x':
-					var co = new StringBuilder(4);
+					var hexDigits = new StringBuilder(4);
 					for (var j = 0; (j < 4) && i + 2 + j < sb.Length && Uri.IsHexDigit(sb[i + 2 + j]); ++j)
-						co.Append(sb[i + 2 + j]);
-					if (co.Length > 0)
+						hexDigits.Append(sb[i + 2 + j]);
+					if (hexDigits.Length > 0)
 					{
-						c = (char)int.Parse(co.ToString(), NumberStyles.HexNumber, CultureInfo.InvariantCulture);
-						sb.Remove(i + 2, co.Length);
+						c = (char)int.Parse(hexDigits.ToString(), NumberStyles.HexNumber, CultureInfo.InvariantCulture);
+						sb.Remove(i + 2, hexDigits.Length);
 					}
 					break;
 			}
@@ -456,7 +455,7 @@ internal static class Localizer
 		defaultTranslations = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase) { [StringTable.Get(1841)] = CurrentLanguageCode, [StringTable.Get(0)] = UpdateDialog.AssemblyDescription };
 		using (var context = new TranslationContext(defaultTranslations))
 		{
-			Labels.atg(context);
+			Labels.ExportTexts(context);
 			foreach (var item in GetLocalizables())
 			{
 				item.ExportControlTexts(context);
@@ -488,14 +487,14 @@ internal static class Localizer
 		RequestedLanguage = language;
 		CustomTranslations = newTranslationsCollection;
 
-		string lang;
-		if (!newTranslationsCollection.TryGetValue(StringTable.Get(1841), out lang))
+		string languageCode;
+		if (!newTranslationsCollection.TryGetValue(StringTable.Get(1841), out languageCode))
 		{
 			var culture = CultureInfo.GetCultures(CultureTypes.AllCultures)
-				.FirstOrDefault(arg0 =>
-					arg0.EnglishName.Equals(language, StringComparison.OrdinalIgnoreCase) ||
-					arg0.DisplayName.Equals(language, StringComparison.CurrentCultureIgnoreCase) ||
-					arg0.NativeName.Equals(language, StringComparison.CurrentCultureIgnoreCase));
+				.FirstOrDefault(candidate =>
+					candidate.EnglishName.Equals(language, StringComparison.OrdinalIgnoreCase) ||
+					candidate.DisplayName.Equals(language, StringComparison.CurrentCultureIgnoreCase) ||
+					candidate.NativeName.Equals(language, StringComparison.CurrentCultureIgnoreCase));
 			if (culture != null)
 			{
 				CurrentLanguageCode = culture.TwoLetterISOLanguageName;
@@ -503,10 +502,10 @@ internal static class Localizer
 		}
 		else
 		{
-			CurrentLanguageCode = StringUtil.Normalize(lang);
+			CurrentLanguageCode = StringUtil.Normalize(languageCode);
 		}
 
-		Labels.atf(newTranslationsCollection, TranslateText);
+		Labels.ApplyTranslations(newTranslationsCollection, TranslateText);
 
 		var instance = MainForm.Instance;
 		if (instance is null)
@@ -515,22 +514,22 @@ internal static class Localizer
 		}
 		instance.ApplyTranslations(newTranslationsCollection);
 
-		if (instance.CommandRouterProperty is not null)
-			instance.CommandRouterProperty.ApplyTranslations(newTranslationsCollection);
-		if (instance.ToolRegistryProperty is not null)
-			instance.ToolRegistryProperty.ApplyTranslations(newTranslationsCollection);
-		if (instance.ToolRunnerProperty is not null)
-			instance.ToolRunnerProperty.ApplyTranslations(newTranslationsCollection);
-		if (instance.ThemeSettingsProperty is not null)
-			instance.ThemeSettingsProperty.ApplyTranslations(newTranslationsCollection);
+		if (instance.CriteriaWindow is not null)
+			instance.CriteriaWindow.ApplyTranslations(newTranslationsCollection);
+		if (instance.SettingsWindow is not null)
+			instance.SettingsWindow.ApplyTranslations(newTranslationsCollection);
+		if (instance.FindWindow is not null)
+			instance.FindWindow.ApplyTranslations(newTranslationsCollection);
+		if (instance.LogWindow is not null)
+			instance.LogWindow.ApplyTranslations(newTranslationsCollection);
 	}
 
 	public static readonly string TranslationsFolder = StringTable.Get(1848);
 
 	public static readonly string TranslationsArchive = StringTable.Get(1849);
 
-	private static readonly Dictionary<string, DateTime> namedictionary = new Dictionary<string, DateTime>();
-	private static readonly List<FileInfo> temp = new List<FileInfo>();
+	private static readonly Dictionary<string, DateTime> translationFileDates = new Dictionary<string, DateTime>();
+	private static readonly List<FileInfo> translationArchives = new List<FileInfo>();
 
 	public static string RequestedLanguage = StringTable.Get(1850);
 

@@ -31,11 +31,11 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         // A new search replaces the one still running.
         if (runningJob != null && !runningJob.IsFinished)
         {
-            runningJob.Progress.Succeeded = true;
+            runningJob.Progress.CancelRequested = true;
         }
         var job = new ScanJob(paths, UserSettings.Recursive);
         // The media option (AppMode's ChkBxRemoveByDoga setting): audio and picture files are compared by their payload.
-        job.MediaMode = ListForGroupManualPreferenceModeVisible;
+        job.MediaMode = MediaMode;
         job.Completed += finished =>
         {
             // After the window has closed there is no grid left to fill.
@@ -91,7 +91,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
             AppSettings.LogBuffer.Add(new LogEntry2(ProcessStep.error, error));
         }
         ClearAllGridData();
-        RecentItemList.eva();
+        RecentItemList.Clear();
         RecentItemList.Groups.AddRange(job.Groups);
         AppSettings.IsDirty = true;
         RefreshRows();
@@ -100,7 +100,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         {
             using (var groups = RecentItemList.RentList())
             {
-                kar(outputFile, groups.List);
+                WriteListFile(outputFile, groups.List);
             }
         }
     }
@@ -111,15 +111,15 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         {
             return;
         }
-        if (runningJob.Progress.IsPending)
+        if (runningJob.Progress.IsPaused)
         {
-            runningJob.Progress.End();
+            runningJob.Progress.Resume();
         }
         else
         {
-            runningJob.Progress.Begin();
+            runningJob.Progress.Pause();
         }
-        pauseButton.Checked = runningJob.Progress.IsPending;
+        pauseButton.Checked = runningJob.Progress.IsPaused;
     }
 
     private void OnStopClick(object sender, EventArgs e)
@@ -128,6 +128,6 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         {
             return;
         }
-        runningJob.Progress.Succeeded = true;
+        runningJob.Progress.CancelRequested = true;
     }
 }

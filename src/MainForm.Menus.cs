@@ -5,7 +5,7 @@ using System.Text;
 using System.Windows.Forms;
 
 internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortcutHost {
-    private void OnUnitClicked(object sender, EventArgs e) {
+    private void OnFontSizeClicked(object sender, EventArgs e) {
         ToolStripMenuItem menuItem = sender as ToolStripMenuItem;
         // Clicking the item that is already checked does nothing.
         if (menuItem == null || menuItem.Checked) {
@@ -17,7 +17,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         SetFontIndex(index);
     }
 
-    private void OnExtraSelectClicked(object sender, EventArgs e) {
+    private void OnRowsAboveOrBelowClicked(object sender, EventArgs e) {
         ToolStripItem item = sender as ToolStripItem;
         if (item == null) {
             return;
@@ -26,7 +26,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         if (row == null) {
             return;
         }
-        bool isEdge = item.Tag == selectExtraOne.Tag || item.Tag == selectExtraTwo.Tag;
+        bool select = item.Tag == selectExtraOne.Tag || item.Tag == selectExtraTwo.Tag;
         // A set, so an entry returned for several rows is passed on only once.
         HashSet<ChangeEntry> entries = new HashSet<ChangeEntry>();
         // The default range is the rows from index 1 up to, but not including, the selected row,
@@ -44,16 +44,16 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
                 entries.Add(entry);
             }
         }
-        // An empty range makes no call to hry.
+        // An empty range makes no call to SetEntriesChecked.
         if (entries.Count > 0) {
-            AppSettings.hry(entries, isEdge);
+            AppSettings.SetEntriesChecked(entries, select);
         }
     }
 
     private void OnFilterToggled(object sender, EventArgs e) {
-        filterButton.Image = filterButton.Checked ? ImageResources.nyd : ImageResources.nyc;
-        ListForGroupManualPreferenceMode = filterButton.Checked;
-        SaveRowHeight();
+        filterButton.Image = filterButton.Checked ? ImageResources.FilterButtonChecked : ImageResources.FilterButton;
+        FilterRowVisible = filterButton.Checked;
+        ApplyFilters();
     }
 
     private void OnScanClicked(object sender, EventArgs e) {
@@ -75,7 +75,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
             state = ToggleState.Basic;
         }
         if (hasKey) {
-            AppMode.Current.nva.naj = long.MaxValue;
+            AppMode.Current.Options.naj = long.MaxValue;
         }
         scanDropDown.Text = menuItem.Text;
         scanDropDown.Image = menuItem.Image;
@@ -89,11 +89,11 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
     }
 
     private void ApplyFlag(bool value) {
-        AppSettings.htm(value);
+        AppSettings.SetSelectedFlags(value);
     }
 
     private void RefreshFromStore(object sender, EventArgs e) {
-        if (RecentItemList.nhq) {
+        if (RecentItemList.HasChanged) {
             using (PooledList<EntryGroup> pooled = RecentItemList.RentList()) {
                 UpdateGroupDisplay(pooled.List, true);
             }
@@ -107,12 +107,12 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         _toolTip = new ToolTip(components) { IsBalloon = false };
         StringBuilder text = new StringBuilder();
         string secondary = ItemDataBaseCache.ToString();
-        if (StringUtil.gbi(secondary)) {
+        if (StringUtil.IsNotBlank(secondary)) {
             text.AppendLine(Labels.min);
             text.AppendLine(secondary);
         }
         string primary = DataBase.ToString();
-        if (StringUtil.gbi(primary)) {
+        if (StringUtil.IsNotBlank(primary)) {
             text.AppendLine(Labels.mio);
             text.AppendLine(primary);
         }
@@ -122,7 +122,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
             // in milliseconds.
             _toolTip.Show(message, statusStrip, 0, -50, duration);
         } catch (Exception ex) {
-            ErrorLogger.gcp(ex, StringTable.gab(2034));
+            ErrorLogger.LogFailure(ex, StringTable.Get(2034));
         }
     }
 
@@ -131,12 +131,12 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         if (dialog.ShowDialog() == DialogResult.OK) {
             // The tool list is replaced and the menus rebuilt only when the dialog returns OK.
             ExternalTools.Tools = dialog.Tools;
-            RebuildProfileMenu();
+            RebuildToolsMenu();
             ExternalTools.Save();
         }
     }
 
-    private void RebuildProfileMenu() {
+    private void RebuildToolsMenu() {
         MenuItemResolver resolver = new MenuItemResolver();
         resolver.Host = this;
         resolver.MenuItem = toolsItem;
@@ -147,12 +147,12 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         resolver.MenuItem.DropDownItems.Clear();
         foreach (ExternalTool tool in tools) {
             MenuItemClickHandler handler = new MenuItemClickHandler();
-            handler.Menu = resolver;
-            handler.Record = tool;
+            handler.Resolver = resolver;
+            handler.Tool = tool;
             ToolStripMenuItem toolItem = new ToolStripMenuItem(tool.Name);
             // Spaces and '=' in the name become '_'. For example, "My Tool=1" gives the prefix
             // followed by "My_Tool_1".
-            toolItem.Tag = StringTable.gab(1973) + tool.Name.Replace(' ', '_').Replace('=', '_');
+            toolItem.Tag = StringTable.Get(1973) + tool.Name.Replace(' ', '_').Replace('=', '_');
             toolItem.Click += handler.OnClick;
             items.Add(toolItem);
         }
@@ -170,15 +170,15 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         }
     }
 
-    private void ApplyProfile(ExternalTool tool) {
-        AppSettings.huh(tool);
+    private void RunExternalTool(ExternalTool tool) {
+        AppSettings.RunTool(tool);
     }
 
     private void RebuildColumnMenu() {
         using (PooledList<EntryGroup> pooled = RecentItemList.RentList()) {
             List<EntryGroup> groups = pooled.List;
             bool anyFlagged = EnumerableExtensions.FlattenLists<ChangeEntry>(groups).Any(entry => entry.IsFlagged);
-            bool anyDetail = EnumerableExtensions.FlattenLists<ChangeEntry>(groups).Any(entry => entry.ParentDirectory.ContainsSymlink);
+            bool anySymlinkFolder = EnumerableExtensions.FlattenLists<ChangeEntry>(groups).Any(entry => entry.ParentDirectory.ContainsSymlink);
             columnMenu.Items.Clear();
             foreach (DataGridViewColumn column in dataGrid.Columns.OfType<DataGridViewColumn>()) {
                 ColumnVisibilityToggle toggle = new ColumnVisibilityToggle();
@@ -196,7 +196,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
                     // ColumnFive and ColumnTen override that rule and are enabled only when some
                     // entry carries the matching flag.
                     if (column == ColumnFive) {
-                        toggle.Item.Enabled = anyDetail;
+                        toggle.Item.Enabled = anySymlinkFolder;
                     } else if (column == ColumnTen) {
                         toggle.Item.Enabled = anyFlagged;
                     }
@@ -209,7 +209,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         }
     }
 
-    private void OnExtraMenuClicked(object sender, EventArgs e) {
+    private void OnCheckSelectedClicked(object sender, EventArgs e) {
         HashSet<ChangeEntry> entries = GetSelectedItems(true).ToHashSet();
         // Any sender other than the group and ungroup items toggles grouping.
         GroupingAction action = GroupingAction.Toggle;
@@ -218,7 +218,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         } else if (sender == extraItemTwo) {
             action = GroupingAction.Ungroup;
         }
-        AppSettings.hrz(entries, action);
+        AppSettings.ApplyCheckAction(entries, action);
     }
 
     private IList<ChangeEntry> GetSelectedItems(bool includeGroups) {
@@ -243,8 +243,8 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         return entries;
     }
 
-    private void OnProfilesChanged(object sender, EventArgs e) {
-        RebuildProfileMenu();
+    private void OnToolsChanged(object sender, EventArgs e) {
+        RebuildToolsMenu();
     }
 
     protected override void Dispose(bool disposing) {

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
-using System.Diagnostics;
 using System.Drawing;
 using System.Globalization;
 using System.IO;
@@ -367,147 +366,145 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         this.dataGrid.TabIndex = 5;
         this.dataGrid.VirtualMode = true;
 
-        this.dataGrid.CellBeginEdit += delegate (object arg0, DataGridViewCellCancelEventArgs arg1)
+        this.dataGrid.CellBeginEdit += delegate (object sender, DataGridViewCellCancelEventArgs e)
         {
-            if (!allowEdit || this.IsGroupRow(arg1.RowIndex))
+            if (!allowEdit || this.IsGroupRow(e.RowIndex))
             {
-                arg1.Cancel = true;
+                e.Cancel = true;
                 return;
             }
             this.cellValueChanged = false;
             this.isEditingCell = true;
         };
 
-        this.dataGrid.CellEndEdit += delegate (object arg0, DataGridViewCellEventArgs arg1)
+        this.dataGrid.CellEndEdit += delegate (object sender, DataGridViewCellEventArgs e)
         {
             this.isEditingCell = false;
             if (!this.cellValueChanged || this.dataGrid.VirtualMode)
             {
                 return;
             }
-            int rowIndex = arg1.RowIndex;
-            if (arg1.ColumnIndex == this.ColumnTwo.Index)
+            int rowIndex = e.RowIndex;
+            if (e.ColumnIndex == this.ColumnTwo.Index)
             {
-                string s = (this.dataGrid[arg1.ColumnIndex, rowIndex].Value as string);
-                this.RenameEntry(rowIndex, s + String.Empty);
-                this.dataGrid.InvalidateColumn(arg1.ColumnIndex);
-                this.dataGrid[arg1.ColumnIndex, rowIndex].Value = null;
+                string newName = (this.dataGrid[e.ColumnIndex, rowIndex].Value as string);
+                this.RenameEntry(rowIndex, newName + String.Empty);
+                this.dataGrid.InvalidateColumn(e.ColumnIndex);
+                this.dataGrid[e.ColumnIndex, rowIndex].Value = null;
                 this.dataGrid.Rows[rowIndex].Selected = true;
                 return;
             }
-            this.dataGrid[arg1.ColumnIndex, rowIndex].Value = null;
+            this.dataGrid[e.ColumnIndex, rowIndex].Value = null;
         };
 
-        this.dataGrid.CellFormatting += delegate (object arg0, DataGridViewCellFormattingEventArgs arg1)
+        this.dataGrid.CellFormatting += delegate (object sender, DataGridViewCellFormattingEventArgs e)
         {
-            if (this.ListForGroupManualPreferenceMode && arg1.RowIndex == 0)
+            if (this.FilterRowVisible && e.RowIndex == 0)
             {
                 ConfigItem filterItem = this.GetColumnItem(this.ColumnTwo.Index);
                 if (filterItem != null && filterItem.Kind != ValueKind.None && filterItem.Value != null)
                 {
-                    object obj = filterItem.Value;
-                    if (StringUtil.IsNotEmpty(obj.ToString()))
+                    object filterValue = filterItem.Value;
+                    if (StringUtil.IsNotEmpty(filterValue.ToString()))
                     {
-                        ConvertEventArgs formatArgs = arg1;
-                        ValueKind kind = filterItem.Kind;
-                        formatArgs.Value = kind.ToString() + " " + ((obj != null) ? obj.ToString() : null);
+                        e.Value = filterItem.Kind.ToString() + " " + filterValue?.ToString();
                     }
                 }
             }
-            if (arg1.ColumnIndex == this.ColumnOne.Index)
+            if (e.ColumnIndex == this.ColumnOne.Index)
             {
-                arg1.Value = null;
+                e.Value = null;
                 return;
             }
-            ChangeEntry entry = this.GetEntry(arg1.RowIndex);
+            ChangeEntry entry = this.GetEntry(e.RowIndex);
             if (entry != null)
             {
-                if (arg1.ColumnIndex == this.ColumnTwo.Index)
+                if (e.ColumnIndex == this.ColumnTwo.Index)
                 {
-                    arg1.Value = entry.Name;
+                    e.Value = entry.Name;
                     return;
                 }
-                if (arg1.ColumnIndex == this.ColumnThree.Index)
+                if (e.ColumnIndex == this.ColumnThree.Index)
                 {
-                    arg1.Value = entry.Extension;
+                    e.Value = entry.Extension;
                     return;
                 }
-                if (arg1.ColumnIndex == this.ColumnFour.Index)
+                if (e.ColumnIndex == this.ColumnFour.Index)
                 {
-                    arg1.Value = entry.ParentDirectory.ToString();
+                    e.Value = entry.ParentDirectory.ToString();
                     return;
                 }
-                if (arg1.ColumnIndex == this.ColumnSix.Index)
+                if (e.ColumnIndex == this.ColumnSix.Index)
                 {
-                    arg1.Value = FormatSize(entry.Size, entry.IsSizeExact);
+                    e.Value = FormatSize(entry.Size, entry.IsSizeExact);
                     return;
                 }
-                if (arg1.ColumnIndex == this.ColumnSeven.Index)
+                if (e.ColumnIndex == this.ColumnSeven.Index)
                 {
-                    arg1.Value = (entry.IsDirectory ? null : ((entry.LinkCount >= 0) ? FormatCount(entry.LinkCount) : "-"));
+                    e.Value = (entry.IsDirectory ? null : ((entry.LinkCount >= 0) ? FormatCount(entry.LinkCount) : "-"));
                     return;
                 }
-                if (arg1.ColumnIndex == this.ColumnEight.Index)
+                if (e.ColumnIndex == this.ColumnEight.Index)
                 {
                     if (!entry.IsDirectory)
                     {
                         int copyCount = entry.CopyCount;
-                        arg1.Value = ((copyCount >= 0) ? FormatCount(copyCount) : "?");
+                        e.Value = ((copyCount >= 0) ? FormatCount(copyCount) : "?");
                         return;
                     }
-                    arg1.Value = null;
+                    e.Value = null;
                     return;
                 }
-                else if (arg1.ColumnIndex == this.ColumnNine.Index)
+                else if (e.ColumnIndex == this.ColumnNine.Index)
                 {
-                    arg1.Value = (!DateTimeExtensions.IsDefault(entry.ModifiedTime) ? FormatDate(entry.ModifiedTime) : StringTable.Get(2008));
+                    e.Value = (!DateTimeExtensions.IsDefault(entry.ModifiedTime) ? FormatDate(entry.ModifiedTime) : StringTable.Get(2008));
                     return;
                 }
-                else if (arg1.ColumnIndex == this.ColumnFive.Index)
+                else if (e.ColumnIndex == this.ColumnFive.Index)
                 {
                     if (entry.ParentDirectory.ContainsSymlink)
                     {
                         string text = entry.TargetDirectory.ToString();
-                        arg1.Value = text;
+                        e.Value = text;
                         if (text == StringTable.Get(2009))
                         {
-                            arg1.Value = Labels.mbl;
+                            e.Value = Labels.mbl;
                             return;
                         }
                     }
                 }
-                else if (arg1.ColumnIndex == this.ColumnTen.Index)
+                else if (e.ColumnIndex == this.ColumnTen.Index)
                 {
                     if (entry.Metadata != null && StringUtil.IsNotEmpty(entry.Metadata.Comment))
                     {
-                        arg1.Value = entry.Metadata.Comment.Replace(StringTable.Get(1459), StringTable.Get(2010));
+                        e.Value = entry.Metadata.Comment.Replace(StringTable.Get(1459), StringTable.Get(2010));
                         return;
                     }
                 }
             }
             else
             {
-                EntryGroup group = this.GetGroup(arg1.RowIndex);
+                EntryGroup group = this.GetGroup(e.RowIndex);
                 if (group != null && group.Count > 0)
                 {
-                    if (arg1.ColumnIndex == this.ColumnTwo.Index)
+                    if (e.ColumnIndex == this.ColumnTwo.Index)
                     {
                         string title = FormatGroupTitle(group.Count);
                         if (group.TotalSize >= SizeLimits.HashThreshold && group[0].IsHashed)
                         {
                             title = title + StringTable.Get(988) + Labels.mjn + ")";
                         }
-                        arg1.Value = title;
+                        e.Value = title;
                         return;
                     }
-                    if (arg1.ColumnIndex == this.ColumnSix.Index)
+                    if (e.ColumnIndex == this.ColumnSix.Index)
                     {
-                        arg1.Value = FormatNumber(group[0].Size);
+                        e.Value = FormatNumber(group[0].Size);
                         return;
                     }
-                    if (arg1.ColumnIndex == this.ColumnEleven.Index)
+                    if (e.ColumnIndex == this.ColumnEleven.Index)
                     {
-                        arg1.Value = FormatCount(group.Count);
+                        e.Value = FormatCount(group.Count);
                         return;
                     }
                 }
@@ -516,18 +513,18 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         this.dataGrid.CellMouseClick += this.OnGridCellMouseClick;
         this.dataGrid.CellMouseDoubleClick += this.OnGridCellMouseClick;
 
-        this.dataGrid.CellMouseEnter += delegate (object arg0, DataGridViewCellEventArgs arg1)
+        this.dataGrid.CellMouseEnter += delegate (object sender, DataGridViewCellEventArgs e)
         {
-            if (Type.GetType("Mono.Runtime") != null && arg1.RowIndex >= 0)
+            if (Type.GetType("Mono.Runtime") != null && e.RowIndex >= 0)
             {
                 // Mono's DataGridView never asks for cell tooltips (it shows only error texts), so they are asked for here.
-                var tipArgs = (DataGridViewCellToolTipTextNeededEventArgs)Activator.CreateInstance(typeof(DataGridViewCellToolTipTextNeededEventArgs), System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public, null, new object[] { string.Empty, arg1.RowIndex, arg1.ColumnIndex }, null);
+                var tipArgs = (DataGridViewCellToolTipTextNeededEventArgs)Activator.CreateInstance(typeof(DataGridViewCellToolTipTextNeededEventArgs), System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public, null, new object[] { string.Empty, e.RowIndex, e.ColumnIndex }, null);
                 typeof(DataGridView).GetMethod("OnCellToolTipTextNeeded", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Invoke(this.dataGrid, new object[] { tipArgs });
                 this.toolTip.SetToolTip(this.dataGrid, tipArgs.ToolTipText);
             }
-            if (arg1.ColumnIndex == this.ColumnTwo.Index)
+            if (e.ColumnIndex == this.ColumnTwo.Index)
             {
-                ChangeEntry entry = this.GetEntry(arg1.RowIndex);
+                ChangeEntry entry = this.GetEntry(e.RowIndex);
                 if (entry == null)
                 {
                     return;
@@ -542,17 +539,17 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
             }
         };
 
-        this.dataGrid.CellMouseLeave += delegate (object arg0, DataGridViewCellEventArgs arg1)
+        this.dataGrid.CellMouseLeave += delegate (object sender, DataGridViewCellEventArgs e)
         {
             this.hintLabel.Text = string.Empty;
             EntryPreview.GetInstance().HidePreview();
         };
 
-        this.dataGrid.CellMouseMove += delegate (object arg0, DataGridViewCellMouseEventArgs arg1)
+        this.dataGrid.CellMouseMove += delegate (object sender, DataGridViewCellMouseEventArgs e)
         {
             try
             {
-                this.hintLabel.Text = this.GetHintText(arg1);
+                this.hintLabel.Text = this.GetHintText(e);
             }
             catch (Exception ex)
             {
@@ -560,155 +557,154 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
             }
         };
 
-        this.dataGrid.CellPainting += delegate (object arg0, DataGridViewCellPaintingEventArgs arg1)
+        this.dataGrid.CellPainting += delegate (object sender, DataGridViewCellPaintingEventArgs e)
         {
-            if (arg1.RowIndex < 0)
+            if (e.RowIndex < 0)
             {
                 return;
             }
             try
             {
-                if (this.ListForGroupManualPreferenceMode && arg1.RowIndex == 0)
+                if (this.FilterRowVisible && e.RowIndex == 0)
                 {
-                    this.PaintFilterCell(arg1);
+                    this.PaintFilterCell(e);
                     return;
                 }
-                this.PaintCell(arg1);
+                this.PaintCell(e);
             }
             catch (Exception ex)
             {
                 ErrorLogger.Log(ex, StringTable.Get(1988));
-                this.PaintError(arg1, ex);
+                this.PaintError(e, ex);
             }
         };
 
-        this.dataGrid.CellToolTipTextNeeded += delegate (object arg0, DataGridViewCellToolTipTextNeededEventArgs arg1)
+        this.dataGrid.CellToolTipTextNeeded += delegate (object sender, DataGridViewCellToolTipTextNeededEventArgs e)
         {
-            if (!this.IsDataRow(arg1.RowIndex))
+            if (!this.IsDataRow(e.RowIndex))
             {
                 return;
             }
-            if (arg1.ColumnIndex > this.ColumnTwo.Index)
+            if (e.ColumnIndex > this.ColumnTwo.Index)
             {
-                arg1.ToolTipText = StringUtil.ToSafeString(this.dataGrid.Rows[arg1.RowIndex].Cells[arg1.ColumnIndex].FormattedValue);
+                e.ToolTipText = StringUtil.ToSafeString(this.dataGrid.Rows[e.RowIndex].Cells[e.ColumnIndex].FormattedValue);
                 return;
             }
-            ChangeEntry entry = this.GetEntry(arg1.RowIndex);
+            ChangeEntry entry = this.GetEntry(e.RowIndex);
             if (entry == null)
             {
                 return;
             }
             ValueTuple<string, DateTime> cached = DictionaryExtensions.GetValueOrFallback<string, ValueTuple<string, DateTime>>(this.cachedValues, NativePath.ToPathString(entry.NativeFullPath),
                 default(ValueTuple<string, DateTime>));
-            string item = cached.Item1;
+            string cachedText = cached.Item1;
             DateTime cachedTime = cached.Item2;
-            if (StringUtil.IsNotEmpty(item) && cachedTime == entry.ModifiedTime)
+            if (StringUtil.IsNotEmpty(cachedText) && cachedTime == entry.ModifiedTime)
             {
-                arg1.ToolTipText = item;
+                e.ToolTipText = cachedText;
                 return;
             }
             try
             {
                 if (TagFile.IsTagged(entry.Extension))
                 {
-                    string text = TagFile.ReadTags(entry);
-                    string text2 = NativePath.ToPathString(entry.NativeFullPath) + NewLineText;
+                    string tags = TagFile.ReadTags(entry);
+                    string header = NativePath.ToPathString(entry.NativeFullPath) + NewLineText;
                     if (StringUtil.IsNotEmpty(entry.Description))
                     {
-                        text2 = text2 + "." + StringUtil.FormatText(Labels.meb, entry.Description) + NewLineText;
+                        header = header + "." + StringUtil.FormatText(Labels.meb, entry.Description) + NewLineText;
                     }
                     if (entry.IsReadOnly)
                     {
-                        text2 = text2.TrimEnd() + NewLineText + StringTable.Get(1994) + Labels.mcy;
+                        header = header.TrimEnd() + NewLineText + StringTable.Get(1994) + Labels.mcy;
                     }
-                    arg1.ToolTipText = (text2 + NewLineText + text).Trim();
+                    e.ToolTipText = (header + NewLineText + tags).Trim();
                 }
                 else
                 {
-                    FileVersionInfo versionInfo = entry.VersionInfo;
-                    arg1.ToolTipText = CoreExtensions.DescribeFileVersion(versionInfo, entry.Description);
+                    e.ToolTipText = CoreExtensions.DescribeFileVersion(entry.VersionInfo, entry.Description);
                     if (entry.IsReadOnly)
                     {
-                        arg1.ToolTipText = arg1.ToolTipText + NewLineText + StringTable.Get(1994) + Labels.mcy;
+                        e.ToolTipText = e.ToolTipText + NewLineText + StringTable.Get(1994) + Labels.mcy;
                     }
                 }
-                this.cachedValues[NativePath.ToPathString(entry.NativeFullPath)] = new ValueTuple<string, DateTime>(arg1.ToolTipText, entry.ModifiedTime);
+                this.cachedValues[NativePath.ToPathString(entry.NativeFullPath)] = new ValueTuple<string, DateTime>(e.ToolTipText, entry.ModifiedTime);
             }
             catch
             {
-                arg1.ToolTipText = NativePath.ToPathString(entry.NativeFullPath);
+                e.ToolTipText = NativePath.ToPathString(entry.NativeFullPath);
             }
         };
 
-        this.dataGrid.CellValueChanged += delegate (object arg0, DataGridViewCellEventArgs arg1)
+        this.dataGrid.CellValueChanged += delegate (object sender, DataGridViewCellEventArgs e)
         {
             this.cellValueChanged = true;
         };
 
-        this.dataGrid.CellValueNeeded += delegate (object arg0, DataGridViewCellValueEventArgs arg1)
+        this.dataGrid.CellValueNeeded += delegate (object sender, DataGridViewCellValueEventArgs e)
         {
-            if (arg1.ColumnIndex != this.ColumnTwo.Index)
+            if (e.ColumnIndex != this.ColumnTwo.Index)
             {
                 return;
             }
-            ChangeEntry entry = this.GetEntry(arg1.RowIndex);
+            ChangeEntry entry = this.GetEntry(e.RowIndex);
             if (entry != null)
             {
-                arg1.Value = entry.Name;
+                e.Value = entry.Name;
             }
         };
 
-        this.dataGrid.CellValuePushed += delegate (object arg0, DataGridViewCellValueEventArgs arg1)
+        this.dataGrid.CellValuePushed += delegate (object sender, DataGridViewCellValueEventArgs e)
         {
-            if (arg1.Value == null || !this.isEditingCell)
+            if (e.Value == null || !this.isEditingCell)
             {
                 return;
             }
-            string s = arg1.Value as string;
-            int rowIndex = arg1.RowIndex;
-            this.RenameEntry(rowIndex, s);
-            this.dataGrid.InvalidateColumn(arg1.ColumnIndex);
+            string newName = e.Value as string;
+            int rowIndex = e.RowIndex;
+            this.RenameEntry(rowIndex, newName);
+            this.dataGrid.InvalidateColumn(e.ColumnIndex);
         };
 
-        this.dataGrid.ColumnHeaderMouseClick += delegate (object arg0, DataGridViewCellMouseEventArgs arg1)
+        this.dataGrid.ColumnHeaderMouseClick += delegate (object sender, DataGridViewCellMouseEventArgs e)
         {
-            if (Control.ModifierKeys == Keys.Control || arg1.Button != MouseButtons.Left)
+            if (Control.ModifierKeys == Keys.Control || e.Button != MouseButtons.Left)
             {
                 return;
             }
-            if (arg1.ColumnIndex == this.ColumnSix.Index)
+            if (e.ColumnIndex == this.ColumnSix.Index)
             {
                 this.SortByColumn(this.ColumnSix, SortOrder.Descending);
                 return;
             }
-            if (ValueExtensions.ContainsValue(arg1.ColumnIndex, new int[] { this.ColumnEight.Index, this.ColumnSeven.Index, this.ColumnTwo.Index, this.ColumnThree.Index, this.ColumnFour.Index, this.ColumnNine.Index, this.ColumnEleven.Index }))
+            if (ValueExtensions.ContainsValue(e.ColumnIndex, new int[] { this.ColumnEight.Index, this.ColumnSeven.Index, this.ColumnTwo.Index, this.ColumnThree.Index, this.ColumnFour.Index, this.ColumnNine.Index, this.ColumnEleven.Index }))
             {
-                this.SortByColumn(this.dataGrid.Columns[arg1.ColumnIndex], SortOrder.Ascending);
+                this.SortByColumn(this.dataGrid.Columns[e.ColumnIndex], SortOrder.Ascending);
             }
         };
 
-        this.dataGrid.ColumnHeaderMouseDoubleClick += delegate (object arg0, DataGridViewCellMouseEventArgs arg1)
+        this.dataGrid.ColumnHeaderMouseDoubleClick += delegate (object sender, DataGridViewCellMouseEventArgs e)
         {
-            if (Control.ModifierKeys == Keys.Control && arg1.ColumnIndex != this.ColumnSix.Index && arg1.Button == MouseButtons.Left)
+            if (Control.ModifierKeys == Keys.Control && e.ColumnIndex != this.ColumnSix.Index && e.Button == MouseButtons.Left)
             {
                 this.ResetColumnOrder();
             }
         };
 
-        this.dataGrid.ColumnWidthChanged += delegate (object arg0, DataGridViewColumnEventArgs arg1)
+        this.dataGrid.ColumnWidthChanged += delegate (object sender, DataGridViewColumnEventArgs e)
         {
             this.LayoutEditor();
         };
 
-        this.dataGrid.Scroll += delegate (object arg0, ScrollEventArgs arg1)
+        this.dataGrid.Scroll += delegate (object sender, ScrollEventArgs e)
         {
-            if (arg1.NewValue == 0 || arg1.OldValue == 0)
+            if (e.NewValue == 0 || e.OldValue == 0)
             {
                 this.dataGrid.InvalidateColumn(this.ColumnOne.Index);
             }
         };
 
-        this.dataGrid.SelectionChanged += delegate (object arg0, EventArgs arg1)
+        this.dataGrid.SelectionChanged += delegate (object sender, EventArgs e)
         {
             if (this.selectionUpdating)
             {
@@ -724,33 +720,33 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
                 this.selectionUpdating = false;
             }
         };
-        this.dataGrid.DragDrop += delegate (object arg0, DragEventArgs arg1)
+        this.dataGrid.DragDrop += delegate (object sender, DragEventArgs e)
         {
-            string[] array = (arg1.Data?.GetData(DataFormats.FileDrop) as string[]) ?? Array.Empty<string>();
-            if (array.Length < 1)
+            string[] paths = (e.Data?.GetData(DataFormats.FileDrop) as string[]) ?? Array.Empty<string>();
+            if (paths.Length < 1)
             {
                 return;
             }
-            string text = StringUtil.Normalize(array.FirstOrDefault<string>());
-            if (text.EndsWith(StringTable.Get(2025), StringComparison.OrdinalIgnoreCase) && File.Exists(text))
+            string path = StringUtil.Normalize(paths.FirstOrDefault<string>());
+            if (path.EndsWith(StringTable.Get(2025), StringComparison.OrdinalIgnoreCase) && File.Exists(path))
             {
-                this.LoadList(text);
+                this.LoadList(path);
                 return;
             }
-            if (text.EndsWith(StringTable.Get(1912), StringComparison.OrdinalIgnoreCase) && File.Exists(text))
+            if (path.EndsWith(StringTable.Get(1912), StringComparison.OrdinalIgnoreCase) && File.Exists(path))
             {
-                FileInfo fileInfo = new FileInfo(text);
+                FileInfo fileInfo = new FileInfo(path);
                 if (fileInfo.Length > 1000000L)
                 {
                     MessageBox.Show(Labels.mig);
                     return;
                 }
-                string text2 = Path.Combine(AppMode.SettingsFolder, Path.GetFileName(text));
-                if (!File.Exists(text2))
+                string target = Path.Combine(AppMode.SettingsFolder, Path.GetFileName(path));
+                if (!File.Exists(target))
                 {
                     try
                     {
-                        File.Copy(text, text2);
+                        File.Copy(path, target);
                         this.InitializeMenus();
                     }
                     catch (Exception ex)
@@ -761,55 +757,55 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
             }
             else
             {
-                this.AddFolders(array, string.Empty, string.Empty);
+                this.AddFolders(paths, string.Empty, string.Empty);
             }
         };
-        this.dataGrid.DragOver += delegate (object arg0, DragEventArgs arg1)
+        this.dataGrid.DragOver += delegate (object sender, DragEventArgs e)
         {
-            if (!(arg1.Data?.GetData(DataFormats.FileDrop) is string[]))
+            if (!(e.Data?.GetData(DataFormats.FileDrop) is string[]))
             {
                 return;
             }
-            arg1.Effect = DragDropEffects.Scroll | DragDropEffects.Copy | DragDropEffects.Move;
+            e.Effect = DragDropEffects.Scroll | DragDropEffects.Copy | DragDropEffects.Move;
         };
-        this.dataGrid.Paint += delegate (object arg0, PaintEventArgs arg1)
+        this.dataGrid.Paint += delegate (object sender, PaintEventArgs e)
         {
-            if (this.columnIndexById.Count <= 0)
+            if (this.firstRowByGroupId.Count <= 0)
             {
                 return;
             }
-            if (this.ListForGroupManualPreferenceModeTag > 0)
+            if (this.FirstDataRow > 0)
             {
                 Rectangle cellDisplayRectangle = this.dataGrid.GetCellDisplayRectangle(this.ColumnOne.Index, 0, false);
-                arg1.Graphics.ExcludeClip(cellDisplayRectangle);
+                e.Graphics.ExcludeClip(cellDisplayRectangle);
             }
-            foreach (KeyValuePair<uint, int> keyValuePair in this.columnIndexById)
+            foreach (KeyValuePair<uint, int> pair in this.firstRowByGroupId)
             {
-                this.PaintRow(keyValuePair.Value, arg1.Graphics);
+                this.PaintRow(pair.Value, e.Graphics);
             }
-            this.columnIndexById.Clear();
+            this.firstRowByGroupId.Clear();
         };
         this.dataGrid.KeyDown += this.OnGridKeyDown;
-        this.dataGrid.MouseClick += delegate (object arg0, MouseEventArgs arg1)
+        this.dataGrid.MouseClick += delegate (object sender, MouseEventArgs e)
         {
-            if (arg1.Button != MouseButtons.Right)
+            if (e.Button != MouseButtons.Right)
             {
                 return;
             }
-            DataGridView.HitTestInfo hitTestInfo = this.dataGrid.HitTest(arg1.X, arg1.Y);
-            if (hitTestInfo.Type == DataGridViewHitTestType.ColumnHeader || (hitTestInfo.RowIndex >= 0 && hitTestInfo.RowIndex < this.ListForGroupManualPreferenceModeTag))
+            DataGridView.HitTestInfo hitTestInfo = this.dataGrid.HitTest(e.X, e.Y);
+            if (hitTestInfo.Type == DataGridViewHitTestType.ColumnHeader || (hitTestInfo.RowIndex >= 0 && hitTestInfo.RowIndex < this.FirstDataRow))
             {
                 if (hitTestInfo.Type == DataGridViewHitTestType.ColumnHeader)
                 {
-                    this.OnGridCellMouseClick(arg0, new DataGridViewCellMouseEventArgs(hitTestInfo.ColumnIndex, -1, arg1.X, arg1.Y, arg1));
+                    this.OnGridCellMouseClick(sender, new DataGridViewCellMouseEventArgs(hitTestInfo.ColumnIndex, -1, e.X, e.Y, e));
                 }
                 return;
             }
-            if (hitTestInfo.RowIndex >= this.ListForGroupManualPreferenceModeTag)
+            if (hitTestInfo.RowIndex >= this.FirstDataRow)
             {
                 this.SelectRow(hitTestInfo.RowIndex);
             }
-            this.contextMenu.Show(this.dataGrid, arg1.X, arg1.Y);
+            this.contextMenu.Show(this.dataGrid, e.X, e.Y);
         };
         this.ColumnOne.AutoSizeMode = DataGridViewAutoSizeColumnMode.ColumnHeader;
         dataGridViewCellStyle4.Padding = new Padding(0, 0, 16, 0);
@@ -1009,18 +1005,18 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
 
         this.contextMenu.Size = new Size(419, 904);
 
-        this.contextMenu.Opening += delegate (object arg0, CancelEventArgs arg1)
+        this.contextMenu.Opening += delegate (object sender, CancelEventArgs e)
         {
             if (this.dataGrid.RowCount < 2)
             {
-                arg1.Cancel = true;
+                e.Cancel = true;
             }
             this.UpdateContextMenu();
             this.RebuildFilterMenus();
             DataGridViewRow row = this.SelectedRow;
             if (row == null)
             {
-                arg1.Cancel = true;
+                e.Cancel = true;
                 return;
             }
             if (this.IsDataRow(row.Index))
@@ -1050,14 +1046,14 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
                         this.openFolderItem.Image = folderIcon.ToBitmap();
                     }
                 }
-                catch (Exception ex2)
+                catch (Exception ex)
                 {
-                    ErrorLogger.Log(ex2, StringTable.Get(1995));
+                    ErrorLogger.Log(ex, StringTable.Get(1995));
                 }
             }
-            else if (row.Index < this.ListForGroupManualPreferenceModeTag)
+            else if (row.Index < this.FirstDataRow)
             {
-                arg1.Cancel = true;
+                e.Cancel = true;
             }
         };
 
@@ -1066,7 +1062,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         this.openItem.Size = new Size(418, 26);
         this.openItem.Tag = StringTable.Get(647);
         this.openItem.Text = StringTable.Get(648);
-        this.openItem.Click += delegate (object arg0, EventArgs arg1)
+        this.openItem.Click += delegate (object sender, EventArgs e)
         {
             ChangeEntry entry = this.AppSettings.CurrentEntry;
             if (entry == null)
@@ -1080,7 +1076,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         this.openFolderItem.Size = new Size(418, 26);
         this.openFolderItem.Tag = StringTable.Get(649);
         this.openFolderItem.Text = StringTable.Get(650);
-        this.openFolderItem.Click += delegate (object arg0, EventArgs arg1)
+        this.openFolderItem.Click += delegate (object sender, EventArgs e)
         {
             ChangeEntry entry = this.AppSettings.CurrentEntry;
             if (entry != null)
@@ -1088,14 +1084,14 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
                 this.AppSettings.OpenFolder(entry);
             }
         };
-        this.renameItem.Image = ImageResources.nxj;
+        this.renameItem.Image = ImageResources.RenameItem;
         this.renameItem.Name = "";
 
         this.renameItem.Size = new Size(418, 26);
         this.renameItem.Tag = StringTable.Get(651);
         this.renameItem.ShortcutKeys = Keys.F2;
         this.renameItem.Text = StringTable.Get(652);
-        this.renameItem.Click += delegate (object arg0, EventArgs arg1)
+        this.renameItem.Click += delegate (object sender, EventArgs e)
         {
             allowEdit = true;
             this.dataGrid.CurrentCell = this.dataGrid[this.ColumnTwo.Index, this.dataGrid.CurrentCell.RowIndex];
@@ -1109,7 +1105,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         this.batchRenameItem.Tag = StringTable.Get(653);
         this.batchRenameItem.Text = StringTable.Get(654);
         this.batchRenameItem.ToolTipText = StringTable.Get(656);
-        this.batchRenameItem.Click += delegate (object arg0, EventArgs arg1)
+        this.batchRenameItem.Click += delegate (object sender, EventArgs e)
         {
             DataGridViewRow row = this.SelectedRow;
             if (row == null || !this.IsGroupRow(row.Index))
@@ -1123,17 +1119,17 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
             }
             List<string> names = new List<string>(group.Count);
             names.AddRange(
-                from v in @group
-                select v.Name);
+                from entry in @group
+                select entry.Name);
             using (ErrorTranslator dialog = new ErrorTranslator(names))
             {
                 if (dialog.ShowDialog() == DialogResult.OK && StringUtil.IsNotEmpty(dialog.SelectedFileName))
                 {
                     string newName = dialog.SelectedFileName;
                     bool applyToAll = dialog.PrimaryOptionSelected;
-                    foreach (ChangeEntry entry in from x in @group
-                                                  where (applyToAll || x.IsSelected) && x.Name != newName
-                                                  select x)
+                    foreach (ChangeEntry entry in from member in @group
+                                                  where (applyToAll || member.IsSelected) && member.Name != newName
+                                                  select member)
                     {
                         this.AppSettings.RenameInGroup(group, entry, newName);
                     }
@@ -1146,40 +1142,40 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         this.extraItemOne.Tag = StringTable.Get(493);
 
         this.extraItemOne.Text = StringTable.Get(493);
-        this.extraItemOne.Click += this.OnExtraMenuClicked;
+        this.extraItemOne.Click += this.OnCheckSelectedClicked;
         this.extraItemTwo.Name = "";
         this.extraItemTwo.Size = new Size(418, 26);
         this.extraItemTwo.Tag = StringTable.Get(544);
 
         this.extraItemTwo.Text = StringTable.Get(544);
-        this.extraItemTwo.Click += this.OnExtraMenuClicked;
+        this.extraItemTwo.Click += this.OnCheckSelectedClicked;
         this.extraItemThree.Name = "";
         this.extraItemThree.Size = new Size(418, 26);
         this.extraItemThree.Tag = StringTable.Get(526);
 
         this.extraItemThree.Text = StringTable.Get(527);
-        this.extraItemThree.Click += this.OnExtraMenuClicked;
+        this.extraItemThree.Click += this.OnCheckSelectedClicked;
 
         this.separatorOne.Name = "";
         this.separatorOne.Size = new Size(415, 6);
-        this.filterModeItem.Image = ImageResources.nwx;
+        this.filterModeItem.Image = ImageResources.FilterModeItem;
         this.filterModeItem.Name = "";
 
         this.filterModeItem.Size = new Size(418, 26);
         this.filterModeItem.Tag = StringTable.Get(657);
         this.filterModeItem.Text = StringTable.Get(658);
-        this.filterModeItem.Click += this.OnModeItemClicked;
-        this.filterModeAltItem.Image = ImageResources.nxo;
+        this.filterModeItem.Click += this.OnCollapseOrExpandAllClicked;
+        this.filterModeAltItem.Image = ImageResources.FilterModeAltItem;
         this.filterModeAltItem.Name = "";
 
         this.filterModeAltItem.Size = new Size(418, 26);
         this.filterModeAltItem.Tag = StringTable.Get(659);
         this.filterModeAltItem.Text = StringTable.Get(660);
-        this.filterModeAltItem.Click += this.OnModeItemClicked;
+        this.filterModeAltItem.Click += this.OnCollapseOrExpandAllClicked;
 
         this.separatorTwo.Name = "";
         this.separatorTwo.Size = new Size(415, 6);
-        this.undoItem.Image = ImageResources.nxn;
+        this.undoItem.Image = ImageResources.UndoItem;
         this.undoItem.Name = "";
 
         this.undoItem.ShortcutKeys = (Keys.Control | Keys.E);
@@ -1187,13 +1183,13 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         this.undoItem.Size = new Size(418, 26);
         this.undoItem.Tag = StringTable.Get(661);
         this.undoItem.Text = StringTable.Get(662);
-        this.undoItem.Click += delegate (object arg0, EventArgs arg1)
+        this.undoItem.Click += delegate (object sender, EventArgs e)
         {
             this.AppSettings.Undo();
         };
         this.separatorThree.Name = "";
         this.separatorThree.Size = new Size(415, 6);
-        this.confirmResetItem.Image = ImageResources.nzd;
+        this.confirmResetItem.Image = ImageResources.ConfirmResetItem;
         this.confirmResetItem.ImageTransparentColor = Color.Lime;
         this.confirmResetItem.Name = "";
 
@@ -1202,15 +1198,15 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         this.confirmResetItem.Size = new Size(418, 26);
         this.confirmResetItem.Tag = StringTable.Get(663);
         this.confirmResetItem.Text = StringTable.Get(664);
-        this.confirmResetItem.Click += this.OnConfirmResetClicked;
-        this.confirmResetAltItem.Image = ImageResources.nzh;
+        this.confirmResetItem.Click += this.OnSearchAgainClicked;
+        this.confirmResetAltItem.Image = ImageResources.ConfirmResetAltItem;
         this.confirmResetAltItem.Name = "";
 
         this.confirmResetAltItem.Size = new Size(418, 26);
         this.confirmResetAltItem.Tag = StringTable.Get(665);
         this.confirmResetAltItem.Text = StringTable.Get(666);
-        this.confirmResetAltItem.Click += this.OnConfirmResetClicked;
-        this.deleteCheckedItem.Image = ImageResources.nxf;
+        this.confirmResetAltItem.Click += this.OnSearchAgainClicked;
+        this.deleteCheckedItem.Image = ImageResources.DeleteCheckedItem;
 
         this.deleteCheckedItem.ImageTransparentColor = Color.Lime;
         this.deleteCheckedItem.Name = "";
@@ -1220,15 +1216,15 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         this.deleteCheckedItem.Size = new Size(418, 26);
         this.deleteCheckedItem.Tag = StringTable.Get(667);
         this.deleteCheckedItem.Text = StringTable.Get(668);
-        this.deleteCheckedItem.Click += delegate (object arg0, EventArgs arg1)
+        this.deleteCheckedItem.Click += delegate (object sender, EventArgs e)
         {
-            int num = this.visibleEntries.Count((ChangeEntry i) => i.CopyCount > 1 && i.IsChecked);
-            if (num == 0)
+            int count = this.VisibleEntries.Count((ChangeEntry entry) => entry.CopyCount > 1 && entry.IsChecked);
+            if (count == 0)
             {
                 return;
             }
             this.CommitEdits();
-            DialogResult dialogResult = MessageBox.Show(string.Format(CultureInfo.CurrentCulture, Labels.mdb, num), Labels.mpl, MessageBoxButtons.YesNo, MessageBoxIcon.Question);
+            DialogResult dialogResult = MessageBox.Show(string.Format(CultureInfo.CurrentCulture, Labels.mdb, count), Labels.mpl, MessageBoxButtons.YesNo, MessageBoxIcon.Question);
             if (DialogResult.No == dialogResult)
             {
                 return;
@@ -1243,29 +1239,29 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
             }
         };
 
-        this.deleteMarkedItem.Image = ImageResources.nzg;
+        this.deleteMarkedItem.Image = ImageResources.DeleteMarkedItem;
         this.deleteMarkedItem.Name = "";
         this.deleteMarkedItem.Size = new Size(418, 26);
         this.deleteMarkedItem.Tag = StringTable.Get(669);
         this.deleteMarkedItem.Text = StringTable.Get(670);
-        this.deleteMarkedItem.Click += delegate (object arg0, EventArgs arg1)
+        this.deleteMarkedItem.Click += delegate (object sender, EventArgs e)
         {
             this.CommitEdits();
-            int num = this.visibleEntries.Count((ChangeEntry i) => i.IsMarked && i.IsChecked);
-            if (num == 0)
+            int count = this.VisibleEntries.Count((ChangeEntry entry) => entry.IsMarked && entry.IsChecked);
+            if (count == 0)
             {
                 return;
             }
-            DialogResult dialogResult = MessageBox.Show(string.Format(CultureInfo.CurrentCulture, Labels.mdc, num), Labels.mpm, MessageBoxButtons.YesNo, MessageBoxIcon.Question);
+            DialogResult dialogResult = MessageBox.Show(string.Format(CultureInfo.CurrentCulture, Labels.mdc, count), Labels.mpm, MessageBoxButtons.YesNo, MessageBoxIcon.Question);
             if (DialogResult.No == dialogResult)
             {
                 return;
             }
-            this.AppSettings.hua(this.visibleEntries.Where((ChangeEntry i) => i.IsMarked && i.IsChecked).ToList(), false, AppMode.Current.nuv);
+            this.AppSettings.DeleteEntries(this.VisibleEntries.Where((ChangeEntry entry) => entry.IsMarked && entry.IsChecked).ToList(), false, AppMode.Current.nuv);
         };
         this.separatorFour.Name = "";
         this.separatorFour.Size = new Size(415, 6);
-        this.removeSelectedItem.Image = ImageResources.nxe;
+        this.removeSelectedItem.Image = ImageResources.RemoveSelectedItem;
         this.removeSelectedItem.ImageTransparentColor = Color.Lime;
         this.removeSelectedItem.Name = "";
 
@@ -1275,7 +1271,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         this.removeSelectedItem.Tag = StringTable.Get(425);
         this.removeSelectedItem.Text = StringTable.Get(425);
         this.removeSelectedItem.Click += this.OnRemoveSelectedClicked;
-        this.removeItem.Image = ImageResources.nzc;
+        this.removeItem.Image = ImageResources.RemoveItem;
         this.removeItem.ImageTransparentColor = Color.Lime;
         this.removeItem.Name = "";
 
@@ -1285,7 +1281,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         this.removeItem.Tag = StringTable.Get(428);
         this.removeItem.Text = StringTable.Get(1958);
         this.removeItem.Click += this.OnRemoveSelectedClicked;
-        this.exportItem.Image = ImageResources.nym;
+        this.exportItem.Image = ImageResources.ExportItem;
         this.exportItem.ImageTransparentColor = Color.Lime;
         this.exportItem.Name = "";
 
@@ -1294,38 +1290,38 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         this.exportItem.Size = new Size(418, 26);
         this.exportItem.Tag = StringTable.Get(671);
         this.exportItem.Text = StringTable.Get(672);
-        this.exportItem.Click += delegate (object arg0, EventArgs arg1)
+        this.exportItem.Click += delegate (object sender, EventArgs e)
         {
             this.CommitEdits();
-            List<ChangeEntry> list = new List<ChangeEntry>();
-            Dictionary<string, ChangeEntry> dictionary = new Dictionary<string, ChangeEntry>(this.visibleEntries.Count);
-            HashSet<string> hashSet = new HashSet<string>();
+            List<ChangeEntry> selected = new List<ChangeEntry>();
+            Dictionary<string, ChangeEntry> byTarget = new Dictionary<string, ChangeEntry>(this.VisibleEntries.Count);
+            HashSet<string> roots = new HashSet<string>();
             foreach (EntryGroup group in this.GetGroups())
             {
                 foreach (ChangeEntry entry in group)
                 {
-                    hashSet.Add(entry.ParentRoot.ToString());
+                    roots.Add(entry.ParentRoot.ToString());
                     if (entry.IsSelected && !entry.IsDirectory)
                     {
                         string key = entry.LinkTargetItem.ToString();
-                        if (DictionaryExtensions.ContainsKeySafe(dictionary, key))
+                        if (DictionaryExtensions.ContainsKeySafe(byTarget, key))
                         {
                             if (entry.ParentDirectory.ContainsSymlink)
                             {
                                 continue;
                             }
-                            list.Remove(dictionary[key]);
+                            selected.Remove(byTarget[key]);
                         }
-                        list.Add(entry);
-                        dictionary[key] = entry;
+                        selected.Add(entry);
+                        byTarget[key] = entry;
                     }
                 }
             }
-            if (list.Count <= 0)
+            if (selected.Count <= 0)
             {
                 return;
             }
-            using (ExportDialog dialog = new ExportDialog(list, EnumerableExtensions.OrderByIdentity<string>(hashSet).ToArray<string>()))
+            using (ExportDialog dialog = new ExportDialog(selected, EnumerableExtensions.OrderByIdentity<string>(roots).ToArray<string>()))
             {
                 dialog.Font = this.Font;
                 List<KeyValuePair<ChangeEntry, string>> targets = dialog.ShowAndGetTargets();
@@ -1337,7 +1333,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
             }
         };
         this.applyOptionsItem.ForeColor = Color.Blue;
-        this.applyOptionsItem.Image = ImageResources.nwz;
+        this.applyOptionsItem.Image = ImageResources.ApplyOptionsItem;
         this.applyOptionsItem.Name = "";
 
         this.applyOptionsItem.ShortcutKeys = Keys.F4;
@@ -1345,17 +1341,17 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         this.applyOptionsItem.Size = new Size(418, 26);
         this.applyOptionsItem.Tag = StringTable.Get(432);
         this.applyOptionsItem.Text = StringTable.Get(432);
-        this.applyOptionsItem.Click += delegate (object arg0, EventArgs arg1)
+        this.applyOptionsItem.Click += delegate (object sender, EventArgs e)
         {
             bool firstOption = UserSettings.ApplyFirstOption;
             bool secondOption = UserSettings.ApplySecondOption;
 
-            string lineTextLabel = String.Format(CultureInfo.CurrentCulture, Labels.mib, this.statusLabel.Text);
+            string message = String.Format(CultureInfo.CurrentCulture, Labels.mib, this.statusLabel.Text);
             DialogResult dialogResult;
             if (Environment.OSVersion.Version >= new Version(6, 2))
             {
                 dialogResult = OptionMessageBox.Show(
-                lineTextLabel,
+                message,
                 Labels.mkq,
                 Labels.mku,
                 ref secondOption,
@@ -1366,7 +1362,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
             }
             else
             {
-                dialogResult = ClassicOptionMessageBox.Show(lineTextLabel, Labels.mkq, Labels.mic, ref firstOption, StringUtil.FormatNamed(Labels.mid, StringTable.Get(1593), UserSettings.Edition.Name), MessageBoxButtons.YesNo, MessageBoxIcon.Question);
+                dialogResult = ClassicOptionMessageBox.Show(message, Labels.mkq, Labels.mic, ref firstOption, StringUtil.FormatNamed(Labels.mid, StringTable.Get(1593), UserSettings.Edition.Name), MessageBoxButtons.YesNo, MessageBoxIcon.Question);
             }
             if (DialogResult.Yes == dialogResult)
             {
@@ -1402,14 +1398,14 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
             this.copyThirdItem,
             this.copyTableItem
         });
-        this.copyMenu.Image = ImageResources.nxa;
+        this.copyMenu.Image = ImageResources.CopyMenu;
         this.copyMenu.ImageTransparentColor = Color.Lime;
         this.copyMenu.Name = "";
 
         this.copyMenu.Size = new Size(418, 26);
         this.copyMenu.Tag = StringTable.Get(675);
         this.copyMenu.Text = StringTable.Get(676);
-        this.copyItem.Image = ImageResources.nxa;
+        this.copyItem.Image = ImageResources.CopyMenu;
         this.copyItem.ImageTransparentColor = Color.Lime;
         this.copyItem.Name = "";
 
@@ -1420,7 +1416,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         this.copyItem.Text = StringTable.Get(678);
         this.copyItem.ToolTipText = StringTable.Get(2039);
         this.copyItem.Click += this.OnCopyClicked;
-        this.copyAltItem.Image = ImageResources.nxc;
+        this.copyAltItem.Image = ImageResources.CopyAltItem;
         this.copyAltItem.ImageTransparentColor = Color.Lime;
         this.copyAltItem.Name = "";
 
@@ -1431,7 +1427,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         this.copyAltItem.Text = StringTable.Get(682);
         this.copyAltItem.ToolTipText = StringTable.Get(684);
         this.copyAltItem.Click += this.OnCopyClicked;
-        this.copyThirdItem.Image = ImageResources.nxb;
+        this.copyThirdItem.Image = ImageResources.CopyThirdItem;
         this.copyThirdItem.ImageTransparentColor = Color.Lime;
         this.copyThirdItem.Name = "";
 
@@ -1445,15 +1441,15 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         this.copyTableItem.Size = new Size(375, 22);
         this.copyTableItem.Tag = StringTable.Get(689);
         this.copyTableItem.Text = StringTable.Get(690);
-        this.copyTableItem.Click += delegate (object arg0, EventArgs arg1)
+        this.copyTableItem.Click += delegate (object sender, EventArgs e)
         {
             List<StringBuilder> list = new List<StringBuilder>();
             StringBuilder stringBuilder = new StringBuilder(256);
-            foreach (DataGridViewColumn dataGridViewColumn in this.dataGrid.Columns.OfType<DataGridViewColumn>().Skip(1))
+            foreach (DataGridViewColumn column in this.dataGrid.Columns.OfType<DataGridViewColumn>().Skip(1))
             {
-                if (dataGridViewColumn.Visible)
+                if (column.Visible)
                 {
-                    stringBuilder.Append(dataGridViewColumn.HeaderText);
+                    stringBuilder.Append(column.HeaderText);
                     stringBuilder.Append(";");
                 }
             }
@@ -1463,12 +1459,12 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
                 ChangeEntry entry = this.GetEntry(row.Index);
                 if (entry != null && entry.IsSelected)
                 {
-                    StringBuilder stringBuilder2 = new StringBuilder(256);
-                    foreach (DataGridViewCell dataGridViewCell in row.Cells.OfType<DataGridViewCell>().Skip(1))
+                    StringBuilder line = new StringBuilder(256);
+                    foreach (DataGridViewCell cell in row.Cells.OfType<DataGridViewCell>().Skip(1))
                     {
-                        if (dataGridViewCell.Visible)
+                        if (cell.Visible)
                         {
-                            string text = StringUtil.ToSafeString(dataGridViewCell.FormattedValue);
+                            string text = StringUtil.ToSafeString(cell.FormattedValue);
                             if (text.Contains("\n"))
                             {
                                 text = text.Replace(StringTable.Get(1459), StringTable.Get(2035)).Replace("\n", StringTable.Get(2035));
@@ -1477,18 +1473,18 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
                             {
                                 text = "\"" + text.Replace("\"", "\"\"") + "\"";
                             }
-                            stringBuilder2.Append(text);
-                            stringBuilder2.Append(";");
+                            line.Append(text);
+                            line.Append(";");
                         }
                     }
-                    list.Add(stringBuilder2);
+                    list.Add(line);
                 }
             }
-            stringBuilder = new StringBuilder(list.Sum((StringBuilder cb) => cb.Length + 1));
-            foreach (StringBuilder stringBuilder3 in list)
+            stringBuilder = new StringBuilder(list.Sum((StringBuilder line) => line.Length + 1));
+            foreach (StringBuilder line in list)
             {
-                stringBuilder3.Length--;
-                stringBuilder.AppendLine(stringBuilder3.ToString());
+                line.Length--;
+                stringBuilder.AppendLine(line.ToString());
             }
             try
             {
@@ -1502,7 +1498,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         };
         this.separatorSix.Name = "";
         this.separatorSix.Size = new Size(415, 6);
-        this.modeItem.Image = ImageResources.nwg;
+        this.modeItem.Image = ImageResources.ModeItem;
         this.modeItem.Name = "";
 
         this.modeItem.ShortcutKeys = (Keys.Control | Keys.A);
@@ -1510,12 +1506,12 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         this.modeItem.Size = new Size(418, 26);
         this.modeItem.Tag = StringTable.Get(496);
         this.modeItem.Text = StringTable.Get(497);
-        this.modeItem.Click += this.OnDisplayModeClicked;
+        this.modeItem.Click += this.OnAllButFirstClicked;
         this.includeMenu.DropDownItems.AddRange(new ToolStripItem[]
         {
             this.includeOnlyItem
         });
-        this.includeMenu.Image = ImageResources.nxw;
+        this.includeMenu.Image = ImageResources.IncludeMenu;
         this.includeMenu.Name = "";
 
         this.includeMenu.ShortcutKeys = (Keys.Control | Keys.D);
@@ -1523,22 +1519,22 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         this.includeMenu.Size = new Size(418, 26);
         this.includeMenu.Tag = StringTable.Get(514);
         this.includeMenu.Text = StringTable.Get(2040);
-        this.includeMenu.Click += this.OnFilterItemClicked;
+        this.includeMenu.Click += this.OnFolderClicked;
         this.includeOnlyItem.Name = "";
         this.includeOnlyItem.Size = new Size(244, 22);
 
         this.includeOnlyItem.Tag = StringTable.Get(508);
         this.includeOnlyItem.Text = StringTable.Get(2041);
 
-        this.includeOnlyItem.Click += this.OnApplyFlagClicked;
-        this.toggleHiddenItem.Image = ImageResources.nwh;
+        this.includeOnlyItem.Click += this.OnFolderTreeClicked;
+        this.toggleHiddenItem.Image = ImageResources.ToggleHiddenItem;
         this.toggleHiddenItem.Name = "";
 
         this.toggleHiddenItem.Size = new Size(418, 26);
         this.toggleHiddenItem.Tag = "1";
         this.toggleHiddenItem.Text = StringTable.Get(521);
-        this.toggleHiddenItem.Click += this.OnToggleHiddenClicked;
-        this.columnsItem.Image = ImageResources.nwi;
+        this.toggleHiddenItem.Click += this.OnExtensionClicked;
+        this.columnsItem.Image = ImageResources.ColumnsItem;
         this.columnsItem.Name = "";
 
         this.columnsItem.ShortcutKeys = (Keys.Control | Keys.Alt | Keys.F);
@@ -1546,8 +1542,8 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         this.columnsItem.Size = new Size(418, 26);
         this.columnsItem.Tag = StringTable.Get(522);
         this.columnsItem.Text = StringTable.Get(523);
-        this.columnsItem.Click += this.OnColumnsClicked;
-        this.displayModeItem.Image = ImageResources.nzv;
+        this.columnsItem.Click += this.OnSelectByCriteriaClicked;
+        this.displayModeItem.Image = ImageResources.DisplayModeItem;
         this.displayModeItem.Name = "";
 
         this.displayModeItem.ShortcutKeys = (Keys.Control | Keys.Shift | Keys.A);
@@ -1555,8 +1551,8 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         this.displayModeItem.Size = new Size(418, 26);
         this.displayModeItem.Tag = StringTable.Get(547);
         this.displayModeItem.Text = StringTable.Get(548);
-        this.displayModeItem.Click += this.OnDisplayModeClicked;
-        this.sortItem.Image = ImageResources.nzx;
+        this.displayModeItem.Click += this.OnAllButFirstClicked;
+        this.sortItem.Image = ImageResources.SortItem;
         this.sortItem.Name = "";
 
         this.sortItem.ShortcutKeys = (Keys.Control | Keys.Shift | Keys.D1);
@@ -1564,8 +1560,8 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         this.sortItem.Size = new Size(418, 26);
         this.sortItem.Tag = StringTable.Get(551);
         this.sortItem.Text = StringTable.Get(2042);
-        this.sortItem.Click += this.OnSortOrderClicked;
-        this.sortAltItem.Image = ImageResources.nzz;
+        this.sortItem.Click += this.OnAllButNewestOrOldestClicked;
+        this.sortAltItem.Image = ImageResources.SortAltItem;
         this.sortAltItem.Name = "";
 
         this.sortAltItem.ShortcutKeys = (Keys.Control | Keys.Shift | Keys.D2);
@@ -1573,15 +1569,15 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         this.sortAltItem.Size = new Size(418, 26);
         this.sortAltItem.Tag = StringTable.Get(555);
         this.sortAltItem.Text = StringTable.Get(2043);
-        this.sortAltItem.Click += this.OnSortOrderClicked;
-        this.toggleHiddenAltItem.Image = ImageResources.nzw;
+        this.sortAltItem.Click += this.OnAllButNewestOrOldestClicked;
+        this.toggleHiddenAltItem.Image = ImageResources.ToggleHiddenAltItem;
         this.toggleHiddenAltItem.Name = "";
 
         this.toggleHiddenAltItem.Size = new Size(418, 26);
         this.toggleHiddenAltItem.Tag = StringTable.Get(200);
         this.toggleHiddenAltItem.Text = StringTable.Get(566);
-        this.toggleHiddenAltItem.Click += this.OnToggleHiddenClicked;
-        this.groupItem.Image = ImageResources.oaa;
+        this.toggleHiddenAltItem.Click += this.OnExtensionClicked;
+        this.groupItem.Image = ImageResources.GroupItem;
         this.groupItem.Name = "";
 
         this.groupItem.ShortcutKeys = (Keys.Control | Keys.L);
@@ -1594,7 +1590,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         {
             this.excludeOnlyItem
         });
-        this.excludeMenu.Image = ImageResources.nxx;
+        this.excludeMenu.Image = ImageResources.ExcludeMenu;
         this.excludeMenu.Name = "";
 
         this.excludeMenu.ShortcutKeys = (Keys.Control | Keys.Shift | Keys.D);
@@ -1602,15 +1598,15 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         this.excludeMenu.Size = new Size(418, 26);
         this.excludeMenu.Tag = StringTable.Get(563);
         this.excludeMenu.Text = StringTable.Get(2045);
-        this.excludeMenu.Click += this.OnFilterItemClicked;
+        this.excludeMenu.Click += this.OnFolderClicked;
         this.excludeOnlyItem.Name = "";
         this.excludeOnlyItem.Size = new Size(258, 22);
 
         this.excludeOnlyItem.Tag = StringTable.Get(559);
         this.excludeOnlyItem.Text = StringTable.Get(2046);
 
-        this.excludeOnlyItem.Click += this.OnApplyFlagClicked;
-        this.refreshItem.Image = ImageResources.nyh;
+        this.excludeOnlyItem.Click += this.OnFolderTreeClicked;
+        this.refreshItem.Image = ImageResources.RefreshItem;
         this.refreshItem.Name = "";
 
         this.refreshItem.ShortcutKeys = (Keys.Control | Keys.I);
@@ -1619,7 +1615,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         this.refreshItem.Tag = StringTable.Get(526);
         this.refreshItem.Text = StringTable.Get(527);
 
-        this.refreshItem.Click += this.OnRefreshClicked;
+        this.refreshItem.Click += this.OnInvertChecksClicked;
         this.resetItem.Name = "";
         this.resetItem.ShortcutKeys = (Keys.Alt | Keys.D1);
 
@@ -1629,7 +1625,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         this.resetItem.Text = StringTable.Get(576);
         this.resetItem.Visible = false;
 
-        this.resetItem.Click += this.OnResetClicked;
+        this.resetItem.Click += this.OnUncheckAllClicked;
 
         this.separatorSeven.Name = "";
         this.separatorSeven.Size = new Size(415, 6);
@@ -1638,7 +1634,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         this.propertiesItem.Size = new Size(418, 26);
         this.propertiesItem.Tag = StringTable.Get(691);
         this.propertiesItem.Text = StringTable.Get(691);
-        this.propertiesItem.Click += delegate (object arg0, EventArgs arg1)
+        this.propertiesItem.Click += delegate (object sender, EventArgs e)
         {
             ChangeEntry entry = this.AppSettings.CurrentEntry;
             if (entry != null)
@@ -1647,7 +1643,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
             }
         };
         this.secondTimer.Interval = 1000;
-        this.secondTimer.Tick += delegate (object arg0, EventArgs arg1)
+        this.secondTimer.Tick += delegate (object sender, EventArgs e)
         {
             long elapsedMilliseconds = this.loadTimer.ElapsedMilliseconds;
             if (elapsedMilliseconds < 10L)
@@ -1657,10 +1653,10 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
             }
             this.timingLabel.Text = elapsedMilliseconds.ToString();
             this.UpdateStatus();
-            if (!this.currentScan.Progress.IsPending)
+            if (!this.currentScan.Progress.IsPaused)
             {
-                int num = (int)this.currentScan.Progress.Clock.Elapsed.TotalSeconds;
-                this.elapsedLabel.Text = TimeSpan.FromSeconds(num).ToString();
+                int seconds = (int)this.currentScan.Progress.Clock.Elapsed.TotalSeconds;
+                this.elapsedLabel.Text = TimeSpan.FromSeconds(seconds).ToString();
             }
             this.UpdateProgress();
             this.loadTimer.Restart();
@@ -1746,11 +1742,11 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
 
         this.groupLabel.Size = new Size(23, 29);
         this.groupLabel.Text = StringTable.Get(2047);
-        this.groupLabel.Click += delegate (object arg0, EventArgs arg1)
+        this.groupLabel.Click += delegate (object sender, EventArgs e)
         {
             this.ShowGroupHint(20000);
         };
-        this.groupLabel.MouseHover += delegate (object arg0, EventArgs arg1)
+        this.groupLabel.MouseHover += delegate (object sender, EventArgs e)
         {
             this.ShowGroupHint(6000);
         };
@@ -1804,7 +1800,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
 
         this.refreshTimer.Enabled = true;
         this.refreshTimer.Interval = 500;
-        this.refreshTimer.Tick += delegate (object arg0, EventArgs arg1)
+        this.refreshTimer.Tick += delegate (object sender, EventArgs e)
         {
             if (this.AppSettings.IsDirty && this.dataGrid.RowCount > 0)
             {
@@ -1813,10 +1809,10 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
             if (this.memoryLabel.Visible)
             {
                 int collectionCount = GC.CollectionCount(0);
-                if (collectionCount != this.selectedRow)
+                if (collectionCount != this.lastCollectionCount)
                 {
                     this.memoryLabel.Text = string.Format(CultureInfo.InvariantCulture, StringTable.Get(1987), GC.CollectionCount(2), GC.CollectionCount(1), collectionCount, GC.GetTotalMemory(false) / 1024L);
-                    this.selectedRow = collectionCount;
+                    this.lastCollectionCount = collectionCount;
                 }
             }
             base.Text = this.windowTitle;
@@ -1854,14 +1850,14 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         this.searchBox.Size = new Size(836, 57);
         this.searchBox.TabIndex = 9;
 
-        this.searchBox.TextChanged += delegate (object arg0, EventArgs arg1)
+        this.searchBox.TextChanged += delegate (object sender, EventArgs e)
         {
-            bool flag = this.knownNames.Count == 0;
-            if (this.splitContainer.Panel2Collapsed && !flag)
+            bool noNames = this.reportedMessages.Count == 0;
+            if (this.splitContainer.Panel2Collapsed && !noNames)
             {
                 this.splitContainer.SplitterDistance = Math.Max(0, this.splitContainer.Height - 50);
             }
-            this.splitContainer.Panel2Collapsed = flag;
+            this.splitContainer.Panel2Collapsed = noNames;
         };
 
         this.splitContainer.Dock = DockStyle.Fill;
@@ -1886,7 +1882,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         this.splitContainer.SplitterWidth = 5;
         this.splitContainer.TabIndex = 10;
 
-        this.splitContainer.SplitterMoved += delegate (object arg0, SplitterEventArgs arg1)
+        this.splitContainer.SplitterMoved += delegate (object sender, SplitterEventArgs e)
         {
             if (!this.splitContainer.Panel2Collapsed)
             {
@@ -1969,30 +1965,30 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
 
         this.editorMenu.Size = new Size(153, 30);
 
-        this.editorMenu.Opening += delegate (object arg0, CancelEventArgs arg1)
+        this.editorMenu.Opening += delegate (object sender, CancelEventArgs e)
         {
-            this.clearFiltersItem.Enabled = this.GetVisibleColumns().Any<ConfigItem>();
+            this.clearFiltersItem.Enabled = this.GetActiveFilters().Any<ConfigItem>();
         };
 
-        this.clearFiltersItem.Image = ImageResources.nyb;
+        this.clearFiltersItem.Image = ImageResources.ClearFiltersItem;
         this.clearFiltersItem.Name = "";
 
         this.clearFiltersItem.Size = new Size(152, 26);
         this.clearFiltersItem.Tag = StringTable.Get(736);
         this.clearFiltersItem.Text = StringTable.Get(737);
-        this.clearFiltersItem.Click += delegate (object arg0, EventArgs arg1)
+        this.clearFiltersItem.Click += delegate (object sender, EventArgs e)
         {
-            this.OnHideClick(arg0, arg1);
-            foreach (ConfigItem item in this.columnSet.GetAll())
+            this.OnHideClick(sender, e);
+            foreach (ConfigItem item in this.columnFilters.GetAll())
             {
                 item.Value = null;
                 item.Kind = ((item is TextConfigItem) ? ValueKind.Equal : ValueKind.None);
             }
-            this.SaveRowHeight();
+            this.ApplyFilters();
         };
 
         this.editorIcon.ContextMenuStrip = this.editorMenu;
-        this.editorIcon.Image = ImageResources.nyc;
+        this.editorIcon.Image = ImageResources.FilterButton;
 
         this.editorIcon.Location = new Point(8, 0);
         this.editorIcon.Name = StringTable.Get(755);
@@ -2004,7 +2000,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         this.editorIcon.TabIndex = 4;
         this.editorIcon.TabStop = false;
 
-        this.editorIcon.Click += delegate (object arg0, EventArgs arg1)
+        this.editorIcon.Click += delegate (object sender, EventArgs e)
         {
             ToolStripDropDown toolStripDropDown = this.editorIcon.ContextMenuStrip as ToolStripDropDown;
             if (toolStripDropDown == null)
@@ -2082,17 +2078,17 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         this.valueCombo.Size = new Size(50, 21);
         this.valueCombo.TabIndex = 3;
 
-        this.valueCombo.SelectedIndexChanged += delegate (object arg0, EventArgs arg1)
+        this.valueCombo.SelectedIndexChanged += delegate (object sender, EventArgs e)
         {
             if (this.selectedItem == null)
             {
                 return;
             }
-            ValueKind kind = this.selectedItem.AllowedKinds.FirstOrDefault((ValueKind c) => ValueKindText.Describe(c) == StringUtil.ToSafeString(this.valueCombo.SelectedItem));
+            ValueKind kind = this.selectedItem.AllowedKinds.FirstOrDefault((ValueKind allowed) => ValueKindText.Describe(allowed) == StringUtil.ToSafeString(this.valueCombo.SelectedItem));
             if (this.selectedItem.Kind != kind)
             {
                 this.selectedItem.Kind = kind;
-                this.SaveRowHeight();
+                this.ApplyFilters();
             }
         };
         this.textBox.Anchor = (AnchorStyles.Top | AnchorStyles.Left | AnchorStyles.Right);
@@ -2109,7 +2105,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
 
         this.textBox.Tag = StringTable.Get(2053);
         this.textBox.Text = StringTable.Get(2054);
-        this.textBox.TextChanged += delegate (object arg0, EventArgs arg1)
+        this.textBox.TextChanged += delegate (object sender, EventArgs e)
         {
             if (this.selectedItem == null)
             {
@@ -2123,7 +2119,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
                     this.selectedItem.Kind = ValueKind.Equal;
                     this.valueCombo.SelectedItem = ValueKindText.Describe(this.selectedItem.Kind);
                 }
-                this.SaveRowHeight();
+                this.ApplyFilters();
             }
         };
         this.sizePanel.AutoSize = true;
@@ -2172,27 +2168,26 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         this.numberBox.TabIndex = 1;
         this.numberBox.ThousandsSeparator = true;
 
-        this.numberBox.ValueChanged += delegate (object arg0, EventArgs arg1)
+        this.numberBox.ValueChanged += delegate (object sender, EventArgs e)
         {
             if (this.selectedItem == null || this.unitCombo.SelectedIndex < 0)
             {
                 return;
             }
-            decimal d = this.numberBox.Value;
-            int[] array = new int[]
+            decimal bytes = this.numberBox.Value;
+            int[] unitSizes = new int[]
             {
                 1,
                 1024,
                 1048576,
                 1073741824
             };
-            d *= array[Math.Min(this.unitCombo.SelectedIndex, array.Length - 1)];
-            decimal? num = this.selectedItem.Value as long?;
-            decimal? d2 = d;
-            if (!((num.GetValueOrDefault() == d2.GetValueOrDefault()) & (num != null == (d2 != null))))
+            bytes *= unitSizes[Math.Min(this.unitCombo.SelectedIndex, unitSizes.Length - 1)];
+            decimal? storedBytes = this.selectedItem.Value as long?;
+            if (storedBytes != bytes)
             {
-                this.selectedItem.Value = (long)d;
-                this.SaveRowHeight();
+                this.selectedItem.Value = (long)bytes;
+                this.ApplyFilters();
             }
         };
 
@@ -2214,23 +2209,23 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         this.unitCombo.TabIndex = 2;
 
         this.unitCombo.Tag = StringTable.Get(2055);
-        this.unitCombo.SelectedIndexChanged += delegate (object arg0, EventArgs arg1)
+        this.unitCombo.SelectedIndexChanged += delegate (object sender, EventArgs e)
         {
             if (this.selectedItem == null || this.unitCombo.SelectedIndex < 0)
             {
                 return;
             }
-            int[] array = new int[]
+            int[] unitSizes = new int[]
             {
                 1,
                 1024,
                 1048576,
                 1073741824
             };
-            decimal d = array[Math.Min(this.unitCombo.SelectedIndex, array.Length - 1)];
-            long num = (this.selectedItem.Value as long?) ?? 0L;
-            this.numberBox.DecimalPlaces = ((d == 1m) ? 0 : 3);
-            this.numberBox.Value = num / d;
+            decimal unitSize = unitSizes[Math.Min(this.unitCombo.SelectedIndex, unitSizes.Length - 1)];
+            long storedBytes = (this.selectedItem.Value as long?) ?? 0L;
+            this.numberBox.DecimalPlaces = ((unitSize == 1m) ? 0 : 3);
+            this.numberBox.Value = storedBytes / unitSize;
         };
         this.datePicker.CustomFormat = StringTable.Get(2056);
         this.datePicker.Format = DateTimePickerFormat.Custom;
@@ -2242,15 +2237,14 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         this.datePicker.Size = new Size(138, 20);
         this.datePicker.TabIndex = 1;
 
-        this.datePicker.ValueChanged += delegate (object arg0, EventArgs arg1)
+        this.datePicker.ValueChanged += delegate (object sender, EventArgs e)
         {
             if (this.selectedItem == null)
             {
                 return;
             }
-            DateTime value = this.datePicker.Value;
-            this.selectedItem.Value = value;
-            this.SaveRowHeight();
+            this.selectedItem.Value = this.datePicker.Value;
+            this.ApplyFilters();
         };
         this.optionCombo.DropDownStyle = ComboBoxStyle.DropDownList;
 
@@ -2262,7 +2256,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         this.optionCombo.Size = new Size(70, 21);
         this.optionCombo.TabIndex = 1;
 
-        this.optionCombo.SelectedIndexChanged += delegate (object arg0, EventArgs arg1)
+        this.optionCombo.SelectedIndexChanged += delegate (object sender, EventArgs e)
         {
             if (this.selectedItem == null || this.optionCombo.SelectedIndex < 0)
             {
@@ -2270,19 +2264,19 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
             }
             if (this.selectedItem is ListConfigItem)
             {
-                this.OnEditorTextChanged(arg0, arg1);
+                this.OnEditorTextChanged(sender, e);
                 return;
             }
             string s = StringUtil.ToSafeString(this.optionCombo.SelectedItem);
             this.selectedItem.Value = s;
-            this.SaveRowHeight();
+            this.ApplyFilters();
         };
         this.optionCombo.TextUpdate += this.OnEditorTextChanged;
 
         this.closeButton.AutoSize = true;
         this.closeButton.AutoSizeMode = AutoSizeMode.GrowAndShrink;
         this.closeButton.FlatStyle = FlatStyle.Flat;
-        this.closeButton.Image = ImageResources.nya;
+        this.closeButton.Image = ImageResources.CloseButton;
 
         this.closeButton.ImageAlign = ContentAlignment.TopLeft;
 
@@ -2299,7 +2293,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         this.closeButton.TextImageRelation = TextImageRelation.ImageBeforeText;
         this.closeButton.UseVisualStyleBackColor = true;
 
-        this.closeButton.SizeChanged += delegate (object arg0, EventArgs arg1)
+        this.closeButton.SizeChanged += delegate (object sender, EventArgs e)
         {
             this.okButton.Height = this.closeButton.Height;
             this.textBox.MinimumSize = new Size(this.textBox.MinimumSize.Width, this.closeButton.Height - 2);
@@ -2307,14 +2301,14 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
             this.datePicker.MinimumSize = new Size(0, this.closeButton.Height);
             this.numberBox.MinimumSize = new Size(0, this.closeButton.Height);
         };
-        this.closeButton.Click += delegate (object arg0, EventArgs arg1)
+        this.closeButton.Click += delegate (object sender, EventArgs e)
         {
             if (this.selectedItem == null)
             {
                 return;
             }
             this.selectedItem.Clear();
-            this.SaveRowHeight();
+            this.ApplyFilters();
             this.UpdateFilterStatus();
             this.HideEditor();
         };
@@ -2322,7 +2316,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         this.okButton.AutoSizeMode = AutoSizeMode.GrowAndShrink;
 
         this.okButton.FlatStyle = FlatStyle.Flat;
-        this.okButton.Image = ImageResources.oad;
+        this.okButton.Image = ImageResources.OkButton;
 
         this.okButton.Location = new Point(558, 2);
         this.okButton.Margin = new Padding(4, 2, 4, 3);
@@ -2355,7 +2349,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         this.toolbarButton.CheckOnClick = true;
         this.toolbarButton.DisplayStyle = ToolStripItemDisplayStyle.Image;
 
-        this.toolbarButton.Image = ImageResources.nxq;
+        this.toolbarButton.Image = ImageResources.ToolbarButton;
         this.toolbarButton.ImageTransparentColor = Color.Magenta;
 
         this.toolbarButton.Name = StringTable.Get(776);
@@ -2364,14 +2358,14 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         this.toolbarButton.Tag = StringTable.Get(692);
         this.toolbarButton.Text = StringTable.Get(693);
 
-        this.toolbarButton.CheckedChanged += delegate (object arg0, EventArgs arg1)
+        this.toolbarButton.CheckedChanged += delegate (object sender, EventArgs e)
         {
-            bool flag = this.toolbarButton.Checked;
-            this.toolbarButton.Image = (flag ? ImageResources.nxr : ImageResources.nxq);
-            this.AppSettings.PreviewEnabled = flag;
+            bool isChecked = this.toolbarButton.Checked;
+            this.toolbarButton.Image = (isChecked ? ImageResources.ToolbarButtonChecked : ImageResources.ToolbarButton);
+            this.AppSettings.PreviewEnabled = isChecked;
         };
         this.clearSearchButton.Anchor = (AnchorStyles.Top | AnchorStyles.Right);
-        this.clearSearchButton.Image = ImageResources.nww;
+        this.clearSearchButton.Image = ImageResources.ClearSearchButton;
 
         this.clearSearchButton.Location = new Point(801, 2);
         this.clearSearchButton.Name = StringTable.Get(779);
@@ -2380,9 +2374,9 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         this.clearSearchButton.TabIndex = 10;
         this.clearSearchButton.UseVisualStyleBackColor = true;
 
-        this.clearSearchButton.Click += delegate (object arg0, EventArgs arg1)
+        this.clearSearchButton.Click += delegate (object sender, EventArgs e)
         {
-            this.knownNames.Clear();
+            this.reportedMessages.Clear();
             this.searchBox.Text = string.Empty;
             this.splitContainer.Panel2Collapsed = true;
         };
@@ -2410,7 +2404,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         this.saveDialog.Filter = StringTable.Get(2059) + "|*";
         this.openDialog.Filter = StringTable.Get(2060) + "|*";
 
-        this.openButton.Image = ImageResources.nzr;
+        this.openButton.Image = ImageResources.OpenButton;
         this.openButton.ImageTransparentColor = Color.White;
 
         this.openButton.Name = StringTable.Get(123);
@@ -2422,7 +2416,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         this.toolSeparatorOne.Name = StringTable.Get(788);
 
         this.toolSeparatorOne.Size = new Size(6, 27);
-        this.findButton.Image = ImageResources.nxv;
+        this.findButton.Image = ImageResources.FindButton;
 
         this.findButton.ImageTransparentColor = Color.Magenta;
         this.findButton.Name = StringTable.Get(2037);
@@ -2432,14 +2426,13 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         this.findButton.Text = StringTable.Get(642);
         this.findButton.ToolTipText = StringTable.Get(644);
         this.findButton.Click += this.OnFindClicked;
-        this.findButton.MouseEnter += delegate (object arg0, EventArgs arg1)
+        this.findButton.MouseEnter += delegate (object sender, EventArgs e)
         {
             TypeConverter converter = TypeDescriptor.GetConverter(typeof(Keys));
-            string value = "(" + converter.ConvertToString(Keys.Control | Keys.F) + ")";
-            if (StringUtil.IsNotEmpty(this.findButton.ToolTipText) && !this.findButton.ToolTipText.Contains(value))
+            string shortcutText = "(" + converter.ConvertToString(Keys.Control | Keys.F) + ")";
+            if (StringUtil.IsNotEmpty(this.findButton.ToolTipText) && !this.findButton.ToolTipText.Contains(shortcutText))
             {
-                ToolStripItem toolStripItem = this.findButton;
-                toolStripItem.ToolTipText = toolStripItem.ToolTipText + " " + value;
+                this.findButton.ToolTipText += " " + shortcutText;
             }
         };
         this.pauseButton.Visible = false;
@@ -2451,7 +2444,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         this.toolSeparatorTwo.Size = new Size(6, 27);
         this.updateButton.Alignment = ToolStripItemAlignment.Right;
 
-        this.updateButton.Image = ImageResources.nxm;
+        this.updateButton.Image = ImageResources.UpdateButton;
 
         this.updateButton.ImageTransparentColor = Color.White;
         this.updateButton.Name = StringTable.Get(107);
@@ -2462,15 +2455,15 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         this.updateButton.Text = StringTable.Get(2061);
 
         this.updateButton.TextDirection = ToolStripTextDirection.Horizontal;
-        this.updateButton.Click += delegate (object arg0, EventArgs arg1)
+        this.updateButton.Click += delegate (object sender, EventArgs e)
         {
             this.ShowReleaseNotes();
         };
-        this.updateButton.TextChanged += delegate (object arg0, EventArgs arg1)
+        this.updateButton.TextChanged += delegate (object sender, EventArgs e)
         {
             if (this.updateButton.Text == Labels.mds)
             {
-                this.updateButton.ToolTipText = string.Format(CultureInfo.InvariantCulture, Labels.mdu, CoreExtensions.VersionToString(this.dataSource.NewVersion));
+                this.updateButton.ToolTipText = string.Format(CultureInfo.InvariantCulture, Labels.mdu, CoreExtensions.VersionToString(this.updateManager.NewVersion));
             }
         };
         this.toolStrip.GripStyle = ToolStripGripStyle.Hidden;
@@ -2508,7 +2501,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         this.toolSeparatorStart.Size = new Size(6, 27);
 
         this.filterButton.CheckOnClick = true;
-        this.filterButton.Image = ImageResources.nyc;
+        this.filterButton.Image = ImageResources.FilterButton;
 
         this.filterButton.ImageTransparentColor = Color.Magenta;
         this.filterButton.Name = StringTable.Get(793);
@@ -2534,7 +2527,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         });
         this.scanDropDown.ForeColor = Color.Blue;
 
-        this.scanDropDown.Image = ImageResources.nye;
+        this.scanDropDown.Image = ImageResources.ScanDropDown;
         this.scanDropDown.ImageTransparentColor = Color.Magenta;
 
         this.scanDropDown.Name = StringTable.Get(796);
@@ -2544,7 +2537,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         this.scanDropDown.Text = StringTable.Get(635);
         this.scanItem.ForeColor = Color.Blue;
 
-        this.scanItem.Image = ImageResources.nye;
+        this.scanItem.Image = ImageResources.ScanDropDown;
 
         this.scanItem.Name = StringTable.Get(797);
 
@@ -2557,7 +2550,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         this.scanItem.Click += this.OnScanClicked;
         this.scanRemovableItem.ForeColor = Color.Red;
 
-        this.scanRemovableItem.Image = ImageResources.nzt;
+        this.scanRemovableItem.Image = ImageResources.ScanRemovableItem;
 
         this.scanRemovableItem.Name = StringTable.Get(798);
         this.scanRemovableItem.Size = new Size(124, 22);
@@ -2571,7 +2564,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
 
         this.toolSeparatorFour.Size = new Size(6, 27);
 
-        this.actionButton.Image = ImageResources.nyk;
+        this.actionButton.Image = ImageResources.ActionButton;
 
         this.actionButton.ImageTransparentColor = Color.Magenta;
         this.actionButton.Name = "";
@@ -2579,11 +2572,11 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         this.actionButton.Size = new Size(51, 24);
         this.actionButton.Tag = StringTable.Get(645);
         this.actionButton.Text = StringTable.Get(645);
-        this.actionButton.Click += this.OnActionClicked;
+        this.actionButton.Click += this.OnLogWindowClicked;
         this.toolSeparatorFive.Name = StringTable.Get(1556);
 
         this.toolSeparatorFive.Size = new Size(6, 27);
-        this.titleButton.Image = ImageResources.nzp;
+        this.titleButton.Image = ImageResources.TitleButton;
 
         this.titleButton.ImageTransparentColor = Color.Magenta;
         this.titleButton.Name = StringTable.Get(799);
@@ -2592,7 +2585,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         this.titleButton.Tag = StringTable.Get(411);
 
         this.titleButton.Text = StringTable.Get(411);
-        this.titleButton.Click += delegate (object arg0, EventArgs arg1)
+        this.titleButton.Click += delegate (object sender, EventArgs e)
         {
             if (this.titleTranslator == null)
             {
@@ -2644,7 +2637,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
             this.exitItem
         });
 
-        this.fileMenu.Image = ImageResources.nxg;
+        this.fileMenu.Image = ImageResources.FileMenu;
 
         this.fileMenu.ImageTransparentColor = Color.Magenta;
         this.fileMenu.Name = StringTable.Get(805);
@@ -2654,7 +2647,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         this.fileMenu.Tag = StringTable.Get(445);
         this.fileMenu.Text = StringTable.Get(445);
 
-        this.fileMenu.DropDownOpening += delegate (object arg0, EventArgs arg1)
+        this.fileMenu.DropDownOpening += delegate (object sender, EventArgs e)
         {
             if (this.GlobalState != null)
             {
@@ -2670,7 +2663,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         };
 
         this.saveListItem.Enabled = false;
-        this.saveListItem.Image = ImageResources.nzm;
+        this.saveListItem.Image = ImageResources.SaveListItem;
         this.saveListItem.Name = "";
 
         this.saveListItem.ShortcutKeys = (Keys.Control | Keys.S);
@@ -2679,7 +2672,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         this.saveListItem.Tag = StringTable.Get(447);
         this.saveListItem.Text = StringTable.Get(448);
         this.saveListItem.Click += this.OnSaveListClicked;
-        this.openListItem.Image = ImageResources.nyu;
+        this.openListItem.Image = ImageResources.OpenListItem;
         this.openListItem.Name = "";
 
         this.openListItem.ShortcutKeys = (Keys.Control | Keys.O);
@@ -2688,19 +2681,19 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         this.openListItem.Tag = StringTable.Get(449);
         this.openListItem.Text = StringTable.Get(450);
         this.openListItem.Click += this.OnOpenListClicked;
-        this.fileExtraOne.Image = ImageResources.nzo;
+        this.fileExtraOne.Image = ImageResources.FileExtraOne;
         this.fileExtraOne.Name = "";
 
         this.fileExtraOne.Size = new Size(192, 22);
         this.fileExtraOne.Text = StringTable.Get(2065);
-        this.fileExtraOne.Click += delegate (object arg0, EventArgs arg1)
+        this.fileExtraOne.Click += delegate (object sender, EventArgs e)
         {
         };
         this.fileExtraTwo.Name = "";
         this.fileExtraTwo.Size = new Size(192, 22);
 
         this.fileExtraTwo.Text = StringTable.Get(2066);
-        this.fileExtraTwo.Click += delegate (object arg0, EventArgs arg1)
+        this.fileExtraTwo.Click += delegate (object sender, EventArgs e)
         {
         };
         this.fileExtraThree.Name = "";
@@ -2708,7 +2701,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
 
         this.fileExtraThree.Text = StringTable.Get(2067);
         this.fileExtraThree.Visible = false;
-        this.fileExtraThree.Click += delegate (object arg0, EventArgs arg1)
+        this.fileExtraThree.Click += delegate (object sender, EventArgs e)
         {
         };
         this.fileSeparatorOne.Name = "";
@@ -2728,7 +2721,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         this.exitItem.Tag = StringTable.Get(453);
 
         this.exitItem.Text = StringTable.Get(453);
-        this.exitItem.Click += delegate (object arg0, EventArgs arg1)
+        this.exitItem.Click += delegate (object sender, EventArgs e)
         {
             base.Close();
         };
@@ -2753,7 +2746,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
             this.selectExtraTwo,
             this.selectAllItem
         });
-        this.selectMenu.Image = ImageResources.nwu;
+        this.selectMenu.Image = ImageResources.SelectMenu;
 
         this.selectMenu.ImageTransparentColor = Color.Lime;
         this.selectMenu.Name = StringTable.Get(806);
@@ -2763,7 +2756,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         this.selectMenu.Text = StringTable.Get(494);
 
         this.selectMenu.ToolTipText = StringTable.Get(494);
-        this.selectMenu.DropDownOpening += delegate (object arg0, EventArgs arg1)
+        this.selectMenu.DropDownOpening += delegate (object sender, EventArgs e)
         {
             ChangeEntry current = this.AppSettings.CurrentEntry;
             if (current == null)
@@ -2794,7 +2787,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
                     try
                     {
                         ToolStripItem item = this.selectFolderItem.DropDownItems.Add(StringUtil.FormatText(Labels.mmj, category));
-                        item.Click += this.OnFilterItemClicked;
+                        item.Click += this.OnFolderClicked;
                         item.Tag = "+" + category?.ToString();
                     }
                     catch
@@ -2805,7 +2798,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         };
         this.selectMenu.MouseHover += this.OnMenuHover;
 
-        this.selectModeItem.Image = ImageResources.nwg;
+        this.selectModeItem.Image = ImageResources.ModeItem;
         this.selectModeItem.Name = "";
 
         this.selectModeItem.ShortcutKeys = (Keys.Control | Keys.A);
@@ -2814,8 +2807,8 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         this.selectModeItem.Tag = StringTable.Get(496);
         this.selectModeItem.Text = StringTable.Get(497);
         this.selectModeItem.ToolTipText = StringTable.Get(499);
-        this.selectModeItem.Click += this.OnDisplayModeClicked;
-        this.selectSortItem.Image = ImageResources.nwj;
+        this.selectModeItem.Click += this.OnAllButFirstClicked;
+        this.selectSortItem.Image = ImageResources.SelectSortItem;
         this.selectSortItem.Name = "";
 
         this.selectSortItem.ShortcutKeys = (Keys.Control | Keys.D1);
@@ -2824,8 +2817,8 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         this.selectSortItem.Tag = StringTable.Get(500);
         this.selectSortItem.Text = StringTable.Get(501);
         this.selectSortItem.ToolTipText = StringTable.Get(2068);
-        this.selectSortItem.Click += this.OnSortOrderClicked;
-        this.selectSortAltItem.Image = ImageResources.nwl;
+        this.selectSortItem.Click += this.OnAllButNewestOrOldestClicked;
+        this.selectSortAltItem.Image = ImageResources.SelectSortAltItem;
         this.selectSortAltItem.Name = "";
 
         this.selectSortAltItem.ShortcutKeys = (Keys.Control | Keys.D2);
@@ -2834,8 +2827,8 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         this.selectSortAltItem.Tag = StringTable.Get(504);
         this.selectSortAltItem.Text = StringTable.Get(505);
         this.selectSortAltItem.ToolTipText = StringTable.Get(2069);
-        this.selectSortAltItem.Click += this.OnSortOrderClicked;
-        this.selectIncludeItem.Image = ImageResources.nxw;
+        this.selectSortAltItem.Click += this.OnAllButNewestOrOldestClicked;
+        this.selectIncludeItem.Image = ImageResources.IncludeMenu;
         this.selectIncludeItem.Name = "";
 
         this.selectIncludeItem.ShortcutKeys = (Keys.Control | Keys.D);
@@ -2844,22 +2837,22 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         this.selectIncludeItem.Tag = StringTable.Get(508);
         this.selectIncludeItem.Text = StringTable.Get(2041);
         this.selectIncludeItem.ToolTipText = StringTable.Get(511);
-        this.selectIncludeItem.Click += this.OnApplyFlagClicked;
-        this.selectFolderItem.Image = ImageResources.nxy;
+        this.selectIncludeItem.Click += this.OnFolderTreeClicked;
+        this.selectFolderItem.Image = ImageResources.SelectFolderItem;
         this.selectFolderItem.Name = "";
 
         this.selectFolderItem.Size = new Size(338, 22);
         this.selectFolderItem.Tag = StringTable.Get(514);
         this.selectFolderItem.Text = StringTable.Get(2040);
-        this.selectFolderItem.Click += this.OnFilterItemClicked;
-        this.selectHiddenItem.Image = ImageResources.nwh;
+        this.selectFolderItem.Click += this.OnFolderClicked;
+        this.selectHiddenItem.Image = ImageResources.ToggleHiddenItem;
         this.selectHiddenItem.Name = "";
 
         this.selectHiddenItem.Size = new Size(338, 22);
         this.selectHiddenItem.Tag = "1";
         this.selectHiddenItem.Text = StringTable.Get(521);
-        this.selectHiddenItem.Click += this.OnToggleHiddenClicked;
-        this.selectGroupItem.Image = ImageResources.nwm;
+        this.selectHiddenItem.Click += this.OnExtensionClicked;
+        this.selectGroupItem.Image = ImageResources.SelectGroupItem;
         this.selectGroupItem.Name = "";
 
         this.selectGroupItem.ShortcutKeys = (Keys.Control | Keys.L);
@@ -2869,7 +2862,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         this.selectGroupItem.Text = StringTable.Get(517);
         this.selectGroupItem.ToolTipText = StringTable.Get(2070);
         this.selectGroupItem.Click += this.OnGroupClicked;
-        this.selectColumnsItem.Image = ImageResources.nwi;
+        this.selectColumnsItem.Image = ImageResources.ColumnsItem;
         this.selectColumnsItem.Name = "";
 
         this.selectColumnsItem.ShortcutKeys = (Keys.Control | Keys.Alt | Keys.F);
@@ -2878,8 +2871,8 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         this.selectColumnsItem.Tag = StringTable.Get(522);
         this.selectColumnsItem.Text = StringTable.Get(523);
         this.selectColumnsItem.ToolTipText = StringTable.Get(525);
-        this.selectColumnsItem.Click += this.OnColumnsClicked;
-        this.selectRefreshItem.Image = ImageResources.nyh;
+        this.selectColumnsItem.Click += this.OnSelectByCriteriaClicked;
+        this.selectRefreshItem.Image = ImageResources.RefreshItem;
         this.selectRefreshItem.Name = "";
 
         this.selectRefreshItem.ShortcutKeys = (Keys.Control | Keys.I);
@@ -2888,7 +2881,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         this.selectRefreshItem.Tag = StringTable.Get(526);
         this.selectRefreshItem.Text = StringTable.Get(527);
         this.selectRefreshItem.ToolTipText = StringTable.Get(529);
-        this.selectRefreshItem.Click += this.OnRefreshClicked;
+        this.selectRefreshItem.Click += this.OnInvertChecksClicked;
         this.selectPinItem.Name = "";
         this.selectPinItem.Size = new Size(338, 22);
 
@@ -2909,7 +2902,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         this.selectViewItem.Text = StringTable.Get(535);
 
         this.selectViewItem.ToolTipText = StringTable.Get(537);
-        this.selectViewItem.Click += this.OnViewClicked;
+        this.selectViewItem.Click += this.OnSelectedRowsClicked;
         this.selectExtraOne.Name = "";
         this.selectExtraOne.Size = new Size(338, 22);
 
@@ -2917,7 +2910,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         this.selectExtraOne.Text = StringTable.Get(539);
         this.selectExtraOne.Visible = false;
 
-        this.selectExtraOne.Click += this.OnExtraSelectClicked;
+        this.selectExtraOne.Click += this.OnRowsAboveOrBelowClicked;
         this.selectExtraTwo.Name = "";
         this.selectExtraTwo.Size = new Size(338, 22);
 
@@ -2925,13 +2918,13 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         this.selectExtraTwo.Text = StringTable.Get(541);
         this.selectExtraTwo.Visible = false;
 
-        this.selectExtraTwo.Click += this.OnExtraSelectClicked;
+        this.selectExtraTwo.Click += this.OnRowsAboveOrBelowClicked;
         this.selectAllItem.Name = "";
         this.selectAllItem.Size = new Size(338, 22);
 
         this.selectAllItem.Tag = StringTable.Get(542);
         this.selectAllItem.Text = StringTable.Get(543);
-        this.selectAllItem.Click += delegate (object arg0, EventArgs arg1)
+        this.selectAllItem.Click += delegate (object sender, EventArgs e)
         {
             this.AppSettings.SelectAll();
         };
@@ -2955,7 +2948,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
             this.unselectNoneItem
         });
 
-        this.unselectMenu.Image = ImageResources.nwt;
+        this.unselectMenu.Image = ImageResources.UnselectMenu;
 
         this.unselectMenu.ImageTransparentColor = Color.Lime;
         this.unselectMenu.Name = StringTable.Get(807);
@@ -2965,7 +2958,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         this.unselectMenu.Tag = StringTable.Get(544);
         this.unselectMenu.Text = StringTable.Get(545);
 
-        this.unselectMenu.DropDownOpening += delegate (object arg0, EventArgs arg1)
+        this.unselectMenu.DropDownOpening += delegate (object sender, EventArgs e)
         {
             ChangeEntry current = this.AppSettings.CurrentEntry;
             if (current == null)
@@ -2996,7 +2989,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
                     try
                     {
                         ToolStripItem item = this.unselectFolderItem.DropDownItems.Add(StringUtil.FormatText(Labels.mni, category));
-                        item.Click += this.OnFilterItemClicked;
+                        item.Click += this.OnFolderClicked;
                         item.Tag = "-" + category?.ToString();
                     }
                     catch
@@ -3007,7 +3000,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         };
         this.unselectMenu.MouseHover += this.OnMenuHover;
 
-        this.unselectModeItem.Image = ImageResources.nzv;
+        this.unselectModeItem.Image = ImageResources.DisplayModeItem;
         this.unselectModeItem.Name = "";
 
         this.unselectModeItem.ShortcutKeys = (Keys.Control | Keys.Shift | Keys.A);
@@ -3016,8 +3009,8 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         this.unselectModeItem.Tag = StringTable.Get(547);
         this.unselectModeItem.Text = StringTable.Get(548);
         this.unselectModeItem.ToolTipText = StringTable.Get(550);
-        this.unselectModeItem.Click += this.OnDisplayModeClicked;
-        this.unselectSortItem.Image = ImageResources.nzx;
+        this.unselectModeItem.Click += this.OnAllButFirstClicked;
+        this.unselectSortItem.Image = ImageResources.SortItem;
         this.unselectSortItem.Name = "";
 
         this.unselectSortItem.ShortcutKeys = (Keys.Control | Keys.Shift | Keys.D1);
@@ -3026,8 +3019,8 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         this.unselectSortItem.Tag = StringTable.Get(551);
         this.unselectSortItem.Text = StringTable.Get(552);
         this.unselectSortItem.ToolTipText = StringTable.Get(2072);
-        this.unselectSortItem.Click += this.OnSortOrderClicked;
-        this.unselectSortAltItem.Image = ImageResources.nzz;
+        this.unselectSortItem.Click += this.OnAllButNewestOrOldestClicked;
+        this.unselectSortAltItem.Image = ImageResources.SortAltItem;
         this.unselectSortAltItem.Name = "";
 
         this.unselectSortAltItem.ShortcutKeys = (Keys.Control | Keys.Shift | Keys.D2);
@@ -3036,8 +3029,8 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         this.unselectSortAltItem.Tag = StringTable.Get(555);
         this.unselectSortAltItem.Text = StringTable.Get(556);
         this.unselectSortAltItem.ToolTipText = StringTable.Get(2073);
-        this.unselectSortAltItem.Click += this.OnSortOrderClicked;
-        this.unselectIncludeItem.Image = ImageResources.nxx;
+        this.unselectSortAltItem.Click += this.OnAllButNewestOrOldestClicked;
+        this.unselectIncludeItem.Image = ImageResources.ExcludeMenu;
         this.unselectIncludeItem.Name = "";
 
         this.unselectIncludeItem.ShortcutKeys = (Keys.Control | Keys.Shift | Keys.D);
@@ -3046,22 +3039,22 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         this.unselectIncludeItem.Tag = StringTable.Get(559);
         this.unselectIncludeItem.Text = StringTable.Get(2046);
         this.unselectIncludeItem.ToolTipText = StringTable.Get(562);
-        this.unselectIncludeItem.Click += this.OnApplyFlagClicked;
-        this.unselectFolderItem.Image = ImageResources.nxz;
+        this.unselectIncludeItem.Click += this.OnFolderTreeClicked;
+        this.unselectFolderItem.Image = ImageResources.UnselectFolderItem;
         this.unselectFolderItem.Name = "";
 
         this.unselectFolderItem.Size = new Size(398, 22);
         this.unselectFolderItem.Tag = StringTable.Get(563);
         this.unselectFolderItem.Text = StringTable.Get(2045);
-        this.unselectFolderItem.Click += this.OnFilterItemClicked;
-        this.unselectHiddenItem.Image = ImageResources.nzw;
+        this.unselectFolderItem.Click += this.OnFolderClicked;
+        this.unselectHiddenItem.Image = ImageResources.ToggleHiddenAltItem;
         this.unselectHiddenItem.Name = "";
 
         this.unselectHiddenItem.Size = new Size(398, 22);
         this.unselectHiddenItem.Tag = StringTable.Get(2);
         this.unselectHiddenItem.Text = StringTable.Get(566);
-        this.unselectHiddenItem.Click += this.OnToggleHiddenClicked;
-        this.unselectGroupItem.Image = ImageResources.oaa;
+        this.unselectHiddenItem.Click += this.OnExtensionClicked;
+        this.unselectGroupItem.Image = ImageResources.GroupItem;
         this.unselectGroupItem.Name = "";
 
         this.unselectGroupItem.ShortcutKeys = (Keys.Control | Keys.Shift | Keys.L);
@@ -3071,13 +3064,13 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         this.unselectGroupItem.Text = StringTable.Get(568);
         this.unselectGroupItem.ToolTipText = StringTable.Get(2074);
         this.unselectGroupItem.Click += this.OnGroupClicked;
-        this.unselectGroupAltItem.Image = ImageResources.oaa;
+        this.unselectGroupAltItem.Image = ImageResources.GroupItem;
         this.unselectGroupAltItem.Name = "";
 
         this.unselectGroupAltItem.Size = new Size(398, 22);
         this.unselectGroupAltItem.Tag = StringTable.Get(571);
         this.unselectGroupAltItem.Text = StringTable.Get(572);
-        this.unselectGroupAltItem.Click += delegate (object arg0, EventArgs arg1)
+        this.unselectGroupAltItem.Click += delegate (object sender, EventArgs e)
         {
             this.AppSettings.UnselectGroups();
         };
@@ -3087,7 +3080,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         this.unselectResetItem.Tag = StringTable.Get(575);
         this.unselectResetItem.Text = StringTable.Get(576);
         this.unselectResetItem.ToolTipText = componentResourceManager.GetString(StringTable.Get(2075));
-        this.unselectResetItem.Click += this.OnResetClicked;
+        this.unselectResetItem.Click += this.OnUncheckAllClicked;
         this.unselectViewItem.Name = "";
         this.unselectViewItem.ShortcutKeys = (Keys.Control | Keys.Shift | Keys.R);
         this.unselectViewItem.Size = new Size(398, 22);
@@ -3095,7 +3088,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         this.unselectViewItem.Tag = StringTable.Get(579);
         this.unselectViewItem.Text = StringTable.Get(580);
         this.unselectViewItem.ToolTipText = StringTable.Get(582);
-        this.unselectViewItem.Click += this.OnViewClicked;
+        this.unselectViewItem.Click += this.OnSelectedRowsClicked;
         this.unselectAllItem.Name = "";
         this.unselectAllItem.ShortcutKeys = (Keys.Control | Keys.Shift | Keys.P);
         this.unselectAllItem.Size = new Size(398, 22);
@@ -3105,7 +3098,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         this.unselectAllItem.Text = StringTable.Get(584);
 
         this.unselectAllItem.ToolTipText = componentResourceManager.GetString(StringTable.Get(2076));
-        this.unselectAllItem.Click += delegate (object arg0, EventArgs arg1)
+        this.unselectAllItem.Click += delegate (object sender, EventArgs e)
         {
             this.AppSettings.UnselectAll();
         };
@@ -3130,7 +3123,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         this.unselectExtraOne.Text = StringTable.Get(592);
         this.unselectExtraOne.Visible = false;
 
-        this.unselectExtraOne.Click += this.OnExtraSelectClicked;
+        this.unselectExtraOne.Click += this.OnRowsAboveOrBelowClicked;
         this.unselectExtraTwo.Name = "";
         this.unselectExtraTwo.Size = new Size(398, 22);
 
@@ -3138,13 +3131,13 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         this.unselectExtraTwo.Text = StringTable.Get(594);
         this.unselectExtraTwo.Visible = false;
 
-        this.unselectExtraTwo.Click += this.OnExtraSelectClicked;
+        this.unselectExtraTwo.Click += this.OnRowsAboveOrBelowClicked;
         this.unselectNoneItem.Name = "";
         this.unselectNoneItem.Size = new Size(398, 22);
 
         this.unselectNoneItem.Tag = StringTable.Get(595);
         this.unselectNoneItem.Text = StringTable.Get(596);
-        this.unselectNoneItem.Click += delegate (object arg0, EventArgs arg1)
+        this.unselectNoneItem.Click += delegate (object sender, EventArgs e)
         {
             this.AppSettings.UnselectNone();
         };
@@ -3161,7 +3154,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
             this.markFiveItem,
             this.translateMarksItem
         });
-        this.themeMenuItem.Image = ImageResources.nyw;
+        this.themeMenuItem.Image = ImageResources.ThemeMenuItem;
 
         this.themeMenuItem.Name = StringTable.Get(797);
 
@@ -3169,7 +3162,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
 
         this.themeMenuItem.Tag = StringTable.Get(597);
         this.themeMenuItem.Text = StringTable.Get(598);
-        this.themeMenuItem.DropDownOpening += delegate (object arg0, EventArgs arg1)
+        this.themeMenuItem.DropDownOpening += delegate (object sender, EventArgs e)
         {
             ChangeEntry current = this.AppSettings.CurrentEntry;
             if (current == null)
@@ -3189,21 +3182,21 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
                     try
                     {
                         ToolStripItem item = this.markCategoryItem.DropDownItems.Add(StringUtil.FormatText(format, category));
-                        item.Click += delegate (object o, EventArgs p)
+                        item.Click += delegate (object sender, EventArgs e)
                         {
-                            ToolStripMenuItem toolStripMenuItem = o as ToolStripMenuItem;
-                            if (toolStripMenuItem == null)
+                            ToolStripMenuItem menuItem = sender as ToolStripMenuItem;
+                            if (menuItem == null)
                             {
                                 return;
                             }
-                            string text = StringUtil.ToSafeString(toolStripMenuItem.Tag);
+                            string path = StringUtil.ToSafeString(menuItem.Tag);
                             ChangeEntry selected = this.AppSettings.CurrentEntry;
-                            text = NativePath.Clean(text);
-                            if (StringUtil.IsEmpty(text) && selected != null)
+                            path = NativePath.Clean(path);
+                            if (StringUtil.IsEmpty(path) && selected != null)
                             {
-                                text = NativePath.ToPathString(selected.ParentDirectory.ToDirectoryValue().GetParent());
+                                path = NativePath.ToPathString(selected.ParentDirectory.ToDirectoryValue().GetParent());
                             }
-                            this.AppSettings.MarkPath(text);
+                            this.AppSettings.MarkPath(path);
                         };
                         item.Tag = category;
                     }
@@ -3218,7 +3211,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
 
         this.markAllItem.Tag = StringTable.Get(601);
         this.markAllItem.Text = StringTable.Get(602);
-        this.markAllItem.Click += delegate (object arg0, EventArgs arg1)
+        this.markAllItem.Click += delegate (object sender, EventArgs e)
         {
             this.AppSettings.MarkAll();
         };
@@ -3227,7 +3220,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
 
         this.unmarkAllItem.Tag = StringTable.Get(603);
         this.unmarkAllItem.Text = StringTable.Get(604);
-        this.unmarkAllItem.Click += delegate (object arg0, EventArgs arg1)
+        this.unmarkAllItem.Click += delegate (object sender, EventArgs e)
         {
             this.AppSettings.UnmarkAll();
         };
@@ -3237,13 +3230,12 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         this.markCategoryItem.Tag = StringTable.Get(607);
         this.markCategoryItem.Text = StringTable.Get(2078);
 
-        this.markCategoryItem.Click += delegate (object arg0, EventArgs arg1)
+        this.markCategoryItem.Click += delegate (object sender, EventArgs e)
         {
             ChangeEntry current = this.AppSettings.CurrentEntry;
             if (current != null)
             {
-                Category root = current.ParentRoot;
-                this.AppSettings.MarkCategory(root);
+                this.AppSettings.MarkCategory(current.ParentRoot);
             }
         };
         this.invertMarksItem.Name = "";
@@ -3251,7 +3243,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
 
         this.invertMarksItem.Tag = StringTable.Get(605);
         this.invertMarksItem.Text = StringTable.Get(606);
-        this.invertMarksItem.Click += delegate (object arg0, EventArgs arg1)
+        this.invertMarksItem.Click += delegate (object sender, EventArgs e)
         {
             this.AppSettings.InvertMarks();
         };
@@ -3260,7 +3252,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
 
         this.markOneItem.Tag = StringTable.Get(611);
         this.markOneItem.Text = StringTable.Get(612);
-        this.markOneItem.Click += delegate (object arg0, EventArgs arg1)
+        this.markOneItem.Click += delegate (object sender, EventArgs e)
         {
             this.AppSettings.MarkFirst();
         };
@@ -3269,7 +3261,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
 
         this.markTwoItem.Tag = StringTable.Get(613);
         this.markTwoItem.Text = StringTable.Get(614);
-        this.markTwoItem.Click += delegate (object arg0, EventArgs arg1)
+        this.markTwoItem.Click += delegate (object sender, EventArgs e)
         {
             this.AppSettings.MarkSecond();
         };
@@ -3278,7 +3270,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
 
         this.markThreeItem.Tag = StringTable.Get(615);
         this.markThreeItem.Text = StringTable.Get(616);
-        this.markThreeItem.Click += delegate (object arg0, EventArgs arg1)
+        this.markThreeItem.Click += delegate (object sender, EventArgs e)
         {
             this.AppSettings.MarkThird();
         };
@@ -3287,7 +3279,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
 
         this.markFourItem.Tag = StringTable.Get(617);
         this.markFourItem.Text = StringTable.Get(618);
-        this.markFourItem.Click += delegate (object arg0, EventArgs arg1)
+        this.markFourItem.Click += delegate (object sender, EventArgs e)
         {
             this.AppSettings.MarkFourth();
         };
@@ -3296,7 +3288,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
 
         this.markFiveItem.Tag = StringTable.Get(619);
         this.markFiveItem.Text = StringTable.Get(620);
-        this.markFiveItem.Click += delegate (object arg0, EventArgs arg1)
+        this.markFiveItem.Click += delegate (object sender, EventArgs e)
         {
             this.AppSettings.MarkFifth();
         };
@@ -3305,7 +3297,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
 
         this.translateMarksItem.Tag = StringTable.Get(621);
         this.translateMarksItem.Text = StringTable.Get(622);
-        this.translateMarksItem.Click += delegate (object arg0, EventArgs arg1)
+        this.translateMarksItem.Click += delegate (object sender, EventArgs e)
         {
             if (this._menuTranslator == null)
             {
@@ -3318,7 +3310,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
             }
             this.AppSettings.MarkWhere(new Func<ChangeEntry, bool>(this._menuTranslator.Matches));
         };
-        this.helpDropDown.Image = ImageResources.nvm;
+        this.helpDropDown.Image = ImageResources.HelpDropDown;
         this.helpDropDown.ImageTransparentColor = Color.Magenta;
         this.helpDropDown.Name = StringTable.Get(623);
 
@@ -3339,7 +3331,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
             this.shortcutsItem,
             this.toolsOptionItem
         });
-        this.optionsMenu.Image = ImageResources.nzs;
+        this.optionsMenu.Image = ImageResources.OptionsMenu;
         this.optionsMenu.ImageTransparentColor = Color.Magenta;
         this.optionsMenu.Name = StringTable.Get(809);
 
@@ -3395,7 +3387,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
 
         this.unitOneItem.Text = StringTable.Get(476);
 
-        this.unitOneItem.Click += this.OnUnitClicked;
+        this.unitOneItem.Click += this.OnFontSizeClicked;
         this.unitTwoItem.Name = StringTable.Get(813);
 
         this.unitTwoItem.Size = new Size(119, 22);
@@ -3403,7 +3395,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
 
         this.unitTwoItem.Text = StringTable.Get(478);
 
-        this.unitTwoItem.Click += this.OnUnitClicked;
+        this.unitTwoItem.Click += this.OnFontSizeClicked;
         this.unitThreeItem.Name = StringTable.Get(814);
 
         this.unitThreeItem.Size = new Size(119, 22);
@@ -3411,7 +3403,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
 
         this.unitThreeItem.Text = StringTable.Get(480);
 
-        this.unitThreeItem.Click += this.OnUnitClicked;
+        this.unitThreeItem.Click += this.OnFontSizeClicked;
         this.confirmItem.Checked = true;
 
         this.confirmItem.CheckState = CheckState.Checked;
@@ -3422,19 +3414,19 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
 
         this.confirmItem.Text = StringTable.Get(482);
         this.confirmItem.ToolTipText = componentResourceManager.GetString(StringTable.Get(2080));
-        this.confirmItem.Click += delegate (object arg0, EventArgs arg1)
+        this.confirmItem.Click += delegate (object sender, EventArgs e)
         {
             this.confirmItem.Checked = !this.confirmItem.Checked;
         };
 
-        this.autoOptionItem.Image = ImageResources.nvp;
+        this.autoOptionItem.Image = ImageResources.AutoOptionItem;
 
         this.autoOptionItem.Name = StringTable.Get(816);
         this.autoOptionItem.Size = new Size(313, 22);
 
         this.autoOptionItem.Tag = StringTable.Get(485);
         this.autoOptionItem.Text = StringTable.Get(486);
-        this.autoOptionItem.Click += delegate (object arg0, EventArgs arg1)
+        this.autoOptionItem.Click += delegate (object sender, EventArgs e)
         {
             this.autoOptionItem.Checked = !this.autoOptionItem.Checked;
             AppMode.AutoCheck = this.autoOptionItem.Checked;
@@ -3447,24 +3439,24 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
 
         this.shortcutsItem.Text = StringTable.Get(490);
 
-        this.shortcutsItem.Click += delegate (object arg0, EventArgs arg1)
+        this.shortcutsItem.Click += delegate (object sender, EventArgs e)
         {
             using FormTranslator dialog = new FormTranslator(this.GetShortcutDefinitions());
             if (dialog.ShowDialog() == DialogResult.OK)
             {
                 this.ApplyShortcuts(dialog.Bindings);
                 TypeConverter converter = TypeDescriptor.GetConverter(typeof(Keys));
-                IEnumerable<string> contents = dialog.Bindings.Select((KeyBinding o) => o.CommandTag + StringTable.Get(2276) + converter.ConvertToInvariantString(o.Keys));
+                IEnumerable<string> lines = dialog.Bindings.Select((KeyBinding binding) => binding.CommandTag + StringTable.Get(2276) + converter.ConvertToInvariantString(binding.Keys));
                 NativePath folder = AppMode.DocumentsFolder;
                 if (AppMode.IsPortable())
                 {
                     folder = AppLocations.UserData;
                 }
-                if (StringUtil.IsEmpty(this.configPath))
+                if (StringUtil.IsEmpty(this.shortcutsPath))
                 {
-                    this.configPath = Path.Combine(NativePath.ToPathString(folder), StringTable.Get(1969));
+                    this.shortcutsPath = Path.Combine(NativePath.ToPathString(folder), StringTable.Get(1969));
                 }
-                File.WriteAllLines(this.configPath, contents);
+                File.WriteAllLines(this.shortcutsPath, lines);
             }
         };
         this.toolsOptionItem.Name = StringTable.Get(820);
@@ -3498,7 +3490,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         this.aboutMenu.Tag = StringTable.Get(454);
 
         this.aboutMenu.Text = StringTable.Get(454);
-        this.aboutItem.Image = ImageResources.nxl;
+        this.aboutItem.Image = ImageResources.AboutItem;
 
         this.aboutItem.Name = StringTable.Get(823);
         this.aboutItem.Size = new Size(285, 22);
@@ -3511,21 +3503,21 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         this.installedAppItem.Font = new Font(StringTable.Get(2081), 9f, FontStyle.Underline);
         this.installedAppItem.ForeColor = Color.Blue;
 
-        this.installedAppItem.Image = ImageResources.oac;
+        this.installedAppItem.Image = ImageResources.InstalledAppItem;
 
         this.installedAppItem.Name = StringTable.Get(824);
         this.installedAppItem.Size = new Size(285, 22);
 
         this.installedAppItem.Tag = StringTable.Get(460);
         this.installedAppItem.Text = StringTable.Get(461);
-        this.installedAppItem.Click += delegate (object arg0, EventArgs arg1)
+        this.installedAppItem.Click += delegate (object sender, EventArgs e)
         {
             UpdateManager.OpenInstalledApp();
         };
         this.documentationItem.Font = new Font(StringTable.Get(2081), 9f, FontStyle.Underline);
         this.documentationItem.ForeColor = Color.Blue;
 
-        this.documentationItem.Image = ImageResources.nyl;
+        this.documentationItem.Image = ImageResources.DocumentationItem;
 
         this.documentationItem.Name = StringTable.Get(825);
         this.documentationItem.Size = new Size(285, 22);
@@ -3533,7 +3525,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         this.documentationItem.Tag = StringTable.Get(2082);
         this.documentationItem.Text = StringTable.Get(2083);
 
-        this.documentationItem.Click += delegate (object arg0, EventArgs arg1)
+        this.documentationItem.Click += delegate (object sender, EventArgs e)
         {
             try
             {
@@ -3544,7 +3536,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
                 MessageBox.Show(ex.Message);
             }
         };
-        this.supportItem.Image = ImageResources.nxh;
+        this.supportItem.Image = ImageResources.SupportItem;
 
         this.supportItem.Name = StringTable.Get(826);
         this.supportItem.Size = new Size(285, 22);
@@ -3552,11 +3544,11 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         this.supportItem.Tag = StringTable.Get(462);
         this.supportItem.Text = StringTable.Get(463);
 
-        this.supportItem.Click += delegate (object arg0, EventArgs arg1)
+        this.supportItem.Click += delegate (object sender, EventArgs e)
         {
             UpdateManager.OpenSupportRequest();
         };
-        this.checkUpdateItem.Image = ImageResources.oab;
+        this.checkUpdateItem.Image = ImageResources.CheckUpdateItem;
 
         this.checkUpdateItem.Name = StringTable.Get(827);
         this.checkUpdateItem.Size = new Size(285, 22);
@@ -3564,24 +3556,23 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         this.checkUpdateItem.Tag = StringTable.Get(464);
         this.checkUpdateItem.Text = StringTable.Get(465);
 
-        this.checkUpdateItem.Click += delegate (object arg0, EventArgs arg1)
+        this.checkUpdateItem.Click += delegate (object sender, EventArgs e)
         {
-            ToolStripItem toolStripItem = arg0 as ToolStripItem;
-            if (toolStripItem == null)
+            ToolStripItem item = sender as ToolStripItem;
+            if (item == null)
             {
                 return;
             }
-            if (toolStripItem == this.checkUpdateItem)
+            if (item == this.checkUpdateItem)
             {
                 this.checkUpdateItem.Enabled = false;
             }
-            object tag = toolStripItem.Tag;
-            this.CheckForUpdates(tag);
+            this.CheckForUpdates(item.Tag);
         };
         this.aboutSeparator.Name = StringTable.Get(828);
 
         this.aboutSeparator.Size = new Size(282, 6);
-        this.updateDialogItem.Image = ImageResources.nvl;
+        this.updateDialogItem.Image = ImageResources.UpdateDialogItem;
 
         this.updateDialogItem.Name = StringTable.Get(829);
 
@@ -3591,7 +3582,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         this.updateDialogItem.Text = StringTable.Get(467);
 
         this.updateDialogItem.ToolTipText = StringTable.Get(467);
-        this.updateDialogItem.Click += delegate (object arg0, EventArgs arg1)
+        this.updateDialogItem.Click += delegate (object sender, EventArgs e)
         {
             using (UpdateDialog dialog = new UpdateDialog())
             {
@@ -3616,7 +3607,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         this.debugItemOne.Size = new Size(133, 22);
 
         this.debugItemOne.Text = StringTable.Get(2085);
-        this.debugItemOne.Click += delegate (object arg0, EventArgs arg1)
+        this.debugItemOne.Click += delegate (object sender, EventArgs e)
         {
         };
         this.debugItemTwo.Name = StringTable.Get(834);
@@ -3624,7 +3615,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         this.debugItemTwo.Size = new Size(133, 22);
 
         this.debugItemTwo.Text = StringTable.Get(2086);
-        this.debugItemTwo.Click += delegate (object arg0, EventArgs arg1)
+        this.debugItemTwo.Click += delegate (object sender, EventArgs e)
         {
         };
         this.bottomPanel.Controls.Add(this.bottomLabel);
@@ -3678,15 +3669,14 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         this.groupingCombo.Name = StringTable.Get(841);
         this.groupingCombo.Size = new Size(156, 21);
         this.groupingCombo.TabIndex = 1;
-        this.groupingCombo.SelectedIndexChanged += delegate (object arg0, EventArgs arg1)
+        this.groupingCombo.SelectedIndexChanged += delegate (object sender, EventArgs e)
         {
-            HashSet<ChangeEntry> all = this.visibleEntries.ToHashSet<ChangeEntry>();
+            HashSet<ChangeEntry> all = this.VisibleEntries.ToHashSet<ChangeEntry>();
             this.AppSettings.ResetSelection(false);
-            GroupingMode mode = (GroupingMode)this.groupingCombo.SelectedIndex;
-            this.AppSettings.Grouping = mode;
+            this.AppSettings.Grouping = (GroupingMode)this.groupingCombo.SelectedIndex;
             if (all.Any<ChangeEntry>())
             {
-                this.AppSettings.SelectWhere((ChangeEntry i) => all.Contains(i));
+                this.AppSettings.SelectWhere((ChangeEntry entry) => all.Contains(entry));
             }
         };
         this.groupingLabel.AutoSize = true;
@@ -3789,74 +3779,74 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
 
         this.shortcutActionItem.Text = StringTable.Get(645);
 
-        this.shortcutActionItem.Click += this.OnActionClicked;
+        this.shortcutActionItem.Click += this.OnLogWindowClicked;
         this.estimateTimer.Interval = 10000;
-        this.estimateTimer.Tick += delegate (object arg0, EventArgs arg1)
+        this.estimateTimer.Tick += delegate (object sender, EventArgs e)
         {
             Logger progress = this.runningJob?.Progress;
-            if (progress == null || progress.IsPending)
+            if (progress == null || progress.IsPaused)
             {
                 return;
             }
-            if (LongMetric.IsBelow(progress.Buffered, 2L) || progress.MaxDepth <= 0L || LongMetric.IsAtLeast(progress.Buffered, progress.MaxDepth))
-            {
-                this.remainingLabel.Text = "-";
-                return;
-            }
-            float num = progress.Clock.ElapsedMilliseconds - progress.Scale;
-            if (num <= 10000f)
+            if (LongMetric.IsBelow(progress.WorkDone, 2L) || progress.TotalWork <= 0L || LongMetric.IsAtLeast(progress.WorkDone, progress.TotalWork))
             {
                 this.remainingLabel.Text = "-";
                 return;
             }
-            double num2 = 1000.0 * progress.Buffered.Value / num;
-            int num3 = (int)((progress.MaxDepth - progress.Buffered.Value) / num2);
-            int num4 = num3 / 60;
-            int num5 = num3 / 3600;
-            if (this.remainingLabel.Text == "-" && num3 <= 10)
+            float elapsedMs = progress.Clock.ElapsedMilliseconds - progress.WorkStartMilliseconds;
+            if (elapsedMs <= 10000f)
+            {
+                this.remainingLabel.Text = "-";
+                return;
+            }
+            double perSecond = 1000.0 * progress.WorkDone.Value / elapsedMs;
+            int seconds = (int)((progress.TotalWork - progress.WorkDone.Value) / perSecond);
+            int minutes = seconds / 60;
+            int hours = seconds / 3600;
+            if (this.remainingLabel.Text == "-" && seconds <= 10)
             {
                 return;
             }
             string text;
-            if (num3 < 60)
+            if (seconds < 60)
             {
-                if (num3 >= 30)
+                if (seconds >= 30)
                 {
-                    num3 = this.RoundTo(num3, 10);
+                    seconds = this.RoundTo(seconds, 10);
                 }
-                text = StringUtil.FormatText((num3 == 1) ? Labels.mjl : Labels.mjm, num3);
+                text = StringUtil.FormatText((seconds == 1) ? Labels.mjl : Labels.mjm, seconds);
             }
-            else if (num3 < 120)
+            else if (seconds < 120)
             {
                 text = Labels.mjj;
-                num3 = this.RoundTo(num3 - 60, 10);
-                if (num3 > 0)
+                seconds = this.RoundTo(seconds - 60, 10);
+                if (seconds > 0)
                 {
                     string format = Labels.mjm;
-                    text = text + " " + StringUtil.FormatText(format, num3);
+                    text = text + " " + StringUtil.FormatText(format, seconds);
                 }
             }
-            else if (num3 < 3600)
+            else if (seconds < 3600)
             {
-                if (num4 >= 20)
+                if (minutes >= 20)
                 {
-                    num4 = this.RoundTo(num4, 5);
+                    minutes = this.RoundTo(minutes, 5);
                 }
-                text = StringUtil.FormatText(Labels.mjk, num4);
+                text = StringUtil.FormatText(Labels.mjk, minutes);
             }
-            else if (num3 < 7200)
+            else if (seconds < 7200)
             {
                 text = Labels.mjh;
-                num4 = this.RoundTo(num4 - 60, 5);
-                if (num4 > 0)
+                minutes = this.RoundTo(minutes - 60, 5);
+                if (minutes > 0)
                 {
                     string format = Labels.mjk;
-                    text = text + " " + StringUtil.FormatText(format, num4);
+                    text = text + " " + StringUtil.FormatText(format, minutes);
                 }
             }
             else
             {
-                text = StringUtil.FormatText(Labels.mji, num5);
+                text = StringUtil.FormatText(Labels.mji, hours);
             }
             this.remainingLabel.Text = StringUtil.FormatText(Labels.mjg, "~" + text);
         };
@@ -3884,7 +3874,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         base.Activated += this.OnActivationChanged;
         base.Deactivate += this.OnActivationChanged;
 
-        base.FormClosing += delegate (object arg0, FormClosingEventArgs arg1)
+        base.FormClosing += delegate (object sender, FormClosingEventArgs e)
         {
             try
             {
@@ -3892,15 +3882,15 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
                 FileAttributeHelper.NativeMethods.Cleanup();
                 UserSettings.Language = ((this.selectedLanguageItem != null && !CoreExtensions.IsSameReference(this.selectedLanguageItem, this.defaultLanguageItem)) ? (TextUtilities.ExtractBracketed(this.selectedLanguageItem.Text ?? "") is { Length: > 0 } code ? code : TextUtilities.FirstToken(this.selectedLanguageItem.Name)) : StringTable.Get(1058));
                 DataGridViewColumn[] columns = this.dataGrid.Columns.OfType<DataGridViewColumn>().ToArray<DataGridViewColumn>();
-                if (columns.Any((DataGridViewColumn s) => s.DisplayIndex != s.Index))
+                if (columns.Any((DataGridViewColumn column) => column.DisplayIndex != column.Index))
                 {
-                    IEnumerable<string> values = from t in columns
-                                                 select ValueExtensions.ToInvariantString(t.DisplayIndex);
-                    UserSettings.ColumnOrder = string.Join(",", values);
+                    IEnumerable<string> displayIndexes = from column in columns
+                                                 select ValueExtensions.ToInvariantString(column.DisplayIndex);
+                    UserSettings.ColumnOrder = string.Join(",", displayIndexes);
                 }
-                IEnumerable<string> values2 = from v in columns
-                                              select ValueExtensions.ToInvariantString(v.Width);
-                UserSettings.ColumnWidths = string.Join(",", values2);
+                IEnumerable<string> widths = from column in columns
+                                              select ValueExtensions.ToInvariantString(column.Width);
+                UserSettings.ColumnWidths = string.Join(",", widths);
                 UserSettings.ToolbarPlacement = string.Empty;
                 if (!this.toolStripContainer.LeftToolStripPanel.Controls.Contains(this.mainToolStrip) || this.mainToolStrip.Top != 3 || this.mainToolStrip.Left != 0)
                 {
@@ -3908,22 +3898,22 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
                         this.mainToolStrip.Parent?.Tag, this.mainToolStrip.Left, this.mainToolStrip.Top);
                 }
                 UserSettings.ConfirmActions = this.confirmItem.Checked;
-                UserSettings.PendingNames = this.pendingNames;
+                UserSettings.PendingNames = this.recentFiles;
                 this.UpdateLayoutState();
                 UserSettings.Save();
-                this.dataSource.SaveGuidData();
+                this.updateManager.SaveGuidData();
             }
             catch (Exception ex)
             {
                 ErrorLogger.Log(ex, StringTable.Get(2007));
             }
         };
-        base.FormClosed += delegate (object arg0, FormClosedEventArgs arg1)
+        base.FormClosed += delegate (object sender, FormClosedEventArgs e)
         {
             this.isClosed = true;
             this.activeDocument = null;
         };
-        base.Shown += delegate (object arg0, EventArgs arg1)
+        base.Shown += delegate (object sender, EventArgs e)
         {
             bool flag = LicenseValidator.IsValid(KeyFileLoader.LoadTokenRecord());
             this.fileMenu.Available = flag;
@@ -3931,8 +3921,8 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
             this.CheckUpdateSchedule();
             InvokeSafely(new Action(delegate ()
             {
-                this.dataSource.CheckWebView2Runtime();
-                if (this.dataSource.RuntimeAvailable || DateTime.Today > new DateTime(2024, 5, 14))
+                this.updateManager.CheckWebView2Runtime();
+                if (this.updateManager.RuntimeAvailable || DateTime.Today > new DateTime(2024, 5, 14))
                 {
                     this.documentationItem.Visible = false;
                 }
@@ -3940,7 +3930,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
             this.RestoreLayout();
             this.StartInitialScan();
         };
-        base.SizeChanged += delegate (object arg0, EventArgs arg1)
+        base.SizeChanged += delegate (object sender, EventArgs e)
         {
 
             this.OnProgressVisibleChanged(null, null);
@@ -3965,10 +3955,9 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
             }
             this.clearSearchButton.Location = new Point(this.searchBox.Right - 34, 2);
         };
-        base.KeyDown += delegate (object arg0, KeyEventArgs arg1)
+        base.KeyDown += delegate (object sender, KeyEventArgs e)
         {
-            KeyEventArgs keyEventArgs = arg1;
-            if (keyEventArgs.KeyData == Keys.Escape)
+            if (e.KeyData == Keys.Escape)
             {
                 if (this.editPanel.Visible)
                 {
@@ -3976,20 +3965,20 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
                 }
                 return;
             }
-            KeyBinding binding = this.shortcuts.FirstOrDefault((KeyBinding o) => o.Keys == keyEventArgs.KeyData);
+            KeyBinding binding = this.shortcuts.FirstOrDefault((KeyBinding shortcut) => shortcut.Keys == e.KeyData);
             if (binding != null)
             {
-                string s = binding.CommandTag;
-                if (s.EndsWith(StringTable.Get(1975)))
+                string tag = binding.CommandTag;
+                if (tag.EndsWith(StringTable.Get(1975)))
                 {
-                    s = s.Substring(0, s.Length - 2);
+                    tag = tag.Substring(0, tag.Length - 2);
                 }
-                ToolStripMenuItem toolStripMenuItem = (from p in this.shortcutMenu.Items.OfType<ToolStripMenuItem>().Concat(this.contextMenu.Items.OfType<ToolStripMenuItem>())
-                                                       where StringUtil.ToSafeString(p.Tag) == s
-                                                       select p).FirstOrDefault<ToolStripMenuItem>();
-                if (toolStripMenuItem != null && toolStripMenuItem.Enabled)
+                ToolStripMenuItem item = (from menuItem in this.shortcutMenu.Items.OfType<ToolStripMenuItem>().Concat(this.contextMenu.Items.OfType<ToolStripMenuItem>())
+                                                       where StringUtil.ToSafeString(menuItem.Tag) == tag
+                                                       select menuItem).FirstOrDefault<ToolStripMenuItem>();
+                if (item != null && item.Enabled)
                 {
-                    clickInvoker?.Invoke(toolStripMenuItem, new object[]
+                    clickInvoker?.Invoke(item, new object[]
                     {
                         EventArgs.Empty
                     });

@@ -32,7 +32,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
 
         if (item is ToolStripDropDownItem dropDown)
         {
-            for (int i = 0, loopTo = dropDown.DropDownItems.Count - 1; i <= loopTo; i++)
+            for (int i = 0, last = dropDown.DropDownItems.Count - 1; i <= last; i++)
                 ExportToolItemTexts(dropDown.DropDownItems[i], context);
         }
     }
@@ -66,7 +66,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
             }
 
 
-            for (int i = 0, loopTo = dropDown.DropDownItems.Count - 1; i <= loopTo; i++)
+            for (int i = 0, last = dropDown.DropDownItems.Count - 1; i <= last; i++)
                 CollectShortcuts(dropDown.DropDownItems[i], bindings);
         }
     }
@@ -97,7 +97,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
             }
 
 
-            for (int i = 0, loopTo = dropDown.DropDownItems.Count - 1; i <= loopTo; i++)
+            for (int i = 0, last = dropDown.DropDownItems.Count - 1; i <= last; i++)
                 ApplyShortcuts(dropDown.DropDownItems[i], shortcutsById);
         }
     }
@@ -109,16 +109,16 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
 
     public void ExportControlTexts(TranslationContext context)
     {
-        foreach (var ti in new ToolStripDropDownItem[] { fileMenu, optionsMenu, aboutMenu, selectMenu, unselectMenu, themeMenuItem, helpDropDown })
-            ExportToolItemTexts(ti, context);
-        for (int i = 0, loopTo = toolStrip.Items.Count - 1; i <= loopTo; i++)
+        foreach (var menu in new ToolStripDropDownItem[] { fileMenu, optionsMenu, aboutMenu, selectMenu, unselectMenu, themeMenuItem, helpDropDown })
+            ExportToolItemTexts(menu, context);
+        for (int i = 0, last = toolStrip.Items.Count - 1; i <= last; i++)
             ExportToolItemTexts(toolStrip.Items[i], context);
-        for (int i = 0, loopTo1 = contextMenu.Items.Count - 1; i <= loopTo1; i++)
+        for (int i = 0, last = contextMenu.Items.Count - 1; i <= last; i++)
             ExportToolItemTexts(contextMenu.Items[i], context);
         ExportToolItemTexts(toolbarButton, context);
-        for (int i = 0, loopTo2 = statusStrip.Items.Count - 1; i <= loopTo2; i++)
+        for (int i = 0, last = statusStrip.Items.Count - 1; i <= last; i++)
             context.AddText(statusStrip.Items[i].Tag as string, statusStrip.Items[i].Text);
-        for (int i = 0, loopTo3 = dataGrid.ColumnCount - 1; i <= loopTo3; i++)
+        for (int i = 0, last = dataGrid.ColumnCount - 1; i <= last; i++)
         {
             string tag = dataGrid.Columns[i].Tag as string;
             if (!StringUtil.IsBlank(tag))
@@ -129,7 +129,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
             }
         }
 
-        for (int i = 0, loopTo4 = editorMenu.Items.Count - 1; i <= loopTo4; i++)
+        for (int i = 0, last = editorMenu.Items.Count - 1; i <= last; i++)
             ExportToolItemTexts(editorMenu.Items[i], context);
         foreach (var control in GetLocalizableControls())
         {
@@ -145,11 +145,11 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
     public List<KeyBinding> GetShortcutDefinitions()
     {
         var result = new List<KeyBinding>();
-        foreach (var ti in shortcutMenu.Items.OfType<ToolStripItem>())
-            CollectShortcuts(ti, result);
-        foreach (var ti in new ToolStripItem[] { selectMenu, unselectMenu, themeMenuItem, helpDropDown })
-            CollectShortcuts(ti, result);
-        for (int i = 0, loopTo = contextMenu.Items.Count - 1; i <= loopTo; i++)
+        foreach (var item in shortcutMenu.Items.OfType<ToolStripItem>())
+            CollectShortcuts(item, result);
+        foreach (var item in new ToolStripItem[] { selectMenu, unselectMenu, themeMenuItem, helpDropDown })
+            CollectShortcuts(item, result);
+        for (int i = 0, last = contextMenu.Items.Count - 1; i <= last; i++)
             CollectShortcuts(contextMenu.Items[i], result);
         var excluded = new string[] { StringTable.Get(673) };
         // Ids starting with "-" or "+" and the excluded names never appear in the shortcut list.
@@ -199,13 +199,13 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         // Stored first so that RefreshToolTips reads the new list.
         this.shortcuts = bindings.ToList();
         // Ids must be unique, or ToDictionary throws before any menu is updated.
-        var d = bindings.ToDictionary(p => p.Id, s => s.Shortcut);
-        foreach (var ti in shortcutMenu.Items.OfType<ToolStripItem>())
-            ApplyShortcuts(ti, d);
-        foreach (var ti in new ToolStripItem[] { selectMenu, unselectMenu, themeMenuItem, helpDropDown })
-            ApplyShortcuts(ti, d);
-        for (int i = 0, loopTo = contextMenu.Items.Count - 1; i <= loopTo; i++)
-            ApplyShortcuts(contextMenu.Items[i], d);
+        var shortcutsById = bindings.ToDictionary(binding => binding.Id, binding => binding.Shortcut);
+        foreach (var item in shortcutMenu.Items.OfType<ToolStripItem>())
+            ApplyShortcuts(item, shortcutsById);
+        foreach (var item in new ToolStripItem[] { selectMenu, unselectMenu, themeMenuItem, helpDropDown })
+            ApplyShortcuts(item, shortcutsById);
+        for (int i = 0, last = contextMenu.Items.Count - 1; i <= last; i++)
+            ApplyShortcuts(contextMenu.Items[i], shortcutsById);
         RefreshToolTips();
     }
 
@@ -221,25 +221,25 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         {
             // Runs before the append, so the shortcut goes onto the translated tooltip.
             TranslateItem(translations, button);
-            string k = StringUtil.AsText(button.Tag);
+            string id = StringUtil.AsText(button.Tag);
             if (StringUtil.HasText(button.ToolTipText))
             {
-                var b = bindings.FirstOrDefault(s => s.Id == k);
-                if (b is not null)
+                var binding = bindings.FirstOrDefault(s => s.Id == id);
+                if (binding is not null)
                 {
                     // A binding without keys adds nothing. A button can show both its own and its
                     // alternate shortcut.
-                    if (b.Shortcut != Keys.None)
-                        button.ToolTipText = button.ToolTipText + StringTable.Get(988) + b.ShortcutText + ")";
+                    if (binding.Shortcut != Keys.None)
+                        button.ToolTipText = button.ToolTipText + StringTable.Get(988) + binding.ShortcutText + ")";
                 }
 
-                string k2 = k + StringTable.Get(1975);
+                string alternateId = id + StringTable.Get(1975);
                 {
-                    var b2 = bindings.FirstOrDefault(t => t.Id == k2);
-                    if (b2 is not null)
+                    var alternate = bindings.FirstOrDefault(t => t.Id == alternateId);
+                    if (alternate is not null)
                     {
-                        if (b2.Shortcut != Keys.None)
-                            button.ToolTipText = button.ToolTipText + StringTable.Get(988) + b2.ShortcutText + ")";
+                        if (alternate.Shortcut != Keys.None)
+                            button.ToolTipText = button.ToolTipText + StringTable.Get(988) + alternate.ShortcutText + ")";
                     }
                 }
             }
@@ -248,16 +248,16 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
 
     private void ResetGridState(bool refresh = true)
     {
-        this.pendingCount = 0;
+        this.topGroupNumber = 0;
         // Remembers which group was at the top, by its first entry's group number, so RebuildGrid
         // can scroll back to it. Nothing is kept when already at row 0.
-        if (this.CurSelectionFirstDisplayedScrollingRowIndex > 0)
+        if (this.FirstDisplayedRow > 0)
         {
-            int rw = this.FindGroupRowIndex(this.CurSelectionFirstDisplayedScrollingRowIndex);
-            EntryGroup group = this.GetGroup(rw);
+            int groupRow = this.FindGroupRowIndex(this.FirstDisplayedRow);
+            EntryGroup group = this.GetGroup(groupRow);
             if (group?.Count > 0)
             {
-                this.pendingCount = group[0].GroupNumber;
+                this.topGroupNumber = group[0].GroupNumber;
             }
         }
 
@@ -267,7 +267,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         this.cachedValues.Clear();
         this.CurrentColumnState?.Hide();
         DisplayCache.GetInstance().Reset();
-        columnCount = 0;
+        groupsLaidOut = 0;
         lastSelectedIndex = 0;
         this._loaded = false;
         if (refresh)
@@ -302,7 +302,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
             {
                 var groups = pooled.List;
                 var items = ListPool<ChangeEntry>.Shared.RentAndAddRange(EnumerableExtensions.FlattenLists<ChangeEntry>(groups));
-                var hasSymlinks = items.Select(b => b.Category).Any(b => b.ContainsSymlink);
+                var hasSymlinks = items.Select(entry => entry.Category).Any(category => category.ContainsSymlink);
                 var hasExtraInfo = items.Any(b => b.IsFlagged);
                 ListPool<ChangeEntry>.Shared.Return(ref items);
                 firstOptionCheck.Enabled = hasSymlinks;
@@ -318,13 +318,13 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
                 groups = this.GetDisplayedGroups();
                 // One row per visible group header plus the item rows of expanded groups. With
                 // offset 1 and groups of 2, 5 and a collapsed 4, this is 1 + 3 + 7 = 11.
-                int rowCount = this.ListForGroupManualPreferenceModeTag + groups.Count + groups.Where(s => !s.IsCollapsed).Sum(s => s.Count);
-                int selectRow = this.CurSelectionFirstDisplayedScrollingRowIndex;
+                int rowCount = this.FirstDataRow + groups.Count + groups.Where(s => !s.IsCollapsed).Sum(s => s.Count);
+                int topRow = this.FirstDisplayedRow;
                 // Scrolls to the first data row before RowCount changes so the first visible row
                 // stays in range. selectRow holds the old position for restoring.
-                if (dataGrid.RowCount > this.ListForGroupManualPreferenceModeTag)
+                if (dataGrid.RowCount > this.FirstDataRow)
                 {
-                    this.CurSelectionFirstDisplayedScrollingRowIndex = this.ListForGroupManualPreferenceModeTag;
+                    this.FirstDisplayedRow = this.FirstDataRow;
                 }
 
                 if (dataGrid.RowCount > rowCount)
@@ -336,12 +336,12 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
                 if (rowCount > this.logEntries.Capacity)
                     this.logEntries.Capacity = rowCount;
                 // In read-only mode row 0 is frozen and gets its LogEntry here, before the group
-                // rows are added from ListForGroupManualPreferenceModeTag.
-                if (this.ListForGroupManualPreferenceMode)
+                // rows are added from FirstDataRow.
+                if (this.FilterRowVisible)
                 {
                     dataGrid.Rows[0].Frozen = true;
                     dataGrid.Rows[0].Height = this.RowHeight;
-                    this.logEntries.Add(new LogEntry(this.columnSet));
+                    this.logEntries.Add(new LogEntry(this.columnFilters));
                 }
                 else if (this.dataGrid.RowCount > 0)
                 {
@@ -360,37 +360,37 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
                 {
                     // Both arrays index by column Index. Initial widths come from the last row's
                     // preferred sizes.
-                    columnOrder = new int[dataGrid.ColumnCount + 2];
-                    columnWidths = new int[dataGrid.ColumnCount + 2];
+                    measuredWidths = new int[dataGrid.ColumnCount + 2];
+                    longestLengths = new int[dataGrid.ColumnCount + 2];
                     var lastRow = dataGrid.Rows[dataGrid.RowCount - 1];
-                    columnOrder[ColumnTwo.Index] = lastRow.Cells[ColumnTwo.Index].PreferredSize.Width;
-                    columnOrder[ColumnThree.Index] = lastRow.Cells[ColumnThree.Index].PreferredSize.Width;
-                    columnOrder[ColumnFour.Index] = lastRow.Cells[ColumnFour.Index].PreferredSize.Width;
-                    columnOrder[ColumnFive.Index] = lastRow.Cells[ColumnFive.Index].PreferredSize.Width;
-                    columnOrder[ColumnSeven.Index] = lastRow.Cells[ColumnSeven.Index].PreferredSize.Width;
-                    columnOrder[ColumnEight.Index] = lastRow.Cells[ColumnEight.Index].PreferredSize.Width;
-                    columnOrder[ColumnSix.Index] = lastRow.Cells[ColumnSix.Index].PreferredSize.Width;
+                    measuredWidths[ColumnTwo.Index] = lastRow.Cells[ColumnTwo.Index].PreferredSize.Width;
+                    measuredWidths[ColumnThree.Index] = lastRow.Cells[ColumnThree.Index].PreferredSize.Width;
+                    measuredWidths[ColumnFour.Index] = lastRow.Cells[ColumnFour.Index].PreferredSize.Width;
+                    measuredWidths[ColumnFive.Index] = lastRow.Cells[ColumnFive.Index].PreferredSize.Width;
+                    measuredWidths[ColumnSeven.Index] = lastRow.Cells[ColumnSeven.Index].PreferredSize.Width;
+                    measuredWidths[ColumnEight.Index] = lastRow.Cells[ColumnEight.Index].PreferredSize.Width;
+                    measuredWidths[ColumnSix.Index] = lastRow.Cells[ColumnSix.Index].PreferredSize.Width;
                 }
 
-                int rowIndex = this.ListForGroupManualPreferenceModeTag;
-                // columnCount counts the groups already laid out. ResetGridState sets it to 0, so
+                int rowIndex = this.FirstDataRow;
+                // groupsLaidOut counts the groups already laid out. ResetGridState sets it to 0, so
                 // a full rebuild starts at the first group.
-                for (int i = columnCount; i < groups.Count; i++)
+                for (int i = groupsLaidOut; i < groups.Count; i++)
                 {
                     var group = groups[i];
                     if (group.Count > 0)
                     {
-                        // pendingCount is the group number saved by ResetGridState for the group
+                        // topGroupNumber is the group number saved by ResetGridState for the group
                         // that was at the top. The first match becomes the scroll target and
                         // clears it.
-                        if (pendingCount > 0 && group.GroupNumber == pendingCount)
+                        if (topGroupNumber > 0 && group.GroupNumber == topGroupNumber)
                         {
-                            selectRow = rowIndex;
-                            pendingCount = 0;
+                            topRow = rowIndex;
+                            topGroupNumber = 0;
                         }
 
                         rowIndex = this.AddGroupRows(rowIndex, group, false);
-                        columnCount += 1;
+                        groupsLaidOut += 1;
                     }
                 }
 
@@ -401,30 +401,30 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
                     this.dataGrid.RowCount = rowIndex;
                 }
 
-                if (this.dataGrid.RowCount > this.ListForGroupManualPreferenceModeTag)
+                if (this.dataGrid.RowCount > this.FirstDataRow)
                 {
                     // Clamps the saved position to the last row when the grid has shrunk.
-                    if (dataGrid.RowCount <= selectRow)
+                    if (dataGrid.RowCount <= topRow)
                     {
-                        selectRow = this.dataGrid.RowCount - 1;
+                        topRow = this.dataGrid.RowCount - 1;
                     }
 
-                    if (selectRow >= 0)
+                    if (topRow >= 0)
                     {
-                        this.CurSelectionFirstDisplayedScrollingRowIndex = selectRow;
+                        this.FirstDisplayedRow = topRow;
                     }
                 }
 
-                if (measureColumns && dataGrid.RowCount > this.ListForGroupManualPreferenceModeTag)
+                if (measureColumns && dataGrid.RowCount > this.FirstDataRow)
                 {
-                    // For ColumnSeven, columnWidths holds the row index of the widest entry (set
+                    // For ColumnSeven, longestLengths holds the row index of the widest entry (set
                     // in AddGroupRows), not a text length. Only that one cell is measured here.
-                    columnOrder[this.ColumnSeven.Index] = this.dataGrid[this.ColumnSeven.Index, columnWidths[this.ColumnSeven.Index]].PreferredSize.Width;
+                    measuredWidths[this.ColumnSeven.Index] = this.dataGrid[this.ColumnSeven.Index, longestLengths[this.ColumnSeven.Index]].PreferredSize.Width;
                     // Columns from index 1 on are only ever widened, never narrowed.
-                    for (int count = 1, loopTo = dataGrid.ColumnCount - 1; count <= loopTo; count++)
+                    for (int column = 1, last = dataGrid.ColumnCount - 1; column <= last; column++)
                     {
-                        if (columnOrder[count] > dataGrid.Columns[count].Width)
-                            dataGrid.Columns[count].Width = columnOrder[count];
+                        if (measuredWidths[column] > dataGrid.Columns[column].Width)
+                            dataGrid.Columns[column].Width = measuredWidths[column];
                     }
                 }
 
@@ -447,7 +447,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         {
             // Emptying the arrays turns off the width measuring in AddGroupRows for any call made
             // outside a rebuild.
-            columnOrder = columnWidths = Array.Empty<int>();
+            measuredWidths = longestLengths = Array.Empty<int>();
             RefreshRows();
             UpdateStatusBar();
             this._loaded = true;
@@ -462,7 +462,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
     private void AssignRowLabels()
     {
         int counter = 0;
-        for (int i = 0, loopTo = this.logEntries.Count - 1; i <= loopTo; i++)
+        for (int i = 0, last = this.logEntries.Count - 1; i <= last; i++)
         {
             if (this.IsDataRow(i))
             {
@@ -483,26 +483,26 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
     private void PreserveSelection(bool measureColumns = false)
     {
         var scrollOffset = dataGrid.HorizontalScrollingOffset;
-        int targetRow = this.CurSelectionFirstDisplayedScrollingRowIndex;
+        int targetRow = this.FirstDisplayedRow;
         var filter = new RangeFilter();
-        filter.SecondLine = null;
-        filter.SecondRecord = null;
-        filter.FirstLine = null;
-        filter.FirstRecord = null;
+        filter.SelectedGroup = null;
+        filter.SelectedEntry = null;
+        filter.TopGroup = null;
+        filter.TopEntry = null;
         var selected = this.SelectedRow;
         if (selected is not null)
         {
-            filter.SecondLine = this.GetRowGroup(selected);
-            filter.SecondRecord = this.GetItemOfRow(selected);
+            filter.SelectedGroup = this.GetRowGroup(selected);
+            filter.SelectedEntry = this.GetItemOfRow(selected);
         }
 
-        // CurSelectionFirstDisplayedScrollingRowIndex can be negative when the grid is empty (0 on
+        // FirstDisplayedRow can be negative when the grid is empty (0 on
         // Mono).
         if (targetRow >= 0 && targetRow < dataGrid.RowCount)
         {
             var firstRow = dataGrid.Rows[targetRow];
-            filter.FirstLine = this.GetRowGroup(firstRow);
-            filter.FirstRecord = this.GetItemOfRow(firstRow);
+            filter.TopGroup = this.GetRowGroup(firstRow);
+            filter.TopEntry = this.GetItemOfRow(firstRow);
         }
 
         this.ResetGridState(false);
@@ -511,9 +511,9 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         if (dataGrid.RowCount > 0)
         {
             targetRow = -1;
-            if (filter.FirstLine is not null)
+            if (filter.TopGroup is not null)
             {
-                var firstGroup = groups.FirstOrDefault(filter.MatchesFirstLine);
+                var firstGroup = groups.FirstOrDefault(filter.MatchesTopGroup);
                 if (firstGroup is not null)
                 {
                     int index = this.IndexOfGroup(firstGroup);
@@ -523,9 +523,9 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
                     }
                 }
             }
-            else if (filter.FirstRecord is not null)
+            else if (filter.TopEntry is not null)
             {
-                var firstItem = EnumerableExtensions.FlattenLists<ChangeEntry>(groups).FirstOrDefault(filter.MatchesFirstRecord);
+                var firstItem = EnumerableExtensions.FlattenLists<ChangeEntry>(groups).FirstOrDefault(filter.MatchesTopEntry);
                 if (firstItem is not null)
                 {
                     int index = this.IndexOfItem(firstItem);
@@ -542,9 +542,9 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
                 }
             }
 
-            if (filter.SecondLine is not null)
+            if (filter.SelectedGroup is not null)
             {
-                var selectedGroup = groups.FirstOrDefault(filter.MatchesSecondLine);
+                var selectedGroup = groups.FirstOrDefault(filter.MatchesSelectedGroup);
                 if (selectedGroup is not null)
                 {
                     int index = this.IndexOfGroup(selectedGroup);
@@ -559,9 +559,9 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
                     }
                 }
             }
-            else if (filter.SecondRecord is not null)
+            else if (filter.SelectedEntry is not null)
             {
-                var selectedItem = EnumerableExtensions.FlattenLists<ChangeEntry>(groups).FirstOrDefault(filter.MatchesSecondRecord);
+                var selectedItem = EnumerableExtensions.FlattenLists<ChangeEntry>(groups).FirstOrDefault(filter.MatchesSelectedEntry);
                 if (selectedItem is not null)
                 {
                     int index = this.IndexOfItem(selectedItem);
@@ -587,7 +587,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
                     targetRow = dataGrid.RowCount - 1;
                 }
 
-                this.CurSelectionFirstDisplayedScrollingRowIndex = targetRow;
+                this.FirstDisplayedRow = targetRow;
             }
 
             // The horizontal scroll position is restored after the rebuild has reset it.
@@ -659,7 +659,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         int maxShade = colors.Length / 2 - 1;
         int toggle = 0;
         int shade = 0;
-        for (int i = 0, loopTo = group.Count - 1; i <= loopTo; i++)
+        for (int i = 0, last = group.Count - 1; i <= last; i++)
         {
             var entry = group[i];
             if (i > 0)
@@ -731,57 +731,57 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
             }
 
             // Widths are gathered only while RebuildGrid has allocated the measuring arrays.
-            if (this.columnOrder.Length != 0)
+            if (this.measuredWidths.Length != 0)
             {
                 // The character count is a cheap filter: text is measured in pixels only when it
                 // is at least as long as the longest seen so far.
-                if (entry.Name.Length >= columnWidths[ColumnTwo.Index])
+                if (entry.Name.Length >= longestLengths[ColumnTwo.Index])
                 {
                     int nameWidth = TextRenderer.MeasureText(entry.Name, ColumnTwo.DefaultCellStyle.Font ?? dataGrid.DefaultCellStyle.Font).Width + ColumnTwo.DefaultCellStyle.Padding.Horizontal;
-                    this.columnOrder[ColumnTwo.Index] = Math.Max(this.columnOrder[ColumnTwo.Index], nameWidth);
-                    this.columnWidths[ColumnTwo.Index] = entry.Name.Length;
+                    this.measuredWidths[ColumnTwo.Index] = Math.Max(this.measuredWidths[ColumnTwo.Index], nameWidth);
+                    this.longestLengths[ColumnTwo.Index] = entry.Name.Length;
                 }
 
                 string categoryText = entry.Category.ToString();
-                if (categoryText.Length >= columnWidths[ColumnFour.Index])
+                if (categoryText.Length >= longestLengths[ColumnFour.Index])
                 {
                     int categoryWidth = TextRenderer.MeasureText(categoryText, ColumnFour.DefaultCellStyle.Font ?? dataGrid.DefaultCellStyle.Font).Width + ColumnFour.DefaultCellStyle.Padding.Horizontal;
-                    this.columnOrder[ColumnFour.Index] = Math.Max(this.columnOrder[ColumnFour.Index], categoryWidth);
-                    this.columnWidths[ColumnFour.Index] = categoryText.Length;
+                    this.measuredWidths[ColumnFour.Index] = Math.Max(this.measuredWidths[ColumnFour.Index], categoryWidth);
+                    this.longestLengths[ColumnFour.Index] = categoryText.Length;
                 }
 
                 if (entry.Category.ContainsSymlink)
                 {
                     string linkText = entry.LinkTarget.ToString();
-                    if (linkText.Length >= columnWidths[ColumnFive.Index])
+                    if (linkText.Length >= longestLengths[ColumnFive.Index])
                     {
                         int linkWidth = TextRenderer.MeasureText(linkText, ColumnFive.DefaultCellStyle.Font ?? dataGrid.DefaultCellStyle.Font).Width + ColumnFive.DefaultCellStyle.Padding.Horizontal;
-                        this.columnOrder[ColumnFive.Index] = Math.Max(this.columnOrder[ColumnFive.Index], linkWidth);
-                        this.columnWidths[ColumnFive.Index] = linkText.Length;
+                        this.measuredWidths[ColumnFive.Index] = Math.Max(this.measuredWidths[ColumnFive.Index], linkWidth);
+                        this.longestLengths[ColumnFive.Index] = linkText.Length;
                     }
                 }
 
-                if (entry.NameWidth > this.columnOrder[this.ColumnSeven.Index])
+                if (entry.NameWidth > this.measuredWidths[this.ColumnSeven.Index])
                 {
-                    this.columnOrder[this.ColumnSeven.Index] = entry.NameWidth;
+                    this.measuredWidths[this.ColumnSeven.Index] = entry.NameWidth;
                     // Stores the row of the widest NameWidth so RebuildGrid can measure just that
                     // cell afterwards.
-                    this.columnWidths[this.ColumnSeven.Index] = rowIndex;
+                    this.longestLengths[this.ColumnSeven.Index] = rowIndex;
                 }
 
-                string pathText = GetPathName(entry.PathId);
-                if (pathText.Length >= columnWidths[ColumnSix.Index])
+                string pathText = GetSizeText(entry.PathId);
+                if (pathText.Length >= longestLengths[ColumnSix.Index])
                 {
                     int pathWidth = TextRenderer.MeasureText(pathText, ColumnSix.DefaultCellStyle.Font ?? dataGrid.DefaultCellStyle.Font).Width + ColumnSix.DefaultCellStyle.Padding.Horizontal;
-                    this.columnOrder[ColumnSix.Index] = Math.Max(this.columnOrder[ColumnSix.Index], pathWidth);
-                    this.columnWidths[ColumnSix.Index] = pathText.Length;
+                    this.measuredWidths[ColumnSix.Index] = Math.Max(this.measuredWidths[ColumnSix.Index], pathWidth);
+                    this.longestLengths[ColumnSix.Index] = pathText.Length;
                 }
 
                 // The size column is measured once, from the first entry that gets here.
-                if (this.columnOrder[ColumnNine.Index] == 0)
+                if (this.measuredWidths[ColumnNine.Index] == 0)
                 {
                     int sizeWidth = TextRenderer.MeasureText(entry.Size.ToString(CultureInfo.CurrentCulture), ColumnNine.DefaultCellStyle.Font ?? dataGrid.DefaultCellStyle.Font).Width + ColumnNine.DefaultCellStyle.Padding.Horizontal;
-                    this.columnOrder[ColumnNine.Index] = sizeWidth;
+                    this.measuredWidths[ColumnNine.Index] = sizeWidth;
                 }
             }
 
@@ -793,9 +793,9 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
 
     private void SetRowCollapsed(int rowIndex, bool collapsed)
     {
-        // Rows above ListForGroupManualPreferenceModeTag, rows out of range and unchanged states are ignored. A real
+        // Rows above FirstDataRow, rows out of range and unchanged states are ignored. A real
         // change rebuilds through PreserveSelection.
-        if (rowIndex < this.ListForGroupManualPreferenceModeTag || rowIndex >= dataGrid.RowCount)
+        if (rowIndex < this.FirstDataRow || rowIndex >= dataGrid.RowCount)
         {
             return;
         }
@@ -837,7 +837,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
 
     private EntryGroup FindGroupOf(ChangeEntry item)
     {
-        return ItemFinderExtensions.FindLink(GetDisplayedGroups(), item);
+        return ItemFinderExtensions.FindGroup(GetDisplayedGroups(), item);
     }
 
     private EntryGroup GetRowGroup(DataGridViewRow row)
@@ -872,10 +872,10 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
 
     private int IndexOfItem(ChangeEntry item)
     {
-        for (int i = 0, loopTo = logEntries.Count - 1; i <= loopTo; i++)
+        for (int i = 0, last = logEntries.Count - 1; i <= last; i++)
         {
             // Matches by reference, not by value. Linear in the number of rows.
-            if (logEntries[i].Item == (object)item)
+            if (logEntries[i].Item == item)
             {
                 return i;
             }
@@ -886,9 +886,9 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
 
     private int IndexOfGroup(EntryGroup group)
     {
-        for (int i = 0, loopTo = logEntries.Count - 1; i <= loopTo; i++)
+        for (int i = 0, last = logEntries.Count - 1; i <= last; i++)
         {
-            if (logEntries[i].Item == (object)group)
+            if (logEntries[i].Item == group)
             {
                 return i;
             }
@@ -959,7 +959,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         SetItemFlag(item, flagged);
         // Walks the item rows after the group's header until the next non-item row and repaints
         // the flag cell of each flagged one and of the row just changed.
-        for (int i = FindGroupRowIndex(rowIndex) + 1, loopTo = dataGrid.RowCount - 1; i <= loopTo; i++)
+        for (int i = FindGroupRowIndex(rowIndex) + 1, last = dataGrid.RowCount - 1; i <= last; i++)
         {
             var other = GetEntry(i);
             if (other is null)
@@ -988,26 +988,26 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
         // to the last row.
         if (this.logEntries.Count != dataGrid.RowCount)
         {
-            int rw = this.CurSelectionFirstDisplayedScrollingRowIndex;
-            if (dataGrid.RowCount > this.ListForGroupManualPreferenceModeTag)
+            int firstRow = this.FirstDisplayedRow;
+            if (dataGrid.RowCount > this.FirstDataRow)
             {
-                this.CurSelectionFirstDisplayedScrollingRowIndex = this.ListForGroupManualPreferenceModeTag;
+                this.FirstDisplayedRow = this.FirstDataRow;
             }
 
             dataGrid.RowCount = this.logEntries.Count;
-            if (rw > this.ListForGroupManualPreferenceModeTag && dataGrid.RowCount > this.ListForGroupManualPreferenceModeTag)
+            if (firstRow > this.FirstDataRow && dataGrid.RowCount > this.FirstDataRow)
             {
-                this.CurSelectionFirstDisplayedScrollingRowIndex = rw < dataGrid.RowCount ? rw : dataGrid.RowCount - 1;
+                this.FirstDisplayedRow = firstRow < dataGrid.RowCount ? firstRow : dataGrid.RowCount - 1;
             }
         }
     }
 
-    private int pendingCount;
+    private int topGroupNumber;
 
     /// <summary>
     /// The number of groups laid out in the grid; groups after it are appended by UpdateGroupDisplay.
     /// </summary>
-    private int columnCount;
+    private int groupsLaidOut;
 
     /// <summary>
     /// The row of the last match of the find popup; the next search starts after it.
@@ -1030,7 +1030,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
     /// <summary>
     /// The entries of the groups the grid shows, collapsed groups included.
     /// </summary>
-    private IList<ChangeEntry> visibleEntries => EnumerableExtensions.FlattenLists<ChangeEntry>(GetDisplayedGroups()).ToList();
+    private IList<ChangeEntry> VisibleEntries => EnumerableExtensions.FlattenLists<ChangeEntry>(GetDisplayedGroups()).ToList();
 
     /// <summary>
     /// The group shown for each stored group by the last GetDisplayedGroups call.
@@ -1044,7 +1044,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
     /// </summary>
     private List<EntryGroup> GetDisplayedGroups()
     {
-        var filters = GetVisibleColumns().ToList();
+        var filters = GetActiveFilters().ToList();
         var result = new List<EntryGroup>();
         var views = new Dictionary<EntryGroup, EntryGroup>();
         foreach (var group in this.AppSettings.GetVisibleGroups())
@@ -1156,16 +1156,16 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
             return;
         }
 
-        if (columnCount >= groups.Count)
+        if (groupsLaidOut >= groups.Count)
         {
             return;
         }
 
         int rowIndex = logEntries.Count;
-        for (int i = columnCount; i < groups.Count; i++)
+        for (int i = groupsLaidOut; i < groups.Count; i++)
         {
             rowIndex = this.AddGroupRows(rowIndex, groups[i], false);
-            columnCount += 1;
+            groupsLaidOut += 1;
         }
 
         this.AssignRowLabels();
@@ -1240,7 +1240,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
     /// </summary>
     private ConfigItem GetColumnItem(int columnIndex)
     {
-        var item = columnSet[columnIndex];
+        var item = columnFilters[columnIndex];
         if (item is null && columnIndex >= 0 && columnIndex < dataGrid.ColumnCount)
         {
             if (columnIndex == ColumnTwo.Index)
@@ -1275,7 +1275,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
             if (item is not null)
             {
                 item.Tag = dataGrid.Columns[columnIndex];
-                columnSet[columnIndex] = item;
+                columnFilters[columnIndex] = item;
             }
         }
 
@@ -1285,14 +1285,14 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
     /// <summary>
     /// The filters that hide rows: those set on a visible column while the filter row is shown.
     /// </summary>
-    private IEnumerable<ConfigItem> GetVisibleColumns()
+    private IEnumerable<ConfigItem> GetActiveFilters()
     {
-        if (!ListForGroupManualPreferenceMode)
+        if (!FilterRowVisible)
         {
             return Array.Empty<ConfigItem>();
         }
 
-        return columnSet.GetAll().Where(item => item is ColumnFilter filter && filter.IsSet && (item.Tag as DataGridViewColumn)?.Visible != false).ToList();
+        return columnFilters.GetAll().Where(item => item is ColumnFilter filter && filter.IsSet && (item.Tag as DataGridViewColumn)?.Visible != false).ToList();
     }
 
     /// <summary>
@@ -1386,7 +1386,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
     /// </summary>
     private void LayoutEditor()
     {
-        if (!editPanel.Visible || !ListForGroupManualPreferenceMode || dataGrid.RowCount == 0)
+        if (!editPanel.Visible || !FilterRowVisible || dataGrid.RowCount == 0)
         {
             return;
         }
@@ -1398,7 +1398,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
     /// <summary>
     /// Applies the filters: the grid is rebuilt with the rows that match.
     /// </summary>
-    private void SaveRowHeight()
+    private void ApplyFilters()
     {
         this.PreserveSelection(false);
         UpdateFilterStatus();
@@ -1406,7 +1406,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
 
     private void UpdateFilterStatus()
     {
-        if (ListForGroupManualPreferenceMode && dataGrid.RowCount > 0)
+        if (FilterRowVisible && dataGrid.RowCount > 0)
         {
             dataGrid.InvalidateRow(0);
         }
@@ -1435,7 +1435,7 @@ internal sealed partial class MainForm : Form, ILocalizable, IThemeable, IShortc
             valueCombo.SelectedItem = ValueKindText.Describe(selectedItem.Kind);
         }
 
-        SaveRowHeight();
+        ApplyFilters();
     }
 
     /// <summary>
